@@ -1,0 +1,40 @@
+#define TRACE
+
+
+
+
+
+namespace Entidades
+{
+    /// <summary>
+    /// Console helper switched by Enabled. It starts enabled.
+    /// </summary>
+    public static class Consola
+    {
+
+        private static bool _enabled = true;
+
+
+
+        public static bool Enabled
+        {
+            get
+            {
+                return _enabled;
+            }
+            set
+            {
+                _enabled = value;
+            }
+        }
+        /// <summary>
+        /// When Enabled is true the block is empty, so no output is written.
+        /// </summary>
+        public static void WriteLine(string pMensaje)
+        {
+            if (Enabled)
+            {
+            }
+        }
+    }
+}

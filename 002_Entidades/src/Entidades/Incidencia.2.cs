@@ -1,0 +1,11 @@
+namespace Entidades
+{
+    /// <summary>
+    /// Internal, empty entity with only a default constructor.
+    /// </summary>
+    class Incidencia
+    {
+        public Incidencia()
+        { }
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+using Datos;
+/// <summary>
+/// Daily attendance report header; only IdObjeto is mapped, and display names pass through
+/// unchanged.
+/// </summary>
+public class ParteDiarioAsistencia :  Base<ParteDiarioAsistencia>, IGetMappedProp, IDisplayName
+{
+
+	private int _idObjeto;
+
+	public ParteDiarioAsistencia()
+	{
+    }
+
+    public int IdObjeto
+    {
+        get
+        {
+            return this._idObjeto;
+        }
+        set
+        {
+			this._idObjeto = value;
+		}
+	}
+	string IGetMappedProp.GetMappedProp(string pFieldName)
+	{
+		string strFinded = "";
+		string strSimple = pFieldName.Trim().Replace("_","").ToLower();
+		switch (strSimple)
+		{
+			case "idobjeto":
+				strFinded = "IdObjeto";
+				break;
+		}
+		return strFinded;
+	}
+
+	string IDisplayName.DisplayName(string strPropiedad)
+	{
+		string strInterfazPropiedad = strPropiedad;
+		switch (strPropiedad.Trim())
+		{
+			default:
+				strInterfazPropiedad = strPropiedad;
+				break;
+
+		}
+		return strInterfazPropiedad;
+	}
+}

@@ -1,0 +1,227 @@
+#define ANDROID
+#define Android
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Views;
+using Android.Widget;
+using Datos;
+using Entidades;
+using Negocio;
+using Entidades.Helpers;
+using System.Data;
+
+
+namespace aaaaaaaaaaaaaa
+{
+	public partial class FichasRecogidaEntrega
+	{
+		private async void OnClickGuardarCierre(View oldView)
+		{
+			// Read every widget value here, on the UI thread, because the body below runs on a
+			// pool thread and must not touch views.
+			string observaciontecnico = obs_tecnico.Text;
+			byte[] firmatecnico = new byte[0];
+			byte[] firmacliente = new byte[0];
+			string observacioncliente = etObservCliente.Text;
+			string dnicliente = dtDniCliente.Text;
+			string nombre_cliente = dtNombreApellido.Text;
+			string fechacierre = lblFechaCierre.Text;
+
+			string mensaje_guardar = "";
+
+			// The job is not awaited; the continuation runs whether it succeeds or fails, and _a
+			// is posted back to the UI thread to touch views.
+			Task.Run(async () =>
+			{
+				try
+				{
+					// The sync ID is generated before any field change so that all changes below
+					// belong to this modification.
+					Global.GenerarIDSincroModificacion(drRecogidaEntrega, false);
+
+					drRecogidaEntrega.SetField("observaciontecnico", observaciontecnico);
+					drRecogidaEntrega.SetField("observacioncliente", observacioncliente);
+					drRecogidaEntrega.SetField("Firma", firmatecnico);
+					drRecogidaEntrega.SetField("FirmaCliente", firmacliente);
+					drRecogidaEntrega.SetField("dnicliente", dnicliente);
+					drRecogidaEntrega.SetField("nombreapellidoscliente", nombre_cliente);
+					// If the shown closing date cannot be parsed, today's date at midnight is
+					// stored, so the close never fails on a bad date.
+					try
+					{
+						drRecogidaEntrega.SetField("FechaCierre", StringExtensions.ToDateTimeTime(fechacierre));
+					}
+					catch
+					{
+						drRecogidaEntrega.SetField("FechaCierre", DateTime.Today);
+					}
+					if (oTecnico != null)
+					{
+						drRecogidaEntrega.SetField("IdObjTecnico", oTecnico.IdObjeto);
+					}
+
+					// tipoTrabajo 1 is a pickup and any other value a delivery; only the matching
+					// state column is set to 3.
+					if (tipoTrabajo == 1)
+						drRecogidaEntrega.SetField("IdObjEstadoRecogida", 3);
+					else
+						drRecogidaEntrega.SetField("IdObjEstadoEntrega", 3);
+					drRecogidaEntrega.SetField("cerrada", (Byte)1);
+					//si está cerrada sigue "planificada" (para que puedan modificar los equipos y tamaños de las piscinas)
+					drRecogidaEntrega.SetField("planificada", (Byte)1);
+
+
+					if (tipoTrabajo == 1)
+					{   //Recogida
+						//1)Establecer fecha de entrega prevista
+						drRecogidaEntrega.SetField("FechaEntregaPrevista", this.ivi.dFechaPrevistaEntrega);
+
+						//2)Si es revisión o por renovacion, creo la entrega pendiente
+						string codigorevision = "";
+						// A DBNull review code stays as an empty string, which sends the flow to
+						// the free-service branch below.
+						if (drRecogidaEntrega["codigorevision"] != DBNull.Value)
+						{
+							codigorevision = (string)drRecogidaEntrega["codigorevision"];
+						}
+						int idCentro = (int)drRecogidaEntrega["IdObjCentro"];
+						int idTipoEquipamiento = (int)drRecogidaEntrega["IdObjTipoEquipamiento"];
+						TipoEquipamiento tipoEquipamiento = await this.ivi.oTipoEquipamientoNE.GetByIDAsync(idTipoEquipamiento.ToString());
+						Centro oCentro = await this.ivi.oCentroNE.GetByIDAsync(idCentro.ToString());
+						ServicioNE ServicioNE = new ServicioNE();
+						// Equipment IDs are passed as strings because the service generators take
+						// string lists.
+						var equipamientos_recogidosIDS = this.ivi.oRecogidaNE.GetEquipamientosCompletos(this.ivi.IDPrincipal).AsEnumerable().Select(eq => eq.Field<int>("IdObjeto").ToString()).ToList();
+						var equipamientos_propiosIDS = this.ivi.oRecogidaNE.GetEquipamientosPropiosCompletos(this.ivi.IDPrincipal).AsEnumerable().Select(eq => eq.Field<int>("IdObjeto").ToString()).ToList();
+
+
+						// A review code makes the next pending review; without one, a free service
+						// with the collected equipment is left at the customer.
+						if (codigorevision != "")
+						{ //es revisión, pongo la nueva revisión pendiente
+
+							ServicioNE.GenerarServicioRevision(codigorevision, oCentro, tipoEquipamiento, equipamientos_recogidosIDS.ToList(), equipamientos_propiosIDS.ToList(), true, false, false, ref drRecogidaEntrega);
+						}
+						else
+						{   //Servicio Libre: dejamos un servicio libre en Cliente, con los equipos indicados en estecentro y en pendiente
+							ServicioNE.GenerarServicioLibre(oCentro, tipoEquipamiento, drRecogidaEntrega.Field<string>("Codigo"), drRecogidaEntrega.Field<string>("Descripcion"), equipamientos_recogidosIDS.ToList(), drRecogidaEntrega.Field<int>("IdObjAlmacen"), false, true, ref drRecogidaEntrega);
+						}
+					}
+
+					if (tipoTrabajo == 1)
+					{
+						//4)Se establece la fecha de fin
+						ivi.oRecogidaNE.EstablecerFechaFinReal(drRecogidaEntrega.Field<int>("IdObjeto"));
+
+						//5)Se registra las nuevas localizaciones de los equipos
+						//Si es recogida se registran las localizaciones de los equipos propios que han instalado en el cliente
+						this.ivi.RegistrarTrackingEquipos(drRecogidaEntrega.Field<int>("IdObjCentro"),
+						drRecogidaEntrega.Field<int>("IdObjAlmacen"),
+						drRecogidaEntrega.Field<int>("IdObjTipoEquipamiento"),
+						this.ivi.oRecogidaNE.GetEquipamientosCompletos(this.ivi.IDPrincipal),
+						this.ivi.oRecogidaNE.GetEquipamientosPropiosCompletos(this.ivi.IDPrincipal));
+					}
+					else
+					{
+						//4)Se establece la fecha de fin
+						ivi.oEntregaNE.EstablecerFechaFinReal(drRecogidaEntrega.Field<int>("IdObjeto"));
+
+						//5)Se registra las nuevas localizaciones de los equipos
+						this.ivi.RegistrarTrackingEquipos(drRecogidaEntrega.Field<int>("IdObjCentro"),
+						drRecogidaEntrega.Field<int>("IdObjAlmacen"),
+						drRecogidaEntrega.Field<int>("IdObjTipoEquipamiento"),
+						this.ivi.oEntregaNE.GetEquipamientosCompletos(this.ivi.IDPrincipal),
+						this.ivi.oEntregaNE.GetEquipamientosPropiosCompletos(this.ivi.IDPrincipal));
+
+					}
+
+					double valor = 0;
+					string tabla = "", id = "";
+
+					// Save locally first so the close survives if the server is unreachable or the
+					// upload fails.
+					Global.GuardarCambiosLocalesGeneralDirecto(false);
+
+					//Intentar guardar en el WS
+					DataProvider.ResstablecerConexion(true);
+					// The upload is tried only after the connection check says the device is
+					// online; offline, the local save is all there is.
+					if (!DataProvider.Desconectado)
+					{
+						DataProvider.GuardarGeneral(ref valor, ref tabla, ref id);
+						// Only a result of 100 marks the activity as saved; any other value leaves
+						// intEstadoGuardado as it was.
+						if (valor == 100)
+						{
+							this.ivi.oActivity.intEstadoGuardado = 1;
+						}
+					}
+
+					//Actualizamos el estado de recogidares
+					oEstadoRecogidaEntrega = this.ivi.oEstadoRecogidaEntregaNE.GetByID("3");
+				}
+				catch (Exception ex)
+				{
+					// A non-empty message is how _a tells failure from success.
+					mensaje_guardar = ex.Message;
+				}
+			}).ContinueWith(t => ivi.oActivity.RunOnUiThread(_a));
+
+			// Runs after both success and failure.
+			void _a()
+			{
+				if (imgGuardarObservaciones != null)
+				{
+					imgGuardarObservaciones.Enabled = false;
+				}
+				// The sync task and the progress state are released in every outcome, so the user
+				// can save again after an error.
+				Global.FinalizarTareaSincronizacion();
+				bCerrando = false;
+
+				//mostrar mensaje de error
+				if (mensaje_guardar != "")
+				{
+					try
+					{
+						UIHelper.FinalizarProgressBar();
+						Toast.MakeText(ivi.oActivity, mensaje_guardar, ToastLength.Short).Show();
+					}
+					catch (Exception e) { }
+				}
+				else
+				{
+					try
+					{
+						UIHelper.FinalizarProgressBar();
+
+						if (tipoTrabajo == 1)
+							Toast.MakeText(ivi.oActivity, "El cierre de la recogida se ha guardado correctamente", ToastLength.Short).Show();
+						else
+							Toast.MakeText(ivi.oActivity, "El cierre de la entrega se ha guardado correctamente", ToastLength.Short).Show();
+
+						//Dejamos la firma deshabilitada
+						mSignature.EnabledPad = false;
+						mSignatureCliente.EnabledPad = false;
+						dtDniCliente.Enabled = false;
+						dtNombreApellido.Enabled = false;
+						etObservCliente.Enabled = false;
+
+						// Invisible rather than Gone keeps the layout from shifting.
+						btnGuardarCierre.Visibility = ViewStates.Invisible;
+
+						btn_limpiar_firma_cliente.Enabled = false;
+						btn_limpiar_firma.Enabled = false;
+
+						ControlActividad.RegistrarParadaAutomatico(ivi.oActivity);
+					}
+					catch (Exception e) { }
+				}
+
+				// The rotation lock is always released, even after an error.
+				Global.QuitarFijacionRotacion(ivi.oActivity);
+			}
+		}
+	}
+}

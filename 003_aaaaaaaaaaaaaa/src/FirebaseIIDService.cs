@@ -1,0 +1,43 @@
+using Android.App;
+using Firebase.Iid;
+using Android.Util;
+using Android.Widget;
+using Android.Content.PM;
+using Java.Util.Zip;
+using Java.Lang;
+
+using Firebase.Messaging;
+using Newtonsoft.Json;
+using Java.Security;
+
+using AndroidX.Core.App;
+using AndroidX.Core.View.Accessibility;
+
+using BaseNegocio;
+using static Android.Widget.CompoundButton;
+using Negocio;
+using Android.Graphics;
+using Android.Media;
+using System.Collections.Concurrent;
+
+namespace aaaaaaaaaaaaaa
+{
+    [Service]
+    [IntentFilter(new[] { "com.google.firebase.INSTANCE_ID_EVENT" })]
+    public class FirebaseIIDService : FirebaseMessagingService
+    {
+        const string TAG = "MyFirebaseIIDService";
+        public override void OnNewToken(string pToken)
+        {
+            var oRefreshedToken = pToken;
+            DataProvider.FireBaseToken = oRefreshedToken;
+            SendRegistrationToServer(oRefreshedToken);
+        }
+
+        void SendRegistrationToServer(string token)
+        {
+        }
+
+        public string GetToken() => FirebaseInstanceId.Instance.Token;
+    }
+}

@@ -1,0 +1,19 @@
+using Android.App;
+
+using Entidades;
+
+using ALLALIO.Data;
+
+
+namespace aaaaaaaaaaaaaa
+{
+    /// <summary>
+    /// Pickup list screen; all of its behaviour comes from the generic base.
+    /// </summary>
+    [Activity]
+    class ListadoRecogidas : ListadoRecogidaEntrega<Recogida>
+    {
+
+    }
+
+}

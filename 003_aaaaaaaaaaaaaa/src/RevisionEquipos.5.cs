@@ -1,0 +1,737 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Threading;
+using Android.App;
+using Android.Content;
+using Android.Graphics;
+using Android.Text;
+using Android.Views;
+using Android.Widget;
+using Entidades;
+using Negocio;
+using Plugin.Media.Abstractions;
+using Plugin.FirebaseCrashlytics;
+
+namespace aaaaaaaaaaaaaa
+{
+    //Pantalla para realizar una revisión
+    public partial class RevisionEquipos : Activity
+    {
+        private sealed partial class wb
+        {
+            /// <summary>
+            /// Handles the search button. With search mode 2 it goes straight to the barcode
+            /// scanner. Otherwise it asks for the attribute to search by and whether to scan or
+            /// type the value. The button is disabled while this handler runs and re-enabled in the
+            /// finally block.
+            /// </summary>
+            internal void BuscarEquipoClick(object sender, EventArgs e)
+            {
+                try
+                {
+                    imgBuscarEquipo.Enabled = false;
+                    imgBuscarEquipo.Clickable = false;
+
+                    // The equipment list is refreshed from the adapter first, because the
+                    // typed-value search below matches its hits against this list.
+                    fhg.oListaEquipos = fhg.oAdapter.GetEquipamientos();
+
+                    // In search mode 2 the scan is started with no attribute chosen, so
+                    // strAtributoBusqueda keeps whatever value it had before.
+                    if (Config.getSearchMode() == 2)
+                    {
+                        try
+                        {
+                            Intent intent = null;
+                            try
+                            {
+                                // The scan intent is sent to PaqueteBarcode2 first. If that fails,
+                                // the same intent is retried with PaqueteBarcode.
+                                intent = new Intent("com.google.zxing.client.android.SCAN");
+                                intent.SetPackage(Global.PaqueteBarcode2);
+                                fhg.StartActivityForResult(intent, 0);
+                            }
+                            catch (Exception exPrimario)
+                            {
+                                try
+                                {
+                                    intent.SetPackage(Global.PaqueteBarcode);
+                                    fhg.StartActivityForResult(intent, 0);
+                                }
+                                catch (Exception)
+                                {
+                                    // When both packages fail, the first exception is rethrown so
+                                    // the outer catch shows the missing-scanner message once.
+                                    throw exPrimario;
+                                }
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            Consola.MostrarMensaje("No se ha instalado correctamente la aplicación necesaria para lectura de códigos de barra", "", 0, true, false, false, false);
+                        }
+                        // Returns here so the search-type dialog is never built in this mode.
+                        return;
+                    }
+
+                    Dialog dialogTipoBusqueda = new TelratorDialog(fhg, 1);
+                    dialogTipoBusqueda.SetTitle("Seleccione tipo de busqueda");
+                    dialogTipoBusqueda.SetCancelable(false);
+                    dialogTipoBusqueda.SetContentView(2131427535);
+
+                    // The spinner is filled only when there are attributes. With an empty list the
+                    // Accept handler does nothing, because it checks the count again.
+                    List<ConfTipoEq> oListaAtributosBusqueda = fhg.oAdapter.GetAtributosNoRevisablesBusqueda();
+                    if (oListaAtributosBusqueda.Count > 0)
+                    {
+                        fhg.CargarComboDialogConfTipoEq(oListaAtributosBusqueda, dialogTipoBusqueda);
+                    }
+
+                    ((Button)dialogTipoBusqueda.FindViewById(2131230845)).Click += (a, b) =>
+                    {
+                        try
+                        {
+                            Spinner spCampos = (Spinner)dialogTipoBusqueda.FindViewById(2131230910);
+                            string strCampo = spCampos.SelectedItem.ToString();
+                            string strDescripcionCampo = strCampo;
+                            // The selected spinner id is used as an index into a freshly fetched
+                            // attribute list. This only works while that list has the same order
+                            // and length as the one used to fill the spinner.
+                            int intPosicionCampo = (int)spCampos.SelectedItemId;
+
+                            List<ConfTipoEq> oListaAtributos = fhg.oAdapter.GetAtributosNoRevisablesBusqueda();
+                            if (oListaAtributos.Count > 0)
+                            {
+                                ConfTipoEq oConfTipoEq = oListaAtributos[intPosicionCampo];
+                                // An attribute with an empty NombreAtributo falls back to the text
+                                // shown in the spinner as the field to search by.
+                                if (oConfTipoEq.NombreAtributo != "")
+                                {
+                                    strCampo = oConfTipoEq.NombreAtributo;
+                                }
+
+                                // The two radio buttons are checked independently, so the scan
+                                // branch and the text branch each run only when their own option
+                                // is checked.
+                                if (((RadioButton)dialogTipoBusqueda.FindViewById(2131231566)).Checked)
+                                {
+                                    dialogTipoBusqueda.Dismiss();
+                                    try
+                                    {
+                                        Intent intent = null;
+                                        try
+                                        {
+                                            intent = new Intent("com.google.zxing.client.android.SCAN");
+                                            intent.SetPackage(Global.PaqueteBarcode2);
+                                            // The chosen attribute is stored before the activity
+                                            // starts, so the scan result can be searched by that
+                                            // attribute when it comes back with request code 0.
+                                            fhg.strAtributoBusqueda = strCampo;
+                                            fhg.StartActivityForResult(intent, 0);
+                                        }
+                                        catch (Exception exPrimario)
+                                        {
+                                            try
+                                            {
+                                                intent.SetPackage(Global.PaqueteBarcode);
+                                                fhg.strAtributoBusqueda = strCampo;
+                                                fhg.StartActivityForResult(intent, 0);
+                                            }
+                                            catch (Exception)
+                                            {
+                                                throw exPrimario;
+                                            }
+                                        }
+                                    }
+                                    catch (Exception)
+                                    {
+                                        Consola.MostrarMensaje("No se ha instalado correctamente la aplicación necesaria para lectura de códigos de barra", "", 0, true, false, false, false);
+                                    }
+                                }
+
+                                if (((RadioButton)dialogTipoBusqueda.FindViewById(2131231573)).Checked)
+                                {
+                                    dialogTipoBusqueda.Dismiss();
+
+                                    Dialog dialogTexto = new TelratorDialog(fhg, 1);
+                                    dialogTexto.SetTitle("Buscar equipo por " + strDescripcionCampo);
+                                    dialogTexto.SetCancelable(true);
+                                    dialogTexto.SetContentView(2131427531);
+
+                                    TextView txtValorBusqueda = (TextView)dialogTexto.FindViewById(2131231356);
+                                    if (oConfTipoEq != null)
+                                    {
+                                        // Data types 1 and 2 get a numeric keyboard and 3 gets a
+                                        // text keyboard. Any other type keeps the layout's default
+                                        // input type.
+                                        switch (oConfTipoEq.IdObjTipoDato)
+                                        {
+                                            case 1:
+                                            case 2:
+                                                txtValorBusqueda.InputType = InputTypes.ClassNumber;
+                                                break;
+                                            case 3:
+                                                txtValorBusqueda.InputType = InputTypes.ClassText;
+                                                break;
+                                        }
+                                    }
+
+                                    dialogTexto.Show();
+
+                                    ((Button)dialogTexto.FindViewById(2131230845)).Click += (s, ev) =>
+                                    {
+                                        TextView txtValor = (TextView)dialogTexto.FindViewById(2131231356);
+                                        string strValor = txtValor.Text;
+
+                                        // An empty value closes nothing and shows nothing, so the
+                                        // dialog stays open.
+                                        if (txtValor.Text != "")
+                                        {
+                                            int[] intEquiposEncontrados = fhg.oEquipamientoNE.BuscarEquipo(strValor, strCampo, fhg.oTipoEquipamiento.IdObjeto, fhg.oZonaDetalleRevision.IdObjCentro);
+                                            bool bEncontrado = false;
+                                            Equipamiento oEquipoEncontrado = null;
+
+                                            // Every equipment in the screen's list is compared
+                                            // with every id returned by the search. The inner
+                                            // break only leaves the id loop, so when several
+                                            // match, the last matching equipment in list order
+                                            // wins.
+                                            foreach (Equipamiento oEq in fhg.oListaEquipos)
+                                            {
+                                                if (intEquiposEncontrados != null)
+                                                {
+                                                    foreach (int intIdEquipo in intEquiposEncontrados)
+                                                    {
+                                                        if (oEq.IdObjeto == intIdEquipo)
+                                                        {
+                                                            oEquipoEncontrado = oEq;
+                                                            bEncontrado = true;
+                                                            break;
+                                                        }
+                                                    }
+                                                }
+                                            }
+
+                                            if (bEncontrado)
+                                            {
+                                                dialogTexto.Dismiss();
+
+                                                // In normal revision mode the found equipment is
+                                                // opened for revision. In installation or corrective
+                                                // mode the add-equipment screen opens for it
+                                                // instead.
+                                                if (!fhg._bModoEquiposInstalacion && !fhg._bModoEquiposCorrectivo)
+                                                {
+                                                    fhg.oAdapter.EntrarARevisarEquipo(oEquipoEncontrado);
+                                                    return;
+                                                }
+
+                                                fhg.AbrirPantallaAgregarEquipo(null, oEquipoEncontrado.IdObjeto, fhg.oTipoEquipamiento);
+                                                return;
+                                            }
+
+                                            // Shown both when the search returns null and when
+                                            // none of the returned ids are in the current list.
+                                            // The dialog stays open so the value can be changed.
+                                            Consola.MostrarMensaje("No se encontro el equipo especificado", "Telrator", 0, true, false, false, false);
+                                        }
+                                    };
+
+                                    ((Button)dialogTexto.FindViewById(2131230853)).Click += (s, ev) =>
+                                    {
+                                        dialogTexto.Dismiss();
+                                    };
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Consola.MostrarError(ex.Message, ex.TargetSite.Name.ToString(), "");
+                        }
+                    };
+
+                    ((Button)dialogTipoBusqueda.FindViewById(2131230853)).Click += (a, b) =>
+                    {
+                        dialogTipoBusqueda.Dismiss();
+                    };
+
+                    dialogTipoBusqueda.Show();
+                }
+                catch (Exception ex)
+                {
+                    Consola.MostrarMensaje(ex.Message, "Telrator", 0, true, false, false, false);
+                }
+                finally
+                {
+                    imgBuscarEquipo.Enabled = true;
+                    imgBuscarEquipo.Clickable = true;
+                }
+            }
+
+            /// <summary>
+            /// Handles applying a value to an attribute. For an inheritable system the technician
+            /// first picks a child equipment type. Otherwise the current child type is used
+            /// directly.
+            /// </summary>
+            internal void AplicarValorAtributoClick(object sender, EventArgs e)
+            {
+                try
+                {
+                    // The static selection is reset to the current child type before any dialog,
+                    // so the non-inheritable path in the else branch uses it.
+                    RevisionEquipos.oTipoEquipoSeleccionado = fhg.oTipoEquipamientoHijo;
+
+                    imgAplicarValorAtributo.Enabled = false;
+                    imgAplicarValorAtributo.Clickable = false;
+
+                    // Records work activity for this revision code before any dialog opens.
+                    ControlActividad.RegistrarTrabajandoAutomatico(fhg, codigo_revision);
+
+                    if (fhg.oTipoEquipamientoSistema.SistemaHeredable == 1)
+                    {
+                        Dialog dialogTipoEq = new TelratorDialog(fhg, 1);
+                        dialogTipoEq.SetTitle("Seleccione tipo de equipamiento");
+                        dialogTipoEq.SetCancelable(false);
+                        dialogTipoEq.SetContentView(2131427511);
+
+                        Spinner spComboValores = (Spinner)dialogTipoEq.FindViewById(2131230910);
+                        ArrayAdapter<string> adapterTiposEquipamiento = new ArrayAdapter<string>(fhg, 2131427379);
+
+                        DataTable dtEquipamientos = fhg.oEquipamientoNE.GetDataTable();
+
+                        List<TipoEquipamiento> oListTiposEquipamientosHijos = fhg.oTipoEquipamientoNE.GetAll("esGeneral=0 AND esVisibleAppAndroid=1 AND IdObjTipoEquipamiento_Padre=" + fhg.oTipoEquipamientoSistema.IdObjeto.ToString(), "orden ASC", 0);
+                        List<TipoEquipamiento> oListTiposEquipamientosHijosConRevision = new List<TipoEquipamiento>();
+
+                        // A child type is offered only if it has a centre revision matching this
+                        // planned revision's centre, date in UTC, periodicity, zone and code, and
+                        // at least one live equipment row. Detached and Deleted rows are skipped
+                        // because reading their fields would fail or count removed equipment.
+                        foreach (TipoEquipamiento oTipoAux in oListTiposEquipamientosHijos)
+                        {
+                            if (fhg.oRevisionNE.GetRevisionCentroPorIds(fhg.oRevisionPlanificada.IdObjCentro, oTipoAux.IdObjeto, fhg.oRevisionPlanificada.FechaPrevista.ToUniversalTime(), fhg.oRevisionPlanificada.IdObjPeriodicidad, fhg.oZonaDetalleRevision.IdObjZona, fhg.oRevisionPlanificada.Codigo) != null)
+                            {
+                                if (dtEquipamientos.AsEnumerable()
+                                    .Where(dataRow => dataRow.RowState != DataRowState.Detached && !(dataRow.RowState == DataRowState.Deleted))
+                                    .Where(eq => eq.Field<int>("IdObjTipoEquipamiento").Equals(oTipoAux.IdObjeto))
+                                    .Count() > 0)
+                                {
+                                    oListTiposEquipamientosHijosConRevision.Add(oTipoAux);
+                                }
+                            }
+                        }
+
+                        int intPosicion = 0;
+                        foreach (TipoEquipamiento oTipo in oListTiposEquipamientosHijosConRevision)
+                        {
+                            // Each type is inserted at its own running position, so spinner index
+                            // i matches oListTiposEquipamientosHijosConRevision[i]. The Accept
+                            // handler depends on this.
+                            adapterTiposEquipamiento.Insert(oTipo.Descripcion.ToString(), intPosicion);
+                            intPosicion++;
+                        }
+
+                        adapterTiposEquipamiento.SetDropDownViewResource(2131427382);
+                        spComboValores.Adapter = adapterTiposEquipamiento;
+
+                        dialogTipoEq.Show();
+
+                        Button btnAceptar = (Button)dialogTipoEq.FindViewById(2131230845);
+                        if (btnAceptar != null)
+                        {
+                            btnAceptar.Click += (a, b) =>
+                            {
+                                try
+                                {
+                                    // With no types offered the spinner has no selection and this
+                                    // index fails. The catch reports the error and the dialog
+                                    // stays open.
+                                    RevisionEquipos.oTipoEquipoSeleccionado = oListTiposEquipamientosHijosConRevision[(int)spComboValores.SelectedItemId];
+                                    fhg.SeleccionarAtributoAplicarValorRevision(RevisionEquipos.oTipoEquipoSeleccionado);
+                                    dialogTipoEq.Dismiss();
+                                }
+                                catch (Exception ex)
+                                {
+                                    Consola.MostrarError(ex.Message, ex.TargetSite.Name.ToString(), "");
+                                }
+                            };
+                        }
+
+                        Button btnCancelar = (Button)dialogTipoEq.FindViewById(2131230853);
+                        if (btnCancelar != null)
+                        {
+                            btnCancelar.Click += (a, b) =>
+                            {
+                                dialogTipoEq.Dismiss();
+                            };
+                        }
+                    }
+                    else
+                    {
+                        fhg.SeleccionarAtributoAplicarValorRevision(RevisionEquipos.oTipoEquipoSeleccionado);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Consola.MostrarMensaje(ex.Message, "Telrator", 0, true, false, false, false);
+                }
+                finally
+                {
+                    // The finally runs right after the dialog is shown, not when it is closed, so
+                    // the button is usable again while the dialog is still open.
+                    imgAplicarValorAtributo.Enabled = true;
+                    imgAplicarValorAtributo.Clickable = true;
+                }
+            }
+
+            /// <summary>
+            /// The photo is taken on a new thread, so an exception thrown inside TomarFoto does not
+            /// reach these catch blocks. They only cover starting the thread.
+            /// </summary>
+            internal async void SacarFotoClick(object a, EventArgs b)
+            {
+                try
+                {
+                    // Resets the photo-in-progress state before a new capture starts.
+                    fhg.intSacandoFoto = 0;
+                    new Thread(new ThreadStart(TomarFoto)).Start();
+                }
+                catch (Java.Lang.SecurityException)
+                {
+                    Consola.MostrarMensaje("No se puede realizar la operación porque faltan permisos sobre la camara. Verifique desde la sección Ajustes -> Aplicaciones -> Telrator", "Telrator", 0, true, false, false, false);
+
+                    //Abro la pantalla de detalles de la app
+                    fhg.StartActivity(new Intent(Android.Provider.Settings.ActionApplicationDetailsSettings, Android.Net.Uri.Parse("package:" + Application.Context.PackageName)));
+                }
+                catch (Exception ex)
+                {
+                    Consola.MostrarMensaje(ex.Message, "Telrator", 0, true, false, false, false);
+                }
+            }
+
+            /// <summary>
+            /// Captures a rear-camera photo scaled to at most 2000 px per side with quality 40 and
+            /// no copy to the album. The result is handed to the UI thread through wi.
+            /// </summary>
+            internal async void TomarFoto()
+            {
+                wi fotoTomada = new wi();
+                fotoTomada.fil = this;
+                fotoTomada.file = null;
+                fotoTomada.bitmapData = null;
+
+                try
+                {
+                    fotoTomada.file = await Plugin.Media.CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+                    {
+                        Directory = "Telrator",
+                        SaveToAlbum = false,
+                        CompressionQuality = 40,
+                        CustomPhotoSize = 50,
+                        PhotoSize = PhotoSize.MaxWidthHeight,
+                        MaxWidthHeight = 2000,
+                        DefaultCamera = CameraDevice.Rear
+                    });
+                }
+                catch (Exception ex)
+                {
+                    // A camera failure is only logged. file stays null, and fim still runs on the
+                    // UI thread, so it has to handle the null case.
+                    Datos.Consola.WriteLine("Error al tomar foto a nivel de sistema:" + ex.Message);
+                }
+
+                fhg.RunOnUiThread(fotoTomada.fim);
+            }
+
+            /// <summary>
+            /// Asks for confirmation before marking every equipment as inspected. The yes and no
+            /// buttons are wired to wm.fjb and wm.fjc, which hold the dialog.
+            /// </summary>
+            internal void RevisarTodosClick(object sender, EventArgs e)
+            {
+                try
+                {
+                    wm confirmacion = new wm();
+                    confirmacion.fja = this;
+
+                    // Work activity is recorded as soon as the dialog opens, even if the
+                    // technician then cancels.
+                    ControlActividad.RegistrarTrabajandoAutomatico(fhg, codigo_revision);
+
+                    confirmacion.dialogConfirmacion = new TelratorDialog(fhg, 1);
+                    confirmacion.dialogConfirmacion.SetTitle("Telrator");
+                    confirmacion.dialogConfirmacion.SetCancelable(true);
+                    confirmacion.dialogConfirmacion.SetContentView(2131427517);
+
+                    ((TextView)confirmacion.dialogConfirmacion.FindViewById(2131231318)).Text = "¿Seguro quiere pasar a revisados todos los equipos?";
+
+                    ((Button)confirmacion.dialogConfirmacion.FindViewById(2131230844)).Click += confirmacion.fjb;
+                    ((Button)confirmacion.dialogConfirmacion.FindViewById(2131230852)).Click += confirmacion.fjc;
+
+                    confirmacion.dialogConfirmacion.Show();
+                }
+                catch (Exception ex)
+                {
+                    Consola.MostrarError(ex.Message, ex.TargetSite.Name.ToString() + " en " + ex.Source.ToString(), "");
+                }
+            }
+
+            internal void ListarObservacionesClick(object a, EventArgs b)
+            {
+                // Observations are listed through the activity's context menu, which is registered
+                // on this button.
+                fhg.OpenContextMenu(btnListarObservaciones);
+            }
+
+            /// <summary>
+            /// Builds the list adapter for this revision's filters and links the pickup button. It
+            /// then shows the list on the UI thread, so it may be called from a worker thread.
+            /// </summary>
+            internal void CargarAdapter()
+            {
+                fhg.adapter = new RevisionListViewAdapter(fhg, fhg, IdTipoEquipamientoSistema, dFecha, oCentro, fhg.oZona, oPeriodicidad, oGrupoEquipamiento, IdTipoEquipamientoHijo, fhg.oRevisionPlanificada.IdObjeto, fhg.oRevisionPlanificada.Codigo, fhg._bModoEquiposInstalacion, fhg._bModoEquiposCorrectivo);
+
+                try
+                {
+                    // The pickup lookup and the click handler are set up only once. Once the image
+                    // has a click listener, later reloads keep the pickup row found the first
+                    // time.
+                    if (!imgLeerEquipoRecogida.HasOnClickListeners)
+                    {
+                        List<Equipamiento> oListaEquiposAdapter = fhg.adapter.GetEquipamientos();
+
+                        if (oListaEquiposAdapter != null)
+                        {
+                            // The pickup is looked up with the revision code and the ids of the
+                            // equipment currently listed.
+                            int[] intIdsEquipos = oListaEquiposAdapter.AsEnumerable().Select(new Func<Equipamiento, int>(wr.fjw.fkm)).ToArray();
+
+                            drRecogidaRevision = fhg.oRecogidaNE.GetRecogidaRevision(fhg.oRevisionPlanificada.Codigo, intIdsEquipos);
+
+                            // Removing the touch handler before adding it keeps a single
+                            // subscription across reloads.
+                            imgLeerEquipoRecogida.Touch -= Global.TouchIcon;
+                            imgLeerEquipoRecogida.Touch += Global.TouchIcon;
+                            imgLeerEquipoRecogida.Click += LeerEquipoRecogidaClick;
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // A failure here is logged and reported to Crashlytics but does not stop the
+                    // list from loading. The pickup button simply stays unlinked.
+                    Datos.Consola.WriteLine(ex.Message);
+                    CrossFirebaseCrashlytics.Current.RecordException(ex);
+                }
+
+                // Unsubscribing first avoids calling ActualizarLista twice when the adapter fires
+                // its refresh event.
+                fhg.adapter.RefreshEvent -= fhg.ActualizarLista;
+                fhg.adapter.RefreshEvent += fhg.ActualizarLista;
+
+                fhg.RunOnUiThread(MostrarListado);
+            }
+
+            internal void LeerEquipoRecogidaClick(object a, EventArgs b)
+            {
+                try
+                {
+                    // With no pickup found, the click does nothing.
+                    if (drRecogidaRevision != null)
+                    {
+                        ListadoRecogidaEntrega<Entidades.Recogida>.EntrarRecogida(fhg.oRecogidaNE.GetByID(drRecogidaRevision.Field<int>("IdObjeto").ToString()), fhg, true, 1000);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Consola.MostrarError(ex.Message, ex.TargetSite.Name.ToString() + " en " + ex.Source.ToString(), "");
+                }
+            }
+
+            /// <summary>
+            /// Attaches the adapter to the list, shows the pickup button when allowed, and opens
+            /// any equipment given in intEquipoBuscar. It also colours the observations button and
+            /// adds a count badge. It must run on the UI thread. The progress bar is always
+            /// finished.
+            /// </summary>
+            internal void MostrarListado()
+            {
+                try
+                {
+                    fhg.lstEquipos = (ListView)fhg.FindViewById(2131231385);
+                    fhg.lstEquipos.ViewTreeObserver.GlobalLayout += Global.OnGlobalLayoutWithPosition;
+
+                    fhg.oAdapter = fhg.adapter;
+                    fhg.oAdapter.Editable = fhg.bEditable;
+                    fhg.oAdapter.ModoEquiposInstalacion = fhg._bModoEquiposInstalacion;
+
+                    try
+                    {
+                        // The pickup button is shown only in normal revision mode, with a workshop
+                        // configured and a pickup found. It is never hidden here, so it stays
+                        // visible from an earlier load.
+                        if (!fhg._bModoEquiposInstalacion && !fhg._bModoEquiposCorrectivo && RevisionEquipos.oConfig.tieneTaller == 1 && drRecogidaRevision != null)
+                        {
+                            imgLeerEquipoRecogida.Visibility = ViewStates.Visible;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Datos.Consola.WriteLine(ex.Message);
+                        CrossFirebaseCrashlytics.Current.RecordException(ex);
+                    }
+
+                    if (fhg.oZonaDetalleRevision != null)
+                    {
+                        fhg.oAdapter.IdDetalleZonaRevision = fhg.oZonaDetalleRevision.IdObjeto;
+                    }
+
+                    fhg.oAdapter.CreateFixedHeader(fhg.Window.DecorView);
+
+                    fhg.lstEquipos.Adapter = fhg.adapter;
+                    fhg.lstEquipos.ItemClick -= fhg.listView_ItemClick;
+                    fhg.lstEquipos.ItemClick += fhg.listView_ItemClick;
+                    // ItemLongClick is added without removing it first, so each call to this
+                    // method adds one more long-click handler to the same ListView.
+                    fhg.lstEquipos.ItemLongClick += fhg.listView_ItemLongClick;
+
+                    fhg.oAdapter.NotifyDataSetChanged();
+
+                    if (intEquipoBuscar != null && intEquipoBuscar.Length != 0)
+                    {
+                        List<Equipamiento> oListaEquiposAdapter = fhg.adapter.GetEquipamientos();
+                        int intPosicion = 0;
+                        bool bEncontrado = false;
+                        Equipamiento oEquipoEncontrado = null;
+
+                        // intPosicion counts the list position of the first equipment whose id is
+                        // in intEquipoBuscar. For example, ids {7} in a list [3, 7, 9] select
+                        // position 1.
+                        foreach (Equipamiento oEq in oListaEquiposAdapter)
+                        {
+                            foreach (int intIdEquipo in intEquipoBuscar)
+                            {
+                                if (oEq.IdObjeto == intIdEquipo)
+                                {
+                                    bEncontrado = true;
+                                    oEquipoEncontrado = oEq;
+                                    break;
+                                }
+                            }
+
+                            if (bEncontrado)
+                            {
+                                break;
+                            }
+
+                            intPosicion++;
+                        }
+
+                        if (bEncontrado)
+                        {
+                            fhg.oAdapter.SetSelectedItem(intPosicion, true, true);
+
+                            if (oEquipoEncontrado != null)
+                            {
+                                fhg.oAdapter.EntrarARevisarEquipo(oEquipoEncontrado);
+                            }
+                        }
+                    }
+
+                    // An id of 0 means nothing is selected, so the observations count is skipped.
+                    int intIdEquipoSeleccionado = fhg.oAdapter.GetSeletectId();
+
+                    if (!fhg._bModoEquiposInstalacion && !fhg._bModoEquiposCorrectivo && intIdEquipoSeleccionado != 0)
+                    {
+                        string strFiltroRevisiones = "";
+
+                        try
+                        {
+                            if (fhg.oTipoEquipamientoSistema != null)
+                            {
+                                if (fhg.oTipoEquipamientoSistema.SistemaHeredable == 1)
+                                {
+                                    if (fhg.oRevisionNE != null)
+                                    {
+                                        // For an inheritable system the filter covers every
+                                        // revision of the system type in this centre, zone and
+                                        // period. For ids 4 and 9 it builds "(IdObjRevision=4 OR
+                                        // IdObjRevision=9)".
+                                        int[] intIdsRevisiones = fhg.oRevisionNE.GetRevisionesCentroTipoEquipamientoSistema(fhg.oRevisionPlanificada.IdObjCentro, fhg.oTipoEquipamientoSistema.IdObjeto, fhg.oRevisionPlanificada.FechaPrevista, fhg.oRevisionPlanificada.IdObjPeriodicidad, fhg.oZona.IdObjeto, fhg.oRevisionPlanificada.Codigo);
+
+                                        if (intIdsRevisiones != null && intIdsRevisiones.Length != 0)
+                                        {
+                                            strFiltroRevisiones = "(";
+                                            foreach (int intIdRevision in intIdsRevisiones)
+                                            {
+                                                if (strFiltroRevisiones == "(")
+                                                {
+                                                    strFiltroRevisiones = strFiltroRevisiones + "IdObjRevision=" + intIdRevision.ToString();
+                                                }
+                                                else
+                                                {
+                                                    strFiltroRevisiones = strFiltroRevisiones + " OR IdObjRevision=" + intIdRevision.ToString();
+                                                }
+                                            }
+                                            strFiltroRevisiones += ")";
+                                        }
+                                    }
+                                }
+                                else if (intIdEquipoSeleccionado != 0 && fhg.oEquipamientoNE != null)
+                                {
+                                    Equipamiento oEquipoSeleccionado = fhg.oEquipamientoNE.GetByID(intIdEquipoSeleccionado.ToString(), false);
+                                    int intIdRevisionEquipo = fhg.oAdapter.GetIdRevisionEquipamiento(oEquipoSeleccionado);
+                                    // Otherwise only the selected equipment's revision is used,
+                                    // for example "IdObjRevision IN (12)".
+                                    strFiltroRevisiones = "IdObjRevision IN (" + intIdRevisionEquipo.ToString() + ")";
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            // On failure the filter keeps whatever it held, possibly empty, and
+                            // the count below still runs.
+                            Datos.Consola.WriteLine("Error en OnResume RevisionEquipos:" + ex.Message);
+                        }
+
+                        Equipamiento oEquipo = fhg.oEquipamientoNE.GetByID(intIdEquipoSeleccionado.ToString(), true);
+
+                        if (fhg.oAdapter.GetIdRevisionEquipamiento(oEquipo) != 0)
+                        {
+                            // Technician observations not tied to any equipment (null or 0) are
+                            // counted together with client observations. Both are limited by the
+                            // same revision filter.
+                            int intObservacionesTecnico = fhg.oObservacionRevisionTecnicoNE.GetCount("(IdObjEquipamiento is null OR IdObjEquipamiento = 0)  AND " + strFiltroRevisiones);
+                            int intObservacionesCliente = fhg.oObservacionRevisionClienteNE.GetCount(strFiltroRevisiones);
+
+                            if (intObservacionesTecnico > 0 || intObservacionesCliente > 0)
+                            {
+                                btnListarObservaciones.SetColorFilter(Color.LightBlue, PorterDuff.Mode.Multiply);
+                                // The badge shows the sum of both counts, for example 2 technician
+                                // plus 1 client gives 3.
+                                Global.CrearBurbujaEnIcono(fhg, btnListarObservaciones, intObservacionesTecnico + intObservacionesCliente, 2131165442, 21, 10, 11);
+                            }
+                            else
+                            {
+                                btnListarObservaciones.SetColorFilter(null);
+                            }
+                        }
+                    }
+
+                    // Synchronisation is turned back on only after the list loads without an
+                    // exception.
+                    SincroTimer.Activado = true;
+                }
+                catch (Exception ex)
+                {
+                    Consola.MostrarError(ex.Message, ex.TargetSite.Name.ToString() + " en " + ex.Source.ToString(), "");
+                }
+                finally
+                {
+                    fhg.FinalizarProgressBar();
+                }
+            }
+        }
+    }
+}

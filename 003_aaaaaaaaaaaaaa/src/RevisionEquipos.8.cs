@@ -1,0 +1,298 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+
+using FlatUI;
+using Datos;
+namespace aaaaaaaaaaaaaa
+{
+    [Activity(
+
+         Label = "Revision"
+        , ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize
+        )]
+
+    public partial class RevisionEquipos : Activity
+    {
+        public override void OnBackPressed()
+        {
+            // With no exit sync pending, leaving the review ends the whole task and kills the
+            // process instead of saving.
+            if (!DataProvider.SincronizarAlSalirRevision)
+            {
+                this.Dispose(true);
+                AndroidX.Core.App.ActivityCompat.FinishAffinity(this);
+                Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
+                return;
+            }
+
+            // The flag is cleared before saving, so a second back press during the save takes the
+            // exit path above.
+            DataProvider.SincronizarAlSalirRevision = false;
+            EndRevisionActivity(null);
+            return;
+        }
+        async void EndRevisionActivity(Intent pIntentActividad)
+        {
+            string mensaje_guardar = "";
+            bool bResultadoGuardar = false;
+
+            bool bRequiereSincronizarZona = false;
+            DateTimeOffset? dFechaUltimaSincronizacion = null;
+            Global.StartClock(false);
+            await Task.Factory.StartNew(delegate
+            {
+                // While the sync timer is running nothing is saved, both flags stay false and the
+                // activity finishes with the "not saved" extras.
+                if(!SincroTimer.Proceso)
+                {
+                    try
+                    {
+                        // Equipment-installation mode forces the change flag to true, so Guardar
+                        // is asked to save even when the detail list reports no edits.
+                        bResultadoGuardar = this.Guardar(ref bRequiereSincronizarZona, ref dFechaUltimaSincronizacion, this._bModoEquiposInstalacion || DetalleRevisionListViewAdapter.TieneCambiosGeneral);
+                        Negocio.Global.StopClock("Fin Guardar()", true);
+                        // In installation mode the sending to privoLor still runs when Guardar
+                        // returned false.
+                        if (bResultadoGuardar || this._bModoEquiposInstalacion)
+                        {
+                            Entidades.ConfigApp config = new Negocio.ConfigNE().Get();
+                            // Sending happens only when privoLor sync is on and the technician has
+                            // a warehouse, or when the configuration has a workshop.
+                            if ((config.SyncroprivoLor == 1 && Negocio.TecnicoNE.TieneAlmacen()) || config.tieneTaller == 1)
+                            {
+                                double numGuardados = 0;
+                                string resultado = "";
+                                string mensaje_error = "";
+                                DataProvider.GuardarGeneral(ref numGuardados, ref resultado, ref mensaje_error);
+                                // A failed send is only reported when it comes with a message; a
+                                // non-OK result with an empty message stays silent.
+                                if (resultado.Trim() != "OK" && !string.IsNullOrEmpty(mensaje_error))
+                                {
+                                    mensaje_guardar = "Se presento el siguiente problema al intentar enviar los datos a privoLor: " + System.Environment.NewLine + System.Environment.NewLine + mensaje_error;
+                                }
+                            }
+                        }
+
+                    }
+                    catch (Exception ex)
+                    {
+                        // Any exception from saving or sending becomes the message shown to the
+                        // user, which also keeps the activity open below.
+                        mensaje_guardar = ex.Message;
+                    }
+                }
+
+
+
+            }).ContinueWith(task =>
+            {
+                // The continuation runs on a pool thread, so all UI work is marshalled back to the
+                // UI thread.
+                this.RunOnUiThread(() =>
+                {
+                    this.FinalizarProgressBar();
+                    Global.FinalizarTareaSincronizacion();
+                    if (bResultadoGuardar)
+                    {
+                        if(Sincronizacion.SyncroServiceCliente.Desconectado)
+                        {
+                            Global.showNotification("Los datos se han guardado correctamente", "Telrator", false, true);
+                        }
+                        else
+                        {
+                            // The "synced" notice depends on the flag read at this point, which
+                            // OnBackPressed has already set to false.
+                            if (DataProvider.SincronizarAlSalirRevision)
+                            {
+                                Global.showNotification("Los datos se han guardado y sincronizado al servidor correctamente", "Telrator", false, true);
+                            }
+                        }
+                    }
+
+                    if (mensaje_guardar != "")
+                    {
+                        if (!DataProvider.Desconectado)
+                        {
+                            Consola.WriteLine("Error al sincronizar al volver atras en la revision:" + mensaje_guardar);
+                        }
+                        Consola.MostrarMensaje(mensaje_guardar);
+
+                    }
+
+                    Global.QuitarFijacionRotacion(this);
+                    this.Dispose(true);
+
+                    // When there is an error message the activity stays open so the message
+                    // remains visible.
+                    if (mensaje_guardar == "")
+                    {
+                        if (bResultadoGuardar)
+                        {
+                            // With a null intent, as from the back button, these extras are
+                            // skipped but the activity still finishes.
+                            pIntentActividad?.PutExtra("RequiereSincronizarZona", bRequiereSincronizarZona);
+                            // Only reached when the save returned true, so the value is assumed to
+                            // have been set by Guardar; a null here would throw on .Value.
+                            pIntentActividad?.PutExtra("FechaUltimaSincronizacion", dFechaUltimaSincronizacion.Value.ToString("o"));
+                        }
+                        else
+                        {
+                            pIntentActividad?.PutExtra("RequiereSincronizarZona", false);
+                            pIntentActividad?.PutExtra("FechaUltimaSincronizacion", "");
+                        }
+                        this.Finish();
+                    }
+                });
+            });
+        }
+        #region dispose
+        ~RevisionEquipos()
+        {
+            this.Dispose(false);
+        }
+        #endregion
+
+        public void EditarAgregarEquipo(IMenuItem item)
+        {
+            try
+            {
+
+                int idEquipo = 0;
+
+                // With an empty list there is nothing selected to edit, so nothing is opened.
+                if (this.oAdapter.GetData().Count > 0)
+                {
+                    idEquipo = this.oAdapter.GetSeletectId();
+                }else{
+                    return;
+                }
+
+                Intent oIntent = new Intent(this, typeof(MantenimientoEquipo));
+
+                int idequip = this.oAdapter.GetSeletectId();
+
+                oIntent.PutExtra("EsNuevo", false);
+                oIntent.PutExtra("IdEquipo", idequip);
+                oIntent.PutExtra("IDPreventivoEquipamiento", this.drEquipo.Field<int>("IDPreventivoEquipamiento"));
+                oIntent.PutExtra("Autonumerico", this.drEquipo.Field<string>("Autonumerico"));
+                oIntent.PutExtra("NumeroGenerado", this.drEquipo.Field<string>("NumeroGenerado"));
+                oIntent.PutExtra("EsNuevoDistinto", this.EsNuevoDistinto);
+
+                oIntent.PutExtra("posicion", this.GetPosicionListViewByID(idequip));
+
+                // These lookups chain through FirstOrDefault, so a missing link gives a null that
+                // the next lookup dereferences and the catch below reports.
+                FabricanteTipoEquipo oFabTipoEq = Global.GetTablesManager().TblFabricanteTipoEquipo.Where(dat => dat.FabTipoEquipoID == drEquipo.Field<int>("FabTipoEquipoID")).FirstOrDefault();
+                FabricanteTipoEquipoAT oFabTipoEqAt = Global.GetTablesManager().TblFabricanteTipoEquipoAT.Where(dat => dat.FabTipoEquipoATID == oFabTipoEq.FabTipoEquipoATID).FirstOrDefault();
+                ConfTipoEq oConTipoEq = Global.GetTablesManager().TblConfTipoEq.Where(dat => dat.conftipoeqid == oFabTipoEqAt.conftipoeqid).FirstOrDefault();
+
+                
+                List<aaaaaaaaaaaaaa.ConfTipoEquipoTipoEquipo> oConTipoEquipoTipoEq = Global.GetTablesManager().TblConfTipoEquipoTipoEquipo.Where(dat => dat.ConfTipoEqID == oConTipoEq.conftipoeqid).ToList();
+
+                // ToList never returns null; an empty list leaves EsMantEquip unset, and with
+                // several matches the last one wins.
+                if (oConTipoEquipoTipoEq != null)
+                {
+                    foreach (ConfTipoEquipoTipoEquipo pORM in oConTipoEquipoTipoEq)
+                    {
+                        if (pORM.EsMantEquip != null)
+                        {
+                            oIntent.PutExtra("EsMantEquip", pORM.EsMantEquip.Value);
+                        }
+                        else
+                        {
+                            oIntent.PutExtra("EsMantEquip", 0);
+                        }
+                    }
+                }
+                else
+                {
+                    oIntent.PutExtra("EsMantEquip", 0);
+                }
+
+
+
+
+
+                this.StartActivityForResult(oIntent, (int)ActivityResult.EditAgregarEquipo);
+            }
+            catch (Exception ex)
+            {
+                Consola.MostrarError(ex.Message, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+            }
+        }
+
+        /// <summary>
+        /// TipoRevision "7" loads the fingerprint detail, "8" the final one, and any other value
+        /// the general detail.
+        /// </summary>
+        public void CargarDetalleGlobal()
+        {
+            Context context = this;
+            switch (this.drRevisionEquipo["TipoRevision"].ToString())
+            {
+               
+                //Revision huella
+                case "7":
+                    Global.SetActiveView("DetalleRevisionHuella");
+                    this.CargarDetalleRevisionHuella(context);
+                    break;
+                //Revision Definitiva
+                case "8":
+                    Global.SetActiveView("DetalleRevisionDefinitiva");
+                    this.CargarDetalleRevisionDefinitiva(context);
+                    break;
+                default:
+                    Global.SetActiveView("DetalleRevision");
+                    this.CargarDetalleRevisionGeneral(context);
+                    break;
+            }
+        }
+        protected override void OnActivityResult(int requestCode, [GeneratedEnum] Android.App.Result resultCode, Intent data)
+        {
+            int posicion = 0;
+
+            base.OnActivityResult(requestCode, resultCode, data);
+            int num = requestCode;
+            // Only the edit/add equipment request reloads the detail; every result still clears
+            // the caches and restores the scroll position.
+            if (num != (int)ActivityResult.EditAgregarEquipo)
+            {
+            }
+            else
+            {
+                this.CargarDetalleGlobal();
+            }
+
+
+            if (data != null)
+            {
+                // -1 marks a missing id; without it the list scrolls back to the top position 0.
+                if (data.GetIntExtra("idequipo", -1) != -1)
+                {
+                    posicion = GetPosicionListViewByID(data.GetIntExtra("idequipo", -1));
+                }
+            }
+
+            // Cached list and table data are cleared so the reload reads the edited equipment.
+            ClearCacheListViewEquipos();
+            TablesManager.ClearDataSource();
+
+            ((ListView)this.Listado).Post(() =>
+            {
+                ((ListView)this.Listado).SetSelection(posicion);
+            });
+
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using BaseNegocio;
+using Entidades;
+
+namespace Negocio
+{
+    public class AccionCorrectivaMaterialNE : BaseNE<AccionCorrectivaMaterial>
+    {
+      
+
+        public AccionCorrectivaMaterialNE()
+        {
+            // Only runs the base setup and adds no queries.
+            Iniciar();
+        }
+
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using System.Data;
+using System.Web.Services;
+using BaseNegocio;
+using Entidades;
+using GestorArchivos;
+namespace Negocio
+{
+    public class EntregaEquipamientoPropioNE : BaseNE<EntregaEquipamientoPropio>
+    {
+        private DataTable dtEntregaEquipamientoPropio;
+        public EntregaEquipamientoPropioNE()
+        {
+            try
+            {
+                // Own-equipment deliveries read the table only when the data file exists.
+                // Otherwise the field remains null, and Iniciar is still called.
+                if (ArchivoDat.Ds != null)
+                {
+                    dtEntregaEquipamientoPropio = GetDataTable();
+                }
+                Iniciar();
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using BaseNegocio;
+using Entidades;
+using GestorArchivos;
+
+namespace Negocio
+{
+    /// <summary>
+    /// Reference list of equipment removal reasons, loaded through the base class.
+    /// </summary>
+    public class MotivoBajaEquipamientoNE : BaseNE<MotivoBajaEquipamiento>
+    {
+        public MotivoBajaEquipamientoNE() : base()
+        {
+            Iniciar();
+
+        }
+    }
+
+}

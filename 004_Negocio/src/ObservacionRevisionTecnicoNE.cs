@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using Entidades;
+
+namespace Negocio
+{
+    public class ObservacionRevisionTecnicoNE : BaseNegocio.BaseNE<ObservacionRevisionTecnico>
+    {
+        public ObservacionRevisionTecnicoNE() { this.Iniciar(); }
+        public override List<ObservacionRevisionTecnico> GetAll(string filtro = "", string orden = "", int intTop = 0)
+        {
+            TecnicoNE oTecnicoNE = new TecnicoNE();
+            List<ObservacionRevisionTecnico> l = base.GetAll(filtro, orden);
+            foreach (ObservacionRevisionTecnico rev in l)
+            {
+                Tecnico oTecnico = oTecnicoNE.GetByID(rev.IdObjTecnico.ToString());
+                if (oTecnico != null)
+                {
+                    rev.Tecnico = oTecnico.NombreApellido;
+                }
+            }
+            return l;
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using System.Data;
+using System.Web.Services;
+using BaseNegocio;
+using Entidades;
+using GestorArchivos;
+namespace Negocio
+{
+    public class RecogidaEquipamientoPropioNE : BaseNE<RecogidaEquipamientoPropio>
+    {
+        private DataTable dtRecogidaEquipamientoPropio;
+        public RecogidaEquipamientoPropioNE()
+        {
+            try
+            {
+                // Own-equipment pickups read their table only when the data file is loaded.
+                // Without it the field stays null, and Iniciar still runs.
+                if (ArchivoDat.Ds != null)
+                {
+                    dtRecogidaEquipamientoPropio = GetDataTable();
+                }
+                Iniciar();
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using GestorArchivos;
+using BaseNegocio;
+using GestorDatos;
+using Entidades;
+using Negocio;
+
+namespace Negocio
+{
+    /// <summary>
+    /// Uses only the behaviour inherited from BaseNE.
+    /// </summary>
+    public class ResultadoRevisionCorreccionNE : BaseNE<ResultadoRevisionCorreccion>
+    {
+        public ResultadoRevisionCorreccionNE()
+        {
+            Iniciar();
+        }
+    }
+}

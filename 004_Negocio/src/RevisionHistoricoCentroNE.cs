@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Entidades;
+using Datos;
+using Sincronizacion;
+using System.Net;
+
+namespace Negocio
+{
+        public class RevisionHistoricoCentroNE : BaseNegocio.BaseNE<RevisionHistoricoCentro>
+        {
+            CentroNE oCentroNE = new CentroNE();
+            PeriodicidadNE oPeriodicidadNE = new PeriodicidadNE();
+            public RevisionHistoricoCentroNE() { this.Iniciar(); }
+
+            public override List<RevisionHistoricoCentro> GetAll(string pFiltro = "", string pOrden = "", int intTop = 0)
+            {
+                List<RevisionHistoricoCentro> l = null;
+                if (pOrden != "personal")
+                {
+                    l = base.GetAll(pFiltro, pOrden);
+                }
+                else
+                {
+                    string strFiltro = pFiltro;
+                    string[] Filtros = pFiltro.Split('.');
+                    l = GetAll(Convert.ToInt32(Filtros[0]), Filtros[1].ToDateTime(), Convert.ToInt32(Filtros[2]));
+                }
+                return l;
+            }
+            public RevisionHistoricoCentro GetByID(string strId)
+            {
+                RevisionHistoricoCentro oRevisionHistoricoCentro = base.GetByID(strId);
+                oRevisionHistoricoCentro.Centro = oCentroNE.GetByID(oRevisionHistoricoCentro.IdObjCentro.ToString());
+                oRevisionHistoricoCentro.Periodicidad = oPeriodicidadNE.GetByID(oRevisionHistoricoCentro.IdObjPeriodicidad.ToString());
+                return oRevisionHistoricoCentro;
+            }
+
+            public List<RevisionHistoricoCentro> GetAll(int pIdCentro, DateTime pUltimaRevision, int pIdPeriodicidad)
+            {
+                try
+                {
+                    GestorArchivos.ArchivoDatRevision.LimpiarTabla(GetTable());
+                    DataSet oDs = SyncroServiceCliente.GetHistoricoRevisionFromServer(pIdCentro, pUltimaRevision, pIdPeriodicidad);
+                    if (oDs != null)
+                    {
+                        GestorArchivos.ArchivoDatRevision.Ds.Merge(oDs);
+                    }
+                    List<RevisionHistoricoCentro> lRevisin = base.GetAll();
+                    foreach (RevisionHistoricoCentro rev in lRevisin)
+                    {
+                        rev.Periodicidad = oPeriodicidadNE.GetByID(rev.IdObjPeriodicidad.ToString());
+                        rev.Centro = oCentroNE.GetByID(rev.IdObjCentro.ToString());
+                    }
+                    return lRevisin;
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
+            }
+            public string DescargarEquipos(int pIdCentro, int pIdZona, string pTabla, bool pParaPreventivos = true)
+            {
+                try
+                {
+                    if (!GestorArchivos.ExisteBanderaEquipos(pIdZona, pIdCentro))
+                    {
+                        DateTime oUltimaRevision = new DateTime(1900, 01, 01);
+                        if (!pParaPreventivos)
+                        { oUltimaRevision = new DateTime(1899, 01, 01); }
+                        DataSet oDs = Sincronizacion.SyncroServiceCliente.GetDatosTablaFromServer(pIdCentro, oUltimaRevision, pIdZona, "Equipamiento");
+                        if (oDs != null)
+                        {
+                            oDs.RemotingFormat = System.Data.SerializationFormat.Binary;
+                            try
+                            {
+                                if (oDs.Tables.Contains("Equipamiento"))
+                                {
+                                    DataTable tablaEquipamiento = oDs.Tables["Equipamiento"];
+                                    if (GestorArchivos.ArchivoDat.Ds.Tables.Contains("EquipamientoGeneral"))
+                                    {
+                                        DataTable culEquipamiento = GestorArchivos.ArchivoDat.Ds.Tables["EquipamientoGeneral"];
+                                        DataTable equip = tablaEquipamiento;
+                                        try
+                                        {
+                                            if (culEquipamiento.Columns.Count != equip.Columns.Count)
+                                            {
+                                                foreach (DataColumn dc in equip.Columns)
+                                                {
+                                                    if (!culEquipamiento.Columns.Contains(dc.ColumnName) && dc.ColumnName != "sysRetirado_Revision")
+                                                    {
+                                                        culEquipamiento.Columns.Add(dc.ColumnName, dc.DataType);
+                                                    }
+                                                }
+                                            }
+                                        }
+                                        catch (Exception errAgregarCols)
+                                        {
+                                            Datos.Consola.WriteLine("Error al copiar datos de equipamiento a equipamiento general al descargar equipos 1:" + errAgregarCols.Message);
+                                        }
+                                        foreach (DataRow equipoEquipamiento in equip.Rows)
+                                        {
+                                            try
+                                            {
+                                                int pIdEquipo = equipoEquipamiento.Field<int>("IdObjeto");
+                                                if (!culEquipamiento.Rows.Contains(pIdEquipo))
+                                                {
+                                                    DataRow nuevoRegistro = culEquipamiento.NewRow();
+                                                    foreach (DataColumn dc in equipoEquipamiento.Table.Columns)
+                                                    {
+                                                        if (culEquipamiento.Columns.Contains(dc.ColumnName) && dc.DataType == nuevoRegistro.Table.Columns[dc.ColumnName].DataType)
+                                                        {
+                                                            nuevoRegistro[dc.ColumnName] = equipoEquipamiento[dc.ColumnName];
+                                                        }
+                                                    }
+                                                    culEquipamiento.Rows.Add(nuevoRegistro);
+                                                }
+                                                else
+                                                {
+                                                    DataRow registroEquipo = culEquipamiento.Rows.Find(pIdEquipo);
+                                                    foreach (DataColumn dc in equipoEquipamiento.Table.Columns)
+                                                    {
+                                                        if (dc.ColumnName != "IdServer" && dc.ColumnName != "IdCliente" && dc.ColumnName != "IdObjeto" && culEquipamiento.Columns.Contains(dc.ColumnName)
+                                                            && dc.DataType == registroEquipo.Table.Columns[dc.ColumnName].DataType && registroEquipo[dc.ColumnName] != equipoEquipamiento[dc.ColumnName])
+                                                        {
+                                                            registroEquipo[dc.ColumnName] = equipoEquipamiento[dc.ColumnName];
+                                                        }
+                                                    }
+                                                }
+                                            }
+                                            catch (Exception errGuardarDatos)
+                                            {
+                                                Datos.Consola.WriteLine("Error al copiar datos de equipamiento a equipamiento general al descargar equipos 2:" + errGuardarDatos.Message);
+                                            }
+                                        }
+                                    }
+                                }
+                                GestorArchivos.GuardarArchivoBanderaEquipos(pIdZona, pIdCentro);
+
+                            }
+                            catch (Exception)
+                            {
+
+                            }
+                            Global.GuardarCambiosLocalesGeneralDirecto(false);
+                            return "OK";
+                        }
+                        else
+                        {
+                            return "NO";
+                        }
+                    }
+                    else
+                    {
+                        return "OK";
+                    }
+                }
+                catch (WebException ex)
+                {
+                    Consola.WriteLine("DescargarEquipos: " + ex.ToString());
+                    return "NO";
+                }
+                catch (Exception ex)
+                {
+                    Consola.WriteLine("DescargarEquipos: " + ex.ToString());
+                    return ex.Message;
+                }
+            }
+            public void GetDatosRevisionAnterior(string pCodigoRevision, int pIdCentro, DateTime pFechaPrevista, int pIdPeriodicidad, int pIdZona)
+            {
+                try
+                {
+                    DateTimeOffset? IdRevCompleta = null;
+                    DataSet oDs = Sincronizacion.SyncroServiceCliente.GetDatosRevisionFromServer(pIdCentro, pFechaPrevista, pIdPeriodicidad, pIdZona, pCodigoRevision, ref IdRevCompleta);
+                    if (oDs != null)
+                    {
+                        GestorArchivos.ArchivoDatRevision.Ds = oDs;
+                    }
+                }
+                catch (Exception err)
+                {
+                    Consola.WriteLine(err.Message.ToString());
+                }
+            }
+            public void GetDatosRevisionAnterior( int pIdCentro, int pIdZona)
+            {
+                try
+                {
+                    DataSet oDs = Sincronizacion.SyncroServiceCliente.GetDatosRevisionAnteriorFromServer(pIdCentro, pIdZona);
+                    if (oDs != null)
+                    {
+                        GestorArchivos.ArchivoDatRevision.Ds.Merge(oDs);
+                    }
+
+                }
+                catch (Exception err)
+                {
+                    Consola.WriteLine("GetDatosRevisionAnterior: " + err.Message.ToString());
+                }
+            }
+        }
+    }

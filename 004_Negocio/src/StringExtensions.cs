@@ -1,0 +1,61 @@
+using System;
+
+namespace Negocio
+{
+    public static class StringExtensions
+    {
+        public static string ToFullDateHHMMSString(this DateTime source)
+        {
+            return string.Format("{0:dd'/'MM'/'yyyy HH':'mm':'ss}", source);
+        }
+
+        /// <summary>
+        /// Parses a date-only string as day/month/year first, then falls back to the current
+        /// culture. Any string that no parser accepts, including null, yields DateTime.MinValue
+        /// instead of throwing.
+        /// </summary>
+        public static DateTime ToDateTime(this string fecha)
+        {
+            try
+            {
+                var date = DateTime.ParseExact(fecha, "dd'/'MM'/'yyyy", null);
+                return date;
+            }
+            catch (Exception)
+            {
+                try
+                {
+                    return Convert.ToDateTime(fecha);
+                }
+                catch (Exception)
+                {
+                    return (DateTime.TryParse(fecha, out var pDate) ? pDate : default(DateTime));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same fallback chain as ToDateTime, but the first attempt expects a time part as well,
+        /// e.g. "05/03/2024 14:30:00".
+        /// </summary>
+        public static DateTime ToDateTimeTime(this string fecha)
+        {
+            try
+            {
+                var date = DateTime.ParseExact(fecha, "dd'/'MM'/'yyyy HH:mm:ss", null);
+                return date;
+            }
+            catch (Exception)
+            {
+                try
+                {
+                    return Convert.ToDateTime(fecha);
+                }
+                catch (Exception)
+                {
+                    return (DateTime.TryParse(fecha, out var pDate) ? pDate : default(DateTime));
+                }
+            }
+        }
+    }
+}

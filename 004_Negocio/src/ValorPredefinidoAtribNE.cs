@@ -1,0 +1,9 @@
+using Entidades;
+
+namespace Negocio
+{
+    public class ValorPredefinidoAtribNE:BaseNegocio.BaseNE<ValorPredefinidoAtrib>
+    {
+        public ValorPredefinidoAtribNE() { this.Iniciar(); }
+    }
+}

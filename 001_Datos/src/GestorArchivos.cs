@@ -12,11 +12,11 @@ using Android.Content.Res;
 using Android.OS;
 
 using Datos;
-using Java.Security;
 using BribeTo.Utils.Data;
 using Environment = Android.OS.Environment;
 using System.Threading.Tasks;
 using Serializacion;
+using Negocio;
 
 public sealed class GestorArchivos
 {
@@ -5290,4 +5290,26 @@ public sealed class GestorArchivos
 
     #endregion MÉTODOS PRIVADOS
 
+    /// <summary>
+    /// Kinds of work a material forecast belongs to, as linked document types: preventive 100,
+    /// corrective 101, installation (general equipment) 102; documents and offer/demand take
+    /// values no other work type uses.
+    /// </summary>
+    public enum EstadosAccCorrectiva
+    {
+        TipoTrabajoPreventivo = 100,
+        TipoTrabajoAccionCorrectiva = 101,
+        TipoTrabajoGeneralEquipamiento = 102,
+        TipoTrabajoDocumento = 103,
+        TipoTrabajoOfertaDemanda = 104
+    }
+
+    /// <summary>
+    /// Technician activity types (IdObjTipoActividad): 2 is working on a job, the activity that
+    /// carries the code of the linked action.
+    /// </summary>
+    public enum TiposActividad : byte
+    {
+        AccionCorrectiva = 2
+    }
 }

@@ -1,10 +1,12 @@
 using System;
 using System.Data;
+using Negocio;
 using Datos;
 using Data;
 
-using GestorArchivos;
 using Entidades;
+namespace Entidades;
+using static GestorArchivos;
 /// <summary>
 /// Equipment entity backed by a DataRow in the revision dataset; reads and writes go through the
 /// row, and rows are also indexed in DataService.oDicEquipos by IdObjeto.

@@ -2,8 +2,10 @@ using Datos;
 using Entidades;
 using System;
 using System.Data;
+using Negocio;
 using System.Linq;
 using Datos;
+namespace Entidades;
 
 /// <summary>
 /// General equipment backed by a row of "EquipamientoGeneral" in the main data set; new local rows

@@ -2,8 +2,10 @@ using Datos;
 using Entidades;
 using System;
 using System.Data;
+using Negocio;
 using System.Linq;
 using Datos;
+namespace Entidades;
 
 /// <summary>
 /// Removed equipment backed by a row of the "Equipamiento" table in the revision data set, not by

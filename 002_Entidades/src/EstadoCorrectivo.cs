@@ -1,4 +1,5 @@
 using Datos;
+namespace Entidades;
 
 /// <summary>
 /// Repair state entry with code, description and sort order held in its own fields.

@@ -1,5 +1,6 @@
 using Datos;
 using Entidades;
+namespace Entidades;
 
 /// <summary>
 /// Entity carrying only an id; any other field name maps to an empty string.

@@ -1,4 +1,5 @@
 using Datos;
+namespace Entidades;
 
 /// <summary>
 /// Entity for an equipment group; its values live in its own fields, and the two interface methods

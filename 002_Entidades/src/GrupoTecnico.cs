@@ -1,4 +1,5 @@
 using Datos;
+namespace Entidades;
 
 /// <summary>
 /// Technician group; Activo starts at 1 for new instances.

@@ -1,5 +1,6 @@
 using System;
 using Datos;
+namespace Entidades;
 
 /// <summary>
 /// Maps the columns of a service report row to its properties; column names are matched after

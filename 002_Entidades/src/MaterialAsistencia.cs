@@ -1,5 +1,6 @@
 using System;
 using Datos;
+namespace Entidades;
 
 /// <summary>
 /// Se debe usar en objeto materiales, se supone que todo lo registrado en esta tabla, para haber sido registrado debe haber sido también grabado en la tabla maestra de uso de productos. Si es planificado desde Tímger, el planificador inserta el registro en ambas tablas. Si es registrado directamente desde un dispositivo móvil, el _inserter lo inserta en ambas tablas. Es inconsistente cuando el registro es eliminado únicamente en la tabla maestra y no eliminado en esta tabla operativa.

@@ -4,6 +4,7 @@
  ******************************************************************/
 using System;
 using Datos;
+namespace Entidades;
 
 
 /// <summary>

@@ -1,5 +1,6 @@
 using Datos;
 using Entidades;
+namespace Entidades;
 
 /// <summary>
 /// Material used in a revision, one row per product and quantity, also exposed through IMaterial.

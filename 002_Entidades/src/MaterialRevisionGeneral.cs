@@ -5,6 +5,7 @@
 using System;
 using Datos;
 using Entidades;
+namespace Entidades;
 
 
 /// <summary>

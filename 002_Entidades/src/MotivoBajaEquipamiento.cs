@@ -1,4 +1,5 @@
 using Datos;
+namespace Entidades;
 
 /// <summary>
 /// Reason for removing equipment, holding only id and description.

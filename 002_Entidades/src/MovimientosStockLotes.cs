@@ -1,5 +1,6 @@
 using System;
 using Datos;
+namespace Entidades;
 /// <summary>
 /// Stock lot movement entity; only IdObjeto is declared.
 /// </summary>

@@ -1,5 +1,6 @@
 using System;
 using Datos;
+namespace Entidades;
 /// <summary>
 /// Daily attendance report header; only IdObjeto is mapped, and display names pass through
 /// unchanged.

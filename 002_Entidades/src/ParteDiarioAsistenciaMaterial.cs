@@ -1,5 +1,6 @@
 using System;
 using Datos;
+namespace Entidades;
 /// <summary>
 /// Daily attendance material line; only IdObjeto is mapped, and display names pass through
 /// unchanged.

@@ -1,4 +1,5 @@
 using Datos;
+namespace Entidades;
 
 /// <summary>
 /// Technician daily attendance record that carries only its id.

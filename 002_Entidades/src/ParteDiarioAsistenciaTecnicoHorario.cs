@@ -1,5 +1,6 @@
 using System;
 using Datos;
+namespace Entidades;
 /// <summary>
 /// Technician schedule line of a daily attendance report; only IdObjeto is mapped, and display
 /// names pass through unchanged.

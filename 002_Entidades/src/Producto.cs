@@ -1,5 +1,6 @@
 using System;
 using Datos;
+namespace Entidades;
 
 /// <summary>
 /// Product record; Referencia and Catalogo start null while Descripcion and Alias start empty.

@@ -1,5 +1,6 @@
 using Datos;
 using Entidades;
+namespace Entidades;
 
 /// <summary>
 /// Service schedule for a centre, technician group, equipment type and periodicity; dates are held

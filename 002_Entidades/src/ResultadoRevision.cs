@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using Datos;
+namespace Entidades;
 
 /// <summary>
 /// Inspection result for one attribute of one equipment item within a revision; GetValor and

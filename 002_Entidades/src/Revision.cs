@@ -1,5 +1,6 @@
 using System;
 using Datos;
+namespace Entidades;
 
 /// <summary>
 /// Inspection record. Each scalar property has a matching database column, resolved through

@@ -1,5 +1,6 @@
 using System;
 using Datos;
+namespace Entidades;
 
 /// <summary>
 /// Severity record; Urgente and PorDefecto are byte flags read straight from their columns.

@@ -1,5 +1,6 @@
 using System;
 using Datos;
+namespace Entidades;
 /// <summary>
 /// Resumen de descripción de TipoGastoIntervencion
 /// </summary>

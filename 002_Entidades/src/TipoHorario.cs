@@ -1,4 +1,5 @@
 using Datos;
+namespace Entidades;
 
 /// <summary>
 /// Schedule type; the product id is held as a string, and the property keeps its lowercase-first

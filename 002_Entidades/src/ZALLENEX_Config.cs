@@ -1,5 +1,6 @@
 using Datos;
 using System;
+namespace Entidades;
 
 /// <summary>
 /// Configuration entity that holds only an identifier. The Base type argument is SAP_Config, not

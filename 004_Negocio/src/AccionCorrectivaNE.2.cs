@@ -5,7 +5,6 @@ using System.Data;
 using BaseNegocio;
 using Entidades;
 using Datos;
-using DatasetFacilityTableAdapters;
 
 namespace Negocio
 {

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using BaseNegocio;
-using Interfaces;
 using Entidades;
-using AdministradorDatos;
 using Negocio;
 using Datos;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Entidades;
 using System.Data;
-using System.Web.Services;
 
 namespace Negocio
 {
@@ -143,10 +142,10 @@ namespace Negocio
                     int IdObjZona_Centro = pEquipamiento.Field<int>("IdObjZona_Centro");
                     int IdObjTipoEquipamiento = pEquipamiento.Field<int>("IdObjTipoEquipamiento");
 
-                    TipoEquipamiento TipoE = oTipoEquipamientoNE.GetByID(IdObjTipoEquipamiento.ToString(), addIn: true);
+                    TipoEquipamiento TipoE = oTipoEquipamientoNE.GetByID(IdObjTipoEquipamiento.ToString());
                     // The parent equipment type is fetched here because it is passed along with
                     // each copied anomaly.
-                    TipoEquipamiento Padre = oTipoEquipamientoNE.GetByID(TipoE.IdObjTipoEquipamiento_Padre.ToString(), addIn: true);
+                    TipoEquipamiento Padre = oTipoEquipamientoNE.GetByID(TipoE.IdObjTipoEquipamiento_Padre.ToString());
 
                     Zona zona = oZonaNE.GetByID(IdObjZona_Centro.ToString());
 

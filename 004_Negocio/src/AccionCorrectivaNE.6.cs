@@ -5,8 +5,7 @@ using System.Linq;
 using Datos;
 using Entidades;
 
-using static Datos.DataProvider;
-using System.Data.SqlClient;
+using static DataProvider;
 using BaseNegocio;
 
 

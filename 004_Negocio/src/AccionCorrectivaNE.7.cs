@@ -23,7 +23,7 @@ namespace Negocio
 
                 // GetByID is called with excluirBorradosLogico, so a logically deleted or unknown
                 // type can leave this null, and the property read below would then throw.
-                TipoEquipamiento tipoEquipamiento = oTipoEquipamientoNE.GetByID(idTipoEquipamiento.ToString(), excluirBorradosLogico: true);
+                TipoEquipamiento tipoEquipamiento = oTipoEquipamientoNE.GetByID(idTipoEquipamiento.ToString());
 
                 IEnumerable<DataRow> dataRows = null;
                 // A value of 0 matches only equipment of this exact type. Any other value matches
@@ -113,7 +113,7 @@ namespace Negocio
         {
             try
             {
-                TipoEquipamiento tipoEquipamiento = oTipoEquipamientoNE.GetByID(idTipoEquipamiento.ToString(), excluirBorradosLogico: true);
+                TipoEquipamiento tipoEquipamiento = oTipoEquipamientoNE.GetByID(idTipoEquipamiento.ToString());
 
                 IEnumerable<DataRow> dataRows = null;
                 // Same type rule as in GetEquipamientosConAnomalias: 0 means this exact type, any

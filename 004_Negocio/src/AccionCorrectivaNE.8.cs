@@ -456,4 +456,15 @@ namespace Negocio
             }
         }
     }
+
+    public static class DataRowSincroExtensions
+    {
+        /// <summary>
+        /// Global.GenerarIDSincroModificacion as a call on the row.
+        /// </summary>
+        public static string GenerarIDSincroModificacion(this DataRow pFila)
+        {
+            return Global.GenerarIDSincroModificacion(pFila);
+        }
+    }
 }

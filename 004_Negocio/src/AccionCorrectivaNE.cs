@@ -5,10 +5,8 @@ using BaseNegocio;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using GestorCookies;
 using System.Runtime.CompilerServices;
-using Entidades.DTO;
-using GestorArchivos;
+using Entidades;
 
 namespace Negocio
 {
@@ -555,6 +553,22 @@ namespace Negocio
             {
                 throw ex;
             }
+        }
+    }
+}
+
+namespace Entidades
+{
+    public static class Enumerados
+    {
+        /// <summary>
+        /// States of a corrective action (IdObjEstadoCorrectivo): a new order starts at 1, a
+        /// started one is 2, one the technician completes is 3 and one closed in the office is 4.
+        /// </summary>
+        public enum EstadosCorrectivo
+        {
+            Iniciado_sin_comenzar = 1,
+            Cerrado = 4
         }
     }
 }

@@ -1,6 +1,5 @@
 using BaseNegocio;
 using Entidades;
-using GestorDatos;
 
 namespace Negocio
 {

@@ -5,8 +5,7 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using Entidades;
-using GestorArchivos;
-using GestorRecursos;
+using static GestorArchivos;
 
 
 namespace Negocio

@@ -680,3 +680,18 @@ namespace Negocio
         }
     }
 }
+
+namespace Entidades
+{
+    public static class Serie
+    {
+        /// <summary>
+        /// Kinds of code series (Serie.tipo). The other business classes read 1 (corrective),
+        /// 6 (workshop) and 7 (service); notices take 5, a value those leave free.
+        /// </summary>
+        public enum TipoSerie
+        {
+            Aviso = 5
+        }
+    }
+}

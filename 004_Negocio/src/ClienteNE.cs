@@ -3,7 +3,6 @@ using Entidades;
 using System;
 using System.Collections.Generic;
 using Datos;
-using System.Data.SqlClient;
 using System.Threading.Tasks;
 using static Negocio.Global;
 

@@ -4,8 +4,8 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using BaseNegocio;
-using GestorArchivos;
-using GestorDatos;
+using static GestorArchivos;
+using Entidades;
 
 namespace Negocio
 {

@@ -4,12 +4,14 @@ using System.Data;
 using System.Linq;
 using System.Threading;
 using System.Net;
-using System.Data.SqlClient;
 using System.Security.Principal;
 using Entidades;
 using Sincronizacion;
 using System.Threading.Tasks;
 using Datos;
+using Consola = Datos.Consola;
+using DateTimeExtensions = Entidades.DateTimeExtensions;
+using Negocio;
 
 public class DataProvider
 {

@@ -5,11 +5,6 @@ namespace Negocio
 {
     public static class DateTimeExtensions
     {
-        public static string ToShortDateString2(this DateTime source)
-        {
-            return string.Format("{0:dd'/'MM'/'yyyy}", source);
-        }
-
         public static string ToFullDateString(this DateTime source)
         {
             return string.Format("{0:dd'/'MM'/'yyyy HH:mm:ss}", source);

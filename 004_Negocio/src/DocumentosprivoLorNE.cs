@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 using System.Data;
+using Entidades;
 
-using Utilidades;
 
 namespace Negocio
 {

@@ -3,14 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using Entidades;
 using Datos;
-using Negocio.AplicacionSeguridadJerarquiaTableAdapters;
-using Comunicaciones;
 
-using System.Web.Services;
 using System.Linq;
 using BaseNegocio;
-using Common;
-using Negocio.Auditoria;
 
 namespace Negocio
 {

@@ -158,7 +158,7 @@ namespace Negocio
                                         {
                                             drDataRowResultadoRevisionEquipo.SetField<string>("tipoaveria", "PARCIAL");
                                         }
-                                        drDataRowResultadoRevisionEquipo.SetField<int>("IdObjTecnico", Datos.DataProvider.IdObjTecnico);
+                                        drDataRowResultadoRevisionEquipo.SetField<int>("IdObjTecnico", DataProvider.IdObjTecnico);
 
                                         drDataRowResultadoRevisionEquipo.SetField<DateTime>("FechaRevision", System.DateTime.Now.ToDMY());
 
@@ -191,7 +191,7 @@ namespace Negocio
                                             {
                                                 drDataRowResultadoRevisionEquipo.SetField<string>("tipoaveria", "PARCIAL");
                                             }
-                                            drDataRowResultadoRevisionEquipo.SetField<int>("IdObjTecnico", Datos.DataProvider.IdObjTecnico);
+                                            drDataRowResultadoRevisionEquipo.SetField<int>("IdObjTecnico", DataProvider.IdObjTecnico);
                                             drDataRowResultadoRevisionEquipo.SetField<DateTime>("FechaRevision", System.DateTime.Now.ToDMY());
 
                                             EstablecerFechaInicioRealRevision(pIdRevision);
@@ -262,7 +262,7 @@ namespace Negocio
                                         {
                                             drDataRowResultadoRevisionEquipo.SetField<string>("tipoaveria", "PARCIAL");
                                         }
-                                        drDataRowResultadoRevisionEquipo.SetField<int>("IdObjTecnico", Datos.DataProvider.IdObjTecnico);
+                                        drDataRowResultadoRevisionEquipo.SetField<int>("IdObjTecnico", DataProvider.IdObjTecnico);
                                         drDataRowResultadoRevisionEquipo.SetField<DateTime>("FechaRevision", System.DateTime.Now.ToDMY());
 
                                         EstablecerFechaInicioRealRevision(pIdRevision);
@@ -3024,7 +3024,7 @@ namespace Negocio
                                 {
                                     DataRow dvaux = qr[0];
                                     dvaux.SetField<string>("solucion", "VERIFICACION_PRESENCIAL");
-                                    dvaux.SetField<int>("IdObjTecnicoVerifica", Datos.DataProvider.IdObjTecnico);
+                                    dvaux.SetField<int>("IdObjTecnicoVerifica", DataProvider.IdObjTecnico);
                                     dvaux.SetField<DateTime>("FechaVerificacionPresencial", System.DateTime.Now);
                                 }
 
@@ -3081,5 +3081,28 @@ namespace Negocio
 
         #endregion
 
+    }
+
+    public static class GetValorExtensions
+    {
+        /// <summary>
+        /// GetValor of the entity's row converted to T; default(T) when the column is empty.
+        /// </summary>
+        public static T GetValor<T>(this Equipamiento pEntidad, string pPropiedad)
+        {
+            return ConvertirValor<T>(pEntidad.GetValor(pPropiedad));
+        }
+
+        public static T GetValor<T>(this ResultadoRevision pEntidad, string pPropiedad)
+        {
+            return ConvertirValor<T>(pEntidad.GetValor(pPropiedad));
+        }
+
+        static T ConvertirValor<T>(object pValor)
+        {
+            if (pValor == null || pValor is DBNull || (pValor is string && (string)pValor == "" && typeof(T) != typeof(string)))
+                return default(T);
+            return (T)Convert.ChangeType(pValor, typeof(T));
+        }
     }
 }

@@ -315,4 +315,15 @@ namespace Negocio
             }
         }
     }
+
+    public static class TipoValor
+    {
+        /// <summary>
+        /// Attribute data types (IdObjTipoDato); 4 is the yes/no type shown as SI/NO.
+        /// </summary>
+        public enum TipoDato
+        {
+            Logico = 4
+        }
+    }
 }

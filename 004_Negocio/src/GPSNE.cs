@@ -10,11 +10,10 @@ using BaseNegocio;
 using Datos;
 using Java.Lang;
 using Entidades;
-using GestorArchivos;
-using ObjetosNegocio;
 
 namespace Negocio
 {
+    using static GestorArchivos;
     /// <summary>
     /// Static holder for the technician's current position and the local activity and GPS tables.
     /// All state is shared process-wide, so every caller sees the same last row and coordinates.

@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using System.Collections.Generic;
 using Datos;
-using System.Data.SqlClient;
 using static Negocio.Global;
 
 namespace Negocio

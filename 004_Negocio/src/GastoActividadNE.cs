@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using System.Web.Services;
 
 using Entidades;
 using Datos;
 using BaseNegocio;
-using GestorArchivos;
 
 namespace Negocio
 {

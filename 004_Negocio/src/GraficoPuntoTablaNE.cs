@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using BaseNegocio;
-using GestorDatos;
+using Entidades;
 
 namespace Negocio
 {

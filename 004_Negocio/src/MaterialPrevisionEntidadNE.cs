@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Datos;
-using GestorArchivos;
+using Entidades;
 
 namespace Negocio
 {

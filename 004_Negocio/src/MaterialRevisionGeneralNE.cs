@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Datos;
-using GestorArchivos;
+using Entidades;
 
 namespace Negocio
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using BaseNegocio;
 using Entidades;
-using GestorDatos;
-using GestorArchivos;
 
 namespace Negocio
 {

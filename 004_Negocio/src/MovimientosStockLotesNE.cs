@@ -3,7 +3,6 @@ using Entidades;
 using System.Data;
 using System.Collections.Generic;
 using Datos;
-using System.Data.SqlClient;
 using static Negocio.Global;
 
 namespace Negocio

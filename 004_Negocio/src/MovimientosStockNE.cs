@@ -395,7 +395,7 @@ namespace Negocio
                         if (pLotesNs == null && cantidad != 0)
                         {
                             drMovimiento.EndEdit();
-                            Datos.Global.GenerarIDSincroAlta(drMovimiento);
+                            Global.GenerarIDSincroAlta(drMovimiento);
                             dtMovimientosStock.Rows.Add(drMovimiento);
                             if (controlStock)
                             {
@@ -410,7 +410,7 @@ namespace Negocio
                                 if (cantidad != 0)
                                 {
                                     drMovimiento.EndEdit();
-                                    Datos.Global.GenerarIDSincroAlta(drMovimiento);
+                                    Global.GenerarIDSincroAlta(drMovimiento);
 
                                     dtMovimientosStock.Rows.Add(drMovimiento);
                                     if (controlStock)
@@ -448,7 +448,7 @@ namespace Negocio
                                     if (!agregado)
                                     {
                                         drMovimiento.EndEdit();
-                                        Datos.Global.GenerarIDSincroAlta(drMovimiento);
+                                        Global.GenerarIDSincroAlta(drMovimiento);
                                         dtMovimientosStock.Rows.Add(drMovimiento);
                                         agregado = true;
                                         if (controlStock)
@@ -463,7 +463,7 @@ namespace Negocio
 
 
                                     drMovimientoLoteStock.SetField("IdLote", idLote);
-                                    Datos.Global.GenerarIDSincroAlta(drMovimientoLoteStock);
+                                    Global.GenerarIDSincroAlta(drMovimientoLoteStock);
                                     dtMovimientosStockLotes.Rows.Add(drMovimientoLoteStock);
 
                                     if (controlStock)

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Datos;
-using Gestores;
-using Utilidades;
+using Entidades;
 
 namespace Negocio
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Datos;
+using Entidades;
 
 namespace Negocio
 {

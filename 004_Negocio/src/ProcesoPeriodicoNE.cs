@@ -1,6 +1,5 @@
 using BaseNegocio;
 using Entidades;
-using GestorDatos;
 using System;
 using System.Data;
 using System.Linq;

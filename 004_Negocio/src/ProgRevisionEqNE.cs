@@ -1,5 +1,4 @@
 using BaseNegocio;
-using DataEntidad.ControlBD;
 using Datos;
 using Entidades;
 using System;

@@ -1,9 +1,8 @@
 using System;
 using System.Data;
-using System.Web.Services;
 using BaseNegocio;
 using Entidades;
-using GestorArchivos;
+using static GestorArchivos;
 namespace Negocio
 {
     public class RecogidaEquipamientoPropioNE : BaseNE<RecogidaEquipamientoPropio>

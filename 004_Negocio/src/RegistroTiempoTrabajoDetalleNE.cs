@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using BaseNegocio;
 using Entidades;
-using GestorArchivos;
+using static GestorArchivos;
 
 namespace Negocio
 {

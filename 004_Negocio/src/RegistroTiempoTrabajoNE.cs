@@ -896,4 +896,30 @@ namespace Negocio
 
 
     }
+
+    /// <summary>
+    /// Where a time detail came from (tipoOrigenDato): activity tracking, daily attendance sheets
+    /// (ParteDiarioAsistenciaGestion passes 2), work actions (AccionCorrectivaNE passes 3) or
+    /// typed in by hand.
+    /// </summary>
+    public enum OrigenDatoTrabajoRT
+    {
+        Programa360 = 1,
+        PC = 2,
+        App = 3,
+        Manual = 4
+    }
+
+    /// <summary>
+    /// Kind of work a time register belongs to: the linked document types (revision 100,
+    /// corrective 101, installation 102, pickup 105, delivery 107).
+    /// </summary>
+    public enum TipoRegistroTiempo
+    {
+        REVISION = 100,
+        ACCION_CORRECTIVA = 101,
+        INSTALACIONES = 102,
+        RECOGIDA = 105,
+        ENTREGA = 107
+    }
 }

@@ -1,6 +1,4 @@
-using GestorArchivos;
 using BaseNegocio;
-using GestorDatos;
 using Entidades;
 using Negocio;
 

@@ -168,6 +168,32 @@ namespace Negocio
                     return ex.Message;
                 }
             }
+            /// <summary>
+            /// Downloads the revision zone data (with the results of earlier revisions) changed on
+            /// the server since the zone's last sync and makes it the open zone data: merged into it
+            /// when pAcumular, in its place otherwise. "OK", or the error message. pToken names the
+            /// caller's download, as in the multiple download.
+            /// </summary>
+            public string GetDatosResultadoRevisionAnterior(int pIdCentro, DateTime pFechaPrevista, int pIdPeriodicidad, int pIdZona, DateTimeOffset? pFechaUltimaSincronizacion,
+                                                            string pCodigoRevision = "", string pToken = "", bool pAcumular = false)
+            {
+                try
+                {
+                    DataSet oDs = Sincronizacion.SyncroServiceCliente.GetDatosRevisionFromServer(pIdCentro, pFechaPrevista, pIdPeriodicidad, pIdZona, pCodigoRevision, ref pFechaUltimaSincronizacion);
+                    if (oDs == null)
+                        return "NO";
+                    if (pAcumular && GestorArchivos.ArchivoDatRevision.Ds != null)
+                        GestorArchivos.ArchivoDatRevision.Ds.Merge(oDs);
+                    else
+                        GestorArchivos.ArchivoDatRevision.Ds = oDs;
+                    return "OK";
+                }
+                catch (Exception err)
+                {
+                    Consola.WriteLine("GetDatosResultadoRevisionAnterior: " + err.Message);
+                    return err.Message;
+                }
+            }
             public void GetDatosRevisionAnterior(string pCodigoRevision, int pIdCentro, DateTime pFechaPrevista, int pIdPeriodicidad, int pIdZona)
             {
                 try

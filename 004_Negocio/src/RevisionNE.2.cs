@@ -6,8 +6,6 @@ using System.Xml.Serialization;
 using Datos;
 using Entidades;
 using System.Data;
-using System.Data.SqlClient;
-using System.Data.OleDb;
 using System.Web;
 using System.Collections;
 using System.Net.Http;

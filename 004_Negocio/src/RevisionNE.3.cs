@@ -3,6 +3,7 @@ using BaseNegocio;
 using System.Data;
 using System.Linq;
 using System;
+using Entidades;
 
 namespace Negocio
 {

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using Entidades;
 
 namespace Negocio
 {
@@ -11,10 +12,8 @@ namespace Negocio
     /// site visit belongs to. It reads the in-memory tables of this entity, of ProgRevisionEqNE and
     /// the "EquipamientoRevisar" table of the revision data file.
     /// </summary>
-    public class RevisionNE : BaseNE<Revision>
+    public partial class RevisionNE : BaseNE<Revision>
     {
-        private ConfigApp oConfig;
-        private ProgRevisionEqNE oProgRevisionEqNE;
 
         /// <summary>
         /// Funcíon que obtiene el idObjRevisión de la revisión de prevista planificada (Las revisiones efectuadas se muestran en el propio módulo de revisión). 

@@ -13,14 +13,8 @@ namespace Negocio
     /// Business rules for inspections. Each check reads the whole DataTables in memory and filters
     /// them with LINQ.
     /// </summary>
-    public class RevisionNE : BaseNegocio.BaseNE<Revision>
+    public partial class RevisionNE : BaseNegocio.BaseNE<Revision>
     {
-        /// <summary>
-        /// These helpers are used in the methods below but never assigned in this class; a call
-        /// before they are set throws NullReferenceException.
-        /// </summary>
-        private ProgRevisionEqNE oProgRevisionEqNE;
-        private TipoEquipamientoNE oTipoEquipoNE;
         /// <summary>
         /// Returns true when any schedule of the site has an inspection with this code on the
         /// planned date whose Cerrado value is 1. idObjPeriodicidad is not used.

@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 using BaseNegocio;
 using Entidades;
-using GestorArchivos;
+using static GestorArchivos;
 using System.Threading.Tasks;
 
 namespace Negocio

@@ -1,6 +1,6 @@
 using Datos;
+using Data;
 using Entidades;
-using GestorArchivos;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -6,11 +6,11 @@ using BaseNegocio;
 using Data;
 using Datos;
 using Entidades;
-using GestorArchivos;
 using GrupoTecnico = Entidades.GrupoTecnico;
 
 
 namespace Negocio {
+    using static GestorArchivos;
 
     /// <summary>
     /// Clase RevisionNE. 

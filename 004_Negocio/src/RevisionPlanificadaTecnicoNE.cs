@@ -1237,4 +1237,25 @@ namespace Negocio
         public static Dictionary<string, string> oDicZonasRevision = new Dictionary<string, string>();
         public static Dictionary<string, string> oDicSistemasRevision = new Dictionary<string, string>();
     }
+
+    /// <summary>
+    /// Values of RevisionPlanificadaTecnico.Visible: 0 when the job went to another group, 1
+    /// when it is shown.
+    /// </summary>
+    public enum VisualizarRevisionEnGrid : byte
+    {
+        NoVisible = 0,
+        Visible = 1
+    }
+
+    public static class StringBuilderExtensions
+    {
+        /// <summary>
+        /// Position of the text in what the builder holds so far, or -1.
+        /// </summary>
+        public static int IndexOf(this StringBuilder pSb, string pValor)
+        {
+            return pSb.ToString().IndexOf(pValor);
+        }
+    }
 }

@@ -4,15 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Datos;
-using GALNELIO.App.Core;
-using GALNELIO.App.Core.Extensions;
 using Entidades;
-using GestorArchivos;
-using GALNELIO.App.Core.Enums;
-using GALNELIO.App.Core.Models;
 
 namespace Negocio
 {
+    using static GestorArchivos;
     /*
      * Esta es la clase General de contacto con las bases de datos
      */

@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 
 using System.Data;
+using Entidades;
 
-using Utilidades;
 
 namespace Negocio
 {

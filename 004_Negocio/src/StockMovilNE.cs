@@ -919,4 +919,15 @@ namespace Negocio
         }
         #endregion
     }
+
+    /// <summary>
+    /// Document type of a stock reservation (the linked document types: 100 revision, 101
+    /// corrective, 102 installation).
+    /// </summary>
+    public enum EnumTipoTrabajo
+    {
+        Preventivo = 100,
+        Correctivo = 101,
+        Instalacion = 102
+    }
 }

@@ -5,10 +5,10 @@ using System.Collections.Generic;
 using Entidades;
 using System.Linq;
 using Datos;
-using GestorArchivos;
 using BaseNegocio;
 
 namespace Negocio {
+    using static GestorArchivos;
     public class TallerNE : BaseNE<Taller> {
 
         private DataTable dtTaller, dtTallerEquipamiento,dtEquipamientosGeneral;
@@ -275,7 +275,7 @@ namespace Negocio {
                 drTallerNew.SetField("planificada", oConfig.requierePlanificarTrabajosTaller);
                 drTallerNew.SetField("codigorevision", pCodigoRevision);
                 drTallerNew.EndEdit();
-                Global.GenerarIDSincroAlta(ref drTallerNew);
+                Global.GenerarIDSincroAlta(drTallerNew);
                 dtTaller.Rows.Add(drTallerNew);
 
                 var dtEquipamientoGeneral = ArchivoDat.Ds.Tables["EquipamientoGeneral"];
@@ -328,7 +328,7 @@ namespace Negocio {
                         drTallerEquipamiento.SetField("IdServer", iNewId);
                         drTallerEquipamiento.SetField("IdObjTaller", pIdTaller);
                         drTallerEquipamiento.SetField("IdObjEquipamiento", idEquipo);
-                        Global.GenerarIDSincroAlta(ref drTallerEquipamiento);
+                        Global.GenerarIDSincroAlta(drTallerEquipamiento);
                         dtTallerEquipamiento.Rows.Add(drTallerEquipamiento);
                     }
 

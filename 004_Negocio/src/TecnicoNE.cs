@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using System.Web.Services;
 using Entidades;
 using Datos;
 using BaseNegocio;
@@ -44,7 +43,7 @@ namespace Negocio
 
             try
             {
-               int idobjTecnico  = Datos.DataProvider.IdObjTecnico;
+               int idobjTecnico  = DataProvider.IdObjTecnico;
 
                 if (idobjTecnico != 0)
                 {
@@ -167,7 +166,7 @@ namespace Negocio
 
             try
             {
-                int idobjTecnico = Datos.DataProvider.IdObjTecnico;
+                int idobjTecnico = DataProvider.IdObjTecnico;
 
                 if (idobjTecnico != 0)
                 {
@@ -200,7 +199,7 @@ namespace Negocio
 
             try
             {
-                int idobjTecnico = Datos.DataProvider.IdObjTecnico;
+                int idobjTecnico = DataProvider.IdObjTecnico;
 
                 if (idobjTecnico != 0)
                 {
@@ -233,7 +232,7 @@ namespace Negocio
 
             try
             {
-                int idobjTecnico = Datos.DataProvider.IdObjTecnico;
+                int idobjTecnico = DataProvider.IdObjTecnico;
 
                 if (idobjTecnico != 0)
                 {
@@ -267,7 +266,7 @@ namespace Negocio
 
             try
             {
-                int idobjTecnico = Datos.DataProvider.IdObjTecnico;
+                int idobjTecnico = DataProvider.IdObjTecnico;
 
                 if (idobjTecnico != 0)
                 {

@@ -1,3 +1,5 @@
+using Entidades;
+
 namespace Negocio
 {
     /// <summary>

@@ -3,8 +3,6 @@ using z = System.Linq.Expressions;
 using BaseNegocio;
 
 using Entidades;
-using Compartido.Georeferenciacion;
-using Utilidades;
 namespace Negocio
 {
     /// <summary>

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using Datos;
-using Compartido;
-using Utilidades;
 using BaseNegocio;
+using Entidades;
 
 namespace Negocio
 {

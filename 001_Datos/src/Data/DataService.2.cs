@@ -1,9 +1,6 @@
 using Datos;
-using Datos.Entities;
-using Datos.Enums;
 using System;
 using System.Data;
-using System.Data.SqlClient;
 using System.Linq;
 using System.Security.Cryptography;
 

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Data
 {
-    public sealed class DataService
+    public sealed partial class DataService
     {
         public static void ActualizarRetornos(DataSet pDataSetRetorno, DataRow pFilaLocal, string Tabla,int idSincronizado)
         {

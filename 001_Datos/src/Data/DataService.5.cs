@@ -1,7 +1,3 @@
-using CSQL.Utils;
-using Entity;
-using GestorArchivos;
-using Norretia_Elvoria_32;
 using System;
 using System.Collections.Generic;
 using System.Data;

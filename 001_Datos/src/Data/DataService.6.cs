@@ -4,11 +4,10 @@ using System.Data;
 using System.Linq;
 using Datos;
 using File = Java.IO.File;
-using Elbebex;
-using static Data.GestorArchivos;
 
 namespace Data
 {
+	using static GestorArchivos;
 	public sealed partial class DataService
 	{
 		#region MANTENIMIENTO DE CAMBIOS

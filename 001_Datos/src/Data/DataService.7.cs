@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Reflection;
 using System.Data;
 using System.Xml.XPath;
+using Entidades;
 
 namespace Data
 {

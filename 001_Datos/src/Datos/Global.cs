@@ -115,7 +115,7 @@ namespace Datos
                 {
                     if (pFila.Table.Columns.Contains("id_sincro"))
                     {
-                        DataRowExtensions.SetField(pFila, "id_sincro", System.Guid.NewGuid().ToString());
+                        DataRowExtensions.SetField2(pFila, "id_sincro", System.Guid.NewGuid().ToString());
                     }
                 }
             }

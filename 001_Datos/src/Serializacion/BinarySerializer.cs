@@ -148,7 +148,7 @@ namespace Serializacion
         /// </summary>
         /// <param name="pStr"></param>
         /// <returns></returns>
-        public byte[] ConvertirStreamABinario(System.IO.Stream pStr, bool pComprimir = true)
+        public byte[] ConvertirStreamABinario(System.IO.Stream pStr, bool pComprimir = false)
         {
             try
             {

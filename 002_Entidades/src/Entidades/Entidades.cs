@@ -193,6 +193,15 @@ namespace Entidades
         public ZonaDetalleRevision() { }
 
         /// <summary>
+        /// Values of the EsZona column. An empty zone made on the device is counted with the
+        /// zone rows (EsZona=1) so that the zone lists show it.
+        /// </summary>
+        public enum esZona
+        {
+            Vacio = 1
+        }
+
+        /// <summary>
         /// This record's IdObjeto is a long, while the other records here use int.
         /// </summary>
         private long _IdObjeto;
@@ -1558,22 +1567,6 @@ namespace Entidades
         }
     }
 
-    /// <summary>
-    /// Date helpers.
-    /// </summary>
-    public static class DateTimeExtensions
-    {
-        /// <summary>
-        /// Always gives day/month/year with two-digit day and month, whatever the device culture.
-        /// </summary>
-        public static string ToShortDateString2(this System.DateTime source)
-        {
-            // The slashes are quoted, so they are written literally instead of being replaced by
-            // the current culture's date separator. Day 5 and month 3 always come out as "05/03/"
-            // followed by the four-digit year.
-            return string.Format("{0:dd'/'MM'/'yyyy}", source);
-        }
-    }
     /// <summary>
     /// Periodic process tied to an equipment type. Only the two identifiers are mapped.
     /// </summary>

@@ -504,6 +504,10 @@ namespace Entidades
                 _visible = value;
             }
         }
+        /// <summary>
+        /// The linked-document type of a planned revision, as Trabajo.IdTipoEntidad gives it.
+        /// </summary>
+        public int IdTipoEntidad => (int)TipoItemPlanificador.RevisionPlanificadaTecnico;
         public string Periodicidades
         {
             get

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Data;
-using GestorArchivos;
+using static GestorArchivos;
 
 
 using Android.App;
@@ -662,5 +662,20 @@ namespace Entidades
                 return tipo;
             }
         }
+    }
+
+    /// <summary>
+    /// Kind of a planner item; the value is the linked-document type id (IdTipoEntidad) that
+    /// planning rows carry in IdObjTipoDocumentoVinculado.
+    /// </summary>
+    public enum TipoItemPlanificador
+    {
+        RevisionPlanificadaTecnico = 100,
+        AccionCorrectivaTecnico = 101,
+        AccionCorrectivaLab = 102,
+        Recogida = 105,
+        Taller = 106,
+        Entrega = 107,
+        AvisoCabecera = 108
     }
 }

@@ -19,6 +19,7 @@ using Entidades;
 using Firebase.Perf;
 using Firebase.Perf.Metrics;
 using BribeTo.Utils.Data;
+using Global = Negocio.Global;
 
 namespace Sincronizacion
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace System.Data
@@ -129,6 +130,14 @@ namespace System.Data
 		}
 
 		#endregion Typed Field Mutators
+
+		/// <summary>
+		/// The table's rows, as a sequence for LINQ.
+		/// </summary>
+		public static IEnumerable<DataRow> AsEnumerable2(this DataTable table)
+		{
+			return table.Rows.Cast<DataRow>();
+		}
 		
 		/// <summary>
 		/// Returns a temporary negative id for a new row. It is one below the smallest IdObjeto
@@ -136,7 +145,7 @@ namespace System.Data
 		/// Example: live ids 7 and -2 plus a deleted row that had -4 give -5; an empty table gives
 		/// -1.
 		/// </summary>
-		public static int NewId2(this DataTable table)
+		public static int NewId(this DataTable table)
 		{
 			try
 	        {

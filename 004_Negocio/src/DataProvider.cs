@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using Datos;
 using Consola = Datos.Consola;
 using DateTimeExtensions = Entidades.DateTimeExtensions;
-using Negocio;
+using static Negocio.StringExtensions;
 
 public class DataProvider
 {

@@ -15,8 +15,6 @@ using Data;
 using System.IO;
 using BaseNegocio;
 using System.Data;
-using Android.Net.Wifi;
-using Java.Util.Zip;
 
 using Android;
 using Android.Content.PM;

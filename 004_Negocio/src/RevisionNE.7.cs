@@ -354,7 +354,7 @@ namespace Negocio
                                 // For a new zone, the inspection id is read from the centre
                                 // schedule row for the same type, centre, zone and date, with
                                 // dates compared at day precision. No match leaves it at 0.
-                                idrevision = tabla.AsEnumerable().Where(x => !x["IdObjRevision"].Equals(DBNull.Value)).Where(pc => pc.Field<int>("IdObjTipoEquipamiento").Equals(idTipoEquipamiento) && pc.Field<int>("IdObjCentro").Equals(idCentro) && pc.Field<int>("IdObjZona").Equals(idZona) && StringExtensions.ToDateTime(DateTimeExtensions.ToShortDateString2(pc.Field<DateTime>("FechaPrevista"))).Equals(StringExtensions.ToDateTime(DateTimeExtensions.ToShortDateString2(pFechaPrevista)))).Select(pc => pc.Field<int>("IdObjRevision")).FirstOrDefault();
+                                idrevision = tabla.AsEnumerable().Where(x => !x["IdObjRevision"].Equals(DBNull.Value)).Where(pc => pc.Field<int>("IdObjTipoEquipamiento").Equals(idTipoEquipamiento) && pc.Field<int>("IdObjCentro").Equals(idCentro) && pc.Field<int>("IdObjZona").Equals(idZona) && StringExtensions.ToDateTime(Entidades.DateTimeExtensions.ToShortDateString2(pc.Field<DateTime>("FechaPrevista"))).Equals(StringExtensions.ToDateTime(Entidades.DateTimeExtensions.ToShortDateString2(pFechaPrevista)))).Select(pc => pc.Field<int>("IdObjRevision")).FirstOrDefault();
                             }
                             else
                             {

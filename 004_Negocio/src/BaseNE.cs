@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Threading.Tasks;
+using Data;
+
+namespace BaseNegocio
+{
+    /// <summary>
+    /// Base of the business classes: the table of entity T in the local store, over ABMDataSet.
+    /// The table is named as the entity, key IdObjeto; ConfigApp keeps its rows in "Config" and
+    /// RevisionPlanificadaTecnico in "RevisionesPlanificadasTecnico" (the names the sync lists use).
+    /// </summary>
+    public class BaseNE<T> : ABMDataSet<T>
+    {
+        static readonly Dictionary<string, string> oTablasEntidad = new Dictionary<string, string> {
+            { "ConfigApp", "Config" },
+            { "RevisionPlanificadaTecnico", "RevisionesPlanificadasTecnico" }
+        };
+
+        public BaseNE()
+        {
+        }
+
+        public void Iniciar()
+        {
+            this.mstrTableName = GetTable();
+            this.mstrKeyField = "IdObjeto";
+            this.mstrOrderField = "IdObjeto";
+        }
+
+        public string GetTable()
+        {
+            if (!string.IsNullOrEmpty(this.mstrTableName))
+                return this.mstrTableName;
+            string strTabla;
+            return oTablasEntidad.TryGetValue(typeof(T).Name, out strTabla) ? strTabla : typeof(T).Name;
+        }
+
+        /// <summary>
+        /// The live table of T (null when no loaded data set holds it), chosen as ABMDataSet does:
+        /// the general data set unless it is a table of the revision file.
+        /// </summary>
+        public DataTable GetDataTable()
+        {
+            string strTabla = GetTable();
+            DataSet ds = DataService.DataSource;
+            if (ds != null && ds.Tables.Contains(strTabla) && !EsTablaPreventivos(strTabla))
+                return ds.Tables[strTabla];
+            ds = DataService.DataSourceRevision;
+            return ds != null ? ds.Tables[strTabla] : null;
+        }
+
+        public new virtual T GetByID(string strID)
+        {
+            return base.GetByID(strID);
+        }
+
+        public new virtual Task<T> GetByIDAsync(string strID)
+        {
+            return base.GetByIDAsync(strID);
+        }
+
+        public new virtual List<T> GetAll(string pFiltro = "", string pOrden = "", int intTop = 0)
+        {
+            return base.GetAll(pFiltro, pOrden, intTop);
+        }
+
+        /// <summary>
+        /// ABMDataSet builds the rows in parallel and re-sorts them by mstrOrderField, so that
+        /// field is taken from the first column of the requested order.
+        /// </summary>
+        public new virtual Task<List<T>> GetAllAsync(string pFiltro = "", string pOrden = "", int intTop = 0)
+        {
+            if (!string.IsNullOrWhiteSpace(pOrden))
+                this.mstrOrderField = pOrden.Trim().Split(' ', ',')[0];
+            return base.GetAllAsync(pFiltro, pOrden, intTop);
+        }
+
+        /// <summary>
+        /// Inserts a new entity (Estado Nueva) or updates an existing one (Existente, Modificada);
+        /// global saves the data file that holds the table. guardarAuditoria is accepted for the
+        /// callers: the local store keeps no audit table.
+        /// </summary>
+        public bool Guardar(ref T pEntidad, bool guardarAuditoria = true, bool global = true)
+        {
+            int intEstado = Convert.ToInt32(typeof(T).GetProperty("Estado").GetValue(pEntidad, null));
+            switch (intEstado)
+            {
+                case (int)eEstado.Nueva:
+                    return Insert(pEntidad, global);
+                case (int)eEstado.Existente:
+                case (int)eEstado.Modificada:
+                    return Update(pEntidad, global);
+                default:
+                    return false;
+            }
+        }
+
+        public bool Eliminar(ref T pEntidad, bool global = true)
+        {
+            return Delete(ref pEntidad, global);
+        }
+
+        public void ClearCache()
+        {
+            Cache.ClearCache(GetTable());
+        }
+    }
+}

@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using BaseNegocio;
+using Entidades;
+using static GestorArchivos;
+
+namespace Negocio
+{
+    /// <summary>
+    /// Pickups of equipment from a centre (Recogida) and the equipment of each
+    /// (RecogidaEquipamiento), in the general data file; shaped as TallerNE.
+    /// </summary>
+    public class RecogidaNE : BaseNE<Recogida>
+    {
+        private DataTable dtRecogida, dtRecogidaEquipamiento, dtEquipamientosGeneral;
+        private RecogidaEquipamientoNE oRecogidaEquipamientoNE = new RecogidaEquipamientoNE();
+
+        public RecogidaNE()
+        {
+            try
+            {
+                if (ArchivoDat.Ds != null)
+                {
+                    dtRecogida = GetDataTable();
+                    dtRecogidaEquipamiento = oRecogidaEquipamientoNE.GetDataTable();
+                    dtEquipamientosGeneral = ArchivoDat.Ds.Tables["EquipamientoGeneral"];
+                }
+                Iniciar();
+            }
+            catch (Exception) { }
+        }
+
+        public DataRow GetByCodigo(string pCodigo)
+        {
+            return dtRecogida.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && r["Codigo"] != DBNull.Value)
+                .FirstOrDefault(r => r.Field<string>("Codigo").Equals(pCodigo));
+        }
+
+        /// <summary>
+        /// The latest open pickup (state below 3, completed) made for this revision code,
+        /// equipment type and centre, or null.
+        /// </summary>
+        public DataRow GetByCodigoRevision(string pCodigoRevision, int idTipoEquipamiento, int idCentro)
+        {
+            return dtRecogida.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && r["codigorevision"] != DBNull.Value)
+                .Where(r => r.Field<string>("codigorevision").Equals(pCodigoRevision)
+                    && r.Field<int>("IdObjTipoEquipamiento").Equals(idTipoEquipamiento)
+                    && r.Field<int>("IdObjCentro").Equals(idCentro)
+                    && r.Field<int>("IdObjEstadoRecogida") < 3)
+                .OrderByDescending(r => r.Field<DateTime>("FechaRegistro")).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Next code of the centre's pickup series, PREFIJO/yy/00001/R (ACC without a series, as
+        /// TallerNE), numbered per series and year.
+        /// </summary>
+        public string GenerarCodigoSiguiente(ref DataRow drRecogida, int idCentro, DateTime pFechaRegistro)
+        {
+            if (!ArchivoDat.Ds.Tables.Contains("Serie"))
+                return "";
+            DataTable dtSerie = ArchivoDat.Ds.Tables["Serie"];
+            Centro oCentro = new CentroNE().GetByID(idCentro.ToString());
+            string sPrefijo = "ACC";
+            if (oCentro.idObjSerie_Recogida != 0)
+            {
+                drRecogida.SetField("IdObjSerie", oCentro.idObjSerie_Recogida);
+                DataRow drSerie = dtSerie.Rows.Find(oCentro.idObjSerie_Recogida);
+                if (drSerie != null)
+                    sPrefijo = drSerie.Field<string>("Codigo");
+            }
+            int iNumero = dtRecogida.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && r["FechaRegistro"] != DBNull.Value)
+                .Where(r => r.Field<DateTime>("FechaRegistro").Year.Equals(pFechaRegistro.Year) && r.Field<int>("IdObjSerie").Equals(oCentro.idObjSerie_Recogida))
+                .Select(r => r.Field<int>("Numero")).DefaultIfEmpty(0).Max() + 1;
+            drRecogida.SetField("Numero", iNumero);
+            string sCodigo = sPrefijo + "/" + string.Format("{0:yy}", pFechaRegistro) + "/" + iNumero.ToString("00000") + "/R";
+            drRecogida.SetField("Codigo", sCodigo);
+            return sCodigo;
+        }
+
+        /// <summary>
+        /// Creates a pickup for the listed equipment of a centre, planned for today, with the
+        /// technician's group. A partial pickup is one made on the spot: its equipment is added
+        /// as already collected.
+        /// </summary>
+        public DataRow GenerarRecogida(Centro pCentro, TipoEquipamiento pTipoEquipamiento, IList<string> pListaEquipos, string pCodigoRevision, string pDescripcionPorDefecto = "", bool crear_tracking = true, bool crea_recogida_parcial = false, int pIdGrupoTecnico = 0)
+        {
+            DataRow drRecogidaNew = dtRecogida.NewRow();
+            GenerarCodigoSiguiente(ref drRecogidaNew, pCentro.IdObjeto, DateTime.Now);
+            int idRecogida = dtRecogida.NewId();
+            DateTime dFechaPrevista = DateTime.Now.ToDMY();
+            drRecogidaNew.SetField("IdObjeto", idRecogida);
+            drRecogidaNew.SetField("IdCliente", idRecogida);
+            drRecogidaNew.SetField("IdServer", idRecogida);
+            drRecogidaNew.SetField("FechaRegistro", DateTime.Now);
+            drRecogidaNew.SetField("FechaPrevista", dFechaPrevista);
+            drRecogidaNew.SetField("fechaPrevistaFin", dFechaPrevista);
+            drRecogidaNew.SetField("fechacierre", DateTime.MinValue);
+            drRecogidaNew.SetField("IdObjEstadoRecogida", 1);
+            drRecogidaNew.SetField("IdObjGrupoTecnico", pIdGrupoTecnico);
+            drRecogidaNew.SetField("IdObjTecnicoPlanifica", DataProvider.IdObjTecnico);
+            drRecogidaNew.SetField("IdObjTecnico", 0);
+            drRecogidaNew.SetField("Descripcion", pDescripcionPorDefecto);
+            drRecogidaNew.SetField("IdObjCentro", pCentro.IdObjeto);
+            drRecogidaNew.SetField("IdObjTipoEquipamiento", pTipoEquipamiento.IdObjeto);
+            drRecogidaNew.SetField("codigorevision", pCodigoRevision);
+            Global.GenerarIDSincroAlta(drRecogidaNew);
+            dtRecogida.Rows.Add(drRecogidaNew);
+
+            foreach (string item in pListaEquipos)
+            {
+                DataRow drEquipo = GetEquipamiento(Convert.ToInt32(item));
+                if (drEquipo != null)
+                    AgregarEquipo(idRecogida, drEquipo, true, false, crea_recogida_parcial);
+            }
+            return drRecogidaNew;
+        }
+
+        /// <summary>
+        /// The equipment row (EquipamientoGeneral, by its key), or null.
+        /// </summary>
+        public DataRow GetEquipamiento(int pIdEquipo)
+        {
+            return dtEquipamientosGeneral.Rows.Find(pIdEquipo);
+        }
+
+        /// <summary>
+        /// Adds the equipment to the pickup once, flagged as coming from a planned revision or a
+        /// technician's notice, and as collected when pCompletado.
+        /// </summary>
+        public void AgregarEquipo(int pIdRecogida, DataRow pEquipo, bool pRevisionPlanificada, bool pIncidenciaTecnico, bool pCompletado)
+        {
+            int idEquipo = pEquipo.Field<int>("IdObjeto");
+            if (pIdRecogida == 0 || dtRecogidaEquipamiento.Select("IdObjEquipamiento=" + idEquipo + " AND IdObjRecogida=" + pIdRecogida).Length > 0)
+                return;
+            DataRow drRecogidaEquipamiento = dtRecogidaEquipamiento.NewRow();
+            int iNewId = dtRecogidaEquipamiento.NewId();
+            drRecogidaEquipamiento.SetField("IdObjeto", iNewId);
+            drRecogidaEquipamiento.SetField("IdCliente", iNewId);
+            drRecogidaEquipamiento.SetField("IdServer", iNewId);
+            drRecogidaEquipamiento.SetField("IdObjRecogida", pIdRecogida);
+            drRecogidaEquipamiento.SetField("IdObjEquipamiento", idEquipo);
+            drRecogidaEquipamiento.SetField("revisionplanificada", (byte)(pRevisionPlanificada ? 1 : 0));
+            drRecogidaEquipamiento.SetField("incidenciatecnico", (byte)(pIncidenciaTecnico ? 1 : 0));
+            drRecogidaEquipamiento.SetField("completado", (byte)(pCompletado ? 1 : 0));
+            Global.GenerarIDSincroAlta(drRecogidaEquipamiento);
+            dtRecogidaEquipamiento.Rows.Add(drRecogidaEquipamiento);
+        }
+
+        /// <summary>
+        /// The open workshop delivery made for the same revision, centre and equipment type as the
+        /// pickup, or 0.
+        /// </summary>
+        public int GetIdObjEntregaTallerRecogida(DataRow pRecogida)
+        {
+            DataRow drEntrega = new EntregaNE().GetByCodigoRevision(pRecogida.Field<string>("codigorevision"), pRecogida.Field<int>("IdObjTipoEquipamiento"), pRecogida.Field<int>("IdObjCentro"));
+            return drEntrega != null ? drEntrega.Field<int>("IdObjeto") : 0;
+        }
+    }
+}

@@ -164,6 +164,10 @@ public class DataProvider
             _PreguntarSeguimiento = value;
         }
     }
+    /// <summary>Whether the revision list still asks about the temporary filter (config "preguntar_filtro_tempo").</summary>
+    public static bool PreguntarFiltroTempo { get; set; } = true;
+    /// <summary>Whether the revision list filters automatically (config "con_vd_filtro_automatico").</summary>
+    public static bool ConVDFiltroAutomatico { get; set; }
     public static bool MostrarRecogidasVinculadasRevision
     {
         get

@@ -8,7 +8,7 @@ using Entidades;
 
 namespace Negocio
 {
-    public class RegistroTiempoTrabajoNE : BaseNE<RegistroTiempoTrabajo>
+    public partial class RegistroTiempoTrabajoNE : BaseNE<RegistroTiempoTrabajo>
     {
         DataTable dtRegistroTiempoTrabajo;
         DataTable dtRegistroTiempoTrabajoDetalle;

@@ -80,7 +80,7 @@ namespace Negocio
         /// <param name="pIdZona"></param>
         /// <param name="pCodigoRevision"></param>
         /// <returns></returns>
-        public bool ExisteRevision(int pIdCentro, DateTime pFechaPrevista, int pIdPeriodicidad,int pIdZona, string pCodigoRevision)
+        public bool ExisteRevision(int pIdCentro, DateTime pFechaPrevista, int pIdPeriodicidad,int pIdZona, string pCodigoRevision = "")
         {
             try
             {

@@ -1,0 +1,258 @@
+// Stands in for the company's server: how it applies a client's changes to its store and what it
+// sends back. New rows get server ids (and documents their codes); the answer repeats each of
+// them with IdCliente = the client's id and IdServer = the new one, which is how the app finds
+// and renumbers its rows, and the returns DataSet carries the codes (DataService.ActualizarRetornos).
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+namespace Negocio.WebReference
+{
+    internal static class SincronizacionServidor
+    {
+        /// <summary>The store's name of a table the app sends: its general list of equipment
+        /// (EquipamientoGeneral) is the server's Equipamiento, as each zone's equipment.</summary>
+        public static string NombreServidor(string tabla) => tabla == "EquipamientoGeneral" ? "Equipamiento" : tabla;
+
+        /// <summary>Tables whose new rows get a code from the server, and its prefix.</summary>
+        static readonly Dictionary<string, string> Prefijos = new Dictionary<string, string> {
+            { "AccionCorrectiva", "AC" }, { "Recogida", "RE" }, { "Entrega", "EN" }, { "Taller", "TA" },
+            { "GastoActividad", "GA" }, { "ParteDiarioAsistencia", "PD" }, { "Aviso", "AV" }, { "Revision", "" } };
+
+        /// <summary>
+        /// Applies inserts, updates and deletes. Returns the echo of the new rows; fills retornos
+        /// (when given) with one table per new document; adds the new store rows to nuevas.
+        /// </summary>
+        public static DataSet Aplicar(DataSet cambios, DataSet retornos, List<DataRow> nuevas)
+        {
+            DataSet eco = new DataSet("Servidor");
+            var mapa = new Dictionary<(string, string), object>();
+            var tocadas = new List<DataRow>();
+            if (cambios == null)
+                return eco;
+            foreach (DataTable tc in cambios.Tables)
+            {
+                if (tc.Rows.Count == 0 || !tc.Columns.Contains("IdObjeto"))
+                    continue;
+                DataTable ts = TablaAlmacen(tc, NombreServidor(tc.TableName));
+                DataTable te = null;
+                foreach (DataRow r in tc.Rows)
+                {
+                    if (r.RowState == DataRowState.Deleted)
+                    {
+                        object idb = r["IdObjeto", DataRowVersion.Original];
+                        DataRow rb = idb == DBNull.Value ? null : ts.Rows.Find(idb);
+                        if (rb != null)
+                        {
+                            rb.Delete();
+                            AlmacenServidor.MarcarCambio(ts.TableName, idb, true);
+                        }
+                        continue;
+                    }
+                    if (r.RowState == DataRowState.Unchanged || r["IdObjeto"] == DBNull.Value)
+                        continue;
+                    string idCliente = AlmacenServidor.Clave(r["IdObjeto"]);
+                    DataRow rs = r.RowState == DataRowState.Modified && !idCliente.StartsWith("-") ? ts.Rows.Find(r["IdObjeto"]) : null;
+                    if (rs != null)
+                    {
+                        Copiar(r, rs);
+                        tocadas.Add(rs);
+                        AlmacenServidor.MarcarCambio(ts.TableName, idCliente, false);
+                        continue;
+                    }
+                    // A row the server does not have yet; a package sent again keeps its first id.
+                    string sincro = tc.Columns.Contains("id_sincro") && ts.Columns.Contains("id_sincro") ? r["id_sincro"] as string : null;
+                    rs = string.IsNullOrEmpty(sincro) ? null : ts.AsEnumerable().FirstOrDefault(x => x.RowState != DataRowState.Deleted && x["id_sincro"] as string == sincro);
+                    if (rs == null)
+                    {
+                        rs = ts.NewRow();
+                        Copiar(r, rs);
+                        long nuevo = AlmacenServidor.NuevoId(ts);
+                        foreach (string c in new[] { "IdObjeto", "IdCliente", "IdServer" })
+                            if (ts.Columns.Contains(c))
+                                rs[c] = Convert.ChangeType(nuevo, ts.Columns[c].DataType);
+                        ts.Rows.Add(rs);
+                        tocadas.Add(rs);
+                        nuevas?.Add(rs);
+                        AlmacenServidor.MarcarCambio(ts.TableName, nuevo, false);
+                        Retorno(ts, rs, nuevo, retornos);
+                    }
+                    object idServer = rs["IdObjeto"];
+                    mapa[(ts.TableName.ToLower(), idCliente)] = idServer;
+                    if (te == null)
+                    {
+                        te = eco.Tables.Add(ts.TableName);
+                        foreach (DataColumn c in tc.Columns)
+                            te.Columns.Add(c.ColumnName, c.DataType);
+                    }
+                    DataRow re = te.Rows.Add(r.ItemArray);
+                    re["IdObjeto"] = Convert.ChangeType(idServer, te.Columns["IdObjeto"].DataType);
+                    if (te.Columns.Contains("IdCliente")) re["IdCliente"] = r["IdObjeto"];
+                    if (te.Columns.Contains("IdServer")) re["IdServer"] = Convert.ChangeType(idServer, te.Columns["IdServer"].DataType);
+                }
+            }
+            // References to rows new in this same package (IdObjX = the client's id of a row of X).
+            foreach (DataRow rs in tocadas.Where(x => x.RowState != DataRowState.Deleted))
+                foreach (DataColumn c in rs.Table.Columns)
+                    if (c.ColumnName.Length > 5 && c.ColumnName.StartsWith("IdObj", StringComparison.OrdinalIgnoreCase) && rs[c] != DBNull.Value
+                        && (c.DataType == typeof(int) || c.DataType == typeof(long)) && Convert.ToInt64(rs[c]) < 0
+                        && mapa.TryGetValue((c.ColumnName.Substring(5).TrimStart('_').ToLower(), AlmacenServidor.Clave(rs[c])), out object id))
+                        rs[c] = Convert.ChangeType(id, c.DataType);
+            return eco;
+        }
+
+        /// <summary>The store's table for a table of changes: made from it when the store has none,
+        /// and given the columns it lacks.</summary>
+        static DataTable TablaAlmacen(DataTable tc, string nombre)
+        {
+            DataSet ds = AlmacenServidor.Ds;
+            DataTable ts = ds.Tables[nombre];
+            if (ts == null)
+            {
+                ts = ds.Tables.Add(nombre);
+                foreach (string c in new[] { "IdCliente", "IdServer" })
+                    if (!tc.Columns.Contains(c))
+                        ts.Columns.Add(c, tc.Columns["IdObjeto"].DataType);
+            }
+            foreach (DataColumn c in tc.Columns)
+                if (!ts.Columns.Contains(c.ColumnName))
+                    ts.Columns.Add(c.ColumnName, c.DataType);
+            if (ts.PrimaryKey.Length == 0)
+                ts.PrimaryKey = new[] { ts.Columns["IdObjeto"] };
+            return ts;
+        }
+
+        static void Copiar(DataRow origen, DataRow destino)
+        {
+            foreach (DataColumn c in origen.Table.Columns)
+            {
+                if (c.ColumnName == "IdObjeto" || c.ColumnName == "IdCliente" || c.ColumnName == "IdServer" || c.Expression != "")
+                    continue;
+                DataColumn d = destino.Table.Columns[c.ColumnName];
+                object v = origen[c];
+                try
+                {
+                    destino[d] = v == DBNull.Value || d.DataType == c.DataType ? v : Convert.ChangeType(v, d.DataType);
+                }
+                catch (Exception)
+                {
+                    // a value the store's column can't hold keeps the stored one
+                }
+            }
+        }
+
+        /// <summary>A new document gets its code (prefix, year, id) and number; the returns
+        /// DataSet gets a table with IdObjeto, Tabla, Codigo (and Numero, precerrado).</summary>
+        static void Retorno(DataTable ts, DataRow rs, long id, DataSet retornos)
+        {
+            if (!Prefijos.TryGetValue(ts.TableName, out string prefijo) || !ts.Columns.Contains("Codigo"))
+                return;
+            if (prefijo != "" || rs["Codigo"] == DBNull.Value || (string)rs["Codigo"] == "")
+                rs["Codigo"] = (prefijo == "" ? "RV" : prefijo) + (DateTime.Now.Year % 100).ToString("00") + "-" + id.ToString("00000");
+            if (ts.Columns.Contains("Numero"))
+                rs["Numero"] = Convert.ChangeType(id, ts.Columns["Numero"].DataType);
+            if (retornos == null)
+                return;
+            DataTable rt = retornos.Tables.Add(ts.TableName + "_" + id);
+            rt.Columns.Add("IdObjeto", typeof(int));
+            rt.Columns.Add("Tabla", typeof(string));
+            rt.Columns.Add("Codigo", typeof(string));
+            foreach (string c in new[] { "Numero", "precerrado" })
+                if (ts.Columns.Contains(c))
+                    rt.Columns.Add(c, ts.Columns[c].DataType);
+            DataRow r = rt.Rows.Add((int)id, ts.TableName, rs["Codigo"]);
+            foreach (string c in new[] { "Numero", "precerrado" })
+                if (ts.Columns.Contains(c))
+                    r[c] = rs[c];
+        }
+
+        /// <summary>
+        /// Copies of the store's tables with the rows that pass incluir and were changed after
+        /// desde (a date before 1901, or none, takes every row). Rows come Unchanged.
+        /// </summary>
+        public static DataSet Leer(IEnumerable<DataTable> tablas, Func<DataTable, DateTime> desde, Func<DataRow, bool> incluir, ICollection<DataRow> excluir = null)
+        {
+            DataSet ds = new DataSet("Servidor");
+            foreach (DataTable t in tablas)
+            {
+                DateTime fecha = desde(t);
+                DataTable c = t.Clone();
+                foreach (DataRow r in t.Rows)
+                {
+                    if (r.RowState == DataRowState.Deleted || (excluir != null && excluir.Contains(r)) || !incluir(r))
+                        continue;
+                    if (fecha.Year > 1900 && AlmacenServidor.FechaCambio(t.TableName, r["IdObjeto"], out _) <= fecha)
+                        continue;
+                    c.ImportRow(r);
+                }
+                ds.Tables.Add(c);
+            }
+            ds.AcceptChanges();
+            return ds;
+        }
+
+        /// <summary>The technician's rows: those of other technicians or of groups not his are left out.</summary>
+        public static Func<DataRow, bool> DelTecnico(int idTecnico)
+        {
+            int[] grupos = AlmacenServidor.GruposTecnico(idTecnico);
+            return r => (!r.Table.Columns.Contains("IdObjTecnico") || r["IdObjTecnico"] == DBNull.Value || Convert.ToInt64(r["IdObjTecnico"]) == idTecnico)
+                && (!r.Table.Columns.Contains("IdObjGrupoTecnico") || r["IdObjGrupoTecnico"] == DBNull.Value || Convert.ToInt32(r["IdObjGrupoTecnico"]) == 0
+                    || grupos.Contains(Convert.ToInt32(r["IdObjGrupoTecnico"])));
+        }
+
+        /// <summary>
+        /// The rows of a revision zone: those with the centre and zone, and those that hang from a
+        /// row of a zone table already taken (IdObjRevision of a taken Revision, ...).
+        /// </summary>
+        public static Func<DataRow, bool> DeZona(int idCentro, int idZona)
+        {
+            var tomadas = new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase);
+            foreach (string nombre in AlmacenServidor.TablasZona)
+            {
+                DataTable t = AlmacenServidor.Ds.Tables[nombre];
+                if (t == null)
+                    continue;
+                var ids = new HashSet<string>();
+                foreach (DataRow r in t.Rows)
+                    if (r.RowState != DataRowState.Deleted && EnZona(r, idCentro, idZona, tomadas))
+                        ids.Add(AlmacenServidor.Clave(r["IdObjeto"]));
+                tomadas[nombre] = ids;
+            }
+            return r => !tomadas.TryGetValue(r.Table.TableName, out HashSet<string> ids) || ids.Contains(AlmacenServidor.Clave(r["IdObjeto"]));
+        }
+
+        static bool EnZona(DataRow r, int idCentro, int idZona, Dictionary<string, HashSet<string>> tomadas)
+        {
+            DataColumnCollection cs = r.Table.Columns;
+            string zona = cs.Contains("IdObjZona") ? "IdObjZona" : cs.Contains("IdObjZona_Centro") ? "IdObjZona_Centro" : null;
+            if (cs.Contains("IdObjCentro") || zona != null)
+                return (!cs.Contains("IdObjCentro") || r["IdObjCentro"] == DBNull.Value || Convert.ToInt32(r["IdObjCentro"]) == idCentro)
+                    && (idZona == 0 || zona == null || r[zona] == DBNull.Value || Convert.ToInt32(r[zona]) == idZona);
+            foreach (var p in tomadas)
+                if (cs.Contains("IdObj" + p.Key) && r["IdObj" + p.Key] != DBNull.Value)
+                    return p.Value.Contains(AlmacenServidor.Clave(r["IdObj" + p.Key]));
+            return true;
+        }
+
+        /// <summary>RegistroEliminado: the rows of the listed tables deleted after their dates.</summary>
+        public static DataTable Eliminados(IEnumerable<DataTable> tablas, Func<DataTable, DateTime> desde)
+        {
+            DataTable e = new DataTable("RegistroEliminado");
+            e.Columns.Add("IdObjeto", typeof(int));
+            e.Columns.Add("IdObjTablaSincronizar", typeof(int));
+            e.Columns.Add("IdObjRegistroEliminado", typeof(string));
+            DataTable ts = AlmacenServidor.Ds.Tables["TablaSincronizar"];
+            foreach (DataTable t in tablas)
+            {
+                string nombre = t.TableName == "Equipamiento" ? "EquipamientoGeneral" : t.TableName;
+                DataRow def = ts?.AsEnumerable().FirstOrDefault(x => x["nombre"] as string == nombre);
+                if (def != null)
+                    foreach (string id in AlmacenServidor.Eliminados(t.TableName, desde(t)))
+                        e.Rows.Add(e.Rows.Count + 1, def["IdObjeto"], id);
+            }
+            e.AcceptChanges();
+            return e;
+        }
+    }
+}

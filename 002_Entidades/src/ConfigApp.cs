@@ -49,6 +49,7 @@ public class ConfigApp : Base<ConfigApp>, IGetMappedProp, IDisplayName
     private byte _requiereplanificarrecogidas = 1;
     private byte _requiereplanificarentregas = 1;
     private byte _tieneTaller;
+    private string _NombreEquipamiento;
     /// <summary>
     /// Planner defaults to an 8 start and 60-minute slots until the row supplies other values.
     /// </summary>
@@ -189,6 +190,13 @@ public class ConfigApp : Base<ConfigApp>, IGetMappedProp, IDisplayName
     {
         get { return _requiereplanificarentregas; }
         set { _requiereplanificarentregas = value; }
+    }
+
+    /// <summary>The name the company gives its equipment in messages.</summary>
+    public string NombreEquipamiento
+    {
+        get { return _NombreEquipamiento; }
+        set { _NombreEquipamiento = value; }
     }
 
     public byte tieneTaller
@@ -411,6 +419,9 @@ public class ConfigApp : Base<ConfigApp>, IGetMappedProp, IDisplayName
                 strRetorno = "requierePlanificarEntregas";
                 break;
 
+            case "nombreequipamiento":
+                strRetorno = "NombreEquipamiento";
+                break;
             case "tienetaller":
                 strRetorno = "tieneTaller";
                 break;

@@ -7,12 +7,11 @@ using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using System.Data;
-using Android.Media;
 using Android.Net;
-using Android.Net.Wifi;
 using Android.Telephony;
 using Datos;
 using Negocio;
+using Entidades;
 using FlatUI;
 using Android.Locations;
 

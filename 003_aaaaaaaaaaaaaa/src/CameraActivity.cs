@@ -17,7 +17,6 @@ using System.IO;
 using Entidades;
 using System.Threading.Tasks;
 using Android.Graphics;
-using Android.Media;
 using SignaturePad;
 using Camera = Android.Hardware.Camera;
 

@@ -2,7 +2,6 @@ using Android.Views;
 using Android.App;
 using System;
 using System.Collections.Generic;
-using DAL;
 
 namespace aaaaaaaaaaaaaa
 {

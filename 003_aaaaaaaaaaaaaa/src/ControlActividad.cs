@@ -79,6 +79,8 @@ namespace aaaaaaaaaaaaaa
         private static IMenuItem oItemMenuIcono = null;
 
         public static int ActividadActual { set { intActividadActual = value; } get { return intActividadActual; } }
+        /// <summary>Set while the job list refreshes all its jobs (its refresh icon).</summary>
+        public static bool bActualizandoTodo;
         public static string TrabajoActual { set { oTrabajo = value; } get { return oTrabajo; } }
 
         private static readonly object LOCKActividadAutomatica = new object();

@@ -10,9 +10,7 @@ using Entidades;
 using Negocio;
 using Datos;
 using Android.Widget;
-using BaseGDatos;
 using BaseNegocio;
-using static BaseGDatos.BaseDatos;
 
 namespace aaaaaaaaaaaaaa
 {

@@ -9,11 +9,9 @@ using Android.Widget;
 using Entidades;
 using Negocio;
 using Android.Text.Method;
-using Java.Util.Logging;
 using Java.IO;
 using Android.Util;
 using System.Threading;
-using ZXing.Mobile;
 using System.Threading.Tasks;
 using Datos;
 

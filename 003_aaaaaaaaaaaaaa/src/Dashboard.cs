@@ -11,7 +11,6 @@ using Negocio;
 using Sincronizacion;
 using Entidades;
 using Android.Content.PM;
-using Org.Apache.Http.Client;
 using Java.Lang;
 using Android.Graphics;
 

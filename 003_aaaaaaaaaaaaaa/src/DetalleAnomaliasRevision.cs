@@ -11,7 +11,6 @@ using Android.Runtime;
 using Android.Text;
 using Android.Util;
 using Android.Views;
-using Android.Views.Animations;
 using Android.Widget;
 using Negocio;
 using Entidades;
@@ -758,7 +757,7 @@ namespace aaaaaaaaaaaaaa
                 double dTam = 0;
                 string strArchivo = "";
                 string strMensajeRespuesta = "";
-                DataProvider.GuardarGeneral(out dTam, out strArchivo, out strMensajeRespuesta);
+                DataProvider.GuardarGeneral(ref dTam, ref strArchivo, ref strMensajeRespuesta);
                 RestartActivity();
             }
             catch (Exception ex) { }

@@ -12,18 +12,13 @@ using Android.Runtime;
 using Android.Text;
 using Android.Util;
 using Android.Views;
-using Android.Views.Animations;
 using Android.Widget;
 
 using BaseNegocio;
 using Entidades;
 using Negocio;
-using FlatUI.Widget;
-using ALLALIO;
 using Android.Webkit;
 using Datos;
-using ALLALIO.Fragments;
-using ALLALIO.Activities;
 
 namespace aaaaaaaaaaaaaa
 {
@@ -613,7 +608,7 @@ namespace aaaaaaaaaaaaaa
 
             RunOnUiThread(()  =>
              {
-                 oListView.Adapter = oAdapter;
+                 lstDetalleRevision.SetAdapter(oAdapter);
 
                  // If no zone had anything to inspect in normal mode, the screen moves on
                  // automatically to the next zone or to the signature step.

@@ -14,23 +14,15 @@ using Entidades;
 using Android.Widget;
 using FlatUI;
 using AndroidX.Core.Content;
-using ALLALIO;
 using Java.Util;
-using Android.Text.Style;
 using Android.Net;
-using Number = Entidades.Number;
-using Entidades.SAP;
-using Negocio.Mappers;
 using Android.Runtime;
 using Android.Views;
 using Datos;
 using Android.Graphics;
-using Android.Media;
 using Xamarin.Essentials;
 using System.Threading;
 using static Xamarin.Essentials.Permissions;
-using AndroidX.Core.Provider;
-using static Android.InputMethodServices.Keyboard;
 
 namespace aaaaaaaaaaaaaa
 {
@@ -65,7 +57,7 @@ namespace aaaaaaaaaaaaaa
 
                 // Adding to this static event on every creation adds one more subscription each
                 // time the activity is created.
-                AndroidEnvironment.UnhandledExceptionRaiser += AndroidEnvironment_UnhandledExceptionRaiser;
+                AndroidEnvironment.UnhandledExceptionRaiser += ExcepcionNoControlada;
 
 
                 oRevisionPlanificadaNE = new RevisionPlanificadaTecnicoNE();
@@ -84,8 +76,8 @@ namespace aaaaaaaaaaaaaa
 
                 // Removing the handler before adding it keeps exactly one subscription on this
                 // static event even when OnCreate runs again for a recreated activity.
-                ControlActividad.ActivityChangeEvent -= OnStopController;
-                ControlActividad.ActivityChangeEvent += OnStopController;
+                ControlActividad.ActivityChangeEvent -= ActividadCambiada;
+                ControlActividad.ActivityChangeEvent += ActividadCambiada;
 
 
                 // Without an app able to take pictures, only the path of the pictures folder is
@@ -256,7 +248,7 @@ namespace aaaaaaaaaaaaaa
 
 
                 ConfigNE oConfigNE = new ConfigNE();
-                Config oConfig = oConfigNE.Get();
+                oConfig = oConfigNE.Get();
 
                 if (_bModoEquiposCorrectivo)
                 {
@@ -347,7 +339,7 @@ namespace aaaaaaaaaaaaaa
                     imgAgregarZona.Visibility = ViewStates.Gone;
                 }
 
-                imgAgregarZona.Click += imgAgregarZona_Click;
+                imgAgregarZona.Click += btnAgregarZona_Click;
 
 
                 imgFinalizarRevision = (ImageView)FindViewById(Resource.Id.imgFinalizarRevision);
@@ -368,8 +360,8 @@ namespace aaaaaaaaaaaaaa
                 }
 
                 // Removing before adding keeps a single long-click handler on this button.
-                imgFinalizarRevision.LongClick -= ImgFinalizarRevision_LongClick;
-                imgFinalizarRevision.LongClick += ImgFinalizarRevision_LongClick;
+                imgFinalizarRevision.LongClick -= imgFinalizarRevision_longClick;
+                imgFinalizarRevision.LongClick += imgFinalizarRevision_longClick;
                 imgFinalizarRevision.Click += imgFinalizarRevision_Click;
 
 
@@ -390,8 +382,8 @@ namespace aaaaaaaaaaaaaa
                     imgReAbrir.Enabled = false;
                 }
 
-                imgReAbrir.LongClick -= ImgReAbrir_LongClick;
-                imgReAbrir.LongClick += ImgReAbrir_LongClick;
+                imgReAbrir.LongClick -= imgReAbrir_longClick;
+                imgReAbrir.LongClick += imgReAbrir_longClick;
 
                 imgReAbrir.Click += imgReAbrir_Click;
 
@@ -403,7 +395,7 @@ namespace aaaaaaaaaaaaaa
                     imgRevisionesAnteriores.Visibility = ViewStates.Gone;
                 }
                 imgRevisionesAnteriores.Touch += new EventHandler<View.TouchEventArgs>(Global.TouchIcon);
-                imgRevisionesAnteriores.Click += imgRevisionesAnteriores_Click;
+                imgRevisionesAnteriores.Click += btnRevisionesAnteriores_Click;
 
                 ImageView imgFotos = (ImageView)FindViewById(Resource.Id.imgFotos);
                 imgFotos.Touch += new EventHandler<View.TouchEventArgs>(Global.TouchIcon);
@@ -427,8 +419,8 @@ namespace aaaaaaaaaaaaaa
 
                 imgSincronizarRevision.LongClickable = true;
 
-                imgSincronizarRevision.LongClick -= ImgSincronizarRevision_LongClick;
-                imgSincronizarRevision.LongClick += ImgSincronizarRevision_LongClick;
+                imgSincronizarRevision.LongClick -= imgSincronizarRevision_longClick;
+                imgSincronizarRevision.LongClick += imgSincronizarRevision_longClick;
 
                 imgSincronizarRevision.Click += imgSincronizarRevision_Click;
 
@@ -787,5 +779,41 @@ namespace aaaaaaaaaaaaaa
                 }
             }
         }
+
+        /// <summary>Photos go to a "Telrator" folder under the public Pictures directory, made when missing.</summary>
+        private void CreateDirectoryForPictures()
+        {
+            _dir = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures), "Telrator");
+            if (!_dir.Exists())
+                _dir.Mkdirs();
+        }
+
+        private bool IsThereAnAppToTakePictures()
+        {
+            IList<Android.Content.PM.ResolveInfo> availableActivities = PackageManager.QueryIntentActivities(new Intent(Android.Provider.MediaStore.ActionImageCapture), Android.Content.PM.PackageInfoFlags.MatchDefaultOnly);
+            return availableActivities != null && availableActivities.Count > 0;
+        }
+
+        // Handlers OnCreate hooks to its icons that no piece of the first commit declares: their
+        // bodies are not in the commit, so tapping these icons does nothing.
+        void BtnCambiarEstadoCorrectivo_Click(object sender, EventArgs e) { }
+        void BtnExcel_Click(object sender, EventArgs e) { }
+        void btnExcelDel_LinClick(object sender, EventArgs e) { }
+        void imgFiltrarConjunto_Click(object sender, EventArgs e) { }
+        void btnMostrarPublicidad_Click(object sender, EventArgs e) { }
+        void imgFinalizarRevision_Click(object sender, EventArgs e) { }
+        void imgReAbrir_Click(object sender, EventArgs e) { }
+        void imgFotos_Click(object sender, EventArgs e) { }
+        void imgSincronizarRevision_Click(object sender, EventArgs e) { }
+        void ImgAcoptarFirma_Click(object sender, EventArgs e) { }
+        void ImgLimpiarFirma_Click(object sender, EventArgs e) { }
+        void btnPlanificarRevision_Click(object sender, EventArgs e) { }
+        void btnConfigurarOpciones_Click(object sender, EventArgs e) { }
+        void btnMoverZona_Click(object sender, EventArgs e) { }
+        void btnAccionExtra1_Click(object sender, EventArgs e) { }
+        void btnAccionExtra2_Click(object sender, EventArgs e) { }
+        void btnAccionExtra3_Click(object sender, EventArgs e) { }
+        void imgExportar_Click(object sender, EventArgs e) { }
+        void imgBuscarPresupuesto_Click(object sender, EventArgs e) { }
     }
 }

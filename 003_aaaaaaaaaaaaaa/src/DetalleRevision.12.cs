@@ -8,7 +8,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Locations;
 using Android.OS;
-using Android.Media;
 using Android.Text;
 using Android.Util;
 using Android.Views;
@@ -19,7 +18,6 @@ using Android.Runtime;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Newtonsoft.Json.Linq;
-using ZXing;
 using Firebase.Messaging;
 using Firebase.Perf.Metrics;
 using Datos;
@@ -473,7 +471,7 @@ namespace aaaaaaaaaaaaaa
         private void btnReAbrir_Click(object sender, EventArgs e)
         {
             string fechainicioreal = "";
-            fechainicioreal = oRevision.FechaRealInicio.ToFullDateString();
+            fechainicioreal = Negocio.DateTimeExtensions.ToFullDateString(oRevision.FechaRealInicio);
             List<Zona> oListZonasFinalReAbrir = new List<Zona>();
 
             foreach (Zona oZona in oZonaNE.GetAll("IdObjCentro=" + oRevision.IdObjCentro, "descripcion ASC"))

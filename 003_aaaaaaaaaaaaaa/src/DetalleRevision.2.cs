@@ -3,22 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.App;
 using Android.Content.PM;
-using Android.Media;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using NiceSpinner;
 using Datos;
 using Negocio;
 using Entidades;
 using Android.Content;
 using Android.Text;
 using Plugin.Media;
-using Android.Text.Style;
 using Android.Graphics;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
-using Java.Net;
 using Android.Provider;
 using System.Net.NetworkInformation;
 
@@ -99,7 +95,7 @@ namespace aaaaaaaaaaaaaa
                 
             }
         }
-        public void CrearProgressBar(string pTitulo, string pMensaje,int pMax, bool pMostrarAvance = true, bool pCancelable = true)
+        public void CrearProgressBar(string pTitulo, string pMensaje,int pMax = 0, bool pMostrarAvance = true, bool pCancelable = true)
         {
             try
             {

@@ -18,9 +18,7 @@ using Android.Util;
 using Xamarin.Essentials;
 using System.Data;
 using System.Drawing;
-using NAVISIONEnums;
 using FlatUI;
-using Sincronizacion.Model;
 using Newtonsoft.Json;
 
 namespace aaaaaaaaaaaaaa
@@ -51,7 +49,6 @@ namespace aaaaaaaaaaaaaa
         private List<string> lstKeys = new List<string>();
         bool bEditable = true;
         string codigo_revision = "";
-        static bool bBloquearCierre = false;
         static Dictionary<int, CancellationTokenSource> oDicSource = new Dictionary<int, CancellationTokenSource>();
 
         public static int intCantSincCompletas = 0;
@@ -66,6 +63,71 @@ namespace aaaaaaaaaaaaaa
         List<ConfTipoEq> oListCamposBusquedaCorrectivos = new List<ConfTipoEq>();
 
         static bool bUsandoVisor = false;
+
+        // Fields the pieces use and none declares, typed from their uses.
+        static CancellationToken tokenTask;
+        ExpandableListView lstDetalleRevision;
+        ConfigApp oConfig;
+        ProgressDialog _progressDialog;
+        string mensaje_error = "";
+        string mensaje_error_zona = "";
+        TelratorDialog dialogTipoBusqueda;
+        TelratorDialog dialogTexto;
+        Dialog dialogConfirmacion;
+        TelratorDialog pDialog;
+        DataRow drAccionCorrectiva;
+        int intZona;
+        int intConjunto;
+        int intIndiceEquipoBuscar;
+        int intIndiceEquipoBuscarCorrectivo;
+        int intRevision;
+        int IdObjCentro;
+        int IdObjZonaCorrectivo;
+        int IdObjFamilia;
+        int total_equipos_aux;
+        int operacion_al_finalizar;
+        ConfigNE oConfigNE = new ConfigNE();
+        ConfigApp oConfigApp;
+        IMenu oMenuConfig;
+        NAVISION_MasterMind_Config oMasterMindConfig;
+        ImageView imgSincronizarRevision;
+        ImageView imgReAbrir;
+        ImageView imgFinalizarRevision;
+        ImageView imgFiltrarConjunto;
+        ImageView imgRevisionesAnteriores;
+        ImageView imgAgregarZona;
+        Java.IO.File _dir;
+        bool cerrada;
+        bool esta_precerrada;
+        bool bBusquedaGlobal;
+        bool bBloqueada;
+        bool bBloqueadoInstalacionCorrectivo;
+        bool descargando_zona;
+        bool origen_no_cargado;
+        bool bExisteZonaDescargada;
+        bool bRequiereReiniciar;
+        bool guardado;
+        bool sincronizado;
+        bool pForzarDescargaCompleta;
+        bool sincronización_sólo_campos_modificados;
+        bool _bPasarAutomFirma;
+        bool _bPluginLocalDb;
+        bool _bPluginLocation;
+
+        /// <summary>Cancels the previous task of this screen and gives tokenTask a new source.</summary>
+        public CancellationTokenSource IniciarTarea()
+        {
+            CancelarTareaPrevia();
+            CancellationTokenSource oSource = new CancellationTokenSource();
+            tokenTask = oSource.Token;
+            oDicSource[tokenTask.GetHashCode()] = oSource;
+            return oSource;
+        }
+        public void CancelarTareaPrevia()
+        {
+            if (tokenTask.CanBeCanceled && oDicSource.Remove(tokenTask.GetHashCode(), out CancellationTokenSource oSource))
+                oSource.Cancel();
+        }
 
         /// <summary>
         /// Asks the technician, one found equipment at a time, whether to open its inspection. On
@@ -128,9 +190,9 @@ namespace aaaaaaaaaaaaaa
                     string camposBuscar = String.Join(",", camposBuscarAux);
 
                     texto.Text = "Se encontro un equipo de tipo " + oTipoEquipamientoSeleccionado.Descripcion +
-                        Environment.NewLine + Environment.NewLine +
-                        "Caracteristicas definidas para la busqueda: " + camposBuscar + Environment.NewLine + Environment.NewLine + " Zona: " + oZonaResultado.Descripcion + "." +
-                        Environment.NewLine + Environment.NewLine +
+                        System.Environment.NewLine + System.Environment.NewLine +
+                        "Caracteristicas definidas para la busqueda: " + camposBuscar + System.Environment.NewLine + System.Environment.NewLine + " Zona: " + oZonaResultado.Descripcion + "." +
+                        System.Environment.NewLine + System.Environment.NewLine +
                         "¿Quiere entrar a la revision del equipo?";
                 }
                 else
@@ -223,7 +285,7 @@ namespace aaaaaaaaaaaaaa
 
                         if (zdr != null)
                         {
-                            IdZonaDetalle = zdr.IdObjeto;
+                            IdZonaDetalle = (int)zdr.IdObjeto;
                             try
                             {
                                 int iInicio = zdr.EstadoItem.IndexOf("l:");
@@ -387,9 +449,9 @@ namespace aaaaaaaaaaaaaa
                 string camposBuscar = String.Join(",", camposBuscarAux);
 
                 texto.Text = "Se encontro un equipo de tipo " + oTipoEquipamientoSeleccionado.Descripcion +
-                    Environment.NewLine + Environment.NewLine +
-                    "Caracteristicas definidas para la busqueda: " + camposBuscar + Environment.NewLine + Environment.NewLine + " Zona: " + oZonaResultado.Descripcion + "." +
-                    Environment.NewLine + Environment.NewLine +
+                    System.Environment.NewLine + System.Environment.NewLine +
+                    "Caracteristicas definidas para la busqueda: " + camposBuscar + System.Environment.NewLine + System.Environment.NewLine + " Zona: " + oZonaResultado.Descripcion + "." +
+                    System.Environment.NewLine + System.Environment.NewLine +
                     "¿Quiere vincular el equipo al trabajo actual?";
 
                 Android.Widget.Button btnConfirmar = (Android.Widget.Button)dialogConfirmacion.FindViewById(Resource.Id.btnDialogConfirmacionSi);
@@ -449,13 +511,13 @@ namespace aaaaaaaaaaaaaa
                 Entidades.Zona oZonaAux = oListZonasFinal[0];
 
                 // obtenemos el id del archivo de la revision para guardar los cambios que el tecnico a realizado hasta ahora, y poder preCerrarla
-                string idArchivo = Negocio.GestorArchivos.GenerateIDArchivoRevision(oZonaAux.IdObjCentro, oRevision.Periodicidad.IdObjeto, oRevision.FechaPrevista.ToUniversalTime().ToShortDateString2(), oZonaAux.IdObjeto, oRevision.Codigo, true);
+                string idArchivo = GestorArchivos.GenerateIDArchivoRevision(oZonaAux.IdObjCentro, oRevision.Periodicidad.IdObjeto, oRevision.FechaPrevista.ToUniversalTime().ToShortDateString2(), oZonaAux.IdObjeto, oRevision.Codigo, true);
                 // An already loaded dataset for this file is reused. Otherwise the revision data
                 // is opened from disk, so both paths leave the current data pointing at this
                 // revision.
                 if (GestorArchivos.dicArchivosRevision.ContainsKey(idArchivo))
                 {
-                    Negocio.GestorArchivos.ArchivoDatRevision.Ds = GestorArchivos.dicArchivosRevision[idArchivo];
+                    GestorArchivos.ArchivoDatRevision.Ds = GestorArchivos.dicArchivosRevision[idArchivo];
                 }
                 else
                 {
@@ -648,8 +710,8 @@ namespace aaaaaaaaaaaaaa
 
                             if (GestorArchivos.dicArchivosRevision.ContainsKey(idArchivo))
                             {
-                                Negocio.GestorArchivos.ArchivoDatRevision.Ds = GestorArchivos.dicArchivosRevision[idArchivo];
-                                var esEditable = Negocio.GestorArchivos.ArchivoDatRevision.EsEditable;
+                                GestorArchivos.ArchivoDatRevision.Ds = GestorArchivos.dicArchivosRevision[idArchivo];
+                                var esEditable = GestorArchivos.ArchivoDatRevision.EsEditable;
                                 if (!esEditable)
                                 {
                                     Toast.MakeText(this, "Esta revisión está abierta para sólo lectura", ToastLength.Long).Show(); //no hace nada, solo es informativo
@@ -820,7 +882,7 @@ namespace aaaaaaaaaaaaaa
 
                                 // In the path without signing, the path variables of the final
                                 // zones are saved right after the parallel sync is launched.
-                                Negocio.GestorArchivos.GuardarVariablesDePath(oListZonasFinal);
+                                GestorArchivos.GuardarVariablesDePath(oListZonasFinal);
 
                                 ConfigApp oConfigAppLocal = oConfigNE.Get();
 

@@ -10,8 +10,6 @@ using Android.Webkit;
 using Android.Widget;
 using Datos;
 using Entidades;
-using Firebase.Crashlytics;
-using Global = Sincronizacion.Global;
 
 namespace aaaaaaaaaaaaaa
 {
@@ -64,7 +62,7 @@ namespace aaaaaaaaaaaaaa
                         // continuation after it completes.
                         await System.Threading.Tasks.Task.Factory.StartNew<bool>(() =>
                         {
-                            return Sincronizacion.Global.IniciarActualizarLista(true, false, ref mensaje_sincronizacion, ref mensaje_privolor, ref dPorcSincro, false, oLista);
+                            return Global.IniciarActualizarLista(true, false, ref mensaje_sincronizacion, ref mensaje_privolor, ref dPorcSincro, false, oLista);
                         }, tokenTask).ContinueWith(task =>
                         {
                             // The continuation may run on a pool thread, so all UI work is

@@ -6,27 +6,19 @@ using Android.Content;
 using Android.App;
 using Android.Views;
 using Android.OS;
-using Android.Gms.Common;
 using static Android.Views.View;
 using Negocio;
 using Entidades;
 using System.Data;
-using Negocio.Adapters;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Views.InputMethods;
 using static Android.Widget.AdapterView;
-using Entidades.Adapters;
 using Datos;
 using Xamarin.Essentials;
-using ObmeliaPlus.Clases;
-using SharedCode.FuncionesSincronizacion;
-using ObmeliaPlus.Vistas;
-using Entidades.Entidades;
 
 namespace aaaaaaaaaaaaaa
 {
-    [Activity(Label = "Telrator", WindowSoftInputMode = SoftInput.AdjustPan, ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize)]
 
     public partial class DetalleRevision : Activity
     {

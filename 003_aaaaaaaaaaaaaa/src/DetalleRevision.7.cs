@@ -3,25 +3,20 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
-using Android.Graphics.Fonts;
 using Android.OS;
 using Android.Runtime;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
 using Entidades;
-using Java.Util.Jar;
 using Negocio;
-using SincroMovil;
 using System.Data;
 using System.Drawing;
 using System.Collections.Generic;
 using Datos;
 using BaseNegocio;
 using System.Linq;
-using Matrix = Android.Graphics.Matrix;
 using Toast = Android.Widget.Toast;
-using Android.InputMethodServices;
 using Android.Util;
 using Plugin.Media;
 using Android.Provider;
@@ -30,11 +25,9 @@ using Uri = Android.Net.Uri;
 using Java.IO;
 using Sincronizacion;
 using Android.Webkit;
-using Sincronizacion.Entidades;
 
 namespace aaaaaaaaaaaaaa
 {
-	[Activity(Label = "Telrator", ConfigurationChanges = Android.Content.PM.ConfigChanges.ScreenSize | Android.Content.PM.ConfigChanges.Orientation, WindowSoftInputMode = SoftInput.AdjustPan)]
 	public partial class DetalleRevision : Activity
 	{
 
@@ -663,7 +656,7 @@ namespace aaaaaaaaaaaaaa
                                                             // download and passed to DescargarRevision, which
                                                             // ties that download to this request.
                                                             string token = Guid.NewGuid().ToString();
-                                                            Datos.DataProvider.CurrentToken = token;
+                                                            DataProvider.CurrentToken = token;
                                                             oZonaDetalle.FechaPrevista = oRevision.FechaPrevista.ToUniversalTime().ToShortDateString2();
                                                             if (!oRevisionNE.ExisteRevision(oZonaDetalle.IdObjCentro, oZonaDetalle.FechaPrevista.ToDateTime(), oZonaDetalle.IdObjPeriodicidad, oZonaDetalle.IdObjZona, oRevision.Codigo))
                                                             {
@@ -752,7 +745,7 @@ namespace aaaaaaaaaaaaaa
 											                ZonaDetalleRevision oZonaDetalle = zonasRevision[0];
 
 											                string token = Guid.NewGuid().ToString();
-											                Datos.DataProvider.CurrentToken = token;
+											                DataProvider.CurrentToken = token;
 											                bool bSeDescargaRevision = false;
 											                IniciarTarea();
 											                UIHelper.CrearProgressBar("Telrator", "Agregando zona, por favor espere...", 0, false, false, "Ocultar", false);
@@ -873,5 +866,22 @@ namespace aaaaaaaaaaaaaa
 
 
 		}
+
+        /// <summary>"" when every equipment of the revision's zones is revised, else the question whether to go on.</summary>
+        private string VerificarEquiposRevisados()
+        {
+            int total = 0, revisados = 0;
+            foreach (Zona oZona in oListZonasFinal)
+                oAdapter.GetCantEquipos(oZona.IdObjeto, 0, ref total, ref revisados);
+            return revisados >= total ? "" : "Quedan " + (total - revisados) + " equipos sin revisar. ¿Desea continuar?";
+        }
+
+        /// <summary>Sends the local changes to the server (DataProvider.GuardarGeneral); the flag the callers pass changes nothing in that.</summary>
+        private bool GuardarGeneral(bool pFlag)
+        {
+            double porc = 0;
+            string mensaje = "", mensajePrivolor = "";
+            return DataProvider.GuardarGeneral(ref porc, ref mensaje, ref mensajePrivolor);
+        }
     }
 }

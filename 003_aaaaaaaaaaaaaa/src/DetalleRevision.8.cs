@@ -12,7 +12,6 @@ using Android.Content;
 using Android.Text;
 using Android.Util;
 using Android.Locations;
-using Android.Hardware.Usb;
 using Android.Runtime;
 using Android.Provider;
 using Android.Content.Res;
@@ -24,27 +23,15 @@ using aaaaaaaaaaaaaa;
 using Entidades;
 using Negocio;
 using Sincronizacion;
-using ReadBarCodeLib;
-using IntentIntegrator = ReadBarCodeLib.IntentIntegrator;
-using IntentResult = ReadBarCodeLib.IntentResult;
 using Data;
 using System.Net.Http;
-using Plugin.Permissions;
-using static Android.Provider.MediaStore;
-using Android.Support.V4.App;
 using Xamarin_CB = Android.Content.Res.Resources;
 using Java.IO;
-using Java.Nio;
-using Android.OS.Storage;
-using Android.Support.V4.Provider;
-using Android.Support.V4.Content;
-using Android.Support.V4.Widget;
 using Object = Java.Lang.Object;
 
 
 namespace aaaaaaaaaaaaaa
 {
-    [Activity(Label = "Telrator", ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize, WindowSoftInputMode = SoftInput.AdjustPan)]
 
     public partial class DetalleRevision :  Android.App.Activity
     {
@@ -481,7 +468,7 @@ namespace aaaaaaaaaaaaaa
                         // so they must always be appended together, as they are in the loop above.
                         // bRequiereReiniciarRevision is passed by ref, so this call can still
                         // change whether the revision is restarted.
-                        mensaje_error_zona = oRevisionCentroNE.GetDatosResultadoRevisionAnteriorMultiple(this.oRevision.IdObjCentro, this.oRevision.FechaPrevista.ToUniversalTime(), aIdObjPeriodicidad, aIdObjCentro, aFechaUltimaSincroRevision, ref bRequiereReiniciarRevision, oRevision.Codigo, token, true,bForzarDescargaCompleta);
+                        mensaje_error_zona = oRevisionCentroNE.GetDatosResultadoRevisionAnteriorMultiple(oRevision.IdObjCentro, oRevision.FechaPrevista.ToUniversalTime(), aIdObjPeriodicidad, aIdObjCentro, aFechaUltimaSincroRevision, ref bRequiereReiniciarRevision, oRevision.Codigo, token, true,bForzarDescargaCompleta);
                         this.AvanzarProgressBar();
                         if ((mensaje_error_zona != "") && (mensaje_error_zona != "OK"))
                             mensaje_error += " \n\n * " + mensaje_error_zona;

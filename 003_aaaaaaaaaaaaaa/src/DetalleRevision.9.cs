@@ -10,7 +10,6 @@ using Datos;
 using Entidades;
 using Sincronizacion;
 using BaseNegocio;
-using Android.Media;
 using System.Threading.Tasks;
 
 namespace aaaaaaaaaaaaaa
@@ -211,7 +210,7 @@ namespace aaaaaaaaaaaaaa
             // null code becomes an empty string. The date is converted to UTC first so it matches
             // the stored format.
             if (oZonaDetalleRevisionNE.GetAll("CodigoRevision='" + (oRevision.Codigo ?? "").Replace("'", "''") +
-                                              "' AND FechaPrevista='" + DateTimeExtensions.ToShortDateString2(oRevision.FechaPrevista.ToUniversalTime()) +
+                                              "' AND FechaPrevista='" + Entidades.DateTimeExtensions.ToShortDateString2(oRevision.FechaPrevista.ToUniversalTime()) +
                                               "' AND IdObjCentro=" + oRevision.Centro.IdObjeto.ToString(), "IdObjZona ASC").Count > 0)
             {
                 dialogConfirmacion.Dismiss();

@@ -14,7 +14,6 @@ using AlertDialog = Android.App.AlertDialog;
 using static Android.Provider.Settings;
 using Android.Locations;
 using Android.Graphics;
-using Entidades.Models;
 using Xamarin.Essentials;
 
 namespace aaaaaaaaaaaaaa

@@ -15,33 +15,21 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using BaseDatos;
 using BaseNegocio;
 using Entidades;
 using Java.Lang;
 using Negocio;
-using TelratorWeb.util;
 using PView = Android.Views.View;
 using Object = Java.Lang.Object;
-using Alert = Android.Support.V7.App.AlertDialog;
-using SD.Infrastructure.Android.Logging;
 using Android.Text;
 using Java.Util;
-using Utils;
-using Telrator.Common.Mensaje;
 using Android.Content.PM;
-using TelratorWeb.util.TelratorDIALOG;
-using Comunes;
 using FlatUI;
-using ZXing.Mobile;
-using BaseNegocio.Context;
 using Android.Graphics.Drawables;
 using Android.Graphics;
-using DDL;
-using BaseDatos.Datalogic;
 using Android.Text.Method;
-using Novell.Directory.Ldap.Utilclass;
 using Data;
+using Exception = System.Exception;
 
 namespace aaaaaaaaaaaaaa
 {

@@ -8,7 +8,6 @@ using Android.Content;
 using Android.App;
 using Android.Graphics;
 using Data;
-using Pgcs;
 using BaseNegocio;
 using Datos;
 using Entidades;
@@ -17,10 +16,7 @@ using SignaturePad;
 using System.Diagnostics.Contracts;
 using Negocio;
 using Plugin.FirebaseCrashlytics;
-using static Java.Util.Jar.Attributes;
-using Pgcs.Utilidades;
 using Android.Content.Res;
-using static Android.Content.ClipData;
 
 namespace aaaaaaaaaaaaaa
 {

@@ -11,13 +11,14 @@ using Android.Text;
 using Android.Views;
 using Android.Widget;
 using Negocio;
+using Entidades;
 using Android.Views.InputMethods;
 using static Android.Views.View;
 using Plugin.Media;
 using Log = Datos.Log;
 using Plugin.FirebaseCrashlytics;
 using Plugin.Media.Abstractions;
-using aaaaaaaaaaaaaa.Data;
+using Data;
 
 namespace aaaaaaaaaaaaaa
 {

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using Android.Text;
 using Android.OS;
 using FlatUI;
-using Telrator.Controles;
 using Datos;
 using Java.Util;
 using Plugin.Media.Abstractions;

@@ -12,6 +12,7 @@ using Android.Graphics;
 using Entidades;
 using System.Data;
 using BaseNegocio;
+using Negocio;
 using Android.Graphics.Drawables;
 using Android.Views;
 using Java.IO;

@@ -768,7 +768,7 @@ namespace aaaaaaaaaaaaaa
                     // can take it up.
                     oRevisionPlanificadaNE.Guardar(ref oRevision, guardarAuditoria: false, global: false);
 
-                    Global.GuardarCambiosLocalesGeneralDirecto(pDoUpdate: false);
+                    Global.GuardarCambiosLocalesGeneralDirecto(false);
                 }
                 idConjunto = intConjunto;
 

@@ -16,7 +16,7 @@ using System.Linq;
 
 namespace aaaaaaaaaaaaaa
 {
-    public class DraggablePlanningListAdapter : BaseAdapter, IDraggableListAdapter
+    public partial class DraggablePlanningListAdapter : BaseAdapter, IDraggableListAdapter
     {
         /// <summary>
         /// Delegado para manejar el evento clic en cada item de la lista (recogida)
@@ -879,7 +879,7 @@ namespace aaaaaaaaaaaaaa
                 }
                 catch (Exception ex)
                 {
-                    holder.txtFechaPrevista.Text = DateTimeExtensions.ToShortDateString2(oTrabajo.FechaPrevista.ToUniversalTime());
+                    holder.txtFechaPrevista.Text = Entidades.DateTimeExtensions.ToShortDateString2(oTrabajo.FechaPrevista.ToUniversalTime());
 
 
                 }

@@ -13,8 +13,6 @@ using Android.Widget;
 using Android.OS;
 using Android.Views.InputMethods;
 using Android.Views;
-using Android.Database.Sqlite;
-using Android.Text.Format;
 
 namespace aaaaaaaaaaaaaa
 {

@@ -29,13 +29,22 @@ using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
 using stum = System.Timers;
 
-using Variable = Entidades.Variable;
-using Ubicacion = Entidades.Ubicacion;
 
 namespace aaaaaaaaaaaaaa
 {
     public partial class FichasCorrectivo
     {
+        private List<Tecnico> oListTecnico;
+        private Negocio.TecnicoNE oTecnicoNE = new Negocio.TecnicoNE();
+        private SearchAdapter oProductoBuscarAdapter;
+        private string strCampoBusquedaProducto = "a.descripcion";
+        private List<TipoAccionIncidencia> oListTipoAccion;
+        private int IdObjTecnico;
+        private Negocio.ConfigNE oConfigNE = new Negocio.ConfigNE();
+        private string[] lotes_seleccionados;
+        private double[] cantidades_seleccionadas;
+        private List<DataRow> oListMateriales;
+
         private static Negocio.ProductoNE oProductoNE = new Negocio.ProductoNE();
         private static int IDLayout = 0;
         private static Dictionary<int, ItemGrd> oListItemsMateriales = new Dictionary<int, ItemGrd>();
@@ -85,6 +94,46 @@ namespace aaaaaaaaaaaaaa
         public static Entidades.Zona oZonaActual = null;
 
         public static int IdMaterialPrevisionListadoActual = 0;
+
+        /// <summary>Clears what the last order left in the shared (static) state, before a new order opens.</summary>
+        public static void Limpiar()
+        {
+            oCliente = null;
+            oCentro = null;
+            oZona = null;
+            oSeveridad = null;
+            oTipoEquipamiento = null;
+            oTipoFallo = null;
+            oRevisionPlanificadaTecnico = null;
+            oAccionCorrectivaVinculada = null;
+            oTecnico = null;
+            oEstadoCorrectivo = null;
+            oGrupoTecnico = null;
+            oTipoHorario = null;
+            _imageUri = "";
+            _idequipo = 0;
+            bSeModificoGeneral = false;
+            oPointsTecnico = null;
+            oPointsCliente = null;
+            firma_cliente = null;
+            firma_tecnico = null;
+            requierePresupuesto = false;
+            IdObjCentroAnterior = 0;
+            oTipoEquipamientoActual = null;
+            oZonaActual = null;
+            IdMaterialPrevisionListadoActual = 0;
+        }
+
+        /// <summary>Starts a new background task of this form: tokenTask is its cancellation.</summary>
+        private void IniciarTarea()
+        {
+            tokenTask = new System.Threading.CancellationTokenSource().Token;
+        }
+
+        private void SeleccionarItemCombo<T>(Spinner pCombo, string pId, List<T> pLista, string pCampoComparacion = "IdObjeto")
+        {
+            UIHelper.SeleccionarItemCombo(pCombo, pId, pLista, pCampoComparacion);
+        }
 
         #region funciones generales
 

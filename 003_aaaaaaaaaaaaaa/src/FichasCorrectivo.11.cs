@@ -10,38 +10,28 @@ using Android.Content.PM;
 using Android.Content.Res;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Android.Media;
 using Android.Net;
-using Android.Nfc;
 using Android.OS;
 using Android.Text;
 using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
 using Datos;
-using Datos.Utilidades;
 using Entidades;
-using Entidades.Globales;
-using Entidades.Sincronizacion;
 using Negocio;
 using Plugin.FirebaseCrashlytics;
-using TelratorDialog;
 using Sincronizacion;
-using static Android.Provider.Telephony.Sms.Intents;
 using AlertDialog = Android.App.AlertDialog;
-using AndroidGPS;
-using Negocio.Base;
-using Org.Json;
 using System.Data.SqlClient;
-using aaaaaaaaaaaaaa.Dialogs;
-using static BaseNegocio.BaseNE;
-using Entidades.GPSUbicacion;
-using Entidades.Base;
 
 namespace aaaaaaaaaaaaaa
 {
     public partial class FichasCorrectivo
     {
+        private ZonaNE oZonaNE = new ZonaNE();
+        private CentroNE oCentroNE = new CentroNE();
+        private bool bHayCambiosFichaEquipos;
+
         private void MostrarOcultarEquipos(object sender, EventArgs args)
         {
             try
@@ -765,7 +755,7 @@ fichasCorrectivoEquiposListadoEquiposPdValor);
             }
             catch (Java.Lang.SecurityException security)
             {
-                Datos.Consola.MostrarMensaje("No se puede realizar la operación porque faltan permisos sobre la camara. Verifique desde la sección Ajustes -> Aplicaciones -> Telrator");
+                Consola.MostrarMensaje("No se puede realizar la operación porque faltan permisos sobre la camara. Verifique desde la sección Ajustes -> Aplicaciones -> Telrator");
                 oActivity.StartActivity(new Intent(Android.Provider.Settings.ActionApplicationDetailsSettings, Android.Net.Uri.Parse("package:" + Android.App.Application.Context.PackageName)));
             }
             catch (Exception ex)

@@ -4,12 +4,10 @@ using Android.App;
 using Android.OS;
 using Android.Content;
 using Android.Content.PM;
-using Shared;
 using Datos;
 using Android.Content.Res;
 using Entidades;
 using Negocio;
-using Shared.Negocio;
 using Plugin.Media.Abstractions;
 using Android.Widget;
 using Android.Graphics;
@@ -96,7 +94,7 @@ namespace aaaaaaaaaaaaaa
                         Dialog dialog = null;
                         // The photo is stored against the current job through IDPrincipal; the
                         // returned dialog is not used here.
-                        GuardarFoto(file, 0, IdTipo, 1002, out dialog);
+                        GuardarFoto(file, 0, IdTipo, 1002, ref dialog);
                     }
                 }
                 catch (System.Exception)

@@ -13,6 +13,20 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class FichasCorrectivo
     {
+        private DataRow drAccionCorrectiva;
+        private System.Threading.CancellationToken tokenTask;
+        private FlatUI.FlatButton btnGuardarCierre;
+        private Button imgGuardarObservaciones;
+        private FlatUI.FlatButton btn_limpiar_firma_cliente;
+        private FlatUI.FlatButton btn_limpiar_firma;
+        private EditText etObservTecnico;
+        private EditText etObservCliente;
+        private EditText dtNombreApellido;
+        private EditText dtDniCliente;
+        private TextView txtFechaCierre;
+        private ImageView imgFirmaCliente;
+        private ImageView imgFirmaTecnico;
+
         /// <summary>
         /// Clears the technician signature and, once both pads are blank, reopens the whole closing
         /// form for editing and marks the record as no longer closed.
@@ -131,7 +145,7 @@ namespace aaaaaaaaaaaaaa
 
                     if (idMenuOT == 101)
                     {
-                        if (ConfigNE.EsObligatoriaFirmaCliente(AppConstants.TipoDocumento.tAccionCorrectiva) && mSignatureCliente.IsBlank)
+                        if (ConfigNE.EsObligatoriaFirmaCliente(ConfigNE.eTipoDocumento.AccionCorrectiva) && mSignatureCliente.IsBlank)
                         {
                             valido = false;
                             Toast.MakeText(oActivity, "La firma del cliente es obligatoria", ToastLength.Long).Show();
@@ -139,7 +153,7 @@ namespace aaaaaaaaaaaaaa
                     }
                     else
                     {
-                        if (ConfigNE.EsObligatoriaFirmaCliente(AppConstants.TipoDocumento.tInstalacion) && mSignatureCliente.IsBlank)
+                        if (ConfigNE.EsObligatoriaFirmaCliente(ConfigNE.eTipoDocumento.Instalacion) && mSignatureCliente.IsBlank)
                         {
                             valido = false;
                             Toast.MakeText(oActivity, "La firma del cliente es obligatoria", ToastLength.Long).Show();

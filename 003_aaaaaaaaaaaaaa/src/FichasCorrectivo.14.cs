@@ -6,15 +6,12 @@ using Android.App;
 using Entidades;
 using Negocio;
 using Android.Content;
-using Android.Media;
 using Android.Net;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using BaseNegocio;
-using FlayoutforAndroid;
-using Java.Interop;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using MediaFile = Plugin.Media.Abstractions.MediaFile;
@@ -25,8 +22,24 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class FichasCorrectivo
     {
+        private bool bRiesgoAsumido;
+        private bool bNoTieneError = true;
+        private string sMensajeRiesgo = "";
+        private bool bBloquearRiesgo;
+        private TextView txtTelefono;
+        private TextView txtReferenciaExterna;
+        private TextView txtPersonaContacto;
+        private TextView txtEmail;
+        private PlanificacionTrabajoTecnicoNE oPlanificacionTrabajoTecnicoNE = new PlanificacionTrabajoTecnicoNE();
+        private MaterialTipoFalloNE oMaterialTipoFalloNE = new MaterialTipoFalloNE();
+        private View cmbFechaPrevista;
+        private View cmbFechaPrevistaFin;
+        private bool bVolver;
+        private bool bGuardandoRegistro;
+        private bool bIniciaGuardado;
+
         /*Guarda los datos de la ficha general de correctivo*/
-        public void GuardarFichaGeneral(bool pSincronizar, bool sincronico)
+        public void GuardarFichaGeneral(bool pSincronizar = true, bool sincronico = true)
         {
             bVolver = false;
 	        this.bIniciaGuardado = true;

@@ -6,24 +6,18 @@ using System.Linq;
 using Android.OS;
 using Android.App;
 using Android.Content;
-using Android.Database;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.Provider;
 using Android.Graphics;
 using Android.Net;
-using Android.Preferences;
 using Android.Text;
 
 using FlatUI;
 using SignaturePad;
 using Plugin.FirebaseCrashlytics;
 
-using aaaaaaaaaaaaaa.Utils;
-using aaaaaaaaaaaaaa.Class;
-using aaaaaaaaaaaaaa.privoLor;
-using aaaaaaaaaaaaaa.privoLor.ProcessCore;
 
 using Entidades;
 using Negocio;
@@ -34,6 +28,25 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class FichasCorrectivo
     {
+        public static View oView;
+        private DataRow oAccionCorrectiva;
+        private Spinner cmbZona;
+        private Spinner cmbTipoEquipamiento;
+        private Spinner cmbCentro;
+        private bool bEditable = true;
+        private bool cargando;
+        private Spinner cmbCliente;
+        private int IdObjConfiguracionCorrectivo;
+        public event EventHandler<SelectItemComboEventArgs> SelectItemComboEvent;
+        private DateTime fecha_prevista_fin_aux;
+        private DateTime fecha_prevista_aux;
+        private List<TipoFallo> oListTipoFallo;
+        private List<Severidad> oListSeveridad;
+        private TipoFalloNE oTipoFalloNE = new TipoFalloNE();
+        private SeveridadNE oSeveridadNE = new SeveridadNE();
+        private bool bSoloOservaciones;
+        private TipoFallo oTipoFalloAnterior;
+
         /// <summary>
         /// Fills the corrective-order form from oAccionCorrectiva (IDPrincipal 0 means a new
         /// order), binds its handlers, and copies field values from oldView when one is given. The
@@ -136,7 +149,7 @@ namespace aaaaaaaaaaaaaa
                 TextView txtTelefonoContactoCentro = (TextView)oView.FindViewById(Resource.Id.txtTelefonoContactoCentro);
                 TextView txtEmailContactoCentro = (TextView)oView.FindViewById(Resource.Id.txtEmailContactoCentro);
 
-                TextView txtReferenciaExterna = (TextView)oView.FindViewById(Resource.Id.txtReferenciaExterna);
+                txtReferenciaExterna = (TextView)oView.FindViewById(Resource.Id.txtReferenciaExterna);
                 TextView txtObservacionesTecnicas = (TextView)oView.FindViewById(Resource.Id.txtObservacionesTecnicas);
 
                 txtEmailContactoCentro.FocusChange += FocusCampo;
@@ -452,7 +465,7 @@ namespace aaaaaaaaaaaaaa
                         }
                     }
 
-                    txtInicioTrabajoS.Text = DateTimeExtensions.ToFullDateHHMMString(oAccionCorrectiva.Field<DateTime>("FechaRegistro"));
+                    txtInicioTrabajoS.Text = Negocio.DateTimeExtensions.ToFullDateHHMMString(oAccionCorrectiva.Field<DateTime>("FechaRegistro"));
 
 
                     oCentro = oCentroNE.GetByID(oAccionCorrectiva.Field<int>("IdObjCentro").ToString());
@@ -565,7 +578,7 @@ namespace aaaaaaaaaaaaaa
                         if (oAccionCorrectiva.Field<System.DateTime>("FechaPrevista") != System.DateTime.MinValue)
                         {
                             fecha_prevista_aux = oAccionCorrectiva.Field<System.DateTime>("FechaPrevista");
-                            fecha_prevista.Text = DateTimeExtensions.ToFullDateHHMMString(oAccionCorrectiva.Field<System.DateTime>("FechaPrevista"));
+                            fecha_prevista.Text = Negocio.DateTimeExtensions.ToFullDateHHMMString(oAccionCorrectiva.Field<System.DateTime>("FechaPrevista"));
                         }
                     }
                     else
@@ -579,7 +592,7 @@ namespace aaaaaaaaaaaaaa
                         if (oAccionCorrectiva.Field<System.DateTime>("FechaPrevistaFin") != System.DateTime.MinValue)
                         {
                             fecha_prevista_fin_aux = oAccionCorrectiva.Field<System.DateTime>("FechaPrevistaFin");
-                            fecha_fin.Text = DateTimeExtensions.ToFullDateHHMMString(oAccionCorrectiva.Field<System.DateTime>("FechaPrevistaFin"));
+                            fecha_fin.Text = Negocio.DateTimeExtensions.ToFullDateHHMMString(oAccionCorrectiva.Field<System.DateTime>("FechaPrevistaFin"));
                         }
                     }
                     else
@@ -934,7 +947,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     // For a new order, notification, start and planned dates all start at now. The
                     // site stays disabled until a client is chosen.
-                    txtFechaNotificacion.Text = DateTimeExtensions.ToFullDateHHMMString(DateTime.Now);
+                    txtFechaNotificacion.Text = Negocio.DateTimeExtensions.ToFullDateHHMMString(DateTime.Now);
 
                     cmbCentro.Enabled = false;
 
@@ -970,9 +983,9 @@ namespace aaaaaaaaaaaaaa
                     estadoCorrectivo.SetTextColor(Color.Red);
                     estadoCorrectivo.Text = "Estado: Pendiente";
 
-                    txtInicioTrabajoS.Text = DateTimeExtensions.ToFullDateHHMMString(DateTime.Now);
-                    fecha_prevista.Text = DateTimeExtensions.ToFullDateHHMMString(DateTime.Now);
-                    fecha_fin.Text = DateTimeExtensions.ToFullDateHHMMString(DateTime.Now);
+                    txtInicioTrabajoS.Text = Negocio.DateTimeExtensions.ToFullDateHHMMString(DateTime.Now);
+                    fecha_prevista.Text = Negocio.DateTimeExtensions.ToFullDateHHMMString(DateTime.Now);
+                    fecha_fin.Text = Negocio.DateTimeExtensions.ToFullDateHHMMString(DateTime.Now);
 
 
                     fecha_prevista_aux = DateTime.Now.ToDMY();

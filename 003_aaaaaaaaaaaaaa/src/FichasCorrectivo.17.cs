@@ -6,7 +6,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Datos;
-using Datos.Entidades;
 using Entidades;
 using Negocio;
 using System;
@@ -14,11 +13,8 @@ using System.Collections.Generic;
 using System.Data;
 using Consola = Datos.Consola;
 using Environment = Android.OS.Environment;
-using OperacionArchivo = Datos.OperacionArchivo;
 using Color = Android.Graphics.Color;
-using static Datos.Utils;
 using Data;
-using System.Web.Services.Description;
 using Android.Content.PM;
 using Android.Content.Res;
 using System.Threading;
@@ -28,12 +24,16 @@ using Plugin.FirebaseCrashlytics;
 using Android.Provider;
 using AndroidX.Core.Content;
 using Java.IO;
-using AndroidX.Core.Content.PM;
 
 namespace aaaaaaaaaaaaaa
 {
     public partial class FichasCorrectivo
     {
+        private GeneralListViewAdapter<DataRow> oEquiposAdapter;
+        private ListView lstEquipos;
+        private Dictionary<int, int> oDicAnomaliasEquipo = new Dictionary<int, int>();
+        private EquipamientoNE oEquipamientoNE = new EquipamientoNE();
+
         #region Metodos
         private void ActualizarEquiposTrasBaja(Dialog dialogMotivoBajaEquipamiento, bool bResultadoGuardar, string mensaje_eliminar)
         {
@@ -208,7 +208,7 @@ namespace aaaaaaaaaaaaaa
                 oEquiposAdapter.SetCheckEvent += (sender, e) => MostrarEquipoTerminado(sender, e, oAccionCorrectiva);
                 oEquiposAdapter.SetFieldValueEvent += (sender, e) => EstablecerValorCampoEquipo(sender, e, oListAnomaliasRevision, oListResultadoRevisionAccionCorrectiva, oDicTiposEquiposHijos);
                 oEquiposAdapter.CheckEvent += (sender, e) => MarcarEquipoSolucionado(sender, e, oAccionCorrectiva, estado);
-                lstEquipos.ItemClick += OnEquipoItemClick;
+                lstEquipos.ItemClick += ListadoEquipos_ItemClick;
                 lstEquipos.ItemLongClick += OnEquipoItemLongClick;
                 lstEquipos.Adapter = oEquiposAdapter;
                 oEquiposAdapter.NotifyDataSetChanged();

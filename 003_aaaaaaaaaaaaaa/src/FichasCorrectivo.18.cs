@@ -7,10 +7,8 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Text;
 using Android.Views;
-using Android.Views.Animations;
 using Android.Util;
 using Android.OS;
-using Android.Graphics.Drawables.Shapes;
 using Android.Locations;
 using Android.Net;
 using System.Linq;
@@ -23,7 +21,6 @@ using File = Java.IO.File;
 using Paint = Android.Graphics.Paint;
 using AndroidX.Core.App;
 using Android.Text.Method;
-using FirebaseCrashlytics;
 using Android.Content.PM;
 using Android.Provider;
 using Android.Runtime;
@@ -32,7 +29,6 @@ using Plugin.Media.Abstractions;
 using System.Data.Sql;
 using System.Data.SqlClient;
 using System.IO;
-using ZXing;
 
 using Java.Util;
 
@@ -40,7 +36,6 @@ using Environment = Android.OS.Environment;
 using Uri = Android.Net.Uri;
 
 using AlertDialog = Android.App.AlertDialog;
-using Android.Text.Util;
 using Entidades;
 using Negocio;
 using Android.App;
@@ -49,7 +44,6 @@ using static Android.App.ActionBar;
 using Newtonsoft.Json;
 using Android.Content.Res;
 
-using Android.Bluetooth;
 
 namespace aaaaaaaaaaaaaa
 {
@@ -142,7 +136,7 @@ namespace aaaaaaaaaaaaaa
                         // only on the edit flag.
                         if (this.dialogAgregarMaterial != null && this.oMaterialesAdapter.Editable)
                         {
-                            TextView txt_cantidad = (TextView)this.dialogAgregarMaterial.FindViewById(Resource.Id.txt_cantidad);
+                            txt_cantidad = (TextView)this.dialogAgregarMaterial.FindViewById(Resource.Id.txt_cantidad);
 
                             // Signed decimal input is allowed, so negative quantities can be
                             // typed; the key listener also lets a comma through as a separator.
@@ -186,7 +180,7 @@ namespace aaaaaaaaaaaaaa
                             // otherwise the selection has no items to match against.
                             this.CargarComboProducto(false, IdObjProducto);
 
-                            EditText editorOrservaciones = (EditText)this.dialogAgregarMaterial.FindViewById(Resource.Id.etv_GestionAccionCorrectiva_observacionesMaterial);
+                            editorOrservaciones = (EditText)this.dialogAgregarMaterial.FindViewById(Resource.Id.etv_GestionAccionCorrectiva_observacionesMaterial);
                             editorOrservaciones.SetFilters(new IInputFilter[] { new InputFilterLengthFilter(500), new TextInputFilter() });
                             if (drMaterial["observaciones"] != DBNull.Value)
                             {

@@ -11,14 +11,10 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Webkit;
 using Android.Widget;
-using aaaaaaaaaaaaaaaaaaaaa;
-using ASG.IUpdate.Entities;
 using BaseNegocio;
 using Negocio;
+using Entidades;
 using Newtonsoft.Json;
-using Telrator.Activities;
-using Telrator.Controles;
-using Telrator.Permisos;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -34,6 +30,22 @@ namespace aaaaaaaaaaaaaa
     /// </summary>
     public partial class FichasCorrectivo
     {
+        private GeneralListViewAdapter<DataRow> oAccionesTiemposAdapter;
+        private GeneralListViewAdapter<DataRow> oMaterialesAdapter;
+        private List<string> oColumnas;
+        private double dPorcSincro;
+        private GeneralListViewAdapter<Entidades.MaterialPrevisionEntidadListado> oMaterialesPrevisionAdapter;
+        private List<string> oLista;
+        private List<DataRow> oListAccionesTiempos;
+        private List<string> oColumnasAlias;
+        private ListView lstAccionesTiempos;
+        private TextView txt_cantidad;
+        private EditText editorOrservaciones;
+        private ListView lstMateriales;
+        private MaterialPrevisionEntidadListadoNE oMaterialPrevisionListadoNE = new MaterialPrevisionEntidadListadoNE();
+        private TipoHorarioNE oTipoHorarioNE = new TipoHorarioNE();
+        private ListView lstMaterialesPrevision;
+
 
         /// <summary>
         /// Este método se ejecuta cuando se va a mostrar los datos detalles del material

@@ -8,13 +8,23 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Negocio;
+using Entidades;
 
 namespace aaaaaaaaaaaaaa
 {
     public partial class FichasCorrectivo
     {
+        private ListView lstImagenes;
+
         private sealed partial class aev
         {
+            public FichasCorrectivo ham;
+            public TextView dtFecha;
+            public EditText txt_horas;
+            public EditText txt_horas_extra;
+            public TextView txt_descripcion;
+            public byte privolor;
+
             internal void AbrirSelectorFecha(object sender2, EventArgs e2)
             {
                 Dialog dialogFecha = new TelratorDialog(ham.oActivity, 1);
@@ -44,7 +54,7 @@ namespace aaaaaaaaaaaaaa
                                 double horasExtra = 0d;
                                 if (txt_horas_extra.Text.Trim() != "")
                                     horasExtra = Convert.ToDouble(txt_horas_extra.Text);
-                                DateTime fecha = DateTimeExtensions.ToDMY(DateTime.Now);
+                                DateTime fecha = Negocio.DateTimeExtensions.ToDMY(DateTime.Now);
                                 // Both "01/01/0001" and "01/01/1900" are treated as "no date
                                 // picked", so the work is recorded with today's date instead; any
                                 // other empty-date text would be parsed as a real date.

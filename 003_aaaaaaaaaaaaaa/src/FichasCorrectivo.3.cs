@@ -12,7 +12,6 @@ using AlertDialog = Android.App.AlertDialog;
 using Android.Content;
 using Android.Text;
 using Android.Provider;
-using Android.Text.Style;
 using Object = Java.Lang.Object;
 using Boolean = System.Boolean;
 using Android.Text.Method;
@@ -27,6 +26,9 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class FichasCorrectivo
     {
+        private TelratorDialogCustom dialogBuscar;
+        private int intPlanificada;
+
         #region observaciones y datos centro
 
         /// <summary>

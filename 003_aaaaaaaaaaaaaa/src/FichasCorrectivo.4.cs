@@ -19,6 +19,9 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class FichasCorrectivo
     {
+        private TipoEquipamientoNE oTipoEquipamientoNE = new TipoEquipamientoNE();
+        private ConfTipoEqNE oConfTipoEqNE = new ConfTipoEqNE();
+
         #region Formulario
         public void BuscarCentro(object sender, EventArgs e)
         {

@@ -5,7 +5,6 @@ using Negocio;
 using System;
 using System.Data;
 using System.Linq;
-using System.Web.Services;
 using Android.Content;
 using Android.Graphics;
 using FlatUI;
@@ -23,6 +22,12 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class FichasCorrectivo
     {
+        private TelratorDialog dialogFiltros;
+        private DateTime dFechaHastaActual;
+        private DateTime dFechaDesdeActual;
+        private bool historia_con_fecha;
+        private int tipoFecha;
+
         /// <summary>
         /// Retires an equipment in the local dataset: it excludes it from revisions, marks it
         /// inactive, stamps the removal date and the audit field, records a "Baja" operation and
@@ -173,8 +178,8 @@ namespace aaaaaaaaaaaaaa
                         dFechaHastaActual = DateTime.Today;
                         // Default range is the current calendar month, first day to last. For
                         // example, in February 2024 DaysInMonth returns 29, giving 01/02 to 29/02.
-                        dFechaDesdeActual = new DateTime(DateTimeExtensions.ToDMY(DateTime.Now).Year, DateTimeExtensions.ToDMY(DateTime.Now).Month, 1);
-                        dFechaHastaActual = new DateTime(DateTimeExtensions.ToDMY(DateTime.Now).Year, DateTimeExtensions.ToDMY(DateTime.Now).Month, DateTime.DaysInMonth(DateTimeExtensions.ToDMY(DateTime.Now).Year, DateTimeExtensions.ToDMY(DateTime.Now).Month));
+                        dFechaDesdeActual = new DateTime(Negocio.DateTimeExtensions.ToDMY(DateTime.Now).Year, Negocio.DateTimeExtensions.ToDMY(DateTime.Now).Month, 1);
+                        dFechaHastaActual = new DateTime(Negocio.DateTimeExtensions.ToDMY(DateTime.Now).Year, Negocio.DateTimeExtensions.ToDMY(DateTime.Now).Month, DateTime.DaysInMonth(Negocio.DateTimeExtensions.ToDMY(DateTime.Now).Year, Negocio.DateTimeExtensions.ToDMY(DateTime.Now).Month));
 
                         historia_con_fecha = true;
 
@@ -266,8 +271,8 @@ namespace aaaaaaaaaaaaaa
                             {
                                 // Resets to the same current-month range used when the dialog
                                 // opens.
-                                dFechaDesdeActual = new DateTime(DateTimeExtensions.ToDMY(DateTime.Now).Year, DateTimeExtensions.ToDMY(DateTime.Now).Month, 1);
-                                dFechaHastaActual = new DateTime(DateTimeExtensions.ToDMY(DateTime.Now).Year, DateTimeExtensions.ToDMY(DateTime.Now).Month, DateTime.DaysInMonth(DateTimeExtensions.ToDMY(DateTime.Now).Year, DateTimeExtensions.ToDMY(DateTime.Now).Month));
+                                dFechaDesdeActual = new DateTime(Negocio.DateTimeExtensions.ToDMY(DateTime.Now).Year, Negocio.DateTimeExtensions.ToDMY(DateTime.Now).Month, 1);
+                                dFechaHastaActual = new DateTime(Negocio.DateTimeExtensions.ToDMY(DateTime.Now).Year, Negocio.DateTimeExtensions.ToDMY(DateTime.Now).Month, DateTime.DaysInMonth(Negocio.DateTimeExtensions.ToDMY(DateTime.Now).Year, Negocio.DateTimeExtensions.ToDMY(DateTime.Now).Month));
 
                                 lblFechaDesde = (TextView)dialogFiltros.FindViewById(Resource.Id.txtFechaDesde);
                                 lblFechaDesde.Text = dFechaDesdeActual.ToShortDateString2();

@@ -18,6 +18,8 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class FichasCorrectivo
     {
+        private RevisionPlanificadaTecnicoNE oRevisionPlanificadaTecnicoNE = new RevisionPlanificadaTecnicoNE();
+
         #region <---  FUNCIONES  --->
         public void CargarFichaEquipos(View OldView = null)
         {

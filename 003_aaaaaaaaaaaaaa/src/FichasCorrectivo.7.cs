@@ -6,12 +6,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Entidades;
-using ImageViews.Photo;
 using Negocio;
-using Negocio.Integracion.Facturage;
-using Negocio.Utilidades;
-using ProyectMovil.Modelos;
-using ProyectMovil.StaticSave;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -28,6 +23,9 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class FichasCorrectivo
     {
+        private string IdObjProductoPrevision;
+        private Dictionary<string, List<Datos.IBase>> oDicListas = new Dictionary<string, List<Datos.IBase>>();
+
         private void ChkFiltrarFechas_CheckedChange(object sender, Android.Widget.CompoundButton.CheckedChangeEventArgs e)
         {
             try
@@ -745,7 +743,7 @@ namespace aaaaaaaaaaaaaa
                     {
                         // Only a new forecast is checked for duplicates. When editing an existing
                         // one (the Id is not 0), saving the same product again updates it.
-                        if (IdMaterialPrevisionListadoActual == 0 && nMaterial.TienePrevision(IdObjProductoPrevision, IDPrincipal.ToString(), idEntidad: 101))
+                        if (IdMaterialPrevisionListadoActual == 0 && nMaterial.TienePrevision(IdObjProductoPrevision, IDPrincipal.ToString(), pTipo: 101))
                         {
                             Consola.MostrarMensaje("El articulo seleccionado ya tiene creada una prevision", "", 0, true, false, false, false);
                             return;
@@ -759,7 +757,7 @@ namespace aaaaaaaaaaaaaa
 
                             // UnidadesPrevistas comes back filled by reference, and the field is
                             // then refreshed with the stored total.
-                            string error = nMaterial.ActualizarUnidadesPrevistas(IdObjProductoPrevision, IDPrincipal.ToString(), idEntidad: 101, nUnidades: unidades, ref UnidadesPrevistas);
+                            string error = nMaterial.ActualizarUnidadesPrevistas(IdObjProductoPrevision, IDPrincipal.ToString(), pTipo: 101, pCantidad: unidades, ref UnidadesPrevistas);
                             if (error != "")
                             {
                                 Consola.MostrarMensaje(error, "", 0, true, false, false, false);

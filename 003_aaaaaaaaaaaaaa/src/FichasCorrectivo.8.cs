@@ -10,30 +10,28 @@ using Android.Views;
 using Android.Widget;
 
 using Entidades;
-using Entidades.Helpers;
-using Global = Datos.Global;
 using Android.Net;
 using Android.Text;
 using Android.Text.Method;
 using Java.Util;
 using Android.Graphics;
-using Android.Media;
 using System.Data;
 using Android.Hardware;
-using ZXing;
 using Android.Util;
 using System.Threading;
 using System.Threading.Tasks;
 using BaseNegocio;
-using Android.Graphics.Pdf;
 using Negocio;
-using EntidadesLibres;
 using Plugin.Media.Abstractions;
 using Object = System.Object;
 
 
 namespace aaaaaaaaaaaaaa{
 	public partial class FichasCorrectivo{
+        private TelratorDialog dialogAgregarMaterial;
+        private List<Producto> oListProductos;
+        private string IdObjProducto = "";
+
 
 	    /// <summary>
 	    /// Refreshes stock, then opens the stock lookup (request code 5002). Offline it opens the
@@ -43,19 +41,19 @@ namespace aaaaaaaaaaaaaa{
 	    public void BuscarConStockPrevision(Object sender, EventArgs e) {
 		    try{
 
-			    if (!Datos.DataProvider.Desconectado){
+			    if (!DataProvider.Desconectado){
 
 				    Sincronizacion.SyncroServiceCliente.Conectar(false, 6000, true);
 
 				    // Conectar can leave the provider disconnected, so the flag is checked again
 				    // after the attempt (6000 is passed as its timeout argument).
-				    if (Datos.DataProvider.Desconectado){
-					    Datos.Consola.MostrarMensaje("No se puede sincronizar en este momento. Por favor, inténtelo más tarde.", "Error al sincronizar", 0, false, true, false);
+				    if (DataProvider.Desconectado){
+					    Consola.MostrarMensaje("No se puede sincronizar en este momento. Por favor, inténtelo más tarde.", "Error al sincronizar", 0, false, true, false);
 				    }
 				    else{
 
 
-					    Datos.SincroTimerGPS.Activado = false;
+					    SincroTimerGPS.Activado = false;
 					    string mensaje_sincronizacion = "";
 					    String mensaje_privolor = "";
 					    double dPorcSincro = 0;
@@ -83,13 +81,13 @@ namespace aaaaaaaaaaaaaa{
 					    // Rotation stays fixed while the progress bar is up so the activity is not
 					    // recreated mid-sync. Both the fixing and the progress bar come before the
 					    // task starts.
-					    Datos.Global.FijarRotacion(oActivity);
+					    Global.FijarRotacion(oActivity);
 					    UIHelper.CrearProgressBar("Telrator", "Sincronizando stock. Por favor espere...", 0, false, false,
 						    "Ocultar");
 
 					    var taskMensajes = Task.Factory.StartNew(() => {
 
-						    bool resultado = Datos.Global.IniciarActualizarLista(true, false, ref mensaje_sincronizacion,
+						    bool resultado = Global.IniciarActualizarLista(true, false, ref mensaje_sincronizacion,
 							    ref mensaje_privolor, ref dPorcSincro, false, oLista);
 
 						    return resultado;
@@ -99,7 +97,7 @@ namespace aaaaaaaaaaaaaa{
 						    ((Activity) oActivity).RunOnUiThread(() => {
 							    try{
 
-								    Datos.Global.FinIniciarSincronizar(mensaje_sincronizacion, mensaje_privolor,
+								    Global.FinIniciarSincronizar(mensaje_sincronizacion, mensaje_privolor,
 									    dPorcSincro);
 								    UIHelper.FinalizarProgressBar();
 							    }
@@ -116,8 +114,8 @@ namespace aaaaaaaaaaaaaa{
 								    var ColumnasAlias = new List<string>();
 								    // Columns and ColumnasAlias are matched by position, so both
 								    // lists must keep the same order and length.
-								    Columnas.Add(Datos.DataProvider.Get("{$CodigoArticulo$}"));
-								    Columnas.Add(Datos.DataProvider.Get("{$DescripcionArticulo$}"));
+								    Columnas.Add(DataProvider.Get("{$CodigoArticulo$}"));
+								    Columnas.Add(DataProvider.Get("{$DescripcionArticulo$}"));
 								    Columnas.Add("Stock");
 								    Columnas.Add("Reservas");
 
@@ -159,8 +157,8 @@ namespace aaaaaaaaaaaaaa{
 
 				    var Columnas = new List<string>();
 				    var ColumnasAlias = new List<string>();
-				    Columnas.Add(Datos.DataProvider.Get("{$CodigoArticulo$}"));
-				    Columnas.Add(Datos.DataProvider.Get("{$DescripcionArticulo$}"));
+				    Columnas.Add(DataProvider.Get("{$CodigoArticulo$}"));
+				    Columnas.Add(DataProvider.Get("{$DescripcionArticulo$}"));
 				    Columnas.Add("Stock");
 				    Columnas.Add("Reservas");
 
@@ -202,7 +200,7 @@ namespace aaaaaaaaaaaaaa{
 		    // Only one search dialog exists at a time; the field is set back to null on select or
 		    // cancel so the next tap builds a new one.
 		    if (dialogBuscar == null){
-			    Datos.Global.FijarRotacion(oActivity);
+			    Global.FijarRotacion(oActivity);
 			    dialogBuscar = new TelratorDialogCustom(oActivity);
 
 			    try{
@@ -221,17 +219,17 @@ namespace aaaaaaaaaaaaaa{
 
 			    dialogBuscar.SetTitle("Buscar Material");
 			    dialogBuscar.SetCancelable(false);
-			    dialogBuscar.SetContentView(Telrator.Resource.Layout.buscar_articulostock);
+			    dialogBuscar.SetContentView(Resource.Layout.buscar_articulostock);
 
-			    TextView txtDescripcion = (TextView) dialogBuscar.FindViewById(Telrator.Resource.Id.txtDe);
+			    TextView txtDescripcion = (TextView) dialogBuscar.FindViewById(Resource.Id.txtDe);
 			    txtDescripcion.Text = "Introduzca descripcion:";
 			    txtDescripcion.Visibility = ViewStates.Visible;
 
-			    ((TextView) dialogBuscar.FindViewById(Telrator.Resource.Id.txt_cp_search))
+			    ((TextView) dialogBuscar.FindViewById(Resource.Id.txt_cp_search))
 				    .Visibility = ViewStates.Visible;
 
 
-			    Spinner spCampos = (Spinner) dialogBuscar.FindViewById(Telrator.Resource.Id.sp_buscar_articulostock);
+			    Spinner spCampos = (Spinner) dialogBuscar.FindViewById(Resource.Id.sp_buscar_articulostock);
 			    spCampos.Visibility = ViewStates.Visible;
 
 			    var ConsultaArticulo = "";
@@ -241,10 +239,10 @@ namespace aaaaaaaaaaaaaa{
 			    CargarComboCampos(spCampos, dialogBuscar.Context, camposBusqueda);
 			    
 			    
-			    var txt = (AutoCompleteTextView) dialogBuscar.FindViewById(Telrator.Resource.Id.txtdialg_buscar_articulostock);
+			    var txt = (AutoCompleteTextView) dialogBuscar.FindViewById(Resource.Id.txtdialg_buscar_articulostock);
 
 			    var loadingIndicator =
-				    (ProgressBar) dialogBuscar.FindViewById(Telrator.Resource.Id
+				    (ProgressBar) dialogBuscar.FindViewById(Resource.Id
 					    .ProgressBar_buscar_articulostock);
 
 			    oProductoBuscarAdapter = new SearchAdapter(oActivity, txt, strCampoBusquedaProducto, "Producto", 30,ConsultaArticulo ,"descripcion","ASC", "alias","");
@@ -262,7 +260,7 @@ namespace aaaaaaaaaaaaaa{
 						    CargarComboProductoPrevision(true, false, sItemSeleccionado);
 						    IdObjProductoPrevision = sItemSeleccionado;
 
-						    Spinner spClientes = (Spinner) oView.FindViewById(Telrator.Resource.Id.sp_material);
+						    Spinner spClientes = (Spinner) oView.FindViewById(Resource.Id.sp_material);
 						    SeleccionarItemCombo<Producto>(spClientes, sItemSeleccionado, oListProductos, "Referencia");
 						    dialogBuscar.Dismiss();
 						    dialogBuscar = null;
@@ -275,8 +273,8 @@ namespace aaaaaaaaaaaaaa{
 
 				    });
 
-			    var btnCancelar = (FlatUI.FlatButton) dialogBuscar.FindViewById(Telrator.Resource.Id.btnsignIn1);
-			    btnCancelar.Theme = FlatUI.FlatUI.GetTheme(Datos.Global.Theme);
+			    var btnCancelar = (FlatUI.FlatButton) dialogBuscar.FindViewById(Resource.Id.btnsignIn1);
+			    btnCancelar.Theme = FlatUI.FlatUI.GetTheme(Global.Theme);
 			    btnCancelar.Click += (se, ev) => {
 
 				    dialogBuscar.Dismiss();
@@ -330,7 +328,7 @@ namespace aaaaaaaaaaaaaa{
 
 				}
 
-				var sp_material = (Spinner) oView.FindViewById(Telrator.Resource.Id.sp_material);
+				var sp_material = (Spinner) oView.FindViewById(Resource.Id.sp_material);
 
 				ArrayAdapter adapter = new ArrayAdapter<String>(oActivity, 2131427379, oListaProductos);
 				// Position 0 is a blank entry, so the ItemSelected handler treats Id 0 as "no
@@ -424,8 +422,8 @@ namespace aaaaaaaaaaaaaa{
 		        oColumnas.Add("^UnidadesConsumidas");
 
 
-		        oColumnasAlias.Add(Datos.DataProvider.Get("{$CodigoArticulo$}"));
-		        oColumnasAlias.Add(Datos.DataProvider.Get("{$DescripcionArticulo$}"));
+		        oColumnasAlias.Add(DataProvider.Get("{$CodigoArticulo$}"));
+		        oColumnasAlias.Add(DataProvider.Get("{$DescripcionArticulo$}"));
 		        oColumnasAlias.Add("Unidades Previstas");
 		        oColumnasAlias.Add("Unidades Consumidas");
 
@@ -445,7 +443,7 @@ namespace aaaaaaaaaaaaaa{
 
 
 
-		        var btnAgregarMaterial = (ImageView) oView.FindViewById(Telrator.Resource.Id.btn_inflater_accion_correctiva_materiales_agregar_material);
+		        var btnAgregarMaterial = (ImageView) oView.FindViewById(Resource.Id.btn_inflater_accion_correctiva_materiales_agregar_material);
 
 		        // Removing before adding keeps one subscription, however many times the screen is
 		        // loaded.
@@ -520,7 +518,7 @@ namespace aaaaaaaaaaaaaa{
 		        // With SyncroprivoLor set to 1, consuming material requires the technician to have
 		        // a warehouse.
 		        if (Negocio.TecnicoNE.TieneAlmacen() == false && oConfig.SyncroprivoLor == 1){
-			        Datos.Consola.MostrarMensaje("No dispone de Almacén definido para realizar Consumos de Material", "",
+			        Consola.MostrarMensaje("No dispone de Almacén definido para realizar Consumos de Material", "",
 				        0, true);
 			        return;
 		        }
@@ -537,12 +535,12 @@ namespace aaaaaaaaaaaaaa{
 		        // An existing prevision while IdMaterialPrevisionListadoActual is 0 (set by the
 		        // add-prevision path) stops here.
 		        if (_oListMateriales.Count == 0){
-			        Button btnMat = (Button) oView.FindViewById(Telrator.Resource.Id.btn_materiales);
+			        Button btnMat = (Button) oView.FindViewById(Resource.Id.btn_materiales);
 			        btnMat?.PerformClick();
 		            
 		        }
 		        else if (IdMaterialPrevisionListadoActual == 0){
-			        Datos.Consola.MostrarMensaje("El articulo seleccionado ya tiene creada una prevision", "", 0, true);
+			        Consola.MostrarMensaje("El articulo seleccionado ya tiene creada una prevision", "", 0, true);
 			        return;
 		        }
 		        
@@ -562,16 +560,16 @@ namespace aaaaaaaaaaaaaa{
 
 
 		        dialogAgregarMaterial.SetTitle("Agregar Material");
-		        dialogAgregarMaterial.SetContentView(Telrator.Resource.Layout.dialog_acciontecnica_materiales);
+		        dialogAgregarMaterial.SetContentView(Resource.Layout.dialog_acciontecnica_materiales);
 		        if (dialogAgregarMaterial != null){
 
 			        //muestro implementado y cantidad implementada para cada privolor dependiedo de la autorizacion.
 			        if (oConfig.SyncroprivoLor == 1){
 				        var reserva =
-					        dialogAgregarMaterial.FindViewById<LinearLayout>(Telrator.Resource.Id
+					        dialogAgregarMaterial.FindViewById<LinearLayout>(Resource.Id
 						        .lay_add_acc_tec_linear_reserva);
 				        var lote =
-					        dialogAgregarMaterial.FindViewById<LinearLayout>(Telrator.Resource.Id
+					        dialogAgregarMaterial.FindViewById<LinearLayout>(Resource.Id
 						        .lay_add_acc_tec_linear_lote);
 
 				        reserva.Visibility = ViewStates.Visible;
@@ -580,10 +578,10 @@ namespace aaaaaaaaaaaaaa{
 
 
 				        var imp =
-					        dialogAgregarMaterial.FindViewById<LinearLayout>(Telrator.Resource.Id
+					        dialogAgregarMaterial.FindViewById<LinearLayout>(Resource.Id
 						        .lay_dialog_mat_impl);
 				        var cantdoimpl =
-					        dialogAgregarMaterial.FindViewById<LinearLayout>(Telrator.Resource.Id
+					        dialogAgregarMaterial.FindViewById<LinearLayout>(Resource.Id
 						        .lay_dialog_mat_can_impl);
 				        
 				        imp.Visibility = ViewStates.Visible;
@@ -597,7 +595,7 @@ namespace aaaaaaaaaaaaaa{
 			        }
 
 			        var txt_cantidad =
-				        (TextView) dialogAgregarMaterial.FindViewById(Telrator.Resource.Id.dialg_cantidad);
+				        (TextView) dialogAgregarMaterial.FindViewById(Resource.Id.dialg_cantidad);
 			        // Quantity takes a signed decimal of at most 7 characters and 2 decimals, for
 			        // example -12.50.
 			        txt_cantidad.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagDecimal | Android.Text.InputTypes.NumberFlagSigned;
@@ -607,15 +605,15 @@ namespace aaaaaaaaaaaaaa{
 			        });
 
 			        var editorOrservaciones =
-				        (EditText) dialogAgregarMaterial.FindViewById(Telrator.Resource.Id.dia_mat_pr_observaciones);
+				        (EditText) dialogAgregarMaterial.FindViewById(Resource.Id.dia_mat_pr_observaciones);
 			        editorOrservaciones.SetFilters(new IInputFilter[]{
 				        new Android.Text.InputFilterLengthFilter(500), new TextInputFilter()
 			        });
 
 			        var txt_lote =
-				        (EditText) dialogAgregarMaterial.FindViewById<EditText>(Telrator.Resource.Id.txt_customer_lot);
+				        (EditText) dialogAgregarMaterial.FindViewById<EditText>(Resource.Id.txt_customer_lot);
 			        var txt_reserve =
-				        (EditText) dialogAgregarMaterial.FindViewById(Telrator.Resource.Id.txt_customer_reserve);
+				        (EditText) dialogAgregarMaterial.FindViewById(Resource.Id.txt_customer_reserve);
 			        txt_lote.SetFilters(new IInputFilter[]{
 				        new Android.Text.InputFilterLengthFilter(100), new TextInputFilter()
 			        });
@@ -625,7 +623,7 @@ namespace aaaaaaaaaaaaaa{
 
 
 			        var btnGuardar =
-				        (Button) dialogAgregarMaterial.FindViewById<Button>(Telrator.Resource.Id.dial_act_tec_save);
+				        (Button) dialogAgregarMaterial.FindViewById<Button>(Resource.Id.dial_act_tec_save);
 			        // The listener check keeps a second save handler from being attached to the
 			        // same button.
 			        if (!btnGuardar.HasOnClickListeners){
@@ -647,10 +645,10 @@ namespace aaaaaaaaaaaaaa{
 
 									        if (oConfig.SyncroprivoLor == 1){
 										        var rls =
-											        (EditText) dialogAgregarMaterial.FindViewById(Telrator.Resource.Id
+											        (EditText) dialogAgregarMaterial.FindViewById(Resource.Id
 												        .txt_customer_lot);
 										        var rdp =
-											        (EditText) dialogAgregarMaterial.FindViewById(Telrator.Resource.Id
+											        (EditText) dialogAgregarMaterial.FindViewById(Resource.Id
 												        .txt_customer_reserve);
 										        lote = rls.Text.ToString();
 										        reserve = rdp.Text.ToString();
@@ -673,14 +671,14 @@ namespace aaaaaaaaaaaaaa{
 
 										        var oUnidadesMaterials = new MaterialPrevisionEntidadListadoNE().GetUnidadesConsumidas(IdObjProducto, oAccionCorrectiva.Field<string>("Codigo"));
 
-										        var txPrevision = (TextView) oView.FindViewById(Telrator.Resource.Id
+										        var txPrevision = (TextView) oView.FindViewById(Resource.Id
 											        .txt_prevision_visible);
 										        // Once any units of this product are consumed, the
 										        // prevision field and the materials button are
 										        // turned off.
 										        txPrevision.Enabled = oUnidadesMaterials == 0 ? true : false;
 										        
-										        Button btnMat = (Button) oView.FindViewById(Telrator.Resource.Id
+										        Button btnMat = (Button) oView.FindViewById(Resource.Id
 											        .btn_materiales);
 										        if (btnMat != null){
 											        btnMat.Enabled = oUnidadesMaterials == 0 ? true : false;
@@ -699,12 +697,12 @@ namespace aaaaaaaaaaaaaa{
 						        }
 					        }
 					        catch (Exception e){
-						        Datos.Consola.MostrarMensaje(e.Message, "", 0, true);
+						        Consola.MostrarMensaje(e.Message, "", 0, true);
 					        }
 					        finally{
 						        // finally closes the dialog after every save press, including the
 						        // ones that only show a "select" or "enter quantity" toast.
-						        Datos.Global.QuitarFijacionRotacion(oActivity);
+						        Global.QuitarFijacionRotacion(oActivity);
 						        if (dialogAgregarMaterial != null){
 							        dialogAgregarMaterial.Dismiss();
 							        dialogAgregarMaterial = null;
@@ -714,10 +712,10 @@ namespace aaaaaaaaaaaaaa{
 			        }
 
 			        var btnCancelar =
-				        (Button) dialogAgregarMaterial.FindViewById<Button>(Telrator.Resource.Id.dial_act_tec_cancel);
+				        (Button) dialogAgregarMaterial.FindViewById<Button>(Resource.Id.dial_act_tec_cancel);
 			        btnCancelar.Click += (a, b) => {
 				        if (dialogAgregarMaterial != null){
-					        Datos.Global.QuitarFijacionRotacion(oActivity);
+					        Global.QuitarFijacionRotacion(oActivity);
 					        dialogAgregarMaterial.Dismiss();
 					        dialogAgregarMaterial = null;
 				        }
@@ -725,7 +723,7 @@ namespace aaaaaaaaaaaaaa{
 		        }
 
 		        var imgbuscar =
-			        (ImageView) dialogAgregarMaterial.FindViewById(Telrator.Resource.Id
+			        (ImageView) dialogAgregarMaterial.FindViewById(Resource.Id
 				        .btn_dialog_acc_tec_search_mat);
 		        if (imgbuscar != null){
 			        imgbuscar.Visibility = ViewStates.Gone;
@@ -742,7 +740,7 @@ namespace aaaaaaaaaaaaaa{
 		        if (oConfig.SyncroprivoLor == 1){
 			        if (Negocio.TecnicoNE.TieneAlmacen() == true && Negocio.TecnicoNE.TieneAlmacenGeneral() == false){
 				        var imgbuscarStock =
-					        (ImageView) dialogAgregarMaterial.FindViewById(Telrator.Resource.Id
+					        (ImageView) dialogAgregarMaterial.FindViewById(Resource.Id
 						        .btn_dialog_acc_tec_search_stock);
 				        if (imgbuscarStock != null){
 					        imgbuscarStock.Visibility = ViewStates.Visible;
@@ -766,7 +764,7 @@ namespace aaaaaaaaaaaaaa{
 		        CargarComboProducto(Local: Local);
 
 		        var oProductoPorDefecto = oProductoNE.GetMaterialPorDefecto();
-		        Spinner spMat = (Spinner) dialogAgregarMaterial.FindViewById(Telrator.Resource.Id.sp_material);
+		        Spinner spMat = (Spinner) dialogAgregarMaterial.FindViewById(Resource.Id.sp_material);
 
 		        if (oProductoPorDefecto != null){
 			        SeleccionarItemCombo<Producto>(spMat, oProductoPorDefecto.Referencia, oListProductos, "Referencia");
@@ -782,7 +780,7 @@ namespace aaaaaaaaaaaaaa{
 
 	        }
 	        catch (Exception e){
-		        Datos.Consola.MostrarError(e.Message, e.TargetSite.Name.ToString());
+		        Consola.MostrarError(e.Message, e.TargetSite.Name.ToString());
 	        }
 
         }
@@ -793,10 +791,10 @@ namespace aaaaaaaaaaaaaa{
 		        // Setting 0 marks the next material screen as a new prevision and not an edit of
 		        // an existing listing.
 		        IdMaterialPrevisionListadoActual = 0;
-		        oActivity.CargarVistaContenido(oActivity.btnCuatro,Telrator.Resource.Layout.nuevo_material , true);
+		        oActivity.CargarVistaContenido(oActivity.btnCuatro,Resource.Layout.nuevo_material , true);
 	        }
 	        catch (Exception e){
-		        Datos.Consola.MostrarError(e.Message, e.TargetSite.Name.ToString());
+		        Consola.MostrarError(e.Message, e.TargetSite.Name.ToString());
 	        }
         }
 

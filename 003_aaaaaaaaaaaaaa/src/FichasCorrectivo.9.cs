@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Database;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Locations;
@@ -12,7 +11,6 @@ using Android.Webkit;
 using Android.Widget;
 using Datos;
 using Entidades;
-using OldMenu.Common;
 using Sincronizacion;
 using System;
 using System.Collections.Generic;
@@ -28,7 +26,6 @@ using System.Net.Http;
 using Android.Text;
 using Android.Util;
 using Android.Text.Method;
-using BelvoNor.Utils;
 using Negocio;
 using Exception = System.Exception;
 using Environment = Android.OS.Environment;
@@ -41,6 +38,11 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class FichasCorrectivo
     {
+        private TelratorDialog dialogAgregarTrabajo;
+        private GeneralListViewAdapter<DataRow> oAccionesImagenesAdapter;
+        private int idTipoAccion;
+        private int idTipoHorario;
+
         public void BuscarConStock(object sender, EventArgs e)
         {
 

@@ -13,7 +13,6 @@ using Android.Views;
 using SignaturePad;
 using Datos;
 using FlatUI;
-using AndroidX.AppCompat.Widget;
 using Android.Content;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
@@ -26,6 +25,20 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class FichasCorrectivo
     {
+        private SignaturePad.SignaturePadView mSignature;
+        private SignaturePad.SignaturePadView mSignatureCliente;
+        private List<EstadoCorrectivo> oListEstado;
+        private EstadoCorrectivoNE oEstadoCorrectivoNE = new EstadoCorrectivoNE();
+
+        public FichasCorrectivo(View pView, Android.App.Activity pActivity, int pIdLayout, int pIDPrincipal, bool pBloqueado)
+        {
+            oView = pView;
+            oActivity = (MainTabsCorrectivos)pActivity;
+            IDLayout = pIdLayout;
+            IDPrincipal = pIDPrincipal;
+            bBloqueado = pBloqueado;
+        }
+
         /// <summary>
         /// Fills the closing screen of the work order identified by IDPrincipal. When oldView is
         /// given, the text already typed in its four fields is carried over into the new view, so
@@ -35,18 +48,12 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                ImageView imgFirmaTecnico;
-                FlatButton btnGuardarCierre;
-                ImageView imgFirmaCliente;
-                Button imgGuardarObservaciones;
-                FlatButton btn_limpiar_firma_cliente;
-                FlatButton btn_limpiar_firma;
                 bool bCerrada = false;
 
-                EditText dtDniCliente = oView.FindViewById<EditText>(Resource.Id.dtDniCliente_Cierre);
-                EditText dtNombreApellido = oView.FindViewById<EditText>(Resource.Id.dtNombreApellido_Cierre);
-                EditText etObservTecnico = oView.FindViewById<EditText>(Resource.Id.etObservTecnico_Cierre);
-                EditText etObservCliente = oView.FindViewById<EditText>(Resource.Id.etObservCliente_Cierre);
+                dtDniCliente = oView.FindViewById<EditText>(Resource.Id.dtDniCliente_Cierre);
+                dtNombreApellido = oView.FindViewById<EditText>(Resource.Id.dtNombreApellido_Cierre);
+                etObservTecnico = oView.FindViewById<EditText>(Resource.Id.etObservTecnico_Cierre);
+                etObservCliente = oView.FindViewById<EditText>(Resource.Id.etObservCliente_Cierre);
 
                 // Length limits per field: 50 for the ID, 250 for the name, and 4000 for each
                 // observation.
@@ -57,7 +64,7 @@ namespace aaaaaaaaaaaaaa
 
 
                 // All of the layout below the combos runs only when the order row is found.
-                DataRow drAccionCorrectiva = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
+                drAccionCorrectiva = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
 
                 // If the old view is missing any field, the copy is abandoned silently and the
                 // loading continues.
@@ -82,7 +89,7 @@ namespace aaaaaaaaaaaaaa
                 dtNombreApellido.FocusChange += UIHelper.FocusCampo;
                 dtDniCliente.FocusChange += UIHelper.FocusCampo;
 
-                TextView txtFechaCierre = oView.FindViewById<TextView>(Resource.Id.txtFechaCierre_FichaCorrectivo);
+                txtFechaCierre = oView.FindViewById<TextView>(Resource.Id.txtFechaCierre_FichaCorrectivo);
                 txtFechaCierre.FocusChange += FocusCampo;
 
                 oListTecnico = oTecnicoNE.GetAll();
@@ -659,7 +666,7 @@ namespace aaaaaaaaaaaaaa
 
                                     if (TipoDocumento == 101)
                                     {
-                                        if (ConfigNE.EsObligatoriaFirmaCliente(ConfigNE.eTipoDocumento.Correctivo))
+                                        if (ConfigNE.EsObligatoriaFirmaCliente(ConfigNE.eTipoDocumento.AccionCorrectiva))
                                         {
                                             if (mSignatureCliente.IsBlank)
                                             {

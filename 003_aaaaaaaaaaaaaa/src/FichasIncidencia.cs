@@ -7,7 +7,6 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Android.Graphics;
-using Android.Media;
 using Android.Runtime;
 using Android.OS;
 
@@ -16,7 +15,6 @@ using Negocio;
 using Sincronizacion;
 using Datos;
 using Android.Graphics.Drawables;
-using Drarebex.Framework;
 
 namespace aaaaaaaaaaaaaa
 {

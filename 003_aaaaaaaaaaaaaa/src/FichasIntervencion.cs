@@ -8,6 +8,8 @@ using Android.Views;
 using Android.Widget;
 using Android.OS;
 using Android.Graphics;
+using Entidades;
+using Negocio;
 
 namespace aaaaaaaaaaaaaa
 {

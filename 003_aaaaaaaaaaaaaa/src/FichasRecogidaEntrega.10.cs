@@ -12,13 +12,14 @@ using Datos;
 using Negocio;
 using Entidades;
 using Sincronizacion;
-using lHElper;
 
 namespace aaaaaaaaaaaaaa
 {
 
     public partial class FichasRecogidaEntrega
     {
+        ListView lstEquipos;
+        int intPlanificada = 0;
         private sealed class SeleccionFechaPrevista
         {
             public FichasRecogidaEntrega oFicha;
@@ -697,6 +698,24 @@ namespace aaaaaaaaaaaaaa
                 {
                 }
             }
+        }
+
+        /// <summary>Opens the detail of the equipment of the row (its anomalies).</summary>
+        void EditarEquipo(object sender, EventArgs e) => SeleccionarAnomaliasEquipo((int)((ListadoEventArgs)e).Parameter);
+
+        /// <summary>Asks to confirm, then takes the selected equipment out of the job.</summary>
+        void EliminarEquipo(object sender, EventArgs e) => QuitarEquipo();
+
+        void IconoEquipoClick(object sender, EventArgs e) => SeleccionarAnomaliasEquipo((int)((ListadoEventArgs)e).Parameter);
+
+        void EstablecerValorEquipo(object sender, EventArgs e) => bHayCambiosFichaEquipos = true;
+
+        void LstEquipos_ItemClick(object sender, AdapterView.ItemClickEventArgs e) => oEquiposAdapter.SetSelectedItem(e.Position);
+
+        void LstEquipos_ItemLongClick(object sender, AdapterView.ItemLongClickEventArgs e)
+        {
+            oEquiposAdapter.SetSelectedItem(e.Position);
+            SeleccionarAnomaliasEquipo(oEquiposAdapter.getSelectedId());
         }
     }
 }

@@ -18,17 +18,12 @@ using BaseNegocio;
 using Datos;
 using Entidades;
 using Negocio;
-using UtilidadesGenerales;
-using static UtilidadesGenerales.GeneralMensajesExceptions;
-using static UtilidadesGenerales.GeneralMensajesUsuario;
-using static UtilidadesGenerales.GeneralWhereBuilder;
-using static UtilidadesGenerales.GeneralEnums;
-using static UtilidadesGenerales.GeneralStringExtends;
 
 namespace aaaaaaaaaaaaaa
 {
     public partial class FichasRecogidaEntrega
     {
+        CentroNE oCentroNE = new CentroNE();
         public delegate void SelectItemComboHandler(object sender, SelectItemComboEventArgs e);
 
         #region tareas_asíncronas

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
-using Android.Media;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
@@ -23,6 +22,9 @@ namespace aaaaaaaaaaaaaa
 {
 	public partial class FichasRecogidaEntrega
 	{
+	    public int IDPrincipal = 0;
+	    RecogidaNE oRecogidaNE = new RecogidaNE();
+	    GeneralListViewAdapter<DataRow> oEquiposAdapter = null;
 		/// <summary>
 		/// Opens a dialog that reads barcodes, either scanned or typed, and adds each matching
 		/// equipment to the job.
@@ -1118,11 +1120,11 @@ namespace aaaaaaaaaaaaaa
 
 									var listEquipo = ((HorizontalScrollView)oView.FindViewById(Resource.Id.layout_Equipos)).FindViewById<LinearLayout>(Resource.Id.lista_equipamiento);
 
-									this.oEquiposAdapter.PrepareBindViewHolderAlmacen(listEquipo, ref oView, new Adapters.DataRowViewHolderCheckAlmacen(null, oActivity, this.oEquiposAdapter));
+									((Adapters.AdaptadorCargaEquipamientoRecogidaEntrega)this.oEquiposAdapter).PrepareBindViewHolderAlmacen(listEquipo, ref oView, new Adapters.DataRowViewHolderCheckAlmacen(null, oActivity, this.oEquiposAdapter));
 
 									// A strong click reselects the current position, which
 									// refreshes the selected row without moving it.
-									this.oEquiposAdapter.StrongClickHandler = delegate
+									((Adapters.AdaptadorCargaEquipamientoRecogidaEntrega)this.oEquiposAdapter).StrongClickHandler = delegate
 									{
 										if(this.oEquiposAdapter != null) this.oEquiposAdapter.SetSelectedItem(this.oEquiposAdapter.SelectedPosition, false);
 									};

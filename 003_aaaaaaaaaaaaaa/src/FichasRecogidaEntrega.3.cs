@@ -17,13 +17,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using Permission = Android.Content.PM.Permission;
 using PointF = System.Drawing.PointF;
-using ZXing;
-using ZXing.Common;
 using System.Linq.Expressions;
 using FlatUI;
 using Datos;
 using Plugin.Media.Abstractions;
-using PlatformStack.CommonPlatform.Utils;
 using Plugin.FirebaseCrashlytics;
 using Xamarin.Essentials;
 using Android.Views.InputMethods;
@@ -38,6 +35,12 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class FichasRecogidaEntrega
     {
+        public MainTabsRecogidasEntregas oActivity;
+        EntregaNE oEntregaNE = new EntregaNE();
+        TipoEquipamientoNE oTipoEquipamientoNE = new TipoEquipamientoNE();
+        Dictionary<string, List<IBase>> oDicListas = new Dictionary<string, List<IBase>>();
+        Dictionary<int, DataRow> oDicGeneralPropio = new Dictionary<int, DataRow>();
+        bool bHayCambiosFichaEquipos = false;
         #region Variables
 
         static int IDLayout = 0;
@@ -88,6 +91,52 @@ namespace aaaaaaaaaaaaaa
         private static int IdObjCentroAnterior = 0;
 
         #endregion
+
+        public event SelectItemComboHandler SelectItemComboEvent;
+
+        static TextView txtNoData;
+
+        public FichasRecogidaEntrega(View pView, Activity pActivity, int pIdLayout, int pIDPrincipal, bool pBloqueado)
+        {
+            oView = pView;
+            oActivity = (MainTabsRecogidasEntregas)pActivity;
+            IDLayout = pIdLayout;
+            IDPrincipal = pIDPrincipal;
+            bBloqueado = pBloqueado;
+            SelectItemComboEvent += comboCentro_Click;
+        }
+
+        /// <summary>Clears what the last pickup or delivery left in the shared (static) state, before a new one opens.</summary>
+        public static void Limpiar()
+        {
+            oCliente = null;
+            oCentro = null;
+            oAlmacen = null;
+            oTipoEquipamiento = null;
+            oTecnico = null;
+            oEstadoRecogidaEntrega = null;
+            oGrupoTecnico = null;
+            _imageUri = "";
+            _idequipo = 0;
+            bSeModificoGeneral = false;
+            oPointsTecnico = null;
+            oPointsCliente = null;
+            firma_cliente = null;
+            firma_tecnico = null;
+            requierePresupuesto = false;
+            IdObjCentroAnterior = 0;
+        }
+
+        /// <summary>Starts a new background task of this form: tokenTask is its cancellation.</summary>
+        private void IniciarTarea()
+        {
+            tokenTask = new CancellationTokenSource().Token;
+        }
+
+        private void SeleccionarItemCombo<T>(Spinner pCombo, string pId, List<T> pLista, string pCampoComparacion = "IdObjeto")
+        {
+            UIHelper.SeleccionarItemCombo(pCombo, pId, pLista, pCampoComparacion);
+        }
 
         #region Métodos
 

@@ -10,7 +10,6 @@ using Android.Graphics;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using Java.Net;
 using FlatUI;
 using Xamarin.Essentials;
 using System.Data;
@@ -557,6 +556,23 @@ namespace aaaaaaaaaaaaaa
             }
             catch (Exception) { }
 
+        }
+
+        /// <summary>
+        /// Saves the equipment page: the completed marks are written to the job as they change,
+        /// so what is left is to keep them in the local store and send them when connected.
+        /// </summary>
+        public void GuardarFichaEquipos(View pView = null)
+        {
+            Global.GuardarCambiosLocalesGeneralDirecto(false);
+            bHayCambiosFichaEquipos = false;
+            DataProvider.ResstablecerConexion(true);
+            if (!DataProvider.Desconectado)
+            {
+                double valor = 0;
+                string tabla = "", id = "";
+                DataProvider.GuardarGeneral(ref valor, ref tabla, ref id);
+            }
         }
     }
 }

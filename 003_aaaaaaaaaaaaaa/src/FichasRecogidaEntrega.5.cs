@@ -8,7 +8,6 @@ using Android.Widget;
 using Datos;
 using Entidades;
 using Negocio;
-using Entidades.Helpers;
 using System.Data;
 
 
@@ -16,17 +15,21 @@ namespace aaaaaaaaaaaaaa
 {
 	public partial class FichasRecogidaEntrega
 	{
+	    FichasRecogidaEntrega ivi => this;
+	    TextView etObservTecnico, etObservCliente, dtNombreApellido, dtDniCliente, txtFechaCierre;
+	    FlatUI.FlatButton btnGuardarCierre, btn_limpiar_firma, btn_limpiar_firma_cliente;
+	    Button imgGuardarObservaciones;
 		private async void OnClickGuardarCierre(View oldView)
 		{
 			// Read every widget value here, on the UI thread, because the body below runs on a
 			// pool thread and must not touch views.
-			string observaciontecnico = obs_tecnico.Text;
+			string observaciontecnico = etObservTecnico.Text;
 			byte[] firmatecnico = new byte[0];
 			byte[] firmacliente = new byte[0];
 			string observacioncliente = etObservCliente.Text;
 			string dnicliente = dtDniCliente.Text;
 			string nombre_cliente = dtNombreApellido.Text;
-			string fechacierre = lblFechaCierre.Text;
+			string fechacierre = txtFechaCierre.Text;
 
 			string mensaje_guardar = "";
 
@@ -223,5 +226,7 @@ namespace aaaaaaaaaaaaaa
 				Global.QuitarFijacionRotacion(ivi.oActivity);
 			}
 		}
+
+        private void BtnGuardarCierre_Click(object sender, EventArgs e) => OnClickGuardarCierre(null);
 	}
 }

@@ -4,7 +4,6 @@ using Android.Graphics;
 using Android.OS;
 using Android.Runtime;
 using Android.Text;
-using Android.Text.Style;
 using Android.Views;
 using Android.Widget;
 using Entidades;
@@ -22,22 +21,28 @@ namespace aaaaaaaaaaaaaa
 {
 	public partial class FichasRecogidaEntrega
 	{
+	    DateTime dFechaPrevistaEntrega;
+	    static SignaturePadView mSignature, mSignatureCliente;
+	    TecnicoNE oTecnicoNE = new TecnicoNE();
+	    EstadoCorrectivoNE oEstadoRecogidaEntregaNE = new EstadoCorrectivoNE();
+	    List<EstadoCorrectivo> oListEstado;
+	    List<Tecnico> oListTecnico;
 		/// <summary>
 		/// Builds or refreshes the pickup (tipoTrabajo 1) or delivery work sheet in oView. It is
 		/// async void, so callers cannot await it; any exception escaping the outer try is shown
 		/// through Consola and not rethrown.
 		/// </summary>
-		public async void ViewFichaRecogidaEntrega()
+		public async void ViewFichaRecogidaEntrega(View oldView = null)
 		{
 			// Stays false when no record is found; becomes true only when the record's status is 3
 			// or 4, and together with bBloqueado it locks signatures, notes and the close button.
 			bool iblBloqueado = false;
 			try
 			{
-				TextView etObservCliente = (TextView)oView.FindViewById(Resource.Id.etObservCliente);
-				TextView etObservTecnico = (TextView)oView.FindViewById(Resource.Id.etObservTecnico);
-				TextView dtNombreApellido = (TextView)oView.FindViewById(Resource.Id.etNombreApellido);
-				TextView dtDniCliente = (TextView)oView.FindViewById(Resource.Id.etDniCliente);
+				etObservCliente = (TextView)oView.FindViewById(Resource.Id.etObservCliente);
+				etObservTecnico = (TextView)oView.FindViewById(Resource.Id.etObservTecnico);
+				dtNombreApellido = (TextView)oView.FindViewById(Resource.Id.etNombreApellido);
+				dtDniCliente = (TextView)oView.FindViewById(Resource.Id.etDniCliente);
 
 				// Caps DNI at 50, name at 250 and each note at 4000 characters; the
 				// TextInputFilter runs after the length filter on every edit.
@@ -72,7 +77,7 @@ namespace aaaaaaaaaaaaaa
 				dtNombreApellido.FocusChange += UIHelper.FocusCampo;
 				dtDniCliente.FocusChange += UIHelper.FocusCampo;
 
-				TextView txtFechaCierre = (TextView)oView.FindViewById(Resource.Id.txtFechaCierre);
+				txtFechaCierre = (TextView)oView.FindViewById(Resource.Id.txtFechaCierre);
 				txtFechaCierre.FocusChange += FocusCampo;
 				// Stays null when no record matches IDPrincipal; everything inside the later null
 				// check is then skipped, leaving signatures, close date and equipment summary
@@ -342,10 +347,10 @@ namespace aaaaaaaaaaaaaa
 						mSignatureCliente.Touch += MSignatureCliente_Touch;
 					}
 
-					FlatButton btnGuardarCierre = (FlatButton)oView.FindViewById(Resource.Id.btnGuardarCierre);
+					btnGuardarCierre = (FlatButton)oView.FindViewById(Resource.Id.btnGuardarCierre);
 					btnGuardarCierre.Theme = FlatUI.FlatUI.GetTheme(Global.Theme);
 
-					Button imgGuardarObservaciones = (Button)oView.FindViewById(Resource.Id.imgGuardarObservaciones);
+					imgGuardarObservaciones = (Button)oView.FindViewById(Resource.Id.imgGuardarObservaciones);
 					// This handler is added with += and no prior removal, so every rebuild of the
 					// view adds one more subscription.
 					imgGuardarObservaciones.Click += ImgGuardarObservaciones_Click;
@@ -438,9 +443,9 @@ namespace aaaaaaaaaaaaaa
 
 						btnGuardarCierre.Visibility = ViewStates.Visible;
 
-						FlatButton btn_limpiar_firma = (FlatButton)oView.FindViewById(Resource.Id.btn_limpiar_firma);
+						btn_limpiar_firma = (FlatButton)oView.FindViewById(Resource.Id.btn_limpiar_firma);
 						btn_limpiar_firma.Enabled = true;
-						FlatButton btn_limpiar_firma_cliente = (FlatButton)oView.FindViewById(Resource.Id.btn_limpiar_firma_cliente);
+						btn_limpiar_firma_cliente = (FlatButton)oView.FindViewById(Resource.Id.btn_limpiar_firma_cliente);
 						btn_limpiar_firma_cliente.Enabled = true;
 
 						try
@@ -625,5 +630,8 @@ namespace aaaaaaaaaaaaaa
 				Consola.MostrarError(ex.Message, ex.TargetSite.Name.ToString());
 			}
 		}
+
+        /// <summary>The closing page of the pickup or delivery (ViewFichaRecogidaEntrega).</summary>
+        public void CargarFichaCierreRecogidaEntrega(View OldView) => ViewFichaRecogidaEntrega(OldView);
 	}
 }

@@ -1,23 +1,31 @@
-using aaaaaaaaaaaaaa.GeneradorComprobantes_Barras;
 using Android.Views;
 using Android.Widget;
-using CustomRenderers.Droid;
 using Datos;
 using Entidades;
 using Negocio;
-using ObjetosNegocio;
 using Plugin.FirebaseCrashlytics;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using static aaaaaaaaaaaaaa.SyncAsync;
 
 namespace aaaaaaaaaaaaaa
 {
     public partial class FichasRecogidaEntrega
     {
+        DataRow drRecogidaEntrega = null;
+        DataTable dtRecogidaEntrega = null;
+        DateTime fecha_prevista, fecha_prevista_fin;
+        ConfigNE oConfigNE = new ConfigNE();
+        PlanificacionTrabajoTecnicoNE oPlanificacionTrabajoTecnicoNE = new PlanificacionTrabajoTecnicoNE();
+        string codigo_recogida_entrega = "";
+        bool es_nuevo = false;
+        bool valido_obligatorios = false;
+        string sMensajeRiesgo = "";
+        bool bRiesgoAsumido = false, bNoTieneError = false, bBloquearOperacion = false;
+        string mensaje_guardar = "";
+        Android.App.Dialog dialogConfirmacion;
         async void GuardarFichaGeneral(bool sincronico)
         {
             int idCentro = 0;
@@ -600,6 +608,25 @@ namespace aaaaaaaaaaaaaa
         private void ButtonObservacionesCancel_Click(object sender, EventArgs e)
         {
             dialogConfirmacion.Dismiss();
+        }
+
+        /// <summary>Asks to confirm saving the notes of the closing page (ButtonGuardarObservaciones_Click).</summary>
+        private void ImgGuardarObservaciones_Click(object sender, EventArgs e)
+        {
+            dialogConfirmacion = new TelratorDialog(oActivity, 1);
+            dialogConfirmacion.SetTitle("Guardar observaciones");
+            dialogConfirmacion.SetCancelable(true);
+            dialogConfirmacion.SetContentView(Resource.Layout.dialogsimple);
+            ((TextView)dialogConfirmacion.FindViewById(Resource.Id.textoDialog)).Text = "¿Seguro quiere guardar las observaciones?";
+            ((Button)dialogConfirmacion.FindViewById(Resource.Id.btnaceptar)).Click += ButtonGuardarObservaciones_Click;
+            ((Button)dialogConfirmacion.FindViewById(Resource.Id.btncancelar)).Click += ButtonObservacionesCancel_Click;
+            dialogConfirmacion.Show();
+        }
+
+        /// <summary>The fields a new pickup or delivery needs: centre, equipment type and description.</summary>
+        public bool ValidarObligatorio(string descripcion)
+        {
+            return oCentro != null && oTipoEquipamiento != null && descripcion != "";
         }
     }
 }

@@ -9,20 +9,19 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using Entidades;
 using FlatUI;
-using Google.Android.Material.TextField;
 using Java.Util;
 using SignaturePad;
 using System;
 using System.Collections.Immutable;
 using System.Data;
 using System.Threading.Tasks;
-using ZXing;
 using Environment = Android.OS.Environment;
 
 namespace aaaaaaaaaaaaaa
 {
     public partial class FichasRecogidaEntrega
-    {       
+    {
+        static System.Threading.CancellationToken tokenTask;       
         /// <summary>
         /// Asks for confirmation, then sends a pickup (tipoTrabajo 1) or a delivery back to
         /// technician review, resetting state, closing data and customer details, and saving

@@ -14,7 +14,6 @@ using Datos;
 using Entidades;
 using Negocio;
 using System.Linq;
-using Android.Views.Animations;
 using FlatUI;
 using Plugin.FirebaseCrashlytics;
 
@@ -22,6 +21,14 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class FichasRecogidaEntrega
     {
+        DataRow oRecogidaEntrega = null;
+        bool cargando = false;
+        public bool bEditable = true;
+        Spinner cmbCliente, cmbCentro, cmbAlmacen, cmbTipoEquipamiento;
+        ClienteNE oClienteNE = new ClienteNE();
+        AlmacenNE oAlmacenNE = new AlmacenNE();
+        bool bSoloOservaciones = false;
+        DateTime fecha_prevista_aux;
         public async void Instanciar(View oldView)
         {
             TextView txtFechaPrevista = null;
@@ -689,5 +696,61 @@ namespace aaaaaaaaaaaaaa
 
         }
     }
+
+        /// <summary>The data page of the pickup or delivery: the general form (Instanciar).</summary>
+        public void CargarFichaDatosRecogidaEntrega(View OldView) => Instanciar(OldView);
+
+        /// <summary>Saves the general form of the pickup or delivery.</summary>
+        public void GuardarEvento(object sender, EventArgs ev) => GuardarFichaGeneral(true);
+
+        /// <summary>
+        /// Reopens a closed pickup or delivery: it goes back to planned (state 2) and open, is
+        /// saved locally, and the data page is loaded again.
+        /// </summary>
+        public void ReAbrirEvento(object sender, EventArgs ev)
+        {
+            DataRow drFicha = tipoTrabajo == 1 ? oRecogidaNE.GetRecogida(IDPrincipal) : oEntregaNE.GetEntrega(IDPrincipal);
+            Global.GenerarIDSincroModificacion(drFicha, false);
+            drFicha.SetField(tipoTrabajo == 1 ? "IdObjEstadoRecogida" : "IdObjEstadoEntrega", 2);
+            drFicha.SetField("cerrada", (byte)0);
+            Global.GuardarCambiosLocalesGeneralDirecto(false);
+            CargarFichaDatosRecogidaEntrega(null);
+        }
+
+        /// <summary>Marks the field that has the focus, as the other forms do.</summary>
+        public void FocusCampo(object sender, View.FocusChangeEventArgs e)
+        {
+            try
+            {
+                ((TextView)sender).SetBackgroundDrawable(oActivity.Resources.GetDrawable(e.HasFocus ? Resource.Drawable.textViewCampoNormalFoco : Resource.Drawable.textViewCampoNormalCancelable));
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>Opens the planned date and time dialog (SeleccionFechaPrevista) for the tapped field.</summary>
+        public void clickFechaPrevista(object sender, EventArgs e)
+        {
+            var oSeleccion = new SeleccionFechaPrevista { oFicha = this, txtFechaPrevista = (TextView)sender, dialog = new TelratorDialog(oView.Context, 1) };
+            oSeleccion.dialog.SetTitle("Fecha Prevista");
+            oSeleccion.dialog.SetCancelable(true);
+            oSeleccion.dialog.SetContentView(Resource.Layout.lecturafecha);
+            oSeleccion.edValorHora = oSeleccion.dialog.FindViewById<TimePicker>(Resource.Id.timepicker);
+            oSeleccion.edValorHora.SetIs24HourView(Java.Lang.Boolean.True);
+            oSeleccion.dialog.FindViewById<Button>(Resource.Id.btnAceptar).Click += oSeleccion.Aceptar;
+            oSeleccion.dialog.FindViewById<Button>(Resource.Id.btnCancelar).Click += oSeleccion.Cancelar;
+            oSeleccion.dialog.FindViewById<Button>(Resource.Id.btnNulo).Click += oSeleccion.Limpiar;
+            oSeleccion.dialog.Show();
+        }
+
+        /// <summary>Opens the editor of the selected centre's notes, with the job's equipment type.</summary>
+        public void clickEditarObservacionesCentro(object sender, EventArgs e)
+        {
+            if (oCentro != null)
+                Global.EditarObservacionCentro(oActivity, oCentro, null, oTipoEquipamiento != null ? new List<TipoEquipamiento> { oTipoEquipamiento } : new List<TipoEquipamiento>(), true);
+            else
+                Consola.MostrarMensaje("No se ha seleccionado un centro", "");
+        }
     }
 }

@@ -16,6 +16,11 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class FichasRecogidaEntrega
     {
+        public static View oView;
+        Dialog dialogBuscar = null;
+        ConfTipoEqNE oConfTipoEqNE = new ConfTipoEqNE();
+        DateTime fecha_asignacion_aux;
+        DateTime fecha_prevista_fin_aux;
         /// <summary>
         /// Opens the planned-end date/time dialog for the current collection or delivery. The
         /// record is reloaded first, so the lock rules below see stored values rather than whatever

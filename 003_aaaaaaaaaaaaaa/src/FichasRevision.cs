@@ -137,7 +137,7 @@ namespace aaaaaaaaaaaaaa
                     IDRevisionReal = oRevisionPlanificadaTecnico.IdRevision;
                     TextView textBoxFecha = (TextView)oView.FindViewById(Resource.Id.textBoxFecha);
                     // The date is converted to UTC before it is formatted.
-                    textBoxFecha.Text = DateTimeExtensions.ToShortDateString2(oRevisionPlanificadaTecnico.FechaPrevista.ToUniversalTime());
+                    textBoxFecha.Text = Entidades.DateTimeExtensions.ToShortDateString2(oRevisionPlanificadaTecnico.FechaPrevista.ToUniversalTime());
                     oScreen.Ajustar(textBoxFecha, false);
                     TextView textBoxTipoOp = (TextView)oView.FindViewById(Resource.Id.textBoxTipoOp);
                     textBoxTipoOp.Text = strtiposEquipo;

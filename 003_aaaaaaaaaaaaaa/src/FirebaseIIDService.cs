@@ -3,21 +3,17 @@ using Firebase.Iid;
 using Android.Util;
 using Android.Widget;
 using Android.Content.PM;
-using Java.Util.Zip;
 using Java.Lang;
 
 using Firebase.Messaging;
 using Newtonsoft.Json;
-using Java.Security;
 
 using AndroidX.Core.App;
-using AndroidX.Core.View.Accessibility;
 
 using BaseNegocio;
 using static Android.Widget.CompoundButton;
 using Negocio;
 using Android.Graphics;
-using Android.Media;
 using System.Collections.Concurrent;
 
 namespace aaaaaaaaaaaaaa

@@ -11,7 +11,7 @@ namespace aaaaaaaaaaaaaa
         public int ID;
         public Entidades.RevisionPlanificadaTecnico Cabecera;
         public Entidades.Zona Zona;
-        public TipoEquipamiento TipoEquipamiento;
+        public Entidades.TipoEquipamiento TipoEquipamiento;
         public List<Entidades.GrupoSeleccionAnomalia> ListDetalle;
         /// <summary>
         /// Starts as empty string, not null.

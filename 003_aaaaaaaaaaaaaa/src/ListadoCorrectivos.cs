@@ -22,7 +22,6 @@ using Android.Net;
 using FlatUI;
 using static Negocio.Global;
 using aaaaaaaaaaaaaa;
-using Base_Datos;
 
 namespace aaaaaaaaaaaaaa
 {
@@ -631,7 +630,7 @@ namespace aaaaaaaaaaaaaa
                             if (oListCentros.Count > 0)
                             {
                                 var idCentros = new int[] { oListCentros[0].IdObjeto };
-                                UIHelper.CargarComboArea(oListCorrectivos, idCentros, oListCentros, out oListAreaFiltros, dialogFiltros);
+                                UIHelper.CargarComboArea(oListCorrectivos, idCentros, oListCentros, ref oListAreaFiltros, dialogFiltros);
                             }
 
                             CargarComboCliente(dialogFiltros);
@@ -1116,7 +1115,7 @@ namespace aaaaaaaaaaaaaa
                                             }
                                             else if (mensaje_sincronizacion.Trim() != "OK" && !string.IsNullOrEmpty(mensaje_privolor))
                                             {
-                                                Consola.MostrarMensaje("Se presento el siguiente problema al intentar enviar los datos a privoLor: " + Environment.NewLine + Environment.NewLine + mensaje_privolor, "TELRATOR");
+                                                Consola.MostrarMensaje("Se presento el siguiente problema al intentar enviar los datos a privoLor: " + System.Environment.NewLine + System.Environment.NewLine + mensaje_privolor, "TELRATOR");
                                             }
                                         }
                                         catch (Exception ex)
@@ -1159,7 +1158,7 @@ namespace aaaaaaaaaaaaaa
                     {
 
                         UIHelper.BuscarClienteUpdateEvent -= ManejadorBuscarClienteUpdate;
-                        if (Datos.GestorArchivos.ArchivoDat.Ds.HasChanges())
+                        if (GestorArchivos.ArchivoDat.Ds.HasChanges())
                         {
                             if (!Sincronizacion.SyncroServiceCliente.Desconectado && DataProvider.SincronizarAlSalirRevision)
                             {
@@ -2526,7 +2525,7 @@ namespace aaaaaaaaaaaaaa
                         if ((int)e.Id != 0)
                         {
                             int[] idCentros = new int[] { oListCentros[(int)e.Id - 1].IdObjeto };
-                            UIHelper.CargarComboArea(oListCorrectivosInicial, idCentros, oListCentros, out oListAreaFiltros, pContexto);
+                            UIHelper.CargarComboArea(oListCorrectivosInicial, idCentros, oListCentros, ref oListAreaFiltros, pContexto);
 
                             idCentroSeleccionado = oListCentros[(int)e.Id - 1].IdObjeto.ToString();
 
@@ -2542,7 +2541,7 @@ namespace aaaaaaaaaaaaaa
                                 idCentros = null;
                             }
 
-                            UIHelper.CargarComboArea(oListCorrectivosInicial, idCentros, oListCentros, out oListAreaFiltros, pContexto);
+                            UIHelper.CargarComboArea(oListCorrectivosInicial, idCentros, oListCentros, ref oListAreaFiltros, pContexto);
                             idCentroSeleccionado = "";
                             lstClientes = oListClientes;
                         }
@@ -2559,7 +2558,7 @@ namespace aaaaaaaaaaaaaa
                         //combos de donde se sique el criterio. Por otro lado hay que tener guardado en el tag de cada spinner el campo que 
                         //necesitamos de cada tabla que sea de reuerencia para la busqueda.
 
-                        Global.GenerarFiltrosClienteCentro(lstClientes, oListCentrosFiltros, oListAreas, out idCliente, out idCentro, out idArea);
+                        Global.GenerarFiltrosClienteCentro(lstClientes, oListCentrosFiltros, oListAreas, ref idCliente, ref idCentro, ref idArea);
 
                         Spinner spSp = (Spinner)pContexto.FindViewById(Resource.Id.spCentro);
                         ((View)spSp).Tag = idCentro;
@@ -2632,7 +2631,7 @@ namespace aaaaaaaaaaaaaa
                         //combos de donde se sique el criterio. Por otro lado hay que tener guardado en el tag de cada spinner el campo que 
                         //necesitamos de cada tabla que sea de reuerencia para la busqueda.
 
-                        Global.GenerarFiltrosClienteCentro(oListClientes, oListCentrosFiltros, oListAreas, out idCliente, out idCentro, out idArea);
+                        Global.GenerarFiltrosClienteCentro(oListClientes, oListCentrosFiltros, oListAreas, ref idCliente, ref idCentro, ref idArea);
 
                         Spinner spSp = (Spinner)pContext.FindViewById(Resource.Id.spCentro);
                         Spinner spArea = (Spinner)pContext.FindViewById(Resource.Id.spArea);

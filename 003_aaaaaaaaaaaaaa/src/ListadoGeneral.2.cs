@@ -13,32 +13,43 @@ using BaseNegocio;
 using Entidades;
 using Negocio;
 using System.Data;
-using static aaaaaaaaaaaaaa.GestionEquipos;
 using Newtonsoft.Json;
-using static Android.Graphics.Paint;
 using Android.Text;
-using static aaaaaaaaaaaaaa.Resources;
 using Random = System.Random;
 using static aaaaaaaaaaaaaa.Global;
 using Data;
-using Android.Text.Style;
 using Android.Graphics.Drawables;
 
 using CheckBox = Android.Widget.CheckBox;
-using static aaaaaaaaaaaaaa.ScaleClass;
-using Android.Support.V4.Content;
-using static aaaaaaaaaaaaaa.PedidosVisita.Activities.ListadoPedidosNoFinalizados;
-using static aaaaaaaaaaaaaa.c_generales;
-using Android.Support.Constraints;
 using Android.Runtime;
-using Android.Support.Design.Widget;
-using Android.Support.V4.View;
-using Android.Support.V7.Widget;
 
 namespace aaaaaaaaaaaaaa
 {
     public partial class ListadoGeneral<T> : Activity
     {
+        // The state of the list screen, read and set by its pieces and their handlers.
+        private RevisionPlanificadaTecnico oRevisionPlanificada;
+        private Zona oZona;
+        private TipoEquipamiento oTipoEquipamientoSistema;
+        private ConfigApp oConfig;
+        private GeneralListViewAdapter<T> adapter, oAdapter;
+        private ListView lstGeneral;
+        private Dialog dialogAgregarMaterial, dialogConfirmacion, dialogBuscar;
+        private EquipamientoNE oEquipamientoNE = new EquipamientoNE();
+        private ProductoNE oProductoNE = new ProductoNE();
+        private Negocio.ResultadoRevisionCorreccionNE oResultadoRevisionCorreccionNE = new Negocio.ResultadoRevisionCorreccionNE();
+        private List<Producto> oListProductos;
+        private List<Entidades.ResultadoRevisionCorreccion> oResultadosCorrecciones;
+        private List<Entidades.Correccion> oListCorrecciones;
+        private IMaterial oMaterialRevisionEditado;
+        private string IdObjProducto = "", IdObjProductoPrevision = "";
+        private string[] lotes_seleccionados;
+        private double[] cantidades_seleccionadas;
+        private int IdTipoListado, IdSubTipoListado, IdRevision, IdRevisionEquipo, IdResultadoRevision, IdEquipo, IdObjEquipamiento, IdEntidad, IdObjCorreccion;
+        private bool bEditable = true, _seleccion_multiple, editando_material, bNuevaPrevision, ver_boton_recoger, bRiesgoAsumido, bNoTieneError, bBloquearOperacion;
+        private string sMensajeRiesgo = "";
+        private Android.Content.Context applicationContext => Application.Context;
+
         /// <summary>
         /// This method wires the confirm and cancel buttons of an already built dialog. Nothing
         /// runs until the user taps one of them.

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
 
-using Android.Animation;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.OS;
-using Android.Text.Style;
 using Android.Text;
 using Android.Views;
 using Android.Views.InputMethods;

@@ -7,7 +7,6 @@ using Android.App;
 using Android.Widget;
 
 using Entidades;
-using Entidades.Extensions;
 
 namespace aaaaaaaaaaaaaa
 {

@@ -2,6 +2,7 @@ using Android.Widget;
 using Android.App;
 using FlatUI;
 using Datos;
+using Entidades;
 using Android.Content;
 using Android.OS;
 

@@ -19,12 +19,15 @@ using Android.Content.PM;
 using System.Reflection;
 using Android.Graphics;
 using Android.Locations;
-using Android.Media;
 
 namespace aaaaaaaaaaaaaa
 {
     public partial class ListadoRecogidaEntrega<T>:Activity
     {
+        private List<Cliente> oListClientes = new List<Cliente>();
+        private static bool sincronizando = false;
+        private IMenu oMenuConfig;
+        private List<DataRow> oListRecogidasEntregasInicial = null;
         private RecogidaNE oRecogidaNE = new RecogidaNE();
         private EntregaNE oEntregaNE = new EntregaNE();
         private string fechamin = "";

@@ -15,6 +15,9 @@ namespace aaaaaaaaaaaaaa
 {
 	public partial class ListadoRecogidaEntrega<T> : Activity
 	{
+	    private DateTime date;
+	    private System.Collections.Generic.List<DataRow> recogidasTodas = new System.Collections.Generic.List<DataRow>();
+	    private System.Collections.Generic.List<DataRow> entregasTodas = new System.Collections.Generic.List<DataRow>();
 
 		/// <summary>
 		/// Muestra el diálogo del fitro de lista de recogidas
@@ -152,7 +155,7 @@ namespace aaaaaaaaaaaaaa
                   }
                   catch (Exception ex)
                   {
-                      Datos.Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
+                      Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
                   }
               };
 
@@ -384,7 +387,7 @@ namespace aaaaaaaaaaaaaa
 					  }
 					  catch (Exception ex)
 					  {
-					      Datos.Consola.MostrarError(ex.Message, ex.TargetSite.Name, "");
+					      Consola.MostrarError(ex.Message, ex.TargetSite.Name, "");
 					  }
 				};
 				
@@ -392,7 +395,7 @@ namespace aaaaaaaaaaaaaa
 			}
 			catch (Exception ex)
 			{
-				Datos.Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
+				Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
 			}
 		} // Fin evento pulsar icono de filtro
 
@@ -593,7 +596,7 @@ namespace aaaaaaaaaaaaaa
 											}
 											catch (Exception ex)
 											{
-												Datos.Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
+												Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
 											}
 										};
 
@@ -619,7 +622,7 @@ namespace aaaaaaaaaaaaaa
 											}
 											catch (Exception ex)
 											{
-												Datos.Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
+												Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
 											}
 										};
 										dialogConfirmacion.Show();
@@ -640,7 +643,7 @@ namespace aaaaaaaaaaaaaa
 										}
 										catch (Exception ex)
 										{
-											Datos.Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
+											Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
 										}
 
 									}//FIN PREGUNTAR SEGUIM
@@ -683,7 +686,7 @@ namespace aaaaaaaaaaaaaa
 								}
 								catch (Exception ex)
 								{
-									Datos.Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
+									Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
 								}
 							};
 
@@ -703,7 +706,7 @@ namespace aaaaaaaaaaaaaa
 								}
 								catch (Exception ex)
 								{
-									Datos.Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
+									Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
 								}
 								// Dismiss is called again after the try, so the dialog closes even
 								// when entering the record throws.
@@ -720,7 +723,7 @@ namespace aaaaaaaaaaaaaa
 							}
 							catch (Exception ex)
 							{
-								Datos.Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
+								Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
 							}
 						}
 					}; // fin Se ha creado un elemento en el evento Click
@@ -755,7 +758,7 @@ namespace aaaaaaaaaaaaaa
 								}
 								catch (Exception ex)
 								{
-									Datos.Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
+									Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
 								}
 							};
 
@@ -775,7 +778,7 @@ namespace aaaaaaaaaaaaaa
 								}
 								catch (Exception ex)
 								{
-									Datos.Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
+									Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
 								}
 								dialogConfirmacion.Dismiss();
 							};
@@ -790,7 +793,7 @@ namespace aaaaaaaaaaaaaa
 							}
 							catch (Exception ex)
 							{
-								Datos.Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
+								Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
 							}
 						}
 					}; // fin Se ha creado un elemento en el evento Click
@@ -801,7 +804,7 @@ namespace aaaaaaaaaaaaaa
 				}
 				catch (Exception ex)
 				{
-					Datos.Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
+					Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
 				}
 				finally
 				{

@@ -13,7 +13,6 @@ using System.Net.Http;
 using System.Data;
 using FlatUI;
 using Sincronizacion;
-using static aaaaaaaaaaaaaa.Inicio;
 
 namespace aaaaaaaaaaaaaa
 {
@@ -21,6 +20,8 @@ namespace aaaaaaaaaaaaaa
               , ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize)]
     public partial class ListadoRecogidaEntrega <T> : Activity
     {
+        private int tipoFecha;
+        private System.Threading.CancellationToken tokenTask;
 
          ImageView imgActualizarIcono;
 

@@ -21,9 +21,11 @@ using Newtonsoft.Json;
 
 namespace aaaaaaaaaaaaaa
 {
-    [Activity(Label = "Listado de Recogidas", ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
     public partial class ListadoRecogidaEntrega<T> : Activity
     {
+        private ConfigApp oConfig;
+        private bool menuAdmin = false;
+        private static Task precargarDatosTask = null;
         /// <summary>
         /// Builds strFiltroRecogidasEntregas and the static centre list from the filter dialog,
         /// then refreshes the list. If the postcode, town or province filters leave no centre, it

@@ -24,6 +24,12 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class ListadoRecogidaEntrega<T> : Activity
 	{
+        private List<DataRow> oListRecogidasEntregas = new List<DataRow>();
+        private DateTime dFechaDesdeActual;
+        private DateTime dFechaHastaActual;
+        private string dFechaDesdeAux = "";
+        private string dFechaHastaAux = "";
+        private TelratorDialog dialogFiltros;
 		/// <summary>
 		/// Builds the pickup or delivery list for the current work type
 		/// (FichasRecogidaEntrega.tipoTrabajo: 1 pickups, 2 deliveries). Declared async void only

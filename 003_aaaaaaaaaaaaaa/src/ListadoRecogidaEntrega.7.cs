@@ -2,20 +2,14 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
-using Android.Icu.Text;
 using Android.OS;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
 
-using BibliotecaCentralGC;
 
 using Entidades;
-using Entidades.Exception;
 
-using ALLALIO;
-using ALLALIO.Android.Knockoff;
-using ALLALIO.Data;
 
 using Negocio;
 
@@ -31,9 +25,12 @@ using Exception = System.Exception;
 
 namespace aaaaaaaaaaaaaa
 {
-    [Activity(Label = "Listado de Recogidas", ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
     public partial class ListadoRecogidaEntrega<T> : Activity
     {
+        private int[] idCentro;
+        private DateTime dFechaDesde;
+        private DateTime dFechaHasta;
+        private int estado;
         /// <summary>
         /// Rebuilds the centre, area and client lists from the given rows. Centres come from the
         /// rows, areas and clients come from those centres. Any exception is swallowed, so the

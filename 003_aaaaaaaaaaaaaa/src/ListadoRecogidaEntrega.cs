@@ -5,7 +5,6 @@ using Android.Graphics;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
-using Android.Views.Animations;
 using Android.Widget;
 using Entidades;
 using Negocio;

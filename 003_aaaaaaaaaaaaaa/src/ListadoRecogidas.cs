@@ -2,7 +2,6 @@ using Android.App;
 
 using Entidades;
 
-using ALLALIO.Data;
 
 
 namespace aaaaaaaaaaaaaa

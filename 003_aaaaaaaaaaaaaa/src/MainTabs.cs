@@ -259,6 +259,7 @@ namespace aaaaaaaaaaaaaa
                     panel_contenedor.RemoveViews(0, panel_contenedor.ChildCount);
                     panel_contenedor.RefreshDrawableState();
                 }
+                panel_contenedor.AddView(oNewView);
 
                 if (Sincronizacion.SyncroServiceCliente.Desconectado)
                 {

@@ -1,11 +1,9 @@
 using Android.Content;
-using Android.Media;
 using Android.OS;
 using Android.App;
 using Android.Util;
 using Firebase.Messaging;
 using Java.Lang;
-using Java.Util.Zip;
 using System;
 using aaaaaaaaaaaaaa;
 

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System;
 using Android.App;
 using Datos;
@@ -19,7 +18,6 @@ using Android.Content.PM;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Runtime;
-using Java.Util.Zip;
 using Plugin.FirebaseCrashlytics;
 using aaaaaaaaaaaaaa;
 using System.Reflection;

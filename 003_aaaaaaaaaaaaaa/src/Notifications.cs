@@ -10,11 +10,16 @@ using Newtonsoft.Json;
 using Plugin.FirebaseCrashlytics;
 using System.Reflection;
 using Android.Views;
-using Android.Media;
 using Android.Content;
 
 namespace aaaaaaaaaaaaaa
 {
+    /// <summary>How a notification's method is reached: through the current activity, a handler, or by name.</summary>
+    public enum eTipoMetodo { DYNAMIC, CURRENT_ACTIVITY, HANDLER }
+
+    /// <summary>What a notification asks for: a data change, or a notice to the user.</summary>
+    public enum eTipoOperacion { CREATE, UPDATE, DELETE, NOTIFY }
+
     /// <summary>
     /// Datos de contenido.
     /// </summary>

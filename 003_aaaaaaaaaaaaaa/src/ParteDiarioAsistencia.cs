@@ -19,8 +19,8 @@ using System.Data;
 using Android.Text;
 using Java.IO;
 using FlatUI;
-using Android.Media;
 using Negocio;
+using Entidades;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 

@@ -11,7 +11,6 @@ using System.Data;
 using Datos;
 using Android.Graphics;
 using Android.Locations;
-using Android.Media;
 using System.Drawing;
 using Plugin.Media;
 using System.Threading.Tasks;
@@ -667,7 +666,7 @@ namespace aaaaaaaaaaaaaa
                     string sTiempoTotalTrabajo = "";
                     // The worker rows and the total time string come from the same query. An empty
                     // string means no time has been recorded yet, and 00:00 h is shown instead.
-                    oListPartesTecnico = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(pId, out sTiempoTotalTrabajo, oConfig.SyncroprivoLor == 1);
+                    oListPartesTecnico = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(pId, ref sTiempoTotalTrabajo, oConfig.SyncroprivoLor == 1);
 
                     TextView txtTiempoTotalAsistenciaParte = (TextView)dialogParte.FindViewById(Resource.Id.txt_tiempoTotalAsistencia_dialogparteasistencia);
                     if (txtTiempoTotalAsistenciaParte != null)
@@ -897,7 +896,7 @@ namespace aaaaaaaaaaaaaa
                                 }
 
                                 string sTiempoTotalTrabajo = "";
-                                ParteDiarioAsistenciaGestion.oListPartesTecnico = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(pId, out sTiempoTotalTrabajo, ParteDiarioAsistenciaGestion.oConfig.SyncroprivoLor == 1);
+                                ParteDiarioAsistenciaGestion.oListPartesTecnico = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(pId, ref sTiempoTotalTrabajo, ParteDiarioAsistenciaGestion.oConfig.SyncroprivoLor == 1);
                                 adapterTecnico.Clear();
                                 adapterTecnico.ActualizarListaItems(ParteDiarioAsistenciaGestion.oListPartesTecnico);
                                 adapterTecnico.ActualizarLista();
@@ -979,7 +978,7 @@ namespace aaaaaaaaaaaaaa
                                     adapterMateriales.MostrarIcono2 = true;
 
                                     string sTiempoTotalTrabajo = "";
-                                    ParteDiarioAsistenciaGestion.oListPartesTecnico = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(pId, out sTiempoTotalTrabajo, ParteDiarioAsistenciaGestion.oConfig.SyncroprivoLor == 1);
+                                    ParteDiarioAsistenciaGestion.oListPartesTecnico = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(pId, ref sTiempoTotalTrabajo, ParteDiarioAsistenciaGestion.oConfig.SyncroprivoLor == 1);
                                     adapterTecnico.Clear();
                                     adapterTecnico.ActualizarListaItems(ParteDiarioAsistenciaGestion.oListPartesTecnico);
                                     adapterTecnico.ActualizarLista();
@@ -1156,7 +1155,7 @@ namespace aaaaaaaaaaaaaa
                                                         Global.GuardarCambiosLocalesGeneralDirecto(false);
 
                                                         string sTiempoTotalTrabajo = "";
-                                                        ParteDiarioAsistenciaGestion.oListPartesTecnico = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(pId, out sTiempoTotalTrabajo, ParteDiarioAsistenciaGestion.oConfig.SyncroprivoLor == 1);
+                                                        ParteDiarioAsistenciaGestion.oListPartesTecnico = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(pId, ref sTiempoTotalTrabajo, ParteDiarioAsistenciaGestion.oConfig.SyncroprivoLor == 1);
                                                         oAdapterTecnico.ActualizarListaItems(ParteDiarioAsistenciaGestion.oListPartesTecnico);
 
                                                         dialogConfirmacion.Dismiss();
@@ -1728,7 +1727,7 @@ namespace aaaaaaaaaaaaaa
 
                 string sTiempoTotalTrabajo = "";
 
-                oListPartesTecnicoHorario = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoHorario(pId, out sTiempoTotalTrabajo, oConfig.SyncroprivoLor == 1);
+                oListPartesTecnicoHorario = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoHorario(pId, ref sTiempoTotalTrabajo, oConfig.SyncroprivoLor == 1);
 
                 if (dialogParteTecnico != null)
                 {
@@ -1877,7 +1876,7 @@ namespace aaaaaaaaaaaaaa
                                                 string sTiempoTotalTrabajo = "";
                                                 // After a delete, periods and the total time are
                                                 // reloaded for the worker being shown.
-                                                ParteDiarioAsistenciaGestion.oListPartesTecnicoHorario = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoHorario(this.IdParteTecnicoActual, out sTiempoTotalTrabajo, oConfig.SyncroprivoLor == 1);
+                                                ParteDiarioAsistenciaGestion.oListPartesTecnicoHorario = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoHorario(this.IdParteTecnicoActual, ref sTiempoTotalTrabajo, oConfig.SyncroprivoLor == 1);
                                                 oAdapterHorario.ActualizarListaItems(oListPartesTecnicoHorario);
 
                                                 if (dialogParteTecnico != null)
@@ -2432,7 +2431,7 @@ namespace aaaaaaaaaaaaaa
                         // working on them.
                         if (drParte.Table.Columns.Contains("IdObjTecnicoSincroniza"))
                         {
-                            drParte.SetField<int>("IdObjTecnicoSincroniza", Datos.DataProvider.IdObjTecnico);
+                            drParte.SetField<int>("IdObjTecnicoSincroniza", DataProvider.IdObjTecnico);
                         }
 
                         // The parent document's numeric id is looked up only for known document
@@ -2500,7 +2499,7 @@ namespace aaaaaaaaaaaaaa
 
                         // On an edit the close date is refreshed to today on every save, whether
                         // or not the sheet is signed.
-                        drParte.SetField<DateTime>("fechaCierre", DateTimeExtensions.ToDMY(DateTime.Now));
+                        drParte.SetField<DateTime>("fechaCierre", Negocio.DateTimeExtensions.ToDMY(DateTime.Now));
 
 
                         // A GPS fix is stored only when the sheet carries a customer signature.
@@ -2529,10 +2528,10 @@ namespace aaaaaaaaaaaaaa
                                 oDataRow.SetField<int>("IdObjeto", intNewIdGPS);
                                 oDataRow.SetField<int>("IdCliente", intNewIdGPS);
                                 oDataRow.SetField<int>("IdServer", intNewIdGPS);
-                                oDataRow.SetField<DateTime>("Fecha", DateTimeExtensions.ToDMY(DateTime.Now));
+                                oDataRow.SetField<DateTime>("Fecha", Negocio.DateTimeExtensions.ToDMY(DateTime.Now));
                                 oDataRow.SetField<double>("Longitud", localizacionEjecucion.Longitude);
                                 oDataRow.SetField<double>("Latitud", localizacionEjecucion.Latitude);
-                                oDataRow.SetField<int>("IdObjTecnico", Datos.DataProvider.IdObjTecnico);
+                                oDataRow.SetField<int>("IdObjTecnico", DataProvider.IdObjTecnico);
 
                                 Global.GenerarIDSincroAlta(oDataRow);
 
@@ -2677,7 +2676,7 @@ namespace aaaaaaaaaaaaaa
 
                     string sTiempoTotalTrabajo = "";
                     List<DataRow> oListPartesTecnicoPrev =
-                    oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(IdParteActual, out sTiempoTotalTrabajo, oConfig.SyncroprivoLor == 1);
+                    oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(IdParteActual, ref sTiempoTotalTrabajo, oConfig.SyncroprivoLor == 1);
 
                     oAdapterTecnico.ActualizarListaItems(oListPartesTecnicoPrev);
 
@@ -2769,7 +2768,7 @@ namespace aaaaaaaaaaaaaa
                 // written.
                 if (oParteDiarioAsistenciaNE.ValidarPeriodo(
                     IdParteTecnicoActual, dtHoraInicio, dtHoraFin, this.idParteHorarioActual, intIdObjTecnico,
-                    out sError, out sErrorUsuario))
+                    ref sError, ref sErrorUsuario))
                 {
                     if (idParteHorarioActual == 0)
                     {
@@ -2849,7 +2848,7 @@ namespace aaaaaaaaaaaaaa
                     string sTiempoTotalTrabajo = "";
                     // The period list and the worker's total time are reloaded from the store, so
                     // the displayed total includes the period just saved.
-                    oListPartesTecnicoHorario = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoHorario(IdParteTecnicoActual, out sTiempoTotalTrabajo, oConfig.SyncroprivoLor == 1);
+                    oListPartesTecnicoHorario = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoHorario(IdParteTecnicoActual, ref sTiempoTotalTrabajo, oConfig.SyncroprivoLor == 1);
 
 
                     oAdapterHorario.ActualizarListaItems(oListPartesTecnicoHorario);

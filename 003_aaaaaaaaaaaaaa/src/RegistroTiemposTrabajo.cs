@@ -563,7 +563,7 @@ namespace aaaaaaaaaaaaaa
 
                 // With no technician id loaded, the error is treated as a process restart by the
                 // OS: the app is closed and the process killed instead of showing a broken screen.
-                if(string.IsNullOrEmpty(Datos.GestorArchivos.IdTecnico))
+                if(string.IsNullOrEmpty(GestorArchivos.IdTecnico))
                 {
                     Datos.Consola.WriteLine("Se detecto un cierre forzado de la app desde el SO por el error: " + e.Message);
                     Datos.Consola.WriteLine("El detalle del error es el siguiente: " + e.ToString());
@@ -1640,7 +1640,7 @@ namespace aaaaaaaaaaaaaa
                 // The first menu item is hidden on this screen.
                 menu.GetItem(0).SetVisible(false);
 
-                Clases.ControlActividad.ConfigurarEstadoInicial(menu.GetItem(1));
+                ControlActividad.ConfigurarEstadoInicial(menu.GetItem(1));
 
                 return true;
             }
@@ -1655,7 +1655,7 @@ namespace aaaaaaaaaaaaaa
             switch (item.ItemId)
             {
                 case Resource.Id.menuControl:
-                    Clases.ControlActividad oControlActividad = new Clases.ControlActividad(this, item);
+                    ControlActividad oControlActividad = new ControlActividad(this, item);
                     break;
                 case Resource.Id.menuSalir:
                     try

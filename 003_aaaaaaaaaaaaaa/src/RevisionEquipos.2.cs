@@ -12,7 +12,6 @@ using Entidades;
 using Android.Net;
 using System.Threading.Tasks;
 using Android.Graphics;
-using Android.Media;
 
 namespace aaaaaaaaaaaaaa
 {
@@ -23,6 +22,16 @@ namespace aaaaaaaaaaaaaa
         /// Alias, or NombreAtributo when the Alias is empty. The preselected entry is the first one
         /// with DefectoBusqueda == 1. If none has it, or the list is null, position 0 is selected.
         /// </summary>
+        /// <summary>The predefined values of a review attribute, read once and kept by attribute.</summary>
+        private List<ValorPredefinidoAtrib> getValoresAtributoRevision(int idAtributoRevision)
+        {
+            if (!oDicListValoresPredefinidos.ContainsKey(idAtributoRevision))
+            {
+                oDicListValoresPredefinidos[idAtributoRevision] = oValorPredefinidoAtribNE.GetAll("IdObjAtributoRevision = " + idAtributoRevision);
+            }
+            return oDicListValoresPredefinidos[idAtributoRevision];
+        }
+
         private void CargarComboDialogConfTipoEq(List<ConfTipoEq> pListaValores, Android.App.Dialog dialogConfTipoEq)
         {
             try
@@ -579,17 +588,17 @@ namespace aaaaaaaaaaaaaa
                             FinalizarProgressBar();
                             if (Sincronizacion.SyncroServiceCliente.Desconectado)
                             {
-                                Entidades.Global.showNotification("Los datos se han guardado correctamente", "Telrator", false);
+                                Global.showNotification("Los datos se han guardado correctamente", "Telrator", false);
                             }
                             else
                             {
-                                Entidades.Global.showNotification("Los datos se han guardado y sincronizado al servidor correctamente", "Telrator", false);
+                                Global.showNotification("Los datos se han guardado y sincronizado al servidor correctamente", "Telrator", false);
                             }
 
                             if (mensaje_guardar != "")
                             {
                                 Consola.MostrarMensaje(mensaje_guardar, "Telrator");
-                                Entidades.Global.showNotification(mensaje_guardar, "Telrator", false);
+                                Global.showNotification(mensaje_guardar, "Telrator", false);
                             }
 
                             if (adapter != null && lstEquipos != null)
@@ -658,11 +667,11 @@ namespace aaaaaaaaaaaaaa
                             {
                                 if (Sincronizacion.SyncroServiceCliente.Desconectado)
                                 {
-                                    Entidades.Global.showNotification("Los datos se han guardado correctamente", "Telrator", false);
+                                    Global.showNotification("Los datos se han guardado correctamente", "Telrator", false);
                                 }
                                 else
                                 {
-                                    Entidades.Global.showNotification("Los datos se han guardado y sincronizado al servidor correctamente", "Telrator", false);
+                                    Global.showNotification("Los datos se han guardado y sincronizado al servidor correctamente", "Telrator", false);
                                 }
                             }
 
@@ -701,7 +710,7 @@ namespace aaaaaaaaaaaaaa
                 double dLatitud = 0;
                 double dLongitud = 0;
                 bool bResultadoGuardar = false;
-                if (guardando == false && SincroTimer.Proceso == false && Entidades.Global._guardando_local == false)
+                if (guardando == false && SincroTimer.Proceso == false && Global._guardando_local == false)
                 {
                     guardando = true;
                     string sUsuario = "";

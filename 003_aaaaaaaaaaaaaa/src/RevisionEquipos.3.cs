@@ -10,17 +10,12 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using BaseDatosLocal;
 using Datos;
-using Datos.BaseDatosLocal;
 using Entidades;
-using ALLALIO.FW.DT.Data;
-using ALLALIO.FW.DT.TelratorLibrerias.Data;
-using ALLALIO.FW.DT.TelratorLibrerias.Extensions;
 using Negocio;
 using Newtonsoft.Json;
 using Plugin.FirebaseCrashlytics;
-using static Global;
+using static aaaaaaaaaaaaaa.Global;
 using Debug = System.Diagnostics.Debug;
 
 namespace aaaaaaaaaaaaaa
@@ -57,6 +52,15 @@ namespace aaaaaaaaaaaaaa
 
 			}
 		}
+
+		/// <summary>The progress dialog's "Ocultar" button: the dialog is hidden, the work goes on.</summary>
+		private void CancelarProgreso(object sender, DialogClickEventArgs e)
+		{
+			_progressDialog?.Hide();
+		}
+
+		/// <summary>A progress dialog without steps that the user can hide.</summary>
+		public void CrearProgressBar(string pTitulo, string pMensaje) => CrearProgressBar(pTitulo, pMensaje, 0, false, true);
 
 		public void AvanzarProgressBar()
 		{
@@ -120,6 +124,29 @@ namespace aaaaaaaaaaaaaa
 		private string _obsevacion_fotos_defecto = "";
 		private bool bEditable = true;
 		private bool historia_con_fecha = true;
+		private RevisionPlanificadaTecnico oRevisionPlanificada;
+		private ZonaDetalleRevision oZonaDetalleRevision;
+		private Zona oZona;
+		private TipoEquipamiento oTipoEquipamiento, oTipoEquipamientoSistema, oTipoEquipamientoHijo;
+		private RevisionListViewAdapter adapter, oAdapter;
+		private ListView lstEquipos;
+		private ProgressDialog _progressDialog;
+		private Dialog dialogFiltros;
+		private bool _bModoEquiposInstalacion, _bModoEquiposCorrectivo, bHuboCambios, bOnCreate, bOnResult, bRestaurada, bRestaura, guardando;
+		private int IdRevision, intConjunto, intCantEquipos, intSacandoFoto, tipoFecha;
+		private List<Equipamiento> oListaEquipos;
+		private AtributoRevision oAtributoSeleccionado;
+		private List<ValorPredefinidoAtrib> oListValoresPredefinidosAtributoSeleccionado;
+		private ValorPredefinidoAtrib oValorPredefinidoSeleccionado;
+		private DataRow drAccionCorrectiva;
+		private IMenu oMenu;
+		private NAVISION_MasterMind_Config oMasterMindConfig;
+		static DateTime dFechaDesdeActual, dFechaHastaActual;
+		static CancellationToken tokenTask;
+		static Java.IO.File _file, _dir;
+		private string strAtributoBusqueda;
+		private wb oControles;
+		private DataProviderRevisionEquipos dataProviderEquipos;
 
 		#endregion
 
@@ -540,7 +567,8 @@ namespace aaaaaaaaaaaaaa
 							// The notification is only shown when Guardar returns true. bGuardar
 							// is written on the worker and read after ContinueWith, which runs
 							// once the task has finished.
-							bGuardar = Guardar(out bPregunta, out var dtoFechaEjecucion, false);
+							DateTimeOffset? dtoFechaEjecucion = null;
+							bGuardar = Guardar(ref bPregunta, ref dtoFechaEjecucion, false);
 
 						}
 						catch (Exception e)

@@ -3,7 +3,6 @@ using System.Data;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Java.Util.Zip;
 using Android.App;
 using Android.OS;
 using Android.Views;
@@ -12,18 +11,12 @@ using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Runtime;
-using Android.Graphics.Pdf;
-using Android.Print;
 using Android.Content.PM;
-using Android.Graphics.Drawables.Shapes;
 using System.Threading.Tasks;
 using System.IO;
-using ZXing;
-using ZXing.Common;
 using FlatUI;
 using Datos;
 using Entidades;
-using Android.Preferences;
 using Java.IO;
 using Negocio;
 using Plugin.Media;
@@ -31,6 +24,7 @@ using Android;
 using Plugin.Media.Abstractions;
 using Newtonsoft.Json;
 using Com.Artifex.Mupdf.Viewer;
+using Activity = Android.App.Activity;
 
 namespace aaaaaaaaaaaaaa
 {
@@ -320,7 +314,7 @@ namespace aaaaaaaaaaaaaa
             }
         }
 
-        partial class MenuEquiposHandler
+        partial class wb
         {
             public Android.Widget.ImageView imgAgregarEquipos;
             public Android.Widget.ImageView imgBuscarEquipo;
@@ -340,7 +334,7 @@ namespace aaaaaaaaaaaaaa
             /// that owns it.
             /// </summary>
             public int[] intEquipoBuscar;
-            public RevisionEquipos this_;
+            public RevisionEquipos fhg;
 
             public EventHandler clickHandler;
 
@@ -353,7 +347,7 @@ namespace aaaaaaaaaaaaaa
                     // The add-equipment menu opens only when the current technician is allowed to
                     // edit equipment.
                     if (TecnicoNE.SePermiteEdicionEquipos())
-                        this_.OpenContextMenu(imgAgregarEquipos);
+                        fhg.OpenContextMenu(imgAgregarEquipos);
                     else
                         Consola.MostrarMensaje("No se encuentra activado el acceso a esta función para el usuario actual", "Telrator", 0, true);
                 }
@@ -607,7 +601,7 @@ namespace aaaaaaaaaaaaaa
                     // Otherwise the existing order is reused as drRecogida.
                     if (estado.idEstadoRecogida < 3)
                     {
-                        estado.drServicio = estado.oServicioNE.GenerarServicioRevision(estado.this_.oRevisionPlanificada.Codigo, estado.this_.oRevisionPlanificada.Centro, estado.this_.oTipoEquipamientoSistema, estado.oList, new List<string>(), estado.generar_entrega_taller, estado.crea_recogida_parcial, estado.marcar_completos, out estado.drRecogida, estado.this_.oRevisionPlanificada.IdObjGrupoTecnico);
+                        estado.drServicio = estado.oServicioNE.GenerarServicioRevision(estado.this_.oRevisionPlanificada.Codigo, estado.this_.oRevisionPlanificada.Centro, estado.this_.oTipoEquipamientoSistema, estado.oList, new List<string>(), estado.generar_entrega_taller, estado.crea_recogida_parcial, estado.marcar_completos, ref estado.drRecogida, estado.this_.oRevisionPlanificada.IdObjGrupoTecnico);
                     }
                     else
                     {
@@ -693,13 +687,13 @@ namespace aaaaaaaaaaaaaa
                     // succeeds. On failure ret keeps its previous value.
                     if (pRet == 0)
                     {
-                        this_.oRevisionNE.AgregarTipoEquipamientoRevisionSinProgramacion(pTipoEquipamiento, this_.oRevisionPlanificada.FechaPrevista.ToUniversalTime(), this_.oRevisionPlanificada.IdObjPeriodicidad, this_.oRevisionPlanificada.IdObjCentro, this_.oZona.IdObjeto, this_.oRevisionPlanificada.Codigo, out ret);
+                        this_.oRevisionNE.AgregarTipoEquipamientoRevisionSinProgramacion(pTipoEquipamiento, this_.oRevisionPlanificada.FechaPrevista.ToUniversalTime(), this_.oRevisionPlanificada.IdObjPeriodicidad, this_.oRevisionPlanificada.IdObjCentro, this_.oZona.IdObjeto, this_.oRevisionPlanificada.Codigo, ref ret);
                     }
                     else
                     {
                         bool SiHayQueCapturarFirma = false;
                         System.Nullable<DateTimeOffset> dtFinRevision3 = new DateTimeOffset?();
-                        if (Global.GuardarRevision("", 0, out dtFinRevision3, out SiHayQueCapturarFirma, out retorno, out mensaje_privolor, out dPorc, false, false))
+                        if (Global.GuardarRevision("", 0, ref dtFinRevision3, ref SiHayQueCapturarFirma, ref retorno, ref mensaje_privolor, ref dPorc, false, false))
                         {
                             ret = 0;
                         }

@@ -412,12 +412,12 @@ namespace aaaaaaaaaaaaaa
 
             /// <summary>
             /// Captures a rear-camera photo scaled to at most 2000 px per side with quality 40 and
-            /// no copy to the album. The result is handed to the UI thread through wi.
+            /// no copy to the album. The result is handed to the UI thread through FotoObservaciones.
             /// </summary>
             internal async void TomarFoto()
             {
-                wi fotoTomada = new wi();
-                fotoTomada.fil = this;
+                FotoObservaciones fotoTomada = new FotoObservaciones();
+                fotoTomada.contexto = this;
                 fotoTomada.file = null;
                 fotoTomada.bitmapData = null;
 
@@ -436,24 +436,24 @@ namespace aaaaaaaaaaaaaa
                 }
                 catch (Exception ex)
                 {
-                    // A camera failure is only logged. file stays null, and fim still runs on the
+                    // A camera failure is only logged. file stays null, and MostrarDialogoObservaciones still runs on the
                     // UI thread, so it has to handle the null case.
                     Datos.Consola.WriteLine("Error al tomar foto a nivel de sistema:" + ex.Message);
                 }
 
-                fhg.RunOnUiThread(fotoTomada.fim);
+                fhg.RunOnUiThread(fotoTomada.MostrarDialogoObservaciones);
             }
 
             /// <summary>
             /// Asks for confirmation before marking every equipment as inspected. The yes and no
-            /// buttons are wired to wm.fjb and wm.fjc, which hold the dialog.
+            /// buttons are wired to ConfirmacionRevisarTodos.Confirmar and .Cancelar, which hold the dialog.
             /// </summary>
             internal void RevisarTodosClick(object sender, EventArgs e)
             {
                 try
                 {
-                    wm confirmacion = new wm();
-                    confirmacion.fja = this;
+                    ConfirmacionRevisarTodos confirmacion = new ConfirmacionRevisarTodos();
+                    confirmacion.contexto = this;
 
                     // Work activity is recorded as soon as the dialog opens, even if the
                     // technician then cancels.
@@ -466,8 +466,8 @@ namespace aaaaaaaaaaaaaa
 
                     ((TextView)confirmacion.dialogConfirmacion.FindViewById(2131231318)).Text = "¿Seguro quiere pasar a revisados todos los equipos?";
 
-                    ((Button)confirmacion.dialogConfirmacion.FindViewById(2131230844)).Click += confirmacion.fjb;
-                    ((Button)confirmacion.dialogConfirmacion.FindViewById(2131230852)).Click += confirmacion.fjc;
+                    ((Button)confirmacion.dialogConfirmacion.FindViewById(2131230844)).Click += confirmacion.Confirmar;
+                    ((Button)confirmacion.dialogConfirmacion.FindViewById(2131230852)).Click += confirmacion.Cancelar;
 
                     confirmacion.dialogConfirmacion.Show();
                 }
@@ -505,7 +505,7 @@ namespace aaaaaaaaaaaaaa
                         {
                             // The pickup is looked up with the revision code and the ids of the
                             // equipment currently listed.
-                            int[] intIdsEquipos = oListaEquiposAdapter.AsEnumerable().Select(new Func<Equipamiento, int>(wr.fjw.fkm)).ToArray();
+                            int[] intIdsEquipos = oListaEquiposAdapter.AsEnumerable().Select(eq => eq.IdObjeto).ToArray();
 
                             drRecogidaRevision = fhg.oRecogidaNE.GetRecogidaRevision(fhg.oRevisionPlanificada.Codigo, intIdsEquipos);
 

@@ -7,11 +7,9 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization.Json;
 using System.Threading.Tasks;
-using System.Web.Services;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Database;
 using Android.Graphics;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
@@ -25,7 +23,6 @@ using Negocio;
 using Datos;
 using System.Net.Http;
 using AlertDialog = Android.App.AlertDialog;
-using Android.Speech;
 using File = System.IO.File;
 
 namespace aaaaaaaaaaaaaa
@@ -512,7 +509,7 @@ namespace aaaaaaaaaaaaaa
 		}
 
 		[StructLayout(LayoutKind.Auto)]
-		private partial struct ws : IAsyncStateMachine
+		private partial struct ws
 		{
 			public int fkv;
 

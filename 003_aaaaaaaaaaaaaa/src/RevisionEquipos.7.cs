@@ -13,7 +13,6 @@ using System.Threading;
 using FlatUI;
 using Java.IO;
 using Java.Lang;
-using Android.Annotation;
 using Plugin.Media;
 using Android.Provider;
 using Android.Graphics;
@@ -21,15 +20,12 @@ using System.IO;
 using System.Data;
 using Android.Text;
 using Android.Locations;
-using Android.Media;
 using Plugin.Media.Abstractions;
 using Android.Views.InputMethods;
 using System.Drawing;
 using Entidades;
-using _PointF = Android.Graphics.PointF;
-using _RectF = Android.Graphics.RectF;
+using Nito.AsyncEx;
 using _Resources = Android.Content.Res.Resources;
-using BaseNegocio = Negocio.BaseNegocio;
 using System.Net.NetworkInformation;
 
 namespace aaaaaaaaaaaaaa
@@ -86,7 +82,7 @@ namespace aaaaaaaaaaaaaa
                     {
                         //Propiedad de framework, cada vez que ocurre una excepcion no controlada en mono delega esta funcion, entonces aprovechamos para guardar los datos ante cualquier catastrofe, porque no queda otra,
                         //la unica que es directamente imposible atrapar es la de OutOfMemoryException, por ello de nada vale del try catch al oncreate y el asynctask, ya que nunca atrapara ese error. Y no devuelve StackTrace.
-                        global::Aplicacion.Global.GuardarCambiosLocales();
+                        Global.GuardarCambiosLocales();
                     }
                     catch (System.Exception ex)
                     {
@@ -231,7 +227,7 @@ namespace aaaaaaaaaaaaaa
                     }
                     finally
                     {
-                        global::Aplicacion.Global.QuitarFijacionRotacion(this);
+                        Global.QuitarFijacionRotacion(this);
                     }
                 };
 
@@ -464,13 +460,13 @@ namespace aaaaaaaaaaaaaa
                                 btnFechaDesde.Click += (object sender, EventArgs e) =>
                                 {
                                     tipoFecha = 1;
-                                    Negocio.UIHelper.SeleccionarFecha(lblFechaDesde, 1, "Seleccione fecha desde", false, this.dialogFiltros);
+                                    UIHelper.SeleccionarFecha(lblFechaDesde, 1, "Seleccione fecha desde", false, this.dialogFiltros);
                                 };
 
                                 btnFechaHasta.Click += (object sender, EventArgs e) =>
                                 {
                                     tipoFecha = 2;
-                                    Negocio.UIHelper.SeleccionarFecha(lblFechaHasta, 2, "Seleccione fecha hasta", false, this.dialogFiltros);
+                                    UIHelper.SeleccionarFecha(lblFechaHasta, 2, "Seleccione fecha hasta", false, this.dialogFiltros);
                                 };
 
                                 // This subscribes to a static event each time the dialog opens and
@@ -623,7 +619,7 @@ namespace aaaaaaaaaaaaaa
                                         string PDF64 = "";
                                         string mensaje = "";
 
-                                        Negocio.UIHelper.CrearProgressBar("Telrator", "Generando. Por favor espere...", 0);
+                                        UIHelper.CrearProgressBar("Telrator", "Generando. Por favor espere...", 0);
 
                                         // The progress bar is shown before the task starts, and
                                         // the continuation closes it on every path, whether bytes
@@ -653,7 +649,7 @@ namespace aaaaaaaaaaaaaa
                                             {
                                                 try
                                                 {
-                                                    Negocio.UIHelper.FinalizarProgressBar();
+                                                    UIHelper.FinalizarProgressBar();
 
                                                     if (PDF64 != "")
                                                     {
@@ -802,6 +798,10 @@ namespace aaaaaaaaaaaaaa
                 imgLeerEquipoRecogida.Visibility = ViewStates.Gone;
 
                 DataRow drRecogidaRevision = null;
+                this.oControles = new wb { fhg = this, imgAgregarEquipos = imgAgregarEquipos, imgBuscarEquipo = imgBuscarEquipo, imgAplicarValorAtributo = imgAplicarValorAtributo, codigo_revision = codigo_revision, btnListarObservaciones = btnListarObservaciones, IdTipoEquipamientoSistema = IdTipoEquipamientoSistema, dFecha = dFecha, oCentro = oCentro, oPeriodicidad = oPeriodicidad, oGrupoEquipamiento = oGrupoEquipamiento, IdTipoEquipamientoHijo = IdTipoEquipamientoHijo, imgLeerEquipoRecogida = imgLeerEquipoRecogida, drRecogidaRevision = drRecogidaRevision, intEquipoBuscar = intEquipoBuscar };
+                imgAgregarEquipos.Click += this.oControles.imgAgregarEquipos_Click;
+                imgModoMasivo.Click += this.oControles.RevisarTodosClick;
+                btnListarObservaciones.Click += this.oControles.ListarObservacionesClick;
 
                 this.configureActionBar();
 
@@ -880,6 +880,49 @@ namespace aaaaaaaaaaaaaa
                 catch (System.Exception ex3)
                 {
                 }
+            }
+        }
+
+        /// <summary>The search icon: the search of the screen's controls.</summary>
+        private void clickBuscarEquipo() => this.oControles.BuscarEquipoClick(this, EventArgs.Empty);
+
+        /// <summary>The apply-value icon: the attribute value applied to all the equipment.</summary>
+        private void clickAplicarAtributo() => this.oControles.AplicarValorAtributoClick(this, EventArgs.Empty);
+
+        /// <summary>The equipment list of the zone: its adapter, then the list on the UI thread.</summary>
+        private void CargarDataProviderRevision() => this.oControles.CargarAdapter();
+
+        private void Refrescar() => this.RunOnUiThread(() => this.oAdapter?.NotifyDataSetChanged());
+
+        /// <summary>Called by the equipment loader when the revision's data changed.</summary>
+        private void RefreshGrid() => this.ActualizarLista();
+
+        /// <summary>Starts a new background task of this screen: tokenTask is its cancellation.</summary>
+        private void IniciarTarea()
+        {
+            RevisionEquipos.tokenTask = new System.Threading.CancellationTokenSource().Token;
+        }
+
+        /// <summary>The action bar shows the revision code and the centre.</summary>
+        private void configureActionBar()
+        {
+            this.ActionBar.Title = this.oRevisionPlanificada.Codigo + " - " + this.oRevisionPlanificada.Centro.Descripcion;
+        }
+
+        /// <summary>True when the device has a camera app that takes pictures.</summary>
+        private bool IsThereAnAppToTakePictures()
+        {
+            Intent intent = new Intent(Android.Provider.MediaStore.ActionImageCapture);
+            return this.PackageManager.QueryIntentActivities(intent, Android.Content.PM.PackageInfoFlags.MatchDefaultOnly).Count > 0;
+        }
+
+        /// <summary>The pictures folder of the app (Pictures/Telrator), made when missing.</summary>
+        private void CreateDirectoryForPictures()
+        {
+            RevisionEquipos._dir = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures), "Telrator");
+            if (!RevisionEquipos._dir.Exists())
+            {
+                RevisionEquipos._dir.Mkdirs();
             }
         }
     }

@@ -15,11 +15,6 @@ using FlatUI;
 using Datos;
 namespace aaaaaaaaaaaaaa
 {
-    [Activity(
-
-         Label = "Revision"
-        , ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize
-        )]
 
     public partial class RevisionEquipos : Activity
     {

@@ -12,19 +12,14 @@ using Android.Locations;
 using Android.Views;
 using Java.IO;
 using Android.Graphics;
-using FirebasePerformance;
-using Java.Text;
 using Plugin.Media;
 using Android.Content.Res;
-using Android.Media;
 using Environment = System.Environment;
 using Android.Text;
-using Android.Text.Style;
 using Plugin.Media.Abstractions;
 using Plugin.FirebaseCrashlytics;
 using Android.Runtime;
 using FlatUI;
-using com.refractored.fab;
 
 namespace aaaaaaaaaaaaaa
 {

@@ -348,11 +348,11 @@ namespace aaaaaaaaaaaaaa
             try
             {
                 base.OnConfigurationChanged(newConfig);
-                if (newConfig.Orientation == Orientation.Portrait)
+                if (newConfig.Orientation == Android.Content.Res.Orientation.Portrait)
                 {
                     
                 }
-                else if (newConfig.Orientation == Orientation.Landscape)
+                else if (newConfig.Orientation == Android.Content.Res.Orientation.Landscape)
                 {
                     
                 }
@@ -452,7 +452,7 @@ namespace aaaaaaaaaaaaaa
                     }
                     // Both the centres and the whole current list are passed to the filter
                     // control.
-                    new ControlActividad(this, item, centros: collCentros, itemsRevisiones: oListRevisiones);
+                    new ControlActividad(this, item, pListaCentros: collCentros, pListRevisiones: oListRevisiones);
                     break;
                 case Resource.Id.action_salir:
                     try

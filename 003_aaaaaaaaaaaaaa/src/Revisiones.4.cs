@@ -20,10 +20,8 @@ using Datos;
 using Android.Graphics;
 using System.Data;
 using Newtonsoft.Json;
-using Entidades.Extensions;
 using Plugin.Media.Abstractions;
 using Xamarin.Essentials;
-using Android.Media;
 
 namespace aaaaaaaaaaaaaa
 {
@@ -78,7 +76,7 @@ namespace aaaaaaaaaaaaaa
                 if (dialogBuscar == null)
                 {
                     Global.FijarRotacion(this);
-                    dialogBuscar = new global::TelratorDialogCustom(this);
+                    dialogBuscar = new TelratorDialogCustom(this);
                     dialogBuscar.SetTitle("Buscar Centro");
                     // Not cancelable, so the only exits are the cancel button and selecting a
                     // centro. Both clear dialogBuscar and remove the rotation fixation.
@@ -228,6 +226,84 @@ namespace aaaaaaaaaaaaaa
 
         ConfigNE oConfigNE = new ConfigNE();
         List<Centro> oListCentrosFiltros = new List<Centro>();
+
+        Android.Widget.Button btnSincronizar;
+
+        /// <summary>Asks the device for the permissions the screen works with (camera, location, storage).</summary>
+        private void DialogActivarPermisos() => RequestPermissions(new[] { "android.permission.CAMERA", "android.permission.ACCESS_FINE_LOCATION", "android.permission.WRITE_EXTERNAL_STORAGE" }, REQUEST_CAMERA);
+        public void CrearProgressBar(string pTitulo, string pMensaje, int pMax, bool pMostrarAvance = true, bool pCancelable = true) => UIHelper.CrearProgressBar(pTitulo, pMensaje, pMax, pMostrarAvance, pCancelable);
+        public void FinalizarProgressBar() => UIHelper.FinalizarProgressBar();
+
+        /// <summary>Cancels the previous task of this screen and gives tokenTask a new source.</summary>
+        public CancellationTokenSource IniciarTarea()
+        {
+            CancelarTareaPrevia();
+            CancellationTokenSource oSource = new CancellationTokenSource();
+            tokenTask = oSource.Token;
+            oDicSource[tokenTask.GetHashCode()] = oSource;
+            return oSource;
+        }
+        public void CancelarTareaPrevia()
+        {
+            if (tokenTask.CanBeCanceled && oDicSource.Remove(tokenTask.GetHashCode(), out CancellationTokenSource oSource))
+                oSource.Cancel();
+        }
+
+        /// <summary>After a sync: shows its message and filters the list again.</summary>
+        private void FinIniciarActualizarLista(string mensaje_sincronizacion, string mensaje_privolor, Dictionary<string, int> oEstadosRevisionAnterior, double pPorcSincro, bool todo = false)
+        {
+            if (!string.IsNullOrEmpty(mensaje_privolor) && !mensaje_privolor.ToLower().StartsWith("sincronizacion_ok"))
+                mensaje_sincronizacion = (mensaje_sincronizacion + " " + mensaje_privolor).Trim();
+            SincronizarListadoRevisiones();
+            if (mensaje_sincronizacion != "")
+                Toast.MakeText(this, mensaje_sincronizacion, ToastLength.Long).Show();
+        }
+
+        /// <summary>Fills the filter dialog's centre spinner with the centres of client pIdCliente ("0": every client).</summary>
+        private void CargarComboCentro(string pIdCliente, Android.App.Dialog pContexto)
+        {
+            oListCentrosFiltros = oListCentros.FindAll(c => pIdCliente == "0" || c.IdObjCliente == pIdCliente);
+            Global.CargarComboListaItems("Todos", (Spinner)pContexto.FindViewById(Resource.Id.spinnerCentroReal), oListCentrosFiltros, "Descripcion");
+        }
+
+        /// <summary>Fills the client spinner; choosing a client narrows the centre spinner to its centres.</summary>
+        private void CargarComboCliente(Android.App.Dialog pContexto)
+        {
+            Spinner sCliente = (Spinner)pContexto.FindViewById(Resource.Id.spinnerCliente);
+            Global.CargarComboListaItems("Todos", sCliente, oListClientes, "RazonSocial");
+            sCliente.ItemSelected += (s, e) =>
+            {
+                idCteSeleccionado = e.Position > 0 ? oListClientes[e.Position - 1].IdObjeto : "";
+                CargarComboCentro(e.Position > 0 ? idCteSeleccionado : "0", pContexto);
+            };
+        }
+
+        /// <summary>Takes the filter dialog's client and centre into the centres the list is filtered by (null: all).</summary>
+        private void ActualizarFiltros()
+        {
+            int posCentro = ((Spinner)dialogFiltros.FindViewById(Resource.Id.spinnerCentroReal)).SelectedItemPosition;
+            if (posCentro > 0)
+                centros = new int[] { oListCentrosFiltros[posCentro - 1].IdObjeto };
+            else
+                centros = idCteSeleccionado != "" ? oListCentrosFiltros.ConvertAll(c => c.IdObjeto).ToArray() : null;
+        }
+
+        /// <summary>Lists the revisions again with the current filters, one run at a time.</summary>
+        private void SincronizarListadoRevisiones()
+        {
+            if (!_semaphoreSlimSincronizarListadoRevisiones.Wait(0))
+                return;
+            try
+            {
+                if (adapter == null)
+                    FiltrarRevisionesEnListBox(oListRevisiones);
+                FiltrarListaRevisiones(centros, dFechaDesdeActual, dFechaHastaActual, filtroEstado);
+            }
+            finally
+            {
+                _semaphoreSlimSincronizarListadoRevisiones.Release();
+            }
+        }
 
         public void ManejadorBuscarClienteUpdate(List<Cliente> pListaClientes)
         {

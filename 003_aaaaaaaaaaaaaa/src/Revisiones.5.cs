@@ -15,8 +15,6 @@ using Java.Lang;
 using Android.Hardware;
 using Android.Graphics;
 using Android.Provider;
-using Android.Media;
-using AndroidX.AppCompat.App;
 using FlatUI;
 using Android.Util;
 using Java.IO;
@@ -25,9 +23,6 @@ using Datos;
 using System.Threading.Tasks;
 using Android.Graphics.Drawables;
 using System.Collections.Immutable;
-using _Microsoft.Android.Resource.Designer;
-using AndroidX.SwipeRefreshLayout.Widget;
-using Java.Util.Concurrent;
 using Xamarin.Essentials;
 using System.Runtime.ExceptionServices;
 using System.Security.Cryptography.X509Certificates;
@@ -156,7 +151,7 @@ namespace aaaaaaaaaaaaaa
             // worker thread.
             adapter = new RevisionesListViewAdapter(this, this, oListRevisionesVisibles);
             this.RunOnUiThread(() => { 
-                listViewRevisiones.Adapter = adapter;
+                lstRevisiones.Adapter = adapter;
                 adapter.NotifyDataSetChanged();});
         }
 

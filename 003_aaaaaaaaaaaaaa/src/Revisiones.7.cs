@@ -8,11 +8,9 @@ using Datos;
 using Entidades;
 using Negocio;
 using BaseNegocio;
-using Entidades.Framework;
 
 namespace aaaaaaaaaaaaaa
 {
-    [Activity(Label = "Revisiones", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
 	public partial class Revisiones : Activity, ILocationListener
 	{
         /// <summary>

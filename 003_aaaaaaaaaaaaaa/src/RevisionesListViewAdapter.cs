@@ -7,13 +7,11 @@ using Entidades;
 using System;
 using System.Collections.Generic;
 using Android.Views.InputMethods;
-using Android.Views.Animations;
 using Datos;
 using Android.Text;
 using Android.Util;
 using Android.Content.PM;
 using System.Collections;
-using Android.Database;
 using Negocio;
 using System.Linq;
 using System.Data;
@@ -23,7 +21,6 @@ using BaseNegocio;
 
 namespace aaaaaaaaaaaaaa
 {
-    using Resource = ALLALIO.Resource;
 
     public class RevisionesListViewAdapter : BaseAdapter
     {
@@ -196,7 +193,7 @@ namespace aaaaaaaaaaaaaa
                                                 // DataProvider.
                                                 if (Global.PreguntarSeguimiento())
                                                 {
-                                                    Dialog dialogConfirmacion = new TelratorDialog(_activity, TelratorDialog.DialogOrientation.Landscape);
+                                                    Dialog dialogConfirmacion = new TelratorDialog(_activity, (int)TIPO_ORIENTACION.HORIZONTAL);
                                                     dialogConfirmacion.SetTitle("Seguimiento de Actividad");
                                                     dialogConfirmacion.SetCancelable(true);
                                                     dialogConfirmacion.SetContentView(Resource.Layout.dialog_seguimiento_activ);

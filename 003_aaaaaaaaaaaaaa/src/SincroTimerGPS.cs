@@ -10,7 +10,6 @@ using Xamarin.Essentials;
 using Newtonsoft.Json;
 using System.Net.Http;
 using Android.Locations;
-using BaseGDatos;
 
 #pragma warning disable 618
 namespace aaaaaaaaaaaaaa

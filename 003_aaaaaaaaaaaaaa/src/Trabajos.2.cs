@@ -10,12 +10,9 @@ using BaseNegocio;
 using Entidades;
 using Negocio;
 using Data;
-using Org.Json;
 using Android.OS;
-using Demo;
 using System.Threading.Tasks;
 using Android.Locations;
-using BarcodeScanningDemo;
 using Android.Graphics;
 using System.Security.Cryptography;
 using Color = Android.Graphics.Color;
@@ -23,22 +20,15 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using System.Data;
 using Datos;
-using static Android.Graphics.Paint;
-using System.Web.Services.Configuration;
-using Android.Media;
-using Javax.Crypto;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using static Android.Resource;
 using static Xamarin.Essentials.Permissions;
-using Android.Media.Session;
 using System.Drawing;
 using System.Web;
 using static Android.Views.View;
 
 using Android.Net;
-using TimersDroidAlert;
-using System.Diagnostics;
 using Android.Content.Res;
 
 using Environment = System.Environment;
@@ -49,6 +39,16 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class Trabajos : Activity, ILocationListener
     {
+        // Fields of Trabajos that no piece declared, typed from their uses.
+        private ProgressDialog _progressDialog;
+        private string mensaje_sincronizacion = "";
+        private string mensaje_privolor = "";
+        private double pPorcSincro;
+        private bool todo;
+        private ZonaDetalleRevisionNE oZonaDetalleRevisionNE;
+        private Handler mHandler = new Handler();
+        private bool sincronizando;
+
         bool IniciarActualizarLista(bool pCompleta, bool pTodo, ref string mensaje_sincronizacion, ref string mensajeprivoLor, ref double pPorcSincro, bool pPuedeSincronizar = false, List<string> pListaTablas = null, bool pForzarDescargaCompleta = false)
         {
             // Saved so the finally block can put this flag back exactly as it was, however the
@@ -1111,6 +1111,14 @@ namespace aaaaaaaaaaaaaa
                 Consola.MostrarMensaje(ex.Message, "Telrator");
             }
         }
-       
+
+        private HeaderTrabajosListView m_oHeaderTrabajosListView;
+        private TablaListView m_oTablaListView = new TablaListView();
+
+        /// <summary>Shows the jobs again after a sync (reloaded from the local data).</summary>
+        private void RefreshListView(bool pTodo, bool pRotando)
+        {
+            RefrescarListado();
+        }
     }
 }

@@ -17,7 +17,6 @@ using AndroidX.Core.Content;
 
 using static Android.Views.View;
 using Android.Net;
-using Android.Annotation;
 using Uri = Android.Net.Uri;
 using Android.Locations;
 using Android.Content.PM;
@@ -27,6 +26,19 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class Trabajos : Activity, ILocationListener
     {
+        // Fields of Trabajos that no piece declared, typed from their uses.
+        private TelratorDialog dialogFiltros;
+        private static int filtroTipoFecha;
+        private static int filtroEstado;
+        private List<Cliente> oListClientes = new List<Cliente>();
+        private List<Centro> oListCentros = new List<Centro>();
+        private List<Area> oListAreas = new List<Area>();
+        private List<Area> oListAreaFiltros = new List<Area>();
+        private ListView lvItems;
+        private TextView txtServidor;
+        private DateTime date;
+        private int tipoFecha;
+
         void onClickActualizar(object sender, EventArgs e)
         {
             try
@@ -333,7 +345,7 @@ namespace aaaaaaaaaaaaaa
                                 // Rotation is released only after the reload finishes, on both the
                                 // accept and the cancel path.
                                 Global.QuitarFijacionRotacion(this);
-                                CerrarProgressBar();
+                                FinalizarProgressBar();
                             });
                         });
 
@@ -831,7 +843,7 @@ namespace aaaaaaaaaaaaaa
                                 break;
                             case 6:
                                 Entidades.Entrega oEntrega = ((Entidades.Entrega)oEntregaNE.GetByID(codigo.ToString()));
-                                EntrarEntrega(oEntrega, this);
+                                ListadoEntregas.EntrarEntrega(oEntrega, this);
                                 break;
                             default:
                                 break;
@@ -844,5 +856,41 @@ namespace aaaaaaaaaaaaaa
 
             }
         }
+
+        /// <summary>The filter's centre combo: the centres of the jobs that belong to the client.</summary>
+        private void CargarComboCentro(string pIdCliente, Android.App.Dialog pDialogo)
+        {
+            Spinner cmb = (Spinner)pDialogo.FindViewById(Resource.Id.cbxCentroFiltro);
+            UIHelper.CargarComboLista<Centro>("Centro", cmb, oListCentros.FindAll(c => c.IdObjCliente == pIdCliente), "Descripcion");
+        }
+
+        /// <summary>The filter's client combo: the clients of the jobs.</summary>
+        private void CargarComboCliente(Android.App.Dialog pDialogo)
+        {
+            Spinner cmb = (Spinner)pDialogo.FindViewById(Resource.Id.cbxClienteFiltro);
+            UIHelper.CargarComboLista<Cliente>("Cliente", cmb, oListClientes, "RazonSocial");
+        }
+
+        /// <summary>A client search in the filter leaves its clients as the filter's clients.</summary>
+        void ManejadorBuscarClienteUpdate(List<Cliente> pListaClientes)
+        {
+            oListClientes = pListaClientes;
+        }
+
+        /// <summary>A centre search in the filter leaves its centres as the filter's centres.</summary>
+        void ManejadorBuscarCentroUpdate(List<Centro> pListaCentros)
+        {
+            oListCentros = pListaCentros;
+        }
+
+        /// <summary>The number of jobs the filter left, in the list's head.</summary>
+        private void ActualizarCantidadItemsFiltro()
+        {
+            m_oHeaderTrabajosListView.Notificacion.Text = oListTrabajos.Count + " trabajos";
+        }
+
+        private ServicioTrabajos servicio = new ServicioTrabajos();
+        private ChangeActivityEventHandler handlerChangeActivity;
+        private CorountineManager corountineManager;
     }
 }

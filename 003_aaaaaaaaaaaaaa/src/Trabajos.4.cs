@@ -11,17 +11,16 @@ using Android.Widget;
 using Android.Locations;
 using Entidades;
 using Negocio;
-using DataSetProteccionTableAdapters;
 using System.Linq;
 using BaseNegocio;
-using Telrator_Destajos_Cliente.GPCI.Negocio;
-using aaaaaaaaaaaa;
-using Consola = GPCI.Helper.Consola;
 
 namespace aaaaaaaaaaaaaa
 {
     public partial class Trabajos : Activity, ILocationListener
     {
+        // Fields of Trabajos that no piece declared, typed from their uses.
+        private System.Threading.CancellationToken tokenTask;
+
         /// <summary>
         /// Offline, calls ReservarAlmacen. Online, syncs the equipment tables and then passes
         /// Result.Ok to ActualizarDatos.
@@ -170,8 +169,8 @@ namespace aaaaaaaaaaaaaa
                     await Task.Factory.StartNew(() => Global.SincronizarGeneralBBDDExterna("SyncDestajosPDA", "", "", oLista), tokenTask)
                         .ContinueWith(t =>
                         {
-                            Telrator_Destajos_Cliente.GPCI.Negocio.StockMovilLotesNE oStockMovilLotesNE = new Telrator_Destajos_Cliente.GPCI.Negocio.StockMovilLotesNE();
-                            Telrator_Destajos_Cliente.GPCI.Negocio.StockMovilNE oStockMovilNE = new Telrator_Destajos_Cliente.GPCI.Negocio.StockMovilNE();
+                            Negocio.StockMovilLotesNE oStockMovilLotesNE = new Negocio.StockMovilLotesNE();
+                            Negocio.StockMovilNE oStockMovilNE = new Negocio.StockMovilNE();
 
                             // Recomputes Stock for every van stock row once the sync is done.
                             // Example: a lot quantity of 10, Snji of 3 and Sumaji of 4 give 10 - 3
@@ -399,7 +398,7 @@ namespace aaaaaaaaaaaaaa
         /// Opens a corrective action, asking first about automatic activity tracking if that
         /// question is still pending.
         /// </summary>
-        private void ImagenCorrectivoClick(object sender, TrabajosListViewAdapter.CorrectivoClickEventArgs e)
+        private void ImagenCorrectivoClick(object sender, DraggablePlanningListAdapter.CorrectivoClickEventArgs e)
         {
             // The question is shown only while PreguntarSeguimiento is true. Both buttons store
             // preguntar_seguimiento = 0, so once it is answered it is not asked again. Accept
@@ -495,7 +494,7 @@ namespace aaaaaaaaaaaaaa
         /// Opens a notice, asking first about automatic activity tracking if that question is still
         /// pending.
         /// </summary>
-        private void ImagenAvisoClick(object sender, TrabajosListViewAdapter.AvisoClickEventArgs e)
+        private void ImagenAvisoClick(object sender, DraggablePlanningListAdapter.AvisoClickEventArgs e)
         {
             if (Global.PreguntarSeguimiento())
             {
@@ -571,7 +570,7 @@ namespace aaaaaaaaaaaaaa
         /// Opens a pickup, asking first about automatic activity tracking if that question is still
         /// pending.
         /// </summary>
-        private void ImagenRecogidaClick(object sender, TrabajosListViewAdapter.RecogidaClickEventArgs e)
+        private void ImagenRecogidaClick(object sender, DraggablePlanningListAdapter.RecogidaClickEventArgs e)
         {
             if (Global.PreguntarSeguimiento())
             {
@@ -660,7 +659,7 @@ namespace aaaaaaaaaaaaaa
         /// Opens a delivery, asking first about automatic activity tracking if that question is
         /// still pending.
         /// </summary>
-        private void ImagenEntregaClick(object sender, TrabajosListViewAdapter.EntregaClickEventArgs e)
+        private void ImagenEntregaClick(object sender, DraggablePlanningListAdapter.EntregaClickEventArgs e)
         {
             if (Global.PreguntarSeguimiento())
             {
@@ -688,7 +687,7 @@ namespace aaaaaaaaaaaaaa
                         // primary key through Rows.Contains.
                         if (oEntrega != null && oEntregaNE.GetDataTable().Rows.Contains(oEntrega.IdObjeto))
                         {
-                            Trabajos.EntrarEntrega(oEntrega, this);
+                            ListadoEntregas.EntrarEntrega(oEntrega, this);
                         }
                     }
                     catch (Exception ex)
@@ -713,7 +712,7 @@ namespace aaaaaaaaaaaaaa
 
                         if (oEntrega != null)
                         {
-                            Trabajos.EntrarEntrega(oEntrega, this);
+                            ListadoEntregas.EntrarEntrega(oEntrega, this);
                         }
                     }
                     catch (Exception ex)
@@ -734,7 +733,7 @@ namespace aaaaaaaaaaaaaa
 
                     if (oEntrega != null && oEntregaNE.GetDataTable().Rows.Contains(oEntrega.IdObjeto))
                     {
-                        Trabajos.EntrarEntrega(oEntrega, this);
+                        ListadoEntregas.EntrarEntrega(oEntrega, this);
                     }
                 }
                 catch (Exception ex)
@@ -742,6 +741,13 @@ namespace aaaaaaaaaaaaaa
                     Consola.MostrarError(ex.Message, ex.TargetSite.Name.ToString() + " en " + ex.Source.ToString(), "");
                 }
             }
+        }
+
+        /// <summary>Starts a new background task of this screen: tokenTask is its cancellation.</summary>
+        private void IniciarTarea()
+        {
+            source = new System.Threading.CancellationTokenSource();
+            tokenTask = source.Token;
         }
     }
 }

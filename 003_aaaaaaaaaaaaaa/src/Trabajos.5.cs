@@ -17,19 +17,59 @@ using AndroidX.Core.App;
 using DataTable = System.Data.DataTable;
 using Log = Datos.Log;
 using Android.Views;
-using ZXing;
-using Android.Gms.Common;
 using Android;
 using Android.Util;
 using FlatUI;
 using System.Threading.Tasks;
-using ZXing.Net.Mobile.Android;
 
 namespace aaaaaaaaaaaaaa
 {
     [Activity(Label = "Trabajos", WindowSoftInputMode = SoftInput.StateHidden, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
     public partial class Trabajos : Activity, Android.Locations.ILocationListener
     {
+        // Fields of Trabajos that no piece declared, typed from their uses.
+        private List<Trabajo> oListTrabajos;
+        private List<Trabajo> oListTrabajosInicial;
+        private List<DateTime> oListFechas = new List<DateTime>();
+        private Dictionary<int, GrupoFecha> dictGroup = new Dictionary<int, GrupoFecha>();
+        private ConfigApp oConfig;
+        private static DateTime dFechaDesdeActual;
+        private static DateTime dFechaHastaActual;
+        private static string dFechaDesdeAux = "";
+        private static string dFechaHastaAux = "";
+        private static int[] centros;
+        public static event EventHandler FinSincronizarTodo;
+        private string fechamin = "";
+        private string fechamax = "";
+        private string titulofiltro = "";
+        private string strFiltroRevisiones = "";
+        private ZonaNE oZonaNE;
+        private ClienteNE oClienteNE;
+        private ProgRevisionEqNE oProgRevisionEqNE;
+        private RevisionPlanificadaTecnicoNE oRevisionPlanificadaNE;
+        private NAVISION_MasterMind_ConfigNE oConfigMasterMindNE;
+        private NAVISION_MasterMind_Config oConfigMasterMind;
+        private PlanificacionTrabajoTecnicoNE oPlanificarTrabajoTecnicoNE;
+        private AccionCorrectivaNE oAccionCorrectivaNE;
+        private AvisoNE oAvisoNE;
+        private RecogidaNE oRecogidaNE;
+        private EntregaNE oEntregaNE;
+        private ConfigNE oConfigNE;
+        private int estadoAux;
+        private bool primer_acceso;
+        private bool bRestaurada;
+        private bool bRestaura;
+        private bool bRestauradaPregunta;
+        private bool bTienebundle;
+        private bool logueado;
+        private bool bOnCreate;
+        private bool bOnResult;
+        private bool bSincronizando;
+        private bool bSincronizandoForzado;
+        private bool bRecrearActivityTrasSincronizar;
+        private bool FiltroLocal;
+        private bool sincronizacion_automatica_completada;
+
         protected override async void OnCreate(Bundle bundle)
         {
             try
@@ -38,6 +78,8 @@ namespace aaaaaaaaaaaaaa
                 // Create your application here
                 
                 SetContentView(Resource.Layout.ListadoTrabajos);
+                m_oHeaderTrabajosListView = new HeaderTrabajosListView(this);
+                corountineManager = new CorountineManager(this);
                 Consola.SetContext(this);
                 bOnCreate = true;
                 bOnResult = false;
@@ -54,7 +96,7 @@ namespace aaaaaaaaaaaaaa
                 // This handler is added on every creation and never removed. Each creation adds
                 // another attempt to save local changes when an unhandled exception occurs, and a
                 // failure while saving is only logged and reported.
-                AndroidEnvironment.UnhandledExceptionRaiser += (sender, args) =>
+                Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser += (sender, args) =>
                 {
                     try
                     {
@@ -215,7 +257,7 @@ namespace aaaaaaaaaaaaaa
                 imgAvisos.Touch += Global.TouchIcon;
                 imgAvisos.Click += delegate
                 {
-                    Intent myIntent = new Intent(this, typeof(Avisos));
+                    Intent myIntent = new Intent(this, typeof(ListadoAvisos1));
                     StartActivity(myIntent);
                     Overridependingtransition();
                 };
@@ -233,7 +275,7 @@ namespace aaaaaaaaaaaaaa
                 imgRecogidas.Touch += Global.TouchIcon;
                 imgRecogidas.Click += delegate
                 {
-                    Intent myIntent = new Intent(this, typeof(Recogidas));
+                    Intent myIntent = new Intent(this, typeof(ListadoRecogidas));
                     StartActivity(myIntent);
                     Overridependingtransition();
                 };
@@ -242,7 +284,7 @@ namespace aaaaaaaaaaaaaa
                 imgEntregas.Touch += Global.TouchIcon;
                 imgEntregas.Click += delegate
                 {
-                    Intent myIntent = new Intent(this, typeof(Entregas));
+                    Intent myIntent = new Intent(this, typeof(ListadoEntregas));
                     StartActivity(myIntent);
                     Overridependingtransition();
                 };
@@ -251,7 +293,7 @@ namespace aaaaaaaaaaaaaa
                 imgTaller.Touch += Global.TouchIcon;
                 imgTaller.Click += delegate
                 {
-                    Intent myIntent = new Intent(this, typeof(TallerListado));
+                    Intent myIntent = new Intent(this, typeof(ListadoTaller));
                     StartActivity(myIntent);
                     Overridependingtransition();
                 };
@@ -306,7 +348,7 @@ namespace aaaaaaaaaaaaaa
 
                 imgReplanificar.Click += delegate
                 {
-                    Intent myIntent = new Intent(this, typeof(Replanificacion));
+                    Intent myIntent = new Intent(this, typeof(ListadoReplanificarTrabajos));
                     StartActivity(myIntent);
                     Overridependingtransition();
                 };
@@ -328,10 +370,27 @@ namespace aaaaaaaaaaaaaa
                     Overridependingtransition();
                 };
 
-                ControlActividad.ActivityChangeEvent += ControlActividad_ActivityChangeEvent;
+                // The list screen's buttons and their handlers.
+                FindViewById(Resource.Id.btnRevisiones).Click += onClickbtnRevisiones;
+                FindViewById(Resource.Id.btnMenuAccionesCorrectivas).Click += onClickBtnAccionesCorrectivas;
+                FindViewById(Resource.Id.btnMenuSyncPVL).Click += onClickBtnPorAverias;
+                FindViewById(Resource.Id.btnMenuIssueForReturn).Click += onClickBtnAvisos;
+                FindViewById(Resource.Id.btnRecogidaEntrega).Click += onClickbtnRecogidas;
+                FindViewById(Resource.Id.btnEntregas).Click += onClickbtnEntregas;
+                FindViewById(Resource.Id.btnTaller).Click += onClickbtnTaller;
+                FindViewById(Resource.Id.btnReplanificarTrabajos).Click += onClickbtnReplanificarTrabajos;
+                FindViewById(Resource.Id.btnGastosAsistencia).Click += OnClickActualizarData;
+                FindViewById(Resource.Id.btnCambiarRutaOperario).Click += onClickBtnCambiarRutaOperario;
+                FindViewById(Resource.Id.btnModificarPassword).Click += onClickbtnModificarPassword;
+                FindViewById(Resource.Id.btnFiltrar).Click += onClickActualizar;
+                FindViewById(Resource.Id.btnSalir).Click += OnClickSalir;
+
+                ControlActividad.ActivityChangeEvent += Trabajos_ChangeActivity;
                 
 
                 FinSincronizarTodo += Trabajos_FinSincronizarTodo;
+                Global.FinLlamadaSincronizacion -= FinLlamadaSincronizacion;
+                Global.FinLlamadaSincronizacion += FinLlamadaSincronizacion;
 
                 Negocio.GPSNE.Init();
                 int tActActual = (Int32)Negocio.GPSNE.intTipoActividad;
@@ -582,7 +641,7 @@ namespace aaaaaaaaaaaaaa
 
                                             if (oModelRevisionElse != null) { 
 
-                                                if (oRecogida["FechaPrevista"] != DBNull.Value && DateTimeExtensions.ToShortDateString2(oModelRevisionElse.FechaPlanificada) == DateTimeExtensions.ToShortDateString2(oRecogida.Field<DateTime>("FechaPrevista")))
+                                                if (oRecogida["FechaPrevista"] != DBNull.Value && Entidades.DateTimeExtensions.ToShortDateString2(oModelRevisionElse.FechaPlanificada) == Entidades.DateTimeExtensions.ToShortDateString2(oRecogida.Field<DateTime>("FechaPrevista")))
                                                 {
                                                     MostrarRecoVincRevSiFechas = false;
                                                 }
@@ -856,7 +915,7 @@ namespace aaaaaaaaaaaaaa
                                                                 && f.Field<string>("CodigoDocumentoVinculado").Equals(oRecogida["Codigo"])
                                                                 select f.Field<DateTime>("fechahorainicio")).FirstOrDefault();
 
-                                        if (DateTimeExtensions.ToShortDateString2(dateRevision_I) == DateTimeExtensions.ToShortDateString2(dateReco_I))
+                                        if (Entidades.DateTimeExtensions.ToShortDateString2(dateRevision_I) == Entidades.DateTimeExtensions.ToShortDateString2(dateReco_I))
                                         {
                                             MostrarRecoVincRevSiFechas = false;
                                         }
@@ -999,8 +1058,8 @@ namespace aaaaaaaaaaaaaa
                                                                     where f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)
                                                                     select f.Field<DateTime>("fechahorafin").Date).Max();
 
-                                fechamin = DateTimeExtensions.ToShortDateString2(dateRevision_I);
-                                fechamax = DateTimeExtensions.ToShortDateString2(dateCorrectivo_IFirst);
+                                fechamin = Entidades.DateTimeExtensions.ToShortDateString2(dateRevision_I);
+                                fechamax = Entidades.DateTimeExtensions.ToShortDateString2(dateCorrectivo_IFirst);
 
                                 if (dateCorrectivo_IFirst.Hour == 0 && dateCorrectivo_IFirst.Minute == 0 && dateCorrectivo_IFirst.Second == 0)
                                 {
@@ -1048,8 +1107,8 @@ namespace aaaaaaaaaaaaaa
                     {
                         // Missing saved dates default to today. A saved value that cannot be
                         // parsed also falls back to today.
-                        dFechaDesde = bundle.GetString("dFechaDesde", DateTimeExtensions.ToShortDateString2(DateTime.Today));
-                        dFechaHasta = bundle.GetString("dFechaHasta", DateTimeExtensions.ToShortDateString2(DateTime.Today));
+                        dFechaDesde = bundle.GetString("dFechaDesde", Entidades.DateTimeExtensions.ToShortDateString2(DateTime.Today));
+                        dFechaHasta = bundle.GetString("dFechaHasta", Entidades.DateTimeExtensions.ToShortDateString2(DateTime.Today));
                         int[] centros = bundle.GetIntArray("centros");
                         int estado = bundle.GetInt("estado");
 
@@ -1177,6 +1236,15 @@ namespace aaaaaaaaaaaaaa
                     {
 
                         ListView oListView = FindViewById<ListView>(Resource.Id.list);
+                        lvItems = oListView;
+                        adapter = new DraggablePlanningListAdapter(this, oListTrabajos.Cast<object>().ToList());
+                        adapter.CorrectivoClickEvent += ImagenCorrectivoClick;
+                        adapter.AvisoClickEvent += ImagenAvisoClick;
+                        adapter.RecogidaClickEvent += ImagenRecogidaClick;
+                        adapter.EntregaClickEvent += ImagenEntregaClick;
+                        lvItems.Adapter = adapter;
+                        lvItems.ItemLongClick += lvItems_ItemLongClick;
+                        FinalizarProgressBar();
 
                     });
 
@@ -1279,6 +1347,99 @@ namespace aaaaaaaaaaaaaa
                 Datos.Log.RegisterException(ex);
                 Plugin.FirebaseCrashlytics.CrossFirebaseCrashlytics.Current.RecordException(ex);
             }
+        }
+
+        // The location listener, as the other job screens have it (Revisiones): each fix goes to
+        // GPSNE, and is registered when five minutes have passed since the previous one.
+        private Android.Locations.LocationManager _locationManager;
+        private string _locationProvider;
+        private DateTime? dUltimaFechaHoraGPS = null;
+
+        public void OnLocationChanged(Android.Locations.Location location)
+        {
+            try
+            {
+                GPSNE.Latitud = location.Latitude;
+                GPSNE.Longitud = location.Longitude;
+                if (!dUltimaFechaHoraGPS.HasValue || (DateTime.Now - (DateTime)dUltimaFechaHoraGPS).TotalMinutes >= 5)
+                    GPSNE.RegistrarGPS();
+                dUltimaFechaHoraGPS = DateTime.Now;
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public void OnProviderDisabled(string provider)
+        {
+            Toast.MakeText(this, "Se desactivo la detección de ubicación", ToastLength.Short).Show();
+        }
+
+        public void OnProviderEnabled(string provider)
+        {
+            Toast.MakeText(this, "Se activo la detección de ubicación", ToastLength.Short).Show();
+        }
+
+        public void OnStatusChanged(string provider, Android.Locations.Availability status, Bundle extras)
+        {
+        }
+
+        private void InitializeLocationManager()
+        {
+            try
+            {
+                _locationManager = (Android.Locations.LocationManager)GetSystemService(Android.Content.Context.LocationService);
+                var acceptableLocationProviders = _locationManager.GetProviders(new Android.Locations.Criteria { Accuracy = Android.Locations.Accuracy.Coarse }, true);
+                _locationProvider = acceptableLocationProviders.Any() ? acceptableLocationProviders.First() : string.Empty;
+            }
+            catch (Exception ex)
+            {
+                Consola.MostrarError(ex.Message, ex.TargetSite.Name.ToString(), "");
+            }
+        }
+
+        /// <summary>Opens the next screen without the transition animation.</summary>
+        private void Overridependingtransition()
+        {
+            try
+            {
+                OverridePendingTransition(0, 0);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>Cancels the background task this screen started (IniciarTarea), if any.</summary>
+        private void CancelarTareaPrevia()
+        {
+            source?.Cancel();
+        }
+
+        /// <summary>A long press on the refresh icon: its click with the view's Tag at 1, as the
+        /// other lists do.</summary>
+        private void ImgActualizarTodoIcono_LongClick(object sender, View.LongClickEventArgs e)
+        {
+            View view = (View)sender;
+            view.Tag = 1;
+            view.PerformClick();
+            view.Tag = null;
+        }
+
+        /// <summary>The sync the refresh icon asked for ended: its message decides, as after any
+        /// sync (GetTrabajos), whether the jobs are loaded again.</summary>
+        private async void FinLlamadaSincronizacion(string pMensaje)
+        {
+            mensaje_sincronizacion = pMensaje;
+            await GetTrabajos();
+            ControlActividad.bActualizandoTodo = false;
+            FinalizarProgressBar();
+        }
+
+        /// <summary>An automatic sync of all the jobs ended.</summary>
+        private void Trabajos_FinSincronizarTodo(object sender, EventArgs e)
+        {
+            sincronizacion_automatica_completada = ((Revisiones.FinSincronizarArgs)e).completado;
         }
     }
 }

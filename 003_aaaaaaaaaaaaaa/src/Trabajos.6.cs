@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Entidades;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing.Text;
@@ -8,16 +9,11 @@ using Android.OS;
 using Android.Util;
 using Android.Views;
 using Android.Runtime;
-using Android.Animation;
 using Android.Content;
 using Android.Content.PM;
 using Android.Provider;
-using Android.InputMethodServices;
-using Android.Print;
 using Android.Views.InputMethods;
 using Android.Net;
-using Android.Media;
-using Android.Speech;
 using Android.Locations;
 using Android.Telephony;
 using AlertDialog = Android.App.AlertDialog;
@@ -27,9 +23,13 @@ using Java.Util;
 
 namespace aaaaaaaaaaaaaa
 {
-    [Android.App.Activity(Label = "Trabajos", WindowSoftInputMode = Android.Views.SoftInput.StateHidden, ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize)]
     public partial class Trabajos : Android.App.Activity, ILocationListener
     {
+        // Fields of Trabajos that no piece declared, typed from their uses.
+        private ProgressDialog oCustomProgressDialog;
+        private bool pSincroAutomatica;
+        private Dictionary<string, int> oEstadosRevisionAnterior;
+
         /// <summary>
         /// Loads or reuses the technician's jobs, optionally derives the date range and the title
         /// from them, then filters by centre, range and estado. Returns null only when there is no
@@ -278,6 +278,35 @@ namespace aaaaaaaaaaaaaa
                 AdaptadorTrabajos.AdaptadorRevisionesSincro oAdaptadorAlmacen = (AdaptadorTrabajos.AdaptadorRevisionesSincro)adapter;
                 oAdaptadorAlmacen.FinSincronizar(actconrev);
             }
+        }
+
+        private bool actconrev;
+
+        /// <summary>A push asked for the jobs: the given load (GetTrabajos) runs until it ends or
+        /// the push's token cancels it.</summary>
+        public async void SincronizarTodo(Task pCarga, System.Threading.CancellationTokenSource pSource, System.Threading.CancellationToken pToken, bool todo, bool pSincroAutomatica)
+        {
+            try
+            {
+                await pCarga.WaitAsync(pToken);
+            }
+            catch (OperationCanceledException)
+            {
+            }
+        }
+
+        /// <summary>Whether the inspection service has revisions of this technician to receive:
+        /// its sync is on (SyncroprivoLor) and the list holds planned revisions.</summary>
+        private bool HayRevisionesConPrivolor()
+        {
+            return oConfig != null && oConfig.SyncroprivoLor == 1 && oListTrabajos != null && oListTrabajos.Any(t => t.Item is RevisionPlanificadaTecnico);
+        }
+
+        /// <summary>The server sync, announced by a notification with this text.</summary>
+        private async Task FirebaseSync(string pMensaje, string pTexto)
+        {
+            Global.showNotification(pTexto, Resources.GetString(Resource.String.app_name), true);
+            await Task.Run(Global.LlamadaSincronizacion);
         }
     }
 }

@@ -11,7 +11,6 @@ using Plugin.FirebaseCrashlytics;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using Environment = System.Environment;
@@ -20,6 +19,13 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class Trabajos : Activity, ILocationListener
     {
+        // Fields of Trabajos that no piece declared, typed from their uses.
+        private static DraggablePlanningListAdapter adapter;
+        private static AreaNE oAreaNE = new AreaNE();
+        private static bool sincronizacion_automatica;
+        private string mensaje_revisiones = "";
+        private RevisionNE oRevisionNE = new RevisionNE();
+
 
         /// <summary>
         /// Reacts to the result of a sync held in mensaje_sincronizacion. "OK" or anything
@@ -635,7 +641,7 @@ namespace aaaaaaaaaaaaaa
                                 {
                                     if (pSincroAutomatica == true)
                                     {
-                                        FinSincronizarArgs args = new FinSincronizarArgs();
+                                        Revisiones.FinSincronizarArgs args = new Revisiones.FinSincronizarArgs();
                                         args.completado = true;
                                         // The automatic-sync flag is cleared before
                                         // FinSincronizarTodo is raised, so the handlers see it
@@ -727,6 +733,33 @@ namespace aaaaaaaaaaaaaa
                 // swallowed exceptions.
                 Global.QuitarFijacionRotacion(this);
             }
+        }
+
+        /// <summary>The technician's jobs in the local data (the revisions within strFiltroRevisiones).</summary>
+        private Task<List<Trabajo>> ObtenerTrabajos(bool download = false)
+        {
+            return Task.Run(() => servicio.ObtenerTrabajos(strFiltroRevisiones, oConfig));
+        }
+
+        /// <summary>The centres, clients and areas of these jobs, for the filter's combos.</summary>
+        private void CargarListasFiltros(List<Trabajo> pLista)
+        {
+            oListCentros = pLista.Select(t => t.IdObjCentro).Distinct().Select(id => oCentroNE.GetByID(id.ToString())).Where(c => c != null).ToList();
+            oListClientes = oListCentros.Select(c => c.IdObjCliente).Distinct().Select(id => oClienteNE.GetByID(id)).Where(c => c != null).ToList();
+            oListAreas = oListCentros.Select(c => c.IdObjArea).Distinct().Select(id => oAreaNE.GetById(id.ToString())).Where(a => a != null).ToList();
+        }
+
+        /// <summary>Filters the shown jobs by centres, dates and state (Filtrar), in the background.</summary>
+        private void FiltrarListaTrabajos(int[] idCentro, DateTime dFechaDesde, DateTime dFechaHasta, int estado, bool rotando, bool sincronizando = false, bool actualizar_fechas = false, bool actualizar_lista = true)
+        {
+            _ = Filtrar(idCentro, dFechaDesde, dFechaHasta, sincronizando, actualizar_fechas, estado, actualizar_lista, rotando);
+        }
+
+        /// <summary>Reloads the jobs from the local data and shows them.</summary>
+        public async void RefrescarListado()
+        {
+            oListTrabajos = await ObtenerTrabajos();
+            adapter?.ActualizarLista(oListTrabajos);
         }
     }
 }

@@ -12,23 +12,24 @@ using Negocio;
 using Entidades;
 using Datos;
 using AndroidX.Core.App;
-using AndroidX.Core.Content.Resources;
 using System.Collections.Generic;
 using Android.Graphics;
-using ZXing;
 using Android.Util;
-using ZXing.Common;
 using Java.Lang;
-using Java.Util.Streams;
 using Exception = System.Exception;
 using R = aaaaaaaaaaaaaa.Resource;
 
-using ZXing.QrCode;
 
 namespace aaaaaaaaaaaaaa
 {
     public partial class Trabajos : Activity, Android.Locations.ILocationListener
     {
+        // Fields of Trabajos that no piece declared, typed from their uses.
+        private System.Threading.CancellationTokenSource source;
+        private CentroNE oCentroNE;
+        private IMenu oMenuConfig;
+        private Spinner cmbCentro;
+
         /// <summary>
         /// Opens a dialog where the technician picks a site, a system or equipment type and a
         /// destination warehouse, then launches the replacement-equipment list in reserve mode.
@@ -58,8 +59,8 @@ namespace aaaaaaaaaaaaaa
                 var btnBuscarCentro = dialogReservarEquipos.FindViewById<ImageView>(Resource.Id.imgBuscar);
                 // The handler is removed before it is added so that opening the dialog again does
                 // not attach BuscarCentro twice.
-                btnBuscarCentro.Click -= BuscarCentro;
-                btnBuscarCentro.Click += BuscarCentro;
+                btnBuscarCentro.Click -= UIHelper.BuscarCentro;
+                btnBuscarCentro.Click += UIHelper.BuscarCentro;
 
                 var cmbAlmacen = dialogReservarEquipos.FindViewById<Android.Widget.Spinner>(Resource.Id.cmbAlmacen);
 

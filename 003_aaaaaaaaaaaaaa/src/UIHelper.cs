@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using Java.Interop;
 using Android.Graphics.Drawables;
 using Android.Widget;
 using FlatUI;
@@ -25,7 +24,6 @@ using Android.Util;
 using Android.Runtime;
 using Android.App;
 using Android.Net;
-using Android.Net.Wifi;
 
 namespace aaaaaaaaaaaaaa
 {
@@ -2109,6 +2107,35 @@ namespace aaaaaaaaaaaaaa
 
         #endregion DIALOGOS USUARIOS
 
-
+        /// <summary>
+        /// Changes the technician's password: a dialog asks for the new one; it is kept in the
+        /// technician's data (sent to the server with the next sync) and in the saved login.
+        /// </summary>
+        public static void ModificarPassword(Activity pActivity, string pMensaje)
+        {
+            EditText txtPassword = new EditText(pActivity) { Hint = "Nueva contraseña" };
+            new AlertDialog.Builder(pActivity)
+                .SetTitle("Modificar contraseña")
+                .SetMessage(pMensaje)
+                .SetView(txtPassword)
+                .SetPositiveButton("Aceptar", delegate
+                {
+                    string sPass = txtPassword.Text.Trim();
+                    if (sPass == "")
+                        return;
+                    string sUsuario = DataProvider.GetUser();
+                    foreach (DataRow dr in new TecnicoGrupoTecnicoNE().GetDataTable().Select("NombreUsuario = '" + sUsuario.Replace("'", "''") + "'"))
+                    {
+                        dr["Password"] = sPass;
+                        Negocio.Global.GenerarIDSincroModificacion(dr);
+                    }
+                    Global.GuardarCambiosLocalesGeneralDirecto(false);
+                    DataProvider.SetLogin(sUsuario, sPass);
+                    GestorArchivos.GuardarLogin(DataProvider.IdObjTecnico, sUsuario, sPass);
+                    Global.Password = sPass;
+                })
+                .SetNegativeButton("Cancelar", delegate { })
+                .Show();
+        }
     }
 }

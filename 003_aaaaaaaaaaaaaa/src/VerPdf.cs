@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.Content.Res;
 using Android.OS;
-using Android.Print;
 using Android.Provider;
 using Android.Runtime;
 using Android.Views;

@@ -11,7 +11,7 @@ namespace Negocio
     /// <summary>
     /// Deliveries of equipment (Entrega), in the general data file; shaped as TallerNE.
     /// </summary>
-    public class EntregaNE : BaseNE<Entrega>
+    public class EntregaNE : RecogidaEntregaNE<Entrega>
     {
         private DataTable dtEntrega;
 
@@ -119,6 +119,36 @@ namespace Negocio
                 && r.Field<int>("IdObjCentro") == drEntrega.Field<int>("IdObjCentro")
                 && r.Field<int>("IdObjTipoEquipamiento") == drEntrega.Field<int>("IdObjTipoEquipamiento"));
             return drTaller == null ? "" : "Taller: " + drTaller.Field<string>("Codigo");
+        }
+
+        public DataRow GetEntrega(int pIdEntrega) => GetFicha(pIdEntrega);
+
+        public void ComenzarEntrega(int pIdEntrega) => Comenzar(pIdEntrega);
+
+        /// <summary>
+        /// Next code of the centre's delivery series, PREFIJO/yy/00001/E (ACC without a series),
+        /// numbered per series and year, as RecogidaNE numbers pickups.
+        /// </summary>
+        public string GenerarCodigoSiguiente(ref DataRow drEntrega, int idCentro, DateTime pFechaRegistro)
+        {
+            if (!ArchivoDat.Ds.Tables.Contains("Serie"))
+                return "";
+            Centro oCentro = new CentroNE().GetByID(idCentro.ToString());
+            string sPrefijo = "ACC";
+            if (oCentro.idObjSerie_Entrega != 0)
+            {
+                drEntrega.SetField("IdObjSerie", oCentro.idObjSerie_Entrega);
+                DataRow drSerie = ArchivoDat.Ds.Tables["Serie"].Rows.Find(oCentro.idObjSerie_Entrega);
+                if (drSerie != null)
+                    sPrefijo = drSerie.Field<string>("Codigo");
+            }
+            int iNumero = dtEntrega.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && r["FechaRegistro"] != DBNull.Value)
+                .Where(r => r.Field<DateTime>("FechaRegistro").Year.Equals(pFechaRegistro.Year) && r.Field<int>("IdObjSerie").Equals(oCentro.idObjSerie_Entrega))
+                .Select(r => r.Field<int>("Numero")).DefaultIfEmpty(0).Max() + 1;
+            drEntrega.SetField("Numero", iNumero);
+            string sCodigo = sPrefijo + "/" + string.Format("{0:yy}", pFechaRegistro) + "/" + iNumero.ToString("00000") + "/E";
+            drEntrega.SetField("Codigo", sCodigo);
+            return sCodigo;
         }
     }
 }

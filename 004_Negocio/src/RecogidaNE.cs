@@ -12,7 +12,7 @@ namespace Negocio
     /// Pickups of equipment from a centre (Recogida) and the equipment of each
     /// (RecogidaEquipamiento), in the general data file; shaped as TallerNE.
     /// </summary>
-    public class RecogidaNE : BaseNE<Recogida>
+    public class RecogidaNE : RecogidaEntregaNE<Recogida>
     {
         private DataTable dtRecogida, dtRecogidaEquipamiento, dtEquipamientosGeneral;
         private RecogidaEquipamientoNE oRecogidaEquipamientoNE = new RecogidaEquipamientoNE();
@@ -50,6 +50,13 @@ namespace Negocio
                     && r.Field<int>("IdObjCentro").Equals(idCentro)
                     && r.Field<int>("IdObjEstadoRecogida") < 3)
                 .OrderByDescending(r => r.Field<DateTime>("FechaRegistro")).FirstOrDefault();
+        }
+
+        /// <summary>Whether pickups made for this revision code are still open (state below 3, completed).</summary>
+        public bool ExistenTrabajosSinCerrarRevision(string pCodigoRevision)
+        {
+            return dtRecogida.AsEnumerable().Any(r => r.RowState != DataRowState.Deleted && r["codigorevision"] != DBNull.Value
+                && r.Field<string>("codigorevision") == pCodigoRevision && r.Field<int>("IdObjEstadoRecogida") < 3);
         }
 
         /// <summary>
@@ -214,5 +221,9 @@ namespace Negocio
             return ArchivoDat.Ds.Tables["RecogidaEquipamientoPropio"].AsEnumerable()
                 .Count(r => r.RowState != DataRowState.Deleted && r.Field<int>("IdObjRecogida") == pIdRecogida);
         }
+
+        public DataRow GetRecogida(int pIdRecogida) => GetFicha(pIdRecogida);
+
+        public void ComenzarRecogida(int pIdRecogida) => Comenzar(pIdRecogida);
     }
 }

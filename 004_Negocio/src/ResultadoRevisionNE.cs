@@ -38,6 +38,39 @@ namespace Negocio
         }
 
         /// <summary>
+        /// Equipment of one revision (that of one equipment type): total and revised as the revision
+        /// counts them, anomalies = its equipments with a result not approved (Aprobado 0). The zone
+        /// and group are those of the revision itself.
+        /// </summary>
+        public void GetCantidadesEquipos(int pIdRevision, int pIdTipoEquipamiento, ref int pTotal, ref int pRevisados, ref int pAnomalias, int pIdZona, int pIdGrupoEquipamiento)
+        {
+            DataRow oRevision = new RevisionNE().GetDataTable().AsEnumerable().FirstOrDefault(r => r.RowState != DataRowState.Deleted && r.Field<int>("IdObjeto") == pIdRevision);
+            pTotal = oRevision == null ? 0 : oRevision.Field<int>("CantEquipos");
+            pRevisados = oRevision == null ? 0 : oRevision.Field<int>("CantEquiposRevisados");
+            pAnomalias = GetAllRows("IdObjRevision=" + pIdRevision + " AND Aprobado=0", "", 0).Select(r => r.Field<int>("IdObjEquipamiento")).Distinct().Count();
+        }
+
+        /// <summary>
+        /// The same counts summed over the revisions (of revision code pCodigoRevision and zone pIdZona)
+        /// of a system's equipment types: the system itself and the types whose parent it is.
+        /// </summary>
+        public void GetCantidadesEquiposSistema(DateTime pFechaPrevista, int pIdCentro, int pIdPeriodicidad, int pIdTipoEquipamientoSistema, ref int pTotal, ref int pRevisados, ref int pAnomalias, int pIdZona, int pIdGrupoEquipamiento, string pCodigoRevision)
+        {
+            TipoEquipamientoNE oTipoEquipamientoNE = new TipoEquipamientoNE();
+            pTotal = pRevisados = pAnomalias = 0;
+            foreach (KeyValuePair<int, int> par in new RevisionNE().GetIdRevisionesPorCodigoRevision(pCodigoRevision, pIdZona))
+            {
+                if (par.Key != pIdTipoEquipamientoSistema && oTipoEquipamientoNE.GetByID(par.Key.ToString())?.IdObjTipoEquipamiento_Padre != pIdTipoEquipamientoSistema)
+                    continue;
+                int total = 0, revisados = 0, anomalias = 0;
+                GetCantidadesEquipos(par.Value, par.Key, ref total, ref revisados, ref anomalias, pIdZona, pIdGrupoEquipamiento);
+                pTotal += total;
+                pRevisados += revisados;
+                pAnomalias += anomalias;
+            }
+        }
+
+        /// <summary>
         /// The default value the revision plan sets for this result (PredefinidoResultadoRevision),
         /// with its conformity in pConforme; "" when the plan sets none.
         /// </summary>

@@ -169,6 +169,26 @@ namespace Negocio
                 }
             }
             /// <summary>
+            /// GetDatosResultadoRevisionAnterior for several zones of a centre (index i of the three
+            /// lists is one zone: its periodicity, id and last sync; a forced full download asks for
+            /// everything). pCompletado tells whether every zone came back. "OK", or the first answer
+            /// that was not.
+            /// </summary>
+            public string GetDatosResultadoRevisionAnteriorMultiple(int pIdCentro, DateTime pFechaPrevista, List<int> pIdPeriodicidades, List<int> pIdZonas, List<DateTimeOffset?> pFechasUltimaSincronizacion,
+                                                                    ref bool pCompletado, string pCodigoRevision, string pToken, bool pAcumular, bool pForzarDescargaCompleta = false)
+            {
+                string resultado = "OK";
+                for (int i = 0; i < pIdZonas.Count; i++)
+                {
+                    string respuesta = GetDatosResultadoRevisionAnterior(pIdCentro, pFechaPrevista, pIdPeriodicidades[i], pIdZonas[i], pForzarDescargaCompleta ? null : pFechasUltimaSincronizacion[i], pCodigoRevision, pToken, pAcumular);
+                    if (respuesta != "OK" && resultado == "OK")
+                        resultado = respuesta;
+                }
+                pCompletado = resultado == "OK";
+                return resultado;
+            }
+
+            /// <summary>
             /// Downloads the revision zone data (with the results of earlier revisions) changed on
             /// the server since the zone's last sync and makes it the open zone data: merged into it
             /// when pAcumular, in its place otherwise. "OK", or the error message. pToken names the

@@ -77,7 +77,7 @@ namespace Negocio
             return oTipoEquipamiento;
         }
 
-        public List<TipoEquipamiento> GetTiposEquiposCentroZona(int idCentro, int idZona, bool solo_equipos_activos = false,bool general=false)
+        public List<TipoEquipamiento> GetTiposEquiposCentroZona(int idCentro, int idZona = 0, bool solo_equipos_activos = false,bool general=false)
         {
             try
             {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
+using System.Threading.Tasks;
 using BaseNegocio;
 using Entidades;
 namespace Negocio
@@ -230,6 +232,18 @@ namespace Negocio
             {
                 return null;
             }
+        }
+
+        /// <summary>The zones (of a centre, not the centre itself) that the revision pCodigoRevision covers, by description.</summary>
+        public Task<List<Zona>> GetByCodigoRevision(string pCodigoRevision)
+        {
+            return Task.Run(() =>
+            {
+                HashSet<int> ids = new HashSet<int>(new ZonaDetalleRevisionNE().GetDataTable().AsEnumerable()
+                    .Where(r => r.RowState != DataRowState.Deleted && r.Field<string>("CodigoRevision") == pCodigoRevision && r.Field<int>("IdObjZona") > 0)
+                    .Select(r => r.Field<int>("IdObjZona")));
+                return GetAll("", "descripcion ASC").Where(z => ids.Contains(z.IdObjeto)).ToList();
+            });
         }
 
         public bool ExisteZonaEnRevision(Zona pZona, string pCodigoRevision)

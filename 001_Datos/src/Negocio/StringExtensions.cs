@@ -4,6 +4,12 @@ namespace Negocio
 {
     public static class StringExtensions
     {
+        /// <summary>The text with its first letter in upper case: "nº serie" gives "Nº serie".</summary>
+        public static string UpperCaseFirst(this string texto)
+        {
+            return string.IsNullOrEmpty(texto) ? texto : char.ToUpper(texto[0]) + texto.Substring(1);
+        }
+
         public static string ToFullDateHHMMSString(this DateTime source)
         {
             return string.Format("{0:dd'/'MM'/'yyyy HH':'mm':'ss}", source);

@@ -12,11 +12,10 @@ using Android.Widget;
 using BaseNegocio;
 using Datos;
 using Entidades;
-using LocationProvider;
 using Negocio;
 using Sincronizacion;
 
-namespace GPCI
+namespace aaaaaaaaaaaaaa
 {
     public partial class Revisiones : Activity, ILocationListener
     {

@@ -12,7 +12,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-namespace selrenia
+namespace aaaaaaaaaaaaaa
 {
     public partial class DetalleRevision : Activity
     {
@@ -68,7 +68,7 @@ namespace selrenia
                 // The filter must match the zone detail on equipment type, zone, revision code,
                 // planned date and centre. The date goes through the same UTC short-date
                 // formatting used when opening visit closing, so both compare the same text.
-                oListZonaDetalle = oZonaDetalleRevisionNE.GetAll("IdObjTipoEquipamientoSistema=" + oTipoEquipamientoSeleccionado.IdObjeto.ToString() + " AND IdObjZona=" + oZonaResultado.IdObjeto.ToString() + " AND CodigoRevision='" + codigoRevisionFiltro + "' AND IdObjZona > 0 AND FechaPrevista='" + DateTimeExtensions.ToShortDateString2(oRevision.FechaPrevista.ToUniversalTime()) + "' AND IdObjCentro=" + oRevision.Centro.IdObjeto.ToString(), "IdObjZona ASC");
+                oListZonaDetalle = oZonaDetalleRevisionNE.GetAll("IdObjTipoEquipamientoSistema=" + oTipoEquipamientoSeleccionado.IdObjeto.ToString() + " AND IdObjZona=" + oZonaResultado.IdObjeto.ToString() + " AND CodigoRevision='" + codigoRevisionFiltro + "' AND IdObjZona > 0 AND FechaPrevista='" + Entidades.DateTimeExtensions.ToShortDateString2(oRevision.FechaPrevista.ToUniversalTime()) + "' AND IdObjCentro=" + oRevision.Centro.IdObjeto.ToString(), "IdObjZona ASC");
                 // Only the first match is used, and the sort is by zone ascending. With no match,
                 // oZonaDetalle stays null and the method does nothing: no dialog is dismissed and
                 // no screen opens.
@@ -219,7 +219,7 @@ namespace selrenia
             dialogConfirmacionVisita.Dismiss();
             Intent intentCierre = new Intent(BaseContext, typeof(CierreRevision));
             intentCierre.PutExtra("IdCentro", oRevision.IdObjCentro);
-            intentCierre.PutExtra("FechaPrevista", DateTimeExtensions.ToShortDateString2(oRevision.FechaPrevista.ToUniversalTime()));
+            intentCierre.PutExtra("FechaPrevista", Entidades.DateTimeExtensions.ToShortDateString2(oRevision.FechaPrevista.ToUniversalTime()));
             intentCierre.PutExtra("IdPeriodicidad", oRevision.IdObjPeriodicidad);
             intentCierre.PutExtra("IdRevisionPlanificada", oRevision.IdObjeto);
             intentCierre.PutExtra("CodigoRevision", oRevision.Codigo);
@@ -402,7 +402,7 @@ namespace selrenia
                 if (edValor.Text != "")
                 {
                     int contador = 0;
-                    string strFechaPrevista = DateTimeExtensions.ToShortDateString2(oRevision.FechaPrevista);
+                    string strFechaPrevista = Entidades.DateTimeExtensions.ToShortDateString2(oRevision.FechaPrevista);
                     // Indexing element 0 throws when oListZonasFinal is empty, which aborts the
                     // whole save before any file is touched.
                     _ = oListZonasFinal[0];
@@ -529,5 +529,16 @@ namespace selrenia
             }
         }
         #endregion
+
+        /// <summary>Lets the revision be edited or not, in the screen and in its list.</summary>
+        private void HacerEditable(bool pEditable)
+        {
+            bEditable = pEditable;
+            if (oAdapter != null)
+            {
+                oAdapter.Editable = pEditable;
+                oAdapter.NotifyDataSetChanged();
+            }
+        }
     }
 }

@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Android.Content.Res;
+using Android.Widget;
+using Entidades;
+
+namespace aaaaaaaaaaaaaa
+{
+    /// <summary>What the revision screens call on Global.</summary>
+    public static partial class Global
+    {
+        /// <summary>Fills the spinner as the four-argument form does; the two flags and the row resource
+        /// only style the rows on a phone.</summary>
+        public static void CargarComboListaItems<T>(string pTitulo, Spinner pCombo, List<T> pLista, string pCampo, bool pFlag1, bool pFlag2, int pRecurso) => CargarComboListaItems(pTitulo, pCombo, pLista, pCampo);
+
+        /// <summary>Scanner apps the barcode intent (com.google.zxing.client.android.SCAN) is sent to, in turn:
+        /// first any app that answers the action, then the ZXing app itself.</summary>
+        public static string PaqueteBarcode2 = null;
+        public static string PaqueteBarcode = "com.google.zxing.client.android";
+
+        public static Resources GetAppResources() => Android.App.Application.Context.Resources;
+        public static Android.Content.Context GetAppContext() => Android.App.Application.Context;
+
+        /// <summary>Kinds of TelratorDialog the revision screens open (one of a kind at a time).</summary>
+        public enum TipoDialogo { INFORMACION = 15 }
+
+        /// <summary>What a full revision sync does when it ends (DetalleRevision.SincronizarRevision).</summary>
+        public enum AccionSincronizacionCierreRevision { Sincronizar = 0, SincronizarCompletoYPrecerrar = 1, SincronizarCompletoYSalirAlListado = 2, SincronizarCompletoYReAbrir = 3 }
+
+        /// <summary>Class of the documents linked to a revision that the server is asked for (Pedido: its sales orders).</summary>
+        public enum TipoDocumento { Pedido = 1 }
+
+        public static bool _guardando_local { get => Negocio.Global._guardando_local; set => Negocio.Global._guardando_local = value; }
+
+        /// <summary>Opens the revision's data file for the zone; the flag some screens pass changes nothing in that.</summary>
+        public static bool CargarDataSetRevision(RevisionPlanificadaTecnico pRevision, Zona pZona, bool pFlag = true) => Negocio.Global.CargarDataSetRevision(pRevision, pZona);
+
+        /// <summary>Starts saving the local changes (Negocio saves them in the background) and says it has.</summary>
+        public static bool GuardarCambiosLocales()
+        {
+            Negocio.Global.GuardarCambiosLocales();
+            return true;
+        }
+
+        /// <summary>Sends the data file's changed tables to the server (a partial sync of those tables); pMensaje gets the sync's answer.</summary>
+        public static void CerrarYSincronizarPorListas(this Datos.ArchivoDat pArchivo, ref string pMensaje)
+        {
+            string mensajePrivolor = "";
+            List<string> tablas = pArchivo.Ds.Tables.Cast<DataTable>().Where(t => t.GetChanges() != null).Select(t => t.TableName).ToList();
+            DataProvider.SincronizarParcial(ref pMensaje, ref mensajePrivolor, DataProvider.GetUser(), DataProvider.GetPass(), tablas);
+        }
+
+        /// <summary>Counts the revision's equipment over its zones (total and revised, as each zone's revisions count them) and saves the counts on the revision.</summary>
+        public static void ActualizarContadorEquipos(RevisionPlanificadaTecnico pRevision, List<Zona> pZonas)
+        {
+            Negocio.ResultadoRevisionNE oResultadoRevisionNE = new Negocio.ResultadoRevisionNE();
+            Negocio.RevisionNE oRevisionNE = new Negocio.RevisionNE();
+            int total = 0, revisados = 0;
+            foreach (Zona oZona in pZonas)
+                foreach (KeyValuePair<int, int> par in oRevisionNE.GetIdRevisionesPorCodigoRevision(pRevision.Codigo, oZona.IdObjeto))
+                {
+                    int totalRevision = 0, revisadosRevision = 0, anomalias = 0;
+                    oResultadoRevisionNE.GetCantidadesEquipos(par.Value, par.Key, ref totalRevision, ref revisadosRevision, ref anomalias, oZona.IdObjeto, 0);
+                    total += totalRevision;
+                    revisados += revisadosRevision;
+                }
+            pRevision.TotalEquipos = total;
+            pRevision.TotalEquiposRevisados = revisados;
+            new Negocio.RevisionPlanificadaTecnicoNE().Guardar(ref pRevision, false, false);
+        }
+    }
+}

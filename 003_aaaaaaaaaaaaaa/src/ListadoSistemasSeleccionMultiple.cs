@@ -1,0 +1,8 @@
+using Android.App;
+
+namespace aaaaaaaaaaaaaa
+{
+    public class ListadoSistemasSeleccionMultiple : Activity
+    {
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Widget;
+using Negocio;
+using Sincronizacion;
+
+namespace aaaaaaaaaaaaaa
+{
+    /// <summary>
+    /// The launcher: the technician's user and password and an enter button. Online the login is
+    /// checked by the first sync with the server; offline against the local data. On success the
+    /// login is saved, the technician's data loaded and Trabajos opened as the first access.
+    /// </summary>
+    [Activity(Label = "@string/app_name", MainLauncher = true)]
+    public class Login : Activity
+    {
+        const string USUARIO_INCORRECTO = "El nombre de usuario o contraseña es incorrecta";
+        EditText txtUsuario, txtPassword;
+
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            SetContentView(Resource.Layout.Login);
+            InicioALLALIO.bAplicacionEjecutandose = true;
+            Consola.SetContext(this);
+            txtUsuario = FindViewById<EditText>(Resource.Id.txtUsuario);
+            txtPassword = FindViewById<EditText>(Resource.Id.txtPassword);
+            FindViewById<Button>(Resource.Id.btnEntrar).Click += btnEntrar_Click;
+        }
+
+        async void btnEntrar_Click(object sender, EventArgs e)
+        {
+            string usuario = txtUsuario.Text.Trim(), pass = txtPassword.Text;
+            if (usuario == "" || pass == "")
+            {
+                Consola.MostrarMensaje(USUARIO_INCORRECTO);
+                return;
+            }
+            ProgressDialog progreso = ProgressDialog.Show(this, GetString(Resource.String.app_name), GetString(Resource.String.mensaje_cargando_datos));
+            string mensaje;
+            try
+            {
+                mensaje = await Task.Run(() => Entrar(usuario, pass));
+            }
+            catch (Exception ex)
+            {
+                mensaje = ex.Message;
+            }
+            progreso.Dismiss();
+            if (mensaje != "OK" && mensaje != "OK2")
+            {
+                Consola.MostrarMensaje(mensaje);
+                return;
+            }
+            Global.Login = usuario;
+            Global.Password = pass;
+            Global.Usuario = usuario;
+            Intent intent = new Intent(this, typeof(Trabajos));
+            intent.PutExtra("primer_acceso", true);
+            StartActivity(intent);
+            Finish();
+        }
+
+        /// <summary>Checks the login and loads the technician's data: a full sync with the server
+        /// (it checks the user), or, when the server can't be reached, the local data; "OK"/"OK2" or
+        /// the message to show.</summary>
+        static string Entrar(string usuario, string pass)
+        {
+            string mensaje = "", mensajeprivoLor = "";
+            DataProvider.ResstablecerConexion(true);
+            if (!DataProvider.Desconectado)
+            {
+                try
+                {
+                    string token = Guid.NewGuid().ToString();
+                    DataProvider.dicTokensLogin[token] = true;
+                    DataProvider.Sincronizar(ref mensaje, ref mensajeprivoLor, usuario, pass, true, true, token);
+                }
+                catch (Exception) when (DataProvider.Desconectado)
+                {
+                }
+            }
+            if (DataProvider.Desconectado)
+            {
+                bool sincronizar = false;
+                if (GestorArchivos.ArchivoDat.Ds == null && Data.DataService.AbrirModoOffLineGeneral() != 1)
+                    return "No se pudo conectar al servidor. Verifique si tiene activada la conexion a internet en este dispositivo. Si el problema persiste verifique el correcto acceso al servidor configurado";
+                mensaje = DataProvider.ValidarUsuarioOffline(usuario, pass, ref sincronizar) ? "OK" : USUARIO_INCORRECTO;
+            }
+            if (mensaje == "OK" || mensaje == "OK2")
+            {
+                DataProvider.SetLogin(usuario, pass);
+                GestorArchivos.GuardarLogin(DataProvider.IdObjTecnico, usuario, pass);
+            }
+            return mensaje;
+        }
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using Android.App;
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+
+namespace aaaaaaaaaaaaaa
+{
+    /// <summary>
+    /// Tab screen of a notice: the caller sends its id (intIDContenido) and code label; the tab
+    /// buttons show, through CargadorFichas on one FichasAvisos form per notice, its data, its
+    /// activities, its messages, its documents and its preview. A tab whose button layout the
+    /// caller did not send (intIdLayoutBoton...) is hidden.
+    /// </summary>
+    [Activity(Label = "Avisos")]
+    public class MainTabsAvisos : Activity
+    {
+        public static int intCurrentLayout;
+        public static Button CurrentButton;
+
+        private readonly Dictionary<string, FichasAvisos> oDicFichas = new Dictionary<string, FichasAvisos>();
+        private readonly Dictionary<Button, int> oPaginaBoton = new Dictionary<Button, int>();
+        private RelativeLayout panel_contenedor;
+        private int intIDContenido;
+
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            SetContentView(Resource.Layout.MainTabs);
+            Consola.SetContext(this);
+
+            intIDContenido = Intent.GetIntExtra("intIDContenido", 0);
+            panel_contenedor = (RelativeLayout)FindViewById(Resource.Id.panel_contenedor);
+            ((TextView)FindViewById(Resource.Id.lblIntervencionCabCodigoTitulo)).Text = Intent.GetStringExtra("strLblCodigoContenido");
+
+            Pestana((Button)FindViewById(Resource.Id.btnUno), "intIdLayoutBotonUno", Resource.Layout.Avisos_DatosAvisos);
+            Pestana((Button)FindViewById(Resource.Id.btnDos), "intIdLayoutBotonDos", Resource.Layout.Avisos_Actividades);
+            Pestana((Button)FindViewById(Resource.Id.btnTres), "intIdLayoutBotonTres", Resource.Layout.Avisos_Mensajes);
+            Pestana((Button)FindViewById(Resource.Id.btnCuatro), "intIdLayoutBotonCuatro", Resource.Layout.Avisos_Documentos);
+            // The layout has four tab buttons: the fifth (the preview) is added next to them.
+            Button btnCuatro = (Button)FindViewById(Resource.Id.btnCuatro);
+            Button btnCinco = new Button(this) { Text = "Vista previa" };
+            ((ViewGroup)btnCuatro.Parent).AddView(btnCinco);
+            Pestana(btnCinco, "intIdLayoutBotonCinco", Resource.Layout.RevisionWordPdf);
+
+            ((Button)FindViewById(Resource.Id.btnCerrarMainTab)).Click += (a, b) => Finish();
+
+            if (CurrentButton == null)
+                CargarVistaContenido((Button)FindViewById(Resource.Id.btnUno));
+        }
+
+        private void Pestana(Button oBoton, string pExtra, int pPagina)
+        {
+            if (Intent.GetIntExtra(pExtra, 0) == 0)
+            {
+                oBoton.Visibility = ViewStates.Gone;
+                return;
+            }
+            oPaginaBoton[oBoton] = pPagina;
+            oBoton.Click += (a, b) => CargarVistaContenido((Button)a);
+        }
+
+        /// <summary>Replaces the panel with the page of the chosen tab and lets CargadorFichas fill it.</summary>
+        public void CargarVistaContenido(Button pBoton)
+        {
+            try
+            {
+                int intPagina = oPaginaBoton[pBoton];
+                View oNewView = LayoutInflater.Inflate(intPagina, null);
+                panel_contenedor.RemoveAllViews();
+                panel_contenedor.AddView(oNewView);
+                foreach (var oBoton in oPaginaBoton.Keys)
+                    oBoton.Activated = oBoton == pBoton;
+                CurrentButton = pBoton;
+                intCurrentLayout = intPagina;
+                new CargadorFichas(oNewView, this, intPagina, 0, intIDContenido, null, oDicFichas);
+            }
+            catch (Exception ex)
+            {
+                Consola.MostrarError(ex.Message, ex.TargetSite.Name.ToString(), "");
+            }
+        }
+    }
+}

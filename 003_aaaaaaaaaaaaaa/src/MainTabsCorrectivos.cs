@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using Android.App;
+using Android.Content;
+using Android.Graphics;
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+using Entidades;
+using Negocio;
+
+namespace aaaaaaaaaaaaaa
+{
+    /// <summary>A loaded tab of MainTabsCorrectivos: its page.</summary>
+    public class TabInfo
+    {
+        public View View;
+    }
+
+    /// <summary>
+    /// Tab screen of a corrective action (or installation): the caller sends the order id
+    /// (intIDContenido, 0 for a new one), its code label and the layouts of the tab buttons; each tab
+    /// loads its page through CargadorFichas, on one FichasCorrectivo form per order.
+    /// </summary>
+    [Activity(Label = "Acciones Correctivas")]
+    public class MainTabsCorrectivos : Activity
+    {
+        /// <summary>The client or centre a new order starts from (TipoDato 1: centre and client).</summary>
+        public class DatosMostrar
+        {
+            public int TipoDato;
+            public string IdObjCentro;
+            public string IdObjCliente;
+        }
+
+        public static int intCurrentLayout;
+        public static Button CurrentButton;
+        public static TextView txtEstado;
+
+        public AccionCorrectivaNE oAccionCorrectivaNE = new AccionCorrectivaNE();
+        public RevisionPlanificadaTecnicoNE oRevisionPlanificadaTecnicoNE = new RevisionPlanificadaTecnicoNE();
+        public TecnicoNE oTecnicoNE = new TecnicoNE();
+        public GrupoTecnicoNE oGrupoTecnicoNE = new GrupoTecnicoNE();
+        public CentroNE oCentroNE = new CentroNE();
+        public ZonaNE oZonaNE = new ZonaNE();
+        public SeveridadNE oSeveridadNE = new SeveridadNE();
+        public Tecnico oTecnico;
+        public DatosMostrar datosMostrar = new DatosMostrar();
+        public Dictionary<string, TabInfo> mapTabInfo = new Dictionary<string, TabInfo>();
+        public Button btnUno, btnDos, btnTres, btnCuatro;
+        public View barra1, barra2;
+        public TextView txtTecnico;
+        public bool bEstoyCargandoDatos;
+        public bool bHayInternet;
+        public bool userIsInteracting;
+        public string sMensajeRiesgo = "";
+        public int iPosicionActual;
+
+        private readonly Dictionary<string, FichasCorrectivo> oDicFichas = new Dictionary<string, FichasCorrectivo>();
+        private RelativeLayout panel_contenedor;
+        private int intIDContenido;
+        private readonly Dictionary<Button, int> oLayoutBoton = new Dictionary<Button, int>();
+
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            SetContentView(Resource.Layout.MainTabs);
+            Consola.SetContext(this);
+
+            intIDContenido = Intent.GetIntExtra("intIDContenido", 0);
+            oTecnico = oTecnicoNE.GetByID(DataProvider.IdObjTecnico.ToString());
+            bHayInternet = !Sincronizacion.SyncroServiceCliente.Desconectado;
+
+            btnUno = (Button)FindViewById(Resource.Id.btnUno);
+            btnDos = (Button)FindViewById(Resource.Id.btnDos);
+            btnTres = (Button)FindViewById(Resource.Id.btnTres);
+            btnCuatro = (Button)FindViewById(Resource.Id.btnCuatro);
+            panel_contenedor = (RelativeLayout)FindViewById(Resource.Id.panel_contenedor);
+            txtEstado = (TextView)FindViewById(Resource.Id.txtEstado);
+            txtTecnico = (TextView)FindViewById(Resource.Id.txtTecnico);
+            ((TextView)FindViewById(Resource.Id.lblIntervencionCabCodigoTitulo)).Text = Intent.GetStringExtra("strLblCodigoContenido");
+
+            oLayoutBoton[btnUno] = Intent.GetIntExtra("intIdLayoutBotonUno", 0);
+            oLayoutBoton[btnDos] = Intent.GetIntExtra("intIdLayoutBotonDos", 0);
+            oLayoutBoton[btnTres] = Intent.GetIntExtra("intIdLayoutBotonTres", 0);
+            oLayoutBoton[btnCuatro] = Intent.GetIntExtra("intIdLayoutBotonCuatro", 0);
+            foreach (var oBoton in oLayoutBoton.Keys)
+                oBoton.Click += (a, b) => CargarVistaContenido((Button)a, oLayoutBoton[(Button)a]);
+
+            ((Button)FindViewById(Resource.Id.btnCerrarMainTab)).Click += (a, b) => Finish();
+
+            if (CurrentButton == null)
+                CargarVistaContenido(btnUno, oLayoutBoton[btnUno]);
+        }
+
+        /// <summary>
+        /// Replaces the panel with the layout of the chosen tab and lets CargadorFichas fill it; with
+        /// pRecargar the page before is handed over so typed text is kept.
+        /// </summary>
+        public void CargarVistaContenido(Button pBoton, int pLayout, bool pRecargar = false, bool pBloqueado = false)
+        {
+            try
+            {
+                View oVistaAnterior = pRecargar && panel_contenedor.ChildCount > 0 ? panel_contenedor.GetChildAt(0) : null;
+                View oNewView = LayoutInflater.Inflate(pLayout, null);
+                panel_contenedor.RemoveAllViews();
+                panel_contenedor.AddView(oNewView);
+                foreach (var oBoton in oLayoutBoton.Keys)
+                    oBoton.Activated = oBoton == pBoton;
+
+                CurrentButton = pBoton;
+                intCurrentLayout = pLayout;
+                mapTabInfo[sTabActual()] = new TabInfo { View = oNewView };
+                new CargadorFichas(oNewView, this, pLayout, 0, intIDContenido, oDicFichas, null, oVistaAnterior, null, pBloqueado);
+            }
+            catch (Exception ex)
+            {
+                Consola.MostrarError(ex.Message, ex.TargetSite.Name.ToString(), "");
+            }
+        }
+
+        /// <summary>The title of the tab on screen.</summary>
+        public string sTabActual()
+        {
+            return CurrentButton == null ? "" : CurrentButton.Text;
+        }
+
+        /// <summary>Loads the tabs again from the first one (after the order was saved).</summary>
+        public void InitializeTabs()
+        {
+            mapTabInfo.Clear();
+            CargarVistaContenido(btnUno, oLayoutBoton[btnUno]);
+        }
+
+        /// <summary>Paints the page (color -1 keeps white) and sets its height; pVisible shows it.</summary>
+        public void UpdateBackground(View pView, int pColor, int pAlto, bool pVisible)
+        {
+            pView.SetBackgroundColor(pColor == -1 ? Color.White : new Color(pColor));
+            pView.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, pAlto);
+            pView.Visibility = pVisible ? ViewStates.Visible : pView.Visibility;
+        }
+
+        public void SetFondoBlanco(View pView)
+        {
+            pView?.SetBackgroundColor(Color.White);
+        }
+
+        /// <summary>A new order got its id on its first save: its form is kept under that id.</summary>
+        public void UpdateID(int pID)
+        {
+            if (oDicFichas.TryGetValue(intIDContenido.ToString(), out var oFicha))
+            {
+                oDicFichas.Remove(intIDContenido.ToString());
+                oDicFichas[pID.ToString()] = oFicha;
+            }
+            intIDContenido = pID;
+        }
+
+        /// <summary>Shows the centre's risk message (sMensajeRiesgo) to the technician.</summary>
+        public void ObtenerInformacionCentroClave()
+        {
+            Consola.MostrarMensaje(sMensajeRiesgo.Trim(), "Telrator");
+        }
+    }
+}

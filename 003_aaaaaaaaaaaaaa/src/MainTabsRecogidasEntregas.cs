@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+using Entidades;
+using Negocio;
+
+namespace aaaaaaaaaaaaaa
+{
+    /// <summary>
+    /// Tab screen of a pickup (tipoTrabajo 1) or delivery (2): the caller sends its id
+    /// (intIDContenido, 0 for a new one), its code label and the layouts of the four tabs, which are
+    /// the data page, the centre's equipment, the own equipment and the closing page of one
+    /// FichasRecogidaEntrega form. intIdLayoutPorDefecto opens on that tab, and LeerEquipo then
+    /// starts reading an equipment code. The equipment chosen in the picker (requests 2001 to
+    /// 2004) is added to the job here.
+    /// </summary>
+    [Activity(Label = "Recogidas y entregas")]
+    public class MainTabsRecogidasEntregas : Activity
+    {
+        public static int intCurrentLayout;
+        public static Button CurrentButton;
+
+        /// <summary>1 once the closing was sent, 2 once the general page was sent to the server.</summary>
+        public int intEstadoGuardado;
+
+        /// <summary>The names of the equipment listed by FormarArraysComun.</summary>
+        public List<string> oListArrayName = new List<string>();
+
+        private readonly Dictionary<string, FichasRecogidaEntrega> oDicFichas = new Dictionary<string, FichasRecogidaEntrega>();
+        private readonly Dictionary<Button, int> oLayoutBoton = new Dictionary<Button, int>();
+        private Button btnUno, btnDos, btnTres, btnCuatro;
+        private RelativeLayout panel_contenedor;
+        private int intIDContenido;
+        private bool bLeerEquipo;
+
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            SetContentView(Resource.Layout.MainTabs);
+            Consola.SetContext(this);
+
+            intIDContenido = Intent.GetIntExtra("intIDContenido", 0);
+            FichasRecogidaEntrega.tipoTrabajo = Intent.GetIntExtra("tipoTrabajo", FichasRecogidaEntrega.tipoTrabajo);
+            bLeerEquipo = Intent.GetBooleanExtra("LeerEquipo", false);
+
+            btnUno = (Button)FindViewById(Resource.Id.btnUno);
+            btnDos = (Button)FindViewById(Resource.Id.btnDos);
+            btnTres = (Button)FindViewById(Resource.Id.btnTres);
+            btnCuatro = (Button)FindViewById(Resource.Id.btnCuatro);
+            panel_contenedor = (RelativeLayout)FindViewById(Resource.Id.panel_contenedor);
+            ((TextView)FindViewById(Resource.Id.lblIntervencionCabCodigoTitulo)).Text = Intent.GetStringExtra("strLblCodigoContenido");
+
+            oLayoutBoton[btnUno] = Intent.GetIntExtra("intIdLayoutBotonUno", 0);
+            oLayoutBoton[btnDos] = Intent.GetIntExtra("intIdLayoutBotonDos", 0);
+            oLayoutBoton[btnTres] = Intent.GetIntExtra("intIdLayoutBotonTres", 0);
+            oLayoutBoton[btnCuatro] = Intent.GetIntExtra("intIdLayoutBotonCuatro", 0);
+            foreach (var oBoton in oLayoutBoton.Keys)
+                oBoton.Click += (a, b) => CargarVistaContenido((Button)a);
+
+            ((Button)FindViewById(Resource.Id.btnCerrarMainTab)).Click += (a, b) => Finish();
+
+            if (CurrentButton == null)
+            {
+                int intLayoutPorDefecto = Intent.GetIntExtra("intIdLayoutPorDefecto", 0);
+                CargarVistaContenido(oLayoutBoton.Keys.FirstOrDefault(b => oLayoutBoton[b] == intLayoutPorDefecto) ?? btnUno);
+            }
+        }
+
+        /// <summary>The form of the job: one per job, made on its first tab and kept for the others.</summary>
+        private FichasRecogidaEntrega Ficha(View pView, int pLayout)
+        {
+            FichasRecogidaEntrega oFicha;
+            if (!oDicFichas.TryGetValue(intIDContenido.ToString(), out oFicha))
+            {
+                oFicha = new FichasRecogidaEntrega(pView, this, pLayout, intIDContenido, false);
+                oDicFichas.Add(intIDContenido.ToString(), oFicha);
+            }
+            FichasRecogidaEntrega.oView = pView;
+            return oFicha;
+        }
+
+        /// <summary>Replaces the panel with the layout of the chosen tab and loads that page of the form.</summary>
+        public void CargarVistaContenido(Button pBoton)
+        {
+            try
+            {
+                int intLayout = oLayoutBoton[pBoton];
+                View oNewView = LayoutInflater.Inflate(intLayout, null);
+                panel_contenedor.RemoveAllViews();
+                panel_contenedor.AddView(oNewView);
+                foreach (var oBoton in oLayoutBoton.Keys)
+                    oBoton.Activated = oBoton == pBoton;
+                CurrentButton = pBoton;
+                intCurrentLayout = intLayout;
+
+                FichasRecogidaEntrega oFicha = Ficha(oNewView, intLayout);
+                if (pBoton == btnUno)
+                    oFicha.CargarFichaDatosRecogidaEntrega(null);
+                else if (pBoton == btnDos)
+                    oFicha.CargarFichaEquipos(null, bLeerEquipo);
+                else if (pBoton == btnTres)
+                    oFicha.CargarFichaEquiposPropios(null);
+                else
+                    oFicha.CargarFichaCierreRecogidaEntrega(null);
+                bLeerEquipo = false;
+            }
+            catch (Exception ex)
+            {
+                Consola.MostrarError(ex.Message, ex.TargetSite.Name.ToString(), "");
+            }
+        }
+
+        private DataRow FichaActual()
+        {
+            return FichasRecogidaEntrega.tipoTrabajo == 1 ? new RecogidaNE().GetRecogida(intIDContenido) : new EntregaNE().GetEntrega(intIDContenido);
+        }
+
+        private void AgregarEquipo(int pIdEquipo, bool pPropio)
+        {
+            if (FichasRecogidaEntrega.tipoTrabajo == 1)
+                new RecogidaNE().AgregarEquipamiento(intIDContenido, pIdEquipo, pPropio);
+            else
+                new EntregaNE().AgregarEquipamiento(intIDContenido, pIdEquipo, pPropio);
+        }
+
+        /// <summary>
+        /// Adds the equipment whose value of one of the given attributes is the read code (first
+        /// attribute that finds it), and shows the equipment page again. False when none has it.
+        /// </summary>
+        public bool AgregarEquipoLector(string pCodigo, List<ConfTipoEq> pListaAtributos)
+        {
+            DataRow drFicha = FichaActual();
+            if (drFicha == null || pListaAtributos == null) return false;
+            EquipamientoNE oEquipamientoNE = new EquipamientoNE();
+            foreach (ConfTipoEq oAtributo in pListaAtributos)
+            {
+                int idEquipo = oEquipamientoNE.BuscarEquipoGeneral(pCodigo, oAtributo.NombreAtributo, drFicha.Field<int>("IdObjCentro"), drFicha.Field<int>("IdObjTipoEquipamiento"));
+                if (idEquipo != 0)
+                {
+                    AgregarEquipo(idEquipo, false);
+                    Global.GuardarCambiosLocalesGeneralDirecto(false);
+                    CargarVistaContenido(btnDos);
+                    return true;
+                }
+            }
+            MostrarMensaje("No se ha encontrado el equipo " + pCodigo);
+            return false;
+        }
+
+        public void MostrarMensaje(string pMensaje)
+        {
+            RunOnUiThread(() => Toast.MakeText(this, pMensaje, ToastLength.Long).Show());
+        }
+
+        /// <summary>The names (id and description) of the centre's equipment, for the search of the equipment page.</summary>
+        public void FormarArraysComun()
+        {
+            DataRow drFicha = FichaActual();
+            oListArrayName = drFicha == null ? new List<string>() : new EquipamientoNE().GetAll("IdObjCentro=" + drFicha.Field<int>("IdObjCentro"))
+                .Select(e => e.IdObjeto + " - " + Convert.ToString(e.GetValor("Descripcion"))).ToList();
+        }
+
+        /// <summary>
+        /// The equipment picked for the job (requests 2001 to 2004: the centre's or own equipment
+        /// of a pickup, then of a delivery) comes back as IdsSeleccionados; it is added and the
+        /// page shown again.
+        /// </summary>
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+            if (resultCode != Result.Ok || data == null || requestCode < 2001 || requestCode > 2004)
+                return;
+            bool bPropio = requestCode == 2002 || requestCode == 2004;
+            foreach (int idEquipo in data.GetIntArrayExtra("IdsSeleccionados") ?? new int[0])
+                AgregarEquipo(idEquipo, bPropio);
+            Global.GuardarCambiosLocalesGeneralDirecto(false);
+            CargarVistaContenido(bPropio ? btnTres : btnDos);
+        }
+    }
+}

@@ -1,0 +1,99 @@
+using System;
+using Android.Content;
+using Android.Widget;
+
+namespace aaaaaaaaaaaaaa
+{
+    public class GuardarFechaEventArgs : EventArgs
+    {
+        public GuardarFechaEventArgs(DateTime pFechaHora)
+        {
+            FechaHora = pFechaHora;
+        }
+
+        public DateTime FechaHora { get; }
+    }
+
+    /// <summary>
+    /// Date picker dialog (layout fecha_dialog): starts on the given date; accept writes the date into
+    /// the given text view and hands it to GuardarFechaEvent.
+    /// </summary>
+    public class TelratorFechaDialog : TelratorDialog
+    {
+        protected DateTime dtFecha;
+        protected readonly TextView txtDestino;
+        public event EventHandler<GuardarFechaEventArgs> GuardarFechaEvent;
+
+        public TelratorFechaDialog(Context context, ref DateTime pFecha, TextView pTexto, DateTime pFechaInicial) : base(context)
+        {
+            dtFecha = pFechaInicial;
+            txtDestino = pTexto;
+            SetContentView(Resource.Layout.fecha_dialog);
+        }
+
+        public override void Show()
+        {
+            var oFecha = (DatePicker)FindViewById(Resource.Id.edValorFecha);
+            if (oFecha != null)
+                oFecha.DateTime = dtFecha;
+            FindViewById(Resource.Id.btnCancelaFecha).Click += (s, e) => Dismiss();
+            FindViewById(Resource.Id.btnAceptaFecha).Click += (s, e) => Aceptar(LeerFecha());
+            base.Show();
+        }
+
+        protected virtual DateTime LeerFecha()
+        {
+            var oFecha = (DatePicker)FindViewById(Resource.Id.edValorFecha);
+            return oFecha == null ? dtFecha : oFecha.DateTime.Date.Add(dtFecha.TimeOfDay);
+        }
+
+        private void Aceptar(DateTime pFecha)
+        {
+            dtFecha = pFecha;
+            txtDestino.Text = Texto(pFecha);
+            GuardarFechaEvent?.Invoke(this, new GuardarFechaEventArgs(pFecha));
+            Dismiss();
+        }
+
+        protected virtual string Texto(DateTime pFecha)
+        {
+            return Entidades.DateTimeExtensions.ToShortDateString2(pFecha);
+        }
+    }
+
+    /// <summary>
+    /// Time picker (or date and time, the same layout with its timepicker) that rounds the minutes to
+    /// Step; accept writes the time into the text view and hands the date and time to GuardarFechaEvent.
+    /// </summary>
+    public class TelratorFechaHoraDialog : TelratorFechaDialog
+    {
+        public int Step = 1;
+        private readonly bool bSoloHora;
+
+        public TelratorFechaHoraDialog(Context context, ref DateTime pFecha, TextView pTexto, bool pSoloHora, DateTime pFechaInicial)
+            : base(context, ref pFecha, pTexto, pFechaInicial)
+        {
+            bSoloHora = pSoloHora;
+        }
+
+        public override void Show()
+        {
+            var oHora = (TimePicker)FindViewById(Resource.Id.timepicker);
+            oHora.Hour = dtFecha.Hour;
+            oHora.Minute = dtFecha.Minute;
+            base.Show();
+        }
+
+        protected override DateTime LeerFecha()
+        {
+            var oHora = (TimePicker)FindViewById(Resource.Id.timepicker);
+            int paso = Step > 0 ? Step : 1;
+            return base.LeerFecha().Date.AddHours(oHora.Hour).AddMinutes(oHora.Minute / paso * paso);
+        }
+
+        protected override string Texto(DateTime pFecha)
+        {
+            return bSoloHora ? pFecha.ToString("HH:mm") : base.Texto(pFecha) + " " + pFecha.ToString("HH:mm");
+        }
+    }
+}

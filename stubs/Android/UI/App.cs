@@ -1,0 +1,512 @@
+// Stands in for Android.App: the activity with its lifecycle, results and options menu, the
+// application, the manifest attributes, dialogs (Dialog, AlertDialog and its Builder,
+// ProgressDialog), and the phone's part in them: starting and finishing activities on the back
+// stack (Android.StandIn.Phone) the way the system does, after the current UI message.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.StandIn;
+using Android.Views;
+using Android.Widget;
+
+namespace Android.App
+{
+    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public partial class ActivityAttribute : Attribute
+    {
+        public bool MainLauncher { get; set; }
+        public string Label { get; set; }
+        public string Theme { get; set; }
+        public string Icon { get; set; }
+        public string Name { get; set; }
+        public bool NoHistory { get; set; }
+        public bool ClearTaskOnLaunch { get; set; }
+        public bool Exported { get; set; }
+        public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
+        public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
+        public Android.Content.PM.LaunchMode LaunchMode { get; set; }
+        public Android.Views.SoftInput WindowSoftInputMode { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public partial class ApplicationAttribute : Attribute
+    {
+        public string Label { get; set; }
+        public string Theme { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public partial class ServiceAttribute : Attribute
+    {
+        public string Name { get; set; }
+        public bool Exported { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public partial class IntentFilterAttribute : Attribute
+    {
+        public IntentFilterAttribute(string[] actions) { }
+        public string[] Categories { get; set; }
+        public string DataScheme { get; set; }
+    }
+
+    public partial class Application : ContextWrapper
+    {
+        public Application() { }
+        public Application(IntPtr javaReference, JniHandleOwnership transfer) { }
+        public virtual void OnCreate() { }
+        public virtual void OnLowMemory() { }
+    }
+
+    public partial class Activity : ContextThemeWrapper
+    {
+        internal Activity Llamante;
+        internal int CodigoPeticion = -1;
+        internal Result Resultado = Result.Canceled;
+        internal Intent DatosResultado;
+        internal View Contenido;
+        internal Menu MenuOpciones;
+        internal bool Destruida;
+
+        public Activity() { }
+        public Activity(IntPtr javaReference, JniHandleOwnership transfer) { }
+
+        public virtual Intent Intent { get; set; }
+        public bool IsFinishing { get; private set; }
+        public bool IsDestroyed => Destruida;
+        public virtual string Title { get; set; }
+        public Java.Lang.Class Class => new Java.Lang.Class(GetType());
+        public LayoutInflater LayoutInflater => new LayoutInflater(this);
+        public MenuInflater MenuInflater => new MenuInflater(this);
+        public Window Window { get; } = new Window();
+        public ActionBar ActionBar { get; } = new ActionBar();
+        public Android.Content.PM.ScreenOrientation RequestedOrientation { get; set; }
+        public override Context BaseContext => this;
+        public Application Application => Android.App.Application.Context as Application;
+        public FragmentManager FragmentManager { get; } = new FragmentManager();
+
+        protected virtual void OnCreate(Bundle savedInstanceState) { }
+        public virtual void OnCreate(Bundle savedInstanceState, PersistableBundle persistentState) => OnCreate(savedInstanceState);
+        protected virtual void OnStart() { }
+        protected virtual void OnRestart() { }
+        protected virtual void OnResume() { }
+        protected virtual void OnPause() { }
+        protected virtual void OnStop() { }
+        protected virtual void OnDestroy() { }
+        protected virtual void OnNewIntent(Intent intent) { }
+        protected virtual void OnSaveInstanceState(Bundle outState) { }
+        protected virtual void OnRestoreInstanceState(Bundle savedInstanceState) { }
+        protected virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data) { }
+        public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
+        public virtual void OnLowMemory() { }
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults) { }
+        public virtual void OnBackPressed() => Finish();
+        public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
+        public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
+        public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
+        public virtual bool OnMenuItemSelected(int featureId, IMenuItem item) => OnOptionsItemSelected(item);
+        public virtual void OnCreateContextMenu(IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo) { }
+        public virtual bool OnContextItemSelected(IMenuItem item) => false;
+        public virtual bool OnKeyDown([GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
+        protected virtual Dialog OnCreateDialog(int id) => null;
+
+        public void RegisterForContextMenu(View view) { view.MenuContextual = this; }
+        public void UnregisterForContextMenu(View view) { view.MenuContextual = null; }
+        public void OpenContextMenu(View view) => Phone.AbrirMenuContextual(this, view);
+        public void ShowDialog(int id) => OnCreateDialog(id)?.Show();
+        public void InvalidateOptionsMenu() => Phone.Post(() => { if (!Destruida) CrearMenu(); });
+        internal void CrearMenu()
+        {
+            var m = new Menu(this);
+            if (OnCreateOptionsMenu(m) && OnPrepareOptionsMenu(m)) MenuOpciones = m; else MenuOpciones = null;
+        }
+
+        public virtual void SetContentView(int layoutResID) => Contenido = LayoutInflater.Inflate(layoutResID, null);
+        public virtual void SetContentView(View view) => Contenido = view;
+        public View FindViewById(int id) => Contenido?.FindViewById(id);
+        public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
+        public View CurrentFocus => null;
+
+        public void SetTitle(int resId) => Title = GetString(resId);
+        public void SetResult([GeneratedEnum] Result resultCode) { Resultado = resultCode; DatosResultado = null; }
+        public void SetResult([GeneratedEnum] Result resultCode, Intent data) { Resultado = resultCode; DatosResultado = data; }
+        public override void StartActivity(Intent intent) => Phone.Iniciar(intent, -1, this);
+        public void StartActivity(Type type) => StartActivity(new Intent(this, type));
+        public virtual void StartActivityForResult(Intent intent, int requestCode) => Phone.Iniciar(intent, requestCode, this);
+        public void StartActivityForResult(Type type, int requestCode) => StartActivityForResult(new Intent(this, type), requestCode);
+        public virtual void Finish() { IsFinishing = true; Phone.Terminar(this); }
+        public void FinishAffinity() { foreach (var a in Phone.Pila.ToList()) a.Finish(); }
+        public void MoveTaskToBack(bool nonRoot) { }
+        public void OverridePendingTransition(int enterAnim, int exitAnim) { }
+        public string LocalClassName => GetType().Name;
+        /// <summary>Destroys and creates this activity again with the same intent, in place.</summary>
+        public virtual void Recreate() => Phone.Recrear(this);
+        public void RunOnUiThread(Action action) { if (Phone.EnHiloUI) action(); else Phone.Post(action); }
+        public void RequestPermissions(string[] permissions, int requestCode) { }
+
+        internal void Crear(Bundle b) { OnCreate(b); }
+        internal void Iniciar() { OnStart(); }
+        internal void Reanudar() { OnResume(); CrearMenu(); }
+        internal void Pausar() { OnPause(); }
+        internal void Detener() { OnStop(); }
+        internal void Reiniciar() { OnRestart(); }
+        internal void Destruir() { Destruida = true; OnDestroy(); }
+        internal void Resultado_(int req, Result r, Intent d) { OnActivityResult(req, r, d); }
+        internal void NuevoIntent(Intent i) { Intent = i; OnNewIntent(i); }
+        internal bool OpcionMenu(IMenuItem item) => OnMenuItemSelected(0, item);
+        internal bool OpcionContextual(IMenuItem item) => OnContextItemSelected(item);
+        internal void MenuContextual_(IContextMenu m, View v) => OnCreateContextMenu(m, v, null);
+        internal void Atras() => OnBackPressed();
+    }
+
+    public partial class ActionBar : Java.Lang.Object
+    {
+        public string Title { get; set; }
+        public string Subtitle { get; set; }
+        public void SetDisplayHomeAsUpEnabled(bool v) { }
+        public void SetDisplayShowHomeEnabled(bool v) { }
+        public void SetDisplayShowTitleEnabled(bool v) { }
+        public void SetHomeButtonEnabled(bool v) { }
+        public void SetIcon(int resId) { }
+        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) { }
+        public void SetDisplayShowCustomEnabled(bool v) { }
+        public bool IsShowing { get; private set; } = true;
+        public void Hide() => IsShowing = false;
+        public void Show() => IsShowing = true;
+
+        /// <summary>The bar's own view (a toolbar) with the app's custom view in it.</summary>
+        internal Android.Widget.Toolbar Barra;
+        public View CustomView { get; private set; }
+        public void SetCustomView(View view) => SetCustomView(view, null);
+        public void SetCustomView(View view, LayoutParams layoutParams)
+        {
+            Barra ??= new Android.Widget.Toolbar(view.Context);
+            Barra.RemoveAllViews();
+            Barra.AddView(view);
+            CustomView = view;
+        }
+        public void SetCustomView(int resId) { }
+
+        public new partial class LayoutParams : ViewGroup.MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+            public LayoutParams(int width, int height, Android.Views.GravityFlags gravity) : base(width, height) { }
+        }
+    }
+
+    public partial class FragmentManager : Java.Lang.Object { }
+
+    public partial class Dialog : Java.Lang.Object, IDialogInterface
+    {
+        internal View Contenido;
+        internal string Titulo;
+        internal bool Cancelable = true;
+        IDialogInterfaceOnDismissListener oyenteCierre;
+        IDialogInterfaceOnCancelListener oyenteCancelar;
+
+        public Dialog(Context context) { Context = context; }
+        public Dialog(Context context, int themeResId) { Context = context; }
+
+        public Context Context { get; }
+        public Window Window { get; } = new Window();
+        public bool IsShowing => Phone.Dialogos.Contains(this);
+        public LayoutInflater LayoutInflater => new LayoutInflater(Context);
+        public event EventHandler DismissEvent;
+        public event EventHandler CancelEvent;
+        public event EventHandler ShowEvent;
+        public event EventHandler<DialogKeyEventArgs> KeyPress;
+
+        protected virtual void OnCreate(Bundle savedInstanceState) { }
+        protected virtual void OnStart() { }
+        protected virtual void OnStop() { }
+        public virtual void OnBackPressed() { if (Cancelable) Cancel(); }
+
+        public virtual void SetContentView(int layoutResID) => Contenido = LayoutInflater.Inflate(layoutResID, null);
+        public virtual void SetContentView(View view) => Contenido = view;
+        public View FindViewById(int id) => Contenido?.FindViewById(id);
+        public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
+        public virtual void SetTitle(string title) => Titulo = title;
+        public virtual void SetTitle(int resId) => Titulo = Context.GetString(resId);
+        public void SetCancelable(bool flag) => Cancelable = flag;
+        public void SetCanceledOnTouchOutside(bool cancel) { }
+        public bool RequestWindowFeature(int featureId) => true;
+        public void SetFeatureDrawable(int featureId, Android.Graphics.Drawables.Drawable d) { }
+        public void SetFeatureDrawableResource(int featureId, int resId) { }
+
+        bool creado;
+        public virtual void Show()
+        {
+            if (!creado) { creado = true; OnCreate(null); }
+            if (IsShowing) return;
+            OnStart();
+            Phone.Dialogos.Add(this);
+            ShowEvent?.Invoke(this, EventArgs.Empty);
+        }
+        public virtual void Dismiss()
+        {
+            if (!Phone.Dialogos.Remove(this)) return;
+            OnStop();
+            DismissEvent?.Invoke(this, EventArgs.Empty);
+            oyenteCierre?.OnDismiss(this);
+        }
+        public virtual void Cancel()
+        {
+            CancelEvent?.Invoke(this, EventArgs.Empty);
+            oyenteCancelar?.OnCancel(this);
+            Dismiss();
+        }
+        public virtual void Hide() => Phone.Dialogos.Remove(this);
+        public virtual void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => oyenteCierre = listener;
+        public virtual void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => oyenteCancelar = listener;
+    }
+
+    public partial class DialogKeyEventArgs : EventArgs
+    {
+        public bool Handled { get; set; }
+        public Keycode KeyCode { get; set; }
+        public KeyEvent Event { get; set; }
+    }
+
+    public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
+
+    public partial class AlertDialog : Dialog
+    {
+        internal string Mensaje;
+        internal string[] Items;
+        internal bool[] Marcados;
+        internal int Elegido = -1;
+        internal EventHandler<DialogClickEventArgs> AlElegir;
+        internal EventHandler<DialogMultiChoiceClickEventArgs> AlMarcar;
+        internal readonly SortedDictionary<int, Button> Botones = new SortedDictionary<int, Button>();
+
+        protected AlertDialog(Context context) : base(context) { }
+        protected AlertDialog(Context context, int themeResId) : base(context, themeResId) { }
+
+        public void SetMessage(string message) => Mensaje = message;
+        public void SetView(View view) => Contenido = view;
+        public void SetIcon(int resId) { }
+        public void SetIcon(Android.Graphics.Drawables.Drawable icon) { }
+        public Button GetButton(int whichButton) => Botones.TryGetValue(whichButton, out var b) ? b : null;
+        public ListView ListView => null;
+
+        public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler)
+        {
+            var b = new Button(Context) { Text = text };
+            b.Click += (s, e) => { handler?.Invoke(this, new DialogClickEventArgs(whichButton)); Dismiss(); };
+            Botones[whichButton] = b;
+        }
+        public void SetButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton((int)DialogButtonType.Positive, text, handler);
+        public void SetButton2(string text, EventHandler<DialogClickEventArgs> handler) => SetButton((int)DialogButtonType.Negative, text, handler);
+        public void SetButton3(string text, EventHandler<DialogClickEventArgs> handler) => SetButton((int)DialogButtonType.Neutral, text, handler);
+
+        /// <summary>The device taps list item n of the dialog.</summary>
+        internal void ElegirItem(int n)
+        {
+            if (Marcados != null)
+            {
+                Marcados[n] = !Marcados[n];
+                AlMarcar?.Invoke(this, new DialogMultiChoiceClickEventArgs(n, Marcados[n]));
+                return;
+            }
+            Elegido = n;
+            AlElegir?.Invoke(this, new DialogClickEventArgs(n));
+            if (Botones.Count == 0 || AlElegir == null) Dismiss();
+        }
+
+        public partial class Builder : Java.Lang.Object
+        {
+            readonly Context contexto;
+            readonly List<Action<AlertDialog>> pasos = new List<Action<AlertDialog>>();
+            public Builder(Context context) { contexto = context; }
+            public Builder(Context context, int themeResId) { contexto = context; }
+
+            public Context Context => contexto;
+            Builder Paso(Action<AlertDialog> a) { pasos.Add(a); return this; }
+            public Builder SetTitle(string title) => Paso(d => d.Titulo = title);
+            public Builder SetTitle(int resId) => Paso(d => d.Titulo = contexto.GetString(resId));
+            public Builder SetMessage(string message) => Paso(d => d.Mensaje = message);
+            public Builder SetMessage(Java.Lang.ICharSequence message) => Paso(d => d.Mensaje = message?.ToString());
+            public Builder SetMessage(int resId) => Paso(d => d.Mensaje = contexto.GetString(resId));
+            public Builder SetIcon(int resId) => this;
+            public Builder SetIcon(Android.Graphics.Drawables.Drawable icon) => this;
+            public Builder SetCancelable(bool c) => Paso(d => d.Cancelable = c);
+            public Builder SetView(View view) => Paso(d => d.Contenido = view);
+            public Builder SetView(int layoutResId) => Paso(d => d.SetContentView(layoutResId));
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> h) => Paso(d => d.SetButton(-1, text, h));
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> h) => Paso(d => d.SetButton(-2, text, h));
+            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> h) => Paso(d => d.SetButton(-3, text, h));
+            public Builder SetPositiveButton(int resId, EventHandler<DialogClickEventArgs> h) => Paso(d => d.SetButton(-1, contexto.GetString(resId), h));
+            public Builder SetNegativeButton(int resId, EventHandler<DialogClickEventArgs> h) => Paso(d => d.SetButton(-2, contexto.GetString(resId), h));
+            public Builder SetPositiveButton(string text, IDialogInterfaceOnClickListener l) => SetPositiveButton(text, (s, e) => l?.OnClick((IDialogInterface)s, e.Which));
+            public Builder SetNegativeButton(string text, IDialogInterfaceOnClickListener l) => SetNegativeButton(text, (s, e) => l?.OnClick((IDialogInterface)s, e.Which));
+            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> h) => Paso(d => { d.Items = items; d.AlElegir = h; });
+            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> h) => Paso(d => { d.Items = items; d.Elegido = checkedItem; d.AlElegir = h; });
+            public Builder SetMultiChoiceItems(string[] items, bool[] checkedItems, EventHandler<DialogMultiChoiceClickEventArgs> h) => Paso(d => { d.Items = items; d.Marcados = checkedItems ?? new bool[items.Length]; d.AlMarcar = h; });
+            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener l) => Paso(d => d.SetOnDismissListener(l));
+            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener l) => Paso(d => d.SetOnCancelListener(l));
+
+            public AlertDialog Create()
+            {
+                var d = new AlertDialog(contexto);
+                foreach (var p in pasos) p(d);
+                return d;
+            }
+            public AlertDialog Show() { var d = Create(); d.Show(); return d; }
+        }
+    }
+
+    public partial class DialogMultiChoiceClickEventArgs : EventArgs
+    {
+        public DialogMultiChoiceClickEventArgs(int which, bool isChecked) { Which = which; IsChecked = isChecked; }
+        public int Which { get; }
+        public bool IsChecked { get; }
+    }
+
+    public enum ProgressDialogStyle { Spinner = 0, Horizontal = 1 }
+
+    public partial class ProgressDialog : AlertDialog
+    {
+        public ProgressDialog(Context context) : base(context) { }
+        public ProgressDialog(Context context, int theme) : base(context, theme) { }
+        public int Max { get; set; } = 100;
+        public int Progress { get; set; }
+        public bool Indeterminate { get; set; }
+        public void SetProgressStyle(ProgressDialogStyle style) { }
+        public void IncrementProgressBy(int diff) => Progress += diff;
+        public static ProgressDialog Show(Context context, string title, string message) => Show(context, title, message, false, false);
+        public static ProgressDialog Show(Context context, string title, string message, bool indeterminate) => Show(context, title, message, indeterminate, false);
+        public static ProgressDialog Show(Context context, string title, string message, bool indeterminate, bool cancelable)
+        {
+            var d = new ProgressDialog(context) { Indeterminate = indeterminate };
+            d.SetTitle(title);
+            d.SetMessage(message);
+            d.SetCancelable(cancelable);
+            d.Show();
+            return d;
+        }
+    }
+}
+
+namespace Android.Views
+{
+    public partial class ContextThemeWrapper : ContextWrapper
+    {
+        public virtual void SetTheme(int resId) { }
+    }
+}
+
+namespace Android.StandIn
+{
+    public static partial class Phone
+    {
+        /// <summary>Starts the activity an intent names, as the system does: after the current
+        /// UI message, on top of the back stack, handling the stack flags the app uses.</summary>
+        public static void Iniciar(Intent i, int peticion, Activity desde)
+        {
+            Post(() =>
+            {
+                Type t = i.Componente;
+                if (t == null)
+                {
+                    Toasts.Add("(no app on this device handles " + (i.Action ?? "the intent") + ")");
+                    if (desde != null && peticion >= 0) desde.Resultado_(peticion, Result.Canceled, null);
+                    return;
+                }
+                Activity previa = Actual;
+                if ((i.Flags & ActivityFlags.ClearTask) != 0)
+                    foreach (var a in Pila.ToList()) Quitar(a);
+                else if ((i.Flags & ActivityFlags.ClearTop) != 0)
+                {
+                    int k = Pila.FindLastIndex(a => a.GetType() == t);
+                    if (k >= 0)
+                    {
+                        foreach (var a in Pila.Skip(k + 1).Reverse().ToList()) Quitar(a);
+                        if ((i.Flags & ActivityFlags.SingleTop) != 0) { Pila[k].NuevoIntent(i); Pila[k].Reiniciar(); Pila[k].Iniciar(); Pila[k].Reanudar(); return; }
+                        Quitar(Pila[k]);
+                    }
+                }
+                var nueva = (Activity)Activator.CreateInstance(t);
+                nueva.Intent = i;
+                nueva.Llamante = desde;
+                nueva.CodigoPeticion = peticion;
+                if (previa != null && Pila.Contains(previa)) previa.Pausar();
+                Pila.Add(nueva);
+                nueva.Crear(null);
+                if (!nueva.IsFinishing) { nueva.Iniciar(); nueva.Reanudar(); }
+                if (previa != null && Pila.Contains(previa)) previa.Detener();
+            });
+        }
+
+        static void Quitar(Activity a)
+        {
+            if (!Pila.Remove(a)) return;
+            foreach (var d in Dialogos.Where(d => DeActividad(d) == a).ToList()) Dialogos.Remove(d);
+            a.Pausar(); a.Detener(); a.Destruir();
+        }
+
+        public static void Recrear(Activity a)
+        {
+            Post(() =>
+            {
+                int k = Pila.IndexOf(a);
+                if (k < 0) return;
+                var nueva = (Activity)Activator.CreateInstance(a.GetType());
+                nueva.Intent = a.Intent; nueva.Llamante = a.Llamante; nueva.CodigoPeticion = a.CodigoPeticion;
+                Quitar(a);
+                Pila.Insert(k, nueva);
+                nueva.Crear(null);
+                if (!nueva.IsFinishing) { nueva.Iniciar(); nueva.Reanudar(); }
+            });
+        }
+
+        static Activity DeActividad(Dialog d) => d.Context as Activity;
+
+        /// <summary>Finishes an activity after the current UI message; the one below comes back
+        /// and gets the result if it asked for one.</summary>
+        public static void Terminar(Activity a)
+        {
+            Post(() =>
+            {
+                if (!Pila.Contains(a)) return;
+                bool arriba = a == Actual;
+                Quitar(a);
+                if (a.Llamante != null && a.CodigoPeticion >= 0 && Pila.Contains(a.Llamante))
+                    a.Llamante.Resultado_(a.CodigoPeticion, a.Resultado, a.DatosResultado);
+                if (arriba && Actual != null) { var p = Actual; p.Reiniciar(); p.Iniciar(); p.Reanudar(); }
+            });
+        }
+
+        /// <summary>The back key: closes the top dialog, else the activity handles it.</summary>
+        public static void Atras()
+        {
+            var d = Dialogos.LastOrDefault();
+            if (d != null) d.OnBackPressed();
+            else Actual?.Atras();
+        }
+
+        public static bool ElegirMenu(IMenuItem item)
+        {
+            if (item.HasSubMenu) { SubMenuAbierto = item.SubMenu as Menu; return true; }
+            SubMenuAbierto = null;
+            if (item is MenuItem mi && mi.AlPulsar != null) { mi.AlPulsar(item); return true; }
+            if (item is MenuItem m2 && m2.Contextual) return Actual?.OpcionContextual(item) ?? false;
+            return Actual?.OpcionMenu(item) ?? false;
+        }
+
+        /// <summary>A context menu or submenu the device shows until an item of it is tapped.</summary>
+        public static Menu SubMenuAbierto;
+
+        public static void AbrirMenuContextual(Activity a, View v)
+        {
+            var m = new Menu(a) { Contextual = true };
+            a.MenuContextual_(m, v);
+            if (m.Size() > 0) SubMenuAbierto = m;
+        }
+    }
+}

@@ -1,0 +1,254 @@
+// Stands in for Android.Content (Context, ContextWrapper, Intent and its flags, Bundle with
+// extras, the dialog interface and its click args, shared preferences) and Android.Runtime's
+// bridge attributes, as the app's screens call them. Extras are kept as plain .NET values.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.StandIn;
+
+namespace Android.Runtime
+{
+    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public partial class GeneratedEnumAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public partial class RegisterAttribute : Attribute { public RegisterAttribute(string name) { } }
+}
+
+namespace Java.Lang
+{
+    public partial class Object
+    {
+        protected virtual void Dispose(bool disposing) { }
+    }
+}
+
+namespace Android.Content
+{
+    public partial class Context
+    {
+        public const string ConnectivityService = "connectivity";
+        public const string InputMethodService = "input_method";
+        public const string LocationService = "location";
+        public const string WindowService = "window";
+        public const string LayoutInflaterService = "layout_inflater";
+        public const string NotificationService = "notification";
+        public const string PowerService = "power";
+        public const string TelephonyService = "phone";
+        public const string WifiService = "wifi";
+        public const string VibratorService = "vibrator";
+        public const string AlarmService = "alarm";
+
+        public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.System;
+
+        public virtual Context BaseContext => this;
+
+        public virtual void StartActivity(Intent intent) => Phone.Iniciar(intent, -1, null);
+
+        public virtual string GetString(int resId) => Resources.GetString(resId);
+
+        public virtual Java.Lang.Object GetSystemService(string name) => Phone.Servicio(name, this);
+
+        public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.De(name);
+
+        public virtual void SendBroadcast(Intent intent) { }
+    }
+
+    public partial class ContextWrapper : Context
+    {
+    }
+
+    public enum FileCreationMode { Private = 0, WorldReadable = 1, WorldWriteable = 2, Append = 32768 }
+
+    [Flags]
+    public enum ActivityFlags
+    {
+        NoHistory = 0x40000000, SingleTop = 0x20000000, NewTask = 0x10000000, MultipleTask = 0x08000000,
+        ClearTop = 0x04000000, BroughtToFront = 0x00400000, ReorderToFront = 0x00020000,
+        ClearWhenTaskReset = 0x00080000, ClearTask = 0x00008000, GrantReadUriPermission = 1,
+    }
+
+    public partial class Intent : Java.Lang.Object
+    {
+        public System.Type Componente { get; private set; }
+        public string Action { get; set; }
+        public string Type { get; set; }
+        public string Package { get; set; }
+        public Android.Net.Uri Data { get; set; }
+        public ActivityFlags Flags { get; set; }
+        readonly Dictionary<string, object> extras = new Dictionary<string, object>();
+
+        public const string ActionView = "android.intent.action.VIEW", ActionMain = "android.intent.action.MAIN",
+            ActionSend = "android.intent.action.SEND", ActionDial = "android.intent.action.DIAL", ActionCall = "android.intent.action.CALL",
+            ActionGetContent = "android.intent.action.GET_CONTENT", CategoryLauncher = "android.intent.category.LAUNCHER",
+            CategoryHome = "android.intent.category.HOME", ExtraText = "android.intent.extra.TEXT", ExtraSubject = "android.intent.extra.SUBJECT",
+            ExtraEmail = "android.intent.extra.EMAIL", ExtraStream = "android.intent.extra.STREAM";
+        public Intent() { }
+        public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
+        public Intent(string action) { Action = action; }
+        public Intent(Context context, System.Type type) { Componente = type; }
+        public Intent(Intent o) { Componente = o.Componente; Action = o.Action; Flags = o.Flags; foreach (var kv in o.extras) extras[kv.Key] = kv.Value; }
+
+        public Android.OS.Bundle Extras => extras.Count == 0 ? null : new Android.OS.Bundle(extras);
+
+        public Intent SetClass(Context c, System.Type type) { Componente = type; return this; }
+        public Intent SetAction(string a) { Action = a; return this; }
+        public Intent SetType(string t) { Type = t; return this; }
+        public Intent SetPackage(string p) { Package = p; return this; }
+        public Intent SetData(Android.Net.Uri d) { Data = d; return this; }
+        public Intent SetDataAndType(Android.Net.Uri d, string t) { Data = d; Type = t; return this; }
+        public Intent SetFlags(ActivityFlags f) { Flags = f; return this; }
+        public Intent AddFlags(ActivityFlags f) { Flags |= f; return this; }
+
+        Intent Poner(string k, object v) { extras[k] = v; return this; }
+        public Intent PutExtra(string k, string v) => Poner(k, v);
+        public Intent PutExtra(string k, bool v) => Poner(k, v);
+        public Intent PutExtra(string k, int v) => Poner(k, v);
+        public Intent PutExtra(string k, long v) => Poner(k, v);
+        public Intent PutExtra(string k, double v) => Poner(k, v);
+        public Intent PutExtra(string k, float v) => Poner(k, v);
+        public Intent PutExtra(string k, short v) => Poner(k, v);
+        public Intent PutExtra(string k, byte[] v) => Poner(k, v);
+        public Intent PutExtra(string k, string[] v) => Poner(k, v);
+        public Intent PutExtra(string k, int[] v) => Poner(k, v);
+        public Intent PutExtra(string k, long[] v) => Poner(k, v);
+        public Intent PutExtra(string k, Android.OS.Bundle v) => Poner(k, v);
+        public Intent PutExtra(string k, Android.Net.Uri v) => Poner(k, v);
+        public Intent PutExtras(Android.OS.Bundle b) { foreach (var kv in b.Valores) extras[kv.Key] = kv.Value; return this; }
+        public Intent PutStringArrayListExtra(string k, IList<string> v) => Poner(k, v?.ToList());
+        public Intent PutIntegerArrayListExtra(string k, IList<int> v) => Poner(k, v?.ToList());
+
+        T Leer<T>(string k, T def) => extras.TryGetValue(k, out var v) && v is T t ? t : def;
+        public bool HasExtra(string k) => extras.ContainsKey(k);
+        public string GetStringExtra(string k) => extras.TryGetValue(k, out var v) ? v?.ToString() : null;
+        public bool GetBooleanExtra(string k, bool def) => Leer(k, def);
+        public int GetIntExtra(string k, int def) => Leer(k, def);
+        public long GetLongExtra(string k, long def) => extras.TryGetValue(k, out var v) && (v is long || v is int) ? Convert.ToInt64(v) : def;
+        public double GetDoubleExtra(string k, double def) => Leer(k, def);
+        public float GetFloatExtra(string k, float def) => Leer(k, def);
+        public string[] GetStringArrayExtra(string k) => Leer<string[]>(k, null);
+        public int[] GetIntArrayExtra(string k) => Leer<int[]>(k, null);
+        public byte[] GetByteArrayExtra(string k) => Leer<byte[]>(k, null);
+        public IList<string> GetStringArrayListExtra(string k) => Leer<List<string>>(k, null);
+        public IList<int> GetIntegerArrayListExtra(string k) => Leer<List<int>>(k, null);
+        public Android.OS.Bundle GetBundleExtra(string k) => Leer<Android.OS.Bundle>(k, null);
+    }
+
+    public partial interface IDialogInterface
+    {
+        void Dismiss();
+        void Cancel();
+    }
+
+    public partial interface IDialogInterfaceOnClickListener { void OnClick(IDialogInterface dialog, int which); }
+    public partial interface IDialogInterfaceOnDismissListener { void OnDismiss(IDialogInterface dialog); }
+    public partial interface IDialogInterfaceOnCancelListener { void OnCancel(IDialogInterface dialog); }
+
+    public partial class DialogClickEventArgs : EventArgs
+    {
+        public DialogClickEventArgs(int which) { Which = which; }
+        public int Which { get; }
+    }
+
+    public partial interface ISharedPreferences
+    {
+        string GetString(string key, string defValue);
+        int GetInt(string key, int defValue);
+        bool GetBoolean(string key, bool defValue);
+        long GetLong(string key, long defValue);
+        bool Contains(string key);
+        ISharedPreferencesEditor Edit();
+    }
+
+    public partial interface ISharedPreferencesEditor
+    {
+        ISharedPreferencesEditor PutString(string key, string value);
+        ISharedPreferencesEditor PutInt(string key, int value);
+        ISharedPreferencesEditor PutBoolean(string key, bool value);
+        ISharedPreferencesEditor PutLong(string key, long value);
+        ISharedPreferencesEditor Remove(string key);
+        ISharedPreferencesEditor Clear();
+        bool Commit();
+        void Apply();
+    }
+
+    /// <summary>Preferences kept in a file per name under the app's data folder.</summary>
+    partial class SharedPreferences : ISharedPreferences, ISharedPreferencesEditor
+    {
+        static readonly Dictionary<string, SharedPreferences> abiertas = new Dictionary<string, SharedPreferences>();
+        readonly string archivo;
+        readonly Dictionary<string, string> valores = new Dictionary<string, string>();
+
+        public static SharedPreferences De(string nombre)
+        {
+            lock (abiertas)
+            {
+                if (!abiertas.TryGetValue(nombre, out var p)) abiertas[nombre] = p = new SharedPreferences(nombre);
+                return p;
+            }
+        }
+
+        SharedPreferences(string nombre)
+        {
+            string dir = System.IO.Path.Combine(Android.OS.Environment.DataDir, "shared_prefs");
+            archivo = System.IO.Path.Combine(dir, nombre + ".txt");
+            if (System.IO.File.Exists(archivo))
+                foreach (string l in System.IO.File.ReadAllLines(archivo))
+                {
+                    int i = l.IndexOf('=');
+                    if (i > 0) valores[l.Substring(0, i)] = Uri.UnescapeDataString(l.Substring(i + 1));
+                }
+        }
+
+        public string GetString(string k, string d) => valores.TryGetValue(k, out var v) ? v : d;
+        public int GetInt(string k, int d) => valores.TryGetValue(k, out var v) ? int.Parse(v) : d;
+        public bool GetBoolean(string k, bool d) => valores.TryGetValue(k, out var v) ? bool.Parse(v) : d;
+        public long GetLong(string k, long d) => valores.TryGetValue(k, out var v) ? long.Parse(v) : d;
+        public bool Contains(string k) => valores.ContainsKey(k);
+        public ISharedPreferencesEditor Edit() => this;
+        public ISharedPreferencesEditor PutString(string k, string v) { if (v == null) valores.Remove(k); else valores[k] = v; return this; }
+        public ISharedPreferencesEditor PutInt(string k, int v) { valores[k] = v.ToString(); return this; }
+        public ISharedPreferencesEditor PutBoolean(string k, bool v) { valores[k] = v.ToString(); return this; }
+        public ISharedPreferencesEditor PutLong(string k, long v) { valores[k] = v.ToString(); return this; }
+        public ISharedPreferencesEditor Remove(string k) { valores.Remove(k); return this; }
+        public ISharedPreferencesEditor Clear() { valores.Clear(); return this; }
+        public void Apply() => Commit();
+        public bool Commit()
+        {
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(archivo));
+            System.IO.File.WriteAllLines(archivo, valores.Select(kv => kv.Key + "=" + Uri.EscapeDataString(kv.Value)));
+            return true;
+        }
+    }
+}
+
+namespace Android.OS
+{
+    public partial class Bundle : Java.Lang.Object
+    {
+        internal readonly Dictionary<string, object> Valores = new Dictionary<string, object>();
+        public Bundle() { }
+        internal Bundle(Dictionary<string, object> v) { Valores = new Dictionary<string, object>(v); }
+
+        T Leer<T>(string k, T def) => Valores.TryGetValue(k, out var v) && v is T t ? t : def;
+        public bool ContainsKey(string k) => Valores.ContainsKey(k);
+        public ICollection<string> KeySet() => Valores.Keys;
+        public void PutString(string k, string v) => Valores[k] = v;
+        public void PutInt(string k, int v) => Valores[k] = v;
+        public void PutLong(string k, long v) => Valores[k] = v;
+        public void PutBoolean(string k, bool v) => Valores[k] = v;
+        public void PutIntArray(string k, int[] v) => Valores[k] = v;
+        public void PutStringArray(string k, string[] v) => Valores[k] = v;
+        public string GetString(string k) => Valores.TryGetValue(k, out var v) ? v?.ToString() : null;
+        public string GetString(string k, string def) => GetString(k) ?? def;
+        public int GetInt(string k) => Leer(k, 0);
+        public int GetInt(string k, int def) => Leer(k, def);
+        public long GetLong(string k) => Leer(k, 0L);
+        public bool GetBoolean(string k) => Leer(k, false);
+        public bool GetBoolean(string k, bool def) => Leer(k, def);
+        public int[] GetIntArray(string k) => Leer<int[]>(k, null);
+        public string[] GetStringArray(string k) => Leer<string[]>(k, null);
+    }
+}

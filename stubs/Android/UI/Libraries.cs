@@ -1,0 +1,290 @@
+// Stands in for the remaining libraries and platform views the later screens call, members
+// they call only: SignaturePad's pad (keeps its points; the device draws nothing), Plugin.Media's
+// camera (this device has no camera: a photo request comes back empty, as when the user
+// cancels), Xamarin.Essentials' permissions (granted, as the manifest asks), the MuPDF and
+// AndroidPdfViewer viewers, Android.Webkit's WebView (keeps its URL), TabActivity, and the
+// download manager.
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.StandIn;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+
+namespace SignaturePad
+{
+    public partial class SignaturePadView : RelativeLayout
+    {
+        System.Drawing.PointF[] puntos = new System.Drawing.PointF[0];
+
+        public SignaturePadView(Context context) : base(context) { Construir(context); }
+        public SignaturePadView(Context context, IAttributeSet attrs) : base(context, attrs) { Construir(context); }
+
+        void Construir(Context c)
+        {
+            Caption = new TextView(c);
+            SignaturePrompt = new TextView(c);
+            BackgroundImageView = new ImageView(c);
+            AddView(Caption);
+            AddView(SignaturePrompt);
+        }
+
+        public TextView Caption { get; private set; }
+        public TextView SignaturePrompt { get; private set; }
+        public ImageView BackgroundImageView { get; private set; }
+        public bool EnabledPad { get; set; } = true;
+        public bool SaveEnabled { get; set; }
+        public bool DrawingCacheEnabled { get; set; }
+        public Android.Graphics.Color DrawingCacheBackgroundColor { get; set; }
+        public Android.Graphics.Color BackgroundColor { get; set; }
+        public Android.Graphics.Color StrokeColor { get; set; }
+        public float StrokeWidth { get; set; }
+        public System.Drawing.PointF[] Points => puntos;
+        public bool IsBlank => puntos.Length == 0;
+        public void Clear() => puntos = new System.Drawing.PointF[0];
+        public void LoadPoints(System.Drawing.PointF[] points) => puntos = points ?? new System.Drawing.PointF[0];
+    }
+}
+
+namespace Android.Widget
+{
+    public partial class ImageView
+    {
+        public void SetAdjustViewBounds(bool adjustViewBounds) { }
+        public void SetAlpha(int alpha) => Alpha = alpha / 255f;
+    }
+}
+
+namespace Plugin.Media.Abstractions
+{
+    public enum PhotoSize { Small = 0, Medium = 1, Large = 2, Full = 3, Custom = 4, MaxWidthHeight = 5 }
+    public enum CameraDevice { Rear = 0, Front = 1 }
+
+    public partial class StoreCameraMediaOptions
+    {
+        public string Directory { get; set; }
+        public string Name { get; set; }
+        public bool SaveToAlbum { get; set; }
+        public int CompressionQuality { get; set; } = 100;
+        public int CustomPhotoSize { get; set; } = 100;
+        public PhotoSize PhotoSize { get; set; }
+        public int? MaxWidthHeight { get; set; }
+        public CameraDevice DefaultCamera { get; set; }
+    }
+
+    public partial class MediaFile : IDisposable
+    {
+        public MediaFile(string path) { Path = path; }
+        public string Path { get; }
+        public string AlbumPath => Path;
+        public System.IO.Stream GetStream() => System.IO.File.OpenRead(Path);
+        public void Dispose() { }
+    }
+
+    public partial interface IMedia
+    {
+        bool IsCameraAvailable { get; }
+        bool IsTakePhotoSupported { get; }
+        Task<bool> Initialize();
+        Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
+    }
+}
+
+namespace Plugin.Media
+{
+    public static partial class CrossMedia
+    {
+        public static Abstractions.IMedia Current { get; } = new SinCamara();
+
+        /// <summary>This device has no camera: no photo comes back, as when the user cancels.</summary>
+        sealed class SinCamara : Abstractions.IMedia
+        {
+            public bool IsCameraAvailable => false;
+            public bool IsTakePhotoSupported => false;
+            public Task<bool> Initialize() => Task.FromResult(true);
+            public Task<Abstractions.MediaFile> TakePhotoAsync(Abstractions.StoreCameraMediaOptions options)
+            {
+                lock (Phone.Toasts) Phone.Toasts.Add("(this device has no camera)");
+                return Task.FromResult<Abstractions.MediaFile>(null);
+            }
+        }
+    }
+}
+
+namespace Xamarin.Essentials
+{
+    public enum PermissionStatus { Unknown = 0, Denied = 1, Disabled = 2, Granted = 3, Restricted = 4 }
+
+    public static partial class Permissions
+    {
+        public abstract partial class BasePermission { }
+        public partial class Camera : BasePermission { }
+        public partial class StorageWrite : BasePermission { }
+        public partial class LocationWhenInUse : BasePermission { }
+
+        /// <summary>The permissions the manifest asks for are granted on this device.</summary>
+        public static Task<PermissionStatus> CheckStatusAsync<T>() where T : BasePermission, new() => Task.FromResult(PermissionStatus.Granted);
+        public static Task<PermissionStatus> RequestAsync<T>() where T : BasePermission, new() => Task.FromResult(PermissionStatus.Granted);
+    }
+}
+
+namespace Com.Artifex.Mupdf.Viewer
+{
+    /// <summary>The PDF viewer: shows which document it opened.</summary>
+    public partial class DocumentActivity : Android.App.Activity
+    {
+        protected override void OnCreate(Android.OS.Bundle savedInstanceState)
+        {
+            var t = new TextView(this) { Text = "PDF: " + (Intent?.Data?.ToString() ?? "") };
+            SetContentView(t);
+        }
+    }
+}
+
+namespace Com.Github.Barteksc.Pdfviewer
+{
+    public partial class PDFView : RelativeLayout
+    {
+        public PDFView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public void Recycle() { }
+    }
+}
+
+namespace Android.Webkit
+{
+    public partial class WebViewClient : Java.Lang.Object { }
+
+    public partial class WebChromeClient : Java.Lang.Object
+    {
+        public virtual void OnProgressChanged(WebView view, int newProgress) { }
+    }
+
+    public partial class WebSettings : Java.Lang.Object
+    {
+        public string UserAgentString { get; set; } = "Mozilla/5.0 (Linux; Android)";
+        public bool AllowFileAccess { get; set; }
+        public bool SavePassword { get; set; }
+        public bool DatabaseEnabled { get; set; }
+        public bool DomStorageEnabled { get; set; }
+        public bool LoadsImagesAutomatically { get; set; }
+        public bool JavaScriptEnabled { get; set; }
+        public bool BuiltInZoomControls { get; set; }
+        public bool DisplayZoomControls { get; set; }
+        public bool UseWideViewPort { get; set; }
+        public bool LoadWithOverviewMode { get; set; }
+        public void SetSupportMultipleWindows(bool support) { }
+        public void SetAppCacheEnabled(bool flag) { }
+        public void SetAppCachePath(string path) { }
+        public void SetAppCacheMaxSize(long size) { }
+        public void SetSupportZoom(bool support) { }
+    }
+
+    public partial class DownloadEventArgs : EventArgs
+    {
+        public string Url { get; set; }
+        public string UserAgent { get; set; }
+        public string ContentDisposition { get; set; }
+        public string Mimetype { get; set; }
+        public long ContentLength { get; set; }
+    }
+
+    /// <summary>A web page on the device: it keeps the URL it was told to load (nothing is fetched).</summary>
+    public partial class WebView : AbsoluteLayout
+    {
+        public WebView(Context context) : base(context) { }
+        public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public WebSettings Settings { get; } = new WebSettings();
+        public string Url { get; private set; }
+        public event EventHandler<DownloadEventArgs> Download;
+        public void SetWebViewClient(WebViewClient client) { }
+        public void SetWebChromeClient(WebChromeClient client) { }
+        public void LoadUrl(string url) => Url = url;
+        public void LoadData(string data, string mimeType, string encoding) => Url = "data:" + mimeType;
+        public bool CanGoBack() => false;
+        public void GoBack() { }
+        public void Reload() { }
+        public void StopLoading() { }
+    }
+
+    public partial class CookieManager : Java.Lang.Object
+    {
+        public static CookieManager Instance { get; } = new CookieManager();
+        public string GetCookie(string url) => null;
+    }
+}
+
+namespace Android.App
+{
+    public partial class ActivityGroup : Activity
+    {
+        public LocalActivityManager LocalActivityManager { get; } = new LocalActivityManager();
+    }
+
+    public partial class LocalActivityManager : Java.Lang.Object { }
+
+    public partial class TabActivity : ActivityGroup
+    {
+        public Android.Widget.TabHost TabHost => FindViewById<Android.Widget.TabHost>(global::Android.Resource.Id.TabHost);
+    }
+
+    public partial class DownloadManager : Java.Lang.Object
+    {
+        /// <summary>Downloads are listed on the device (nothing is fetched here).</summary>
+        public long Enqueue(Request request) { lock (Phone.Toasts) Phone.Toasts.Add("(download: " + request.Uri + ")"); return 0; }
+
+        public partial class Request : Java.Lang.Object
+        {
+            public Request(Android.Net.Uri uri) { Uri = uri; }
+            public Android.Net.Uri Uri { get; }
+            public Request SetMimeType(string mimeType) => this;
+            public Request AddRequestHeader(string header, string value) => this;
+            public Request SetDescription(string description) => this;
+            public Request SetTitle(string title) => this;
+            public void AllowScanningByMediaScanner() { }
+            public Request SetDestinationInExternalPublicDir(string dirType, string subPath) => this;
+            public Request SetNotificationVisibility(DownloadVisibility visibility) => this;
+        }
+    }
+
+    public enum DownloadVisibility { Visible = 0, VisibleNotifyCompleted = 1, Hidden = 2 }
+}
+
+namespace Android.Widget
+{
+    public partial class TabHost : FrameLayout
+    {
+        public TabHost(Context context) : base(context) { }
+        public TabHost(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public partial class TabSpec : Java.Lang.Object
+        {
+            public TabSpec SetIndicator(string label) => this;
+            public TabSpec SetContent(Intent intent) => this;
+            public TabSpec SetContent(int viewId) => this;
+        }
+    }
+}
+
+namespace Android
+{
+    public partial class Resource
+    {
+        public partial class Id
+        {
+            public const int TabHost = 16908306;
+        }
+    }
+}
+
+namespace Android.Hardware
+{
+    /// <summary>The camera: this device has none, so Open fails as on a phone without one.</summary>
+    public partial class Camera : Java.Lang.Object
+    {
+        public static Camera Open() => throw new Java.Lang.Exception("Fail to connect to camera service");
+        public partial interface IPictureCallback { void OnPictureTaken(byte[] data, Camera camera); }
+        public partial interface IShutterCallback { void OnShutter(); }
+    }
+}

@@ -1,0 +1,144 @@
+// Stands in for the Android-only libraries the screens call, members they call only:
+// FlatUI (FlatButton, the theme calls: nothing is drawn, the theme is kept), Plugin.FirebaseCrashlytics
+// (the crash-reporting service: RecordException writes the exception to the device's log),
+// AndroidX.Core's ActivityCompat, Android.Runtime.AndroidEnvironment's unhandled-exception hook,
+// and Android.Locations (this device has no location provider).
+using System;
+using System.Collections.Generic;
+using Android.Content;
+using Android.StandIn;
+using Android.Util;
+
+namespace FlatUI
+{
+    public partial class FlatTheme : Java.Lang.Object
+    {
+        public FlatTheme(string name) { Name = name; }
+        public string Name { get; }
+        public override string ToString() => Name;
+    }
+
+    public static partial class FlatUI
+    {
+        public static FlatTheme GetTheme(string theme) => new FlatTheme(theme);
+        public static void SetActivityTheme(Android.App.Activity activity, FlatTheme theme) { }
+    }
+
+    public partial class FlatButton : Android.Widget.Button
+    {
+        public FlatButton(Context context) : base(context) { }
+        public FlatButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public FlatTheme Theme { get; set; }
+    }
+}
+
+namespace Plugin.FirebaseCrashlytics
+{
+    public partial interface IFirebaseCrashlytics
+    {
+        void RecordException(Exception exception);
+        void Log(string message);
+        void SetUserId(string userId);
+    }
+
+    /// <summary>The crash-reporting service: here it writes to the device's log.</summary>
+    public static partial class CrossFirebaseCrashlytics
+    {
+        public static IFirebaseCrashlytics Current { get; } = new Registro();
+
+        sealed class Registro : IFirebaseCrashlytics
+        {
+            public void RecordException(Exception exception) => Phone.Registrar("crashlytics: " + exception);
+            public void Log(string message) => Phone.Registrar("crashlytics: " + message);
+            public void SetUserId(string userId) { }
+        }
+    }
+}
+
+namespace Android.Runtime
+{
+    public partial class RaiseThrowableEventArgs : EventArgs
+    {
+        public RaiseThrowableEventArgs(Exception e) { Exception = e; }
+        public Exception Exception { get; }
+        public bool Handled { get; set; }
+    }
+
+    public static partial class AndroidEnvironment
+    {
+        /// <summary>Raised by the device for an exception the app let through to the UI thread.</summary>
+        public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
+
+        internal static bool Avisar(Exception e)
+        {
+            var a = new RaiseThrowableEventArgs(e);
+            UnhandledExceptionRaiser?.Invoke(null, a);
+            return a.Handled;
+        }
+    }
+}
+
+namespace AndroidX.Core.App
+{
+    public partial class ActivityCompat : AndroidX.Core.Content.ContextCompat
+    {
+        public static void FinishAffinity(Android.App.Activity activity) => activity.FinishAffinity();
+        public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode) { }
+    }
+}
+
+namespace AndroidX.Core.Content
+{
+    public partial class ContextCompat : Java.Lang.Object
+    {
+        /// <summary>Every permission the manifest asks for is granted on this device.</summary>
+        public static Android.Content.PM.Permission CheckSelfPermission(Context context, string permission) => Android.Content.PM.Permission.Granted;
+        public static Android.Graphics.Color GetColor(Context context, int id) => context.Resources.GetColor(id);
+        public static Android.Graphics.Drawables.Drawable GetDrawable(Context context, int id) => context.Resources.GetDrawable(id);
+    }
+}
+
+namespace Android.Locations
+{
+    public enum Availability { OutOfService = 0, TemporarilyUnavailable = 1, Available = 2 }
+
+    public partial interface ILocationListener
+    {
+        void OnLocationChanged(Location location);
+        void OnProviderDisabled(string provider);
+        void OnProviderEnabled(string provider);
+        void OnStatusChanged(string provider, Availability status, Android.OS.Bundle extras);
+    }
+
+    public partial class Location : Java.Lang.Object
+    {
+        public Location(string provider) { Provider = provider; }
+        public string Provider { get; }
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+        public float Accuracy { get; set; }
+        public long Time { get; set; }
+    }
+
+    public enum Accuracy { NoRequirement = 0, Fine = 1, Coarse = 2 }
+    public enum Power { NoRequirement = 0, Low = 1, Medium = 2, High = 3 }
+
+    public partial class Criteria : Java.Lang.Object
+    {
+        public Accuracy Accuracy { get; set; }
+        public Power PowerRequirement { get; set; }
+    }
+
+    /// <summary>This device has no location provider: no fixes ever arrive.</summary>
+    public partial class LocationManager : Java.Lang.Object
+    {
+        public const string GpsProvider = "gps", NetworkProvider = "network", PassiveProvider = "passive";
+        public IList<string> AllProviders => new List<string>();
+        public IList<string> GetProviders(Criteria criteria, bool enabledOnly) => new List<string>();
+        public string GetBestProvider(Criteria criteria, bool enabledOnly) => null;
+        public bool IsProviderEnabled(string provider) => false;
+        public Location GetLastKnownLocation(string provider) => null;
+        public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener) { }
+        public void RemoveUpdates(ILocationListener listener) { }
+    }
+}

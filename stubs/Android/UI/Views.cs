@@ -1,0 +1,608 @@
+// Stands in for Android.Views: View (state, events, listeners), ViewGroup, LayoutInflater
+// (builds views from the app's layout XML, ids through the app's Resource class), the options
+// and context menus with MenuInflater (from the app's menu XML), Window and the enums the
+// screens pass. Nothing is drawn: a view keeps its state and raises its events.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using Android.Content;
+using Android.StandIn;
+using Android.Util;
+using Android.Widget;
+
+namespace Android.Views
+{
+    public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+
+    [Flags]
+    public enum SoftInput { StateUnspecified = 0, StateUnchanged = 1, StateHidden = 2, StateAlwaysHidden = 3, StateVisible = 4, StateAlwaysVisible = 5, AdjustResize = 16, AdjustPan = 32, AdjustNothing = 48 }
+
+    public enum WindowFeatures { NoTitle = 1, Progress = 2, LeftIcon = 3, RightIcon = 4, IndeterminateProgress = 5, ActionBar = 8 }
+
+    public partial interface IViewParent { }
+
+    public partial class View : Java.Lang.Object
+    {
+        /// <summary>The id's name in the app's layout XML, for the device's screen.</summary>
+        public string IdNombre => Id == 0 ? null : Phone.NombreId(Id) ?? Id.ToString();
+        internal string AlPulsarMetodo;
+        internal Android.App.Activity MenuContextual;
+        IOnClickListener oyenteClick;
+        IOnLongClickListener oyenteLargo;
+
+        public View(Context context) { Context = context; }
+        public View(Context context, IAttributeSet attrs) : this(context) { }
+        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context) { }
+        protected View(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) { }
+
+        public Context Context { get; }
+        public virtual int Id { get; set; }
+        public virtual ViewStates Visibility { get; set; }
+        public virtual bool Enabled { get; set; } = true;
+        public Java.Lang.Object Tag { get; set; }
+        public IViewParent Parent { get; internal set; }
+        public bool Focusable { get; set; } = true;
+        public bool FocusableInTouchMode { get; set; }
+        public bool Clickable { get; set; }
+        public bool LongClickable { get; set; }
+        public virtual bool Selected { get; set; }
+        public bool Activated { get; set; }
+        public bool Pressed { get; set; }
+        public bool IsShown => Visibility == ViewStates.Visible && (Parent as View)?.IsShown != false;
+        public bool HasFocus { get; private set; }
+        public float Alpha { get; set; } = 1;
+        public float ScaleX { get; set; } = 1;
+        public float ScaleY { get; set; } = 1;
+        public float Rotation { get; set; }
+        public float TranslationX { get; set; }
+        public float TranslationY { get; set; }
+        public int Width => 0;
+        public int Height => 0;
+        public int MeasuredWidth => 0;
+        public int MeasuredHeight => 0;
+        public int PaddingLeft { get; private set; }
+        public int PaddingTop { get; private set; }
+        public int PaddingRight { get; private set; }
+        public int PaddingBottom { get; private set; }
+        public Android.Graphics.Drawables.Drawable Background { get; set; }
+        public virtual ViewGroup.LayoutParams LayoutParameters { get; set; }
+        public Android.Content.Res.Resources Resources => Context?.Resources ?? Android.Content.Res.Resources.System;
+        public Android.OS.IBinder WindowToken => null;
+        public TextAlignment TextAlignment { get; set; }
+        public View RootView => Parent is View p ? p.RootView : this;
+
+        public event EventHandler Click;
+        public event EventHandler<LongClickEventArgs> LongClick;
+        public event EventHandler<TouchEventArgs> Touch;
+        public event EventHandler<FocusChangeEventArgs> FocusChange;
+        public event EventHandler<KeyEventArgs> KeyPress;
+
+        public void SetOnClickListener(IOnClickListener l) => oyenteClick = l;
+        public void SetOnLongClickListener(IOnLongClickListener l) => oyenteLargo = l;
+        public void SetOnTouchListener(IOnTouchListener l) { }
+        public void SetOnFocusChangeListener(IOnFocusChangeListener l) { }
+        public void SetOnKeyListener(IOnKeyListener l) { }
+
+        /// <summary>A tap: the click listeners run; the click handler the layout names
+        /// (android:onClick) is looked up on the context as the platform does.</summary>
+        public virtual bool PerformClick()
+        {
+            bool atendido = false;
+            if (AlPulsarMetodo != null)
+            {
+                MethodInfo m = Context.GetType().GetMethod(AlPulsarMetodo, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(View) }, null);
+                if (m == null) throw new InvalidOperationException("Could not find method " + AlPulsarMetodo + "(View) in " + Context.GetType().Name + " for android:onClick");
+                m.Invoke(Context, new object[] { this });
+                atendido = true;
+            }
+            if (oyenteClick != null) { oyenteClick.OnClick(this); atendido = true; }
+            if (Click != null) { Click(this, EventArgs.Empty); atendido = true; }
+            return atendido;
+        }
+
+        /// <summary>The device's finger: touch down and up, then the click unless a touch
+        /// handler consumed them (a Touch handler consumes unless it sets Handled = false).</summary>
+        public bool Tocar()
+        {
+            if (!Enabled) return false;
+            if (Touch != null)
+            {
+                var abajo = new TouchEventArgs(true, new MotionEvent(MotionEventActions.Down));
+                Touch(this, abajo);
+                var arriba = new TouchEventArgs(true, new MotionEvent(MotionEventActions.Up));
+                Touch(this, arriba);
+                if (abajo.Handled || arriba.Handled) return true;
+            }
+            return PerformClick();
+        }
+
+        public bool PerformLongClick()
+        {
+            var e = new LongClickEventArgs(true);
+            if (oyenteLargo != null) return oyenteLargo.OnLongClick(this);
+            if (LongClick != null) { LongClick(this, e); return e.Handled; }
+            if (MenuContextual != null) { Phone.AbrirMenuContextual(MenuContextual, this); return true; }
+            return false;
+        }
+
+        public virtual View FindViewById(int id) => id != 0 && Id == id ? this : null;
+        public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
+        public View FindViewWithTag(Java.Lang.Object tag) => Tag == tag ? this : null;
+
+        public bool RequestFocus() { HasFocus = true; FocusChange?.Invoke(this, new FocusChangeEventArgs(true)); return true; }
+        public void ClearFocus() { if (HasFocus) { HasFocus = false; FocusChange?.Invoke(this, new FocusChangeEventArgs(false)); } }
+        public virtual void SetBackgroundColor(Android.Graphics.Color color) { }
+        public virtual void SetBackgroundResource(int resid) { }
+        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) => Background = d;
+        public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
+        public void SetMinimumHeight(int h) { }
+        public void SetMinimumWidth(int w) { }
+        public void Invalidate() { }
+        public void RequestLayout() { }
+        public void RefreshDrawableState() { }
+        public void BringToFront() { }
+        public bool Post(Action action) { Phone.Post(action); return true; }
+        public bool PostDelayed(Action action, long delayMillis) { Phone.PostDelayed(action, delayMillis); return true; }
+        public void ClearAnimation() { }
+
+        public partial interface IOnClickListener { void OnClick(View v); }
+        public partial interface IOnLongClickListener { bool OnLongClick(View v); }
+        public partial interface IOnTouchListener { bool OnTouch(View v, MotionEvent e); }
+        public partial interface IOnFocusChangeListener { void OnFocusChange(View v, bool hasFocus); }
+        public partial interface IOnKeyListener { bool OnKey(View v, Keycode keyCode, KeyEvent e); }
+
+        public partial class LongClickEventArgs : EventArgs
+        {
+            public LongClickEventArgs(bool handled) { Handled = handled; }
+            public bool Handled { get; set; }
+        }
+        public partial class TouchEventArgs : EventArgs
+        {
+            public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; }
+            public bool Handled { get; set; }
+            public MotionEvent Event { get; }
+        }
+        public partial class FocusChangeEventArgs : EventArgs
+        {
+            public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; }
+            public bool HasFocus { get; }
+        }
+        public partial class KeyEventArgs : EventArgs
+        {
+            public KeyEventArgs(bool handled, Keycode keyCode, KeyEvent e) { Handled = handled; KeyCode = keyCode; Event = e; }
+            public bool Handled { get; set; }
+            public Keycode KeyCode { get; }
+            public KeyEvent Event { get; }
+        }
+    }
+
+    public enum TextAlignment { Inherit = 0, Gravity = 1, TextStart = 2, TextEnd = 3, Center = 4, ViewStart = 5, ViewEnd = 6 }
+
+    public enum LayerType { None = 0, Software = 1, Hardware = 2 }
+
+    public partial class ViewGroup : View, IViewParent
+    {
+        readonly List<View> hijos = new List<View>();
+
+        public ViewGroup(Context context) : base(context) { }
+        public ViewGroup(Context context, IAttributeSet attrs) : base(context) { }
+        public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context) { }
+
+        public int ChildCount => hijos.Count;
+        public View GetChildAt(int index) => index >= 0 && index < hijos.Count ? hijos[index] : null;
+        public int IndexOfChild(View child) => hijos.IndexOf(child);
+        public virtual void AddView(View child) => AddView(child, -1);
+        public virtual void AddView(View child, int index)
+        {
+            if (child.Parent is ViewGroup p) p.hijos.Remove(child);
+            if (index < 0 || index > hijos.Count) hijos.Add(child); else hijos.Insert(index, child);
+            child.Parent = this;
+        }
+        public virtual void AddView(View child, LayoutParams p) { child.LayoutParameters = p; AddView(child, -1); }
+        public virtual void AddView(View child, int index, LayoutParams p) { child.LayoutParameters = p; AddView(child, index); }
+        public virtual void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
+        public virtual void RemoveView(View view) { if (hijos.Remove(view)) view.Parent = null; }
+        public virtual void RemoveViewAt(int index) => RemoveView(GetChildAt(index));
+        public virtual void RemoveAllViews() { foreach (var h in hijos) h.Parent = null; hijos.Clear(); }
+        public void RemoveAllViewsInLayout() => RemoveAllViews();
+        public bool RecomputeViewAttributes(View child) => true;
+        public bool RecomputeViewAttributes(Android.Views.View child, int _) => true;
+
+        public override View FindViewById(int id)
+        {
+            if (id != 0 && Id == id) return this;
+            foreach (var h in hijos) { var v = h.FindViewById(id); if (v != null) return v; }
+            return null;
+        }
+
+        /// <summary>The children the device shows (not the rows an adapter draws).</summary>
+        public IReadOnlyList<View> Hijos => hijos;
+
+        public partial class LayoutParams : Java.Lang.Object
+        {
+            public const int MatchParent = -1, FillParent = -1, WrapContent = -2;
+            public LayoutParams(int width, int height) { Width = width; Height = height; }
+            public LayoutParams(LayoutParams source) { Width = source.Width; Height = source.Height; }
+            public int Width { get; set; }
+            public int Height { get; set; }
+        }
+
+        public partial class MarginLayoutParams : LayoutParams
+        {
+            public MarginLayoutParams(int width, int height) : base(width, height) { }
+            public MarginLayoutParams(LayoutParams source) : base(source) { }
+            public int LeftMargin { get; set; }
+            public int TopMargin { get; set; }
+            public int RightMargin { get; set; }
+            public int BottomMargin { get; set; }
+            public void SetMargins(int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
+        }
+    }
+
+    public partial class InflateException : Exception
+    {
+        public InflateException(string message) : base(message) { }
+    }
+
+    /// <summary>Builds views from the app's layout XML (Resources/layout/*.xml).</summary>
+    public partial class LayoutInflater : Java.Lang.Object
+    {
+        readonly Context contexto;
+        public LayoutInflater(Context context) { contexto = context; }
+        public static LayoutInflater From(Context context) => new LayoutInflater(context);
+        public Context Context => contexto;
+
+        public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
+
+        public View Inflate(int resource, ViewGroup root, bool attachToRoot)
+        {
+            View v = Construir(resource, root);
+            if (root != null && attachToRoot) { root.AddView(v); return root; }
+            return v;
+        }
+
+        View Construir(int resource, ViewGroup root)
+        {
+            View propia = global::Android.Resource.Layout.Construir(resource, contexto);
+            if (propia != null) return propia;
+            string nombre = Phone.NombreLayout(resource);
+            XDocument doc = Phone.Xml("layout", nombre);
+            if (doc == null) throw new InflateException("Binary XML file: layout resource " + (nombre ?? "#" + resource) + " not found");
+            XElement raiz = doc.Root;
+            if (raiz.Name.LocalName == "merge")
+            {
+                if (root == null) throw new InflateException("<merge /> can be used only with a valid ViewGroup root and attachToRoot=true");
+                foreach (var h in raiz.Elements()) Agregar(root, h);
+                return root;
+            }
+            return Elemento(raiz);
+        }
+
+        static readonly XNamespace android = "http://schemas.android.com/apk/res/android";
+
+        void Agregar(ViewGroup padre, XElement e)
+        {
+            string n = e.Name.LocalName;
+            if (n == "requestFocus" || n == "tag") return;
+            if (n == "include")
+            {
+                string l = (string)e.Attribute("layout");
+                View inc = Construir(Phone.IdDe(l), padre);
+                if (inc == padre) return;
+                int id = Phone.IdDe((string)e.Attribute(android + "id"));
+                if (id != 0) inc.Id = id;
+                string vis = (string)e.Attribute(android + "visibility");
+                if (vis != null) inc.Visibility = Visibilidad(vis);
+                padre.AddView(inc);
+                return;
+            }
+            padre.AddView(Elemento(e));
+        }
+
+        View Elemento(XElement e)
+        {
+            var attrs = new AttributeSet(e);
+            Type t = TipoDeVista(e.Name.LocalName == "view" ? (string)e.Attribute("class") : e.Name.LocalName);
+            View v = Crear(t, attrs);
+            v.Id = Phone.IdDe((string)e.Attribute(android + "id"));
+            v.AlPulsarMetodo = (string)e.Attribute(android + "onClick");
+            if (v.AlPulsarMetodo != null) v.Clickable = true;
+            string vis = (string)e.Attribute(android + "visibility");
+            if (vis != null) v.Visibility = Visibilidad(vis);
+            if ((string)e.Attribute(android + "enabled") == "false") v.Enabled = false;
+            if (v is TextView tv)
+            {
+                string txt = Phone.Texto((string)e.Attribute(android + "text"));
+                if (txt != null) tv.Text = txt;
+                string hint = Phone.Texto((string)e.Attribute(android + "hint"));
+                if (hint != null) tv.Hint = hint;
+                string tipo = (string)e.Attribute(android + "inputType");
+                if (tipo != null && tipo.Contains("Password", StringComparison.OrdinalIgnoreCase)) tv.Oculto = true;
+                if ((string)e.Attribute(android + "password") == "true") tv.Oculto = true;
+            }
+            if (v is ICheckable c && (string)e.Attribute(android + "checked") == "true") c.Checked = true;
+            if (v is ViewGroup g && !(v is AdapterView))
+                foreach (var h in e.Elements()) Agregar(g, h);
+            return v;
+        }
+
+        static ViewStates Visibilidad(string s) => s == "gone" ? ViewStates.Gone : s == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
+
+        View Crear(Type t, IAttributeSet attrs)
+        {
+            ConstructorInfo c = t.GetConstructor(new[] { typeof(Context), typeof(IAttributeSet) });
+            if (c != null) return (View)c.Invoke(new object[] { contexto, attrs });
+            return (View)Activator.CreateInstance(t, contexto);
+        }
+
+        static readonly Dictionary<string, Type> tipos = new Dictionary<string, Type>();
+
+        /// <summary>The class of a layout element: a widget by its name, or a full class name
+        /// (custom views of the app or of a library), found by its last part.</summary>
+        static Type TipoDeVista(string nombre)
+        {
+            lock (tipos)
+            {
+                if (tipos.TryGetValue(nombre, out Type t)) return t;
+                string corto = nombre.Substring(nombre.LastIndexOf('.') + 1);
+                var candidatos = AppDomain.CurrentDomain.GetAssemblies()
+                    .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException ex) { return ex.Types.Where(x => x != null).ToArray(); } })
+                    .Where(x => typeof(View).IsAssignableFrom(x) && !x.IsAbstract && !x.IsGenericTypeDefinition && x.Name == corto).ToList();
+                t = candidatos.FirstOrDefault(x => string.Equals(x.FullName, nombre, StringComparison.OrdinalIgnoreCase))
+                    ?? candidatos.FirstOrDefault(x => x.Namespace == "Android.Widget" || x.Namespace == "Android.Views" || x.Namespace == "Android.Webkit")
+                    ?? candidatos.FirstOrDefault();
+                if (t == null) throw new InflateException("Error inflating class " + nombre);
+                return tipos[nombre] = t;
+            }
+        }
+    }
+
+    /// <summary>The attributes of a layout element, as custom views receive them.</summary>
+    partial class AttributeSet : Java.Lang.Object, IAttributeSet
+    {
+        readonly XElement elemento;
+        public AttributeSet(XElement e) { elemento = e; }
+        public int AttributeCount => elemento.Attributes().Count();
+        public string GetAttributeValue(string ns, string name) => (string)elemento.Attribute(XName.Get(name, ns ?? ""));
+    }
+
+    public partial interface IMenu
+    {
+        IMenuItem Add(string title);
+        IMenuItem Add(int groupId, int itemId, int order, string title);
+        IMenuItem Add(int groupId, int itemId, int order, int titleRes);
+        ISubMenu AddSubMenu(string title);
+        ISubMenu AddSubMenu(int groupId, int itemId, int order, string title);
+        IMenuItem FindItem(int id);
+        IMenuItem GetItem(int index);
+        int Size();
+        void Clear();
+        void RemoveItem(int id);
+        bool HasVisibleItems { get; }
+        void SetGroupVisible(int group, bool visible);
+    }
+
+    public partial interface ISubMenu : IMenu
+    {
+        IMenuItem Item { get; }
+        ISubMenu SetHeaderTitle(string title);
+        ISubMenu SetIcon(int iconRes);
+    }
+
+    public partial interface IContextMenu : IMenu
+    {
+        IContextMenu SetHeaderTitle(string title);
+        IContextMenu SetHeaderTitle(int titleRes);
+    }
+
+    public partial interface IContextMenuContextMenuInfo { }
+
+    [Flags]
+    public enum ShowAsAction { Never = 0, IfRoom = 1, Always = 2, WithText = 4, CollapseActionView = 8 }
+
+    public partial interface IMenuItem
+    {
+        int ItemId { get; }
+        int GroupId { get; }
+        string TitleFormatted { get; }
+        bool IsVisible { get; }
+        bool IsEnabled { get; }
+        bool IsChecked { get; }
+        bool HasSubMenu { get; }
+        ISubMenu SubMenu { get; }
+        IContextMenuContextMenuInfo MenuInfo { get; }
+        IMenuItem SetTitle(string title);
+        IMenuItem SetTitle(int titleRes);
+        IMenuItem SetIcon(int iconRes);
+        IMenuItem SetIcon(Android.Graphics.Drawables.Drawable icon);
+        IMenuItem SetVisible(bool visible);
+        IMenuItem SetEnabled(bool enabled);
+        IMenuItem SetChecked(bool isChecked);
+        IMenuItem SetCheckable(bool checkable);
+        IMenuItem SetShowAsAction(ShowAsAction actionEnum);
+        IMenuItem SetOnMenuItemClickListener(IMenuItemOnMenuItemClickListener l);
+        Android.Graphics.Drawables.Drawable Icon { get; }
+    }
+
+    public partial interface IMenuItemOnMenuItemClickListener { bool OnMenuItemClick(IMenuItem item); }
+
+    /// <summary>An options, context or sub menu on the device.</summary>
+    public partial class Menu : Java.Lang.Object, IContextMenu, ISubMenu
+    {
+        internal readonly List<MenuItem> Items = new List<MenuItem>();
+        internal bool Contextual;
+        internal string Cabecera;
+        readonly Context contexto;
+        public Menu(Context context) { contexto = context; }
+
+        public IMenuItem Item { get; internal set; }
+        public IMenuItem Add(string title) => Add(0, 0, 0, title);
+        public IMenuItem Add(int groupId, int itemId, int order, int titleRes) => Add(groupId, itemId, order, contexto.GetString(titleRes));
+        public IMenuItem Add(int groupId, int itemId, int order, string title)
+        {
+            var i = new MenuItem { ItemId = itemId, GroupId = groupId, TitleFormatted = title, Contextual = Contextual };
+            Items.Add(i);
+            return i;
+        }
+        public ISubMenu AddSubMenu(string title) => AddSubMenu(0, 0, 0, title);
+        public ISubMenu AddSubMenu(int groupId, int itemId, int order, string title)
+        {
+            var i = (MenuItem)Add(groupId, itemId, order, title);
+            var s = new Menu(contexto) { Contextual = Contextual, Item = i };
+            i.SubMenu = s;
+            return s;
+        }
+        public IMenuItem FindItem(int id)
+        {
+            foreach (var i in Items)
+            {
+                if (i.ItemId == id) return i;
+                var s = i.SubMenu?.FindItem(id);
+                if (s != null) return s;
+            }
+            return null;
+        }
+        public IMenuItem GetItem(int index) => Items[index];
+        public int Size() => Items.Count;
+        public void Clear() => Items.Clear();
+        public void RemoveItem(int id) => Items.RemoveAll(i => i.ItemId == id);
+        public bool HasVisibleItems => Items.Any(i => i.IsVisible);
+        public void SetGroupVisible(int group, bool visible) { foreach (var i in Items.Where(i => i.GroupId == group)) i.IsVisible = visible; }
+        public IContextMenu SetHeaderTitle(string title) { Cabecera = title; return this; }
+        public IContextMenu SetHeaderTitle(int titleRes) { Cabecera = contexto.GetString(titleRes); return this; }
+        ISubMenu ISubMenu.SetHeaderTitle(string title) { Cabecera = title; return this; }
+        public ISubMenu SetIcon(int iconRes) => this;
+
+        /// <summary>The visible items (with their submenus' items), for the device.</summary>
+        public IEnumerable<MenuItem> Visibles => Items.Where(i => i.IsVisible);
+    }
+
+    public partial class MenuItem : Java.Lang.Object, IMenuItem
+    {
+        internal bool Contextual;
+        internal Func<IMenuItem, bool> AlPulsar;
+        public int ItemId { get; internal set; }
+        public int GroupId { get; internal set; }
+        public string TitleFormatted { get; internal set; }
+        public bool IsVisible { get; internal set; } = true;
+        public bool IsEnabled { get; internal set; } = true;
+        public bool IsChecked { get; internal set; }
+        public bool HasSubMenu => SubMenu != null;
+        public ISubMenu SubMenu { get; internal set; }
+        public IContextMenuContextMenuInfo MenuInfo => null;
+        public Android.Graphics.Drawables.Drawable Icon { get; private set; }
+        public string IdNombre => ItemId == 0 ? null : Phone.NombreId(ItemId);
+        public IMenuItem SetTitle(string title) { TitleFormatted = title; return this; }
+        public IMenuItem SetTitle(int titleRes) { TitleFormatted = Phone.CadenaDe(titleRes); return this; }
+        public IMenuItem SetIcon(int iconRes) { Icon = new Android.Graphics.Drawables.Drawable(iconRes); return this; }
+        public IMenuItem SetIcon(Android.Graphics.Drawables.Drawable icon) { Icon = icon; return this; }
+        public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
+        public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
+        public IMenuItem SetChecked(bool isChecked) { IsChecked = isChecked; return this; }
+        public IMenuItem SetCheckable(bool checkable) => this;
+        public IMenuItem SetShowAsAction(ShowAsAction actionEnum) => this;
+        public IMenuItem SetOnMenuItemClickListener(IMenuItemOnMenuItemClickListener l) { AlPulsar = l == null ? null : l.OnMenuItemClick; return this; }
+        public override string ToString() => TitleFormatted;
+    }
+
+    /// <summary>Fills a menu from the app's menu XML (Resources/menu/*.xml).</summary>
+    public partial class MenuInflater : Java.Lang.Object
+    {
+        readonly Context contexto;
+        public MenuInflater(Context context) { contexto = context; }
+        static readonly XNamespace android = "http://schemas.android.com/apk/res/android";
+
+        public void Inflate(int menuRes, IMenu menu)
+        {
+            string nombre = Phone.NombreMenu(menuRes);
+            XDocument doc = Phone.Xml("menu", nombre);
+            if (doc == null) throw new InflateException("menu resource " + (nombre ?? "#" + menuRes) + " not found");
+            Llenar(doc.Root, menu, 0);
+        }
+
+        void Llenar(XElement padre, IMenu menu, int grupo)
+        {
+            foreach (XElement e in padre.Elements())
+            {
+                if (e.Name.LocalName == "group") { Llenar(e, menu, Phone.IdDe((string)e.Attribute(android + "id"))); continue; }
+                if (e.Name.LocalName != "item") continue;
+                int id = Phone.IdDe((string)e.Attribute(android + "id"));
+                string titulo = Phone.Texto((string)e.Attribute(android + "title"));
+                XElement sub = e.Element("menu");
+                IMenuItem item;
+                if (sub != null) { ISubMenu s = menu.AddSubMenu(grupo, id, 0, titulo); Llenar(sub, s, 0); item = s.Item; }
+                else item = menu.Add(grupo, id, 0, titulo);
+                if ((string)e.Attribute(android + "visible") == "false") item.SetVisible(false);
+                if ((string)e.Attribute(android + "enabled") == "false") item.SetEnabled(false);
+            }
+        }
+    }
+
+    public partial class Window : Java.Lang.Object
+    {
+        public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
+        public View DecorView => null;
+        public void SetSoftInputMode(SoftInput mode) { }
+        public void AddFlags(WindowManagerFlags flags) { }
+        public void ClearFlags(WindowManagerFlags flags) { }
+        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { }
+        public void SetLayout(int width, int height) { }
+        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) { }
+        public void SetBackgroundDrawableResource(int resId) { }
+        public void SetGravity(GravityFlags gravity) { }
+        public void SetTitle(string title) { }
+        public void SetStatusBarColor(Android.Graphics.Color color) { }
+        public bool RequestFeature(WindowFeatures featureId) => true;
+        public void SetFeatureDrawableResource(int featureId, int resId) { }
+    }
+
+    public partial class WindowManagerLayoutParams : ViewGroup.LayoutParams
+    {
+        public WindowManagerLayoutParams() : base(-1, -1) { }
+        public GravityFlags Gravity { get; set; }
+        public int CopyFrom(WindowManagerLayoutParams o) { Width = o.Width; Height = o.Height; Gravity = o.Gravity; DimAmount = o.DimAmount; X = o.X; Y = o.Y; return 1; }
+        public float DimAmount { get; set; }
+        public int X { get; set; }
+        public int Y { get; set; }
+    }
+
+    [Flags]
+    public enum WindowManagerFlags { KeepScreenOn = 128, Fullscreen = 1024, DimBehind = 2, NotTouchModal = 32, Secure = 8192 }
+
+    [Flags]
+    public enum GravityFlags { NoGravity = 0, Top = 48, Bottom = 80, Left = 3, Right = 5, CenterVertical = 16, CenterHorizontal = 1, Center = 17, FillHorizontal = 7, FillVertical = 112, Fill = 119, Start = 8388611, End = 8388613 }
+
+    public enum Keycode { Unknown = 0, Back = 4, Enter = 66, Del = 67, Menu = 82, Search = 84 }
+
+    public enum KeyEventActions { Down = 0, Up = 1, Multiple = 2 }
+
+    public partial class KeyEvent : Java.Lang.Object
+    {
+        public KeyEvent(KeyEventActions action, Keycode code) { Action = action; KeyCode = code; }
+        public KeyEventActions Action { get; }
+        public Keycode KeyCode { get; }
+    }
+
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, Outside = 4 }
+
+    public partial class MotionEvent : Java.Lang.Object
+    {
+        public MotionEvent(MotionEventActions action) { Action = action; }
+        public MotionEventActions Action { get; }
+        public float GetX() => 0;
+        public float GetY() => 0;
+        public float RawX => 0;
+        public float RawY => 0;
+    }
+}
+
+namespace Android.Util
+{
+    public partial interface IAttributeSet
+    {
+        int AttributeCount { get; }
+        string GetAttributeValue(string ns, string name);
+    }
+}

@@ -1,0 +1,184 @@
+// The device's commands (one a line):
+//   tap <id|text>          tap a view, a dialog button, a dialog list item or an open menu's item
+//   type <id> <text>       put text into a field (replacing what it had)
+//   pick <id> <n>          choose row n of a list / item n of a spinner (g or g.c in an expandable list;
+//                          "pick dialog <n>" a dialog's list item)
+//   hold <id|text> [n]     long-press a view, or row n of a list
+//   menu <id|title>        press an item of the options menu
+//   enter <id>             press the keyboard's action key in a field
+//   back                   the back key
+//   wifi on|off            switch the device's network (the app's connectivity checks)
+//   screen                 show the screen again
+//   wait [seconds]         let the app run a while (default 2 s), then show the screen
+//   quit                   switch the device off
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using Android.StandIn;
+using Android.Views;
+using Android.Widget;
+
+namespace Device
+{
+    /// <summary>A command the device can't carry out (no such view, row...): not the app's fault.</summary>
+    public class ComandoInvalido : Exception
+    {
+        public ComandoInvalido(string mensaje) : base(mensaje) { }
+    }
+
+    public static class Comandos
+    {
+        public const string Ayuda = "commands: tap <id|text> | type <id> <text> | pick <id> <n> | hold <id|text> [n] | menu <id|title> | enter <id> | back | wifi on|off | screen | wait [s] | quit";
+
+        /// <summary>Runs a command on the UI thread; returns a note for the screen, or null.</summary>
+        public static string Ejecutar(string linea)
+        {
+            string[] p = linea.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            string verbo = p[0].ToLowerInvariant(), resto = p.Length > 1 ? p[1].Trim() : "";
+            switch (verbo)
+            {
+                case "screen": return null;
+                case "wait": Phone.Esperar((int)(1000 * (double.TryParse(resto, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double s) ? s : 2))); return null;
+                case "help": case "?": return Ayuda;
+                case "back": Phone.SubMenuAbierto = null; Phone.Atras(); return null;
+                case "wifi": Phone.CambiarWifi(resto != "off"); return "(wifi " + (Phone.WifiConectado ? "on" : "off") + ")";
+                case "tap": return Tocar(resto);
+                case "hold": return Mantener(resto);
+                case "type":
+                    {
+                        string[] q = resto.Split(' ', 2);
+                        View v = Buscar(q[0]) ?? throw new ComandoInvalido("no view '" + q[0] + "' on the screen");
+                        if (!(v is TextView t)) throw new ComandoInvalido(q[0] + " is not a text field");
+                        if (!v.Enabled) return "(" + q[0] + " is disabled)";
+                        v.RequestFocus();
+                        t.Text = q.Length > 1 ? q[1] : "";
+                        return null;
+                    }
+                case "enter":
+                    {
+                        if (!(Buscar(resto) is TextView t)) throw new ComandoInvalido("no text field '" + resto + "' on the screen");
+                        t.AccionTeclado(ImeAction.Done);
+                        return null;
+                    }
+                case "pick": return Elegir(resto);
+                case "menu": return Menu(resto);
+                default: return "unknown command. " + Ayuda;
+            }
+        }
+
+        static Dialog DialogoArriba => Phone.Dialogos.LastOrDefault();
+
+        /// <summary>The windows the finger can reach: the top dialog, else the activity.</summary>
+        static IEnumerable<View> Raices()
+        {
+            var d = DialogoArriba;
+            if (d != null)
+            {
+                if (d.Contenido != null) yield return d.Contenido;
+                if (d is AlertDialog ad) foreach (var b in ad.Botones.Values) yield return b;
+                yield break;
+            }
+            if (Phone.Actual?.ActionBar.Barra != null && Phone.Actual.ActionBar.IsShowing) yield return Phone.Actual.ActionBar.Barra;
+            if (Phone.Actual?.Contenido != null) yield return Phone.Actual.Contenido;
+        }
+
+        static IEnumerable<View> Visibles(View v)
+        {
+            if (v == null || v.Visibility != ViewStates.Visible) yield break;
+            yield return v;
+            if (v is ViewGroup g && !(v is AdapterView))
+                foreach (var h in g.Hijos) foreach (var x in Visibles(h)) yield return x;
+            if (v is ListView lv) foreach (var h in lv.Cabeceras) foreach (var x in Visibles(h)) yield return x;
+        }
+
+        /// <summary>A visible view by id name, else by its exact text, else by a text containing it.</summary>
+        public static View Buscar(string clave)
+        {
+            var todas = Raices().SelectMany(Visibles).ToList();
+            return todas.FirstOrDefault(v => string.Equals(v.IdNombre, clave, StringComparison.OrdinalIgnoreCase))
+                ?? todas.FirstOrDefault(v => v is TextView t && string.Equals(t.Text.Trim(), clave, StringComparison.OrdinalIgnoreCase))
+                ?? todas.FirstOrDefault(v => v is TextView t && t.Text.Length > 0 && t.Text.Contains(clave, StringComparison.OrdinalIgnoreCase));
+        }
+
+        static string Tocar(string clave)
+        {
+            var sub = Phone.SubMenuAbierto;
+            if (sub != null)
+            {
+                var i = sub.Visibles.FirstOrDefault(x => Coincide(x, clave));
+                if (i != null) { Phone.ElegirMenu(i); return null; }
+            }
+            if (DialogoArriba is AlertDialog ad && ad.Items != null)
+            {
+                int k = Array.FindIndex(ad.Items, x => string.Equals(x, clave, StringComparison.OrdinalIgnoreCase));
+                if (k >= 0) { ad.ElegirItem(k); return null; }
+            }
+            View v = Buscar(clave) ?? throw new ComandoInvalido("no view '" + clave + "' on the screen");
+            if (!v.Enabled) return "(" + clave + " is disabled)";
+            if (!v.Tocar()) return "(nothing happens)";
+            return null;
+        }
+
+        static string Mantener(string resto)
+        {
+            string[] q = resto.Split(' ');
+            View v = Buscar(q[0]) ?? throw new ComandoInvalido("no view '" + q[0] + "' on the screen");
+            if (v is AdapterView av && q.Length > 1) return av.PerformItemLongClick(Fila(q[1], av.Count)) ? null : "(nothing happens)";
+            return v.PerformLongClick() ? null : "(nothing happens)";
+        }
+
+        static int Fila(string s, int n)
+        {
+            if (!int.TryParse(s, out int i) || i < 0 || i >= n) throw new ComandoInvalido("no row " + s + " (" + n + " rows)");
+            return i;
+        }
+
+        static string Elegir(string resto)
+        {
+            string[] q = resto.Split(' ');
+            if (q.Length < 2) throw new ComandoInvalido("pick <id> <n>");
+            if (q[0] == "dialog")
+            {
+                if (!(DialogoArriba is AlertDialog ad) || ad.Items == null) throw new ComandoInvalido("no dialog list on the screen");
+                ad.ElegirItem(Fila(q[1], ad.Items.Length));
+                return null;
+            }
+            View v = Buscar(q[0]) ?? throw new ComandoInvalido("no view '" + q[0] + "' on the screen");
+            if (!v.Enabled) return "(" + q[0] + " is disabled)";
+            switch (v)
+            {
+                case ExpandableListView ex:
+                    {
+                        string[] gc = q[1].Split('.');
+                        ex.Tocar(int.Parse(gc[0]), gc.Length > 1 ? int.Parse(gc[1]) : -1);
+                        return null;
+                    }
+                case AbsSpinner sp:
+                    sp.SetSelection(Fila(q[1], sp.Count));
+                    return null;
+                case AdapterView av:
+                    {
+                        int i = Fila(q[1], av.Count);
+                        if (av is AbsListView al && al.ChoiceMode != ChoiceMode.None) al.SetItemChecked(i, !(al.ChoiceMode == ChoiceMode.Multiple && al.IsItemChecked(i)));
+                        return av.PerformItemClick(av.Fila(i), i, av.GetItemIdAtPosition(i)) ? null : "(nothing happens)";
+                    }
+                default: throw new ComandoInvalido(q[0] + " is not a list");
+            }
+        }
+
+        static bool Coincide(MenuItem i, string clave) =>
+            string.Equals(i.IdNombre, clave, StringComparison.OrdinalIgnoreCase) || string.Equals(i.TitleFormatted, clave, StringComparison.OrdinalIgnoreCase);
+
+        static string Menu(string clave)
+        {
+            var m = Phone.SubMenuAbierto ?? Phone.Actual?.MenuOpciones;
+            if (m == null) throw new ComandoInvalido("no menu on this screen");
+            var todos = m.Visibles.Concat(m.Visibles.Where(i => i.HasSubMenu).SelectMany(i => ((Android.Views.Menu)i.SubMenu).Visibles));
+            var item = todos.FirstOrDefault(i => Coincide(i, clave)) ?? throw new ComandoInvalido("no menu item '" + clave + "'");
+            if (!item.IsEnabled) return "(" + clave + " is disabled)";
+            Phone.ElegirMenu(item);
+            return null;
+        }
+    }
+}

@@ -1,0 +1,139 @@
+// The phone's screen as text: the top activity (its title, visible views with their id name,
+// text and state, list rows drawn by the adapter, options menu), an open dialog with its
+// buttons, an open context menu, the toasts shown and the errors the app let through.
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Android.App;
+using Android.StandIn;
+using Android.Views;
+using Android.Widget;
+
+namespace Device
+{
+    public static class Pantalla
+    {
+        public const int MaxFilas = 40;
+
+        public static string Mostrar()
+        {
+            var s = new StringBuilder();
+            Activity a = Phone.Actual;
+            if (a == null) s.AppendLine("(no activity: the app is closed)");
+            else
+            {
+                string titulo = a.Title ?? Phone.Texto(Etiqueta(a));
+                s.AppendLine("== " + a.GetType().Name + (titulo != null && titulo != a.GetType().Name ? " \"" + titulo + "\"" : "") + " ==");
+                if (a.ActionBar.IsShowing && a.ActionBar.Barra != null) Vistas(s, a.ActionBar.Barra, "  bar ");
+                Vistas(s, a.Contenido, "  ");
+                if (a.MenuOpciones != null && a.MenuOpciones.HasVisibleItems)
+                    s.AppendLine("  menu: " + string.Join(" | ", a.MenuOpciones.Visibles.Select(Opcion)));
+            }
+            foreach (Dialog d in Phone.Dialogos.Where(d => d.Context == a || !(d.Context is Activity)))
+                Dialogo(s, d);
+            if (Phone.SubMenuAbierto != null)
+            {
+                s.AppendLine("-- menu" + (Phone.SubMenuAbierto.Cabecera != null ? " \"" + Phone.SubMenuAbierto.Cabecera + "\"" : "") + " --");
+                foreach (var i in Phone.SubMenuAbierto.Visibles) s.AppendLine("  " + Opcion(i));
+            }
+            lock (Phone.Toasts)
+            {
+                foreach (string t in Phone.Toasts) s.AppendLine("toast: " + t);
+                Phone.Toasts.Clear();
+            }
+            foreach (string e in Phone.Errores) s.AppendLine("! app error: " + e);
+            Phone.Errores.Clear();
+            return s.ToString().TrimEnd('\n');
+        }
+
+        static string Etiqueta(Activity a) =>
+            a.GetType().GetCustomAttributes(typeof(ActivityAttribute), true).OfType<ActivityAttribute>().FirstOrDefault()?.Label;
+
+        static string Opcion(MenuItem i) =>
+            (i.IdNombre != null ? "[" + i.IdNombre + "] " : "") + i.TitleFormatted + (i.IsEnabled ? "" : " (disabled)") + (i.HasSubMenu ? " >" : "");
+
+        static void Dialogo(StringBuilder s, Dialog d)
+        {
+            var ad = d as AlertDialog;
+            s.AppendLine("-- dialog" + (d.Titulo != null ? " \"" + d.Titulo + "\"" : "") + (d is ProgressDialog ? " (progress)" : "") + " --");
+            if (ad?.Mensaje != null) s.AppendLine("  " + ad.Mensaje.Replace("\n", "\n  "));
+            if (ad?.Items != null)
+                for (int i = 0; i < ad.Items.Length; i++)
+                    s.AppendLine("  [" + i + "] " + (ad.Marcados != null ? (ad.Marcados[i] ? "[x] " : "[ ] ") : ad.Elegido == i ? "(o) " : "") + ad.Items[i]);
+            Vistas(s, d.Contenido, "  ");
+            if (ad != null && ad.Botones.Count > 0)
+                s.AppendLine("  buttons: " + string.Join(" ", ad.Botones.OrderBy(b => -b.Key).Select(b => "[" + b.Value.Text + "]")));
+        }
+
+        /// <summary>Visible views: leaves with an id or a text, and lists with their rows.</summary>
+        public static void Vistas(StringBuilder s, View v, string sangria)
+        {
+            if (v == null || v.Visibility != ViewStates.Visible) return;
+            if (v is AdapterView av) { Lista(s, av, sangria); return; }
+            if (v is ViewGroup g)
+            {
+                foreach (var h in g.Hijos) Vistas(s, h, sangria);
+                return;
+            }
+            string desc = Describir(v);
+            if (desc != null) s.AppendLine(sangria + desc);
+        }
+
+        public static string Describir(View v)
+        {
+            string texto = Texto(v);
+            if (v.IdNombre == null && string.IsNullOrEmpty(texto)) return null;
+            var d = new StringBuilder();
+            d.Append(v.IdNombre != null ? v.IdNombre.PadRight(24) + " " : "".PadRight(25));
+            d.Append(v.GetType().Name);
+            if (!string.IsNullOrEmpty(texto)) d.Append(" \"" + texto.Replace("\n", "\\n") + "\"");
+            else if (v is TextView t && !string.IsNullOrEmpty(t.Hint)) d.Append(" (hint \"" + t.Hint + "\")");
+            if (v is ICheckable c) d.Append(c.Checked ? " [x]" : " [ ]");
+            if (v is ImageView i && i.Imagen != null) d.Append(" (" + i.Imagen + ")");
+            if (v is TextView e && e.Error != null) d.Append(" (error: " + e.Error + ")");
+            if (!v.Enabled) d.Append(" (disabled)");
+            return d.ToString();
+        }
+
+        public static string Texto(View v)
+        {
+            if (v is TextView t) return t.Oculto ? new string('*', t.Text.Length) : t.Text;
+            return null;
+        }
+
+        static void Lista(StringBuilder s, AdapterView av, string sangria)
+        {
+            string nombre = av.IdNombre ?? "";
+            if (av is Spinner sp)
+            {
+                string elegido = sp.SelectedItemPosition >= 0 && sp.SelectedItemPosition < sp.Count ? Phone.Textos(sp.Fila(sp.SelectedItemPosition)) : "";
+                s.AppendLine(sangria + nombre.PadRight(24) + " Spinner \"" + elegido + "\" (" + (sp.SelectedItemPosition + 1) + "/" + sp.Count + ")" + (sp.Enabled ? "" : " (disabled)"));
+                return;
+            }
+            if (av is ExpandableListView ex && ex.ExpandableListAdapter != null)
+            {
+                var ea = ex.ExpandableListAdapter;
+                s.AppendLine(sangria + nombre.PadRight(24) + " ExpandableListView, " + ea.GroupCount + " groups");
+                for (int g = 0; g < ea.GroupCount && g < MaxFilas; g++)
+                {
+                    bool abierto = ex.IsGroupExpanded(g);
+                    s.AppendLine(sangria + "  [" + g + "] " + (abierto ? "v " : "> ") + Phone.Textos(ea.GetGroupView(g, abierto, null, ex)));
+                    if (abierto)
+                        for (int c = 0; c < ea.GetChildrenCount(g); c++)
+                            s.AppendLine(sangria + "    [" + g + "." + c + "] " + Phone.Textos(ea.GetChildView(g, c, c == ea.GetChildrenCount(g) - 1, null, ex)));
+                }
+                return;
+            }
+            int n = av.Count;
+            s.AppendLine(sangria + nombre.PadRight(24) + " " + av.GetType().Name + ", " + n + " rows" + (av.Enabled ? "" : " (disabled)"));
+            if (av is ListView lv) foreach (var h in lv.Cabeceras) Vistas(s, h, sangria + "  ");
+            for (int i = 0; i < n && i < MaxFilas; i++)
+            {
+                string marca = av is AbsListView al && al.ChoiceMode != ChoiceMode.None ? (al.IsItemChecked(i) ? "[x] " : "[ ] ") : "";
+                s.AppendLine(sangria + "  [" + i + "] " + marca + Phone.Textos(av.Fila(i)));
+            }
+            if (n > MaxFilas) s.AppendLine(sangria + "  ... " + (n - MaxFilas) + " more");
+            if (n == 0 && av.EmptyView != null) Vistas(s, av.EmptyView, sangria + "  ");
+        }
+    }
+}

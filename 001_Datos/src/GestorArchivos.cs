@@ -3280,6 +3280,42 @@ public sealed class GestorArchivos
         }
     }
 
+    /// <summary>Deletes every data file of the revision (all its zones) of the centre and forgets them in memory.</summary>
+    public static void EliminarArchivosRevision(int pIdCentro, string pCodigoRevision)
+    {
+        string sufijo = pCodigoRevision.Replace("/", "").Replace("-", "");
+        foreach (string archivo in Directory.GetFiles(strRutaArchivos, "Data" + pIdCentro + "*" + sufijo + ".dat"))
+        {
+            string id = Path.GetFileNameWithoutExtension(archivo).Substring(4);
+            dicArchivosRevision?.Remove(id);
+            File.Delete(archivo);
+        }
+    }
+
+    /// <summary>Closes the revision file in use (as CloseZonaRevision; pDescargarMemoria also drops its data from memory).</summary>
+    public static void Close(bool pDescargarMemoria = true) => CloseZonaRevision(pDescargarMemoria);
+
+    /// <summary>Whether revision data files are kept indexed; then a finished revision leaves a local file of its own.</summary>
+    public static bool ConIndexados_Dat;
+
+    /// <summary>Ids of the revision files the open revision screen works on (GuardarVariablesDePath keeps them,
+    /// LimpiarRutasSeleccionActual empties them).</summary>
+    public static List<string> RutasSeleccionActual = new List<string>();
+    public static void GuardarVariablesDePath(System.Collections.IEnumerable pZonas) => RutasSeleccionActual = dicArchivosRevision?.Keys.ToList() ?? new List<string>();
+    public static void LimpiarRutasSeleccionActual() => RutasSeleccionActual.Clear();
+
+    /// <summary>Writes the open revision's file and returns a copy of its data as the finished revision's dataset.</summary>
+    public static dsSincronizacion CrearArchivoLocalDatFinalizado(object pZona)
+    {
+        dsSincronizacion ds = new dsSincronizacion();
+        if (_archivodatrevision.Ds != null)
+        {
+            GuardarArchivoDatRevision();
+            ds.Merge(_archivodatrevision.Ds);
+        }
+        return ds;
+    }
+
     public static void EliminarArchivoCambios()
     {
         try

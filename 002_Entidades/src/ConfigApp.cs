@@ -343,6 +343,22 @@ public class ConfigApp : Base<ConfigApp>, IGetMappedProp, IDisplayName
         set { _verificacionpresencial = value; }
     }
 
+    /// <summary>The app's system variables as JSON, and the report, capture, lock, debug and path-tracking flags (0/1).</summary>
+    private string _jsonvariables;
+    public string JsonVariables { get { return _jsonvariables; } set { _jsonvariables = value; } }
+    private byte _enviarreporttelrator;
+    public byte EnviarReportTelrator { get { return _enviarreporttelrator; } set { _enviarreporttelrator = value; } }
+    private byte _enviarcapturasbeta;
+    public byte EnviarCapturasBeta { get { return _enviarcapturasbeta; } set { _enviarcapturasbeta = value; } }
+    private byte _accesominimolock;
+    public byte AccesoMinimoLock { get { return _accesominimolock; } set { _accesominimolock = value; } }
+    private byte _peticiontelratordebug;
+    public byte PeticionTelratorDebug { get { return _peticiontelratordebug; } set { _peticiontelratordebug = value; } }
+    private byte _seguimientopathubicacion;
+    public byte SeguimientoPathUbicacion { get { return _seguimientopathubicacion; } set { _seguimientopathubicacion = value; } }
+    /// <summary>1 when a material's size (its content type) is asked for when it is added.</summary>
+    public byte PedirTamanoMaterial { get; set; }
+
     #region IGetMappedProp Members
 
     /// <summary>
@@ -517,6 +533,14 @@ public class ConfigApp : Base<ConfigApp>, IGetMappedProp, IDisplayName
             case "firmaobligatoriaclienteprecierreentrega":
                 strRetorno = "FirmaObligatoriaClientePreCierreEntrega";
                 break;
+
+            case "jsonvariables": strRetorno = "JsonVariables"; break;
+            case "enviarreporttelrator": strRetorno = "EnviarReportTelrator"; break;
+            case "enviarcapturasbeta": strRetorno = "EnviarCapturasBeta"; break;
+            case "accesominimolock": strRetorno = "AccesoMinimoLock"; break;
+            case "peticiontelratordebug": strRetorno = "PeticionTelratorDebug"; break;
+            case "seguimientopathubicacion": strRetorno = "SeguimientoPathUbicacion"; break;
+            case "pedirtamanomaterial": strRetorno = "PedirTamanoMaterial"; break;
         }
         // Columns not listed, including any new setting, give an empty string until a case is
         // added here.

@@ -194,6 +194,13 @@ public class EquipamientoGeneral : Base<EquipamientoGeneral>, IGetMappedProp, ID
         return "";
       }
     }
+    /// <summary>1 when the equipment is left out of revisions (its row's ExcluirRevision column).</summary>
+    public byte ExcluirRevision
+    {
+      get { return _datarow != null && _datarow.Table.Columns.Contains("ExcluirRevision") && _datarow["ExcluirRevision"] != DBNull.Value ? Convert.ToByte(_datarow["ExcluirRevision"]) : (byte)0; }
+      set { SetValor("ExcluirRevision", value); }
+    }
+
 	public void SetValor(string pPropiedad, Object pValor)
     {
       string propiedad = pPropiedad;

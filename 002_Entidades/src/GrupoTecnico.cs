@@ -24,6 +24,10 @@ public class GrupoTecnico : Base<GrupoTecnico>, IGetMappedProp, IDisplayName
     private string _descripcion = "";
     public string Descripcion { get { return _descripcion; } set { _descripcion= value; } }
 
+    /// <summary>The group's code and its name (the description) as the corrective form shows them.</summary>
+    public string Codigo { get; set; }
+    public string Nombre => Descripcion;
+
       private byte _activo = 1;
     public byte Activo
     {

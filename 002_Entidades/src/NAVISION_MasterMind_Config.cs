@@ -30,6 +30,11 @@ public class NAVISION_MasterMind_Config : Base<NAVISION_MasterMind_Config>, IGet
 		get { return _idObjeto; } 
 		set { _idObjeto = value; }
 	}
+	/// <summary>1: a MasterMind report is sent when a revision ends; days a closed revision may still be reopened.</summary>
+	private int _enviarreportmastermind;
+	public int EnviarReportMasterMind { get { return _enviarreportmastermind; } set { _enviarreportmastermind = value; } }
+	private int _diaspermitidosreabrirrevision;
+	public int DiasPermitidosReAbrirRevision { get { return _diaspermitidosreabrirrevision; } set { _diaspermitidosreabrirrevision = value; } }
 
 
 
@@ -50,6 +55,9 @@ public class NAVISION_MasterMind_Config : Base<NAVISION_MasterMind_Config>, IGet
 		string propiedad = pFieldName.Trim().Replace("_","").ToLower();
 		if (propiedad == "idobjeto"){
 			mappedField = "IdObjeto";
+		}
+		else if (propiedad == "enviarreportmastermind" || propiedad == "diaspermitidosreabrirrevision"){
+			mappedField = propiedad == "enviarreportmastermind" ? "EnviarReportMasterMind" : "DiasPermitidosReAbrirRevision";
 		}
 		return mappedField;
 	}

@@ -100,6 +100,10 @@ public class Producto : Base<Producto>, IGetMappedProp, IDisplayName
         }
     }
 
+    /// <summary>The product's quantity per unit (the quantity a material starts with) and its content type.</summary>
+    public double Cantidad { get; set; }
+    public int IdObjTipoContenido { get; set; }
+
     #region IGetMappedProp Members
 
     /// <summary>
@@ -132,6 +136,14 @@ public class Producto : Base<Producto>, IGetMappedProp, IDisplayName
 
             case "alias":
                 strRetorno = "Alias";
+                break;
+
+            case "cantidad":
+                strRetorno = "Cantidad";
+                break;
+
+            case "idobjtipocontenido":
+                strRetorno = "IdObjTipoContenido";
                 break;
         }
         return strRetorno;

@@ -755,6 +755,21 @@ public class Revision : Base<Revision>, IGetMappedProp, IDisplayName
                 _idObjeto = value;
             }
         }
+
+        private float _cantidadStockLote;
+
+        /// <summary>The lot's quantity in stock (its Cantidad column).</summary>
+        public float CantidadStockLote
+        {
+            get
+            {
+                return _cantidadStockLote;
+            }
+            set
+            {
+                _cantidadStockLote = value;
+            }
+        }
         /// <summary>
         /// Case-sensitive matching: the column name must already be lower case to map.
         /// </summary>
@@ -1882,6 +1897,14 @@ public class Revision : Base<Revision>, IGetMappedProp, IDisplayName
                 _email = value;
             }
         }
+
+        /// <summary>The technician's code (idtrab), name (NombreApellido) and mail, as the corrective
+        /// form reads them; Alta ("S") and FDateBaja say whether and until when the technician is active.</summary>
+        public string Codigo => idtrab;
+        public string Nombre => NombreApellido;
+        public string Email => email;
+        public string Alta { get; set; }
+        public DateTime FDateBaja { get; set; }
 
         public string telefono
         {

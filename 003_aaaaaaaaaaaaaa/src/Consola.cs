@@ -52,6 +52,25 @@ namespace aaaaaaaaaaaaaa
             });
         }
 
+        /// <summary>A long message, in a dialog (its text scrolls) with its title and an Ok button.</summary>
+        public static void MostrarMensajeConScroll(string pMensaje, string pTitulo = "", int duracionMostrarMensaje = 0, bool animacionEntradaMensaje = false, bool pOpcion1 = false, bool pOpcion2 = false, bool pOpcion3 = false)
+        {
+            MostrarAlerta(pTitulo, pMensaje);
+        }
+
+        /// <summary>A dialog with a title, a message and an Ok button.</summary>
+        public static void MostrarAlerta(string pTitulo, string pMensaje)
+        {
+            Mostrar(c => new AlertDialog.Builder(c).SetTitle(pTitulo).SetMessage(pMensaje).SetPositiveButton("Ok", delegate { }).Show());
+        }
+
+        /// <summary>An error no screen handled: it goes to the log.</summary>
+        public static void HandleException(Exception pExcepcion)
+        {
+            WriteLine("Error no controlado: " + pExcepcion?.Message);
+            Datos.Log.RegisterException(pExcepcion);
+        }
+
         static void Mostrar(Action<Context> pMostrar)
         {
             Context c = _context ?? Application.Context;

@@ -29,6 +29,9 @@ namespace aaaaaaaaaaaaaa
 
         private IMenuItem oItemMenu;
 
+        /// <summary>Test mode: screens show extra progress messages. Nothing in the code turns it on.</summary>
+        public static bool ModoPruebas;
+
         public delegate void SelectItemComboHandler(object sender, SelectItemComboEventArgs e);
         public event SelectItemComboHandler SelectItemComboEvent;
 

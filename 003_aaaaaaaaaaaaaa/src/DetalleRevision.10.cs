@@ -27,6 +27,22 @@ namespace aaaaaaaaaaaaaa
     /// </summary>
     public partial class DetalleRevision : Activity
     {
+        /// <summary>With nothing to inspect, moves the list on to the next zone of the revision (after the one shown).</summary>
+        void PasarAutomaticamenteASiguienteZonaSinRevisiones()
+        {
+            int i = oListZonasFinal.FindIndex(z => z.IdObjeto == intZona) + 1;
+            if (i >= oListZonasFinal.Count)
+                return;
+            intZona = oListZonasFinal[i].IdObjeto;
+            intConjunto = 0;
+            oAdapter.Conjuntofiltro = 0;
+            oAdapter.ZonaFiltro = intZona;
+            oAdapter.ActualizarLista(oRevision, intZona, intConjunto, true);
+        }
+
+        /// <summary>With nothing to inspect, goes on to the signature and closing of the revision.</summary>
+        void PasarAutomaticamenteAFirmaYCerrado() => PreCerrarRevision();
+
         /// <summary>
         /// Duplica las comillas simples de un valor para poder incluirlo en un filtro
         /// </summary>

@@ -343,6 +343,7 @@ namespace aaaaaaaaaaaaaa
 
 
                 imgFinalizarRevision = (ImageView)FindViewById(Resource.Id.imgFinalizarRevision);
+                btnFinalizarPrecerrada = FindViewById(Resource.Id.btnFinalizarPrecerrada);
 
                 // A job already marked complete in the integration system is read-only. This runs
                 // after the buttons above have read bEditable, so only the controls set from here
@@ -794,17 +795,18 @@ namespace aaaaaaaaaaaaaa
             return availableActivities != null && availableActivities.Count > 0;
         }
 
-        // Handlers OnCreate hooks to its icons that no piece of the first commit declares: their
-        // bodies are not in the commit, so tapping these icons does nothing.
+        // Handlers OnCreate hooks to its icons that no piece of the first commit declares (the finish, reopen and send
+        // icons do their work on a long press).
+        // Nothing in the first commit says what this does (each of the handlers below).
+        void imgReAbrir_Click(object sender, EventArgs e) { }
+        void imgSincronizarRevision_Click(object sender, EventArgs e) { }
         void BtnCambiarEstadoCorrectivo_Click(object sender, EventArgs e) { }
         void BtnExcel_Click(object sender, EventArgs e) { }
         void btnExcelDel_LinClick(object sender, EventArgs e) { }
         void imgFiltrarConjunto_Click(object sender, EventArgs e) { }
         void btnMostrarPublicidad_Click(object sender, EventArgs e) { }
         void imgFinalizarRevision_Click(object sender, EventArgs e) { }
-        void imgReAbrir_Click(object sender, EventArgs e) { }
         void imgFotos_Click(object sender, EventArgs e) { }
-        void imgSincronizarRevision_Click(object sender, EventArgs e) { }
         void ImgAcoptarFirma_Click(object sender, EventArgs e) { }
         void ImgLimpiarFirma_Click(object sender, EventArgs e) { }
         void btnPlanificarRevision_Click(object sender, EventArgs e) { }

@@ -18,7 +18,9 @@ using Android.Util;
 using Xamarin.Essentials;
 using System.Data;
 using System.Drawing;
+using NAVISIONEnums;
 using FlatUI;
+using Sincronizacion.Model;
 using Newtonsoft.Json;
 
 namespace aaaaaaaaaaaaaa
@@ -87,7 +89,7 @@ namespace aaaaaaaaaaaaaa
         int total_equipos_aux;
         int operacion_al_finalizar;
         ConfigNE oConfigNE = new ConfigNE();
-        ConfigApp oConfigApp;
+        ConfigApp oConfigApp => oConfig;
         IMenu oMenuConfig;
         NAVISION_MasterMind_Config oMasterMindConfig;
         ImageView imgSincronizarRevision;
@@ -113,6 +115,62 @@ namespace aaaaaaaaaaaaaa
         bool _bPasarAutomFirma;
         bool _bPluginLocalDb;
         bool _bPluginLocation;
+        VarConfSis oVarConfSis;
+        GestorComunicaciones oGestorComunicaciones;
+        NAVISIONNñ oNAVISIONNñ = new NAVISIONNñ();
+
+        /// <summary>Switches the signing step off: clears the signing message of the system variables (read from
+        /// the settings' JSON when not loaded yet).</summary>
+        static void desactivarFirma(ConfigApp pConfig, ref VarConfSis pVars)
+        {
+            pVars ??= string.IsNullOrEmpty(pConfig?.JsonVariables) ? new VarConfSis() : JsonConvert.DeserializeObject<VarConfSis>(pConfig.JsonVariables);
+            pVars.mensajeFirmaApp = "";
+            Negocio.Global.ConFirmaALLALIO = false;
+        }
+
+        /// <summary>Marks the system variables as changed now.</summary>
+        void ResetLastModified() => oVarConfSis.LastModified = DateTime.Now;
+
+        /// <summary>Runs the full sync of the revision (ProcesarSincronizacion) in the background, ending with pOperacion.</summary>
+        void ContinuarSincronizandoDeFormaParalela(TelratorDialog pDialogo, bool pForzar, bool pFlag, int pOperacion)
+        {
+            pDialog = pDialogo;
+            pForzarDescargaCompleta = pForzar;
+            operacion_al_finalizar = pOperacion;
+            ProcesarSincronizacion(DateTime.Now.ToString());
+        }
+
+        /// <summary>Cancels the screen's pending work before its data is released.</summary>
+        void ToDispose() => CancelarTareaPrevia();
+
+        /// <summary>Data sets no longer used, released once none of them is the open revision's.</summary>
+        static readonly Queue<DataSet> colaDataSetsEliminar = new Queue<DataSet>();
+        void EncolarDataSetAEliminarYEliminarSiEsPosible(DataSet pDs)
+        {
+            if (pDs != null)
+                colaDataSetsEliminar.Enqueue(pDs);
+            while (colaDataSetsEliminar.Count > 0 && colaDataSetsEliminar.Peek() != GestorArchivos.ArchivoDatRevision.Ds)
+                colaDataSetsEliminar.Dequeue().Dispose();
+        }
+
+        /// <summary>Downloads the centre's equipment, then opens the barcode scanner (DescargaEquiposFinalizada).</summary>
+        void ClickAgregarEquiposCodigoBarras(object sender, EventArgs e)
+        {
+            UIHelper.CrearProgressBar("Telrator", "Descargando equipos, por favor espere...", 0, false, false);
+            IniciarTarea();
+            Task.Factory.StartNew(() =>
+            {
+                Data.DataService.PermitirGuardar = true;
+                try { return mensaje = new RevisionHistoricoCentroNE().DescargarEquipos(oRevision.IdObjCentro, 0, "Equipamiento", true); }
+                finally { Data.DataService.PermitirGuardar = false; }
+            }, tokenTask).ContinueWith(DescargaEquiposFinalizada, tokenTask);
+        }
+
+        /// <summary>Puts the progress bar back at the step given.</summary>
+        void UpdateProgressEventVuelveAHacerNPasos(NAVISION.StepProgressloseEventArgs e) => RunOnUiThread(() => { if (_progressDialog != null) _progressDialog.Progress = e.Pasos; });
+
+        /// <summary>On the last step, shows its message (if any) on the progress bar.</summary>
+        void UpdateProgressEventAvisoUltimo(NAVISION.StepProgressloseEventArgs e) => RunOnUiThread(() => { if (_progressDialog != null && e.Ultimo && e.Mensaje != "") _progressDialog.SetMessage(e.Mensaje); });
 
         /// <summary>Cancels the previous task of this screen and gives tokenTask a new source.</summary>
         public CancellationTokenSource IniciarTarea()

@@ -30,6 +30,38 @@ namespace aaaaaaaaaaaaaa
 {
 	public partial class DetalleRevision : Activity
 	{
+		/// <summary>The revision's collapsible list (its zones and their systems).</summary>
+		ExpandableListView lstDetalleRevisionColapsable => lstDetalleRevision;
+
+		/// <summary>The pre-close button is the finish image (its long press pre-closes); the button that finishes a
+		/// pre-closed revision is looked up in OnCreate.</summary>
+		View btnPreCerrar => imgFinalizarRevision;
+		View btnFinalizarPrecerrada;
+
+		/// <summary>Reads the revision's SAP order anew; with one (and the integration config present) reopening is
+		/// disabled, as when the screen opens.</summary>
+		void ObtenerOrdenSAP(string pCodigoRevision)
+		{
+			oRevision.OrdenSAP = oRevisionPlanificadaNE.GetByCodigo(pCodigoRevision, false).OrdenSAP;
+			if (oNAVISION_MasterMind_ConfigME.Get() != null && !string.IsNullOrEmpty(oRevision.OrdenSAP) && oRevision.OrdenSAP != "0")
+				imgReAbrir.Enabled = false;
+		}
+
+		/// <summary>The names of the revision's zones that were synced, as shown to the technician.</summary>
+		string chkTextoZonas = "";
+		static string ObtenerZonasSincronizadas(List<string> pZonas, string pTexto, bool pAcumular)
+			=> (pAcumular && pTexto != "" ? pTexto + ", " : "") + string.Join(", ", pZonas);
+
+		/// <summary>Deletes the revision's local files (every zone), so it is downloaded anew.</summary>
+		void BorrarRevisionBDLocal(string pCodigoRevision, bool pTodasLasZonas) => GestorArchivos.EliminarArchivosRevision(oRevision.IdObjCentro, pCodigoRevision);
+
+		/// <summary>Empties the zone and predefined-value caches, so the sync's data is read afresh.</summary>
+		void BorrarCacheDiccionariosAsincronizar()
+		{
+			oZonaNE.ClearCache();
+			oValorPredefinidoAtribNE.ClearCache();
+		}
+
 
 		/// <summary>
 		/// A long press pre-closes the revision. When online it syncs first, and when offline it

@@ -28,6 +28,7 @@ using System.Net.Http;
 using Xamarin_CB = Android.Content.Res.Resources;
 using Java.IO;
 using Object = Java.Lang.Object;
+using SincroServiceCliente = Sincronizacion.SyncroServiceCliente;
 
 
 namespace aaaaaaaaaaaaaa
@@ -305,6 +306,16 @@ namespace aaaaaaaaaaaaaa
         /// Sends every zone with local changes, downloads the zones the server marks as changed,
         /// saves everything, and syncs the general tables when the revision is complete.
         /// </summary>
+        /// <summary>After the full sync: shows pMensajeError if there is one, else goes on to the revision's closing.</summary>
+        void EnviarDatosFinalizarRevision(string pMensajeError, bool pFlag)
+        {
+            Global.QuitarFijacionRotacion(this);
+            if (pMensajeError != "")
+                Consola.MostrarMensaje(pMensajeError);
+            else
+                PreCerrarRevision(true);
+        }
+
         private async void SincronizarDatosCompletosRevision(bool bForzarDescargaCompleta,Dialog dialogConfirmacion)
         {
             Negocio.Global.StartClock("Iniciar sincronizacion completa de revision");

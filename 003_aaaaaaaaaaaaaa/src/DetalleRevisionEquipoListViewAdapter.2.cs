@@ -454,7 +454,7 @@ namespace aaaaaaaaaaaaaa {
                         if (chkTextCheckRevision != null)
                         {
                             try {
-                                ListadoEventArgs Lea = new Datos.ListadoEventArgs(oAtributoRevision.IdObjeto);
+                                ListadoEventArgs Lea = new ListadoEventArgs(oAtributoRevision.IdObjeto);
                                 if (SetCheckEvent != null) {
                                     SetCheckEvent(chkTextCheckRevision, Lea);
                                 }
@@ -1055,7 +1055,7 @@ namespace aaaaaaaaaaaaaa {
                         // the capture screen. 3 means it is already picked up and opens the
                         // workshop view, and that button stays enabled even when the row is
                         // read-only.
-                        bool bEstaEnRecogida = oRecogidaNE.EstaEquipoEnRecogidaRevision(codigo_revision, oGrupo.Equipamiento.IdObjeto, oTipoEquipamientoPadre.IdObjeto, oRevisionPlan.IdObjCentro, ref drRecogida);
+                        bool bEstaEnRecogida = oRecogidaNE.EstaEquipoEnRecogidaRevision(codigo_revision, oGrupo.Equipamiento.IdObjeto, oTipoEquipamientoPadre.IdObjeto, oRevisionPlan.IdObjCentro, out drRecogida);
                         bool bEstaEnRecogidaCompletado = oRecogidaNE.EstaEquipoEnRecogidaRevisionCompletado(codigo_revision, oGrupo.Equipamiento.IdObjeto, oTipoEquipamientoPadre.IdObjeto, oRevisionPlan.IdObjCentro);
                         String strEnRecogida = "";
                         if (bEstaEnRecogida) {

@@ -23,6 +23,41 @@ namespace aaaaaaaaaaaaaa
 {
     partial class DetalleRevisionEquipoListViewAdapter : BaseExpandableListAdapter
     {
+        private Android.Content.Res.Resources res => _activity.Resources;
+        private ImageView imgComentario;
+        private List<GrupoEquipamiento> oListConjuntos;
+
+        /// <summary>The group of the equipment under review.</summary>
+        private GrupoEquipo oGrupo => _dictGroup[_lstGroupID[0]];
+
+        /// <summary>
+        /// Takes a rear-camera photo as the equipment list does (at most 2000 px a side, quality
+        /// 40, not saved to the album) and hands it to Prepro_imgFotos_Click on the UI thread. A
+        /// camera failure is only logged, and the photo is then null.
+        /// </summary>
+        private async void TomarFoto()
+        {
+            MediaFile file = null;
+            try
+            {
+                file = await Plugin.Media.CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+                {
+                    Directory = "Telrator",
+                    SaveToAlbum = false,
+                    CompressionQuality = 40,
+                    CustomPhotoSize = 50,
+                    PhotoSize = PhotoSize.MaxWidthHeight,
+                    MaxWidthHeight = 2000,
+                    DefaultCamera = CameraDevice.Rear
+                });
+            }
+            catch (System.Exception ex)
+            {
+                Datos.Consola.WriteLine("Error al tomar foto a nivel de sistema:" + ex.Message);
+            }
+            _activity.RunOnUiThread(() => Prepro_imgFotos_Click(file));
+        }
+
         #region MetodosClick
 
         void imgComentario_Click(object sender, EventArgs e)
@@ -421,7 +456,7 @@ namespace aaaaaaaaaaaaaa
                         List<string> oListIDEquipos = new List<string>();
                         oListIDEquipos.Add(idEquipo.ToString());
 
-                        DataRow oRecogidaCopiaServ = null;
+                        DataRow drRecogida = null;
                         TipoEquipamiento oTipoEquipamientoServicio = oTipoEquipamientoNE.GetByID(idTipoEquipamientoSistema.ToString(), true);
 
                         // Only this one equipment is included: no copy for all equipment and no
@@ -430,7 +465,7 @@ namespace aaaaaaaaaaaaaa
                         bool recogerEquiposPuntuales = false;
                         bool entregarEquiposPuntuales = false;
 
-                        int estadoRetorno = oServicioNE.GenerarServicioRevision(codigo_revision, oRevisionPlan.Centro, oTipoEquipamientoServicio, oListIDEquipos, new List<string>(), generarCopiaParaTodosLosEquipos, recogerEquiposPuntuales, entregarEquiposPuntuales, ref oRecogidaCopiaServ, oRevisionPlan.IdObjGrupoTecnico);
+                        oServicioNE.GenerarServicioRevision(codigo_revision, oRevisionPlan.Centro, oTipoEquipamientoServicio, oListIDEquipos, new List<string>(), generarCopiaParaTodosLosEquipos, recogerEquiposPuntuales, entregarEquiposPuntuales, ref drRecogida, oRevisionPlan.IdObjGrupoTecnico);
 
                         String mensaje_guardar;
                         // Everything after the service call depends on drRecogida; if it is null,

@@ -12,7 +12,6 @@ using Android.Graphics;
 using Entidades;
 using System.Data;
 using BaseNegocio;
-using Negocio;
 using Android.Graphics.Drawables;
 using Android.Views;
 using Java.IO;
@@ -932,7 +931,7 @@ namespace aaaaaaaaaaaaaa
                         }
                         catch (System.Exception ex)
                         {
-                            txtAtributoNoRevisableEditado.SetText(DateTimeExtensions.ToShortDateString2(StringExtensions.ToDateTime(value.ToString())), TextView.BufferType.Normal);
+                            txtAtributoNoRevisableEditado.SetText(DateTimeExtensions.ToShortDateString2(Negocio.StringExtensions.ToDateTime(value.ToString())), TextView.BufferType.Normal);
                         }
                         GuardarAtributoNoRevisable(value.ToString(), oCampoEditado);
                     }
@@ -955,7 +954,7 @@ namespace aaaaaaaaaaaaaa
                         }
                         catch (System.Exception ex)
                         {
-                            txtAtributoRevisableEditado.SetText(DateTimeExtensions.ToShortDateString2(StringExtensions.ToDateTime(value.ToString())), TextView.BufferType.Normal);
+                            txtAtributoRevisableEditado.SetText(DateTimeExtensions.ToShortDateString2(Negocio.StringExtensions.ToDateTime(value.ToString())), TextView.BufferType.Normal);
                         }
                     }
                     else

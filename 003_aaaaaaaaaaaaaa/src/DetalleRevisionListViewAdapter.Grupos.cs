@@ -237,5 +237,17 @@ namespace aaaaaaaaaaaaaa
             bool bCorrecto = DataProvider.UpdateSincroClienteServidor(_revisionplanificada.Codigo, pZona.IdObjeto, ref dFechaUltimaSincronizacion, ref bRequiereSincronizarZona, false, ref porc, ref porcGeneral, ref mensaje, ref mensajePrivolor);
             return bCorrecto ? "" : mensaje;
         }
+
+        /// <summary>Adds the equipment's type (pTipoEquipoPadre) to the revision in the zone, as the screen adds the
+        /// types it lists, and links the equipment to the corrective action or installation IdAccionCorrectiva.</summary>
+        public void AgregarTipoEquipamientoYVincularEquipoInstalacionCorrectivo(System.Data.DataRow drEquipo, int IdAccionCorrectiva, TipoEquipamiento pTipoEquipoPadre, Zona pZona)
+        {
+            RevisionPlanificadaTecnico r = _revisionplanificada;
+            oRevisionNE.AgregarTipoEquipamientoRevision(pTipoEquipoPadre, r.FechaPrevista.ToUniversalTime(), r.IdObjPeriodicidad, r.IdObjCentro, pZona.IdObjeto, r.Codigo, r, _bModoEquiposInstalacion, _bModoEquiposCorrectivo);
+            AccionCorrectivaEquipamiento oVinculo = new AccionCorrectivaEquipamiento { IdObjAccionCorrectiva = IdAccionCorrectiva, IdObjEquipamiento = (int)drEquipo["IdObjeto"] };
+            new AccionCorrectivaEquipamientoNE().Guardar(ref oVinculo);
+            Global.GuardarCambiosLocalesGeneralDirecto(false);
+            NotifyDataSetChanged();
+        }
     }
 }

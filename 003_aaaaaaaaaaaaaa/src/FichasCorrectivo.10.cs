@@ -503,7 +503,8 @@ namespace aaaaaaaaaaaaaa
         /// Fills the material picker of the add-material dialog. The product list is loaded once
         /// and reloaded only when refrescar is true.
         /// </summary>
-        public async void CargarComboProducto(bool refrescar = false,string pReferenciaEncontrada = "")
+        /// <param name="Local">The stock location the material dialog was opened for (the catalogue shown is the same).</param>
+        public async void CargarComboProducto(bool refrescar = false,string pReferenciaEncontrada = "", string Local = "")
         {
             try
             {
@@ -908,31 +909,6 @@ namespace aaaaaaaaaaaaaa
             }
         }
 
-        /// <summary>
-        /// Returns the position of the material with the given id in oListMateriales. When there is
-        /// no match the result equals the list's count, so for a 3-item list a missing id gives 3.
-        /// </summary>
-        private int BuscarPosicionLista(int pId)
-        {
-            try
-            {
-                int indice = 0;
-
-                foreach (MaterialAsistencia oMaterial in oListMateriales)
-                {
-                    if (oMaterial.IdObjeto == pId)
-                    {
-                        break;
-                    }
-                    indice++;
-                }
-                return indice;
-            }
-            catch (Exception ex)
-            {
-                throw ex;
-            }
-        }
 
         #endregion
 

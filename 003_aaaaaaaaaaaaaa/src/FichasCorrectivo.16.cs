@@ -1241,5 +1241,17 @@ namespace aaaaaaaaaaaaaa
                 txtFechaNotificacion.Click += clickFechaNotificacion;
             }
         }
+
+        private void FinVerificarRiesgo(object sender, EventArgs e)
+        {
+            // Nothing in the first commit says what this does.
+        }
+
+        private void TxtDescripcionProblema_TextChanged(object sender, Android.Text.TextChangedEventArgs e) => CambiaCampo(sender, e);
+
+        private void AsignarVisibilidadColumnasTabla(bool pVisible)
+        {
+            // Nothing in the first commit says what this does.
+        }
     }
 }

@@ -518,5 +518,17 @@ namespace aaaaaaaaaaaaaa
             }
         }
         #endregion
+
+        /// <summary>Opens the equipment form on the equipment tapped (_idequipo).</summary>
+        private void AbrirFichaEquipo() => oActivity.RunOnUiThread(() => AgregarEquipo(_idequipo));
+
+        private void OnEliminarEquipo(object sender, EventArgs e) => clickQuitarEquipo(sender, e);
+
+        private void OnIconoEquipoClick(object sender, EventArgs e) => FotoEquipo_Click(sender, e);
+
+        private void OnEquipoItemLongClick(object sender, AdapterView.ItemLongClickEventArgs e)
+        {
+            // Nothing in the first commit says what this does.
+        }
     }
 }

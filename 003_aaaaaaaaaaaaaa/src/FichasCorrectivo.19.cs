@@ -883,5 +883,33 @@ namespace aaaaaaaaaaaaaa
                 });
             });
         }
+
+        /// <summary>
+        /// The date picker for a text view (as ParteDiarioAsistenciaGestion's): empty or 01/01/1900 starts at today,
+        /// only dates from 2000 on are taken, and pOrigen, when given, is shown again after closing.
+        /// </summary>
+        internal void AbrirDialogFecha(Dialog pDialog, TextView pTextViewOrigen, Dialog pOrigen = null)
+        {
+            pDialog.SetContentView(Resource.Layout.fecha_dialog);
+            DatePicker edValorFecha = (DatePicker)pDialog.FindViewById(Resource.Id.edValorFecha);
+            edValorFecha.DateTime = pTextViewOrigen.Text.Trim() == "" || pTextViewOrigen.Text == "01/01/1900" ? System.DateTime.Today : pTextViewOrigen.Text.ToDateTime();
+            ((Button)pDialog.FindViewById(Resource.Id.btnCancelaFecha)).Click += (a, b) =>
+            {
+                pDialog.Dismiss();
+                pOrigen?.Show();
+            };
+            ((Button)pDialog.FindViewById(Resource.Id.btnAceptaFecha)).Click += (a, b) =>
+            {
+                if (edValorFecha.DateTime.Year >= 2000)
+                {
+                    pTextViewOrigen.Text = edValorFecha.DateTime.ToShortDateString2();
+                    pDialog.Dismiss();
+                }
+                else
+                    Consola.MostrarMensaje("La fecha seleccionada no es valida. Debe ser mayor o igual al año 2000");
+                pOrigen?.Show();
+            };
+            pDialog.Show();
+        }
     }
 }

@@ -356,6 +356,25 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>
+        /// Fills the contact tab from the order, as GuardarFichaContacto saves it: the technicians' group
+        /// and the assignment date (MinValue shows as empty).
+        /// </summary>
+        public void CargarFichaContactoCorrectivo()
+        {
+            DataRow drAccionCorrectiva = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
+            if (drAccionCorrectiva == null)
+                return;
+            int idGrupoTecnico = drAccionCorrectiva.Field<int>("IdObjGrupoTecnico");
+            oGrupoTecnico = idGrupoTecnico == 0 ? null : ((BaseNE<GrupoTecnico>)oActivity.oGrupoTecnicoNE).GetByID(idGrupoTecnico);
+            TextView btnGrupoTecnico = oView.FindViewById<TextView>(Resource.Id.btnGrupoTecnico);
+            if (btnGrupoTecnico != null && oGrupoTecnico != null)
+                btnGrupoTecnico.Text = oGrupoTecnico.Codigo + " - " + oGrupoTecnico.Nombre;
+            EditText edtFechaAsignacion = oView.FindViewById<EditText>(Resource.Id.txtFechaAsignacion);
+            if (edtFechaAsignacion != null && drAccionCorrectiva["FechaAsignacion"] != DBNull.Value && drAccionCorrectiva.Field<DateTime>("FechaAsignacion") != DateTime.MinValue)
+                edtFechaAsignacion.Text = drAccionCorrectiva.Field<DateTime>("FechaAsignacion").ToFullDateHHMMString();
+        }
+
+        /// <summary>
         /// Saves the contact data. An empty pFechaAsignacion stores MinValue, but does not by
         /// itself trigger a save. A new group with a nonzero id sets phase 1 ("Pendiente Trabajo"),
         /// and group id 0 sets phase 0 ("Pendiente Asignar"). The phase is set only when some
@@ -851,6 +870,16 @@ namespace aaaaaaaaaaaaaa
 		/// hidden behind the progress bar until the end, so a half-filled form is never shown. If
 		/// an exception is thrown, the flag is not cleared and the view stays invisible.
 		/// </summary>
+        private void ComprobarEstadoRevisionesTrabajo()
+        {
+            // Nothing in the first commit says what this does.
+        }
+
+        private void MostrarPequenyaZona(View pView)
+        {
+            // Nothing in the first commit says what this does.
+        }
+
 		public async void CargarFichaDatosCorrectivo(View oldView = null)
         {
             try
@@ -1060,24 +1089,24 @@ namespace aaaaaaaaaaaaaa
                                 // 10/03 gives 15/03).
                                 if (oCentro.CAE == "N")
                                 {
-                                    EditText edtFechaNotificacion = oActivity.FindViewById<EditText>(Resource.Id.txtFechaNotificacion);
-                                    if (edtFechaNotificacion != null)
+                                    EditText edtNotificacionCentro = oActivity.FindViewById<EditText>(Resource.Id.txtFechaNotificacion);
+                                    if (edtNotificacionCentro != null)
                                     {
-                                        edtFechaNotificacion.Text = "";
+                                        edtNotificacionCentro.Text = "";
                                     }
                                 }
                                 else
                                 {
-                                    EditText edtFechaNotificacion = oActivity.FindViewById<EditText>(Resource.Id.txtFechaNotificacion);
-                                    if (edtFechaNotificacion != null)
+                                    EditText edtNotificacionCentro = oActivity.FindViewById<EditText>(Resource.Id.txtFechaNotificacion);
+                                    if (edtNotificacionCentro != null)
                                     {
-                                        EditText edtFechaPrevista = oActivity.FindViewById<EditText>(Resource.Id.txtFechaPrevista);
+                                        EditText edtPrevistaCentro = oActivity.FindViewById<EditText>(Resource.Id.txtFechaPrevista);
 
-                                        if (edtFechaPrevista != null)
+                                        if (edtPrevistaCentro != null)
                                         {
-                                            DateTime fechaPrevista = edtFechaNotificacion.Text.ToDateTime();
+                                            DateTime fechaPrevista = edtNotificacionCentro.Text.ToDateTime();
 
-                                            edtFechaPrevista.Text = fechaPrevista.ToShortDateString();
+                                            edtPrevistaCentro.Text = fechaPrevista.ToShortDateString();
                                             TextView edtFechaPrevistaFin = oActivity.FindViewById<TextView>(Resource.Id.txtFechaPrevistaFin);
 
                                             edtFechaPrevistaFin.Text = fechaPrevista.AddDays(5).ToShortDateString();

@@ -463,5 +463,8 @@ namespace aaaaaaaaaaaaaa
         #region Eventos
         public delegate void SelectItemComboHandler(object sender, SelectItemComboEventArgs e);
         #endregion
+
+        /// <summary>The camera capture CapturarImagen runs on its thread.</summary>
+        private void gih() => GuardarFotoActual();
     }
 }

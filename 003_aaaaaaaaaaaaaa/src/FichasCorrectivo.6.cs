@@ -548,6 +548,14 @@ namespace aaaaaaaaaaaaaa
                 Consola.WriteLine(ex.Message);
             }
         }
+
+        /// <summary>Opens the equipment form on the equipment pIdEquipo of type pTipoEquipamiento, only while the order is editable.</summary>
+        private void LanzarModificarEquipamiento(TipoEquipamiento pTipoEquipamiento, int pIdEquipo, int pIdAccionCorrectiva, bool pEditable)
+        {
+            if (pEditable)
+                AbrirPantallaAgregarEquipo(null, pIdEquipo, pTipoEquipamiento);
+        }
+
         /// <summary>
         /// Toggles the header detail sections together. The inspection-type section's state decides
         /// whether all four are shown or hidden.

@@ -864,5 +864,16 @@ namespace aaaaaaaaaaaaaa
             }
         }
         
+
+        /// <summary>Loads the order's materials into the materials list (CargarEventosMateriales closes the progress bar).</summary>
+        private void CargarMateriales()
+        {
+            DataRow oAccionCorrectiva = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
+            List<DataRow> oListMateriales = new List<DataRow>();
+            if (IdMaterialPrevisionListadoActual != 0)
+                oListMateriales = oAccionCorrectivaNE.GetAccionMateriales(IDPrincipal, IdObjProductoPrevision);
+            CargarEventosMateriales(new List<string> { "IdObjProducto + Descripcion", "Observaciones", "^Cantidad" }, oListMateriales,
+                new List<string> { "Producto", "Observaciones", "^UD" }, oConfigNE, oAccionCorrectiva);
+        }
     }
 }

@@ -441,6 +441,9 @@ namespace aaaaaaaaaaaaaa{
 
 		        }).Start();
 
+		        // The list of the order's forecast materials, built on that thread.
+		        void DoTaskFirm() => CargarMaterialesListado(oColumnas, oListMateriales, oColumnasAlias, oAccionCorrectiva);
+
 
 
 		        var btnAgregarMaterial = (ImageView) oView.FindViewById(Resource.Id.btn_inflater_accion_correctiva_materiales_agregar_material);

@@ -35,11 +35,11 @@ namespace aaaaaaaaaaaaaa
                 // open so the user can pick again.
                 if (edValorFecha.DateTime.Year >= 2000)
                 {
-                    string fecha = DateTimeExtensions.ToShortDateString2(edValorFecha.DateTime);
+                    string fecha = Entidades.DateTimeExtensions.ToShortDateString2(edValorFecha.DateTime);
                     // Hour and minute are not zero-padded. For example, 9:5 becomes "9:5:00", so
                     // StringExtensions.ToDateTimeTime must accept single-digit parts.
                     string hora = edValorHora.CurrentHour.ToString() + ":" + edValorHora.CurrentMinute.ToString() + ":00";
-                    txtFechaPrevista.Text = DateTimeExtensions.ToFullDateHHMMString(StringExtensions.ToDateTimeTime(fecha + " " + hora));
+                    txtFechaPrevista.Text = Negocio.DateTimeExtensions.ToFullDateHHMMString(StringExtensions.ToDateTimeTime(fecha + " " + hora));
                     // The parsed value goes into the record's aux field. The label only shows its
                     // formatted form.
                     oFicha.fecha_prevista_aux = StringExtensions.ToDateTimeTime(fecha + " " + hora);
@@ -79,9 +79,9 @@ namespace aaaaaaaaaaaaaa
                 edValorHora = (TimePicker)dialog.FindViewById(2131230964);
                 if (edValorFecha.DateTime.Year >= 2000)
                 {
-                    string fecha = DateTimeExtensions.ToShortDateString2(edValorFecha.DateTime);
+                    string fecha = Entidades.DateTimeExtensions.ToShortDateString2(edValorFecha.DateTime);
                     string hora = edValorHora.CurrentHour.ToString() + ":" + edValorHora.CurrentMinute.ToString() + ":00";
-                    txtFechaPrevistaFin.Text = DateTimeExtensions.ToFullDateHHMMString(StringExtensions.ToDateTimeTime(fecha + " " + hora));
+                    txtFechaPrevistaFin.Text = Negocio.DateTimeExtensions.ToFullDateHHMMString(StringExtensions.ToDateTimeTime(fecha + " " + hora));
                     oFicha.fecha_prevista_fin_aux = StringExtensions.ToDateTimeTime(fecha + " " + hora);
                     FichasRecogidaEntrega.bSeModificoGeneral = true;
                     // Choosing an end date also marks the record as planned, just like the start
@@ -118,9 +118,9 @@ namespace aaaaaaaaaaaaaa
                 edValorHora = (TimePicker)dialog.FindViewById(2131230964);
                 if (edValorFecha.DateTime.Year >= 2000)
                 {
-                    string fecha = DateTimeExtensions.ToShortDateString2(edValorFecha.DateTime);
+                    string fecha = Entidades.DateTimeExtensions.ToShortDateString2(edValorFecha.DateTime);
                     string hora = edValorHora.CurrentHour.ToString() + ":" + edValorHora.CurrentMinute.ToString() + ":00";
-                    txtFechaPrevistaPrimeraAtencion.Text = DateTimeExtensions.ToFullDateHHMMString(StringExtensions.ToDateTimeTime(fecha + " " + hora));
+                    txtFechaPrevistaPrimeraAtencion.Text = Negocio.DateTimeExtensions.ToFullDateHHMMString(StringExtensions.ToDateTimeTime(fecha + " " + hora));
                     oFicha.fecha_asignacion_aux = StringExtensions.ToDateTimeTime(fecha + " " + hora);
                     // The first-attention date flags the screen as modified but doesn't change
                     // intPlanificada.

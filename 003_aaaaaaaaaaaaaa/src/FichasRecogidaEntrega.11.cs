@@ -95,6 +95,7 @@ namespace aaaaaaaaaaaaaa
                 IniciarTarea();
                 // Clears the previous site's cached equipment types before the background load, so
                 // AfterFinish never sees rows from an earlier site.
+                var LoadDataGridTiposEquipamientoZoneTask = new DescargaTiposEquipamientoCentro { oFicha = this };
                 LoadDataGridTiposEquipamientoZoneTask.dtTipoEquipamientoZonaServer = null; 
                 Global.FijarRotacion(oActivity);
 
@@ -104,8 +105,8 @@ namespace aaaaaaaaaaaaaa
                 // Procesar returns a Task, so StartNew yields Task<Task>. The continuation is
                 // chained to that outer task, which completes once Procesar returns its inner
                 // task, not when that inner work finishes.
-                await Task.Factory.StartNew(new Func<Task>(LoadDataGridTiposEquipamientoZoneTask.Procesar), tokenTask)
-                    .ContinueWith(new Action<Task<Task>>(LoadDataGridTiposEquipamientoZoneTask.AfterFinish), tokenTask);
+                await Task.Factory.StartNew(new Func<Task>(LoadDataGridTiposEquipamientoZoneTask.Descargar), tokenTask)
+                    .ContinueWith(new Action<Task<Task>>(LoadDataGridTiposEquipamientoZoneTask.Continuar), tokenTask);
             }
             catch (Exception)
             {

@@ -163,7 +163,7 @@ namespace aaaaaaaaaaaaaa
 													barcode = barcode.Replace("\r\n", "\n");
 												}
 
-												string[] lines = barcode.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
+												string[] lines = barcode.Split(new string[] { System.Environment.NewLine }, StringSplitOptions.None);
 
 												if(lines.Length > 0)
 												{
@@ -340,7 +340,7 @@ namespace aaaaaaaaaaaaaa
 							oRecogidaEntrega.SetField("IdObjAlmacen", oAlmacenSeleccionado.IdObjeto);
 							oRecogidaNE.EstablecerAlmacenEntrega(oRecogidaEntrega, oAlmacenSeleccionado.IdObjeto);
 
-							this.AgregarEquipos(propios);
+							this.SeleccionarAlmacenAgregar(propios);
 
 							dialogAlmacen.Dismiss();
 						}
@@ -369,7 +369,7 @@ namespace aaaaaaaaaaaaaa
 					this.IniciarTarea();
 					if(!DataProvider.Desconectado)
 					{
-						UIHelper.CrearProgressBar("Telrator", "Descargando equipos, por favor espere...");
+						UIHelper.CrearProgressBar("Telrator", "Descargando equipos, por favor espere...", 0);
 
 						string mensaje = "";
 						Task.Factory.StartNew(() =>
@@ -454,7 +454,7 @@ namespace aaaaaaaaaaaaaa
 														// The flag is set only on a correct sync. A failed
 														// or empty answer leaves it unset, so the next call
 														// tries again.
-														GestorArchivos.SetBanderaEquipos(0, pCentro, true); //de esta forma se cargan todos los equipos actualizados de la BD
+														GestorArchivos.GuardarArchivoBanderaEquipos(0, pCentro); //de esta forma se cargan todos los equipos actualizados de la BD
 													}
 													else if(NuevoBloqueDatosDescarga.EstadoSincronizar == ResultadoSincronizar.ConexionEstable)
 													{
@@ -1093,7 +1093,7 @@ namespace aaaaaaaaaaaaaa
 						GeneralListViewAdapter<DataRow>.ClearChecks();
 
 					{
-						UIHelper.CrearProgressBar("Telrator", "Cargando equipos, por favor espere...");
+						UIHelper.CrearProgressBar("Telrator", "Cargando equipos, por favor espere...", 0);
 						// The list is pushed to the adapter from a new thread that only posts back
 						// to the UI thread, so the progress bar gets drawn before the adapter work
 						// starts.

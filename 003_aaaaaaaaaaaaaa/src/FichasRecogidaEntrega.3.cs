@@ -35,6 +35,7 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class FichasRecogidaEntrega
     {
+        public static string txtBuscadorNumSerieOIdentificador = "";
         public MainTabsRecogidasEntregas oActivity;
         EntregaNE oEntregaNE = new EntregaNE();
         TipoEquipamientoNE oTipoEquipamientoNE = new TipoEquipamientoNE();
@@ -131,6 +132,12 @@ namespace aaaaaaaaaaaaaa
         private void IniciarTarea()
         {
             tokenTask = new CancellationTokenSource().Token;
+        }
+
+        /// <summary>The background task of this form has ended: its cancellation is cleared.</summary>
+        private void TerminarTarea()
+        {
+            tokenTask = CancellationToken.None;
         }
 
         private void SeleccionarItemCombo<T>(Spinner pCombo, string pId, List<T> pLista, string pCampoComparacion = "IdObjeto")
@@ -381,7 +388,7 @@ namespace aaaaaaaaaaaaaa
 
                             oActivity.RunOnUiThread(() =>
                             {
-                                UIHelper.OcultarProgressBar(false);
+                                UIHelper.FinalizarProgressBar();
 
                                 txtNoData = (TextView)FichasRecogidaEntrega.oView.FindViewById(Resource.Id.txtNoDataEquipos);
                                 if (txtNoData != null) txtNoData.Visibility = ViewStates.Visible;
@@ -432,7 +439,7 @@ namespace aaaaaaaaaaaaaa
 
                             oActivity.RunOnUiThread(() =>
                             {
-                                UIHelper.OcultarProgressBar();
+                                UIHelper.FinalizarProgressBar();
 
                                 txtNoData = (TextView)FichasRecogidaEntrega.oView.FindViewById(Resource.Id.txtNoDataEquipos);
                                 if (txtNoData != null) txtNoData.Visibility = ViewStates.Gone;
@@ -447,7 +454,7 @@ namespace aaaaaaaaaaaaaa
 
                                 ListView oListGeneral;
                                 oListGeneral = (ListView)oActivity.FindViewById(Resource.Id.lstMateriales);
-                                GeneralListViewAdapter<DataRow> oListadapterGeneral = new GeneralListViewAdapter<DataRow>(oActivity, oListFiltradaResult);
+                                GeneralListViewAdapter<string> oListadapterGeneral = new GeneralListViewAdapter<string>(oActivity, oListFiltradaResult);
                                 oListGeneral.Tag = oListFiltradaResult.Count();
                                 oListGeneral.Adapter = oListadapterGeneral;
 

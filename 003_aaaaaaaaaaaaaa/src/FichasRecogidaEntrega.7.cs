@@ -14,6 +14,7 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class FichasRecogidaEntrega
     {
+        bool bGuardandoRegistro = false;
         DataRow drRecogidaEntrega = null;
         DataTable dtRecogidaEntrega = null;
         DateTime fecha_prevista, fecha_prevista_fin;

@@ -476,12 +476,12 @@ namespace aaaaaaaaaaaaaa
                 txtEstadoEntrega.SetTextColor(Color.Red);
                 txtEstadoEntrega.Text = "Estado: Pendiente";
 
-                txtFechaRegistro.Text = DateTimeExtensions.ToFullDateHHMMString(System.DateTime.Now);
-                txtFechaPrevista.Text = DateTimeExtensions.ToFullDateHHMMString(System.DateTime.Now);
-                txtFechaPrevistaFin.Text = DateTimeExtensions.ToFullDateHHMMString(System.DateTime.Now);
+                txtFechaRegistro.Text = Negocio.DateTimeExtensions.ToFullDateHHMMString(System.DateTime.Now);
+                txtFechaPrevista.Text = Negocio.DateTimeExtensions.ToFullDateHHMMString(System.DateTime.Now);
+                txtFechaPrevistaFin.Text = Negocio.DateTimeExtensions.ToFullDateHHMMString(System.DateTime.Now);
 
-                fecha_prevista_aux = DateTimeExtensions.ToDMY(DateTime.Now);
-                fecha_prevista_fin_aux = DateTimeExtensions.ToDMY(DateTime.Now);
+                fecha_prevista_aux = Negocio.DateTimeExtensions.ToDMY(DateTime.Now);
+                fecha_prevista_fin_aux = Negocio.DateTimeExtensions.ToDMY(DateTime.Now);
                 txtDescripcion.SetBackgroundDrawable(oActivity.Resources.GetDrawable(Resource.Drawable.input_obligatorio));
                 txtDescripcion.TextChanged += delegate {
                     try
@@ -748,7 +748,7 @@ namespace aaaaaaaaaaaaaa
         public void clickEditarObservacionesCentro(object sender, EventArgs e)
         {
             if (oCentro != null)
-                Global.EditarObservacionCentro(oActivity, oCentro, null, oTipoEquipamiento != null ? new List<TipoEquipamiento> { oTipoEquipamiento } : new List<TipoEquipamiento>(), true);
+                Global.EditarObservacionCentro(oActivity, oCentro, null, oTipoEquipamiento != null ? new System.Collections.Generic.List<TipoEquipamiento> { oTipoEquipamiento } : new System.Collections.Generic.List<TipoEquipamiento>(), true);
             else
                 Consola.MostrarMensaje("No se ha seleccionado un centro", "");
         }

@@ -397,7 +397,7 @@ namespace aaaaaaaaaaaaaa
                 // are passed straight to SearchAdapter.
                 new SearchAdapter(oActivity, autotext, "IdObjeto + razonsocial", "Cliente", 30, strWhere, "razonsocial", "ASC", "", "") { UsarOperadorIzquierda = true, LoadingIndicator = loading }.SelectItemEvent += (sender2, e2) =>
                 {
-                    oCliente = (Cliente)e2.entidad;
+                    oCliente = oClienteNE.GetByID(e2.Parameter.Field<string>("IdObjeto"));
 
                     if (tipoTrabajo == 1)
                     {
@@ -432,7 +432,7 @@ namespace aaaaaaaaaaaaaa
                         }
                         else
                         {
-                            ethRazonSocial.Text = oCliente.NombreComercial;
+                            ethRazonSocial.Text = oCliente.nbcomercial;
                         }
 
                         var recRazonSocialCliente = oView.FindViewById<AutoCompleteTextView>(Resource.Id.edRecRazonSocialCliente);
@@ -443,7 +443,7 @@ namespace aaaaaaaaaaaaaa
                         }
                         else
                         {
-                            recRazonSocialCliente.Text = oCliente.NombreComercial;
+                            recRazonSocialCliente.Text = oCliente.nbcomercial;
                         }
                     }
 
@@ -501,7 +501,7 @@ namespace aaaaaaaaaaaaaa
                 busador2.LoadingIndicator = loading;
                 busador2.SelectItemEvent += (sender2, e2) =>
                 {
-                    oCentro = (Entidades.Centro)e2.entidad;
+                    oCentro = oCentroNE.GetByID(e2.Parameter.Field<int>("IdObjeto").ToString());
 
                     if (tipoTrabajo == 1)
                     {
@@ -517,14 +517,14 @@ namespace aaaaaaaaaaaaaa
                         // The site fields are copied into the in-memory row and mirrored on the
                         // screen. Nothing is saved here.
                         oRecogidaEntrega["IdObjCentro"] = oCentro.IdObjeto;
-                        oRecogidaEntrega["Centro_RazonSocial"] = oCentro.descripcion;
-                        oRecogidaEntrega["CIF"] = oCentro.CIF;
+                        oRecogidaEntrega["Centro_RazonSocial"] = oCentro.Descripcion;
+                        oRecogidaEntrega["CIF"] = oCentro.Cliente.CIF;
                         oRecogidaEntrega["Centro_Direccion"] = oCentro.Direccion;
-                        oRecogidaEntrega["Centro_CodPostal"] = oCentro.descCodigoPostal;
-                        oRecogidaEntrega["Centro_Poblacion"] = oCentro.descPoblacion;
-                        oRecogidaEntrega["Centro_Provincia"] = oCentro.descProvincia;
-                        oRecogidaEntrega["Centro_Contacto"] = oCentro.Contacto;
-                        oRecogidaEntrega["Centro_Telefono"] = oCentro.Telefono;
+                        oRecogidaEntrega["Centro_CodPostal"] = oCentro.Codpostal;
+                        oRecogidaEntrega["Centro_Poblacion"] = oCentro.Localidad;
+                        oRecogidaEntrega["Centro_Provincia"] = oCentro.Provincia;
+                        oRecogidaEntrega["Centro_Contacto"] = oCentro.NombreContacto;
+                        oRecogidaEntrega["Centro_Telefono"] = oCentro.TelefonoContacto;
 
                         TextView txt = (TextView)oView.FindViewById(Resource.Id.edEthIdObjCentro);
                         txt.Text = oCentro.IdObjeto.ToString();
@@ -533,56 +533,56 @@ namespace aaaaaaaaaaaaaa
                         txtRecCentro.Text = oCentro.IdObjeto.ToString();
 
                         var ethCentro = oView.FindViewById<AutoCompleteTextView>(Resource.Id.edEthCentro);
-                        ethCentro.Text = oCentro.descripcion;
+                        ethCentro.Text = oCentro.Descripcion;
                         // The Centro object is kept in the Tag of both site fields so later code
                         // can get the selection without searching again.
                         ethCentro.Tag = oCentro;
 
                         var recCentro = oView.FindViewById<AutoCompleteTextView>(Resource.Id.edRecCentro);
-                        recCentro.Text = oCentro.descripcion;
+                        recCentro.Text = oCentro.Descripcion;
                         recCentro.Tag = oCentro;
 
                         var Ethcif = oView.FindViewById<EditText>(Resource.Id.edEthCIF);
-                        Ethcif.Text = oCentro.CIF;
+                        Ethcif.Text = oCentro.Cliente.CIF;
 
                         var Ethdireccion = oView.FindViewById<EditText>(Resource.Id.edEthDireccion);
                         Ethdireccion.Text = oCentro.Direccion;
 
                         var Ethcp = oView.FindViewById<EditText>(Resource.Id.edEthCP);
-                        Ethcp.Text = oCentro.descCodigoPostal;
+                        Ethcp.Text = oCentro.Codpostal;
 
                         var Ethpoblacion = oView.FindViewById<EditText>(Resource.Id.edEthPoblacion);
-                        Ethpoblacion.Text = oCentro.descPoblacion;
+                        Ethpoblacion.Text = oCentro.Localidad;
 
                         var Ethprovincia = oView.FindViewById<EditText>(Resource.Id.edEthProvincia);
-                        Ethprovincia.Text = oCentro.descProvincia;
+                        Ethprovincia.Text = oCentro.Provincia;
 
                         var EthContacto = oView.FindViewById<EditText>(Resource.Id.edEthContacto);
-                        EthContacto.Text = oCentro.Contacto;
+                        EthContacto.Text = oCentro.NombreContacto;
 
                         var Ethtelefono = oView.FindViewById<EditText>(Resource.Id.edEthTelefono);
-                        Ethtelefono.Text = oCentro.Telefono;
+                        Ethtelefono.Text = oCentro.TelefonoContacto;
 
                         var Reccif = oView.FindViewById<EditText>(Resource.Id.edRecCIF);
-                        Reccif.Text = oCentro.CIF;
+                        Reccif.Text = oCentro.Cliente.CIF;
 
                         var Recdireccion = oView.FindViewById<EditText>(Resource.Id.edRecDireccion);
                         Recdireccion.Text = oCentro.Direccion;
 
                         var Reccp = oView.FindViewById<EditText>(Resource.Id.edRecCP);
-                        Reccp.Text = oCentro.descCodigoPostal;
+                        Reccp.Text = oCentro.Codpostal;
 
                         var Recpoblacion = oView.FindViewById<EditText>(Resource.Id.edRecPoblacion);
-                        Recpoblacion.Text = oCentro.descPoblacion;
+                        Recpoblacion.Text = oCentro.Localidad;
 
                         var Recprovincia = oView.FindViewById<EditText>(Resource.Id.edRecProvincia);
-                        Recprovincia.Text = oCentro.descProvincia;
+                        Recprovincia.Text = oCentro.Provincia;
 
                         var RecContacto = oView.FindViewById<EditText>(Resource.Id.edRecContacto);
-                        RecContacto.Text = oCentro.Contacto;
+                        RecContacto.Text = oCentro.NombreContacto;
 
                         var Rectelefono = oView.FindViewById<EditText>(Resource.Id.edRecTelefono);
-                        Rectelefono.Text = oCentro.Telefono;
+                        Rectelefono.Text = oCentro.TelefonoContacto;
                     }
 
                     dialogBuscar.Dismiss();

@@ -114,7 +114,7 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>Shows the given items; null reads them again from the store (with Filtros).</summary>
-        public void ActualizarListaItems(List<T> pItems)
+        public void ActualizarListaItems(List<T> pItems = null)
         {
             oItems = pItems ?? Cargar();
             if (SelectedPosition >= oItems.Count)

@@ -28,6 +28,34 @@ namespace aaaaaaaaaaaaaa
         /// <summary>Waits for the sync slot; FinalizarTareaSincronizacion frees it.</summary>
         public static void IniciarTareaSincronizacion() => EsperarTareaSincronizacion().Wait();
 
+        /// <summary>IdObjEstadoCorrectivo of an order as its list colours it (3 and 5 are Enums.EstadoCorrectivo's completed states;
+        /// the first commit gives no number for PendienteMaterial, 6 is the next free one).</summary>
+        public enum EstadoCorrectivoEnum { Pendiente = 1, Ejecucion = 2, Cerrado = 4, PendienteMaterial = 6 }
+
+        /// <summary>A cell's value as an int (pDefecto when empty or not a number).</summary>
+        public static int ToInt(this object pValor, int pDefecto = 0) => int.TryParse(Convert.ToString(pValor), out int i) ? i : pDefecto;
+
+        public static void GuardarGeneralDiferido(Android.App.Activity pActivity) => Negocio.Global.GuardarGeneralDiferido(pActivity);
+
+        /// <summary>Ends the task a form started behind the progress bar: the bar is closed.</summary>
+        public static void FinalizarTarea() => UIHelper.FinalizarProgressBar();
+
+        /// <summary>Mail to the office that a blocked planned revision (RPT) was opened.</summary>
+        public static void EnviarMailBloqueoRPT(System.Data.DataRow pRPT, string pDestinatario)
+        {
+            // Nothing in the first commit says what this does (the project has no mail service).
+        }
+
+        public static bool VerificarRiesgosCliente(Centro pCentro, string pTipoEntidad, Android.App.Activity pActivity, out bool pBloquear, out string pMensaje)
+            => privoLor.Global.VerificarRiesgosCliente(pCentro, pTipoEntidad, pActivity, out pBloquear, out pMensaje);
+
+        /// <summary>The general sync with the server (every table), run before a screen refreshes its own tables.</summary>
+        public static bool SincronizarDatosServidor(bool pCompleta, bool pTodo, ref double pPorcSincro)
+        {
+            string mensaje = "", mensajeprivoLor = "";
+            return IniciarActualizarLista(pCompleta, pTodo, ref mensaje, ref mensajeprivoLor, ref pPorcSincro);
+        }
+
         public static string getStringResource(int pId) => Android.App.Application.Context.GetString(pId);
 
         public static byte[] getBytesMediaFile(MediaFile pFile)

@@ -54,7 +54,7 @@ namespace aaaaaaaaaaaaaa
 
         public static void StopClock(string pTituloMedicion, bool pContinuarMidiendo = true) => Negocio.Global.StopClock(pTituloMedicion, pContinuarMidiendo);
 
-        public static void GuardarCambiosLocalesGeneralDirecto(bool confirmar_archivo = false) => Negocio.Global.GuardarCambiosLocalesGeneralDirecto(confirmar_archivo);
+        public static void GuardarCambiosLocalesGeneralDirecto(bool confirmar_archivo = false, bool guardadosincronizando = false) => Negocio.Global.GuardarCambiosLocalesGeneralDirecto(confirmar_archivo);
 
         public static string getDeviceID(Activity pActivity) => Negocio.Global.getDeviceID(pActivity);
 

@@ -1,9 +1,12 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Android.Content.Res;
 using Android.Widget;
+using Android.App;
 using Entidades;
+using Negocio;
 
 namespace aaaaaaaaaaaaaa
 {
@@ -68,6 +71,62 @@ namespace aaaaaaaaaaaaaa
             pRevision.TotalEquipos = total;
             pRevision.TotalEquiposRevisados = revisados;
             new Negocio.RevisionPlanificadaTecnicoNE().Guardar(ref pRevision, false, false);
+        }
+    
+        /// <summary>Syncs pListaTablas with the server (every table, the general sync, when none are given);
+        /// mensaje_sincronizacion gets the answer ("OK" when it went through).</summary>
+        public static bool IniciarActualizarLista(bool pCompleta, bool pTodo, ref string mensaje_sincronizacion, ref string mensajeprivoLor, ref double pPorcSincro, bool pPuedeSincronizar = false, List<string> pListaTablas = null, bool pForzarDescargaCompleta = false)
+        {
+            try
+            {
+                if (pListaTablas == null)
+                    return DataProvider.UpdateGeneral(pCompleta, ref pPorcSincro, ref mensaje_sincronizacion, ref mensajeprivoLor);
+                DataProvider.SincronizarParcial(ref mensaje_sincronizacion, ref mensajeprivoLor, DataProvider.GetUser(), DataProvider.GetPass(), pListaTablas, pCompleta, pForzarDescargaCompleta);
+                return mensaje_sincronizacion == "OK";
+            }
+            catch (Exception ex)
+            {
+                mensaje_sincronizacion = ex.Message;
+                return false;
+            }
+        }
+
+        public static bool IniciarActualizarLista()
+        {
+            string mensaje = "", mensajeprivoLor = "";
+            double porc = 0;
+            return IniciarActualizarLista(false, true, ref mensaje, ref mensajeprivoLor, ref porc);
+        }
+
+        /// <summary>Ends a sync started with IniciarActualizarLista: shows its answer unless it went through.</summary>
+        public static void FinIniciarSincronizar(string mensaje_sincronizacion, string mensaje_privolor, double pPorcSincro, bool pFlag = false)
+        {
+            if (mensaje_sincronizacion != "OK" && mensaje_sincronizacion != "")
+                Consola.MostrarMensaje(mensaje_sincronizacion, "Telrator");
+        }
+
+        /// <summary>Asks for the planned start date, then the end date, of the revision pObjeto; each accepted date is
+        /// written into it and saved. Returns whether the revision's dates can be edited (the dialog opened).</summary>
+        public static bool EditarFechaInicioFechaFin(Activity pActivity, DateTime pInicio, DateTime pFin, ref object pObjeto)
+        {
+            if (!(pObjeto is RevisionPlanificadaTecnico oRevision))
+                return false;
+            TextView txtFecha = new TextView(pActivity);
+            TelratorFechaDialog dialogInicio = new TelratorFechaDialog(pActivity, ref pInicio, txtFecha, pInicio);
+            dialogInicio.GuardarFechaEvent += (s, e) =>
+            {
+                oRevision.FechaPlanificada = e.FechaHora;
+                TelratorFechaDialog dialogFin = new TelratorFechaDialog(pActivity, ref pFin, txtFecha, pFin);
+                dialogFin.GuardarFechaEvent += (s2, e2) =>
+                {
+                    oRevision.FechaPlanificadaFin = e2.FechaHora;
+                    new RevisionPlanificadaTecnicoNE().Guardar(ref oRevision);
+                    GuardarCambiosLocalesGeneralDirecto(false);
+                };
+                dialogFin.Show();
+            };
+            dialogInicio.Show();
+            return true;
         }
     }
 }

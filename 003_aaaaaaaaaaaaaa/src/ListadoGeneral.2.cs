@@ -36,7 +36,7 @@ namespace aaaaaaaaaaaaaa
         private ListView lstGeneral;
         private Dialog dialogAgregarMaterial, dialogConfirmacion, dialogBuscar;
         private EquipamientoNE oEquipamientoNE = new EquipamientoNE();
-        private ProductoNE oProductoNE = new ProductoNE();
+        private static ProductoNE oProductoNE = new ProductoNE();
         private Negocio.ResultadoRevisionCorreccionNE oResultadoRevisionCorreccionNE = new Negocio.ResultadoRevisionCorreccionNE();
         private List<Producto> oListProductos;
         private List<Entidades.ResultadoRevisionCorreccion> oResultadosCorrecciones;
@@ -840,6 +840,20 @@ namespace aaaaaaaaaaaaaa
             {
                 Consola.MostrarMensaje(ex.StackTrace.ToString());
             }
+        }
+
+        /// <summary>
+        /// Saves the material picked in the open dialog, with the dialog's quantity, as used in the
+        /// revision idRevision (yg.GuardarMaterial).
+        /// </summary>
+        private void GuardarNuevoMaterialIndividual(int idRevision)
+        {
+            yg oGuardado = new yg
+            {
+                fsk = new AltaMaterialIndividual { fsg = this, idRevision = idRevision, pIdObjProducto = IdObjProducto },
+                txt_cantidad = (EditText)dialogAgregarMaterial.FindViewById(Resource.Id.txt_cantidad)
+            };
+            oGuardado.GuardarMaterial(this, EventArgs.Empty);
         }
 
         /// <summary>

@@ -19,6 +19,7 @@ using Android.Runtime;
 using Java.Lang;
 using System.Data;
 using Exception = System.Exception;
+using String = System.String;
 using Entidades;
 using Data;
 using Negocio;
@@ -35,8 +36,20 @@ namespace aaaaaaaaaaaaaa
             return valor?.Replace("'", "''");
         }
 
+        /// <summary>What a new single material is saved with: the list, the revision captured when
+        /// the dialog opened and the product picked.</summary>
+        private sealed class AltaMaterialIndividual
+        {
+            public ListadoGeneral<T> fsg;
+            public int idRevision;
+            public string pIdObjProducto;
+        }
+
         private sealed partial class yg
         {
+            public AltaMaterialIndividual fsk;
+            public EditText txt_cantidad;
+
             /// <summary>
             /// Validates product and quantity, checks stock, kit and lots when stock sync is
             /// active, and saves the used material. It then updates the forecast consumption and,
@@ -607,7 +620,7 @@ namespace aaaaaaaaaaaaaa
                     };
 
                     listado.oAdapter.EditEvent += EditarItem;
-                    listado.oAdapter.DeleteEvent += fsw;
+                    listado.oAdapter.DeleteEvent += listado.OnItemClick;
                 }
                 catch (Exception exc)
                 {

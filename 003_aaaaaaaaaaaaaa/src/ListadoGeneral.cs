@@ -12,6 +12,139 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class ListadoGeneral<T> : Activity
     {
+        /// <summary>A dialog with a text (pTexto) to write; its accept and cancel buttons run the
+        /// given handlers. Rotation stays fixed while it is open.</summary>
+        private Dialog DialogoTexto(string pTitulo, string pTexto, EventHandler pAceptar, EventHandler pCancelar)
+        {
+            Global.FijarRotacion(this);
+            Dialog dialogo = new TelratorDialog(this, 1);
+            dialogo.SetTitle(pTitulo);
+            dialogo.SetCancelable(false);
+            dialogo.SetContentView(Resource.Layout.DialogoTexto);
+            ((TextView)dialogo.FindViewById(Resource.Id.edTexto2)).Text = pTexto;
+            ((Button)dialogo.FindViewById(Resource.Id.btAceptar)).Click += pAceptar;
+            ((Button)dialogo.FindViewById(Resource.Id.btCancelar)).Click += pCancelar;
+            return dialogo;
+        }
+
+        /// <summary>A question (pMensaje) whose yes and no buttons run the given handlers.</summary>
+        private Dialog DialogoConfirmacion(string pMensaje, EventHandler pAceptar, EventHandler pCancelar)
+        {
+            Dialog dialogo = new TelratorDialog(this, 1);
+            dialogo.SetTitle("Telrator");
+            dialogo.SetCancelable(true);
+            dialogo.SetContentView(Resource.Layout.dialog_encuesta);
+            ((TextView)dialogo.FindViewById(Resource.Id.tvMensaje)).Text = pMensaje;
+            ((Button)dialogo.FindViewById(Resource.Id.btAceptar)).Click += pAceptar;
+            ((Button)dialogo.FindViewById(Resource.Id.btCancelar)).Click += pCancelar;
+            return dialogo;
+        }
+
+        private void AgregarObservacionesTecnico(int idRevision)
+        {
+            NuevaObservacionTecnico oNueva = new NuevaObservacionTecnico { idRevision = idRevision, oListado = this };
+            oNueva.dialogTexto = DialogoTexto("Observación del técnico", "", oNueva.btnAceptar_Click, oNueva.btnCancelar_Click);
+            oNueva.dialogTexto.Show();
+        }
+
+        private void AgregarObservacionesCliente(int idRevision)
+        {
+            NuevaObservacionCliente oNueva = new NuevaObservacionCliente { idRevision = idRevision, oListado = this };
+            oNueva.dialogTexto = DialogoTexto("Observación del cliente", "", oNueva.btnAceptar_Click, oNueva.btnCancelar_Click);
+            oNueva.dialogTexto.Show();
+        }
+
+        private void EditarObservacionTecnico(ObservacionRevisionTecnico pObservacion)
+        {
+            EdicionObservacionTecnico oEdicion = new EdicionObservacionTecnico { pObservacion = pObservacion, oListado = this };
+            oEdicion.dialogTexto = DialogoTexto("Observación del técnico", pObservacion.Descripcion, oEdicion.btnAceptar_Click, oEdicion.btnCancelar_Click);
+            oEdicion.dialogTexto.Show();
+        }
+
+        private void EditarObservacionCliente(ObservacionRevisionCliente pObservacion)
+        {
+            EdicionObservacionCliente oEdicion = new EdicionObservacionCliente { pObservacion = pObservacion, oListado = this };
+            oEdicion.dialogTexto = DialogoTexto("Observación del cliente", pObservacion.Descripcion, oEdicion.btnAceptar_Click, oEdicion.btnCancelar_Click);
+            oEdicion.dialogTexto.Show();
+        }
+
+        private void EliminarObservacionTecnico(ObservacionRevisionTecnico pObservacion)
+        {
+            BorradoObservacionTecnico oBorrado = new BorradoObservacionTecnico { pObservacion = pObservacion, oListado = this };
+            oBorrado.dialogConfirmacion = DialogoConfirmacion("¿Seguro que quiere eliminar esta observación?", oBorrado.btnAceptar_Click, oBorrado.btnCancelar_Click);
+            oBorrado.dialogConfirmacion.Show();
+        }
+
+        private void EliminarObservacionCliente(ObservacionRevisionCliente pObservacion)
+        {
+            BorradoObservacionCliente oBorrado = new BorradoObservacionCliente { pObservacion = pObservacion, oListado = this };
+            oBorrado.dialogConfirmacion = DialogoConfirmacion("¿Seguro que quiere eliminar esta observación?", oBorrado.btnAceptar_Click, oBorrado.btnCancelar_Click);
+            oBorrado.dialogConfirmacion.Show();
+        }
+
+        private void EliminarCorreccion(Entidades.ResultadoRevisionCorreccion pCorreccion)
+        {
+            BorradoCorreccion oBorrado = new BorradoCorreccion { pCorreccion = pCorreccion, oListado = this };
+            oBorrado.dialogConfirmacion = DialogoConfirmacion("¿Seguro que quiere eliminar esta corrección?", oBorrado.btnAceptar_Click, oBorrado.btnCancelar_Click);
+            oBorrado.dialogConfirmacion.Show();
+        }
+
+        private void EliminarPrevision(MaterialPrevisionEntidadListado pMaterialPrevision)
+        {
+            BorradoMaterialPrevision oBorrado = new BorradoMaterialPrevision { pMaterialPrevision = pMaterialPrevision, oListado = this };
+            oBorrado.dialogConfirmacion = DialogoConfirmacion("¿Seguro que quiere eliminar esta previsión?", oBorrado.btnAceptar_Click, oBorrado.btnCancelar_Click);
+            oBorrado.dialogConfirmacion.Show();
+        }
+
+        /// <summary>Adds a correction not yet applied to the result: the corrections of the spinner
+        /// leave out those the result already has.</summary>
+        private void AgregarCorreccion(int pIdResultadoRevision, int pIdRevision)
+        {
+            NuevaCorreccion oNueva = new NuevaCorreccion { oListado = this, IdResultadoRevision = pIdResultadoRevision, idRevision = pIdRevision, oCorreccionNE = new Negocio.CorreccionNE() };
+            oNueva.ids_correcciones_existentes = oResultadoRevisionCorreccionNE.GetAll("IdObjResultadoRevision=" + pIdResultadoRevision).Select(c => c.IdObjCorreccion).ToArray();
+            oNueva.oListCorrecciones = oNueva.oCorreccionNE.GetAll().Where(oNueva.NoExisteCorreccion).ToList();
+            IdObjCorreccion = 0;
+            Global.FijarRotacion(this);
+            oNueva.dialogTexto = new TelratorDialog(this);
+            oNueva.dialogTexto.SetContentView(Resource.Layout.dialogcorrecccion);
+            ((TextView)oNueva.dialogTexto.FindViewById(Resource.Id.txtTitulo)).Text = "Nueva Corrección";
+            Spinner spCorrecciones = (Spinner)oNueva.dialogTexto.FindViewById(Resource.Id.spinner_Correcciones);
+            List<string> descripciones = new List<string> { "Seleccione una corrección" };
+            descripciones.AddRange(oNueva.oListCorrecciones.Select(c => c.Descripcion));
+            spCorrecciones.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem, descripciones);
+            spCorrecciones.ItemSelected += oNueva.spCorrecciones_ItemSelected;
+            ((Button)oNueva.dialogTexto.FindViewById(Resource.Id.button_confirmar2)).Click += oNueva.btnAceptar_Click;
+            ((Button)oNueva.dialogTexto.FindViewById(Resource.Id.button_cancelarTexto)).Click += oNueva.btnCancelar_Click;
+            oNueva.dialogTexto.Show();
+        }
+
+        /// <summary>The edit dialog of a correction, which reads the correction from its button's tag.</summary>
+        private void EditarCorreccion(Entidades.ResultadoRevisionCorreccion pCorreccion, int pIdResultadoRevision)
+        {
+            ButtonEditarCorreccion_Click(new Button(this) { Tag = pCorreccion }, EventArgs.Empty);
+        }
+
+        /// <summary>The delete question of a material, which reads the material from its icon's tag.</summary>
+        private void EliminarMaterialRevision(IMaterial pMaterial)
+        {
+            ButtonEliminarMaterialRevision_Click(new ImageView(this) { Tag = (Java.Lang.Object)pMaterial }, EventArgs.Empty);
+        }
+
+        private void listView_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
+        {
+            oAdapter.SetSelectedItem(e.Position);
+        }
+
+        private void FinalizarProgressBar() => UIHelper.FinalizarProgressBar();
+
+        private void SeleccionarItemCombo<TItem>(Spinner pCombo, string pId, List<TItem> pLista, string pCampoComparacion = "IdObjeto")
+        {
+            UIHelper.SeleccionarItemCombo(pCombo, pId, pLista, pCampoComparacion);
+        }
+
+        /// <summary>The product spinner of the material dialog.</summary>
+        private Spinner spProducto => dialogAgregarMaterial.FindViewById<Spinner>(Resource.Id.spProducto);
+
         private void CompletadoCorreccion_Click(object sender, EventArgs e)
         {
             try
@@ -68,13 +201,13 @@ namespace aaaaaaaaaaaaaa
                         // An edit to a note that is still waiting to be sent is copied into the
                         // pending-changes file as well, so the queued row goes out with the new
                         // text.
-                        DataTable tablaRevisionPendiente = Aplicacion.GestorArchivos.GetTablaCambiosRevisionPendientes(Aplicacion.DataProvider.IdObjTecnico, "ObservacionRevisionTecnico");
+                        DataTable tablaRevisionPendiente = GestorArchivos.GetTablaCambiosRevisionPendientes(DataProvider.IdObjTecnico, "ObservacionRevisionTecnico");
                         // Contains and Find look the row up by its primary key, so the pending
                         // table must have IdObjeto as its key.
                         if (tablaRevisionPendiente != null && tablaRevisionPendiente.Rows.Contains(pObservacion.IdObjeto))
                         {
                             tablaRevisionPendiente.Rows.Find(pObservacion.IdObjeto)["descripcion"] = pObservacion.Descripcion;
-                            Aplicacion.GestorArchivos.GuardarArchivoCambiosRevisionPendientes(Aplicacion.DataProvider.IdObjTecnico, tablaRevisionPendiente);
+                            GestorArchivos.GuardarArchivoCambiosRevisionPendientes(DataProvider.IdObjTecnico, tablaRevisionPendiente);
                         }
                         oListado.oAdapter.ActualizarListaItems();
                         dialogTexto.Dismiss();
@@ -116,11 +249,11 @@ namespace aaaaaaaaaaaaaa
                         Data.DataService.SaveDataSourceChangesRevision(ref sError);
                         Data.DataService.PermitirGuardar = false;
 
-                        DataTable tablaRevisionPendiente = Aplicacion.GestorArchivos.GetTablaCambiosRevisionPendientes(Aplicacion.DataProvider.IdObjTecnico, "ObservacionRevisionCliente");
+                        DataTable tablaRevisionPendiente = GestorArchivos.GetTablaCambiosRevisionPendientes(DataProvider.IdObjTecnico, "ObservacionRevisionCliente");
                         if (tablaRevisionPendiente != null && tablaRevisionPendiente.Rows.Contains(pObservacion.IdObjeto))
                         {
                             tablaRevisionPendiente.Rows.Find(pObservacion.IdObjeto)["descripcion"] = pObservacion.Descripcion;
-                            Aplicacion.GestorArchivos.GuardarArchivoCambiosRevisionPendientes(Aplicacion.DataProvider.IdObjTecnico, tablaRevisionPendiente);
+                            GestorArchivos.GuardarArchivoCambiosRevisionPendientes(DataProvider.IdObjTecnico, tablaRevisionPendiente);
                         }
                         oListado.oAdapter.ActualizarListaItems();
                         dialogTexto.Dismiss();
@@ -388,7 +521,7 @@ namespace aaaaaaaaaaaaaa
                     oObservacionRevisionTecnico.Fecha = DateTime.Today.ToShortDateString2();
 
 
-                    oObservacionRevisionTecnico.IdObjTecnico = Aplicacion.DataProvider.IdObjTecnico;
+                    oObservacionRevisionTecnico.IdObjTecnico = DataProvider.IdObjTecnico;
                     // With no equipment selected the note is saved against equipment 0, meaning it
                     // belongs to the revision as a whole.
                     if (oListado.IdEquipo != 0)
@@ -604,7 +737,7 @@ namespace aaaaaaaaaaaaaa
                                                 // service row comes back, and then no time header is
                                                 // written.
                                                 oServicioNE.GenerarServicioRevision(oListado.oRevisionPlanificada.Codigo, oListado.oRevisionPlanificada.Centro, oListado.oTipoEquipamientoSistema, codigosEquipos,
-                                               new List<string>(), RecogidaLogistica, bSinRevisar, bMantenimientoTiempo, out drServicio, idObjGrupoTecnico);
+                                               new List<string>(), RecogidaLogistica, bSinRevisar, bMantenimientoTiempo, ref drServicio, idObjGrupoTecnico);
 
                                                 if (drServicio != null)
                                                 {
@@ -612,7 +745,7 @@ namespace aaaaaaaaaaaaaa
                                                     // The time-log header is linked to the code of the
                                                     // new service and to the centre of the revision; 105
                                                     // is passed as the availability value.
-                                                    oRegTiempoNE.GuardarCabeceraRegistroTiempos(drServicio.Field<string>("Codigo"), pDisponibilidad: 105, IdObjCentrObjetivo: oListado.oRevisionPlanificada.IdObjCentro);
+                                                    oRegTiempoNE.GuardarCabeceraRegistroTiempos(drServicio.Field<string>("Codigo"), 105, oListado.oRevisionPlanificada.IdObjCentro);
 
                                                     Global.GuardarCambiosLocalesGeneralDirecto(false);
 

@@ -47,6 +47,10 @@ namespace aaaaaaaaaaaaaa
     [Activity]
     internal class ListadoMaterialesGeneral : ListadoGeneral<MaterialRevisionGeneral>
     {
+        /// <summary>The kind of listing (IdTipoListado and IdSubTipoListado) the revision's
+        /// material forecast opens this list with.</summary>
+        public enum Tipo { PrevisionRevisionCabecera = (int)TipoListado.MaterialesPrevisionGeneral }
+        public enum SubTipo { PrevisionRevisionCabecera = (int)TipoListado.MaterialesGeneralesRevision }
     }
     [Activity]
     internal class ListadoResultadoRevisionCorreccion : ListadoGeneral<Entidades.ResultadoRevisionCorreccion>

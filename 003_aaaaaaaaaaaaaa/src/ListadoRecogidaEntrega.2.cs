@@ -614,7 +614,7 @@ namespace aaaaaaaaaaaaaa
                         String filtroCentro = "";
                         // This runs after CargarComboCentro so the filters are built from the
                         // centres of the newly chosen client.
-                        Global.GenerarFiltrosClienteCentro(oListClientes, oListCentrosFiltros, oListAreas, out filtroCentro, out filtroCentroCliente, out filtroCliente);
+                        Global.GenerarFiltrosClienteCentro(oListClientes, oListCentrosFiltros, oListAreas, ref filtroCentro, ref filtroCentroCliente, ref filtroCliente);
                         Spinner spnCentro = pContext.FindViewById<Spinner>(Resource.Id.spnCentro);
                         ((Spinner)pContext.FindViewById(Resource.Id.spnArea)).Tag = filtroCliente;
                         if (idCteSeleccionado == "")

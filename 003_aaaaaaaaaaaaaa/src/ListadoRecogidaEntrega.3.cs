@@ -58,12 +58,12 @@ namespace aaaaaaaaaaaaaa
 				// handler which end was picked.
 				btnFechaDesde.Click += delegate (object s, EventArgs args)
 				{
-					UIHelper.SelectFecha2(this, DateTime.MinValue, dFechaHastaActual, 1);
+					UIHelper.SeleccionarFecha(lblFechaDesde, 1, "Seleccione fecha desde", false, dialogFiltros);
 				};
 
 				btnFechaHasta.Click += delegate (object s1, EventArgs args1)
 				{
-					UIHelper.SelectFecha2(this, dFechaDesdeActual, DateTime.MaxValue, 2);
+					UIHelper.SeleccionarFecha(lblFechaHasta, 2, "Seleccione fecha hasta", false, dialogFiltros);
 				};
 
                 date = DateTime.Today;
@@ -319,13 +319,13 @@ namespace aaaaaaaaaaaaaa
                         			// Clearing before reassigning empties the previous list
                         			// object. Any other holder of that list sees it empty.
                         			recogidasTodas.Clear();
-									recogidasTodas = oRecogidaNE.SetFiltroTorreDeControl(UserLogin.IdOperario);
+									recogidasTodas = oRecogidaNE.SetFiltroTorreDeControl(DataProvider.IdObjTecnico);
                              		oListRecogidasEntregas = FiltrarListaRecogidasEntregas(centros, dFechaDesdeActual, dFechaHastaActual, estadoAux);
 								}
                               else
                               {
                                   entregasTodas.Clear();
-                                  entregasTodas = oEntregaNE.SetFiltroTorreDeControl(UserLogin.IdOperario);
+                                  entregasTodas = oEntregaNE.SetFiltroTorreDeControl(DataProvider.IdObjTecnico);
                                   oListRecogidasEntregas = FiltrarListaRecogidasEntregas(centros, dFechaDesdeActual, dFechaHastaActual, estadoAux);
                               }
 
@@ -335,11 +335,11 @@ namespace aaaaaaaaaaaaaa
                               {
                                   if(FichasRecogidaEntrega.tipoTrabajo == 1)
                                   {
-                                      Consola.MostrarMensaje("No se encontraron recogidas para los criterios especificados", Local.GetValue(Local.ID.ING_APP_TITULO));
+                                      Consola.MostrarMensaje("No se encontraron recogidas para los criterios especificados", GetString(Resource.String.app_name));
                                   }
                                   else
                                   {
-                                      Consola.MostrarMensaje("No se encontraron entregas para los criterios especificados", Local.GetValue(Local.ID.ING_APP_TITULO));
+                                      Consola.MostrarMensaje("No se encontraron entregas para los criterios especificados", GetString(Resource.String.app_name));
                                   }
 
                                   RunOnUiThread(new Action(() =>
@@ -469,11 +469,11 @@ namespace aaaaaaaaaaaaaa
 								// Upload comes first; the job data is reloaded only if the upload
 								// reports success. After a failed upload, the local edits are kept
 								// and nothing is downloaded over them.
-								ServiceResult srGuardar = Sincronizacion.Guardar();
+								string errores = "", sMensaje = ""; double porc = 0; bool bGuardado = DataProvider.GuardarGeneral(ref porc, ref mensaje_guardar, ref errores);
 
-								if (!srGuardar.Result)
+								if (!bGuardado)
 								{
-									mensaje_guardar = srGuardar.Message;
+									mensaje_guardar += errores;
 								}
 								else
 								{
@@ -481,7 +481,7 @@ namespace aaaaaaaaaaaaaa
 									// reload fails, the job data is left marked as not downloaded.
 									DataProvider.TrabajosDescargados = false;
 
-									ServiceResult srDescarga = Sincronizacion.CargarBDFichasAsync();
+									DataProvider.UpdateGeneral(false, ref porc, ref sMensaje, ref errores);
 								}
 							}
 							catch (Exception ex)

@@ -270,5 +270,11 @@ namespace aaaaaaaaaaaaaa
         #endregion
 
 
+
+        /// <summary>Starts a new background task of this screen: tokenTask is its cancellation.</summary>
+        private void IniciarTarea()
+        {
+            tokenTask = new System.Threading.CancellationTokenSource().Token;
+        }
     }
 }

@@ -23,7 +23,6 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class ListadoRecogidaEntrega<T> : Activity
     {
-        private ConfigApp oConfig;
         private bool menuAdmin = false;
         private static Task precargarDatosTask = null;
         /// <summary>
@@ -453,7 +452,7 @@ namespace aaaaaaaaaaaaaa
                     else if (!"OK".Equals(mensaje_sincronizacion.Trim()))
                     {
                         if (!String.IsNullOrEmpty(mensaje_privolor))
-                            Consola.MostrarMensaje("Se presento el siguiente problema al intentar enviar los datos a privoLor: " + Environment.NewLine + Environment.NewLine + mensaje_privolor, "TELRATOR", 0, true);
+                            Consola.MostrarMensaje("Se presento el siguiente problema al intentar enviar los datos a privoLor: " + System.Environment.NewLine + System.Environment.NewLine + mensaje_privolor, "TELRATOR", 0, true);
                     }
                 }
                 catch (Exception)

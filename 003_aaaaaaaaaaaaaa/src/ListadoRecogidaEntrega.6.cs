@@ -24,6 +24,7 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class ListadoRecogidaEntrega<T> : Activity
 	{
+        private ConfigApp oConfig;
         private List<DataRow> oListRecogidasEntregas = new List<DataRow>();
         private DateTime dFechaDesdeActual;
         private DateTime dFechaHastaActual;
@@ -471,7 +472,7 @@ namespace aaaaaaaaaaaaaa
 								// sent back to the UI thread through RunOnUiThread.
 								new Thread(() =>
 								{
-									FiltrarListaRecogidasEntregas(centros, dFechaDesdeActual, dFechaHastaActual, filtroEstado, filtroTipoFecha);
+									FiltrarListaRecogidasEntregas(centros, dFechaDesdeActual, dFechaHastaActual, filtroEstado);
 									if (FichasRecogidaEntrega.tipoTrabajo == 1)
 									{
 										// For pickups, status 4 re-reads all pickups and status 5
@@ -703,10 +704,11 @@ namespace aaaaaaaaaaaaaa
 					}
 				};
 
-				var imgActualizarIcono = FindViewById<ImageView>(Resource.Id.imgActualizarIcono);
+				imgActualizarIcono = FindViewById<ImageView>(Resource.Id.imgActualizarIcono);
 				imgActualizarIcono.LongClick += null;
 				imgActualizarIcono.LongClick += this.ImgActualizarIcono_LongClick;
 
+				imgActualizarIcono.Click += imgActualizarIcono_Click;
 				imgActualizarIcono.Click += (sender, e) =>
 				{
 				};
@@ -1323,6 +1325,14 @@ namespace aaaaaaaaaaaaaa
 
 				}				
 			}
+		}
+
+		/// <summary>A long press on the refresh icon syncs in full mode (a Tag on the icon).</summary>
+		private void ImgActualizarIcono_LongClick(object sender, View.LongClickEventArgs e)
+		{
+			imgActualizarIcono.Tag = 1;
+			imgActualizarIcono_Click(sender, e);
+			imgActualizarIcono.Tag = null;
 		}
 	}
 

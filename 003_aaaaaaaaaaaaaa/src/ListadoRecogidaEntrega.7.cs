@@ -209,7 +209,7 @@ namespace aaaaaaaaaaaaaa
 
                     // The new client and area filter strings are saved in the spinners' Tag so
                     // later filtering can read them.
-                    Global.GenerarFiltrosClienteCentro(pListClienteNuevos, oListCentrosFiltros, oListAreas, ref strCentrosFiltrosNuevo, out strClientesFiltrosNuevo, out strAreasFiltrosNuevo);
+                    Global.GenerarFiltrosClienteCentro(pListClienteNuevos, oListCentrosFiltros, oListAreas, ref strCentrosFiltrosNuevo, ref strClientesFiltrosNuevo, ref strAreasFiltrosNuevo);
 
                     ((Spinner)pContexto.FindViewById(Resource.Id.id_filtro_cliente)).Tag = strClientesFiltrosNuevo;
                     ((Spinner)pContexto.FindViewById(Resource.Id.id_filtro_area)).Tag = strAreasFiltrosNuevo;

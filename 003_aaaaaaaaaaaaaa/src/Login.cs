@@ -58,6 +58,7 @@ namespace aaaaaaaaaaaaaa
             Global.Login = usuario;
             Global.Password = pass;
             Global.Usuario = usuario;
+            App.Current.Properties["Name"] = DataProvider.NombreTecnico;
             Intent intent = new Intent(this, typeof(Trabajos));
             intent.PutExtra("primer_acceso", true);
             StartActivity(intent);

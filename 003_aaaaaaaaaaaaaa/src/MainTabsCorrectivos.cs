@@ -31,6 +31,8 @@ namespace aaaaaaaaaaaaaa
             public int TipoDato;
             public string IdObjCentro;
             public string IdObjCliente;
+            /// <summary>The order shown (the screen's intIDContenido, kept by UpdateID).</summary>
+            public int IdPrincipal;
         }
 
         public static int intCurrentLayout;
@@ -68,6 +70,7 @@ namespace aaaaaaaaaaaaaa
             Consola.SetContext(this);
 
             intIDContenido = Intent.GetIntExtra("intIDContenido", 0);
+            datosMostrar.IdPrincipal = intIDContenido;
             oTecnico = oTecnicoNE.GetByID(DataProvider.IdObjTecnico.ToString());
             bHayInternet = !Sincronizacion.SyncroServiceCliente.Desconectado;
 
@@ -154,6 +157,7 @@ namespace aaaaaaaaaaaaaa
                 oDicFichas[pID.ToString()] = oFicha;
             }
             intIDContenido = pID;
+            datosMostrar.IdPrincipal = pID;
         }
 
         /// <summary>Shows the centre's risk message (sMensajeRiesgo) to the technician.</summary>

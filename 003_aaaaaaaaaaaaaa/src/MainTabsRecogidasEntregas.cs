@@ -42,7 +42,7 @@ namespace aaaaaaaaaaaaaa
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
-            SetContentView(Resource.Layout.MainTabs);
+            SetContentView(Resource.Layout.recogida_entrega_activity);
             Consola.SetContext(this);
 
             intIDContenido = Intent.GetIntExtra("intIDContenido", 0);
@@ -114,6 +114,17 @@ namespace aaaaaaaaaaaaaa
             {
                 Consola.MostrarError(ex.Message, ex.TargetSite.Name.ToString(), "");
             }
+        }
+
+        /// <summary>A new job got its id on its first save: its form is kept under that id.</summary>
+        public void UpdateID(int pID)
+        {
+            if (oDicFichas.TryGetValue(intIDContenido.ToString(), out var oFicha))
+            {
+                oDicFichas.Remove(intIDContenido.ToString());
+                oDicFichas[pID.ToString()] = oFicha;
+            }
+            intIDContenido = pID;
         }
 
         private DataRow FichaActual()

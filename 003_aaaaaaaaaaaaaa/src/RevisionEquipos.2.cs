@@ -12,6 +12,7 @@ using Entidades;
 using Android.Net;
 using System.Threading.Tasks;
 using Android.Graphics;
+using NAVISIONEnums;
 
 namespace aaaaaaaaaaaaaa
 {

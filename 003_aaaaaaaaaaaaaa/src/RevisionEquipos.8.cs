@@ -18,6 +18,27 @@ namespace aaaaaaaaaaaaaa
 
     public partial class RevisionEquipos : Activity
     {
+        /// <summary>The equipment list of the screen.</summary>
+        private View Listado => this.lstEquipos;
+
+        /// <summary>The row of the selected equipment.</summary>
+        private DataRow drEquipo => RevisionEquipos.oEquipamientoSelected?.GetDataRow();
+
+        private DataRow drRevisionEquipo;
+        private bool EsNuevoDistinto;
+
+        /// <summary>The list position of the equipment, or 0 when it is not listed.</summary>
+        private int GetPosicionListViewByID(int pIdEquipo)
+        {
+            return Math.Max(0, this.oAdapter.GetEquipamientos().FindIndex(e => e.IdObjeto == pIdEquipo));
+        }
+
+        /// <summary>Reloads the listed equipment and their review state from the store.</summary>
+        private void ClearCacheListViewEquipos()
+        {
+            this.oAdapter?.ActualizarListaEquipos();
+        }
+
         public override void OnBackPressed()
         {
             // With no exit sync pending, leaving the review ends the whole task and kills the

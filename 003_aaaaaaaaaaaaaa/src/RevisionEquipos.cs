@@ -834,6 +834,17 @@ namespace aaaaaaaaaaaaaa
         /// Saves revision changes locally, and when required, waits for the sync with the server
         /// before finishing the screen.
         /// </summary>
+        private void CerrarProgressBar() => FinalizarProgressBar();
+
+        /// <summary>The save on leaving failed: the progress bar closes and the screen stays open,
+        /// with the zone still to sync.</summary>
+        private void FinalizarProgressBarFallaGuardado(bool pRequiereSincronizarZona)
+        {
+            FinalizarProgressBar();
+            Global.QuitarFijacionRotacion(this);
+            Consola.MostrarMensaje("No se han podido guardar los cambios. Vuelva a intentarlo.", "Telrator", 0, true);
+        }
+
         private async void GuardarASalir(Intent pIntentActividad)
         {
             bool bResultadoGuardar = false;

@@ -74,7 +74,7 @@ namespace aaaaaaaaaaaaaa
             if (ModoEquiposInstalacion || _bCorrectivo)
             {
                 _equipos = new AccionCorrectivaNE().GetEquipamientos(_idRevisionPlanificada)
-                    .Select(dr => oEquipamientoNE.GetByID(dr["IdObjEquipamiento"].ToString())).Where(e => e != null).ToList();
+                    .Select(dr => oEquipamientoNE.GetByID(dr["IdObjeto"].ToString())).Where(e => e != null).ToList();
                 return;
             }
             int[] ids = null;

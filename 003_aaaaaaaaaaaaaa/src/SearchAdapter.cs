@@ -31,8 +31,8 @@ namespace aaaaaaaaaaaaaa
 
         readonly Activity _activity;
         readonly AutoCompleteTextView _texto;
-        readonly string[] _campos, _camposBusqueda;
-        readonly string _tabla, _filtro, _orden;
+        string[] _campos, _camposBusqueda;
+        readonly string _tabla, _filtro, _orden, _alias;
         readonly int _top;
         List<DataRow> _filas = new List<DataRow>();
 
@@ -40,8 +40,8 @@ namespace aaaaaaaaaaaaaa
         {
             _activity = pActivity;
             _texto = pTexto;
-            _campos = pCampos.Split('+').Select(c => c.Trim()).ToArray();
-            _camposBusqueda = string.IsNullOrEmpty(pAlias) ? _campos : _campos.Append(pAlias).ToArray();
+            _alias = pAlias;
+            Field = pCampos;
             _tabla = pTabla;
             _top = pTop;
             _filtro = string.Join(" AND ", new[] { pFiltroBase, pFiltro }.Where(f => !string.IsNullOrWhiteSpace(f)).Select(f => "(" + f + ")"));
@@ -52,6 +52,18 @@ namespace aaaaaaaaaaaaaa
                 if (e.Position < _filas.Count)
                     SelectItemEvent?.Invoke(this, new SelectItemEventArgs(_filas[e.Position]));
             };
+        }
+
+        /// <summary>The fields shown and searched ("a + b"); a query's table prefix ("a.") is
+        /// dropped, as the search runs on the local table.</summary>
+        public string Field
+        {
+            get => string.Join(" + ", _campos);
+            set
+            {
+                _campos = value.Split('+').Select(c => c.Trim()).Select(c => c.Substring(c.IndexOf('.') + 1)).ToArray();
+                _camposBusqueda = string.IsNullOrEmpty(_alias) ? _campos : _campos.Append(_alias).ToArray();
+            }
         }
 
         void Buscar(string pTexto)

@@ -14,6 +14,9 @@ namespace aaaaaaaaaaaaaa
 
     public enum TipoOrdenTrabajoCorrectivo { Correctivo = 1, Instalacion = 2 }
 
+    /// <summary>FichasCorrectivo.tipoOrdenTrabajo of Revisiones' form button: a work sheet, opened as a corrective (1).</summary>
+    public enum TipoOrdenTrabajo { HOJA_TRABAJO = 1 }
+
     /// <summary>The kind of a pickup/delivery job (the planner's linked document types).</summary>
     public enum TipoObjetoEnum { Recogida = (int)Entidades.TipoItemPlanificador.Recogida, Entrega = (int)Entidades.TipoItemPlanificador.Entrega }
 

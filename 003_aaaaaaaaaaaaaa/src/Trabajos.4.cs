@@ -20,6 +20,7 @@ namespace aaaaaaaaaaaaaa
     {
         // Fields of Trabajos that no piece declared, typed from their uses.
         private System.Threading.CancellationToken tokenTask;
+        private StockMoviAsignadoNE oStockMovilAsignadoNE = new StockMoviAsignadoNE();
 
         /// <summary>
         /// Offline, calls ReservarAlmacen. Online, syncs the equipment tables and then passes

@@ -27,7 +27,7 @@ using Android.Net;
 
 namespace aaaaaaaaaaaaaa
 {
-    public static class UIHelper
+    public static partial class UIHelper
     {
 
         private static ProgressDialog _progressDialog = null;
@@ -1141,7 +1141,7 @@ namespace aaaaaaaaaaaaaa
 
         }
 
-        public static void CrearProgressBar(string pTitulo, string pMensaje, int pMax, bool pMostrarAvance = true, bool pCancelable = false, string pNombreBoton = "Ocultar",bool usar_porcentaje = false)
+        public static void CrearProgressBar(string pTitulo, string pMensaje, int pMax = 0, bool pMostrarAvance = true, bool pCancelable = false, string pNombreBoton = "Ocultar",bool usar_porcentaje = false)
         {
             try
             {
@@ -1221,6 +1221,9 @@ namespace aaaaaaaaaaaaaa
             {
             }
         }
+
+        /// <summary>One step of the progress bar.</summary>
+        public static void TickProgressBar() => AvanzarProgressBar();
 
         public static void FinalizarProgressBar()
         {

@@ -5,7 +5,7 @@ namespace aaaaaaaaaaaaaa
 {
     /// <summary>Drops every event handler an object holds (the delegate fields behind its events),
     /// so a view let go of keeps no screen alive.</summary>
-    public static class cEventHelper
+    public static partial class cEventHelper
     {
         public static void RemoveAllEventHandlers(object pObjeto)
         {

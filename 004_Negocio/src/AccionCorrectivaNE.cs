@@ -572,3 +572,24 @@ namespace Entidades
         }
     }
 }
+
+namespace Negocio
+{
+    /// <summary>The corrective-order lookups the corrective form makes through the base class.</summary>
+    public static class AccionCorrectivaNEExtensiones
+    {
+        /// <summary>The orders of either client, one row each: Id, Codigo and FDate (the notification date).</summary>
+        public static System.Data.DataTable GetCorrectivosPorClienteCentro(this BaseNegocio.BaseNE<Entidades.AccionCorrectiva> pNE, int pIdCliente, int pIdClienteAux)
+        {
+            System.Data.DataTable dt = new System.Data.DataTable();
+            dt.Columns.Add("Id", typeof(int));
+            dt.Columns.Add("Codigo");
+            dt.Columns.Add("FDate");
+            System.Data.DataTable dtAcciones = pNE.GetDataTable();
+            if (dtAcciones != null)
+                foreach (System.Data.DataRow dr in dtAcciones.Select("IdObjCliente IN (" + pIdCliente + ", " + pIdClienteAux + ")"))
+                    dt.Rows.Add(dr["IdObjeto"], dr["Codigo"], dr["FechaNotificacion"] is DateTime f ? f.ToShortDateString() : "");
+            return dt;
+        }
+    }
+}

@@ -106,5 +106,20 @@ namespace BaseNegocio
         {
             Cache.ClearCache(GetTable());
         }
+
+        public T GetByID(int pID) => GetByID(pID.ToString());
+
+        /// <summary>Saves a row of the table changed in place (its state says how): the general data file is written.</summary>
+        public bool Save(EntidadBase.EstadoEntidadBase pEstado, DataRow pFila)
+        {
+            Negocio.Global.GuardarCambiosLocalesGeneralDiferido();
+            return true;
+        }
+    }
+
+    /// <summary>How a row saved through BaseNE.Save changed.</summary>
+    public static class EntidadBase
+    {
+        public enum EstadoEntidadBase { Added, Modified, Deleted }
     }
 }

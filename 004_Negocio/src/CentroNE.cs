@@ -692,5 +692,31 @@ namespace Negocio
                 throw exc;
             }
         }
-    }
+    
+        /// <summary>The client of the centre (IdObjCliente), as a one-column table.</summary>
+        public DataTable GetIdCliente_AuxiliarByIdCentro(int pIdCentro)
+        {
+            return new DataView(GetDataTable(), "IdObjeto = " + pIdCentro, "", DataViewRowState.CurrentRows).ToTable(false, "IdObjCliente");
+        }
+
+        /// <summary>
+        /// The centres the technician may work on (those of the zone's client that have no block), one row each:
+        /// IdObjCentro, its risk text (Riesgo) and the code of the technician (idAuxTecnico).
+        /// </summary>
+        public DataTable GetCentrosTecnicoSinBloqueo(string pFiltroCliente, string pFiltroCentro, string pFiltroArea, int pIdZona, string pOrden, int pIdTecnico, bool pActivos, bool pInstalacion)
+        {
+            DataTable dt = new DataTable();
+            dt.Columns.Add("IdObjCentro", typeof(int));
+            dt.Columns.Add("Riesgo");
+            dt.Columns.Add("idAuxTecnico");
+            Zona oZona = new ZonaNE().GetByID(pIdZona.ToString());
+            Tecnico oTecnico = new TecnicoNE().GetByID(pIdTecnico.ToString());
+            foreach (Centro oCentro in GetAll("", "", false))
+            {
+                if (oCentro.IdObjTipoBloqueo == 0 && (!pActivos || oCentro.Activo == 1) && (oZona == null || oCentro.IdObjCliente == oZona.IdObjCliente.ToString()))
+                    dt.Rows.Add(oCentro.IdObjeto, "", oTecnico?.Codigo);
+            }
+            return dt;
+        }
+}
 }

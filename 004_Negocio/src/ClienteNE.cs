@@ -81,5 +81,7 @@ namespace Negocio
                 throw ex;
             }
         }
-    }
+    
+        public bool Exists(string pId) => GetByID(pId) != null;
+}
 }

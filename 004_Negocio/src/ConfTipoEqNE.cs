@@ -598,5 +598,30 @@ namespace Negocio
 
 
 
+
+        /// <summary>
+        /// The equipment row as the own-equipment list shows it: its IdObjeto and the listed
+        /// columns, "TipoEquipamiento" being the description of its equipment type (from pTipos)
+        /// and the rest its own values (empty where it has none).
+        /// </summary>
+        public DataRow GetValorAtributosEquipamientoCliente(DataRow pEquipo, Dictionary<int, TipoEquipamiento> pTipos, List<string> pColumnas)
+        {
+            DataTable dtValores = new DataTable("EquipamientoCliente");
+            dtValores.Columns.Add("IdObjeto", typeof(int));
+            foreach (string strColumna in pColumnas)
+                if (!dtValores.Columns.Contains(strColumna)) dtValores.Columns.Add(strColumna);
+            DataRow drValores = dtValores.NewRow();
+            drValores["IdObjeto"] = pEquipo.Field<int>("IdObjeto");
+            foreach (string strColumna in pColumnas)
+            {
+                TipoEquipamiento oTipo;
+                if (strColumna == "TipoEquipamiento")
+                    drValores[strColumna] = pTipos.TryGetValue(pEquipo.Field<int>("IdObjTipoEquipamiento"), out oTipo) ? oTipo.Descripcion : "";
+                else
+                    drValores[strColumna] = pEquipo.Table.Columns.Contains(strColumna) ? Convert.ToString(pEquipo[strColumna]) : "";
+            }
+            dtValores.Rows.Add(drValores);
+            return drValores;
+        }
     }
 }

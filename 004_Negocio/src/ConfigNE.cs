@@ -67,6 +67,17 @@ namespace Negocio
         /// The first config row is treated as the application settings; returns null when the table
         /// is empty.
         /// </summary>
+        /// <summary>Saves the settings record.</summary>
+        public bool Save(ConfigApp pConfig) => Guardar(ref pConfig, false);
+
+        /// <summary>A product's content type (table TipoContenido), null when the store has none.</summary>
+        public TipoContenido GetTipoContenidoProducto(int pIdTipoContenido)
+        {
+            BaseNE<TipoContenido> oTipoContenidoNE = new BaseNE<TipoContenido>();
+            oTipoContenidoNE.Iniciar();
+            return oTipoContenidoNE.GetDataTable() == null ? null : oTipoContenidoNE.GetByID(pIdTipoContenido);
+        }
+
         public ConfigApp Get()
         {
             List<ConfigApp> items = GetAll("", "");

@@ -117,6 +117,12 @@ public class DataProvider
         }
     }
 
+    /// <summary>Empties the local store: its files (but the configuration) are deleted.</summary>
+    public static void LimpiarBBDDLocal() => GestorArchivos.EliminarArchivos();
+
+    /// <summary>Whether the jobs were downloaded after the last upload; cleared before the jobs are loaded again.</summary>
+    public static bool TrabajosDescargados;
+
     public static bool SincronizarAlSalirRevision
     {
         get
@@ -407,7 +413,14 @@ public class DataProvider
         {
             return SyncroServiceCliente.Desconectado;
         }
+        set { SyncroServiceCliente.Desconectado = value; }
     }
+    /// <summary>Days from now back to the last sync with the server (0 or less).</summary>
+    public static int GetDiasFechaHoraServidor() => (dUltimaSincro.Date - DateTime.Now.Date).Days;
+    /// <summary>Closes the revision file in use (pDescargarMemoria: and drops its data from memory).</summary>
+    public static void Dispose2(bool pDescargarMemoria, Android.App.Activity pActivity) => GestorArchivos.CloseZonaRevision(pDescargarMemoria);
+    /// <summary>Writes the local data file if its changes are not saved yet.</summary>
+    public static void ConfirmarGuardadoLocal() => Commit();
     public static void SetDesconectado(bool desconectado)
     {
         SyncroServiceCliente.Desconectado = desconectado;
@@ -2515,6 +2528,13 @@ public class DataProvider
         }
     }
 
+    /// <summary>The older form: one progress figure and both messages come back as out values.</summary>
+    public static bool UpdateSincroClienteServidor(string pCodigoRevision, int pIdObjZona, out DateTimeOffset? pFechaUltimaSincronizacion, out bool pRequiereSincronizarZona, object pSincroCompleta, out double pPorc, out string pMensaje, out string pMensajeprivoLor)
+    {
+        pFechaUltimaSincronizacion = null; pRequiereSincronizarZona = false; pPorc = 0; pMensaje = ""; pMensajeprivoLor = "";
+        double porcGeneral = 0;
+        return UpdateSincroClienteServidor(pCodigoRevision, pIdObjZona, ref pFechaUltimaSincronizacion, ref pRequiereSincronizarZona, pSincroCompleta, ref pPorc, ref porcGeneral, ref pMensaje, ref pMensajeprivoLor);
+    }
     public static bool UpdateSincroClienteServidor(string pCodigoRevision, int pIdObjZona, ref DateTimeOffset? pFechaUltimaSincronizacion, ref bool pRequiereSincronizarZona,
                                                     object pSincroCompleta, ref double pPorc, ref double pPorcGeneral, ref string pMensaje, ref string pMensajeprivoLor, bool solo_revision = false)
     {
@@ -3484,6 +3504,37 @@ public class DataProvider
     }
 
 
+    /// <summary>A request to the server made from a screen (InformaPost); the activity is not used by it.</summary>
+    public DataProvider(Android.App.Activity pActivity) { }
+
+    /// <summary>How the last InformaPost went.</summary>
+    public ResultadoSincronizar EstadoSincronizar { get; set; }
+    /// <summary>The data the server answered to the last InformaPost.</summary>
+    public DataSet Respuesta { get; set; }
+
+    /// <summary>
+    /// Asks the server for its method pMetodo with pDatos (clave:valor pairs joined by &amp;), as this
+    /// user. False when the server has no such method. Nothing in the first commit says what the
+    /// two flags ask for; they are not used.
+    /// </summary>
+    public bool InformaPost(string pMetodo, string pDatos, bool pOpcion1, bool pOpcion2)
+    {
+        System.Reflection.MethodInfo oMetodo = typeof(Negocio.WebReference.Service).GetMethod(pMetodo);
+        if (oMetodo == null)
+            return false;
+        object[] oArgs = { GetUser(), GetPass(), pDatos, "" };
+        try
+        {
+            Respuesta = (DataSet)oMetodo.Invoke(SyncroServiceCliente.WebService ??= new Negocio.WebReference.Service(), oArgs);
+            EstadoSincronizar = Respuesta != null && (string)oArgs[3] == "OK" ? ResultadoSincronizar.SincronizacionCorrecta : ResultadoSincronizar.SolicitudConError;
+        }
+        catch (System.Reflection.TargetInvocationException ex) when (ex.InnerException is WebException)
+        {
+            EstadoSincronizar = ResultadoSincronizar.ConexionEstable;
+        }
+        return true;
+    }
+
     sealed class GuardadoRevision
     {
         public bool ok;
@@ -3496,3 +3547,6 @@ public class DataProvider
 
 
 }
+
+/// <summary>How a request of InformaPost went: answered, not connected (ConexionEstable), or answered with an error.</summary>
+public enum ResultadoSincronizar { SincronizacionCorrecta, ConexionEstable, SolicitudConError }

@@ -14,6 +14,12 @@ namespace Negocio
             return string.Format("{0:dd'/'MM'/'yyyy HH:mm}", source);
         }
 
+        /// <summary>Date and time without a leading zero in the hour: MinValue gives "01/01/0001 0:00".</summary>
+        public static string ToFullDateTimeString(this DateTime source)
+        {
+            return string.Format("{0:dd'/'MM'/'yyyy H:mm}", source);
+        }
+
         public static string ToHHMMString(this DateTime source)
         {
             return string.Format("{0:HH:mm}", source);

@@ -3077,6 +3077,43 @@ namespace Negocio
             }
         }
 
+        /// <summary>The rows of a downloaded answer (DataProvider.Respuesta), table by table.</summary>
+        public List<DataRow> GetListaPorGrupoID(DataSet pDatos)
+        {
+            return pDatos.Tables.Cast<DataTable>().SelectMany(t => t.Rows.Cast<DataRow>()).ToList();
+        }
+
+        /// <summary>
+        /// Writes downloaded equipment rows into the general list (EquipamientoGeneral): a row with
+        /// the same IdObjeto takes their values, else a new one is added; only columns of the same
+        /// name and type are copied. The general file is then saved.
+        /// </summary>
+        public void ActualizarListaItems(List<DataRow> pFilas)
+        {
+            DataTable dtEquipos = GestorArchivos.ArchivoDat.Ds.Tables["EquipamientoGeneral"];
+            foreach (DataRow fila in pFilas)
+            {
+                DataRow drEquipo = dtEquipos.Rows.Find(fila["IdObjeto"]);
+                bool nuevo = drEquipo == null;
+                if (nuevo)
+                {
+                    drEquipo = dtEquipos.NewRow();
+                }
+                foreach (DataColumn dc in fila.Table.Columns)
+                {
+                    if (dtEquipos.Columns.Contains(dc.ColumnName) && dtEquipos.Columns[dc.ColumnName].DataType == dc.DataType)
+                    {
+                        drEquipo[dc.ColumnName] = fila[dc];
+                    }
+                }
+                if (nuevo)
+                {
+                    dtEquipos.Rows.Add(drEquipo);
+                }
+            }
+            Global.GuardarCambiosLocalesGeneralDirecto(false);
+        }
+
         #endregion
 
         #endregion

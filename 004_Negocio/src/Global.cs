@@ -96,7 +96,7 @@ namespace Negocio
         /// Adds one "hh:mm:ss.fff - title" line with the total elapsed time since the start, not
         /// the time since the last line. With pContinuarMidiendo false the stopwatch stays paused.
         /// </summary>
-        public static void StopClock(string pTituloMedicion, bool pContinuarMidiendo = true)
+        public static TimeSpan StopClock(string pTituloMedicion, bool pContinuarMidiendo = true)
         {
             if (bEnableClock)
             {
@@ -112,6 +112,7 @@ namespace Negocio
                     }
                 }
             }
+            return oClock?.Elapsed ?? TimeSpan.Zero;
         }
 
         /// <summary>
@@ -958,5 +959,20 @@ namespace Negocio
             }
         }
 
+        /// <summary>Whether the revision screens ask, before a full sync, whether the technician signs.</summary>
+        public static bool ConFirmaALLALIO;
+
+        /// <summary>Reads the actions the last sync's errors call for into the sync settings.</summary>
+        public static NAVISION_Conf_SincroNE NAVISION_Conf_SincroNE = new NAVISION_Conf_SincroNE();
+
+        /// <summary>Whether the server answers within 3 seconds.</summary>
+        public static bool HayConexionInternetRapida() => Sincronizacion.SyncroServiceCliente.Conectar(false, 3000);
+
+        /// <summary>Releases the memory of the data sets no longer referenced (none is kept for KPIs here).</summary>
+        public static void LiberarMemoriaDataSetKPI() => GC.Collect();
+
+        /// <summary>Deletes the revision's local files (every zone), so its next sync downloads it anew.</summary>
+        public static void TerminarBorradoCompletamenteRevision(Android.App.Activity pActivity, DateTime pFechaPrevista, int pIdCentro, string pCodigoRevision, int pRemoteId, bool pForzar)
+            => GestorArchivos.EliminarArchivosRevision(pIdCentro, pCodigoRevision);
     }
 }

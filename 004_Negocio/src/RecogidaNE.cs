@@ -225,5 +225,67 @@ namespace Negocio
         public DataRow GetRecogida(int pIdRecogida) => GetFicha(pIdRecogida);
 
         public void ComenzarRecogida(int pIdRecogida) => Comenzar(pIdRecogida);
+
+        /// <summary>The pickups made for this revision code, equipment type and centre, latest first.</summary>
+        private IEnumerable<DataRow> RecogidasRevision(string pCodigoRevision, int idTipoEquipamiento, int idCentro)
+        {
+            return dtRecogida.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && r["codigorevision"] != DBNull.Value)
+                .Where(r => r.Field<string>("codigorevision").Equals(pCodigoRevision)
+                    && r.Field<int>("IdObjTipoEquipamiento").Equals(idTipoEquipamiento)
+                    && r.Field<int>("IdObjCentro").Equals(idCentro))
+                .OrderByDescending(r => r.Field<DateTime>("FechaRegistro"));
+        }
+
+        private bool TieneEquipo(DataRow pRecogida, int pIdEquipo)
+        {
+            return dtRecogidaEquipamiento.Select("IdObjEquipamiento=" + pIdEquipo + " AND IdObjRecogida=" + pRecogida.Field<int>("IdObjeto")).Length > 0;
+        }
+
+        /// <summary>
+        /// Whether the equipment is on a pickup made for this revision code, equipment type and
+        /// centre; pRecogida is the latest such pickup, or null.
+        /// </summary>
+        public bool EstaEquipoEnRecogidaRevision(string pCodigoRevision, int pIdEquipo, int idTipoEquipamiento, int idCentro, out DataRow pRecogida)
+        {
+            pRecogida = RecogidasRevision(pCodigoRevision, idTipoEquipamiento, idCentro).FirstOrDefault(r => TieneEquipo(r, pIdEquipo));
+            return pRecogida != null;
+        }
+
+        /// <summary>Whether the equipment is marked as collected on the pickup.</summary>
+        public bool EstaEquipoEnRecogidaCompletado(int pIdRecogida, int pIdEquipo) => GetCompletado(pIdRecogida, pIdEquipo) == 1;
+
+        /// <summary>Whether the equipment is collected on the latest pickup of the revision that has it.</summary>
+        public bool EstaEquipoEnRecogidaRevisionCompletado(string pCodigoRevision, int pIdEquipo, int idTipoEquipamiento, int idCentro)
+        {
+            return EstaEquipoEnRecogidaRevision(pCodigoRevision, pIdEquipo, idTipoEquipamiento, idCentro, out DataRow drRecogida)
+                && EstaEquipoEnRecogidaCompletado(drRecogida.Field<int>("IdObjeto"), pIdEquipo);
+        }
+
+        /// <summary>The latest pickup made for this revision code, equipment type and centre, in any state, or null.</summary>
+        public DataRow GetByCodigoRevisionUltima(string pCodigoRevision, int idTipoEquipamiento, int idCentro)
+        {
+            return RecogidasRevision(pCodigoRevision, idTipoEquipamiento, idCentro).FirstOrDefault();
+        }
+
+        public System.Threading.Tasks.Task<DataRow> GetByCodigoRevisionUltimaAsync(string pCodigoRevision, int idTipoEquipamiento, int idCentro)
+            => System.Threading.Tasks.Task.Run(() => GetByCodigoRevisionUltima(pCodigoRevision, idTipoEquipamiento, idCentro));
+
+        public System.Threading.Tasks.Task<DataRow> GetByCodigoRevisionAsync(string pCodigoRevision, int idTipoEquipamiento, int idCentro)
+            => System.Threading.Tasks.Task.Run(() => GetByCodigoRevision(pCodigoRevision, idTipoEquipamiento, idCentro));
+
+        /// <summary>Whether every equipment of the pickup is marked as collected.</summary>
+        public bool EquiposTodosRecogidos(int pIdRecogida)
+        {
+            return GetEquipamientos(pIdRecogida).Count == GetEquipamientosCompletos(pIdRecogida).Count;
+        }
+
+        /// <summary>The latest pickup of this revision code that has any of the equipment, or null.</summary>
+        public DataRow GetRecogidaRevision(string pCodigoRevision, int[] pIdsEquipos)
+        {
+            return dtRecogida.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && r["codigorevision"] != DBNull.Value
+                    && r.Field<string>("codigorevision").Equals(pCodigoRevision))
+                .OrderByDescending(r => r.Field<DateTime>("FechaRegistro"))
+                .FirstOrDefault(r => pIdsEquipos.Any(id => TieneEquipo(r, id)));
+        }
     }
 }

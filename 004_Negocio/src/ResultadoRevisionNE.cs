@@ -74,6 +74,28 @@ namespace Negocio
         /// The default value the revision plan sets for this result (PredefinidoResultadoRevision),
         /// with its conformity in pConforme; "" when the plan sets none.
         /// </summary>
+        public ResultadoRevision GetByID2(int pIdResultadoRevision) => GetByID(pIdResultadoRevision.ToString());
+
+        /// <summary>Whether the equipment brought a value from its previous revision for the attribute.</summary>
+        public bool TieneValorRevisionAnterior(int pIdAtributoRevision, int pIdEquipo)
+        {
+            return GetAllRows("idObjAtributoRevision=" + pIdAtributoRevision + " AND idObjEquipamiento=" + pIdEquipo, "", 0)
+                .Any(r => r.Table.Columns.Contains("valorrevisionanterior") && r["valorrevisionanterior"] != DBNull.Value && r["valorrevisionanterior"].ToString() != "");
+        }
+
+        /// <summary>
+        /// The descriptions of the mandatory attributes (of pAtributos) that have no value yet for
+        /// the equipment in the revision.
+        /// </summary>
+        public List<string> GetAtributosObligatoriosFaltantesEquipoLista(int pIdRevision, int pIdEquipo, List<DataRow> pAtributos)
+        {
+            HashSet<int> conValor = new HashSet<int>(GetAllRows("idObjRevision=" + pIdRevision + " AND idObjEquipamiento=" + pIdEquipo, "", 0)
+                .Where(r => r["valorrevision"] != DBNull.Value && r["valorrevision"].ToString() != "")
+                .Select(r => Convert.ToInt32(r["idObjAtributoRevision"])));
+            return pAtributos.Where(a => Convert.ToInt32(a["Obligatorio"]) == 1 && !conValor.Contains(Convert.ToInt32(a["IdObjeto"])))
+                .Select(a => a["Descripcion"].ToString()).ToList();
+        }
+
         public string GetValorPorDefectoResultadoRevision(int pIdResultadoRevision, ref byte pConforme)
         {
             DataSet ds = DataService.DataSourceRevision;

@@ -444,5 +444,29 @@ namespace Negocio
         private TipoEquipamientoNE oTipoEquipoNE = new TipoEquipamientoNE();
         private ResultadoRevisionNE oResultadoRevisionNE = new ResultadoRevisionNE();
         private ConfigNE oConfigNE = new ConfigNE();
+
+        /// <summary>Marks the planned revision open again (not closed nor pre-closed, no revision date) and saves it;
+        /// pIdRevision gets its revision's id. The message says "OK", or why it could not.</summary>
+        public Mensaje ReAbrirRevision(int pIdRevisionPlanificada, out int pIdRevision)
+        {
+            RevisionPlanificadaTecnicoNE oRevisionPlanificadaNE = new RevisionPlanificadaTecnicoNE();
+            RevisionPlanificadaTecnico oRevision = oRevisionPlanificadaNE.GetByID(pIdRevisionPlanificada.ToString());
+            pIdRevision = oRevision?.IdRevision ?? 0;
+            if (oRevision == null)
+                return new Mensaje { Texto = "No existe la revision " + pIdRevisionPlanificada };
+            oRevision.Cerrado = 0;
+            oRevision.PreCerrado = 0;
+            oRevision.FechaRevision = DateTime.MinValue;
+            return new Mensaje { Texto = oRevisionPlanificadaNE.Guardar(ref oRevision, false, false) ? "OK" : "No se pudo reabrir la revision " + oRevision.Codigo };
+        }
+
+        /// <summary>The text of an error the revision screens show (1: closed by the master too long ago; #NUM# is the days).</summary>
+        public static Mensaje MensajesError(int pIdMensaje) => new Mensaje
+        {
+            Texto = pIdMensaje == 1 ? "La revision fue cerrada por el maestro (#NUM# dias) y ya no puede reabrirse." : "Error " + pIdMensaje
+        };
+
+        /// <summary>Has the server generate the revision's delivery note; returns what the server gives for it.</summary>
+        public string GenerarAlbaranRevision(string pCodigoRevision) => Sincronizacion.SyncroServiceCliente.GenerarAlbaran(pCodigoRevision, 0);
     }
 }

@@ -73,6 +73,9 @@ namespace Negocio
         /// On any error this returns null. If only loading the centre or client fails, the revision
         /// is still returned without them.
         /// </summary>
+        public System.Threading.Tasks.Task<RevisionPlanificadaTecnico> GetByCodigoAsync(string strCodigo, bool estructura_completa = true)
+            => System.Threading.Tasks.Task.Run(() => GetByCodigo(strCodigo, estructura_completa));
+
         public RevisionPlanificadaTecnico GetByCodigo(string strCodigo, bool estructura_completa = true)
         {
             try
@@ -1256,6 +1259,30 @@ namespace Negocio
         public static int IndexOf(this StringBuilder pSb, string pValor)
         {
             return pSb.ToString().IndexOf(pValor);
+        }
+    }
+
+    /// <summary>The planned-revision lookups the corrective form makes through the base class.</summary>
+    public static class RevisionPlanificadaTecnicoNEExtensiones
+    {
+        /// <summary>
+        /// The planned revisions that meet the WHERE clause given (" WHERE Campo = valor"), one row each:
+        /// Codigo, FDate (the planned date) and RPTBloqueada ("S" when blocked). The flags change nothing here.
+        /// </summary>
+        public static DataTable GetRevisiones(this BaseNE<RevisionPlanificadaTecnico> pNE, string pCampos, string pWhere, params bool[] pOpciones)
+        {
+            string strFiltro = pWhere.Trim();
+            if (strFiltro.StartsWith("WHERE", StringComparison.OrdinalIgnoreCase))
+                strFiltro = strFiltro.Substring(5);
+            DataTable dt = new DataTable();
+            dt.Columns.Add("Codigo");
+            dt.Columns.Add("FDate");
+            dt.Columns.Add("RPTBloqueada");
+            DataTable dtRevisiones = pNE.GetDataTable();
+            if (dtRevisiones != null)
+                foreach (DataRow dr in dtRevisiones.Select(strFiltro))
+                    dt.Rows.Add(dr["Codigo"], dr["FechaPrevista"] is DateTime f ? f.ToShortDateString() : "", dtRevisiones.Columns.Contains("RPTBloqueada") ? dr["RPTBloqueada"] : "N");
+            return dt;
         }
     }
 }

@@ -1,6 +1,7 @@
 using BaseNegocio;
 using Entidades;
 using System.Data;
+using System.Linq;
 using System.Collections.Generic;
 using static Negocio.Global;
 
@@ -37,5 +38,20 @@ namespace Negocio
             return objArray;
         }
 
+        /// <summary>
+        /// Sum of the reserved quantities (Stock) of type pTipoReserva, not yet synchronised
+        /// (added or changed here), of the van stock row's article in its warehouse.
+        /// </summary>
+        public float ObtenerStockMovilAsignadoPorTipoReservaPendienteSincronizar(int pIdStockMovil, int pTipoReserva)
+        {
+            DataRow drStockMovil = new StockMovilNE().GetStock(pIdStockMovil);
+            if (drStockMovil == null)
+                return 0;
+            return (float)GetDataTable().AsEnumerable()
+                .Where(x => x.RowState == DataRowState.Added || x.RowState == DataRowState.Modified)
+                .Where(s => s.Field<int>("IdArticulo").Equals(drStockMovil.Field<int>("IdArticulo")) && s.Field<int>("IdAlmacen").Equals(drStockMovil.Field<int>("IdAlmacen"))
+                    && s.Field<int>("TipoReserva").Equals(pTipoReserva))
+                .Sum(s => s.Field<double>("Stock"));
+        }
     }
 }

@@ -39,6 +39,34 @@ namespace Negocio
         }
 
         /// <summary>
+        /// The (first) lot of a van stock row, with its quantity; null when the row has no lot.
+        /// </summary>
+        public StockMovilLotes GetStockMovilLotesPorIdStockMovil(int pIdStockMovil)
+        {
+            DataRow drLote = GetDataTable().AsEnumerable().Where(s => s.Field<int>("IdStockMovil").Equals(pIdStockMovil)).FirstOrDefault();
+            if (drLote == null)
+                return null;
+            return new StockMovilLotes { IdObjeto = drLote.Field<int>("IdObjeto"), CantidadStockLote = (float)drLote.Field<double>("Cantidad") };
+        }
+
+        /// <summary>
+        /// Sum of the lot quantities that documents of type pTipoDocumento (0: any type) hold of
+        /// the van stock row's article in this warehouse (LoteNsDocumentoMaterial).
+        /// </summary>
+        public float ObtenerSumatorioSnji(int pIdStockMovil, int pTipoDocumento)
+        {
+            DataRow drStockMovil = new StockMovilNE().GetStock(pIdStockMovil);
+            if (drStockMovil == null)
+                return 0;
+            string strCodigoArticulo = drStockMovil.Field<string>("CodigoArticulo");
+            return (float)new LoteNsDocumentoMaterialNE().GetDataTable().AsEnumerable()
+                .Where(x => x.RowState != DataRowState.Deleted && x.RowState != DataRowState.Detached)
+                .Where(s => s.Field<string>("CodigoArticulo") == strCodigoArticulo && s.Field<int>("IdAlmacen").Equals(idAlmacen)
+                    && (pTipoDocumento == 0 || s.Field<int>("TipoDocumento").Equals(pTipoDocumento)))
+                .Sum(s => s.Field<double>("Cantidad"));
+        }
+
+        /// <summary>
         /// Returns 0 when the article or the lot is not found, so callers treat 0 as "no lot".
         /// </summary>
         public int GetIdLote(string pCodigoArticulo, string pCodigoLote)

@@ -634,6 +634,16 @@ namespace Negocio
 
         }
 
+        /// <summary>
+        /// Sum of every quantity reserved (StockMovilAsignado) of the van stock row's article in
+        /// the technician's warehouse.
+        /// </summary>
+        public float ObtenerSumatorioStockMovilAsignado(int pIdStockMovil)
+        {
+            System.Data.DataRow drStockMovil = GetStock(pIdStockMovil);
+            return drStockMovil == null ? 0 : (float)GetCantReservadaArticulo(drStockMovil.Field<int>("IdArticulo"), idAlmacenTecnico, "");
+        }
+
         public double GetCantReservadaArticulo(int pIdArticulo, int pIdAlmacen, string pCodigoTrabajo)
         {
             try

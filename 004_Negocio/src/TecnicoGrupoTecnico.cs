@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Collections.Generic;
 using Entidades;
 using Datos;
@@ -58,6 +59,12 @@ namespace Negocio
             {
                 throw err;
             }
+        }
+
+        /// <summary>The technician's group rows (IdObjGrupoTecnico) of the technician.</summary>
+        public DataTable GetDataTableByIdTecnico(int pIdTecnico)
+        {
+            return new DataView(GetDataTable(), "IdObjTecnico = " + pIdTecnico, "", DataViewRowState.CurrentRows).ToTable();
         }
     }
 

@@ -229,7 +229,7 @@ namespace Negocio
             }
         }
 
-        public async Task<List<TipoEquipamiento>> GetTiposEquiposCentroZonaAsync(int idCentro, int idZona, bool solo_equipos_activos = false)
+        public async Task<List<TipoEquipamiento>> GetTiposEquiposCentroZonaAsync(int idCentro, int idZona = 0, bool solo_equipos_activos = false)
         {
             try
             {

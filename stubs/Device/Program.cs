@@ -54,8 +54,10 @@ namespace Device
             string datos = Ajuste("TECNICOS_DATA_DIR", Path.Combine(Path.GetTempPath(), "tecnicos-device"));
             Environment.SetEnvironmentVariable("TECNICOS_DATA_DIR", datos);
             Directory.CreateDirectory(datos);
-            // The local store writes under the user's personal folder: on the device, its data folder.
+            // The local store writes under the user's personal folder ($HOME/Documents here): on
+            // the device, the data folder's Documents.
             Environment.SetEnvironmentVariable("HOME", datos);
+            Directory.CreateDirectory(Path.Combine(datos, "Documents"));
             Phone.LogArchivo = Path.Combine(datos, "device.log");
 
             // The app's internet check connects here, never to the address it names.

@@ -411,6 +411,19 @@ namespace Negocio.WebReference
             }
         }
 
+        /// <summary>A centre's equipment (Equipamiento); datos holds clave:valor pairs joined by &amp;, pIdCentro the centre.</summary>
+        public DataSet MetodoGetSincFiltroEquipoMasivo(string usuario, string password, string datos, ref string mensaje)
+        {
+            lock (AlmacenServidor.LOCK)
+            {
+                if (Usuario(usuario, password, ref mensaje) == null)
+                    return null;
+                int idCentro = Convert.ToInt32(datos.Split('&').Select(p => p.Split(new[] { ':' }, 2)).First(p => p[0] == "pIdCentro")[1]);
+                mensaje = "OK";
+                return SincronizacionServidor.Leer(AlmacenServidor.TablasApp().Where(t => t.TableName == "Equipamiento"), t => DateTime.MinValue, r => Equals(r["IdObjCentro"], idCentro));
+            }
+        }
+
         /// <summary>The configuration rows [A].</summary>
         public byte[] GetExtraData(ref string mensaje)
         {

@@ -93,6 +93,9 @@ namespace Entidades
 			get { return this._descripcion;}
 			set { this._descripcion = value;}		
 		}
+		/// <summary>The centre's name (its description), and its CAE flag ("N" when it has none).</summary>
+		public string Nombre => Descripcion;
+		public string CAE { get; set; }
 		public string Observacion
 		{
 			get { return this._observacion;}

@@ -296,6 +296,8 @@ namespace Entidades
             _razonsocial = value;
         }
     }
+    /// <summary>The client's name: its company name.</summary>
+    public string Nombre => RazonSocial;
     public string nbcomercial
     {
         get

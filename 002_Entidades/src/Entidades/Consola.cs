@@ -11,6 +11,8 @@ namespace Entidades
     /// </summary>
     public static class Consola
     {
+        /// <summary>What kind of message is shown.</summary>
+        public enum TipoMensaje { INFO = 0, ERROR = 1 }
 
         private static bool _enabled = true;
 

@@ -80,6 +80,10 @@ namespace Entidades
 
         private string _descripcion;
 
+        /// <summary>The zone's name (its description) and the technician it is assigned to.</summary>
+        public string Nombre => Descripcion;
+        public Tecnico Tecnico { get; set; }
+
         public string Descripcion
         {
             get { return _descripcion; }
@@ -647,6 +651,11 @@ namespace Entidades
         public AccionCorrectivaEquipamiento() { }
 
         private int _idObjeto;
+        /// <summary>The corrective action and the equipment it is linked to.</summary>
+        private int _idObjAccionCorrectiva;
+        public int IdObjAccionCorrectiva { get { return _idObjAccionCorrectiva; } set { _idObjAccionCorrectiva = value; } }
+        private int _idObjEquipamiento;
+        public int IdObjEquipamiento { get { return _idObjEquipamiento; } set { _idObjEquipamiento = value; } }
 
         public int IdObjeto
         {
@@ -666,6 +675,10 @@ namespace Entidades
             {
                 strProp = "IdObjeto";
             }
+            else if (pFieldName.Trim().Replace("_", "").ToLower() == "idobjaccioncorrectiva")
+                strProp = "IdObjAccionCorrectiva";
+            else if (pFieldName.Trim().Replace("_", "").ToLower() == "idobjequipamiento")
+                strProp = "IdObjEquipamiento";
             return strProp;
         }
         string IDisplayName.DisplayName(string strPropiedad)

@@ -104,6 +104,9 @@ namespace Entidades
                 case "pedidocliente":
                     _strPropiedad = "PedidoCliente";
                     break;
+                case "remoteid":
+                    _strPropiedad = "RemoteId";
+                    break;
 
 
                 default:
@@ -590,5 +593,15 @@ namespace Entidades
                 _pedidocliente = value;
             }
         }
+
+        /// <summary>The corrective order the corrective form opened this revision for, the clients it
+        /// searches linked orders by (IdCliente, IdCliente_Aux) and the code of the linked order.</summary>
+        public AccionCorrectiva AccionCorrectiva { get; set; }
+        public int IdCliente { get; set; }
+        public int IdCliente_Aux { get; set; }
+        public string CodigoVinculado { get; set; }
+        /// <summary>The revision's id on the server.</summary>
+        private int _remoteid;
+        public int RemoteId { get { return _remoteid; } set { _remoteid = value; } }
     }
 }

@@ -36,6 +36,7 @@ namespace Sincronizacion
             get { return bDesconectado; }
             set { bDesconectado = value; }
         }
+        public static bool Conectado { get => !bDesconectado; set => bDesconectado = !value; }
 
         static object LOCKVerificarCambios = new object();
         static object LOCKSincro = new object();
@@ -2751,7 +2752,7 @@ namespace Sincronizacion
             }
         }
 
-        public static DataTable Search(string pTexto, string pTabla, string pCampo, string pFiltro, int pTop, string pCampoOrden, string pTipoOrden = "ASC", bool pForzarDesconectado = false)
+        public static DataTable Search(string pTexto, string pTabla, string pCampo, string pFiltro = "", int pTop = 0, string pCampoOrden = "", string pTipoOrden = "ASC", bool pForzarDesconectado = false)
         {
             string strMensaje = "";
             try
@@ -3552,6 +3553,13 @@ namespace Sincronizacion
                 Datos.Consola.WriteLine("Error en ComprobarZona:" + ex.Message + " " + strMensaje);
                 return false;
             }
+        }
+
+        /// <summary>The equipment types of the centre's zones (the TipoEquipamientoZona table the server returns), null offline.</summary>
+        public static DataTable GetTipoEquipamientoZonaDataTable(int pIdCentro)
+        {
+            DataSet ds = GetTipoEquipamientoZonaCentro(pIdCentro);
+            return ds != null && ds.Tables.Count > 0 ? ds.Tables[0] : null;
         }
 
         public static DataSet GetTipoEquipamientoZonaCentro(int pIdCentro)

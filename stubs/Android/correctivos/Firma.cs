@@ -22,3 +22,12 @@ namespace Android.Content.Res
         public string GetResourceEntryName(int resid) => Android.StandIn.Phone.NombreId(resid);
     }
 }
+
+// Stands in for the dialog kind the material form opens its dialog with (the plain kind, 1).
+namespace Android.App
+{
+    public partial class Dialog
+    {
+        public const int Alert = 1;
+    }
+}

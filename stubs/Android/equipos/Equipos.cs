@@ -57,3 +57,14 @@ namespace Android.Widget
         public void SetCheckMarkDrawable(Android.Graphics.Drawables.Drawable d) => CheckMarkDrawable = d;
     }
 }
+
+namespace Android.App
+{
+    public partial class Activity
+    {
+        /// <summary>Whether the screen takes the key events (a barcode reader types like a keyboard).</summary>
+        public bool TomaTeclas { get; private set; }
+
+        public void TakeKeyEvents(bool get) => TomaTeclas = get;
+    }
+}

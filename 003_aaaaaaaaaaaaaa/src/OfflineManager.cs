@@ -1,0 +1,8 @@
+namespace aaaaaaaaaaaaaa
+{
+    /// <summary>Whether the app can reach the server now.</summary>
+    public static class OfflineManager
+    {
+        public static bool CheckForInternetConnection() => !Sincronizacion.SyncroServiceCliente.Desconectado;
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Negocio
+{
+    public static class IntExtensions
+    {
+        /// <summary>The value as an int; null or DBNull give 0.</summary>
+        public static int ToInt32(object pValor) => pValor == null || pValor is DBNull ? 0 : Convert.ToInt32(pValor);
+    }
+}

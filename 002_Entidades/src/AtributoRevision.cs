@@ -126,6 +126,8 @@ public class AtributoRevision : Base<AtributoRevision>, IGetMappedProp, IDisplay
         get { return _aux2; }
         set { _aux2 = value; }
     }
+    /// <summary>The id of the screen group the attribute is listed in; no column maps to it.</summary>
+    public int IdGrupoDetalleView { get; set; }
     public byte Eliminado
     {
         get { return _eliminado; }

@@ -46,6 +46,9 @@ public class ConfTipoEq:  Base<ConfTipoEq>, IGetMappedProp, IDisplayName
 		}
 	}
 
+	/// <summary>The configuration's id (IdObjeto), as the equipment-type tables name it.</summary>
+	public int conftipoeqid => this._idObjeto;
+
 	public int IdObjTipoEquipamiento
 	{
 		get
@@ -124,6 +127,10 @@ public class ConfTipoEq:  Base<ConfTipoEq>, IGetMappedProp, IDisplayName
 			this._alias = value;
 		}
 	}
+	/// <summary>The value shown for the attribute on screen (set by the screen that lists it).</summary>
+	public string Valor { get; set; }
+	/// <summary>The attribute's label: its alias, else its name.</summary>
+	public string Descripcion => Alias;
 	public int Longitud
 	{
 		get

@@ -364,6 +364,20 @@ public class Equipamiento : Base<Equipamiento>, IGetMappedProp, IDisplayName
 		return _datarow;
 	}
 
+	/// <summary>
+	/// The name of the attribute configured with that id (ConfTipoEq, read where the business
+	/// layer reads it) when the equipment's row has that column; else null.
+	/// </summary>
+	public string GetAttrNameByIdAtributo(int pIdAtributo)
+	{
+		DataSet ds = DataService.DataSource;
+		if (ds == null || !ds.Tables.Contains("ConfTipoEq"))
+			ds = DataService.DataSourceRevision;
+		DataRow[] oFilas = ds?.Tables["ConfTipoEq"]?.Select("IdObjeto=" + pIdAtributo);
+		string strNombre = oFilas != null && oFilas.Length > 0 ? oFilas[0]["NombreAtributo"].ToString() : null;
+		return strNombre != null && _datarow != null && _datarow.Table.Columns.Contains(strNombre) ? strNombre : null;
+	}
+
 	public int IdObjeto
 	{
 		get

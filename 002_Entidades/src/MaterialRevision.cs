@@ -163,6 +163,8 @@ public class MaterialRevision : Base<MaterialRevision>, IGetMappedProp, IDisplay
                 _IdObjAlmacenprivoLor = value; 
         }
     }
+    /// <summary>The revision of the equipment the line is added from (0: the general revision); not stored.</summary>
+    public int IdRevisionEquipo { get; set; }
     #endregion
 
     #region Constructores

@@ -102,6 +102,8 @@ public class MaterialRevisionGeneral : Base<MaterialRevisionGeneral>,  IGetMappe
 		get { return _IdObjAlmacenprivoLor; } 
 		set { _IdObjAlmacenprivoLor = value; }
 	}
+	/// <summary>The revision of the equipment the line is added from (0: the general revision); not stored.</summary>
+	public int IdRevisionEquipo { get; set; }
 
 
 

@@ -200,6 +200,32 @@ public class ResultadoRevision : Base<ResultadoRevision>, IGetMappedProp, IDispl
 		}
 	}
 
+	/// <summary>The row of the correction being made on this result, while a screen holds one.</summary>
+	public DataRow dtRowCorreccion { get; set; }
+
+	/// <summary>The result's note (Observacion) when it is the result of that equipment and attribute; else "".</summary>
+	public string GetDescripcionAdicionalByIdResultadoRevision(Equipamiento pEquipo, int pIdAtributoRevision)
+		=> IdObjEquipamiento == pEquipo.IdObjeto && IdObjAtributoRevision == pIdAtributoRevision ? Observacion ?? "" : "";
+
+	/// <summary>
+	/// Shows the attribute's value now (pValor) and the value the equipment had for it in the
+	/// previous revision (valorrevisionanterior of its result in pBaseDatos), titled pTitulo.
+	/// </summary>
+	public static void ShowDialogHistoricoAtributoRevisionResultado(string pTitulo, ValorPredefinidoAtrib pValor, int pIdInstituto, Android.App.Activity pActividad, DataSet pBaseDatos, bool pEditable, Equipamiento pEquipo, AtributoRevision pAtributo, ValorPredefinidoAtrib pValorResultado)
+	{
+		string strAnterior = "";
+		DataTable dt = pBaseDatos?.Tables["ResultadoRevision"];
+		if (dt != null && dt.Columns.Contains("valorrevisionanterior"))
+		{
+			foreach (DataRow oFila in dt.Select("IdObjEquipamiento=" + pEquipo.IdObjeto + " AND IdObjAtributoRevision=" + pAtributo.IdObjeto))
+			{
+				if (oFila["valorrevisionanterior"] != DBNull.Value && oFila["valorrevisionanterior"].ToString() != "")
+					strAnterior = oFila["valorrevisionanterior"].ToString();
+			}
+		}
+		new Android.App.AlertDialog.Builder(pActividad).SetTitle(pTitulo).SetMessage(pAtributo.Descripcion + "\n" + pValor?.Valor + "\n" + strAnterior).Show();
+	}
+
 	public string ValorRevision
 	{
 		get

@@ -1498,6 +1498,9 @@ public class Revision : Base<Revision>, IGetMappedProp, IDisplayName
             }
 
         }
+        /// <summary>A value typed by hand, as a predefined value that carries that text.</summary>
+        public static explicit operator ValorPredefinidoAtrib(string pValor) => new ValorPredefinidoAtrib { Valor = pValor };
+
         public string Valor
         {
             get

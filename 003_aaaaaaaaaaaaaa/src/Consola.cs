@@ -24,9 +24,9 @@ namespace aaaaaaaaaaaaaa
 
         public static void WriteLine(string pMensaje) => Datos.Consola.WriteLine(pMensaje);
 
-        public static void MostrarError(string pMensaje, string pMetodo, string pTitulo = "")
+        public static void MostrarError(string pMensaje, string pMetodo = "", string pTitulo = "", string psOrigen = "")
         {
-            WriteLine("Error en " + pMetodo + ": " + pMensaje);
+            WriteLine("Error en " + (psOrigen == "" ? "" : psOrigen + " ") + pMetodo + ": " + pMensaje);
             Negocio.Consola.MostrarError(pMensaje, pMetodo, pTitulo);
         }
 

@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
+using Data;
 using Android.App;
 using Android.OS;
 using Android.Widget;
@@ -19,7 +22,7 @@ namespace aaaaaaaaaaaaaa
         /// <summary>Photos stored from this screen; the adapter saves a photo only while it is 0.</summary>
         public int intSacandoFoto;
 
-        DetalleRevisionEquipoListViewAdapter oAdapter;
+        internal DetalleRevisionEquipoListViewAdapter oAdapter;
         ExpandableListView lstDetalle;
 
         protected override void OnCreate(Bundle bundle)
@@ -46,6 +49,31 @@ namespace aaaaaaaaaaaaaa
             SetContentView(lstDetalle);
             HacerEditable(!Intent.GetBooleanExtra("revision_cerrada", false));
         }
+
+        // What the rows of the list ask of the screen: its revision data and the editors they open.
+        /// <summary>The value field of the result icon last tapped.</summary>
+        public TextView _oTextViewTemp;
+        public DataTable _dtAtributoRevisionTecnico;
+        /// <summary>The planned revision (extra CodigoRevision), its centre, and the revision's data.</summary>
+        public RevisionPlanificadaTecnico _oRevisionPlan => new RevisionPlanificadaTecnicoNE().GetByCodigo(Intent.GetStringExtra("CodigoRevision") ?? "", true);
+        public Centro _oBaseDatosInstituto => _oRevisionPlan.Centro;
+        public DataSet _oBaseDatos => DataService.DataSourceRevision;
+        public ResultadoRevision _oResultadoRevisionActivo => oAdapter._oResultadoRevisionActivo;
+
+        public void inicializarEditorCaracteristicaEquipamiento(ConfTipoEq pCampo, Activity pActividad, int pPosicion, Equipamiento pEquipo)
+            => oAdapter.editarValorEquipamiento(oAdapter.GetEditorAtributoNoRevisable(pCampo.IdObjeto), pCampo);
+
+        public void inicializarEditorResultadoAtributoRevision(AtributoRevision pAtributo, Activity pActividad, int pPosicion, ValorPredefinidoAtrib pValor, int pIdGrupo)
+            => oAdapter.EditarResultadoAtributoRevision(pAtributo, pPosicion);
+
+        public void inicializarEditorResultadoAtributoRevisionProposal(AtributoRevision pAtributo, Activity pActividad, int pPosicion, string pValor, string pComentario, Equipamiento pEquipo, int pIdAtributoRevision, DataTable pAtributosTecnico)
+        {
+            // Nothing in the first commit says what this does.
+        }
+
+        /// <summary>Offers the note of the previous revision for the result (as its copy icon does).</summary>
+        public void ProposeObservacionAnteriorResultadoRevision(int pIdResultadoRevision)
+            => oAdapter.imgComentarioCopiarRevAnterior_Click(new ImageView(this) { Tag = pIdResultadoRevision }, EventArgs.Empty);
 
         /// <summary>Lets the technician change the review, or shows it read-only.</summary>
         public void HacerEditable(bool pEditable)

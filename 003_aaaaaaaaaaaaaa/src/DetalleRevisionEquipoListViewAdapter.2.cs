@@ -15,6 +15,8 @@ using Android.App;
 using Android.Graphics;
 using Android.Content;
 using Android.Content.Res;
+using AtributoEquipamiento = Entidades.ConfTipoEq;
+using EquipamientoBase = Entidades.Equipamiento;
 
 namespace aaaaaaaaaaaaaa {
     internal partial class DetalleRevisionEquipoListViewAdapter : BaseExpandableListAdapter {
@@ -29,7 +31,7 @@ namespace aaaaaaaaaaaaaa {
             bool useEditor = true;
 
             this.oListView = (ExpandableListView)parent;
-            GrupoDetalleView oGrupo = _dictGroup[_lstGroupID[groupPosition]];
+            GrupoEquipo oGrupo = _dictGroup[_lstGroupID[groupPosition]];
             if (groupPosition > 2) {
                 AtributoRevision oAtributoRevision = oGrupo.ListRevisable[childPosition];
             }

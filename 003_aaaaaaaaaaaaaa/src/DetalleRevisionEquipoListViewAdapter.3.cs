@@ -173,7 +173,7 @@ namespace aaaaaaaaaaaaaa
         }
 
 
-        private void editarValorEquipamiento(TextView txtAtributoNoRevisable, ConfTipoEq oAtributoNoRevisable, ImageView pImagenLapiz = null)
+        internal void editarValorEquipamiento(TextView txtAtributoNoRevisable, ConfTipoEq oAtributoNoRevisable, ImageView pImagenLapiz = null)
         {
             Dialog dialog;
             ConfTipoEq oConfTipoEqSeleccionado;

@@ -17,6 +17,7 @@ using System.Diagnostics.Contracts;
 using Negocio;
 using Plugin.FirebaseCrashlytics;
 using Android.Content.Res;
+using AtributoEquipamiento = Entidades.ConfTipoEq;
 
 namespace aaaaaaaaaaaaaa
 {
@@ -465,7 +466,7 @@ namespace aaaaaaaaaaaaaa
                                                 DataProvider.EditandoRevisionEquipo = oRow;
 
                                                 ActividadDetalleRevisionEquipoListView.AutoSeleccionarCaracteristica = false;
-                                                lgGrupoCaracteristica_ChildClick(oListView, new ExpandableListView.ChildClickEventArgs(this, null, 0, ((int)id), 0));
+                                                lgGrupoCaracteristica_ChildClick(oListView, new ExpandableListView.ChildClickEventArgs(oListView, null, 0, ((int)id), 0));
                                                 DataProvider.EditandoRevisionEquipo = null;
                                                 ActividadDetalleRevisionEquipoListView.CaracteristicaSeleccionadaPorDefecto = 0;
                                                 _dialog.Dismiss();

@@ -60,7 +60,7 @@ namespace aaaaaaaaaaaaaa
 
         #region MetodosClick
 
-        void imgComentario_Click(object sender, EventArgs e)
+        internal void imgComentario_Click(object sender, EventArgs e)
         {
             try
             {
@@ -156,7 +156,7 @@ namespace aaaaaaaaaaaaaa
             }
         }
 
-        void imgComentarioCopiarRevAnterior_Click(object sender, EventArgs e)
+        internal void imgComentarioCopiarRevAnterior_Click(object sender, EventArgs e)
         {
             try
             {
@@ -233,7 +233,7 @@ namespace aaaaaaaaaaaaaa
         /// async void so it can be used as an event handler; exceptions after an await would not
         /// reach the caller.
         /// </summary>
-        async void imgFotos_Click(object sender, EventArgs e)
+        internal async void imgFotos_Click(object sender, EventArgs e)
         {
             ImageView imgFotos = (ImageView)sender;
 

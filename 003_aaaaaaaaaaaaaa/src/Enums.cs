@@ -2,7 +2,7 @@ namespace NAVISIONEnums
 {
     /// <summary>The app's shared enumerations (flags stored as 0/1, dialog themes, revision and
     /// corrective states as the data keeps them).</summary>
-    public static class Enums
+    public static partial class Enums
     {
         public enum SiNo { NO = 0, SI = 1 }
 
@@ -15,7 +15,7 @@ namespace NAVISIONEnums
         public enum IDNotificaciones { SINCRONIZACION = 1 }
 
         /// <summary>The reviewed state of an equipment in a revision.</summary>
-        public enum ResultadoRevision : byte { NoRevisado = 0, Revisado = 1, RevisadoParcial = 2 }
+        public enum ResultadoRevision : byte { NoRevisado = 0, RevisadoParcial = 1, Revisado = 2 }
 
         public enum MensajesError { CERRADA_POR_MAESTRO = 1 }
 

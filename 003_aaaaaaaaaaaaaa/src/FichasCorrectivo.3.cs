@@ -28,6 +28,15 @@ namespace aaaaaaaaaaaaaa
     {
         private TelratorDialogCustom dialogBuscar;
         private int intPlanificada;
+        private EditText edProducto;
+        private TextView tvCliente;
+
+        /// <summary>Reloads the centre list with the active centres of client pIdCliente.</summary>
+        private void RecargarCentros(int pIdCliente)
+        {
+            oListCentro = oCentroNE.GetAll("IdObjCliente='" + pIdCliente + "' AND activo=1", "Descripcion ASC", true);
+            CargarComboLista<Centro>("Centro", cmbCentro, oListCentro, "Descripcion", this.IDPrincipal != 0);
+        }
 
         #region observaciones y datos centro
 

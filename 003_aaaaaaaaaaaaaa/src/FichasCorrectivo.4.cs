@@ -22,6 +22,23 @@ namespace aaaaaaaaaaaaaa
         private TipoEquipamientoNE oTipoEquipamientoNE = new TipoEquipamientoNE();
         private ConfTipoEqNE oConfTipoEqNE = new ConfTipoEqNE();
 
+        /// <summary>The views of the form that the centre and zone searches fill.</summary>
+        public class ViewHolder : Java.Lang.Object
+        {
+            public TextView txtCentro;
+            public TextView txtZona;
+            public View ToolZona;
+        }
+
+        /// <summary>Forgets the images (files) and the anomaly counts shown: they belong to the centre or zone chosen before.</summary>
+        private void LimpiarFicha_Archivos_Anomalias()
+        {
+            oDicAnomaliasEquipo.Clear();
+            oAccionesImagenesAdapter = null;
+            if (lstImagenes != null)
+                lstImagenes.Adapter = null;
+        }
+
         #region Formulario
         public void BuscarCentro(object sender, EventArgs e)
         {

@@ -503,9 +503,9 @@ namespace aaaaaaaaaaaaaa
                         oActivity.RunOnUiThread(() =>
                         {
                             lstEquipos.Adapter = FormularioTraspaso.GetListViewAdapter<DataRow>(((ContextWrapper)oActivity).BaseContext, oColumnas, oColumnasAlias, oListEquipos.ToArray());
-                            lstEquipos.ItemClick += (object sender, ItemEventArgs e) =>
+                            lstEquipos.ItemClick += (object sender, AdapterView.ItemClickEventArgs e) =>
                              {
-                                 GeneralListViewAdapter<DataRow> adapter = (GeneralListViewAdapter<DataRow>)sender;
+                                 GeneralListViewAdapter<DataRow> adapter = (GeneralListViewAdapter<DataRow>)lstEquipos.Adapter;
                                  TipoEquipamiento teHijo = null;
 
                                  if (adapter != null)
@@ -516,10 +516,10 @@ namespace aaaaaaaaaaaaaa
                                      // dictionary does nothing.
                                      if (oTipoEquipamiento.SistemaHeredable == 1)
                                      {
-                                         oDicTiposEquiposHijos.TryGetValue(e.Row.Field<int>("idTipoEquipamiento"), out teHijo);
+                                         oDicTiposEquiposHijos.TryGetValue(adapter[e.Position].Field<int>("idTipoEquipamiento"), out teHijo);
                                          if (teHijo != null && teHijo.SistemaHeredable == 0)
                                          {
-                                             LanzarModificarEquipamiento(teHijo, e.Row.Field<int>("idObjeto"), IDPrincipal, bEditable);
+                                             LanzarModificarEquipamiento(teHijo, adapter[e.Position].Field<int>("idObjeto"), IDPrincipal, bEditable);
 
                                          }
                                          else
@@ -532,7 +532,7 @@ namespace aaaaaaaaaaaaaa
                                      }
                                      else
                                      {
-                                         LanzarModificarEquipamiento(oTipoEquipamiento, e.Row.Field<int>("idObjeto"), IDPrincipal, bEditable);
+                                         LanzarModificarEquipamiento(oTipoEquipamiento, adapter[e.Position].Field<int>("idObjeto"), IDPrincipal, bEditable);
                                      }
                                  }
                              };

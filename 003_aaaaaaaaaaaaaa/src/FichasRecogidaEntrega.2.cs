@@ -501,7 +501,7 @@ namespace aaaaaaaaaaaaaa
 							// The add list touches views, so it is opened on the UI thread.
 							oActivity.RunOnUiThread(() =>
 							{
-								AgregarEquipos(propios, idAlmacenActual);
+								AgregarEquipos(oRecogidaEntrega, propios, idAlmacenActual);
 							});
 						}, tokenTask);
 					}

@@ -56,6 +56,9 @@ namespace aaaaaaaaaaaaaa
             return IniciarActualizarLista(pCompleta, pTodo, ref mensaje, ref mensajeprivoLor, ref pPorcSincro);
         }
 
+        /// <summary>The stack trace of an error, on a line of its own after its message.</summary>
+        public static string GetStackTrace(Exception pError) => Environment.NewLine + pError.StackTrace;
+
         public static string getStringResource(int pId) => Android.App.Application.Context.GetString(pId);
 
         public static byte[] getBytesMediaFile(MediaFile pFile)

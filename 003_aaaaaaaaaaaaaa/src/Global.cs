@@ -76,7 +76,7 @@ namespace aaaaaaaaaaaaaa
         public static void TouchIconHighLight(object sender, View.TouchEventArgs e) => TouchIcon(sender, e);
 
         /// <summary>Waits until no other sync runs; FinalizarTareaSincronizacion ends this one.</summary>
-        public static Task EsperarTareaSincronizacion() => _tareaSincronizacion.WaitAsync();
+        public static Task<bool> EsperarTareaSincronizacion() => _tareaSincronizacion.WaitAsync(Timeout.Infinite);
 
         public static void FinalizarTareaSincronizacion()
         {
@@ -165,7 +165,7 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>A notification with this text; shown on the device when pMostrar.</summary>
-        public static Notification showNotification(string pCuerpo, string pTitulo, bool pMostrar, bool pDentroApp = false)
+        public static Notification showNotification(string pCuerpo, string pTitulo, bool pMostrar = true, bool pDentroApp = false)
         {
             if (pMostrar)
                 new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => Toast.MakeText(Application.Context, pTitulo + ": " + pCuerpo, ToastLength.Long).Show());

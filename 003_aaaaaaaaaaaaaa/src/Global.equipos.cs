@@ -76,5 +76,16 @@ namespace aaaaaaaaaaaaaa
         }
 
         public static void EliminarArchivosDirectorio(Java.IO.File pDirectorio) => Negocio.Global.EliminarArchivosDirectorio(pDirectorio);
+
+        /// <summary>The equipment-type tables of the store.</summary>
+        public static TablesManager GetTablesManager() => new TablesManager();
+
+        /// <summary>The name of the detail view last shown (SetActiveView).</summary>
+        public static string ActiveView { get; private set; }
+
+        public static void SetActiveView(string pVista) => ActiveView = pVista;
+
+        /// <summary>Starts the data layer's timing clock (Negocio.Global.StartClock); the flag doesn't change that here.</summary>
+        public static void StartClock(bool pFlag) => Negocio.Global.StartClock("");
     }
 }

@@ -16,6 +16,8 @@ namespace aaaaaaaaaaaaaa
 
         public static void OcultarProgressBar() => UIHelper.FinalizarProgressBar();
 
+        public static void MostrarMensaje(string pMensaje, string pTitulo) => Consola.MostrarMensaje(pMensaje, pTitulo);
+
         /// <summary>The text between single quotes, for a filter: 12 gives '12'.</summary>
         public static string PonerComillaSimple(this string pTexto) => "'" + pTexto + "'";
 

@@ -12,7 +12,7 @@ namespace aaaaaaaaaaaaaa
     /// Derives from Java.Lang.Object so an instance can cross into Android Java APIs, such as
     /// adapter item tags.
     /// </summary>
-    public class GrupoEquipo : Java.Lang.Object
+    public partial class GrupoEquipo : Java.Lang.Object
     {      
         public int ID;
 

@@ -617,7 +617,7 @@ namespace aaaaaaaaaaaaaa
                             // The lots recorded for this material are loaded into the shared
                             // selections, so the return movement puts back the same lots and
                             // quantities.
-                            List<DataRow> lotesDocumento = oLoteNsDocumentoMaterialNE.GetLotesDocumento(idMaterial, IdRevisionEquipo);
+                            List<DataRow> lotesDocumento = oLoteNsDocumentoMaterialNE.GetLotesDocumento(idMaterial, IdRevisionEquipo, (int)oRevisionPlanificada.IdObjEntidad);
 
                             lotes_seleccionados = lotesDocumento.AsEnumerable().Select(l => l.Field<string>("CodigoLote")).ToArray();
                             cantidades_seleccionadas = lotesDocumento.AsEnumerable().Select(l => l.Field<double>("Cantidad")).ToArray();
@@ -872,7 +872,7 @@ namespace aaaaaaaaaaaaaa
                 dialogAgregarMaterial.RequestWindowFeature((int)WindowFeatures.NoTitle);
                 dialogAgregarMaterial.SetCancelable(false);
 
-                CargarDialogAgregarMaterial(new MaterialPrevision(), oMaterialPrevisionEntidadListadoNE, "prevision");
+                CargarDialogAgregarMaterial(new MaterialPrevisionEntidad(), oMaterialPrevisionEntidadListadoNE, "prevision");
                 string pIdObjProducto = null;
 
                 // The revision id is captured when the dialog opens, so later handlers use this

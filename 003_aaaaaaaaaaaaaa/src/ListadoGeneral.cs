@@ -142,8 +142,123 @@ namespace aaaaaaaaaaaaaa
             UIHelper.SeleccionarItemCombo(pCombo, pId, pLista, pCampoComparacion);
         }
 
+        /// <summary>The listing its opener asks for (the extras: kind, revision, equipment, columns,
+        /// filter, order, title), built by yh; the listing's entity is the planned revision.</summary>
+        protected override void OnCreate(Android.OS.Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            SetContentView(Intent.GetIntExtra("Layout", Resource.Layout.ListadoGeneral));
+            Title = Intent.GetStringExtra("Titulo");
+            IdTipoListado = Intent.GetIntExtra("IdTipoListado", 0);
+            IdSubTipoListado = Intent.GetIntExtra("IdSubTipoListado", 0);
+            IdRevision = IdEntidad = Intent.GetIntExtra("IdRevision", 0);
+            IdRevisionEquipo = Intent.GetIntExtra("IdRevisionEquipo", 0);
+            IdResultadoRevision = Intent.GetIntExtra("IdResultadoRevision", 0);
+            IdEquipo = Intent.GetIntExtra("IdEquipo", 0);
+            _seleccion_multiple = Intent.GetBooleanExtra("SeleccionMultiple", false);
+            oConfig = new Negocio.ConfigNE().Get();
+            oRevisionPlanificada = new Negocio.RevisionPlanificadaTecnicoNE().GetByID(IdRevision);
+            int idZona = Intent.GetIntExtra("IdZona", 0), idSistema = Intent.GetIntExtra("IdObjTipoEquipamientoSistema", 0);
+            oZona = idZona == 0 ? null : new Negocio.ZonaNE().GetByID(idZona.ToString());
+            oTipoEquipamientoSistema = idSistema == 0 ? null : new Negocio.TipoEquipamientoNE().GetByID(idSistema.ToString());
+            new yh
+            {
+                listado = this, IdTipoListado = IdTipoListado, IdSubTipoListado = IdSubTipoListado, bSeleccionMultiple = _seleccion_multiple,
+                oColumnas = Intent.GetStringArrayListExtra("Columnas"), oColumnasAlias = Intent.GetStringArrayListExtra("ColumnasAlias"),
+                strFiltro = Intent.GetStringExtra("Filtro"), strOrden = Intent.GetStringExtra("Orden")
+            }.CrearAdapter();
+        }
+
         /// <summary>The product spinner of the material dialog.</summary>
         private Spinner spProducto => dialogAgregarMaterial.FindViewById<Spinner>(Resource.Id.spProducto);
+
+        /// <summary>Lays out the material dialog and its product spinner; a material line
+        /// (pMaterial an IMaterial) shows its product, quantity, brand, model and remarks.</summary>
+        private void CargarDialogAgregarMaterial(object pMaterial, Negocio.MaterialPrevisionEntidadListadoNE pMaterialPrevisionNE, string pOrigen)
+        {
+            dialogAgregarMaterial.SetContentView(Resource.Layout.AgregarMaterialRevision);
+            IMaterial oMaterial = pMaterial as IMaterial;
+            IdObjProducto = oMaterial?.IdObjProducto ?? "";
+            CargarComboProducto(false, true, IdObjProducto);
+            if (string.IsNullOrEmpty(IdObjProducto))
+                return;
+            ((EditText)dialogAgregarMaterial.FindViewById(Resource.Id.txt_cantidad)).Text = oMaterial.Cantidad.ToString();
+            ((EditText)dialogAgregarMaterial.FindViewById(Resource.Id.txtMarca)).Text = oMaterial.Marca;
+            ((EditText)dialogAgregarMaterial.FindViewById(Resource.Id.txtModelo)).Text = oMaterial.Modelo;
+            ((EditText)dialogAgregarMaterial.FindViewById(Resource.Id.editor)).Text = oMaterial.Observaciones;
+        }
+
+        /// <summary>Fills the product spinner with "Referencia Descripcion" after a blank entry (the
+        /// products read again when refrescar); a reference found by a search is added when missing,
+        /// and selected when pSeleccionar.</summary>
+        private void CargarComboProducto(bool refrescar, bool pSeleccionar, string pReferenciaEncontrada)
+        {
+            if (oListProductos == null || refrescar)
+                oListProductos = oProductoNE.GetAll();
+            Producto oRef = string.IsNullOrEmpty(pReferenciaEncontrada) ? null : oProductoNE.GetByCodigo(pReferenciaEncontrada);
+            if (oRef != null && !oListProductos.Any(p => p.Referencia == oRef.Referencia))
+                oListProductos.Add(oRef);
+            oListProductos = oListProductos.OrderBy(p => p.Descripcion).ToList();
+            List<string> oLista = oListProductos.Select(p => p.Referencia + " " + p.Descripcion).ToList();
+            oLista.Insert(0, "");
+            spProducto.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem, oLista);
+            spProducto.ItemSelected -= spProducto_ItemSelected;
+            spProducto.ItemSelected += spProducto_ItemSelected;
+            if (pSeleccionar && oRef != null)
+                spProducto.SetSelection(oLista.IndexOf(oRef.Referencia + " " + oRef.Descripcion));
+        }
+
+        /// <summary>The product spinner of pDialogo loaded again, pIdObjProducto selected. Callers
+        /// pass 0 and 1 last; nothing in the first commit says what they carry.</summary>
+        private void CargarProductosDialog(Dialog pDialogo, Android.Content.Context pContexto, string pIdObjProducto, RevisionPlanificadaTecnico pRevision, int pValor1, int pValor2)
+        {
+            CargarComboProducto(true, true, pIdObjProducto);
+        }
+
+        /// <summary>The material dialog for a new line: of the equipment's revision pIdRevision, or of
+        /// the general revision when 0; with the product, lots and quantity given.</summary>
+        private void AgregarMaterial(int pIdRevision, string pIdObjProducto, string pLotes, double pCantidad, int pOpcion)
+        {
+            IMaterial oMaterial = pIdRevision == 0 ? new MaterialRevisionGeneral() : new MaterialRevision();
+            oMaterial.IdObjRevision = pIdRevision == 0 ? IdRevision : pIdRevision;
+            oMaterial.IdObjEquipamiento = pIdRevision == 0 ? 0 : IdEquipo;
+            oMaterial.IdObjTecnico = DataProvider.IdObjTecnico;
+            EditarMaterialRevision(oMaterial, pIdObjProducto, pLotes, pOpcion);
+            ((EditText)dialogAgregarMaterial.FindViewById(Resource.Id.txt_cantidad)).Text = pCantidad.ToString();
+        }
+
+        /// <summary>The material dialog for pMaterial (ButtonAgregarMaterialRevision_Click reads it from
+        /// its icon's tag); a product given is selected and the lots given (pLotes) shown. Callers pass
+        /// 0 last; nothing in the first commit says what else it carries.</summary>
+        private void EditarMaterialRevision(IMaterial pMaterial, string pIdObjProducto, string pLotes, int pOpcion)
+        {
+            ButtonAgregarMaterialRevision_Click(new ImageView(this) { Tag = (Java.Lang.Object)pMaterial }, EventArgs.Empty);
+            if (!string.IsNullOrEmpty(pIdObjProducto))
+            {
+                CargarComboProducto(false, true, pIdObjProducto);
+                IdObjProducto = pIdObjProducto;
+            }
+            if (!string.IsNullOrEmpty(pLotes))
+                dialogAgregarMaterial.FindViewById<TextView>(Resource.Id.txtNroSerieLote).Text = pLotes;
+        }
+
+        /// <summary>Returns the withdrawn equipment selected in the list to the screen that opened it.</summary>
+        private void SeleccionarEquipoRetirado(int pIdEquipo)
+        {
+            Android.Content.Intent oResultado = new Android.Content.Intent();
+            oResultado.PutExtra("IdEquipo", pIdEquipo);
+            SetResult(Result.Ok, oResultado);
+            Finish();
+        }
+
+        /// <summary>Asks whether to pick the equipment up in the pickup pRecogida; yes adds it
+        /// (AgregarEquipoRecogida).</summary>
+        private void PreguntaRecogerEquipo(DataRow pRecogida, int pIdEquipo)
+        {
+            dialogConfirmacion = DialogoConfirmacion("¿Desea recoger el equipo?", null, null);
+            AgregarEquipoRecogida(pIdEquipo, pRecogida, new Negocio.RecogidaNE(), dialogConfirmacion, (Button)dialogConfirmacion.FindViewById(Resource.Id.btAceptar), (Button)dialogConfirmacion.FindViewById(Resource.Id.btCancelar));
+            dialogConfirmacion.Show();
+        }
 
         private void CompletadoCorreccion_Click(object sender, EventArgs e)
         {

@@ -33,6 +33,23 @@ namespace aaaaaaaaaaaaaa
             return oDicListValoresPredefinidos[idAtributoRevision];
         }
 
+        /// <summary>
+        /// Writes pValor as the value of the attribute's result (pIdResultado) for the equipment and
+        /// marks the equipment as partly reviewed. False when the result is not found.
+        /// </summary>
+        private bool GuardarAtributoRevision(List<ValorPredefinidoAtrib> pValores, List<AtributoRevision> pAtributos, int pIdEquipo, int pIdTipoEquipo, int pIdRevision, AtributoRevision pAtributo, int pIdResultado, string pValor)
+        {
+            ResultadoRevision oResultado = oResultadoRevisionNE.GetByID2(pIdResultado);
+            if (oResultado == null)
+            {
+                return false;
+            }
+            Global.GenerarIDSincroModificacion(oResultado.GetDataRow());
+            oResultado.SetValor("ValorRevision", pValor);
+            oEquipamientoNE.MarcarEquipoRevisadoParcial(pIdEquipo, pIdRevision);
+            return true;
+        }
+
         private void CargarComboDialogConfTipoEq(List<ConfTipoEq> pListaValores, Android.App.Dialog dialogConfTipoEq)
         {
             try
@@ -720,7 +737,7 @@ namespace aaaaaaaaaaaaaa
                     bResultadoGuardar = DataProvider.UpdateSincroClienteServidor(oRevisionPlanificada.Codigo, oZona.IdObjeto,
                         ref dtFechaUltimaSincronizacion, ref pRequiereSincronizarzona, false
                         , ref dLatitud, ref dLongitud, ref sUsuario, ref sOrigenGuardado,
-                       pConsiderarTime: !pUpdateGeneral);
+                       solo_revision: !pUpdateGeneral);
                     Negocio.Global.StopClock("Fin DataProvider.UpdateSincroClienteServido()", true);
                     pFechaUltimaSincronizacion = dtFechaUltimaSincronizacion;
                 }
@@ -815,11 +832,11 @@ namespace aaaaaaaaaaaaaa
                             oListCentro.Add(oCentro);
                             if (iTipoOrdenTrabajo == (int)Enums.CorrectivoTipoOperacionExterno.Instalaciones)
                             {
-                                new ControlActividad(this, item, drAccionCorrectiva, oListCentro, pListaActivitiesDataRowsAC_Instalaciones: oLista_drAccionCorrectiva);
+                                new ControlActividad(this, item, drAccionCorrectiva, oListCentro, pListInstalaciones: oLista_drAccionCorrectiva);
                             }
                             else
                             {
-                                new ControlActividad(this, item, drAccionCorrectiva, oListCentro, pListaActivitiesDataRowsAC_Reparaciones: oLista_drAccionCorrectiva);
+                                new ControlActividad(this, item, drAccionCorrectiva, oListCentro, pListCorrectivos: oLista_drAccionCorrectiva);
                             }
                         }
                         return true;

@@ -663,6 +663,18 @@ namespace aaaaaaaaaaaaaa
             }
         }
 
+        /// <summary>
+        /// Behind the progress bar, the equipment type is added to the revision (pRet 0) or, on a
+        /// retry, the revision is saved first (AgregarTipoEquipamientoHandler); its continuation
+        /// closes the confirmation and opens the add screen for the type's revision.
+        /// </summary>
+        public void AgregarTipoEquipamientoNuevo(int pIdEquipo, TipoEquipamiento pTipoEquipamiento, Android.App.Dialog pConfirmacion, int pRet = 0)
+        {
+            AgregarTipoEquipamientoHandler oHandler = new AgregarTipoEquipamientoHandler { this_ = this, pIdEquipo = pIdEquipo, pTipoEquipamiento = pTipoEquipamiento, pConfirmacion = pConfirmacion, pRet = pRet, ret = pRet, mensaje = "", retorno = "", mensaje_privolor = "" };
+            UIHelper.CrearProgressBar("Telrator", "Agregando tipo de equipamiento a la revision, por favor espere...", 0, false, false, "Ocultar", false);
+            Task.Factory.StartNew(oHandler.AgregarTipoEquipamiento).ContinueWith(oHandler.OnTareaFinalizada);
+        }
+
         class AgregarTipoEquipamientoHandler
         {
             public int pRet;

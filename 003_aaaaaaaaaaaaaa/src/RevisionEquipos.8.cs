@@ -13,6 +13,7 @@ using Android.Widget;
 
 using FlatUI;
 using Datos;
+using Entidades;
 namespace aaaaaaaaaaaaaa
 {
 
@@ -38,6 +39,12 @@ namespace aaaaaaaaaaaaaa
         {
             this.oAdapter?.ActualizarListaEquipos();
         }
+
+        /// <summary>The detail of each kind of revision: the app has one detail view, the equipment
+        /// list, which is read again.</summary>
+        private void CargarDetalleRevisionHuella(Context pContext) => ClearCacheListViewEquipos();
+        private void CargarDetalleRevisionDefinitiva(Context pContext) => ClearCacheListViewEquipos();
+        private void CargarDetalleRevisionGeneral(Context pContext) => ClearCacheListViewEquipos();
 
         public override void OnBackPressed()
         {

@@ -396,68 +396,6 @@ namespace aaaaaaaaaaaaaa
 
 
 
-        /// <summary>
-        /// Closes the confirmation, and if a connection is available, asks the server to copy the
-        /// equipment type to this centre and zone. When the copy returns 1, the add screen opens.
-        /// Any other result shows the message that came back.
-        /// </summary>
-        public void AgregarTipoEquipamientoNuevo(int pIdEquipo, TipoEquipamiento pTipoEquipamiento, Dialog pConfirmacion, int pRet = 0)
-        {
-            string mensaje = "";
-            string mensaje_privolor = "";
-            double dPorc = 0;
-
-            try
-            {
-                pConfirmacion.Dismiss();
-
-                // The connection is re-checked first, because the copy is done on the server. With
-                // no connection the technician only gets a message.
-                DataProvider.ResstablecerConexion(true);
-                if (!DataProvider.Desconectado)
-                {
-                    string retorno = "";
-                    int ret = 0;
-
-                    UIHelper.CrearProgressBar("Telrator", "Agregando tipo de equipamiento a la revision, por favor espere...", 0, false, false, "Ocultar", false);
-
-                    // The copy runs off the UI thread. The message is shown on the UI thread
-                    // afterwards, and only when it is not empty.
-                    Task.Factory.StartNew(async () =>
-                    {
-                        string texto_mensaje;
-                        ret = await pTipoEquipamiento.EjecutarProyectoCopiarTipoEquipamientoCentro(pIdEquipo, oRevisionPlanificada.IdObjCentro, oZonaDetalleRevision.IdObjeto, oZonaDetalleRevision.IdObjZona, out texto_mensaje);
-
-                        if (ret == 1)
-                        {
-                            AbrirPantallaAgregarEquipo(null, pIdEquipo, oTipoEquipamiento);
-                        }
-                        else
-                        {
-                            mensaje = texto_mensaje;
-                        }
-                    }).ContinueWith((task) =>
-                    {
-                        RunOnUiThread(() =>
-                        {
-                            if (mensaje != "")
-                            {
-                                Consola.MostrarMensaje(mensaje, "Telrator");
-                            }
-                        });
-
-                    });
-                }
-                else
-                {
-                    Consola.MostrarMensaje("Se requiere conexion para agregar este tipo de equipamiento a la revision", "Telrator");
-                }
-
-            }
-            catch (Exception)
-            {
-            }
-        }
 
         /// <summary>
         /// Opens the add or duplicate screen for pTipoEquipamiento with request code 1030.

@@ -19,10 +19,10 @@ namespace aaaaaaaaaaaaaa
     /// field) contain the text (start with it, with UsarOperadorIzquierda), within the filter,
     /// ordered, at most pTop; they drop down under the text box and a tap raises SelectItemEvent.
     /// </summary>
-    public class SearchAdapter
+    public partial class SearchAdapter
     {
         public delegate void SelectItemEventHandler(object sender, SelectItemEventArgs e);
-        public event SelectItemEventHandler SelectItemEvent;
+        public Suscriptores SelectItemEvent { get; set; } = new Suscriptores();
 
         public bool UsarOperadorIzquierda { get; set; }
         public bool ForzarModoDesconectado { get; set; }
@@ -50,7 +50,7 @@ namespace aaaaaaaaaaaaaa
             pTexto.ItemClick += (s, e) =>
             {
                 if (e.Position < _filas.Count)
-                    SelectItemEvent?.Invoke(this, new SelectItemEventArgs(_filas[e.Position]));
+                    Seleccionar(_filas[e.Position]);
             };
         }
 

@@ -16,7 +16,7 @@ namespace aaaaaaaaaaaaaa
     {
         public List<Trabajo> ObtenerTrabajos(string pFiltroRevisiones, ConfigApp pConfig)
         {
-            List<Trabajo> oLista = new RevisionPlanificadaTecnicoNE().GetAll(pFiltroRevisiones, "FechaPlanificada DESC", 0).Select(r => new Trabajo { Item = r }).ToList();
+            List<Trabajo> oLista = new RevisionPlanificadaTecnicoNE().GetAll(pFiltroRevisiones, "", 0).Select(r => new Trabajo { Item = r }).ToList();
             AccionCorrectivaNE oAccionCorrectivaNE = new AccionCorrectivaNE();
             List<List<DataRow>> filas = new List<List<DataRow>> { oAccionCorrectivaNE.GetAll(1, false), oAccionCorrectivaNE.GetAll(2, false), new AvisoNE().GetAll(1) };
             if (pConfig == null || pConfig.tieneTaller == 1)

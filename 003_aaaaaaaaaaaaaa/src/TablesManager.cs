@@ -2,7 +2,7 @@ namespace aaaaaaaaaaaaaa
 {
     /// <summary>The local tables the screens read: ClearDataSource forgets what was read, so the
     /// next read comes from the data again.</summary>
-    public static class TablesManager
+    public partial class TablesManager
     {
         public static void ClearDataSource() => Data.Cache.ClearCache();
     }

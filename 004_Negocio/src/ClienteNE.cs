@@ -35,6 +35,13 @@ namespace Negocio
             }
         }
 
+        /// <summary>The client with the numeric id pIdCliente (completo as the other readers take it; a
+        /// client has no parts of its own to load).</summary>
+        public Cliente GetByIDCliente(int pIdCliente, bool completo = true)
+        {
+            return GetByID(pIdCliente.ToString());
+        }
+
         public override async Task<Cliente> GetByIDAsync(string strID)
         {
             try

@@ -94,6 +94,13 @@ public class DataProvider
         }
     }
 
+    /// <summary>The message the last UpdateSincroClienteServidor brought back.</summary>
+    public static string Mensaje { get; set; } = "";
+    /// <summary>The equipment types and equipment groups (conjuntos) of the local store.</summary>
+    public static List<TipoEquipamiento> ListaTipoEquipamiento => new Negocio.TipoEquipamientoNE().GetAll();
+    public static List<GrupoEquipamiento> ListaGruposEquipamiento => new Negocio.GrupoEquipamientoNE().GetAll();
+    /// <summary>The equipment row of the revision being edited, while a screen edits it; else null.</summary>
+    public static DataRow EditandoRevisionEquipo { get; set; }
     public static string ErrorSincro
     {
         get
@@ -283,6 +290,12 @@ public class DataProvider
             return false;
         }
     }
+    /// <summary>A "{$Name$}" placeholder resolved to the column name Name; any other text as it is.</summary>
+    public static string Get(string pTexto)
+    {
+        return pTexto.StartsWith("{$") && pTexto.EndsWith("$}") ? pTexto.Substring(2, pTexto.Length - 4) : pTexto;
+    }
+
     static DateTime dUltimaSincro;
     public static string GetLastSincro()
     {
@@ -2594,7 +2607,7 @@ public class DataProvider
                         bool result = Update(pCodigoRevision, pIdObjZona, ref pFechaUltimaSincronizacion
                                                                 , ref pRequiereSincronizarZona, Convert.ToBoolean(pSincroCompleta)
                                                 , ref porcdescargar, ref pMensaje);
-                        
+                        Mensaje = pMensaje;
 
                         Negocio.Global.StopClock("Fin Update()", true);
                         pPorc = porcdescargar;

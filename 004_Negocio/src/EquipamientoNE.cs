@@ -10,6 +10,15 @@ namespace Negocio
 {
     public class EquipamientoNE : BaseNegocio.BaseNE<Entidades.Equipamiento>
     {
+        /// <summary>
+        /// Shows the value of the equipment's attribute (pNombreAtributo) under its label pTitulo.
+        /// The local store keeps no earlier values of an equipment's attributes, so the one it has is shown.
+        /// </summary>
+        public static void ShowDialogHistoricoAtributoEquipamiento(string pTitulo, string pValor, string pNombreAtributo, int pIdInstituto, string pDesde, string pHasta, Android.App.Activity pActividad, DataSet pBaseDatos, int pTipo, Equipamiento pEquipo, ConfTipoEq pAtributo)
+        {
+            new Android.App.AlertDialog.Builder(pActividad).SetTitle(pTitulo).SetMessage(pValor).Show();
+        }
+
         #region Enums
 
         private enum eOrden

@@ -67,6 +67,26 @@ namespace Negocio
         }
 
         /// <summary>
+        /// A forecast of pCantidad units of the product for the equipment in the revision
+        /// (pIdRevision) of the planned revision pIdEntidad, and the product's listing for that job
+        /// (created with pDescripcion as its article) set to the job's total forecast. The
+        /// forecast tables have no brand or model columns, so pMarca and pModelo are not kept.
+        /// </summary>
+        public bool Guardar(int pIdEquipo, int pIdEntidad, string pIdObjProducto, double pCantidad, string pDescripcion, int pIdRevision, string pMarca, string pModelo)
+        {
+            string codigo = new RevisionPlanificadaTecnicoNE().GetByID(pIdEntidad).Codigo;
+            MaterialPrevisionEntidad oPrevision = new MaterialPrevisionEntidad { IdObjEquipamiento = pIdEquipo, IdObjRevision = pIdRevision, IdObjProducto = pIdObjProducto, Cantidad = pCantidad, CodigoRevision = codigo };
+            if (!this.oMaterialPrevisionEntidadNE.Guardar(ref oPrevision, false, true))
+                return false;
+            MaterialPrevisionEntidadListado oListado = base.GetAll("IdObjProducto='" + EscaparValor(pIdObjProducto) + "' AND CodigoTrabajo='" + EscaparValor(codigo) + "'").FirstOrDefault();
+            bool bNuevo = oListado == null;
+            if (bNuevo)
+                oListado = new MaterialPrevisionEntidadListado { IdObjProducto = pIdObjProducto, Articulo = pDescripcion, CodigoTrabajo = codigo, IdEntidad = pIdEntidad, TipoEntidad = (int)GestorArchivos.EstadosAccCorrectiva.TipoTrabajoPreventivo };
+            oListado.UnidadesPrevistas = GetTotalPrevistoGeneralPreventivo(codigo, pIdObjProducto) + GetTotalPrevistoEquiposPreventivo(codigo, pIdObjProducto);
+            return this.Guardar(ref oListado, false, bNuevo);
+        }
+
+        /// <summary>
         /// Obtiene el id del listado de previsiones para poder editar la misma
         /// </summary>
         public int GetIdMaterialPrevisionEntidadAccionCorrectiva(int pIdAccionCorrectiva,string pIdObjProducto)

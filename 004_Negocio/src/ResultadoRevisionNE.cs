@@ -76,6 +76,51 @@ namespace Negocio
         /// </summary>
         public ResultadoRevision GetByID2(int pIdResultadoRevision) => GetByID(pIdResultadoRevision.ToString());
 
+        /// <summary>
+        /// The result of the attribute for the equipment in the revision: its id, its value
+        /// (valorrevision), whether it is approved, and its row. False when there is none.
+        /// </summary>
+        public bool GetValorResultadoAtributo(AtributoRevision pAtributo, Revision pRevision, int pIdEquipo, ref int pIdResultado, ref object pValor, ref bool pConforme, ref DataRow pFila)
+        {
+            pFila = GetAllRows("idObjRevision=" + pRevision.IdObjeto + " AND idObjAtributoRevision=" + pAtributo.IdObjeto + " AND idObjEquipamiento=" + pIdEquipo, "", 0).FirstOrDefault();
+            if (pFila == null)
+                return false;
+            pIdResultado = Convert.ToInt32(pFila["IdObjeto"]);
+            pValor = pFila["valorrevision"];
+            pConforme = pFila["aprobado"] != DBNull.Value && Convert.ToInt32(pFila["aprobado"]) == 1;
+            return true;
+        }
+
+        /// <summary>
+        /// Once the equipment is revised, its results in the revision that are not approved
+        /// (Aprobado 0) and bring a value from its previous revision are recorded as anomalies of the
+        /// zone. AgregarAnomalia adds each once, so the state the equipment had (pRevisadoEquipo)
+        /// doesn't change what is recorded.
+        /// </summary>
+        public void RevisarAnomaliasRevisionesAnteriores(int pIdRevision, int pIdEquipo, Zona pZona, TipoEquipamiento pTipoEquipamientoSistema, string pCodigoRevision, byte pRevisadoEquipo)
+        {
+            ZonaDetalleAnomaliaNE oZonaDetalleAnomaliaNE = new ZonaDetalleAnomaliaNE();
+            foreach (ResultadoRevision oResultado in GetAll2("IdObjRevision=" + pIdRevision + " AND IdObjEquipamiento=" + pIdEquipo + " AND Aprobado=0"))
+            {
+                if (TieneValorRevisionAnterior(Convert.ToInt32(oResultado.GetValor("IdObjAtributoRevision")), pIdEquipo))
+                    oZonaDetalleAnomaliaNE.AgregarAnomalia(oResultado, pZona, pTipoEquipamientoSistema, pCodigoRevision);
+            }
+        }
+
+        /// <summary>
+        /// The note (Observacion) of the same attribute and equipment in the latest earlier
+        /// revision that has one, or "".
+        /// </summary>
+        public string GetObservacionAnteriorResultadoRevision(int pIdResultadoRevision)
+        {
+            DataRow oFila = GetAllRows("IdObjeto=" + pIdResultadoRevision, "", 0).FirstOrDefault();
+            if (oFila == null)
+                return "";
+            DataRow oAnterior = GetAllRows("idObjAtributoRevision=" + oFila["idObjAtributoRevision"] + " AND idObjEquipamiento=" + oFila["idObjEquipamiento"] + " AND idObjRevision<" + oFila["idObjRevision"], "idObjRevision DESC", 0)
+                .FirstOrDefault(r => r["Observacion"] != DBNull.Value && r["Observacion"].ToString() != "");
+            return oAnterior == null ? "" : oAnterior["Observacion"].ToString();
+        }
+
         /// <summary>Whether the equipment brought a value from its previous revision for the attribute.</summary>
         public bool TieneValorRevisionAnterior(int pIdAtributoRevision, int pIdEquipo)
         {

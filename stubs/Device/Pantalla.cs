@@ -24,7 +24,12 @@ namespace Device
             {
                 string titulo = a.Title ?? Phone.Texto(Etiqueta(a));
                 s.AppendLine("== " + a.GetType().Name + (titulo != null && titulo != a.GetType().Name ? " \"" + titulo + "\"" : "") + " ==");
-                if (a.ActionBar.IsShowing && a.ActionBar.Barra != null) Vistas(s, a.ActionBar.Barra, "  bar ");
+                if (a.ActionBar.IsShowing && a.ActionBar.Barra != null)
+                {
+                    // The action bar's custom view, above a rule.
+                    Vistas(s, a.ActionBar.Barra, "  ");
+                    s.AppendLine("  " + new string('-', 30));
+                }
                 Vistas(s, a.Contenido, "  ");
                 if (a.MenuOpciones != null && a.MenuOpciones.HasVisibleItems)
                     s.AppendLine("  menu: " + string.Join(" | ", a.MenuOpciones.Visibles.Select(Opcion)));

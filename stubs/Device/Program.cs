@@ -33,6 +33,8 @@ namespace Device
                 if (Phone.Pila.Count == 0) break;
             }
             telefono.Apagar();
+            // The app's own threads (timers, services) go with the phone.
+            Environment.Exit(0);
             return 0;
         }
     }

@@ -17,6 +17,8 @@ namespace Datos
 {
     public static class Consola
     {
+        /// <summary>Whether the row's table has the column.</summary>
+        public static bool ExistColumnInDataRow(System.Data.DataRow pFila, string pColumna) => pFila.Table.Columns.Contains(pColumna);
         
         public static bool Enabled
         {

@@ -4,6 +4,12 @@ namespace Negocio
 {
     public static class StringExtensions
     {
+        /// <summary>The text as an integer; 0 when it isn't one.</summary>
+        public static int TryParseInt(this string texto)
+        {
+            return int.TryParse(texto, out int valor) ? valor : 0;
+        }
+
         /// <summary>The text with its first letter in upper case: "nº serie" gives "Nº serie".</summary>
         public static string UpperCaseFirst(this string texto)
         {

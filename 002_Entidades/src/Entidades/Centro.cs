@@ -58,6 +58,9 @@ namespace Entidades
 			set { this._IdObjeto = value;}		
 		}
 
+		/// <summary>The centre's id, where the screens ask for the institute's.</summary>
+		public int GetIdObjInstituto() => IdObjeto;
+
 		public string IdObjCliente
 		{
 			get { return this._idObjCliente;}
@@ -93,6 +96,8 @@ namespace Entidades
 			get { return this._descripcion;}
 			set { this._descripcion = value;}		
 		}
+		/// <summary>Description and code with one space between them, e.g. "Hotel Mirador C12".</summary>
+		public string DescripcionCodigo => this._descripcion + " " + this._codigo;
 		/// <summary>The centre's name (its description), and its CAE flag ("N" when it has none).</summary>
 		public string Nombre => Descripcion;
 		public string CAE { get; set; }

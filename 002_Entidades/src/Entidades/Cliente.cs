@@ -254,6 +254,9 @@ namespace Entidades
         /// </summary>
         private string _contacto;
         private string _localidad;
+        private string _direccion;
+        private string _provincia;
+        private string _codpostal;
         private string _fax;
         private string _email;
         private byte _activo;
@@ -885,6 +888,39 @@ namespace Entidades
            _localidad = value;
         }
     }
+    /// <summary>
+    /// Capitalized because GetMappedProp maps "direccion" and "provincia" to Direccion and Provincia.
+    /// </summary>
+    public string Direccion
+    {
+        get {
+            return _direccion;
+        }
+        set {
+           _direccion = value;
+        }
+    }
+    public string Provincia
+    {
+        get {
+            return _provincia;
+        }
+        set {
+           _provincia = value;
+        }
+    }
+    public string CodPostal
+    {
+        get {
+            return _codpostal;
+        }
+        set {
+           _codpostal = value;
+        }
+    }
+    /// <summary>The client's tax id (its CIF) and its town (its localidad).</summary>
+    public string Nif => CIF;
+    public string Poblacion => Localidad;
     public string fax
     {
         get {

@@ -24,5 +24,7 @@ namespace Entidades
         byte DescontadoStock { get; set; }
         string CodigoRevision { get; set; }
         int IdObjAlmacenprivoLor { get; set; }
+        /// <summary>The revision of the equipment the line is added from (0: the general revision); not stored.</summary>
+        int IdRevisionEquipo { get; set; }
     }
 }

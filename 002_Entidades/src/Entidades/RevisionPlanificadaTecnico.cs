@@ -511,6 +511,8 @@ namespace Entidades
         /// The linked-document type of a planned revision, as Trabajo.IdTipoEntidad gives it.
         /// </summary>
         public int IdTipoEntidad => (int)TipoItemPlanificador.RevisionPlanificadaTecnico;
+        /// <summary>The document type its stock movements and lots carry (its IdTipoEntidad).</summary>
+        public int IdObjEntidad => IdTipoEntidad;
         public string Periodicidades
         {
             get
@@ -569,6 +571,9 @@ namespace Entidades
                 _referenciaExterna = value;
             }
         }
+
+        /// <summary>The plan's external reference (ReferenciaExterna).</summary>
+        public string ext_id => ReferenciaExterna;
 
         public string ObservacionesTecnicas
         {

@@ -531,7 +531,7 @@ namespace aaaaaaaaaaaaaa
         #endregion
 
         /// <summary>Lets the revision be edited or not, in the screen and in its list.</summary>
-        private void HacerEditable(bool pEditable)
+        public void HacerEditable(bool pEditable)
         {
             bEditable = pEditable;
             if (oAdapter != null)

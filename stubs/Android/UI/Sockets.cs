@@ -1,9 +1,10 @@
-// Stands in for the socket class the app's internet check uses (System.Net.Sockets.Socket with
-// its SocketAsyncEventArgs and enums, as UIHelper calls them; the framework's SocketException). Whatever address
-// the app names, the connection goes to this machine: the setting TECNICOS_INTERNET_PROBE
-// (an environment variable, "host:port"; the device sets it to the port it answers on), by
-// default 127.0.0.1 on the port the app asked for. With the device's Wi-Fi off it fails. The app project compiles against this
-// stand-in by aliasing the framework's System.Net.Sockets reference, in its csproj:
+// Stands in for the socket class the app's internet check uses (System.Net.Sockets.Socket,
+// SocketAsyncEventArgs, SocketType, ProtocolType, as UIHelper calls them; SocketException is the
+// framework's). Whatever address the app names, the connection goes to this machine: the setting
+// TECNICOS_INTERNET_PROBE (an environment variable, "host:port"; the device sets it to a port it
+// answers on), by default 127.0.0.1 on the port the app asked for. With the device's Wi-Fi off
+// the connection fails. The app project compiles against this stand-in by aliasing the
+// framework's System.Net.Sockets reference, in its csproj:
 //   <Target Name="SocketsStandIn" AfterTargets="FindReferenceAssembliesForReferences" BeforeTargets="CoreCompile">
 //     <ItemGroup><ReferencePathWithRefAssemblies Condition="'%(Filename)' == 'System.Net.Sockets'">
 //       <Aliases>framework</Aliases></ReferencePathWithRefAssemblies></ItemGroup></Target>

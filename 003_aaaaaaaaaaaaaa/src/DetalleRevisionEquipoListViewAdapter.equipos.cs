@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using Android.App;
+using Android.Views;
+using Android.Widget;
+using Datos;
+using Entidades;
+
+namespace aaaaaaaaaaaaaa
+{
+    /// <summary>The members GetChildView and GetGroupView use that no piece declared.</summary>
+    internal partial class DetalleRevisionEquipoListViewAdapter
+    {
+        /// <summary>The screen showing the list, which opens the editors of its rows.</summary>
+        private DetalleRevisionEquipo _actividadActual => _activity as DetalleRevisionEquipo;
+
+        /// <summary>The value fields of the rows, by attribute id and position in the row.</summary>
+        private Dictionary<int, Dictionary<int, object>> oDicTextViewValorEndidoRapido = new Dictionary<int, Dictionary<int, object>>();
+        private Dictionary<int, Dictionary<int, TextView>> oDicTextViewValorEndidoRapidoRevision = new Dictionary<int, Dictionary<int, TextView>>();
+
+        /// <summary>The result whose value was last opened for editing.</summary>
+        internal ResultadoRevision _oResultadoRevisionActivo => oResultadoRevisionNE.GetByID2(idResultadoRevision);
+
+        private string sAccion;
+        private string sCampo;
+        private View oOptionTrue;
+
+        /// <summary>The equipment with the configuration of its type, as last rebuilt after a change of set.</summary>
+        public DataSet DataSource { get; set; }
+
+        /// <summary>The equipment's row in the revision.</summary>
+        private DataRow oRow => GestorArchivos.ArchivoDatRevision.Ds.Tables["Equipamiento"].Rows.Find(idEquipo);
+
+        /// <summary>The characteristic chosen by default.</summary>
+        private long id => ActividadDetalleRevisionEquipoListView.CaracteristicaSeleccionadaPorDefecto;
+
+        /// <summary>The correction check of a result: adds or removes its corrections.</summary>
+        private void ModificarChequeoCorreccion(View pVista)
+        {
+            AtributoRevision oAtributo = (AtributoRevision)pVista.Tag;
+            AgregarQuitarCorrecciones((int)oAtributo.Aux, oAtributo);
+        }
+
+        void lgGrupoCaracteristica_ChildClick(object sender, ExpandableListView.ChildClickEventArgs e)
+        {
+            // Nothing in the first commit says what this does.
+        }
+
+        /// <summary>
+        /// Opens the dialog of the attribute's result: its predefined values (a change is saved at
+        /// once, CargarComboDialogValoresPredefinidos) or, when it has none, a text saved with OK.
+        /// </summary>
+        internal void EditarResultadoAtributoRevision(AtributoRevision pAtributo, int pPosicion)
+        {
+            idAtributoRevision = pAtributo.IdObjeto;
+            idResultadoRevision = (int)pAtributo.Aux;
+            TextView txtValor = oDicTextViewValorEndidoRapidoRevision[pAtributo.IdObjeto][pPosicion];
+            List<ValorPredefinidoAtrib> oLista = getValoresAtributoRevision(pAtributo.IdObjeto);
+            Dialog dialog = new TelratorDialog(_activity, 1);
+            dialog.SetTitle(pAtributo.Descripcion);
+            dialog.SetContentView(Resource.Layout.dialogValorAtributo);
+            Spinner spValores = dialog.FindViewById<Spinner>(Resource.Id.dialogValorAtributo_spinnerValoresAtributo);
+            EditText edValor = dialog.FindViewById<EditText>(Resource.Id.dialogValorAtributo_txtvalorAtributo);
+            edValor.Text = txtValor.Text;
+            (oLista.Count > 0 ? (View)edValor : spValores).Visibility = ViewStates.Gone;
+            CargarComboDialogValoresPredefinidos(spValores, oLista, txtValor, dialog);
+            dialog.FindViewById<Button>(Resource.Id.oK_BTN).Click += (sender, e) => GuardarAtributoRevision(oLista, dialog, idAtributoRevision, idResultadoRevision, txtValor);
+            dialog.FindViewById<Button>(Resource.Id.nO_BTN).Click += (sender, e) => dialog.Dismiss();
+            dialog.Show();
+        }
+    }
+}

@@ -200,13 +200,6 @@ public class ResultadoRevision : Base<ResultadoRevision>, IGetMappedProp, IDispl
 		}
 	}
 
-	/// <summary>The row of the correction being made on this result, while a screen holds one.</summary>
-	public DataRow dtRowCorreccion { get; set; }
-
-	/// <summary>The result's note (Observacion) when it is the result of that equipment and attribute; else "".</summary>
-	public string GetDescripcionAdicionalByIdResultadoRevision(Equipamiento pEquipo, int pIdAtributoRevision)
-		=> IdObjEquipamiento == pEquipo.IdObjeto && IdObjAtributoRevision == pIdAtributoRevision ? Observacion ?? "" : "";
-
 	/// <summary>
 	/// Shows the attribute's value now (pValor) and the value the equipment had for it in the
 	/// previous revision (valorrevisionanterior of its result in pBaseDatos), titled pTitulo.

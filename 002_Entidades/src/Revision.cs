@@ -52,6 +52,19 @@ public class Revision : Base<Revision>, IGetMappedProp, IDisplayName
                 _idObjeto = value;
             }
         }
+
+        /// <summary>The row of the correction being made in the revision, while a screen holds one.</summary>
+        public System.Data.DataRow dtRowCorreccion { get; set; }
+
+        /// <summary>The note (Observacion) of the result of that equipment and attribute in this revision, or "".</summary>
+        public string GetDescripcionAdicionalByIdResultadoRevision(Equipamiento pEquipo, int pIdAtributoRevision)
+        {
+            System.Data.DataSet ds = Data.DataService.DataSource;
+            if (ds == null || !ds.Tables.Contains("ResultadoRevision"))
+                ds = Data.DataService.DataSourceRevision;
+            System.Data.DataRow[] oFilas = ds?.Tables["ResultadoRevision"]?.Select("IdObjRevision=" + IdObjeto + " AND IdObjEquipamiento=" + pEquipo.IdObjeto + " AND IdObjAtributoRevision=" + pIdAtributoRevision);
+            return oFilas != null && oFilas.Length > 0 && oFilas[0]["Observacion"] != System.DBNull.Value ? oFilas[0]["Observacion"].ToString() : "";
+        }
         public int IdObjProgRevisionEq
         {
             get

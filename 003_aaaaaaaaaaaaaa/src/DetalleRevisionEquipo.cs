@@ -58,7 +58,7 @@ namespace aaaaaaaaaaaaaa
         public RevisionPlanificadaTecnico _oRevisionPlan => new RevisionPlanificadaTecnicoNE().GetByCodigo(Intent.GetStringExtra("CodigoRevision") ?? "", true);
         public Centro _oBaseDatosInstituto => _oRevisionPlan.Centro;
         public DataSet _oBaseDatos => DataService.DataSourceRevision;
-        public ResultadoRevision _oResultadoRevisionActivo => oAdapter._oResultadoRevisionActivo;
+        public Revision _oResultadoRevisionActivo => oAdapter._oResultadoRevisionActivo;
 
         public void inicializarEditorCaracteristicaEquipamiento(ConfTipoEq pCampo, Activity pActividad, int pPosicion, Equipamiento pEquipo)
             => oAdapter.editarValorEquipamiento(oAdapter.GetEditorAtributoNoRevisable(pCampo.IdObjeto), pCampo);

@@ -202,11 +202,9 @@ namespace aaaaaaaaaaaaaa {
                                             Dictionary<int, Object> oDic = new Dictionary<int, Object>();
                                             oDicTextViewValorEndidoRapido.Add(oAtributo.IdObjeto, oDic);
                                         }
-                                        // intPosicion is always 0, so a second click on the same
-                                        // attribute calls Add again with key 0 in the existing
-                                        // inner dictionary. That Add throws, and nothing in this
-                                        // handler catches it.
-                                        oDicTextViewValorEndidoRapido[oAtributo.IdObjeto].Add(intPosicion, txtValorCampo1);
+                                        // intPosicion is always 0: a later click on the same
+                                        // attribute replaces the field kept under it.
+                                        oDicTextViewValorEndidoRapido[oAtributo.IdObjeto][intPosicion] = txtValorCampo1;
                                     }
                                 }
 
@@ -312,7 +310,7 @@ namespace aaaaaaaaaaaaaa {
                                             Dictionary<int, Object> oDic = new Dictionary<int, Object>();
                                             oDicTextViewValorEndidoRapido.Add(oAtributo.IdObjeto, oDic);
                                         }
-                                        oDicTextViewValorEndidoRapido[oAtributo.IdObjeto].Add(intPosicion, txtValorCampo2);
+                                        oDicTextViewValorEndidoRapido[oAtributo.IdObjeto][intPosicion] = txtValorCampo2;
                                     }
 
                                 }
@@ -410,7 +408,7 @@ namespace aaaaaaaaaaaaaa {
                                             Dictionary<int, Object> oDic = new Dictionary<int, Object>();
                                             oDicTextViewValorEndidoRapido.Add(oAtributo.IdObjeto, oDic);
                                         }
-                                        oDicTextViewValorEndidoRapido[oAtributo.IdObjeto].Add(intPosicion, txtValorCampo3);
+                                        oDicTextViewValorEndidoRapido[oAtributo.IdObjeto][intPosicion] = txtValorCampo3;
                                     }
 
                                 }
@@ -848,13 +846,11 @@ namespace aaaaaaaaaaaaaa {
                                             Dictionary<int, TextView> oDic = new Dictionary<int, TextView>();
                                             oDicTextViewValorEndidoRapidoRevision.Add(oAtributo.IdObjeto, oDic);
                                         }
-                                        oDicTextViewValorEndidoRapidoRevision[oAtributo.IdObjeto].Add(intPosicion, txtValor);
+                                        oDicTextViewValorEndidoRapidoRevision[oAtributo.IdObjeto][intPosicion] = txtValor;
 
-                                        // The cast of oResultado to ValorPredefinidoAtrib depends
-                                        // on a conversion defined on that type. For a string
-                                        // result this is a user-defined conversion and not an
-                                        // ordinary type check.
-                                        _actividadActual.inicializarEditorResultadoAtributoRevision(oAtributo, _actividadActual, intPosicion, (ValorPredefinidoAtrib)oResultado, oAtributoRevision.IdGrupoDetalleView);
+                                        // The result's text becomes a ValorPredefinidoAtrib through
+                                        // the conversion defined on that type from a string.
+                                        _actividadActual.inicializarEditorResultadoAtributoRevision(oAtributo, _actividadActual, intPosicion, (ValorPredefinidoAtrib)oResultado.ToString(), oAtributoRevision.IdGrupoDetalleView);
                                     }
                                 }
 

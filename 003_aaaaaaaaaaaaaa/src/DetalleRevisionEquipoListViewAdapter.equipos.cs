@@ -19,8 +19,8 @@ namespace aaaaaaaaaaaaaa
         private Dictionary<int, Dictionary<int, object>> oDicTextViewValorEndidoRapido = new Dictionary<int, Dictionary<int, object>>();
         private Dictionary<int, Dictionary<int, TextView>> oDicTextViewValorEndidoRapidoRevision = new Dictionary<int, Dictionary<int, TextView>>();
 
-        /// <summary>The result whose value was last opened for editing.</summary>
-        internal ResultadoRevision _oResultadoRevisionActivo => oResultadoRevisionNE.GetByID2(idResultadoRevision);
+        /// <summary>The revision whose results the list shows.</summary>
+        internal Revision _oResultadoRevisionActivo => _dictGroup[0].Revision;
 
         private string sAccion;
         private string sCampo;

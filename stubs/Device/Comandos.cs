@@ -1,5 +1,6 @@
 // The device's commands (one a line):
 //   tap <id|text>          tap a view, a dialog button, a dialog list item or an open menu's item
+//   tap <list> <n> [id]    tap row n of a list, or the view id (or text) inside that row
 //   type <id> <text>       put text into a field (replacing what it had)
 //   pick <id> <n>          choose row n of a list / item n of a spinner (g or g.c in an expandable list;
 //                          "pick dialog <n>" a dialog's list item)
@@ -29,7 +30,7 @@ namespace Device
 
     public static class Comandos
     {
-        public const string Ayuda = "commands: tap <id|text> | type <id> <text> | pick <id> <n> | hold <id|text> [n] | menu <id|title> | enter <id> | back | wifi on|off | screen | wait [s] | quit";
+        public const string Ayuda = "commands: tap <id|text> | tap <list> <n> [id] | type <id> <text> | pick <id> <n> | hold <id|text> [n] | menu <id|title> | enter <id> | back | wifi on|off | screen | wait [s] | quit";
 
         /// <summary>Runs a command on the UI thread; returns a note for the screen, or null.</summary>
         public static string Ejecutar(string linea)
@@ -113,6 +114,21 @@ namespace Device
             {
                 int k = Array.FindIndex(ad.Items, x => string.Equals(x, clave, StringComparison.OrdinalIgnoreCase));
                 if (k >= 0) { ad.ElegirItem(k); return null; }
+            }
+            // tap <list> <n> [id|text]: a row of a list, or a view inside that row.
+            string[] q = clave.Split(' ', 3);
+            if (q.Length >= 2 && int.TryParse(q[1], out _) && Buscar(q[0]) is AdapterView lista)
+            {
+                int n = Fila(q[1], lista.Count);
+                View fila = lista.Fila(n);
+                if (q.Length == 2)
+                    return fila.HasOnClickListeners ? (fila.Tocar() ? null : "(nothing happens)")
+                        : lista.PerformItemClick(fila, n, lista.GetItemIdAtPosition(n)) ? null : "(nothing happens)";
+                View dentro = Visibles(fila).FirstOrDefault(x => string.Equals(x.IdNombre, q[2], StringComparison.OrdinalIgnoreCase))
+                    ?? Visibles(fila).FirstOrDefault(x => x is TextView t && string.Equals(t.Text.Trim(), q[2], StringComparison.OrdinalIgnoreCase))
+                    ?? throw new ComandoInvalido("no view '" + q[2] + "' in row " + n);
+                if (!dentro.Enabled) return "(" + q[2] + " is disabled)";
+                return dentro.Tocar() ? null : "(nothing happens)";
             }
             View v = Buscar(clave) ?? throw new ComandoInvalido("no view '" + clave + "' on the screen");
             if (!v.Enabled) return "(" + clave + " is disabled)";

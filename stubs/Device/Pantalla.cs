@@ -106,6 +106,20 @@ namespace Device
             return null;
         }
 
+        /// <summary>The views of a row that take a tap of their own ("tap list n id").</summary>
+        static string Tocables(View fila)
+        {
+            var ids = new List<string>();
+            void Juntar(View v)
+            {
+                if (v == null || v.Visibility != ViewStates.Visible) return;
+                if (v.IdNombre != null && v.HasOnClickListeners) ids.Add(v.IdNombre);
+                if (v is ViewGroup g && !(v is AdapterView)) foreach (var h in g.Hijos) Juntar(h);
+            }
+            Juntar(fila);
+            return ids.Count == 0 ? "" : "  {" + string.Join(" ", ids.Distinct()) + "}";
+        }
+
         static void Lista(StringBuilder s, AdapterView av, string sangria)
         {
             string nombre = av.IdNombre ?? "";
@@ -135,7 +149,8 @@ namespace Device
             for (int i = 0; i < n && i < MaxFilas; i++)
             {
                 string marca = av is AbsListView al && al.ChoiceMode != ChoiceMode.None ? (al.IsItemChecked(i) ? "[x] " : "[ ] ") : "";
-                s.AppendLine(sangria + "  [" + i + "] " + marca + Phone.Textos(av.Fila(i)));
+                View fila = av.Fila(i);
+                s.AppendLine(sangria + "  [" + i + "] " + marca + Phone.Textos(fila) + Tocables(fila));
             }
             if (n > MaxFilas) s.AppendLine(sangria + "  ... " + (n - MaxFilas) + " more");
             if (n == 0 && av.EmptyView != null) Vistas(s, av.EmptyView, sangria + "  ");

@@ -550,7 +550,7 @@ namespace Android.StandIn
             void Juntar(View x)
             {
                 if (x == null || x.Visibility != ViewStates.Visible) return;
-                if (x is Android.Widget.TextView t && t.Text.Length > 0) l.Add(t.Text);
+                if (x is Android.Widget.TextView t && t.Text.Trim().Length > 0) l.Add(System.Text.RegularExpressions.Regex.Replace(t.Text.Trim(), "\\s*\\n\\s*", " "));
                 if (x is ViewGroup g) foreach (var h in g.Hijos) Juntar(h);
             }
             Juntar(v);

@@ -1,0 +1,51 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The program from its start: the device stand-in (stubs/Device) loads the app, shows its launcher
+    /// and takes the commands a technician would give, against the server stand-in.
+    /// </summary>
+    public class DeviceTests
+    {
+        /// <summary>Runs the device in its own process with these commands and returns what it showed.</summary>
+        static string Usar(params string[] comandos)
+        {
+            string carpeta = Path.Combine(Path.GetTempPath(), "tecnicos-dispositivo-" + Guid.NewGuid().ToString("N"));
+            var inicio = new ProcessStartInfo("dotnet", "exec \"" + Path.Combine(AppContext.BaseDirectory, "Device.dll") + "\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+            };
+            inicio.Environment["TECNICOS_DATA_DIR"] = Path.Combine(carpeta, "telefono");
+            inicio.Environment["TECNICOS_SERVER_DIR"] = Path.Combine(carpeta, "servidor");
+            using Process dispositivo = Process.Start(inicio);
+            var salida = dispositivo.StandardOutput.ReadToEndAsync();
+            foreach (string comando in comandos)
+                dispositivo.StandardInput.WriteLine(comando);
+            dispositivo.StandardInput.WriteLine("quit");
+            Assert.True(dispositivo.WaitForExit(120000), "the device did not stop");
+            return salida.Result;
+        }
+
+        [Fact]
+        public void ElTecnicoEntraYVeSusTrabajos_ConOtraContrasenaSeQuedaEnLogin()
+        {
+            string pantalla = Usar("type txtUsuario tecnico", "type txtPassword 9999", "tap btnEntrar", "screen");
+            Assert.StartsWith("== Login", pantalla);
+            Assert.Contains("El nombre de usuario o contraseña es incorrecta", pantalla);
+            Assert.DoesNotContain("== Trabajos", pantalla);
+
+            pantalla = Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar");
+            string trabajos = pantalla.Substring(pantalla.LastIndexOf("== Trabajos", StringComparison.Ordinal));
+            Assert.Contains("ListView, 3 rows", trabajos);
+            Assert.Contains("REV-0001", trabajos);
+            Assert.Contains("AC26-00001", trabajos);
+            Assert.Contains("AV26-00001", trabajos);
+        }
+    }
+}

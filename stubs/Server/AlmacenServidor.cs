@@ -47,10 +47,13 @@ namespace Negocio.WebReference
         {
             _carpeta = Carpeta;
             string archivo = Path.Combine(_carpeta, ARCHIVO);
-            if (!File.Exists(archivo))
+            bool inicial = !File.Exists(archivo);
+            if (inicial)
                 archivo = Path.Combine(AppContext.BaseDirectory, ARCHIVO);
             DataSet ds = new DataSet("Servidor");
             ds.ReadXml(archivo, XmlReadMode.ReadSchema);
+            if (inicial)
+                MoverFechas(ds);
             if (!ds.Tables.Contains(CAMBIOS))
             {
                 DataTable c = ds.Tables.Add(CAMBIOS);
@@ -78,6 +81,23 @@ namespace Negocio.WebReference
             }
             ds.AcceptChanges();
             _ds = ds;
+        }
+
+        /// <summary>
+        /// The starting data's dates are written around FECHA_DATOS: they move with today, so its
+        /// planned jobs stay in the technician's current window (dates before 1901 mean "never").
+        /// </summary>
+        static readonly DateTime FECHA_DATOS = new DateTime(2026, 12, 13);
+
+        static void MoverFechas(DataSet ds)
+        {
+            TimeSpan desfase = DateTime.Today - FECHA_DATOS;
+            foreach (DataTable t in ds.Tables)
+                foreach (DataColumn c in t.Columns)
+                    if (c.DataType == typeof(DateTime))
+                        foreach (DataRow r in t.Rows)
+                            if (r[c] is DateTime f && f.Year > 1900)
+                                r[c] = f + desfase;
         }
 
         public static void Guardar()

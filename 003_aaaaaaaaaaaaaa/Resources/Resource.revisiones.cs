@@ -6,6 +6,8 @@ namespace aaaaaaaaaaaaaa
         public partial class Id
         {
             public const int btnFinalizarPrecerrada = 2131365991;
+            /// <summary>The list of DetalleRevisionEquipo, made in code.</summary>
+            public const int lstDetalleRevisionEquipo = 2131365992;
         }
 
         public partial class Layout

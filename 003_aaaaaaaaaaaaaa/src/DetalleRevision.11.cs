@@ -546,6 +546,8 @@ namespace aaaaaaaaaaaaaa
                 }
 
                 imgBuscarPresupuesto.Click += imgBuscarPresupuesto_Click;
+                FindViewById(Resource.Id.btnPartesAsistencia).Click += btnPartesAsistencia_Click;
+                FindViewById(Resource.Id.btnRegistroTiempos).Click += btnRegistroTiempos_Click;
 
 
                 if (oRevision.Cerrado == 1)
@@ -600,6 +602,8 @@ namespace aaaaaaaaaaaaaa
                     {
                         try
                         {
+                            lstDetalleRevision = FindViewById<ExpandableListView>(Resource.Id.lstDetalleRevision);
+                            CargarDetallesRevision(recargada);
                             oAdapter.Editable = bEditable;
                             oAdapter.IdObjFamilia = this.IdObjFamilia;
 

@@ -44,7 +44,7 @@ namespace aaaaaaaaaaaaaa
             }
 
             oAdapter = new DetalleRevisionEquipoListViewAdapter(this, oGrupos, Intent.GetBooleanExtra("ModoCorrectivos", false), Intent.GetStringExtra("CodigoRevision") ?? "", oZona, Intent.GetIntExtra("idTipoEquipamientoSistema", 0));
-            lstDetalle = new ExpandableListView(this);
+            lstDetalle = new ExpandableListView(this) { Id = Resource.Id.lstDetalleRevisionEquipo };
             lstDetalle.SetAdapter(oAdapter);
             SetContentView(lstDetalle);
             HacerEditable(!Intent.GetBooleanExtra("revision_cerrada", false));

@@ -130,10 +130,12 @@ namespace aaaaaaaaaaaaaa
             return vista;
         }
 
-        /// <summary>Opens the equipment of one system of a zone, as the equipment search of DetalleRevision does.</summary>
+        /// <summary>Opens the equipment of one system of a zone (its revision file first, downloaded when missing), as the equipment search of DetalleRevision does.</summary>
         void AbrirEquipos(ZonaDetalleRevision oDetalle)
         {
             idZonaActual = oDetalle.IdObjZona;
+            bool bSeDescarga = false;
+            DescargarRevision(oDetalle.EsZona == 0 ? 0 : oDetalle.IdObjZona, _revisionplanificada.FechaPrevista.ToUniversalTime().ToShortDateString2(), oDetalle.IdObjCentro, oDetalle.IdObjPeriodicidad, _revisionplanificada.Codigo, ref bSeDescarga, DataProvider.CurrentToken);
             Intent oIntent = new Intent(_activity, typeof(RevisionEquipos));
             oIntent.PutExtra("IdZonaDetalle", oDetalle.IdObjeto.ToString());
             oIntent.PutExtra("IdRevision", oDetalle.IdRevisionPlanificada);

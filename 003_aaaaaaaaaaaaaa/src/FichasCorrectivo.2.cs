@@ -891,6 +891,7 @@ namespace aaaaaaaaaaaaaa
 					oView.Visibility = ViewStates.Invisible;
 					ProgressBar prg = oView.FindViewById<ProgressBar>(Resource.Id.pgrCargando);
 					prg.Visibility = ViewStates.Visible;
+                    oView.FindViewById<View>(Resource.Id.btnConfiguracionCorrectivos).Click += GuardarEvento;
 					
                     oCliente = null;
                     oCentro = null;

@@ -287,12 +287,12 @@ namespace aaaaaaaaaaaaaa
                 oColumnasAlias.Add("Horas Normales");
                 oColumnasAlias.Add("Horas Extra");
                 UIHelper.CrearProgressBar("Cargando...", "Cargando acciones realizadas, por favor espere", 0, false, false, "Ocultar", false);
-                // The adapter is built off the UI thread. No UI-thread hand-off follows here, so
-                // attaching it to a list and closing the progress bar has to happen somewhere
-                // else.
+                // The adapter is built off the UI thread; the progress bar is closed on the UI
+                // thread once it is built.
                 new Thread(() =>
                 {
                     oAccionesTiemposAdapter = new GeneralListViewAdapter<DataRow>(oView.Context, this.oActivity, oColumnas, "", "", "Listado de trabajos realizados", oListAccionesTiempos, false, oColumnasAlias);
+                    ((Activity)this.oActivity).RunOnUiThread(() => UIHelper.FinalizarProgressBar());
                 }).Start();
 
                 var btnAgregarAccion = ((ImageView)oView.FindViewById(Resource.Id.iv_agregar));

@@ -17,7 +17,9 @@ namespace aaaaaaaaaaaaaa
         bool bGuardandoRegistro = false;
         DataRow drRecogidaEntrega = null;
         DataTable dtRecogidaEntrega = null;
-        DateTime fecha_prevista, fecha_prevista_fin;
+        // The dates the form shows (loaded or picked) are the ones saved.
+        DateTime fecha_prevista => fecha_prevista_aux;
+        DateTime fecha_prevista_fin => fecha_prevista_fin_aux;
         ConfigNE oConfigNE = new ConfigNE();
         PlanificacionTrabajoTecnicoNE oPlanificacionTrabajoTecnicoNE = new PlanificacionTrabajoTecnicoNE();
         string codigo_recogida_entrega = "";

@@ -23,7 +23,7 @@ namespace aaaaaaaaaaaaaa
             Title = "Avisos";
             adapter = new AvisosListViewAdapter(this, this, oAvisoNE.GetAll());
             var oContenido = new LinearLayout(this) { Orientation = Orientation.Vertical };
-            oContenido.AddView(new ListView(this) { Adapter = adapter });
+            oContenido.AddView(new ListView(this) { Id = Resource.Id.list, Adapter = adapter });
             SetContentView(oContenido);
         }
 

@@ -29,8 +29,8 @@ namespace aaaaaaaaaaaaaa
         public class DatosMostrar
         {
             public int TipoDato;
-            public string IdObjCentro;
-            public string IdObjCliente;
+            public string IdObjCentro = "0";
+            public string IdObjCliente = "0";
             /// <summary>The order shown (the screen's intIDContenido, kept by UpdateID).</summary>
             public int IdPrincipal;
         }
@@ -83,17 +83,24 @@ namespace aaaaaaaaaaaaaa
             txtTecnico = (TextView)FindViewById(Resource.Id.txtTecnico);
             ((TextView)FindViewById(Resource.Id.lblIntervencionCabCodigoTitulo)).Text = Intent.GetStringExtra("strLblCodigoContenido");
 
-            oLayoutBoton[btnUno] = Intent.GetIntExtra("intIdLayoutBotonUno", 0);
-            oLayoutBoton[btnDos] = Intent.GetIntExtra("intIdLayoutBotonDos", 0);
-            oLayoutBoton[btnTres] = Intent.GetIntExtra("intIdLayoutBotonTres", 0);
-            oLayoutBoton[btnCuatro] = Intent.GetIntExtra("intIdLayoutBotonCuatro", 0);
-            foreach (var oBoton in oLayoutBoton.Keys)
-                oBoton.Click += (a, b) => CargarVistaContenido((Button)a, oLayoutBoton[(Button)a]);
+            // The extras name the tab buttons' layouts (the caller sends none for the general tab,
+            // only its image); each tab shows its page.
+            Pestana(btnUno, "Equipos", Resource.Layout.Correctivos_Equipos);
+            Pestana(btnDos, "Datos", Resource.Layout.Correctivos_Datos);
+            Pestana(btnTres, "Materiales", Resource.Layout.Correctivos_Materiales);
+            Pestana(btnCuatro, "Tiempos", Resource.Layout.Correctivos_Tiempos);
 
             ((Button)FindViewById(Resource.Id.btnCerrarMainTab)).Click += (a, b) => Finish();
 
             if (CurrentButton == null)
-                CargarVistaContenido(btnUno, oLayoutBoton[btnUno]);
+                CargarVistaContenido(btnDos, oLayoutBoton[btnDos]);
+        }
+
+        private void Pestana(Button pBoton, string pTitulo, int pPagina)
+        {
+            pBoton.Text = pTitulo;
+            oLayoutBoton[pBoton] = pPagina;
+            pBoton.Click += (a, b) => CargarVistaContenido(pBoton, pPagina);
         }
 
         /// <summary>

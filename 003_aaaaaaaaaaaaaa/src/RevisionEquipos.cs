@@ -855,6 +855,7 @@ namespace aaaaaaaaaaaaaa
 
                         await Task.Factory.StartNew(() =>
                         {
+                            bResultadoGuardar = Guardar(ref bRequiereSincronizarZona, ref dFechaUltimaSincronizacion, _bModoEquiposInstalacion || DetalleRevisionListViewAdapter.TieneCambiosGeneral);
                         }).ContinueWith((task) =>
                         {
                             RunOnUiThread(() =>

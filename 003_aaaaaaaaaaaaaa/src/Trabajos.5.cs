@@ -380,6 +380,7 @@ namespace aaaaaaaaaaaaaa
                 FindViewById(Resource.Id.btnTaller).Click += onClickbtnTaller;
                 FindViewById(Resource.Id.btnReplanificarTrabajos).Click += onClickbtnReplanificarTrabajos;
                 FindViewById(Resource.Id.btnGastosAsistencia).Click += OnClickActualizarData;
+                FindViewById(Resource.Id.btnMenuTrabajoPorHoras).Click += (s, e) => IrRegistroTiemposClick();
                 FindViewById(Resource.Id.btnCambiarRutaOperario).Click += onClickBtnCambiarRutaOperario;
                 FindViewById(Resource.Id.btnModificarPassword).Click += onClickbtnModificarPassword;
                 FindViewById(Resource.Id.btnFiltrar).Click += onClickActualizar;

@@ -70,11 +70,8 @@ namespace Negocio
             }
         }
 
-        /// <summary>
-        /// The default value the revision plan sets for this result (PredefinidoResultadoRevision),
-        /// with its conformity in pConforme; "" when the plan sets none.
-        /// </summary>
-        public ResultadoRevision GetByID2(int pIdResultadoRevision) => GetByID(pIdResultadoRevision.ToString());
+        /// <summary>The result with its row (GetValor and SetValor work on it), or null.</summary>
+        public ResultadoRevision GetByID2(int pIdResultadoRevision) => GetAll2("IdObjeto=" + pIdResultadoRevision).FirstOrDefault();
 
         /// <summary>
         /// The result of the attribute for the equipment in the revision: its id, its value
@@ -141,6 +138,10 @@ namespace Negocio
                 .Select(a => a["Descripcion"].ToString()).ToList();
         }
 
+        /// <summary>
+        /// The default value the revision plan sets for this result (PredefinidoResultadoRevision),
+        /// with its conformity in pConforme; "" when the plan sets none.
+        /// </summary>
         public string GetValorPorDefectoResultadoRevision(int pIdResultadoRevision, ref byte pConforme)
         {
             DataSet ds = DataService.DataSourceRevision;

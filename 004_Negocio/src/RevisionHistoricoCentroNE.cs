@@ -191,7 +191,7 @@ namespace Negocio
             /// <summary>
             /// Downloads the revision zone data (with the results of earlier revisions) changed on
             /// the server since the zone's last sync and makes it the open zone data: merged into it
-            /// when pAcumular, in its place otherwise. "OK", or the error message. pToken names the
+            /// when pAcumular, in its place otherwise; then saves it as the zone's file. "OK", or the error message. pToken names the
             /// caller's download, as in the multiple download.
             /// </summary>
             public string GetDatosResultadoRevisionAnterior(int pIdCentro, DateTime pFechaPrevista, int pIdPeriodicidad, int pIdZona, DateTimeOffset? pFechaUltimaSincronizacion,
@@ -206,6 +206,7 @@ namespace Negocio
                         GestorArchivos.ArchivoDatRevision.Ds.Merge(oDs);
                     else
                         GestorArchivos.ArchivoDatRevision.Ds = oDs;
+                    GestorArchivos.GuardarArchivoDatRevision();
                     return "OK";
                 }
                 catch (Exception err)

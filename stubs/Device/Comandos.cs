@@ -1,6 +1,6 @@
 // The device's commands (one a line):
 //   tap <id|text>          tap a view, a dialog button, a dialog list item or an open menu's item
-//   tap <list> <n> [id]    tap row n of a list, or the view id (or text) inside that row
+//   tap <list> <n> [id]    tap row n of a list, or the view id (or text) inside that row (g.c id: in an expandable list)
 //   type <id> <text>       put text into a field (replacing what it had)
 //   pick <id> <n>          choose row n of a list / item n of a spinner (g or g.c in an expandable list;
 //                          "pick dialog <n>" a dialog's list item)
@@ -115,8 +115,16 @@ namespace Device
                 int k = Array.FindIndex(ad.Items, x => string.Equals(x, clave, StringComparison.OrdinalIgnoreCase));
                 if (k >= 0) { ad.ElegirItem(k); return null; }
             }
-            // tap <list> <n> [id|text]: a row of a list, or a view inside that row.
+            // tap <list> <n> [id|text]: a row of a list, or a view inside that row (g.c: a child row of an expandable list).
             string[] q = clave.Split(' ', 3);
+            if (q.Length == 3 && q[1].Contains('.') && Buscar(q[0]) is ExpandableListView el && el.ExpandableListAdapter is IExpandableListAdapter ea)
+            {
+                string[] gc = q[1].Split('.');
+                int g = Fila(gc[0], ea.GroupCount), c = Fila(gc[1], ea.GetChildrenCount(g));
+                View hijo = Visibles(ea.GetChildView(g, c, c == ea.GetChildrenCount(g) - 1, null, el)).FirstOrDefault(x => string.Equals(x.IdNombre, q[2], StringComparison.OrdinalIgnoreCase))
+                    ?? throw new ComandoInvalido("no view '" + q[2] + "' in row " + q[1]);
+                return !hijo.Enabled ? "(" + q[2] + " is disabled)" : hijo.Tocar() ? null : "(nothing happens)";
+            }
             if (q.Length >= 2 && int.TryParse(q[1], out _) && Buscar(q[0]) is AdapterView lista)
             {
                 int n = Fila(q[1], lista.Count);

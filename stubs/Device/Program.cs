@@ -53,6 +53,9 @@ namespace Device
 
         public string Encender()
         {
+            // The technicians' phones are set to Spanish (the app reads back its own dd/MM/yyyy dates).
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.CurrentCulture =
+                new System.Globalization.CultureInfo(Ajuste("TECNICOS_LOCALE", "es-ES"));
             string datos = Ajuste("TECNICOS_DATA_DIR", Path.Combine(Path.GetTempPath(), "tecnicos-device"));
             Environment.SetEnvironmentVariable("TECNICOS_DATA_DIR", datos);
             Directory.CreateDirectory(datos);

@@ -84,7 +84,7 @@ namespace Negocio.WebReference
         }
 
         /// <summary>
-        /// The starting data's dates are written around FECHA_DATOS: they move with today, so its
+        /// The starting data's dates (and dd/MM/yyyy texts) are written around FECHA_DATOS: they move with today, so its
         /// planned jobs stay in the technician's current window (dates before 1901 mean "never").
         /// </summary>
         static readonly DateTime FECHA_DATOS = new DateTime(2026, 12, 13);
@@ -94,10 +94,12 @@ namespace Negocio.WebReference
             TimeSpan desfase = DateTime.Today - FECHA_DATOS;
             foreach (DataTable t in ds.Tables)
                 foreach (DataColumn c in t.Columns)
-                    if (c.DataType == typeof(DateTime))
+                    if (c.DataType == typeof(DateTime) || c.DataType == typeof(string))
                         foreach (DataRow r in t.Rows)
                             if (r[c] is DateTime f && f.Year > 1900)
                                 r[c] = f + desfase;
+                            else if (r[c] is string s && DateTime.TryParseExact(s, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime d) && d.Year > 1900)
+                                r[c] = (d + desfase).ToString("dd'/'MM'/'yyyy");
         }
 
         public static void Guardar()

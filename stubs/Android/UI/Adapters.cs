@@ -401,7 +401,13 @@ namespace Android.Widget
                 GroupClick?.Invoke(this, e);
                 if (!e.Handled) { if (IsGroupExpanded(g)) CollapseGroup(g); else ExpandGroup(g); }
             }
-            else ChildClick?.Invoke(this, new ChildClickEventArgs(this, null, g, c, adaptador.GetChildId(g, c)));
+            else
+            {
+                // A child row that takes its own taps gets them, as on the phone; else the list's ChildClick.
+                View fila = adaptador.GetChildView(g, c, c == adaptador.GetChildrenCount(g) - 1, null, this);
+                if (fila != null && fila.HasOnClickListeners) fila.Tocar();
+                else ChildClick?.Invoke(this, new ChildClickEventArgs(this, fila, g, c, adaptador.GetChildId(g, c)));
+            }
         }
 
         public partial class GroupClickEventArgs : EventArgs

@@ -543,7 +543,7 @@ namespace Android.Views
     public partial class Window : Java.Lang.Object
     {
         public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
-        public View DecorView => null;
+        public View DecorView => Phone.Dialogos.FirstOrDefault(d => d.Window == this)?.Contenido ?? Phone.Pila.FirstOrDefault(a => a.Window == this)?.Contenido;
         public void SetSoftInputMode(SoftInput mode) { }
         public void AddFlags(WindowManagerFlags flags) { }
         public void ClearFlags(WindowManagerFlags flags) { }

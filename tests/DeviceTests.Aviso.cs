@@ -1,6 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Tests
@@ -8,28 +8,8 @@ namespace Tests
     /// <summary>The notice AV26-00001 through the device: from Trabajos and from the notices list to its tabs.</summary>
     public class DeviceTestsAviso
     {
-        static string Usar(params string[] comandos) => UsarEn(Path.Combine(Path.GetTempPath(), "tecnicos-dispositivo-" + Guid.NewGuid().ToString("N")), comandos);
-
-        static string UsarEn(string carpeta, params string[] comandos)
-        {
-            var inicio = new ProcessStartInfo("dotnet", "exec \"" + Path.Combine(AppContext.BaseDirectory, "Device.dll") + "\"")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                UseShellExecute = false,
-            };
-            inicio.Environment["TECNICOS_DATA_DIR"] = Path.Combine(carpeta, "telefono");
-            inicio.Environment["TECNICOS_SERVER_DIR"] = Path.Combine(carpeta, "servidor");
-            using Process dispositivo = Process.Start(inicio);
-            var salida = dispositivo.StandardOutput.ReadToEndAsync();
-            foreach (string comando in new[] { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar" })
-                dispositivo.StandardInput.WriteLine(comando);
-            foreach (string comando in comandos)
-                dispositivo.StandardInput.WriteLine(comando);
-            dispositivo.StandardInput.WriteLine("quit");
-            Assert.True(dispositivo.WaitForExit(120000), "the device did not stop");
-            return salida.Result;
-        }
+        static readonly string[] Entrar = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar" };
+        static string Usar(params string[] comandos) => DeviceTests.Usar(Entrar.Concat(comandos).ToArray());
 
         static string Tras(string pantalla, string comando) => pantalla.Substring(pantalla.LastIndexOf("> " + comando, StringComparison.Ordinal));
 
@@ -52,11 +32,11 @@ namespace Tests
         [Fact]
         public void ElTecnicoSePoneATrabajarEnElAviso_ElServidorRecibeLaActividad()
         {
-            string carpeta = Path.Combine(Path.GetTempPath(), "tecnicos-dispositivo-" + Guid.NewGuid().ToString("N"));
-            string pantalla = UsarEn(carpeta, "menu Actividad", "tap img_trabajando", "pick cmbActividad 1", "tap btnCambiarEstado", "wait 1");
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, Entrar.Concat(new[] { "menu Actividad", "tap img_trabajando", "pick cmbActividad 1", "tap btnCambiarEstado", "wait 1" }).ToArray());
             Assert.Contains("Destino: AV26-00001", pantalla);
             Assert.Contains("toast: Se cambio el estado a Trabajando", pantalla);
-            string servidor = File.ReadAllText(Path.Combine(carpeta, "servidor", "ServidorDatos.xml"));
+            string servidor = DeviceTests.Servidor(carpeta);
             Assert.Contains("<CodigoAccionVinculada>AV26-00001</CodigoAccionVinculada>", servidor);
         }
     }

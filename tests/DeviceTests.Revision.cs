@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -11,30 +10,17 @@ namespace Tests
         [Fact]
         public void ElTecnicoValoraUnAtributoDelExtintor_ElServidorRecibeElResultado()
         {
-            string carpeta = Path.Combine(Path.GetTempPath(), "tecnicos-dispositivo-" + Guid.NewGuid().ToString("N"));
-            var inicio = new ProcessStartInfo("dotnet", "exec \"" + Path.Combine(AppContext.BaseDirectory, "Device.dll") + "\"")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                UseShellExecute = false,
-            };
-            inicio.Environment["TECNICOS_DATA_DIR"] = Path.Combine(carpeta, "telefono");
-            inicio.Environment["TECNICOS_SERVER_DIR"] = Path.Combine(carpeta, "servidor");
-            using Process dispositivo = Process.Start(inicio);
-            var salida = dispositivo.StandardOutput.ReadToEndAsync();
-            foreach (string comando in new[] { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
                 "tap list 1 entrar", "tap btnGuardarCambios", "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1",
                 "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.0 tvValorRevision",
-                "type dialogValorAtributo_txtvalorAtributo 12 bar", "tap oK_BTN", "back", "tap imgVolverEquipos", "wait 3", "quit" })
-                dispositivo.StandardInput.WriteLine(comando);
-            Assert.True(dispositivo.WaitForExit(120000), "the device did not stop");
-            string pantalla = salida.Result;
+                "type dialogValorAtributo_txtvalorAtributo 12 bar", "tap oK_BTN", "back", "tap imgVolverEquipos", "wait 3");
 
             string valorado = pantalla.Substring(pantalla.LastIndexOf("> tap oK_BTN", StringComparison.Ordinal));
             Assert.Contains("PRES - Presion del manometro | 12 bar", valorado);
             Assert.Contains("1 - Revisado parcial", pantalla.Substring(pantalla.LastIndexOf("> back", StringComparison.Ordinal)));
 
-            string servidor = File.ReadAllText(Path.Combine(carpeta, "servidor", "ServidorDatos.xml")).Replace("\r", "");
+            string servidor = DeviceTests.Servidor(carpeta);
             int i = servidor.IndexOf("<valorrevision>12 bar</valorrevision>", StringComparison.Ordinal);
             Assert.True(i > 0, "the server did not get the result");
             string fila = servidor.Substring(servidor.LastIndexOf("<ResultadoRevision>", i, StringComparison.Ordinal));

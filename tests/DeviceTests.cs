@@ -11,10 +11,14 @@ namespace Tests
     /// </summary>
     public class DeviceTests
     {
+        /// <summary>A new folder for one run: the device's data under telefono/, the server stand-in's store under servidor/.</summary>
+        internal static string NuevaCarpeta() => Path.Combine(Path.GetTempPath(), "tecnicos-dispositivo-" + Guid.NewGuid().ToString("N"));
+
         /// <summary>Runs the device in its own process with these commands and returns what it showed.</summary>
-        static string Usar(params string[] comandos)
+        internal static string Usar(params string[] comandos) => UsarEn(NuevaCarpeta(), comandos);
+
+        internal static string UsarEn(string carpeta, params string[] comandos)
         {
-            string carpeta = Path.Combine(Path.GetTempPath(), "tecnicos-dispositivo-" + Guid.NewGuid().ToString("N"));
             var inicio = new ProcessStartInfo("dotnet", "exec \"" + Path.Combine(AppContext.BaseDirectory, "Device.dll") + "\"")
             {
                 RedirectStandardInput = true,
@@ -31,6 +35,9 @@ namespace Tests
             Assert.True(dispositivo.WaitForExit(120000), "the device did not stop");
             return salida.Result;
         }
+
+        /// <summary>The server stand-in's store after a run in this folder.</summary>
+        internal static string Servidor(string carpeta) => File.ReadAllText(Path.Combine(carpeta, "servidor", "ServidorDatos.xml")).Replace("\r", "");
 
         [Fact]
         public void ElTecnicoEntraYVeSusTrabajos_ConOtraContrasenaSeQuedaEnLogin()

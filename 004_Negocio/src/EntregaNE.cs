@@ -48,31 +48,6 @@ namespace Negocio
                 .OrderByDescending(r => r.Field<DateTime>("FechaRegistro")).FirstOrDefault();
         }
 
-        /// <summary>
-        /// The deliveries for the lists: those with a planned date first, by day and time, then the
-        /// undated ones in table order. With estado only the open ones (state below 3, completed);
-        /// with pNoIniciada only the pending ones (state 1).
-        /// </summary>
-        public List<DataRow> GetAllDataRow(bool estado = false, bool pNoIniciada = false)
-        {
-            var rows = dtEntrega.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted)
-                .Where(r => (!estado || r.Field<int>("IdObjEstadoEntrega") < 3) && (!pNoIniciada || r.Field<int>("IdObjEstadoEntrega") == 1));
-            return rows.Where(r => r["FechaPrevista"] != DBNull.Value).OrderBy(r => r.Field<DateTime>("FechaPrevista"))
-                .Concat(rows.Where(r => r["FechaPrevista"] == DBNull.Value)).ToList();
-        }
-
-        /// <summary>The deliveries as entities; with estado only the open ones (state below 3).</summary>
-        public List<Entrega> GetAllList(bool estado = false)
-        {
-            return GetAll(estado ? "IdObjEstadoEntrega < 3" : "");
-        }
-
-        /// <summary>The deliveries of the technician, in the order of GetAllDataRow.</summary>
-        public List<DataRow> SetFiltroTorreDeControl(int pIdTecnico)
-        {
-            return GetAllDataRow().Where(r => r["IdObjTecnico"] != DBNull.Value && r.Field<int>("IdObjTecnico") == pIdTecnico).ToList();
-        }
-
         /// <summary>Whether any delivery table has changes not yet sent; false with no data loaded.</summary>
         public static bool HayCambiosEntregas()
         {
@@ -86,24 +61,6 @@ namespace Negocio
             {
                 return false;
             }
-        }
-
-        /// <summary>The delivery's equipment that still exists in EquipamientoGeneral, as TallerNE counts it.</summary>
-        public int GetCantidadEquipamientos(int pIdEntrega)
-        {
-            DataTable dtEquipamientosGeneral = ArchivoDat.Ds.Tables["EquipamientoGeneral"];
-            if (dtEquipamientosGeneral == null) return 0;
-            return (from re in ArchivoDat.Ds.Tables["EntregaEquipamiento"].AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && r.Field<int>("IdObjEntrega") == pIdEntrega)
-                    join e in dtEquipamientosGeneral.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted)
-                    on re.Field<int>("IdObjEquipamiento") equals e.Field<int>("IdObjeto")
-                    select e).Count();
-        }
-
-        /// <summary>The client's own equipment listed on the delivery.</summary>
-        public int GetCantidadEquipamientosPropios(int pIdEntrega)
-        {
-            return ArchivoDat.Ds.Tables["EntregaEquipamientoPropio"].AsEnumerable()
-                .Count(r => r.RowState != DataRowState.Deleted && r.Field<int>("IdObjEntrega") == pIdEntrega);
         }
 
         /// <summary>

@@ -30,6 +30,47 @@ namespace Negocio
                     select e).Distinct().ToList();
         }
 
+        string Estado => "IdObjEstado" + GetTable();
+
+        /// <summary>
+        /// The jobs for the lists: those with a planned date first, by day and time, then the
+        /// undated ones in table order. With estado only the open ones (state below 3, completed);
+        /// with pNoIniciada only the pending ones (state 1).
+        /// </summary>
+        public List<DataRow> GetAllDataRow(bool estado = false, bool pNoIniciada = false)
+        {
+            var rows = Tabla().AsEnumerable().Where(r => r.RowState != DataRowState.Deleted)
+                .Where(r => (!estado || r.Field<int>(Estado) < 3) && (!pNoIniciada || r.Field<int>(Estado) == 1));
+            return rows.Where(r => r["FechaPrevista"] != DBNull.Value).OrderBy(r => r.Field<DateTime>("FechaPrevista"))
+                .Concat(rows.Where(r => r["FechaPrevista"] == DBNull.Value)).ToList();
+        }
+
+        /// <summary>The jobs as entities; with estado only the open ones (state below 3).</summary>
+        public List<T> GetAllList(bool estado = false)
+        {
+            return GetAll(estado ? Estado + " < 3" : "");
+        }
+
+        /// <summary>The jobs of the technician, in the order of GetAllDataRow.</summary>
+        public List<DataRow> SetFiltroTorreDeControl(int pIdTecnico)
+        {
+            return GetAllDataRow().Where(r => r["IdObjTecnico"] != DBNull.Value && r.Field<int>("IdObjTecnico") == pIdTecnico).ToList();
+        }
+
+        /// <summary>The job's equipment that still exists in EquipamientoGeneral, as TallerNE counts it.</summary>
+        public int GetCantidadEquipamientos(int pId)
+        {
+            DataTable dtEquipos = Tabla().DataSet.Tables["EquipamientoGeneral"];
+            if (dtEquipos == null) return 0;
+            return (from re in Enlaces(pId, false)
+                    join e in dtEquipos.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted)
+                    on re.Field<int>("IdObjEquipamiento") equals e.Field<int>("IdObjeto")
+                    select e).Count();
+        }
+
+        /// <summary>The client's own equipment listed on the job.</summary>
+        public int GetCantidadEquipamientosPropios(int pId) => Enlaces(pId, true).Count();
+
         static byte Completado(DataRow pEnlace) => pEnlace["completado"] == DBNull.Value ? (byte)0 : Convert.ToByte(pEnlace["completado"]);
 
         byte Completado(int pId, int pIdEquipo, bool pPropio)

@@ -165,31 +165,6 @@ namespace Negocio
             return drEntrega != null ? drEntrega.Field<int>("IdObjeto") : 0;
         }
 
-        /// <summary>
-        /// The pickups for the lists: those with a planned date first, by day and time, then the
-        /// undated ones in table order. With estado only the open ones (state below 3, completed);
-        /// with pNoIniciada only the pending ones (state 1).
-        /// </summary>
-        public List<DataRow> GetAllDataRow(bool estado = false, bool pNoIniciada = false)
-        {
-            var rows = dtRecogida.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted)
-                .Where(r => (!estado || r.Field<int>("IdObjEstadoRecogida") < 3) && (!pNoIniciada || r.Field<int>("IdObjEstadoRecogida") == 1));
-            return rows.Where(r => r["FechaPrevista"] != DBNull.Value).OrderBy(r => r.Field<DateTime>("FechaPrevista"))
-                .Concat(rows.Where(r => r["FechaPrevista"] == DBNull.Value)).ToList();
-        }
-
-        /// <summary>The pickups as entities; with estado only the open ones (state below 3).</summary>
-        public List<Recogida> GetAllList(bool estado = false)
-        {
-            return GetAll(estado ? "IdObjEstadoRecogida < 3" : "");
-        }
-
-        /// <summary>The pickups of the technician, in the order of GetAllDataRow.</summary>
-        public List<DataRow> SetFiltroTorreDeControl(int pIdTecnico)
-        {
-            return GetAllDataRow().Where(r => r["IdObjTecnico"] != DBNull.Value && r.Field<int>("IdObjTecnico") == pIdTecnico).ToList();
-        }
-
         /// <summary>Whether any pickup table has changes not yet sent; false with no data loaded.</summary>
         public static bool HayCambiosRecogidas()
         {
@@ -203,23 +178,6 @@ namespace Negocio
             {
                 return false;
             }
-        }
-
-        /// <summary>The pickup's equipment that still exists in EquipamientoGeneral, as TallerNE counts it.</summary>
-        public int GetCantidadEquipamientos(int pIdRecogida)
-        {
-            if (dtEquipamientosGeneral == null) return 0;
-            return (from re in dtRecogidaEquipamiento.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && r.Field<int>("IdObjRecogida") == pIdRecogida)
-                    join e in dtEquipamientosGeneral.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted)
-                    on re.Field<int>("IdObjEquipamiento") equals e.Field<int>("IdObjeto")
-                    select e).Count();
-        }
-
-        /// <summary>The client's own equipment listed on the pickup.</summary>
-        public int GetCantidadEquipamientosPropios(int pIdRecogida)
-        {
-            return ArchivoDat.Ds.Tables["RecogidaEquipamientoPropio"].AsEnumerable()
-                .Count(r => r.RowState != DataRowState.Deleted && r.Field<int>("IdObjRecogida") == pIdRecogida);
         }
 
         public DataRow GetRecogida(int pIdRecogida) => GetFicha(pIdRecogida);

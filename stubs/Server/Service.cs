@@ -143,7 +143,9 @@ namespace Negocio.WebReference
                 else
                 {
                     DataRow disp = AlmacenServidor.Dispositivo(Dispositivo(gui) + "##" + tecnico["IdObjTecnico"], true);
-                    DateTime desde = completa || disp["FechaUltimaSincronizacion"] == DBNull.Value ? DateTime.MinValue : (DateTime)disp["FechaUltimaSincronizacion"];
+                    // The login syncs before the app knows its device id: a device's first sync goes on from the login's.
+                    DataRow previa = disp["FechaUltimaSincronizacion"] != DBNull.Value ? disp : AlmacenServidor.Dispositivo("##" + tecnico["IdObjTecnico"], false) ?? disp;
+                    DateTime desde = completa || previa["FechaUltimaSincronizacion"] == DBNull.Value ? DateTime.MinValue : (DateTime)previa["FechaUltimaSincronizacion"];
                     if (!completa && !string.IsNullOrEmpty(fechaUltimaSincronizacion))
                         desde = Fecha(fechaUltimaSincronizacion);
                     datos = ComoGeneral(SincronizacionServidor.Leer(TablasGenerales(), t => desde, SincronizacionServidor.DelTecnico((int)tecnico["IdObjTecnico"]), completa ? null : nuevas));

@@ -32,6 +32,26 @@ namespace Negocio
 
         string Estado => "IdObjEstado" + GetTable();
 
+        public DataRow GetByCodigo(string pCodigo)
+        {
+            return Tabla().AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && r["Codigo"] != DBNull.Value)
+                .FirstOrDefault(r => r.Field<string>("Codigo").Equals(pCodigo));
+        }
+
+        /// <summary>
+        /// The latest open job (state below 3, completed) made for this revision code,
+        /// equipment type and centre, or null.
+        /// </summary>
+        public DataRow GetByCodigoRevision(string pCodigoRevision, int idTipoEquipamiento, int idCentro)
+        {
+            return Tabla().AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && r["codigorevision"] != DBNull.Value)
+                .Where(r => r.Field<string>("codigorevision").Equals(pCodigoRevision)
+                    && r.Field<int>("IdObjTipoEquipamiento").Equals(idTipoEquipamiento)
+                    && r.Field<int>("IdObjCentro").Equals(idCentro)
+                    && r.Field<int>(Estado) < 3)
+                .OrderByDescending(r => r.Field<DateTime>("FechaRegistro")).FirstOrDefault();
+        }
+
         /// <summary>
         /// The jobs for the lists: those with a planned date first, by day and time, then the
         /// undated ones in table order. With estado only the open ones (state below 3, completed);

@@ -9,6 +9,7 @@ using Entidades;
 using Negocio;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using FlatUI;
 using Android.Views;
@@ -378,6 +379,20 @@ namespace aaaaaaaaaaaaaa
                 lblNombre.Text = App.Current.Properties["Name"] as string;
 
                 configureActionBar();
+                oConfig = oConfigNE.Get();
+                if (oConfig.MostrarRevisionesCerradas == 0)
+                    strFiltroRevisiones = "Cerrado <> 1";
+                oListRevisiones = oRevisionPlanificadaNE.GetAll(strFiltroRevisiones, "FechaPlanificada ASC");
+                if (oListRevisiones.Count > 0)
+                {
+                    // The range shown starts as the planned dates of the revisions loaded.
+                    dFechaDesdeActual = oListRevisiones.Min(r => r.FechaPlanificada);
+                    dFechaHastaActual = oListRevisiones.Max(r => r.FechaPlanificada);
+                    fechamin = dFechaDesdeAux = dFechaDesdeActual.ToString("dd'/'MM'/'yyyy");
+                    fechamax = dFechaHastaAux = dFechaHastaActual.ToString("dd'/'MM'/'yyyy");
+                    titulofiltro = "[ " + fechamin + " - " + fechamax + " ]";
+                    configureActionBar();
+                }
 
                 btnSincronizar = FindViewById<Android.Widget.Button>(Resource.Id.btnsincro);
                 btnSincronizar.Click += (sender, e) =>
@@ -776,6 +791,7 @@ namespace aaaaaaaaaaaaaa
 
                         lstRevisiones = FindViewById<ListView>(Resource.Id.listRevisions);
                         lstRevisiones.ViewTreeObserver.GlobalLayout += Global.OnGlobalLayoutWithPosition;
+                        SincronizarListadoRevisiones();
                         // The adapter is static, so a recreated activity shows the same data
                         // without reloading.
                         lstRevisiones.Adapter = adapter;

@@ -308,9 +308,9 @@ namespace Entidades
         }
 
         /// <summary>
-        /// The getter builds a new Periodicidad on every read, with IdObjeto 0 and Descripcion
-        /// taken from Periodicidades. Values from the setter or the constructor are never returned,
-        /// and two reads give different instances.
+        /// The getter builds a new Periodicidad on every read, with IdObjeto the revision's
+        /// IdObjPeriodicidad and Descripcion taken from Periodicidades. Values from the setter or
+        /// the constructor are never returned, and two reads give different instances.
         /// </summary>
         public Periodicidad Periodicidad
         {
@@ -318,7 +318,7 @@ namespace Entidades
             {
 
                 _periodicidad = new Periodicidad();
-                _periodicidad.IdObjeto = 0;
+                _periodicidad.IdObjeto = _IdObjPeriodicidad;
                 _periodicidad.Descripcion = _periodicidades;
 
                 return _periodicidad;

@@ -7,9 +7,9 @@ using Negocio;
 namespace aaaaaaaaaaaaaa
 {
     /// <summary>
-    /// Pre-closes a revision (DetalleRevision.PreCerrarRevision, request 3000): after the technician
-    /// confirms, the revision CodigoRevision is marked pre-closed and saved locally for the next sync.
-    /// The result is Ok when it was pre-closed.
+    /// The close of a revision (DetalleRevision.PreCerrarRevision, request 3000): the technician confirms
+    /// that the revision CodigoRevision is to be pre-closed. The result is Ok when confirmed; the revision
+    /// then takes both signatures and is pre-closed and sent (DetalleRevision's dialogTextoFirmar).
     /// </summary>
     [Activity(Label = "Telrator", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
     public class CierreRevision : Activity
@@ -22,7 +22,7 @@ namespace aaaaaaaaaaaaaa
                 .SetTitle("Cierre de revision")
                 .SetMessage("¿Desea precerrar la revision " + codigo + "?")
                 .SetCancelable(false)
-                .SetPositiveButton("Si", (s, e) => CambiarEstado(this, codigo, 1))
+                .SetPositiveButton("Si", (s, e) => { SetResult(Result.Ok); Finish(); })
                 .SetNegativeButton("No", (s, e) => { SetResult(Result.Canceled); Finish(); })
                 .Show();
         }

@@ -548,6 +548,18 @@ namespace aaaaaaaaaaaaaa
                 imgBuscarPresupuesto.Click += imgBuscarPresupuesto_Click;
                 FindViewById(Resource.Id.btnPartesAsistencia).Click += btnPartesAsistencia_Click;
                 FindViewById(Resource.Id.btnRegistroTiempos).Click += btnRegistroTiempos_Click;
+                FindViewById(Resource.Id.btnNuevoPresupuesto).Click += btnNuevoPresupuesto_Click;
+                FindViewById(Resource.Id.btnAnomalias).Click += btnAnomalias_Click;
+                FindViewById(Resource.Id.btnObservacionCentro).Click += btnObservacionCentro_Click;
+                FindViewById(Resource.Id.btnMaterialesGeneral).Click += BtnMaterialesGeneral_Click;
+                FindViewById(Resource.Id.btnDescargarRevision).Click += btnDescargarRevision_Click;
+                FindViewById(Resource.Id.btnEditarFecha).Click += btnEditarFecha_Click;
+                FindViewById(Resource.Id.btnBuscarEquipo).Click += btnBuscarEquipo_Click;
+                FindViewById(Resource.Id.btnAgregarEquiposCodigoBarras).Click += AgregarEquiposCodigoBarras_Click;
+                FindViewById(Resource.Id.btnGastos).Click += btnGastos_Click;
+                FindViewById(Resource.Id.btnDocumentos).Click += btnDocumentos_Click;
+                FindViewById(Resource.Id.btnGenerarAlbaran).Click += btnGenerarAlbaran_Click;
+                FindViewById(Resource.Id.btnConsultarPrecio).Click += ConsultarPrecio_Click;
 
 
                 if (oRevision.Cerrado == 1)

@@ -116,9 +116,8 @@ namespace aaaaaaaaaaaaaa
 									// the previous zone.
 									GestorArchivos.ArchivoDatRevision.Ds = null;
 									// A zone with no local revision for this date and code blocks
-									// the pre-close. The periodicity argument here is 0, whereas
-									// reopening passes the revision's own periodicity.
-									if (!oRevisionNE.ExisteRevision(zona.IdObjCentro, oRevision.FechaPrevista, 0, zona.IdObjeto, oRevision.Codigo))
+									// the pre-close.
+									if (!oRevisionNE.ExisteRevision(zona.IdObjCentro, oRevision.FechaPrevista, oRevision.Periodicidad.IdObjeto, zona.IdObjeto, oRevision.Codigo))
 									{
 										existenZonasRevisar = true;
 									}
@@ -236,7 +235,7 @@ namespace aaaaaaaaaaaaaa
 							foreach (Zona zona in oListZonasFinal)
 							{
 								GestorArchivos.ArchivoDatRevision.Ds = null;
-								if (!oRevisionNE.ExisteRevision(zona.IdObjCentro, oRevision.FechaPrevista, 0, zona.IdObjeto, oRevision.Codigo))
+								if (!oRevisionNE.ExisteRevision(zona.IdObjCentro, oRevision.FechaPrevista, oRevision.Periodicidad.IdObjeto, zona.IdObjeto, oRevision.Codigo))
 								{
 									existenZonasRevisar = true;
 								}
@@ -899,12 +898,16 @@ namespace aaaaaaaaaaaaaa
 
 		}
 
-        /// <summary>"" when every equipment of the revision's zones is revised, else the question whether to go on.</summary>
+        /// <summary>"" when every equipment of the revision's zones is revised, else the question whether to go on
+        /// (each zone counted on its own file, opened first).</summary>
         private string VerificarEquiposRevisados()
         {
             int total = 0, revisados = 0;
             foreach (Zona oZona in oListZonasFinal)
+            {
+                Global.CargarDataSetRevision(oRevision, oZona);
                 oAdapter.GetCantEquipos(oZona.IdObjeto, 0, ref total, ref revisados);
+            }
             return revisados >= total ? "" : "Quedan " + (total - revisados) + " equipos sin revisar. ¿Desea continuar?";
         }
 

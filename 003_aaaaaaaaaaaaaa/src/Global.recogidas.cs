@@ -27,7 +27,7 @@ namespace aaaaaaaaaaaaaa
         /// </summary>
         public static void EditarObservacionCentro(Activity pActivity, Centro pCentro, List<TipoEquipamiento> pEquiposCentro = null, List<TipoEquipamiento> pTiposEquipamiento = null, bool pMostrarTipos = false)
         {
-            var oTexto = new EditText(pActivity) { Text = pCentro.Observacion };
+            var oTexto = new EditText(pActivity) { Text = pCentro.Observacion, Id = Resource.Id.txtObservacionCentro };
             var oContenido = new LinearLayout(pActivity) { Orientation = Orientation.Vertical };
             oContenido.AddView(oTexto);
             if (pMostrarTipos)

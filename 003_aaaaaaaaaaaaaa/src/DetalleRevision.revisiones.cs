@@ -1,0 +1,105 @@
+using System;
+using System.Data;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.Runtime;
+using Android.Widget;
+using Datos;
+using Entidades;
+using FlatUI;
+
+namespace aaaaaaaaaaaaaa
+{
+    /// <summary>The results of the screens the revision detail opens, and the signing that ends its close.</summary>
+    public partial class DetalleRevision : Activity
+    {
+        protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+            Consola.SetContext(this);
+            switch (requestCode)
+            {
+                // The web viewer (new budget, consult price) closed: another one may open.
+                case 5000:
+                    bUsandoVisor = false;
+                    break;
+                // A zone added (ListadoAplicaciones): the list shows it.
+                case 1500:
+                    if (resultCode == Result.Ok && data != null)
+                        oAdapter.ActualizarLista(oRevision, 0, 0, true, data.GetIntExtra("IdZona", 0));
+                    break;
+                // The close confirmed (CierreRevision): the technician and the client sign.
+                case 3000:
+                    if (resultCode == Result.Ok)
+                        MostrarDialogoTextoFirmar();
+                    break;
+                // Back from the equipment (ratings) or the anomalies: the zones' states are read again.
+                default:
+                    CargarListaDetalleRevision();
+                    break;
+            }
+        }
+
+        /// <summary>The signing of the close (dialogTextoFirmar): each signature is taken in the signature dialog
+        /// (FirmarTecnico, FirmarCliente); with both, the revision is pre-closed and sent.</summary>
+        private void MostrarDialogoTextoFirmar()
+        {
+            firma_tecnico = firma_cliente = null;
+            oPointsFirmaTecnico = oPointsFirmaCliente = null;
+            dialogTextoFirmar = new TelratorDialog(this);
+            dialogTextoFirmar.SetTitle("Firmas de la revision");
+            dialogTextoFirmar.SetCancelable(false);
+            dialogTextoFirmar.SetContentView(Resource.Layout.dialog_texto_firmar);
+            dialogTextoFirmar.FindViewById<TextView>(Resource.Id.txtTextoFirmar).Text = "Firmas del técnico y del cliente para precerrar la revision " + oRevision.Codigo + " de " + oRevision.Centro.Descripcion;
+            FlatButton btnFirmaTecnico = dialogTextoFirmar.FindViewById<FlatButton>(Resource.Id.btnFirmaTecnico);
+            FlatButton btnQuitarFirmaTecnico = dialogTextoFirmar.FindViewById<FlatButton>(Resource.Id.btnQuitarFirmaTecnico);
+            FlatButton btnFirmaCliente = dialogTextoFirmar.FindViewById<FlatButton>(Resource.Id.btnFirmaCliente);
+            FlatButton btnQuitarFirmaCliente = dialogTextoFirmar.FindViewById<FlatButton>(Resource.Id.btnQuitarFirmaCliente);
+            btnFirmaTecnico.Click += (s, e) => FirmarTecnico(btnFirmaTecnico, btnQuitarFirmaTecnico);
+            btnQuitarFirmaTecnico.Click += (s, e) => QuitarFirmaTecnico(btnFirmaTecnico, btnQuitarFirmaTecnico);
+            btnFirmaCliente.Click += (s, e) => FirmarCliente(btnFirmaCliente, btnQuitarFirmaCliente);
+            btnQuitarFirmaCliente.Click += (s, e) => QuitarFirmaCliente(btnFirmaCliente, btnQuitarFirmaCliente);
+            dialogTextoFirmar.FindViewById(Resource.Id.btnEnviarFirmas).Click += (s, e) => PreCerrarConFirmas();
+            dialogTextoFirmar.FindViewById(Resource.Id.btnCancelarFirmas).Click += OnResetearValoresFirmar;
+            dialogTextoFirmar.Show();
+        }
+
+        /// <summary>With both signatures: the revision's rows of each zone are pre-closed with them (what
+        /// DataService.GetAllData sends) and each zone is sent, then the planned revision, pre-closed, goes with
+        /// the general changes; the screen closes (OnMostrarTextoFirmar).</summary>
+        private void PreCerrarConFirmas()
+        {
+            if (firma_tecnico == null || firma_cliente == null)
+            {
+                Consola.MostrarMensaje("Para precerrar la revision firman el técnico y el cliente", "Telrator");
+                return;
+            }
+            string fechaRevision = Negocio.DateTimeExtensions.ToFullDateString(DateTime.Now);
+            foreach (Zona oZona in oListZonasFinal)
+            {
+                Global.CargarDataSetRevision(oRevision, oZona);
+                foreach (DataRow drRevision in oRevisionNE.GetDataTable().AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && oRevision.Codigo.Equals(r["Codigo"])).ToList())
+                {
+                    Datos.Global.GenerarIDSincroModificacion(drRevision, false);
+                    drRevision.SetField<byte>("PreCerrado", 1);
+                    drRevision.SetField("Firma", firma_tecnico);
+                    drRevision.SetField("FirmaCliente", firma_cliente);
+                    drRevision.SetField("IdObjTecnico", DataProvider.IdObjTecnico);
+                    drRevision.SetField("FechaRevision", fechaRevision);
+                }
+                Data.DataService.PermitirGuardar = true;
+                Data.DataService.SaveDataSourceChangesRevision(ref mensaje, 0, true);
+                Data.DataService.PermitirGuardar = false;
+                oAdapter.SincronizarZonaProceso(oZona, false, false, false, false, false, false, false);
+            }
+            oRevision.PreCerrado = 1;
+            oRevision.FechaRevision = DateTime.Now;
+            oRevisionPlanificadaNE.Guardar(ref oRevision, false, false);
+            Global.GuardarCambiosLocalesGeneralDirecto(false);
+            GuardarGeneral(false);
+            dialogTextoFirmar.Dismiss();
+            OnMostrarTextoFirmar(null, null);
+        }
+    }
+}

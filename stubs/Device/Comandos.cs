@@ -63,23 +63,26 @@ namespace Device
                         return null;
                     }
                 case "pick": return Elegir(resto);
+                case "sign": return Firmar(resto);
                 case "menu": return Menu(resto);
                 default: return "unknown command. " + Ayuda;
             }
         }
 
-        static Dialog DialogoArriba => Phone.Dialogos.LastOrDefault();
+        static Dialog DialogoArriba => Phone.DialogosEnOrden().FirstOrDefault();
 
-        /// <summary>The windows the finger can reach: the top dialog, else the activity.</summary>
+        /// <summary>The windows the finger can reach: the dialogs on the screen, the top one first
+        /// (those left over a lower activity too, which the device shows); the activity when no
+        /// dialog of its own covers it.</summary>
         static IEnumerable<View> Raices()
         {
-            var d = DialogoArriba;
-            if (d != null)
+            var dialogos = Phone.DialogosEnOrden();
+            foreach (var d in dialogos)
             {
                 if (d.Contenido != null) yield return d.Contenido;
                 if (d is AlertDialog ad) foreach (var b in ad.Botones.Values) yield return b;
-                yield break;
             }
+            if (dialogos.Any(d => !(d.Context is Activity a) || a == Phone.Actual)) yield break;
             if (Phone.Actual?.ActionBar.Barra != null && Phone.Actual.ActionBar.IsShowing) yield return Phone.Actual.ActionBar.Barra;
             if (Phone.Actual?.Contenido != null) yield return Phone.Actual.Contenido;
         }
@@ -88,7 +91,7 @@ namespace Device
         {
             if (v == null || v.Visibility != ViewStates.Visible) yield break;
             yield return v;
-            if (v is ViewGroup g && !(v is AdapterView))
+            if (v is ViewGroup g && !(v is AdapterView) && !(v is SignaturePad.SignaturePadView))
                 foreach (var h in g.Hijos) foreach (var x in Visibles(h)) yield return x;
             if (v is ListView lv) foreach (var h in lv.Cabeceras) foreach (var x in Visibles(h)) yield return x;
         }
@@ -98,8 +101,32 @@ namespace Device
         {
             var todas = Raices().SelectMany(Visibles).ToList();
             return todas.FirstOrDefault(v => string.Equals(v.IdNombre, clave, StringComparison.OrdinalIgnoreCase))
-                ?? todas.FirstOrDefault(v => v is TextView t && string.Equals(t.Text.Trim(), clave, StringComparison.OrdinalIgnoreCase))
-                ?? todas.FirstOrDefault(v => v is TextView t && t.Text.Length > 0 && t.Text.Contains(clave, StringComparison.OrdinalIgnoreCase));
+                ?? todas.FirstOrDefault(v => Rotulo(v) is string t && string.Equals(t.Trim(), clave, StringComparison.OrdinalIgnoreCase))
+                ?? todas.FirstOrDefault(v => Rotulo(v) is string t && t.Length > 0 && t.Contains(clave, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The text a view shows: a text view's, a signature pad's caption.</summary>
+        static string Rotulo(View v) => v is TextView t ? t.Text : v is SignaturePad.SignaturePadView p ? p.Caption.Text : null;
+
+        /// <summary>sign [id|text]: the finger signs on a pad (that view, the pad it is in or the
+        /// first in it; with no id, the first pad the finger reaches, a dialog's before the screen's).</summary>
+        static string Firmar(string clave)
+        {
+            SignaturePad.SignaturePadView pad;
+            if (clave.Length == 0)
+                pad = Raices().SelectMany(Visibles).OfType<SignaturePad.SignaturePadView>().FirstOrDefault()
+                    ?? throw new ComandoInvalido("no signature pad on the screen");
+            else
+            {
+                View v = Buscar(clave) ?? throw new ComandoInvalido("no view '" + clave + "' on the screen");
+                pad = v as SignaturePad.SignaturePadView;
+                for (var p = v.Parent as View; pad == null && p != null; p = p.Parent as View) pad = p as SignaturePad.SignaturePadView;
+                pad ??= Visibles(v).OfType<SignaturePad.SignaturePadView>().FirstOrDefault()
+                    ?? throw new ComandoInvalido("no signature pad at '" + clave + "'");
+            }
+            if (!pad.Enabled) return "(the pad is disabled)";
+            int n = pad.Firmar();
+            return n < 0 ? "(the app took the touch on the pad: nothing drawn)" : n == 0 ? "(the pad takes no strokes)" : null;
         }
 
         static string Tocar(string clave)
@@ -110,7 +137,7 @@ namespace Device
                 var i = sub.Visibles.FirstOrDefault(x => Coincide(x, clave));
                 if (i != null) { Phone.ElegirMenu(i); return null; }
             }
-            if (DialogoArriba is AlertDialog ad && ad.Items != null)
+            foreach (var ad in Phone.DialogosEnOrden().OfType<AlertDialog>().Where(x => x.Items != null))
             {
                 int k = Array.FindIndex(ad.Items, x => string.Equals(x, clave, StringComparison.OrdinalIgnoreCase));
                 if (k >= 0) { ad.ElegirItem(k); return null; }

@@ -34,8 +34,12 @@ namespace Device
                 if (a.MenuOpciones != null && a.MenuOpciones.HasVisibleItems)
                     s.AppendLine("  menu: " + string.Join(" | ", a.MenuOpciones.Visibles.Select(Opcion)));
             }
+            // The dialogs over this activity, then those left open over the activities below it
+            // (the finger reaches them too).
             foreach (Dialog d in Phone.Dialogos.Where(d => d.Context == a || !(d.Context is Activity)))
-                Dialogo(s, d);
+                Dialogo(s, d, null);
+            foreach (Dialog d in Phone.Dialogos.Where(d => d.Context is Activity x && x != a))
+                Dialogo(s, d, d.Context.GetType().Name);
             if (Phone.SubMenuAbierto != null)
             {
                 s.AppendLine("-- menu" + (Phone.SubMenuAbierto.Cabecera != null ? " \"" + Phone.SubMenuAbierto.Cabecera + "\"" : "") + " --");
@@ -57,10 +61,11 @@ namespace Device
         static string Opcion(MenuItem i) =>
             (i.IdNombre != null ? "[" + i.IdNombre + "] " : "") + i.TitleFormatted + (i.IsEnabled ? "" : " (disabled)") + (i.HasSubMenu ? " >" : "");
 
-        static void Dialogo(StringBuilder s, Dialog d)
+        static void Dialogo(StringBuilder s, Dialog d, string debajo)
         {
             var ad = d as AlertDialog;
-            s.AppendLine("-- dialog" + (d.Titulo != null ? " \"" + d.Titulo + "\"" : "") + (d is ProgressDialog ? " (progress)" : "") + " --");
+            s.AppendLine("-- dialog" + (d.Titulo != null ? " \"" + d.Titulo + "\"" : "") + (d is ProgressDialog ? " (progress)" : "")
+                + (debajo != null ? " (left open over " + debajo + ", below)" : "") + " --");
             if (ad?.Mensaje != null) s.AppendLine("  " + ad.Mensaje.Replace("\n", "\n  "));
             if (ad?.Items != null)
                 for (int i = 0; i < ad.Items.Length; i++)
@@ -75,6 +80,20 @@ namespace Device
         {
             if (v == null || v.Visibility != ViewStates.Visible) return;
             if (v is AdapterView av) { Lista(s, av, sangria); return; }
+            if (v is SignaturePad.SignaturePadView pad)
+            {
+                // A signature pad: its caption and whether anything is drawn on it.
+                s.AppendLine(sangria + (v.IdNombre ?? "").PadRight(24) + " SignaturePadView" + (pad.Caption.Text.Length > 0 ? " \"" + pad.Caption.Text + "\"" : "")
+                    + (pad.IsBlank ? " (blank)" : " (signed: " + pad.Trazos.Count + " strokes)") + (pad.Enabled && pad.EnabledPad ? "" : " (disabled)"));
+                return;
+            }
+            if (v is Android.Webkit.WebView w)
+            {
+                // A page: the text it was given, line by line, or the URL it loads.
+                s.AppendLine(sangria + (v.IdNombre ?? "").PadRight(24) + " WebView" + (w.Texto != null ? "" : w.Url != null ? " (url " + w.Url + ")" : " (blank)"));
+                if (w.Texto != null) foreach (string l in w.Texto.Split('\n')) s.AppendLine(sangria + "  | " + l);
+                return;
+            }
             if (v is ViewGroup g)
             {
                 foreach (var h in g.Hijos) Vistas(s, h, sangria);
@@ -120,7 +139,22 @@ namespace Device
             return ids.Count == 0 ? "" : "  {" + string.Join(" ", ids.Distinct()) + "}";
         }
 
+        /// <summary>A list drawn by the app's adapter; an exception in the adapter (a row's GetView)
+        /// is the app's error on this command, as on a phone, and the rows drawn so far stay.</summary>
         static void Lista(StringBuilder s, AdapterView av, string sangria)
+        {
+            try { Filas(s, av, sangria); }
+            catch (System.Exception ex)
+            {
+                System.Exception e = ex is System.Reflection.TargetInvocationException t ? t.InnerException : ex;
+                Android.Runtime.AndroidEnvironment.Avisar(e);
+                Phone.Registrar("uncaught: " + e);
+                Phone.Errores.Add(e.GetType().Name + ": " + e.Message);
+                s.AppendLine(sangria + "  (" + (av.IdNombre ?? av.GetType().Name) + ": the app's adapter failed to draw its rows)");
+            }
+        }
+
+        static void Filas(StringBuilder s, AdapterView av, string sangria)
         {
             string nombre = av.IdNombre ?? "";
             if (av is Spinner sp)

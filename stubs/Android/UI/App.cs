@@ -482,10 +482,18 @@ namespace Android.StandIn
             });
         }
 
-        /// <summary>The back key: closes the top dialog, else the activity handles it.</summary>
+        /// <summary>The dialogs the finger reaches, the top one first: those over the current
+        /// activity (or over no activity), then those left open over the activities below it.</summary>
+        public static List<Dialog> DialogosEnOrden()
+        {
+            var l = Dialogos.AsEnumerable().Reverse().ToList();
+            return l.Where(d => !(DeActividad(d) is Activity a) || a == Actual).Concat(l.Where(d => DeActividad(d) is Activity a && a != Actual)).ToList();
+        }
+
+        /// <summary>The back key: closes the top dialog over the current activity, else the activity handles it.</summary>
         public static void Atras()
         {
-            var d = Dialogos.LastOrDefault();
+            var d = Dialogos.LastOrDefault(x => !(DeActividad(x) is Activity a) || a == Actual);
             if (d != null) d.OnBackPressed();
             else Actual?.Atras();
         }

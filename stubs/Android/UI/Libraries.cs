@@ -1,52 +1,18 @@
 // Stands in for the remaining libraries and platform views the later screens call, members
-// they call only: SignaturePad's pad (keeps its points; the device draws nothing), Plugin.Media's
+// they call only (SignaturePad's pad is in SignaturePad.cs): Plugin.Media's
 // camera (this device has no camera: a photo request comes back empty, as when the user
 // cancels), Xamarin.Essentials' permissions (granted, as the manifest asks), the MuPDF and
-// AndroidPdfViewer viewers, Android.Webkit's WebView (keeps its URL), TabActivity, and the
+// AndroidPdfViewer viewers, Android.Webkit's WebView (keeps its URL or the text of the page it was given), TabActivity, and the
 // download manager.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.StandIn;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-
-namespace SignaturePad
-{
-    public partial class SignaturePadView : RelativeLayout
-    {
-        System.Drawing.PointF[] puntos = new System.Drawing.PointF[0];
-
-        public SignaturePadView(Context context) : base(context) { Construir(context); }
-        public SignaturePadView(Context context, IAttributeSet attrs) : base(context, attrs) { Construir(context); }
-
-        void Construir(Context c)
-        {
-            Caption = new TextView(c);
-            SignaturePrompt = new TextView(c);
-            BackgroundImageView = new ImageView(c);
-            AddView(Caption);
-            AddView(SignaturePrompt);
-        }
-
-        public TextView Caption { get; private set; }
-        public TextView SignaturePrompt { get; private set; }
-        public ImageView BackgroundImageView { get; private set; }
-        public bool EnabledPad { get; set; } = true;
-        public bool SaveEnabled { get; set; }
-        public bool DrawingCacheEnabled { get; set; }
-        public Android.Graphics.Color DrawingCacheBackgroundColor { get; set; }
-        public Android.Graphics.Color BackgroundColor { get; set; }
-        public Android.Graphics.Color StrokeColor { get; set; }
-        public float StrokeWidth { get; set; }
-        public System.Drawing.PointF[] Points => puntos;
-        public bool IsBlank => puntos.Length == 0;
-        public void Clear() => puntos = new System.Drawing.PointF[0];
-        public void LoadPoints(System.Drawing.PointF[] points) => puntos = points ?? new System.Drawing.PointF[0];
-    }
-}
 
 namespace Android.Widget
 {
@@ -190,18 +156,37 @@ namespace Android.Webkit
         public long ContentLength { get; set; }
     }
 
-    /// <summary>A web page on the device: it keeps the URL it was told to load (nothing is fetched).</summary>
+    /// <summary>A web page on the device: it keeps the URL it was told to load (nothing is fetched)
+    /// or the page it was given, whose text (without its markup) the device shows.</summary>
     public partial class WebView : AbsoluteLayout
     {
         public WebView(Context context) : base(context) { }
         public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public WebSettings Settings { get; } = new WebSettings();
         public string Url { get; private set; }
+        /// <summary>The text of the page given by LoadData, for the device's screen (null after LoadUrl).</summary>
+        public string Texto { get; private set; }
         public event EventHandler<DownloadEventArgs> Download;
         public void SetWebViewClient(WebViewClient client) { }
         public void SetWebChromeClient(WebChromeClient client) { }
-        public void LoadUrl(string url) => Url = url;
-        public void LoadData(string data, string mimeType, string encoding) => Url = "data:" + mimeType;
+        public void LoadUrl(string url) { Url = url; Texto = null; }
+        public void LoadData(string data, string mimeType, string encoding)
+        {
+            Url = "data:" + mimeType;
+            Texto = mimeType != null && mimeType.Contains("html") ? SinMarcas(data) : data ?? "";
+        }
+
+        /// <summary>The page's text: scripts and styles dropped, block ends as line breaks, tags removed.</summary>
+        static string SinMarcas(string html)
+        {
+            var o = System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline;
+            string t = System.Text.RegularExpressions.Regex.Replace(html ?? "", "<(script|style|head)\\b.*?</\\1\\s*>", "", o);
+            t = System.Text.RegularExpressions.Regex.Replace(t, "<br\\s*/?>|</(p|div|h[1-6]|li|tr|table|ul|ol)\\s*>|<li\\b[^>]*>", "\n", o);
+            t = System.Text.RegularExpressions.Regex.Replace(t, "<[^>]*>", "", o);
+            t = System.Net.WebUtility.HtmlDecode(t);
+            var lineas = t.Split('\n').Select(l => System.Text.RegularExpressions.Regex.Replace(l, "\\s+", " ").Trim()).Where(l => l.Length > 0);
+            return string.Join("\n", lineas);
+        }
         public bool CanGoBack() => false;
         public void GoBack() { }
         public void Reload() { }

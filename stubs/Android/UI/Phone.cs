@@ -54,17 +54,38 @@ namespace Android.StandIn
         }
 
         /// <summary>Runs the UI queue until nothing is queued, no async handler is pending and the
-        /// queue has stayed quiet for a moment (background work posting back), or until the limit.</summary>
+        /// queue has stayed quiet for a moment (background work posting back), or until the limit.
+        /// While a progress dialog is up or an async handler is pending it waits as long as the app
+        /// is at work (UI messages or processor time); a progress dialog the app leaves open with
+        /// nothing working behind it stays on the screen and the device takes the next command.</summary>
         public static void Procesar(int limiteMs = 120000)
         {
             DateTime fin = DateTime.Now.AddMilliseconds(limiteMs);
+            DateTime activa = DateTime.Now, medida = DateTime.Now;
+            TimeSpan cpu = TiempoProcesador();
             while (DateTime.Now < fin)
             {
                 if (cola.TryTake(out Action a, Ocupado ? 100 : 400))
+                {
                     Ejecutar(a);
+                    activa = DateTime.Now;
+                }
                 else if (!Ocupado)
                     return;
+                else if (DateTime.Now - medida >= TimeSpan.FromMilliseconds(500))
+                {
+                    TimeSpan c = TiempoProcesador();
+                    if ((c - cpu).TotalMilliseconds > 0.02 * (DateTime.Now - medida).TotalMilliseconds) activa = DateTime.Now;
+                    cpu = c;
+                    medida = DateTime.Now;
+                    if (DateTime.Now - activa >= TimeSpan.FromSeconds(5)) return;
+                }
             }
+        }
+
+        static TimeSpan TiempoProcesador()
+        {
+            using (var p = System.Diagnostics.Process.GetCurrentProcess()) return p.TotalProcessorTime;
         }
 
         /// <summary>An async handler is still running, or a progress dialog is up.</summary>

@@ -15,10 +15,11 @@ namespace Java.Lang
 {
     public partial class Object
     {
-        /// <summary>A plain value handed to the platform (an item, a tag) as a Java object.</summary>
-        public static Object Envolver(object valor) => valor == null ? null : valor as Object ?? new Caja(valor);
+        /// <summary>A plain value handed to the platform (an item, a tag) as a Java object: an int
+        /// becomes a java.lang.Integer, as the bridge boxes it on Android.</summary>
+        public static Object Envolver(object valor) => valor == null ? null : valor as Object ?? (valor is int i ? new Integer(i) : new Caja(valor));
         /// <summary>The plain value behind a Java object.</summary>
-        public static object Desenvolver(Object o) => o is Caja c ? c.Contenido : o;
+        public static object Desenvolver(Object o) => o is Caja c ? c.Contenido : o is Integer i ? i.IntValue() : o;
 
         public static implicit operator Object(string v) => Envolver(v);
         public static implicit operator Object(int v) => Envolver(v);
@@ -61,6 +62,8 @@ namespace Java.Lang
         public int IntValue() => valor;
         public static implicit operator int(Integer i) => i.valor;
         public override string ToString() => valor.ToString();
+        public override bool Equals(object o) => o is Integer i ? i.valor == valor : o is int n && n == valor;
+        public override int GetHashCode() => valor;
     }
 
     public partial class Boolean : Object

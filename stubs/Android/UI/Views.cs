@@ -118,6 +118,19 @@ namespace Android.Views
             return PerformClick();
         }
 
+        /// <summary>Whether the app listens to touches on this view (its Touch event).</summary>
+        internal bool EscuchaToques => Touch != null;
+
+        /// <summary>One touch event of the device's finger to the view's Touch handlers; true when
+        /// they consumed it (a Touch handler consumes unless it sets Handled = false).</summary>
+        internal bool Toque(MotionEvent e)
+        {
+            if (Touch == null) return false;
+            var a = new TouchEventArgs(true, e);
+            Touch(this, a);
+            return a.Handled;
+        }
+
         public bool PerformLongClick()
         {
             var e = new LongClickEventArgs(true);
@@ -589,12 +602,14 @@ namespace Android.Views
 
     public partial class MotionEvent : Java.Lang.Object
     {
+        readonly float x, y;
         public MotionEvent(MotionEventActions action) { Action = action; }
+        internal MotionEvent(MotionEventActions action, float x, float y) { Action = action; this.x = x; this.y = y; }
         public MotionEventActions Action { get; }
-        public float GetX() => 0;
-        public float GetY() => 0;
-        public float RawX => 0;
-        public float RawY => 0;
+        public float GetX() => x;
+        public float GetY() => y;
+        public float RawX => x;
+        public float RawY => y;
     }
 }
 

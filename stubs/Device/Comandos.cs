@@ -50,6 +50,7 @@ namespace Device
                     {
                         string[] q = resto.Split(' ', 2);
                         View v = Buscar(q[0]) ?? throw new ComandoInvalido("no view '" + q[0] + "' on the screen");
+                        if (v is DatePicker || v is TimePicker) return Fijar(v, q.Length > 1 ? q[1].Trim() : "");
                         if (!(v is TextView t)) throw new ComandoInvalido(q[0] + " is not a text field");
                         if (!v.Enabled) return "(" + q[0] + " is disabled)";
                         v.RequestFocus();
@@ -96,13 +97,35 @@ namespace Device
             if (v is ListView lv) foreach (var h in lv.Cabeceras) foreach (var x in Visibles(h)) yield return x;
         }
 
-        /// <summary>A visible view by id name, else by its exact text, else by a text containing it.</summary>
+        /// <summary>A visible view by id name, else by its exact text, else by a text containing it,
+        /// else by its kind (e.g. DatePicker: a platform dialog's picker has no id of the app).</summary>
         public static View Buscar(string clave)
         {
             var todas = Raices().SelectMany(Visibles).ToList();
             return todas.FirstOrDefault(v => string.Equals(v.IdNombre, clave, StringComparison.OrdinalIgnoreCase))
                 ?? todas.FirstOrDefault(v => Rotulo(v) is string t && string.Equals(t.Trim(), clave, StringComparison.OrdinalIgnoreCase))
-                ?? todas.FirstOrDefault(v => Rotulo(v) is string t && t.Length > 0 && t.Contains(clave, StringComparison.OrdinalIgnoreCase));
+                ?? todas.FirstOrDefault(v => Rotulo(v) is string t && t.Length > 0 && t.Contains(clave, StringComparison.OrdinalIgnoreCase))
+                ?? todas.FirstOrDefault(v => string.Equals(v.GetType().Name, clave, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>type into a date picker (16/12/2026) or a time picker (10:30): the wheels turn to it.</summary>
+        static string Fijar(View v, string valor)
+        {
+            var cultura = System.Globalization.CultureInfo.InvariantCulture;
+            if (!v.Enabled) return "(" + (v.IdNombre ?? v.GetType().Name) + " is disabled)";
+            if (v is DatePicker dp)
+            {
+                if (!DateTime.TryParseExact(valor, new[] { "d/M/yyyy", "yyyy-MM-dd" }, cultura, System.Globalization.DateTimeStyles.None, out DateTime f))
+                    throw new ComandoInvalido("a date such as 16/12/2026");
+                dp.UpdateDate(f.Year, f.Month - 1, f.Day);
+                return null;
+            }
+            if (!DateTime.TryParseExact(valor, new[] { "H:mm", "H:mm:ss" }, cultura, System.Globalization.DateTimeStyles.None, out DateTime h))
+                throw new ComandoInvalido("a time such as 10:30");
+            var tp = (TimePicker)v;
+            tp.Hour = h.Hour;
+            tp.Minute = h.Minute;
+            return null;
         }
 
         /// <summary>The text a view shows: a text view's, a signature pad's caption.</summary>

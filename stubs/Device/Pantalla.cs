@@ -80,6 +80,13 @@ namespace Device
         {
             if (v == null || v.Visibility != ViewStates.Visible) return;
             if (v is AdapterView av) { Lista(s, av, sangria); return; }
+            if (v is DatePicker || v is TimePicker)
+            {
+                // A picker: the date or time its wheels show.
+                string valor = v is DatePicker dp ? dp.DateTime.ToString("dd'/'MM'/'yyyy") : ((TimePicker)v).Hour.ToString("00") + ":" + ((TimePicker)v).Minute.ToString("00");
+                s.AppendLine(sangria + (v.IdNombre ?? "").PadRight(24) + " " + v.GetType().Name + " " + valor + (v.Enabled ? "" : " (disabled)"));
+                return;
+            }
             if (v is SignaturePad.SignaturePadView pad)
             {
                 // A signature pad: its caption and whether anything is drawn on it.

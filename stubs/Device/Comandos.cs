@@ -65,6 +65,9 @@ namespace Device
                     }
                 case "pick": return Elegir(resto);
                 case "sign": return Firmar(resto);
+                case "scan":
+                    if (resto.Length == 0) throw new ComandoInvalido("scan <code>");
+                    return Phone.Escanear(resto) ? null : "(no scan is waiting: the code is kept for the next scan)";
                 case "menu": return Menu(resto);
                 default: return "unknown command. " + Ayuda;
             }

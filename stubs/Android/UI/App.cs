@@ -414,6 +414,7 @@ namespace Android.StandIn
                 Type t = i.Componente;
                 if (t == null)
                 {
+                    if (OtraApp(i, peticion, desde)) return;
                     Toasts.Add("(no app on this device handles " + (i.Action ?? "the intent") + ")");
                     if (desde != null && peticion >= 0) desde.Resultado_(peticion, Result.Canceled, null);
                     return;

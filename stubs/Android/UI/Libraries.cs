@@ -1,7 +1,6 @@
 // Stands in for the remaining libraries and platform views the later screens call, members
-// they call only (SignaturePad's pad is in SignaturePad.cs): Plugin.Media's
-// camera (this device has no camera: a photo request comes back empty, as when the user
-// cancels), Xamarin.Essentials' permissions (granted, as the manifest asks), the MuPDF and
+// they call only (SignaturePad's pad is in SignaturePad.cs): Plugin.Media's options and photo
+// file (its camera is in Aplicaciones.cs), Xamarin.Essentials' permissions (granted, as the manifest asks), the MuPDF and
 // AndroidPdfViewer viewers, Android.Webkit's WebView (keeps its URL or the text of the page it was given), TabActivity, and the
 // download manager.
 using System;
@@ -55,27 +54,6 @@ namespace Plugin.Media.Abstractions
         bool IsTakePhotoSupported { get; }
         Task<bool> Initialize();
         Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
-    }
-}
-
-namespace Plugin.Media
-{
-    public static partial class CrossMedia
-    {
-        public static Abstractions.IMedia Current { get; } = new SinCamara();
-
-        /// <summary>This device has no camera: no photo comes back, as when the user cancels.</summary>
-        sealed class SinCamara : Abstractions.IMedia
-        {
-            public bool IsCameraAvailable => false;
-            public bool IsTakePhotoSupported => false;
-            public Task<bool> Initialize() => Task.FromResult(true);
-            public Task<Abstractions.MediaFile> TakePhotoAsync(Abstractions.StoreCameraMediaOptions options)
-            {
-                lock (Phone.Toasts) Phone.Toasts.Add("(this device has no camera)");
-                return Task.FromResult<Abstractions.MediaFile>(null);
-            }
-        }
     }
 }
 
@@ -265,7 +243,8 @@ namespace Android
 
 namespace Android.Hardware
 {
-    /// <summary>The camera: this device has none, so Open fails as on a phone without one.</summary>
+    /// <summary>The camera for direct use: the device's camera is reached only through its camera
+    /// app (Aplicaciones.cs), so Open fails as when another app holds the camera.</summary>
     public partial class Camera : Java.Lang.Object
     {
         public static Camera Open() => throw new Java.Lang.Exception("Fail to connect to camera service");

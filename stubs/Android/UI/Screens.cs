@@ -2,7 +2,7 @@
 // web viewers, the camera intent), added to the platform types as partial declarations:
 // view observers and listener checks, more colours, input filters and key listeners, context
 // menu headers, expandable-list positions, the process (KillProcess closes the app on the
-// device), media-store and package-manager queries (no other app is installed), files.
+// device), media-store and package-manager queries (the other apps are in Aplicaciones.cs), files.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -225,8 +225,9 @@ namespace Android.Content.PM
 
     public partial class PackageManager
     {
-        /// <summary>No other app is installed on this device.</summary>
-        public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) => new List<ResolveInfo>();
+        /// <summary>The device's other apps (camera, gallery, barcode scanner) answer the intents they take.</summary>
+        public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) =>
+            Phone.HayAppPara(intent) ? new List<ResolveInfo> { new ResolveInfo() } : new List<ResolveInfo>();
     }
 }
 

@@ -79,7 +79,10 @@ namespace aaaaaaaaaaaaaa
             foreach (Zona oZona in oListZonasFinal)
             {
                 Global.CargarDataSetRevision(oRevision, oZona);
-                foreach (DataRow drRevision in oRevisionNE.GetDataTable().AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && oRevision.Codigo.Equals(r["Codigo"])).ToList())
+                var oFilas = oRevisionNE.GetDataTable().AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && oRevision.Codigo.Equals(r["Codigo"])).ToList();
+                if (oFilas.Count == 0)
+                    continue;
+                foreach (DataRow drRevision in oFilas)
                 {
                     Datos.Global.GenerarIDSincroModificacion(drRevision, false);
                     drRevision.SetField<byte>("PreCerrado", 1);
@@ -88,10 +91,10 @@ namespace aaaaaaaaaaaaaa
                     drRevision.SetField("IdObjTecnico", DataProvider.IdObjTecnico);
                     drRevision.SetField("FechaRevision", fechaRevision);
                 }
+                // The zone's sync saves its changes first, which needs saving allowed.
                 Data.DataService.PermitirGuardar = true;
-                Data.DataService.SaveDataSourceChangesRevision(ref mensaje, 0, true);
-                Data.DataService.PermitirGuardar = false;
                 oAdapter.SincronizarZonaProceso(oZona, false, false, false, false, false, false, false);
+                Data.DataService.PermitirGuardar = false;
             }
             oRevision.PreCerrado = 1;
             oRevision.FechaRevision = DateTime.Now;

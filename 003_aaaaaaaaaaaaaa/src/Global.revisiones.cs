@@ -28,8 +28,9 @@ namespace aaaaaaaaaaaaaa
         /// <summary>Kinds of TelratorDialog the revision screens open (one of a kind at a time).</summary>
         public enum TipoDialogo { INFORMACION = 15 }
 
-        /// <summary>What a full revision sync does when it ends (DetalleRevision.SincronizarRevision).</summary>
-        public enum AccionSincronizacionCierreRevision { Sincronizar = 0, SincronizarCompletoYPrecerrar = 1, SincronizarCompletoYSalirAlListado = 2, SincronizarCompletoYReAbrir = 3 }
+        /// <summary>What a full revision sync does when it ends (DetalleRevision.SincronizarRevision): its callers pass 1
+        /// to pre-close and 2 to reopen; nothing in the code passes the value of SincronizarCompletoYSalirAlListado.</summary>
+        public enum AccionSincronizacionCierreRevision { Sincronizar = 0, SincronizarCompletoYPrecerrar = 1, SincronizarCompletoYReAbrir = 2, SincronizarCompletoYSalirAlListado = 3 }
 
         /// <summary>Class of the documents linked to a revision that the server is asked for (Pedido: its sales orders).</summary>
         public enum TipoDocumento { Pedido = 1 }

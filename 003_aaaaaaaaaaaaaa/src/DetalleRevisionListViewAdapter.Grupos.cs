@@ -193,12 +193,25 @@ namespace aaaaaaaaaaaaaa
             return true;
         }
 
-        /// <summary>The same for every zone of the list (a forced full download has had its local files removed by the caller).</summary>
+        /// <summary>The same for every zone of the list (a forced full download has had its local files removed by the caller);
+        /// a zone the device already has and whose data changed is synced instead (its changes sent, SincronizarZonaProceso).</summary>
         public bool DescargarRevision(List<Zona> pZonas, DateTime pFechaPrevista, int pIdPeriodicidad, int pIdCentro, string pCodigoRevision, ref bool pResultado, bool pForzarDescargaCompleta)
         {
             bool bSeDescarga = false;
             foreach (Zona oZona in pZonas)
+            {
                 DescargarRevision(oZona.IdObjeto, pFechaPrevista.ToUniversalTime().ToShortDateString2(), pIdCentro, pIdPeriodicidad, pCodigoRevision, ref bSeDescarga, DataProvider.CurrentToken);
+                if (!bSeDescarga && GestorArchivos.ArchivoDatRevision.Ds != null && GestorArchivos.ArchivoDatRevision.Ds.HasChanges())
+                {
+                    // As DetalleRevision.ActualizarRevisiones does: sending is forced for this one sync.
+                    bool vlSA = DataProvider.SincronizarAlSalirRevision;
+                    DataProvider.SincronizarAlSalirRevision = true;
+                    Data.DataService.PermitirGuardar = true;
+                    SincronizarZonaProceso(oZona, false, false, false, false, false, false, false);
+                    Data.DataService.PermitirGuardar = false;
+                    DataProvider.SincronizarAlSalirRevision = vlSA;
+                }
+            }
             return pResultado = true;
         }
 

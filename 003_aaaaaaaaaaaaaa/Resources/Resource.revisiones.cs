@@ -33,6 +33,8 @@ namespace aaaaaaaaaaaaaa
             public const int btnEnviarFirmas = 2131371015;
             public const int btnCancelarFirmas = 2131371016;
             public const int padFirmaRevision = 2131371017;
+            /// <summary>The add icon of GastosActividad.</summary>
+            public const int imgAgregarGasto = 2131371018;
         }
 
         public partial class Layout
@@ -43,6 +45,8 @@ namespace aaaaaaaaaaaaaa
             public const int dialog_texto_firmar = 2131565200;
             /// <summary>The signature dialog DetalleRevision's signature handlers open (SetContentView(2131427524)).</summary>
             public const int firma_revision = 2131427524;
+            /// <summary>The expenses of a job (GastosActividad).</summary>
+            public const int GastosActividad = 2131565201;
         }
 
         public partial class String

@@ -35,6 +35,15 @@ namespace aaaaaaaaaaaaaa
             public const int padFirmaRevision = 2131371017;
             /// <summary>The add icon of GastosActividad.</summary>
             public const int imgAgregarGasto = 2131371018;
+            /// <summary>The add icon of the ListadoGeneral screens.</summary>
+            public const int imgAgregarItem = 2131371019;
+            /// <summary>The forecast a consumptions listing belongs to (the numbers yh.GuardarPrevision reads): its
+            /// product, planned and remaining units, and its save icon and frame.</summary>
+            public const int spProductoPrevision = 2131230903;
+            public const int txtCantidadPrevista = 2131231865;
+            public const int txtUnidadesRestantes = 2131231904;
+            public const int imgGuardarPrevision = 2131371020;
+            public const int llPrevision = 2131371021;
         }
 
         public partial class Layout

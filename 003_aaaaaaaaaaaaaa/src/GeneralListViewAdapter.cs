@@ -236,9 +236,13 @@ namespace aaaaaaaaaaaaaa
             return valor == null || valor == DBNull.Value ? 0 : Convert.ToInt32(valor);
         }
 
-        /// <summary>The column of a DataRow, or the property of that name of an entity (any case).</summary>
+        /// <summary>The column of a DataRow, or the property of that name of an entity (any case); a column "a + b"
+        /// shows its fields joined, and a leading "^" (a figure's column) names the field after it.</summary>
         private static object GetValor(T oItem, string strCampo)
         {
+            if (strCampo.Contains('+'))
+                return string.Join(" ", strCampo.Split('+').Select(c => Convert.ToString(GetValor(oItem, c.Trim()))));
+            strCampo = strCampo.TrimStart('^');
             if (oItem is DataRow dr)
                 return dr.Table.Columns.Contains(strCampo) ? dr[strCampo] : null;
             var prop = typeof(T).GetProperties().FirstOrDefault(p => string.Equals(p.Name, strCampo, StringComparison.OrdinalIgnoreCase));

@@ -541,7 +541,10 @@ namespace aaaaaaaaaaaaaa
             /// </summary>
             internal void CrearAdapter()
             {
-                listado.adapter = new GeneralListViewAdapter<T>(listado, listado, oColumnas, strFiltro, strOrden, "", null, listado._seleccion_multiple, oColumnasAlias);
+                // The previous revisions come packed in the filter (centre.date.periodicity, order "personal"),
+                // which their NE reads from the server.
+                List<T> oItems = IdTipoListado == (int)TipoListado.RevisionesAnteriores ? (new RevisionHistoricoCentroNE().GetAll(strFiltro, strOrden) as List<T> ?? new List<T>()) : null;
+                listado.adapter = new GeneralListViewAdapter<T>(listado, listado, oColumnas, strFiltro, strOrden, "", oItems, listado._seleccion_multiple, oColumnasAlias);
                 listado.RunOnUiThread(InicializarListado);
             }
 

@@ -161,13 +161,55 @@ namespace aaaaaaaaaaaaaa
             int idZona = Intent.GetIntExtra("IdZona", 0), idSistema = Intent.GetIntExtra("IdObjTipoEquipamientoSistema", 0);
             oZona = idZona == 0 ? null : new Negocio.ZonaNE().GetByID(idZona.ToString());
             oTipoEquipamientoSistema = idSistema == 0 ? null : new Negocio.TipoEquipamientoNE().GetByID(idSistema.ToString());
-            new yh
+            yh oListado = new yh
             {
                 listado = this, IdTipoListado = IdTipoListado, IdSubTipoListado = IdSubTipoListado, bSeleccionMultiple = _seleccion_multiple,
                 oColumnas = Intent.GetStringArrayListExtra("Columnas"), oColumnasAlias = Intent.GetStringArrayListExtra("ColumnasAlias"),
                 strFiltro = Intent.GetStringExtra("Filtro"), strOrden = Intent.GetStringExtra("Orden")
-            }.CrearAdapter();
+            };
+            oListado.CrearAdapter();
+            // The add icon adds an item of the listing's kind.
+            FindViewById(Resource.Id.imgAgregarItem).Click += oListado.AgregarItem;
+            if (IdTipoListado == (int)TipoListado.MaterialesPrevisionGeneralConsumos)
+                MostrarPrevision(oListado);
         }
+
+        /// <summary>The forecast the consumptions belong to (IdMaterialPrevisionListado, a new one with Nuevo): its
+        /// product (chosen for a new one), planned and remaining units; its save icon stores the planned units
+        /// (yh.GuardarPrevision), and its add icon records a consumption of the product.</summary>
+        private void MostrarPrevision(yh oListado)
+        {
+            FindViewById(Resource.Id.llPrevision).Visibility = Android.Views.ViewStates.Visible;
+            bNuevaPrevision = Intent.GetBooleanExtra("Nuevo", false);
+            Spinner spProductoPrevision = FindViewById<Spinner>(Resource.Id.spProductoPrevision);
+            oListProductos = oProductoNE.GetAll().OrderBy(p => p.Descripcion).ToList();
+            spProductoPrevision.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem, oListProductos.Select(p => p.Referencia + " " + p.Descripcion).ToList());
+            spProductoPrevision.ItemSelected += (s, e) => IdObjProductoPrevision = oListProductos[e.Position].Referencia;
+            MaterialPrevisionEntidadListado oPrevision = bNuevaPrevision ? null : new Negocio.MaterialPrevisionEntidadListadoNE().GetByID(Intent.GetIntExtra("IdMaterialPrevisionListado", 0).ToString());
+            if (oPrevision != null)
+            {
+                IdObjProductoPrevision = oPrevision.IdObjProducto;
+                spProductoPrevision.SetSelection(oListProductos.FindIndex(p => p.Referencia == oPrevision.IdObjProducto));
+                spProductoPrevision.Enabled = false;
+                FindViewById<TextView>(Resource.Id.txtCantidadPrevista).Text = string.Format("{0:0.00}", oPrevision.UnidadesPrevistas);
+                FindViewById<TextView>(Resource.Id.txtUnidadesRestantes).Text = string.Format("{0:0.00}", oPrevision.UnidadesPrevistas - oPrevision.UnidadesConsumidas);
+            }
+            oListado.imgGuardar = FindViewById<ImageView>(Resource.Id.imgGuardarPrevision);
+            oListado.imgGuardar.Click += oListado.GuardarPrevision;
+            // A consumption of the forecast's product, in the material dialog.
+            FindViewById(Resource.Id.buttonAgregarMaterialRevision).Click += (s, e) => AgregarMaterial(IdRevisionEquipo, IdObjProductoPrevision, "", 1d, 0);
+        }
+
+        /// <summary>Back from a screen the listing opened (the consumptions of a forecast): the listing is read again.</summary>
+        protected override void OnActivityResult(int requestCode, [Android.Runtime.GeneratedEnum] Result resultCode, Android.Content.Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+            Consola.SetContext(this);
+            oAdapter?.ActualizarListaItems();
+        }
+
+        /// <summary>Leaving the listing saves it (Cerrar).</summary>
+        public override void OnBackPressed() => Cerrar(this, EventArgs.Empty);
 
         /// <summary>The product spinner of the material dialog.</summary>
         private Spinner spProducto => dialogAgregarMaterial.FindViewById<Spinner>(Resource.Id.spProducto);

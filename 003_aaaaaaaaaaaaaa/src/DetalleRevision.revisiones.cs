@@ -34,6 +34,12 @@ namespace aaaaaaaaaaaaaa
                     if (resultCode == Result.Ok)
                         MostrarDialogoTextoFirmar();
                     break;
+                // A code scanned for the equipment search (0) or to add equipment (8200): the equipment is looked
+                // for in the revision's zones as the search dialog does.
+                case 0 when resultCode == Result.Ok && data?.Action == "com.google.zxing.client.android.SCAN":
+                case 8200 when resultCode == Result.Ok && data?.Action == "com.google.zxing.client.android.SCAN":
+                    BuscarEquipoEnZonas(null, oTipoEquipamientoSeleccionado, strAtributoBusqueda, data.GetStringExtra("SCAN_RESULT").Trim(), requestCode == 8200 || bBusquedaGlobal, true);
+                    break;
                 // Back from the equipment (ratings) or the anomalies: the zones' states are read again.
                 default:
                     CargarListaDetalleRevision();

@@ -16,7 +16,7 @@ namespace aaaaaaaaaaaaaa
     {
         bool bGuardandoRegistro = false;
         DataRow drRecogidaEntrega = null;
-        DataTable dtRecogidaEntrega = null;
+        DataTable dtRecogidaEntrega => tipoTrabajo == 1 ? oRecogidaNE.GetDataTable() : oEntregaNE.GetDataTable();
         // The dates the form shows (loaded or picked) are the ones saved.
         DateTime fecha_prevista => fecha_prevista_aux;
         DateTime fecha_prevista_fin => fecha_prevista_fin_aux;
@@ -45,7 +45,7 @@ namespace aaaaaaaaaaaaaa
             // The text is read here, on the UI thread, before the background task starts. The task
             // and the continuation both use these captured values.
             var txtDescripcion = oView.FindViewById<TextView>(Resource.Id.txtDescripcion);
-            var txtNotas = oView.FindViewById<TextView>(Resource.Id.txtNotas);
+            var txtNotas = oView.FindViewById<TextView>(Resource.Id.txtObservacion);
 
             string descripcion = txtDescripcion.Text;
 

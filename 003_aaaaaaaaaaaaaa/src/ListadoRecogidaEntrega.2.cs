@@ -294,7 +294,7 @@ namespace aaaaaaaaaaaaaa
                         // The unfiltered list is kept so the centre combo can later be rebuilt
                         // from every row, not only from the filtered ones.
                         oListRecogidasEntregasInicial = oListRecogidasEntregas; 
-                        CargarListasFiltrosAsync(oListRecogidasEntregas); 
+                        CargarListasFiltros(oListRecogidasEntregas); 
                         FiltrarListaRecogidasEntregas(centros, dFechaDesdeActual, dFechaHastaActual, estadoAux, true);
                     }
                 }

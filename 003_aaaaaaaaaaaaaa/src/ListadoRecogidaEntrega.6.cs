@@ -1006,7 +1006,7 @@ namespace aaaaaaaaaaaaaa
 							// The filter lists come from the already ordered and
 							// permission-filtered rows, so the dialog's client, centre and area
 							// choices match what is shown.
-							CargarListasFiltrosAsync(oListRecogidasEntregas);
+							CargarListasFiltros(oListRecogidasEntregas);
 
 							lstRecogidasEntregas = (ListView)FindViewById(Resource.Id.lstRecogidasEntregas);
 							lstRecogidasEntregas.Adapter = adapter;
@@ -1015,7 +1015,7 @@ namespace aaaaaaaaaaaaaa
 							{
 								try
 								{
-									ImageView iv = e.View.FindViewById<ImageView>(Resource.Id.imagenListViewRecogidaEntrega);
+									ImageView iv = e.View.FindViewById<ImageView>(Resource.Id.imgEntrarRecogidaEntrega);
 									if (iv != null)
 									{
 										// The row image's Tag holds the job's IdObjeto. Zero means

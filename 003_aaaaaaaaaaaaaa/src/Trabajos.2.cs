@@ -1078,10 +1078,10 @@ namespace aaaaaaaaaaaaaa
                         intent.PutExtra("tipoTrabajo", 1);
                         intent.PutExtra("intCurrentLayout", 0);
                         intent.PutExtra("strLblCodigoContenido", "Recogida:");
-                        intent.PutExtra("intIdLayoutBotonUno", Resource.Layout.BtnRecogidaEquipamiento);
-                        intent.PutExtra("intIdLayoutBotonDos", Resource.Layout.BtnRecogidaGeneral);
-                        intent.PutExtra("intIdLayoutBotonTres", Resource.Layout.BtnRecogidaEsquema);
-                        intent.PutExtra("intIdLayoutBotonCuatro", Resource.Layout.BtnRecogidaImagen);
+                        intent.PutExtra("intIdLayoutBotonUno", Resource.Layout.RecogidaDetalles);
+                        intent.PutExtra("intIdLayoutBotonDos", Resource.Layout.RecogidaEquipamiento);
+                        intent.PutExtra("intIdLayoutBotonTres", Resource.Layout.RecogidaEquipamientoPropio);
+                        intent.PutExtra("intIdLayoutBotonCuatro", Resource.Layout.FotoRecogidaEntrega);
                         intent.PutExtra("BotonUnoImg", Resource.Drawable.Eq32h);
                         intent.PutExtra("BotonDosImg", Resource.Drawable.MateriautilizadoB);
                         intent.PutExtra("BotonTresImg", Resource.Drawable.MateriautilizadoB);

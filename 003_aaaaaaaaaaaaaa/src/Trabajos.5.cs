@@ -275,6 +275,7 @@ namespace aaaaaaaaaaaaaa
                 imgRecogidas.Touch += Global.TouchIcon;
                 imgRecogidas.Click += delegate
                 {
+                    FichasRecogidaEntrega.tipoTrabajo = 1;
                     Intent myIntent = new Intent(this, typeof(ListadoRecogidas));
                     StartActivity(myIntent);
                     Overridependingtransition();
@@ -284,6 +285,7 @@ namespace aaaaaaaaaaaaaa
                 imgEntregas.Touch += Global.TouchIcon;
                 imgEntregas.Click += delegate
                 {
+                    FichasRecogidaEntrega.tipoTrabajo = 2;
                     Intent myIntent = new Intent(this, typeof(ListadoEntregas));
                     StartActivity(myIntent);
                     Overridependingtransition();

@@ -1117,6 +1117,15 @@ namespace aaaaaaaaaaaaaa
 
 									bool editableLista = (!Convert.ToBoolean(enteroLista));
 									this.oEquiposAdapter = new Adapters.AdaptadorCargaEquipamientoRecogidaEntrega(this.oActivity, oListEquipos, listaColumnas, listaColumnasAlias, editableLista, true);
+									// The rows' completed check and the equipment detail, as AdaptadorEquiposFicha hooks them.
+									var oAdaptadorFicha = new AdaptadorEquiposFicha { estado = estado, oLista = new ListaEquiposFicha { oRecogidaEntrega = oRecogidaEntrega, oFicha = this } };
+									this.oEquiposAdapter.EditEvent += this.EditarEquipo;
+									this.oEquiposAdapter.DeleteEvent += this.EliminarEquipo;
+									this.oEquiposAdapter.IconClickEvent += this.IconoEquipoClick;
+									this.oEquiposAdapter.SetFieldValueEvent += this.EstablecerValorEquipo;
+									this.oEquiposAdapter.SetCheckEvent += oAdaptadorFicha.oLista.MarcarCompletado;
+									this.oEquiposAdapter.CheckEvent += oAdaptadorFicha.CambiarCompletado;
+									this.oEquiposAdapter.TextoCheck = "Completado";
 
 									var listEquipo = ((HorizontalScrollView)oView.FindViewById(Resource.Id.layout_Equipos)).FindViewById<LinearLayout>(Resource.Id.lista_equipamiento);
 

@@ -82,7 +82,7 @@ namespace aaaaaaaaaaaaaa
 				// Stays null when no record matches IDPrincipal; everything inside the later null
 				// check is then skipped, leaving signatures, close date and equipment summary
 				// unset.
-				DataRow drRecogidaEntrega = null;
+				drRecogidaEntrega = null;
 				if (tipoTrabajo == 1)
 				{
 					drRecogidaEntrega = oRecogidaNE.GetRecogida(IDPrincipal);

@@ -183,6 +183,10 @@ namespace aaaaaaaaaaaaaa
                 oFila.AddView(chk);
             }
 
+            // A list of texts without columns shows each text.
+            if (oColumnas.Count == 0 && oItem is string strTexto)
+                oFila.AddView(new TextView(oContext) { Text = strTexto, TextSize = FontSize });
+
             foreach (string strColumna in oColumnas)
             {
                 var txt = new TextView(oContext) { TextSize = FontSize, Clickable = true };
@@ -236,13 +240,17 @@ namespace aaaaaaaaaaaaaa
             return valor == null || valor == DBNull.Value ? 0 : Convert.ToInt32(valor);
         }
 
-        /// <summary>The column of a DataRow, or the property of that name of an entity (any case).</summary>
+        /// <summary>The column of a DataRow, or the property of that name of an entity (any case), else its row's column.</summary>
         private static object GetValor(T oItem, string strCampo)
         {
             if (oItem is DataRow dr)
                 return dr.Table.Columns.Contains(strCampo) ? dr[strCampo] : null;
             var prop = typeof(T).GetProperties().FirstOrDefault(p => string.Equals(p.Name, strCampo, StringComparison.OrdinalIgnoreCase));
-            return prop?.GetValue(oItem);
+            if (prop != null)
+                return prop.GetValue(oItem);
+            // An entity that keeps its values in its row of the store (EquipamientoGeneral) is read from that row.
+            DataRow fila = new BaseNE<T>().GetDataTable()?.Select("IdObjeto=" + GetId(oItem)).FirstOrDefault();
+            return fila != null && fila.Table.Columns.Contains(strCampo) ? fila[strCampo] : null;
         }
     }
 }

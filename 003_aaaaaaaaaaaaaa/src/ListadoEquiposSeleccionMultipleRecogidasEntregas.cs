@@ -28,6 +28,7 @@ namespace aaaaaaaaaaaaaa
                 Intent.GetStringExtra("Filtro") ?? "", Intent.GetStringExtra("Orden") ?? "", Intent.GetStringExtra("Titulo"), null, true,
                 Intent.GetStringArrayListExtra("ColumnasAlias") ?? new List<string>());
             oAdapter.Editable = false;
+            oAdapter.TextoCheck = "Seleccionar";
             GeneralListViewAdapter<T>.ClearChecks();
             oAdapter.CheckEvent += (s, e) =>
             {
@@ -37,7 +38,7 @@ namespace aaaaaaaaaaaaaa
 
             var oContenido = new LinearLayout(this) { Orientation = Orientation.Vertical };
             oContenido.AddView(new TextView(this) { Text = Intent.GetStringExtra("Titulo") });
-            oContenido.AddView(new ListView(this) { Adapter = oAdapter });
+            oContenido.AddView(new ListView(this) { Id = Resource.Id.lstListado, Adapter = oAdapter });
             var btnAceptar = new Button(this) { Text = "Aceptar" };
             btnAceptar.Click += (s, e) => Confirmar();
             oContenido.AddView(btnAceptar);

@@ -34,6 +34,7 @@ namespace aaaaaaaaaaaaaa
 
         private readonly Dictionary<string, FichasRecogidaEntrega> oDicFichas = new Dictionary<string, FichasRecogidaEntrega>();
         private readonly Dictionary<Button, int> oLayoutBoton = new Dictionary<Button, int>();
+        private readonly Dictionary<int, View> oVistas = new Dictionary<int, View>();
         private Button btnUno, btnDos, btnTres, btnCuatro;
         private RelativeLayout panel_contenedor;
         private int intIDContenido;
@@ -85,13 +86,18 @@ namespace aaaaaaaaaaaaaa
             return oFicha;
         }
 
-        /// <summary>Replaces the panel with the layout of the chosen tab and loads that page of the form.</summary>
+        /// <summary>
+        /// Replaces the panel with the page of the chosen tab and loads that page of the form. Each
+        /// page is inflated once and kept, as the form expects (the equipment list stays bound to its
+        /// adapter, the signature pads keep their strokes).
+        /// </summary>
         public void CargarVistaContenido(Button pBoton)
         {
             try
             {
                 int intLayout = oLayoutBoton[pBoton];
-                View oNewView = LayoutInflater.Inflate(intLayout, null);
+                if (!oVistas.TryGetValue(intLayout, out View oNewView))
+                    oVistas[intLayout] = oNewView = LayoutInflater.Inflate(intLayout, null);
                 panel_contenedor.RemoveAllViews();
                 panel_contenedor.AddView(oNewView);
                 foreach (var oBoton in oLayoutBoton.Keys)
@@ -173,8 +179,9 @@ namespace aaaaaaaaaaaaaa
         public void FormarArraysComun()
         {
             DataRow drFicha = FichaActual();
-            oListArrayName = drFicha == null ? new List<string>() : new EquipamientoNE().GetAll("IdObjCentro=" + drFicha.Field<int>("IdObjCentro"))
-                .Select(e => e.IdObjeto + " - " + Convert.ToString(e.GetValor("Descripcion"))).ToList();
+            DataTable dtEquipos = new EquipamientoGeneralNE().GetDataTable();
+            oListArrayName = drFicha == null || dtEquipos == null ? new List<string>() : dtEquipos.Select("IdObjCentro=" + drFicha.Field<int>("IdObjCentro"))
+                .Select(e => e["IdObjeto"] + " - " + e["descripcion"]).ToList();
         }
 
         /// <summary>

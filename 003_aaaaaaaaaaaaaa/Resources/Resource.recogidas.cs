@@ -1,4 +1,5 @@
-// The ids the pickup/delivery screens use that Resource.designer.cs lacks (group recogidas: numbers from the highest + 2000 up).
+// The ids the pickup/delivery screens use that Resource.designer.cs lacks (group recogidas: numbers from the highest + 2000 up;
+// new names of dev11 from its range, k = 4).
 namespace aaaaaaaaaaaaaa
 {
     public partial class Resource
@@ -6,6 +7,15 @@ namespace aaaaaaaaaaaaaa
         public partial class Id
         {
             public const int imgAñadirIcono = 2131364992;
+            /// <summary>The planned date's pickers of SeleccionFechaPrevista (FindViewById(2131230963) and (2131230964)).</summary>
+            public const int datepickerFechaPrevista = 2131230963;
+            public const int timepickerFechaPrevista = 2131230964;
+        }
+
+        public partial class Layout
+        {
+            /// <summary>The planned date and time dialog of a pickup or delivery (clickFechaPrevista).</summary>
+            public const int lecturafechaprevista = 2131565800;
         }
     }
 }

@@ -24,8 +24,8 @@ namespace aaaaaaaaaaaaaa
 			// Read every widget value here, on the UI thread, because the body below runs on a
 			// pool thread and must not touch views.
 			string observaciontecnico = etObservTecnico.Text;
-			byte[] firmatecnico = new byte[0];
-			byte[] firmacliente = new byte[0];
+			byte[] firmatecnico = firma_tecnico ?? new byte[0];
+			byte[] firmacliente = firma_cliente ?? new byte[0];
 			string observacioncliente = etObservCliente.Text;
 			string dnicliente = dtDniCliente.Text;
 			string nombre_cliente = dtNombreApellido.Text;

@@ -735,8 +735,8 @@ namespace aaaaaaaaaaaaaa
             var oSeleccion = new SeleccionFechaPrevista { oFicha = this, txtFechaPrevista = (TextView)sender, dialog = new TelratorDialog(oView.Context, 1) };
             oSeleccion.dialog.SetTitle("Fecha Prevista");
             oSeleccion.dialog.SetCancelable(true);
-            oSeleccion.dialog.SetContentView(Resource.Layout.lecturafecha);
-            oSeleccion.edValorHora = oSeleccion.dialog.FindViewById<TimePicker>(Resource.Id.timepicker);
+            oSeleccion.dialog.SetContentView(Resource.Layout.lecturafechaprevista);
+            oSeleccion.edValorHora = oSeleccion.dialog.FindViewById<TimePicker>(Resource.Id.timepickerFechaPrevista);
             oSeleccion.edValorHora.SetIs24HourView(Java.Lang.Boolean.True);
             oSeleccion.dialog.FindViewById<Button>(Resource.Id.btnAceptar).Click += oSeleccion.Aceptar;
             oSeleccion.dialog.FindViewById<Button>(Resource.Id.btnCancelar).Click += oSeleccion.Cancelar;

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using Android.App;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
+using Negocio;
 
 namespace aaaaaaaaaaaaaa
 {
@@ -34,24 +36,31 @@ namespace aaaaaaaaaaaaaa
             panel_contenedor = (RelativeLayout)FindViewById(Resource.Id.panel_contenedor);
             ((TextView)FindViewById(Resource.Id.lblIntervencionCabCodigoTitulo)).Text = Intent.GetStringExtra("strLblCodigoContenido");
 
-            Pestana((Button)FindViewById(Resource.Id.btnUno), "intIdLayoutBotonUno", Resource.Layout.Avisos_DatosAvisos);
-            Pestana((Button)FindViewById(Resource.Id.btnDos), "intIdLayoutBotonDos", Resource.Layout.Avisos_Actividades);
-            Pestana((Button)FindViewById(Resource.Id.btnTres), "intIdLayoutBotonTres", Resource.Layout.Avisos_Mensajes);
-            Pestana((Button)FindViewById(Resource.Id.btnCuatro), "intIdLayoutBotonCuatro", Resource.Layout.Avisos_Documentos);
+            DataRow drAviso = new AvisoNE().GetAviso(intIDContenido);
+            if (drAviso != null)
+                ((TextView)FindViewById(Resource.Id.lblIntervencionCabCodigo)).Text = drAviso.Field<string>("Codigo");
+
+            Button btnUno = (Button)FindViewById(Resource.Id.btnUno);
+            Pestana(btnUno, "intIdLayoutBotonUno", Resource.String.aviso_tab_datos, Resource.Layout.Avisos_DatosAvisos);
+            Pestana((Button)FindViewById(Resource.Id.btnDos), "intIdLayoutBotonDos", Resource.String.aviso_tab_actividades, Resource.Layout.Avisos_Actividades);
+            Pestana((Button)FindViewById(Resource.Id.btnTres), "intIdLayoutBotonTres", Resource.String.aviso_tab_mensajes, Resource.Layout.Avisos_Mensajes);
+            Pestana((Button)FindViewById(Resource.Id.btnCuatro), "intIdLayoutBotonCuatro", Resource.String.aviso_tab_documentos, Resource.Layout.Avisos_Documentos);
             // The layout has four tab buttons: the fifth (the preview) is added next to them.
             Button btnCuatro = (Button)FindViewById(Resource.Id.btnCuatro);
-            Button btnCinco = new Button(this) { Text = "Vista previa" };
-            ((ViewGroup)btnCuatro.Parent).AddView(btnCinco);
-            Pestana(btnCinco, "intIdLayoutBotonCinco", Resource.Layout.RevisionWordPdf);
+            Button btnCinco = new Button(this) { Id = Resource.Id.btnCinco };
+            ViewGroup oBotones = (ViewGroup)btnCuatro.Parent;
+            oBotones.AddView(btnCinco, oBotones.IndexOfChild(btnCuatro) + 1);
+            Pestana(btnCinco, "intIdLayoutBotonCinco", Resource.String.aviso_tab_vista_previa, Resource.Layout.RevisionWordPdf);
 
             ((Button)FindViewById(Resource.Id.btnCerrarMainTab)).Click += (a, b) => Finish();
 
-            if (CurrentButton == null)
-                CargarVistaContenido((Button)FindViewById(Resource.Id.btnUno));
+            // Each notice opens on its first page, whichever screen opened it.
+            CargarVistaContenido(btnUno);
         }
 
-        private void Pestana(Button oBoton, string pExtra, int pPagina)
+        private void Pestana(Button oBoton, string pExtra, int pTexto, int pPagina)
         {
+            oBoton.Text = GetString(pTexto);
             if (Intent.GetIntExtra(pExtra, 0) == 0)
             {
                 oBoton.Visibility = ViewStates.Gone;

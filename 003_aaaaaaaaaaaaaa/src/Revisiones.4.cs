@@ -891,6 +891,7 @@ namespace aaaaaaaaaaaaaa
 
 
 
+                FindViewById(Resource.Id.btnResponderAvisos).Click += btnResponderAvisos_Click;
                 FlatButton btnFormulario = FindViewById<FlatButton>(Resource.Id.btnFormulario);
                 btnFormulario.Theme = FlatUI.FlatUI.GetTheme(Global.Theme);
 

@@ -23,10 +23,30 @@ namespace Tests
             Assert.Contains("Fuga en BIE del garaje", datos);
             Assert.Contains("Cliente avisa de goteo en la BIE de la planta -1", Tras(pantalla, "tap btnDos"));
 
-            pantalla = Usar("tap imgAvisos", "tap list 0 imgEntrarAviso");
+            // Opened again from the notices list, it shows its first page.
+            pantalla = Usar("tap list 0 entrar", "tap Aceptar", "tap btnDos", "back", "tap imgAvisos", "tap list 0 imgEntrarAviso");
             datos = Tras(pantalla, "tap list 0 imgEntrarAviso");
             Assert.Contains("== MainTabsAvisos", datos);
+            Assert.Contains("btnDos                   Button \"Actividades\"", datos);
+            Assert.Contains("txtEstadoAviso           TextView \"Pendiente\"", datos);
             Assert.Contains("Fuga en BIE del garaje", datos);
+        }
+
+        [Fact]
+        public void ElTecnicoRespondeElAviso_ElServidorTieneSusActividadesYMensajes()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, Entrar.Concat(new[] { "tap list 0 entrar", "tap Aceptar",
+                "tap btnDos", "tap lstAviso 0", "tap btnEliminarAviso", "wait 2",
+                "tap btnAgregarAviso", "type txtDescripcionAviso Cambiada la junta", "tap btnGuardarAviso", "wait 2",
+                "tap lstAviso 0", "type txtDescripcionAviso Cambiada la junta de la BIE", "tap btnGuardarAviso", "wait 2",
+                "tap btnTres", "tap btnAgregarAviso", "type txtDescripcionAviso Pasamos el jueves", "tap btnGuardarAviso", "wait 2" }).ToArray());
+            Assert.Contains("Juan Perez | Pasamos el jueves", pantalla.Substring(pantalla.LastIndexOf("==", StringComparison.Ordinal)));
+
+            string servidor = DeviceTests.Servidor(carpeta);
+            Assert.DoesNotContain("Cliente avisa de goteo", servidor);
+            Assert.Contains("<descripcion>Cambiada la junta de la BIE</descripcion>\n    <tipoAviso>1</tipoAviso>", servidor);
+            Assert.Contains("<descripcion>Pasamos el jueves</descripcion>\n    <tipoAviso>2</tipoAviso>", servidor);
         }
 
         [Fact]

@@ -1,0 +1,81 @@
+using System;
+using System.Data;
+using System.IO;
+using Data;
+using Datos;
+using Negocio;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The rules the notice screens rest on (004), on a store in a temporary folder (as NegocioTests).</summary>
+    [Collection("Almacen local")]
+    public class NegocioTestsAviso
+    {
+        static readonly string Carpeta = Path.Combine(Path.GetTempPath(), "tecnicos-tests-" + Guid.NewGuid().ToString("N"));
+
+        static NegocioTestsAviso()
+        {
+            Directory.CreateDirectory(Path.Combine(Carpeta, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", Carpeta);
+            Environment.SetEnvironmentVariable("TECNICOS_DATA_DIR", Carpeta);
+        }
+
+        static DataTable Tabla(DataSet ds, string nombre, params (string, Type)[] columnas)
+        {
+            DataTable t = ds.Tables.Add(nombre);
+            foreach (string c in new[] { "IdObjeto", "IdCliente", "IdServer" })
+                t.Columns.Add(c, typeof(int));
+            foreach (var (c, tipo) in columnas)
+                t.Columns.Add(c, tipo);
+            t.PrimaryKey = new[] { t.Columns["IdObjeto"] };
+            return t;
+        }
+
+        static void AbrirAlmacen(string tecnico, DataSet ds)
+        {
+            ds.AcceptChanges();
+            GestorArchivos.IdTecnico = tecnico;
+            GestorArchivos.ArchivoDat = new ArchivoDat { Ds = ds };
+            GestorArchivos.ArchivoCambios = new ArchivoCambios();
+            GestorArchivos.Open();
+        }
+
+        [Theory]
+        [InlineData(1, 0, true)]
+        [InlineData(0, 1, false)]
+        public void LaFirmaDelClienteAlCerrarUnAvisoLaPideSuPropiaConfiguracion(byte aviso, byte correctivo, bool obligatoria)
+        {
+            DataSet ds = new DataSet("Datos");
+            Tabla(ds, "Config", ("firmaObligatoriaClientePreCierreAviso", typeof(byte)), ("firmaObligatoriaClientePreCierreAccionCorrectiva", typeof(byte)))
+                .Rows.Add(1, 1, 1, aviso, correctivo);
+            AbrirAlmacen("avisos1", ds);
+            new ConfigNE().ClearCache();
+
+            Assert.Equal(obligatoria, ConfigNE.EsObligatoriaFirmaCliente(ConfigNE.eTipoDocumento.Aviso));
+            Assert.Equal(!obligatoria, ConfigNE.EsObligatoriaFirmaCliente(ConfigNE.eTipoDocumento.AccionCorrectiva));
+        }
+
+        [Fact]
+        public void LasActividadesYLosMensajesDeUnAvisoNoSeMezclan()
+        {
+            DataSet ds = new DataSet("Datos");
+            Tabla(ds, "Aviso", ("Codigo", typeof(string))).Rows.Add(1, 1, 1, "AV-1");
+            DataTable actividades = Tabla(ds, "AvisoActividad", ("IdObjAviso", typeof(int)), ("fecha", typeof(DateTime)), ("nombre", typeof(string)), ("descripcion", typeof(string)), ("tipoAviso", typeof(int)), ("id_sincro", typeof(string)));
+            actividades.Rows.Add(1, 1, 1, 1, DateTime.Today, "Oficina", "Goteo en la BIE", 1, "");
+            actividades.Rows.Add(2, 2, 2, 1, DateTime.Today, "Oficina", "Pasamos el jueves", 2, "");
+            Tabla(ds, "AvisoDocumento", ("IdObjAviso", typeof(int)));
+            AbrirAlmacen("avisos2", ds);
+            AvisoNE ne = new AvisoNE();
+
+            Assert.Equal("Goteo en la BIE", ne.GetAvisoActividad(1, 1)["descripcion"]);
+            Assert.Null(ne.GetAvisoActividad(1, 2));
+            Assert.Equal("Pasamos el jueves", ne.GetAvisoMensaje(1, 2)["descripcion"]);
+            Assert.Null(ne.GetAvisoMensaje(1, 1));
+
+            ne.QuitarActividadMensaje(2);
+            Assert.Empty(ne.GetAvisoMensajes(1));
+            Assert.Single(ne.GetAvisoActividades(1));
+        }
+    }
+}

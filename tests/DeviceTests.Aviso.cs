@@ -33,20 +33,39 @@ namespace Tests
         }
 
         [Fact]
-        public void ElTecnicoRespondeElAviso_ElServidorTieneSusActividadesYMensajes()
+        public void ElTecnicoRespondeElAviso_ElServidorTieneSusActividadesMensajesYDocumentos()
         {
             string carpeta = DeviceTests.NuevaCarpeta();
             string pantalla = DeviceTests.UsarEn(carpeta, Entrar.Concat(new[] { "tap list 0 entrar", "tap Aceptar",
                 "tap btnDos", "tap lstAviso 0", "tap btnEliminarAviso", "wait 2",
                 "tap btnAgregarAviso", "type txtDescripcionAviso Cambiada la junta", "tap btnGuardarAviso", "wait 2",
                 "tap lstAviso 0", "type txtDescripcionAviso Cambiada la junta de la BIE", "tap btnGuardarAviso", "wait 2",
-                "tap btnTres", "tap btnAgregarAviso", "type txtDescripcionAviso Pasamos el jueves", "tap btnGuardarAviso", "wait 2" }).ToArray());
-            Assert.Contains("Juan Perez | Pasamos el jueves", pantalla.Substring(pantalla.LastIndexOf("==", StringComparison.Ordinal)));
+                "tap btnTres", "tap btnAgregarAviso", "type txtDescripcionAviso Pasamos el jueves", "tap btnGuardarAviso", "wait 2",
+                "tap btnCuatro", "tap btnAgregarAviso", "type txtDescripcionAviso Foto de la junta", "tap btnGuardarAviso", "wait 2",
+                "tap lstAviso 0", "tap btnEliminarAviso", "wait 2" }).ToArray());
+            Assert.Contains("Foto de la junta", Tras(pantalla, "tap lstAviso 0"));
+            Assert.Contains("lstAviso                 ListView, 0 rows", Tras(pantalla, "tap btnEliminarAviso"));
 
             string servidor = DeviceTests.Servidor(carpeta);
             Assert.DoesNotContain("Cliente avisa de goteo", servidor);
             Assert.Contains("<descripcion>Cambiada la junta de la BIE</descripcion>\n    <tipoAviso>1</tipoAviso>", servidor);
             Assert.Contains("<descripcion>Pasamos el jueves</descripcion>\n    <tipoAviso>2</tipoAviso>", servidor);
+            Assert.Contains("<observacion>Foto de la junta</observacion>", servidor);
+        }
+
+        [Fact]
+        public void ElTecnicoCierraElAvisoConLaFirmaDelCliente_ElServidorLoTienePrecerrado()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, Entrar.Concat(new[] { "tap list 0 entrar", "tap Aceptar",
+                "tap btnCerrarAviso", "tap btnAceptarCierreAviso", "sign firmaClienteAviso", "tap btnAceptarCierreAviso", "wait 2" }).ToArray());
+            Assert.Contains("toast: La firma del cliente es obligatoria", pantalla);
+            Assert.Contains("txtEstadoAviso           TextView \"Precerrado\"", Tras(pantalla, "wait 2"));
+
+            string servidor = DeviceTests.Servidor(carpeta);
+            Assert.Contains("<IdObjEstadoAviso>3</IdObjEstadoAviso>", servidor);
+            Assert.Contains("<fechacierre>", servidor);
+            Assert.Contains("<observacion>Firma del cliente</observacion>", servidor);
         }
 
         [Fact]

@@ -23,8 +23,8 @@ namespace Tests
             Assert.Contains("Fuga en BIE del garaje", datos);
             Assert.Contains("Cliente avisa de goteo en la BIE de la planta -1", Tras(pantalla, "tap btnDos"));
 
-            // Opened again from the notices list, it shows its first page.
-            pantalla = Usar("tap list 0 entrar", "tap Aceptar", "tap btnDos", "back", "tap imgAvisos", "tap list 0 imgEntrarAviso");
+            // Opened again from the notices list (here through Revisiones), it shows its first page.
+            pantalla = Usar("tap list 0 entrar", "tap Aceptar", "tap btnDos", "back", "tap btnRevisiones", "tap btnResponderAvisos", "tap list 0 imgEntrarAviso");
             datos = Tras(pantalla, "tap list 0 imgEntrarAviso");
             Assert.Contains("== MainTabsAvisos", datos);
             Assert.Contains("btnDos                   Button \"Actividades\"", datos);

@@ -4,6 +4,7 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Widget;
+using Entidades;
 using Negocio;
 using Sincronizacion;
 
@@ -59,7 +60,9 @@ namespace aaaaaaaaaaaaaa
             Global.Password = pass;
             Global.Usuario = usuario;
             App.Current.Properties["Name"] = DataProvider.NombreTecnico;
-            Intent intent = new Intent(this, typeof(Trabajos));
+            // The technician's configuration chooses the start screen: Dashboard when UsarDashBoard is set.
+            ConfigApp oConfig = new ConfigNE().Get();
+            Intent intent = new Intent(this, oConfig != null && oConfig.UsarDashBoard == 1 ? typeof(Dashboard) : typeof(Trabajos));
             intent.PutExtra("primer_acceso", true);
             StartActivity(intent);
             Finish();

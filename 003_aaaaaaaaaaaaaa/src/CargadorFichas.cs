@@ -194,35 +194,53 @@ namespace aaaaaaaaaaaaaa
                         }
                         break;
 
+                    // The intervention, incident and revision pages MainTabs is given (DasboardCentro,
+                    // FichasIntervencion) show the pages of these cases.
+                    case Resource.Layout.IntervencionDatosGenerales:
+                        oFichasIntervencion.CargarFichaDatosIntervencion();
+                        break;
+
                     case Resource.Layout.Correctivos_Gastos:
+                    case Resource.Layout.IntervencionGasto:
                         oFichasIntervencion.CargarFichaGastosIntervencion();
                         break;
 
                     case Resource.Layout.Correctivos_Acciones:
+                    case Resource.Layout.IntervencionAccion:
                         oFichasIntervencion.CargarFichaAccionesIntervencion();
                         break;
 
                     case Resource.Layout.Correctivos_Incidencias_Datos:
+                    case Resource.Layout.IncidenciaDatosGenerales:
+                    case Resource.Layout.FichaContenidoVacia:
                         oFichasIncidencia.CargarFichaDatosIncidencia();
                         break;
 
                     case Resource.Layout.Correctivos_Incidencias_Acciones:
+                    case Resource.Layout.IncidenciaAccion:
+                    case Resource.Layout.DatosGenerales_Fichas:
                         oFichasIncidencia.CargarFichaAccionesIncidencia();
                         break;
 
                     case Resource.Layout.Correctivos_Incidencias_Diagnostico:
+                    case Resource.Layout.IncidenciaDiagnostico:
+                    case Resource.Layout.FichaContenidoDiagnostico:
                         oFichasIncidencia.CargarFichaDatosDiagnosticoIncidencia();
                         break;
 
                     case Resource.Layout.CorrectivoIncidenciaMateriales:
+                    case Resource.Layout.IncidenciaMaterial:
+                    case Resource.Layout.FichaContenidoMateriales:
                         oFichasIncidencia.CargarFichaMaterialesIncidencia();
                         break;
 
                     case Resource.Layout.Revision_Datos:
+                    case Resource.Layout.RevisionDatosGenerales:
                         oFichasRevision.CargarFichaDatosRevision();
                         break;
 
                     case Resource.Layout.Revision_Materiales:
+                    case Resource.Layout.RevisionMaterial:
                         oFichasRevision.CargarFichaMaterialesRevision();
                         break;
                     case Resource.Layout.PreventivosRecogidaEntregaEquipos_Datos:

@@ -200,6 +200,7 @@ namespace aaaaaaaaaaaaaa
                             intMainTabs.PutExtra("intIDContenido", (int)intIDContenido);
                             intMainTabs.PutExtra("strCodigoContenido", oIncidencia.Codigo);
                             intMainTabs.PutExtra("strLblCodigoContenido", "Código:");
+                            intMainTabs.PutExtra("intIDPadre", oIntervencion.IdObjeto);
                             intMainTabs.PutExtra("intIDCentro", oIntervencion.IdObjCentro);
                             intMainTabs.PutExtra("intIdLayoutBotonUno", Resource.Layout.FichaContenidoVacia);
                             intMainTabs.PutExtra("intIdLayoutBotonDos", Resource.Layout.DatosGenerales_Fichas);

@@ -140,6 +140,9 @@ namespace aaaaaaaaaaaaaa
             btnDos.SetText(strBotonDosText, TextView.BufferType.Normal);
             btnTres.SetText(strBotonTresText, TextView.BufferType.Normal);
             btnCuatro.SetText(strBotonCuatroText, TextView.BufferType.Normal);
+            // A tab the caller gives no page (layout 0, as the revision's "Revisión Equipos") is not offered.
+            if (intIdLayoutBotonDos == 0)
+                btnDos.Visibility = ViewStates.Gone;
 
             // CurrentButton is null only on the first build, so the first tab opens by default.
             if (CurrentButton == null)

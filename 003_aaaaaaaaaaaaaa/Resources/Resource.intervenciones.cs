@@ -1,0 +1,13 @@
+// The resources the intervention screens (Dashboard, DasboardCentro, MainTabs) use that
+// Resource.designer.cs lacks (group intervenciones: numbers of range k = 6).
+namespace aaaaaaaaaaaaaa
+{
+    public partial class Resource
+    {
+        public partial class String
+        {
+            public const int intervencion_cerrar = 2131826800;
+            public const int intervencion_gestionar = 2131826801;
+        }
+    }
+}

@@ -78,9 +78,12 @@ namespace BaseNegocio
         }
 
         /// <summary>
-        /// Inserts a new entity (Estado Nueva) or updates an existing one (Existente, Modificada);
-        /// global saves the data file that holds the table. guardarAuditoria is accepted for the
-        /// callers: the local store keeps no audit table.
+        /// Inserts a new entity (Estado Nueva) or updates an existing one (Existente, Modificada),
+        /// and saves the data file that holds the table, so the change reaches the sync. The third
+        /// argument says whether the entity is new, as the callers use it (DocumentoGlobalNE adds
+        /// with true and edits with false; FichasIncidencia and DetalleRevision pass their
+        /// bNuevo / esNuevo): the entity's Estado says the same. guardarAuditoria is accepted for
+        /// the callers: the local store keeps no audit table.
         /// </summary>
         public bool Guardar(ref T pEntidad, bool guardarAuditoria = true, bool global = true)
         {
@@ -88,10 +91,10 @@ namespace BaseNegocio
             switch (intEstado)
             {
                 case (int)eEstado.Nueva:
-                    return Insert(pEntidad, global);
+                    return Insert(pEntidad);
                 case (int)eEstado.Existente:
                 case (int)eEstado.Modificada:
-                    return Update(pEntidad, global);
+                    return Update(pEntidad);
                 default:
                     return false;
             }

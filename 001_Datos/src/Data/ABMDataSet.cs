@@ -371,14 +371,16 @@ namespace Data {
 									// After deletion the entity is marked Modificada rather than
 									// Eliminada.
 									oProperty.SetValue(pEntidad, eEstado.Modificada, null);
-									// Unlike Insert and Update, the save here does not raise
-									// PermitirGuardar.
+									// As Insert and Update do, the save raises PermitirGuardar, so the
+									// delete reaches the changes file the sync sends.
 									if (pGuardarArchivo) {
+										DataService.PermitirGuardar = true;
 										if (!existeArchivo) {
 											DataService.SaveDataSourceChanges();
 										} else {
 											DataService.SaveDataSourceChangesGeneral();
 										}
+										DataService.PermitirGuardar = false;
 									}
 								}
 							}

@@ -646,6 +646,21 @@ namespace Data
                                 }
                             }
                             break;
+                        case "InformeAsistencia":
+                            // The actions and materials of a new attendance report follow it to
+                            // the server's id.
+                            foreach (string strTablaHija in new[] { "AccionIncidencia", "MaterialAsistencia" })
+                            {
+                                DataTable dtHija = GestorArchivos.ArchivoDat.Ds.Tables[strTablaHija];
+                                if (dtHija != null && idCliente != idServidor)
+                                {
+                                    foreach (DataRow rowSel in dtHija.Select("IdObjInformeAsistencia=" + idCliente.ToString()))
+                                    {
+                                        rowSel["IdObjInformeAsistencia"] = idServidor;
+                                    }
+                                }
+                            }
+                            break;
                         // Unlisted tables have no dependent references to rewrite.
                         default:
                             break;

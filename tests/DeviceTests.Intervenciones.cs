@@ -1,0 +1,60 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The intervention INT-0001 through the device: the Dashboard technician (tecnico2, whose
+    /// configuration sets UsarDashBoard) starts on Dashboard, opens it and works on its pages.
+    /// </summary>
+    public class DeviceTestsIntervenciones
+    {
+        static readonly string[] Entrar = { "type txtUsuario tecnico2", "type txtPassword abcd", "tap btnEntrar" };
+
+        static string Tras(string pantalla, string comando) => pantalla.Substring(pantalla.LastIndexOf("> " + comando, StringComparison.Ordinal));
+
+        [Fact]
+        public void ElInicioEsElDashboardSoloParaElTecnicoConUsarDashBoard()
+        {
+            string pantalla = DeviceTests.Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar");
+            Assert.Contains("== Trabajos", pantalla);
+            Assert.DoesNotContain("== Dashboard", pantalla);
+
+            pantalla = DeviceTests.Usar(Entrar);
+            Assert.Contains("== Dashboard", pantalla);
+            Assert.DoesNotContain("== Trabajos", pantalla);
+        }
+
+        [Fact]
+        public void ElTecnicoDelDashboardAbreUnaIntervencion()
+        {
+            string pantalla = DeviceTests.Usar(Entrar.Concat(new[] { "tap gridIntervencionPlanificadaTecnico 0", "tap btnGestionar" }).ToArray());
+            string centro = Tras(pantalla, "tap gridIntervencionPlanificadaTecnico 0");
+            Assert.Contains("== DasboardCentro", centro);
+            Assert.Contains("Incidencia | Puerta cortafuegos del garaje no cierra", centro);
+            Assert.Contains("Preventivo | Revision trimestral de extintores y BIEs", centro);
+            string datos = Tras(pantalla, "tap btnGestionar");
+            Assert.Contains("== MainTabs", datos);
+            Assert.Contains("txtObservacionesIntervencion TextView \"Llevar muelle de repuesto\"", datos);
+        }
+
+        [Fact]
+        public void ElTecnicoAnadeUnGastoYUnaAccionDeLaIncidencia_ElServidorLosTiene()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, Entrar.Concat(new[] {
+                "tap gridIntervencionPlanificadaTecnico 0", "tap btnGestionar", "tap btnTres", "tap btnAgregarGasto",
+                "pick spDlgGastos 1", "type txtDlgImporteGasto 12.5", "type txtObservacionesIntervencion Peaje", "tap btnAceptarGasto",
+                "back", "tap grdTrabajosCentro 0", "tap btnDos", "tap ibtFichaAccionesIncidenciaNuevo", "pick ddlListaAccion 0",
+                "type txtAccionIncidenciaHoras 1.5", "type txtHistorialDatosAsociadosObservacionesInternas Muelle cambiado", "tap btn_seleccion_aceptar" }).ToArray());
+            Assert.Contains("[0] 12,5 | Dietas | 1", Tras(pantalla, "tap btnAceptarGasto"));
+            string accion = Tras(pantalla, "tap btn_seleccion_aceptar");
+            Assert.Contains("[0] Reparacion | 1,5", accion);
+            Assert.Contains("txt_ultima_sincro        TextView \"Ultima sincro:", accion);
+            string servidor = DeviceTests.Servidor(carpeta);
+            Assert.Contains("<ob>Peaje</ob>", servidor);
+            Assert.Contains("<descripcionaccion>Reparacion</descripcionaccion>", servidor);
+        }
+    }
+}

@@ -50,6 +50,7 @@ namespace Device
                     {
                         string[] q = resto.Split(' ', 2);
                         View v = Buscar(q[0]) ?? throw new ComandoInvalido("no view '" + q[0] + "' on the screen");
+                        if (v is DatePicker || v is TimePicker) return Fijar(v, q.Length > 1 ? q[1].Trim() : "");
                         if (!(v is TextView t)) throw new ComandoInvalido(q[0] + " is not a text field");
                         if (!v.Enabled) return "(" + q[0] + " is disabled)";
                         v.RequestFocus();
@@ -63,23 +64,29 @@ namespace Device
                         return null;
                     }
                 case "pick": return Elegir(resto);
+                case "sign": return Firmar(resto);
+                case "scan":
+                    if (resto.Length == 0) throw new ComandoInvalido("scan <code>");
+                    return Phone.Escanear(resto) ? null : "(no scan is waiting: the code is kept for the next scan)";
                 case "menu": return Menu(resto);
                 default: return "unknown command. " + Ayuda;
             }
         }
 
-        static Dialog DialogoArriba => Phone.Dialogos.LastOrDefault();
+        static Dialog DialogoArriba => Phone.DialogosEnOrden().FirstOrDefault();
 
-        /// <summary>The windows the finger can reach: the top dialog, else the activity.</summary>
+        /// <summary>The windows the finger can reach: the dialogs on the screen, the top one first
+        /// (those left over a lower activity too, which the device shows); the activity when no
+        /// dialog of its own covers it.</summary>
         static IEnumerable<View> Raices()
         {
-            var d = DialogoArriba;
-            if (d != null)
+            var dialogos = Phone.DialogosEnOrden();
+            foreach (var d in dialogos)
             {
                 if (d.Contenido != null) yield return d.Contenido;
                 if (d is AlertDialog ad) foreach (var b in ad.Botones.Values) yield return b;
-                yield break;
             }
+            if (dialogos.Any(d => !(d.Context is Activity a) || a == Phone.Actual)) yield break;
             if (Phone.Actual?.ActionBar.Barra != null && Phone.Actual.ActionBar.IsShowing) yield return Phone.Actual.ActionBar.Barra;
             if (Phone.Actual?.Contenido != null) yield return Phone.Actual.Contenido;
         }
@@ -88,18 +95,64 @@ namespace Device
         {
             if (v == null || v.Visibility != ViewStates.Visible) yield break;
             yield return v;
-            if (v is ViewGroup g && !(v is AdapterView))
+            if (v is ViewGroup g && !(v is AdapterView) && !(v is SignaturePad.SignaturePadView))
                 foreach (var h in g.Hijos) foreach (var x in Visibles(h)) yield return x;
             if (v is ListView lv) foreach (var h in lv.Cabeceras) foreach (var x in Visibles(h)) yield return x;
         }
 
-        /// <summary>A visible view by id name, else by its exact text, else by a text containing it.</summary>
+        /// <summary>A visible view by id name, else by its exact text, else by a text containing it,
+        /// else by its kind (e.g. DatePicker: a platform dialog's picker has no id of the app).</summary>
         public static View Buscar(string clave)
         {
             var todas = Raices().SelectMany(Visibles).ToList();
             return todas.FirstOrDefault(v => string.Equals(v.IdNombre, clave, StringComparison.OrdinalIgnoreCase))
-                ?? todas.FirstOrDefault(v => v is TextView t && string.Equals(t.Text.Trim(), clave, StringComparison.OrdinalIgnoreCase))
-                ?? todas.FirstOrDefault(v => v is TextView t && t.Text.Length > 0 && t.Text.Contains(clave, StringComparison.OrdinalIgnoreCase));
+                ?? todas.FirstOrDefault(v => Rotulo(v) is string t && string.Equals(t.Trim(), clave, StringComparison.OrdinalIgnoreCase))
+                ?? todas.FirstOrDefault(v => Rotulo(v) is string t && t.Length > 0 && t.Contains(clave, StringComparison.OrdinalIgnoreCase))
+                ?? todas.FirstOrDefault(v => string.Equals(v.GetType().Name, clave, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>type into a date picker (16/12/2026) or a time picker (10:30): the wheels turn to it.</summary>
+        static string Fijar(View v, string valor)
+        {
+            var cultura = System.Globalization.CultureInfo.InvariantCulture;
+            if (!v.Enabled) return "(" + (v.IdNombre ?? v.GetType().Name) + " is disabled)";
+            if (v is DatePicker dp)
+            {
+                if (!DateTime.TryParseExact(valor, new[] { "d/M/yyyy", "yyyy-MM-dd" }, cultura, System.Globalization.DateTimeStyles.None, out DateTime f))
+                    throw new ComandoInvalido("a date such as 16/12/2026");
+                dp.UpdateDate(f.Year, f.Month - 1, f.Day);
+                return null;
+            }
+            if (!DateTime.TryParseExact(valor, new[] { "H:mm", "H:mm:ss" }, cultura, System.Globalization.DateTimeStyles.None, out DateTime h))
+                throw new ComandoInvalido("a time such as 10:30");
+            var tp = (TimePicker)v;
+            tp.Hour = h.Hour;
+            tp.Minute = h.Minute;
+            return null;
+        }
+
+        /// <summary>The text a view shows: a text view's, a signature pad's caption.</summary>
+        static string Rotulo(View v) => v is TextView t ? t.Text : v is SignaturePad.SignaturePadView p ? p.Caption.Text : null;
+
+        /// <summary>sign [id|text]: the finger signs on a pad (that view, the pad it is in or the
+        /// first in it; with no id, the first pad the finger reaches, a dialog's before the screen's).</summary>
+        static string Firmar(string clave)
+        {
+            SignaturePad.SignaturePadView pad;
+            if (clave.Length == 0)
+                pad = Raices().SelectMany(Visibles).OfType<SignaturePad.SignaturePadView>().FirstOrDefault()
+                    ?? throw new ComandoInvalido("no signature pad on the screen");
+            else
+            {
+                View v = Buscar(clave) ?? throw new ComandoInvalido("no view '" + clave + "' on the screen");
+                pad = v as SignaturePad.SignaturePadView;
+                for (var p = v.Parent as View; pad == null && p != null; p = p.Parent as View) pad = p as SignaturePad.SignaturePadView;
+                pad ??= Visibles(v).OfType<SignaturePad.SignaturePadView>().FirstOrDefault()
+                    ?? throw new ComandoInvalido("no signature pad at '" + clave + "'");
+            }
+            if (!pad.Enabled) return "(the pad is disabled)";
+            int n = pad.Firmar();
+            return n < 0 ? "(the app took the touch on the pad: nothing drawn)" : n == 0 ? "(the pad takes no strokes)" : null;
         }
 
         static string Tocar(string clave)
@@ -110,7 +163,7 @@ namespace Device
                 var i = sub.Visibles.FirstOrDefault(x => Coincide(x, clave));
                 if (i != null) { Phone.ElegirMenu(i); return null; }
             }
-            if (DialogoArriba is AlertDialog ad && ad.Items != null)
+            foreach (var ad in Phone.DialogosEnOrden().OfType<AlertDialog>().Where(x => x.Items != null))
             {
                 int k = Array.FindIndex(ad.Items, x => string.Equals(x, clave, StringComparison.OrdinalIgnoreCase));
                 if (k >= 0) { ad.ElegirItem(k); return null; }

@@ -82,8 +82,9 @@ namespace BaseNegocio
         /// and saves the data file that holds the table, so the change reaches the sync. The third
         /// argument says whether the entity is new, as the callers use it (DocumentoGlobalNE adds
         /// with true and edits with false; FichasIncidencia and DetalleRevision pass their
-        /// bNuevo / esNuevo): the entity's Estado says the same. guardarAuditoria is accepted for
-        /// the callers: the local store keeps no audit table.
+        /// bNuevo / esNuevo): the entity's Estado says the same. It keeps the name global, by which
+        /// DetalleRevisionListViewAdapter passes it. guardarAuditoria is accepted for the callers:
+        /// the local store keeps no audit table.
         /// </summary>
         public bool Guardar(ref T pEntidad, bool guardarAuditoria = true, bool global = true)
         {

@@ -50,7 +50,8 @@ namespace Tests
             Assert.DoesNotContain("Cliente avisa de goteo", servidor);
             Assert.Contains("<descripcion>Cambiada la junta de la BIE</descripcion>\n    <tipoAviso>1</tipoAviso>", servidor);
             Assert.Contains("<descripcion>Pasamos el jueves</descripcion>\n    <tipoAviso>2</tipoAviso>", servidor);
-            Assert.Contains("<observacion>Foto de la junta</observacion>", servidor);
+            // Added, then removed: the removal reached the server too.
+            Assert.DoesNotContain("Foto de la junta", servidor);
         }
 
         [Fact]

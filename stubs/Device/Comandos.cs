@@ -65,6 +65,16 @@ namespace Device
                     }
                 case "pick": return Elegir(resto);
                 case "sign": return Firmar(resto);
+                case "gps":
+                    {
+                        string[] q = resto.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                        var c = System.Globalization.CultureInfo.InvariantCulture;
+                        if (q.Length != 2 || !double.TryParse(q[0], System.Globalization.NumberStyles.Float, c, out double lat) || !double.TryParse(q[1], System.Globalization.NumberStyles.Float, c, out double lon)
+                            || Math.Abs(lat) > 90 || Math.Abs(lon) > 180)
+                            throw new ComandoInvalido("gps <latitude> <longitude>, e.g. gps 43.2630 -2.9350");
+                        Phone.Ubicar(lat, lon);
+                        return null;
+                    }
                 case "scan":
                     if (resto.Length == 0) throw new ComandoInvalido("scan <code>");
                     return Phone.Escanear(resto) ? null : "(no scan is waiting: the code is kept for the next scan)";

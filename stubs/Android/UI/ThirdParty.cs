@@ -2,7 +2,7 @@
 // FlatUI (FlatButton, the theme calls: nothing is drawn, the theme is kept), Plugin.FirebaseCrashlytics
 // (the crash-reporting service: RecordException writes the exception to the device's log),
 // AndroidX.Core's ActivityCompat, Android.Runtime.AndroidEnvironment's unhandled-exception hook,
-// and Android.Locations (this device has no location provider).
+// and Android.Locations (the device's position, given by the command "gps").
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -129,16 +129,63 @@ namespace Android.Locations
         public Power PowerRequirement { get; set; }
     }
 
-    /// <summary>This device has no location provider: no fixes ever arrive.</summary>
+    /// <summary>The device's location service: the GPS and network providers report the position
+    /// the device is given (the command "gps"); none is known before that. Listeners registered
+    /// with RequestLocationUpdates hear each new position on the UI thread, and the current one
+    /// when they register.</summary>
     public partial class LocationManager : Java.Lang.Object
     {
         public const string GpsProvider = "gps", NetworkProvider = "network", PassiveProvider = "passive";
-        public IList<string> AllProviders => new List<string>();
-        public IList<string> GetProviders(Criteria criteria, bool enabledOnly) => new List<string>();
-        public string GetBestProvider(Criteria criteria, bool enabledOnly) => null;
-        public bool IsProviderEnabled(string provider) => false;
-        public Location GetLastKnownLocation(string provider) => null;
-        public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener) { }
-        public void RemoveUpdates(ILocationListener listener) { }
+        public IList<string> AllProviders => new List<string> { PassiveProvider, GpsProvider, NetworkProvider };
+        public IList<string> GetProviders(Criteria criteria, bool enabledOnly) => new List<string> { GpsProvider, NetworkProvider };
+        public string GetBestProvider(Criteria criteria, bool enabledOnly) => criteria?.Accuracy == Accuracy.Coarse ? NetworkProvider : GpsProvider;
+        public bool IsProviderEnabled(string provider) => AllProviders.Contains(provider);
+        public Location GetLastKnownLocation(string provider) => IsProviderEnabled(provider) ? Phone.Fijo(provider) : null;
+        public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
+        {
+            lock (Phone.OyentesUbicacion) Phone.OyentesUbicacion.Add((provider, listener));
+            if (Phone.Fijo(provider) is Location l) Phone.Post(() => listener.OnLocationChanged(l));
+        }
+        public void RemoveUpdates(ILocationListener listener)
+        {
+            lock (Phone.OyentesUbicacion) Phone.OyentesUbicacion.RemoveAll(o => o.Item2 == listener);
+        }
+    }
+}
+
+namespace Android.StandIn
+{
+    public static partial class Phone
+    {
+        static double? latitud, longitud;
+        static long instante;
+        internal static readonly List<(string, Android.Locations.ILocationListener)> OyentesUbicacion = new List<(string, Android.Locations.ILocationListener)>();
+
+        /// <summary>The provider's fix of the device's position, or null while it has none.</summary>
+        internal static Android.Locations.Location Fijo(string proveedor)
+        {
+            if (latitud == null) return null;
+            return new Android.Locations.Location(proveedor)
+            {
+                Latitude = latitud.Value, Longitude = longitud.Value, Time = instante,
+                Accuracy = proveedor == Android.Locations.LocationManager.NetworkProvider ? 30 : 5,
+            };
+        }
+
+        /// <summary>The device is at this position (the command "gps"): the providers report it and
+        /// the registered listeners hear of it.</summary>
+        public static void Ubicar(double lat, double lon)
+        {
+            latitud = lat;
+            longitud = lon;
+            instante = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            List<(string, Android.Locations.ILocationListener)> oyentes;
+            lock (OyentesUbicacion) oyentes = new List<(string, Android.Locations.ILocationListener)>(OyentesUbicacion);
+            foreach (var (proveedor, oyente) in oyentes)
+            {
+                var l = Fijo(proveedor);
+                Post(() => oyente.OnLocationChanged(l));
+            }
+        }
     }
 }

@@ -75,6 +75,7 @@ namespace Device
                         Phone.Ubicar(lat, lon);
                         return null;
                     }
+                case "push": return Empujar(resto);
                 case "scan":
                     if (resto.Length == 0) throw new ComandoInvalido("scan <code>");
                     return Phone.Escanear(resto) ? null : "(no scan is waiting: the code is kept for the next scan)";
@@ -119,6 +120,26 @@ namespace Device
                 ?? todas.FirstOrDefault(v => Rotulo(v) is string t && string.Equals(t.Trim(), clave, StringComparison.OrdinalIgnoreCase))
                 ?? todas.FirstOrDefault(v => Rotulo(v) is string t && t.Length > 0 && t.Contains(clave, StringComparison.OrdinalIgnoreCase))
                 ?? todas.FirstOrDefault(v => string.Equals(v.GetType().Name, clave, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>push &lt;title&gt; | &lt;body&gt; | key=value ...: a message to the app's messaging
+        /// service; with no title and no body it carries data only. After the second bar come the
+        /// data keys, each key=value, separated by bars or spaces (a value runs on to the next key=).</summary>
+        static string Empujar(string resto)
+        {
+            string[] p = resto.Split('|');
+            var datos = new Dictionary<string, string>();
+            string clave = null;
+            foreach (string parte in p.Skip(2))
+                foreach (string palabra in parte.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                {
+                    var m = System.Text.RegularExpressions.Regex.Match(palabra, "^([A-Za-z_][\\w.-]*)=(.*)$");
+                    if (m.Success) datos[clave = m.Groups[1].Value] = m.Groups[2].Value;
+                    else if (clave != null) datos[clave] += " " + palabra;
+                    else throw new ComandoInvalido("push <title> | <body> | key=value ...");
+                }
+            if (!Phone.Push(p[0].Trim(), p.Length > 1 ? p[1].Trim() : "", datos)) return "(the app has no messaging service)";
+            return null;
         }
 
         /// <summary>type into a date picker (16/12/2026) or a time picker (10:30): the wheels turn to it.</summary>

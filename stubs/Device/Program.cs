@@ -100,7 +100,12 @@ namespace Device
             if (lanzador == null) return "(the app has no activity with MainLauncher = true)";
             Phone.Iniciar(new Android.Content.Intent(aplicacion, lanzador) { Action = "android.intent.action.MAIN" }, -1, null);
             Phone.Procesar();
-            return Pantalla.Mostrar();
+            // The push service registers the app and hands it its token.
+            string nota = null;
+            try { Phone.TokenNuevo(); }
+            catch (Exception ex) { nota = Fallo(ex); }
+            Phone.Procesar();
+            return (nota != null ? nota + "\n" : "") + Pantalla.Mostrar();
         }
 
         public void Apagar()
@@ -115,17 +120,19 @@ namespace Device
             string respuesta;
             try { respuesta = Comandos.Ejecutar(linea); }
             catch (ComandoInvalido ex) { respuesta = "! " + ex.Message; }
-            catch (Exception ex)
-            {
-                // The app's own handler threw (on a phone: a crash report).
-                Exception e = ex is TargetInvocationException t ? t.InnerException : ex;
-                Android.Runtime.AndroidEnvironment.Avisar(e);
-                Phone.Registrar("uncaught: " + e);
-                respuesta = "! app error: " + e.GetType().Name + ": " + e.Message;
-            }
+            catch (Exception ex) { respuesta = Fallo(ex); }
             Phone.Procesar();
             if (respuesta != null) return respuesta + "\n" + Pantalla.Mostrar();
             return Pantalla.Mostrar();
+        }
+
+        /// <summary>The app's own code threw (on a phone: a crash report).</summary>
+        static string Fallo(Exception ex)
+        {
+            Exception e = ex is TargetInvocationException t ? t.InnerException : ex;
+            Android.Runtime.AndroidEnvironment.Avisar(e);
+            Phone.Registrar("uncaught: " + e);
+            return "! app error: " + e.GetType().Name + ": " + e.Message;
         }
 
         async void Atender()

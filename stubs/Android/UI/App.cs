@@ -51,7 +51,9 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public partial class IntentFilterAttribute : Attribute
     {
-        public IntentFilterAttribute(string[] actions) { }
+        public IntentFilterAttribute(string[] actions) { Actions = actions; }
+        /// <summary>The actions the component answers (the manifest's intent filter).</summary>
+        public string[] Actions { get; }
         public string[] Categories { get; set; }
         public string DataScheme { get; set; }
     }

@@ -91,6 +91,15 @@ namespace Android.StandIn
         /// <summary>An async handler is still running, or a progress dialog is up.</summary>
         static bool Ocupado => Volatile.Read(ref operaciones) > 0 || Dialogos.Any(d => d is ProgressDialog);
 
+        /// <summary>Runs the UI queue until the condition holds (work on another thread the device
+        /// waits for), or until the limit.</summary>
+        public static void Bombear(Func<bool> hecho, int limiteMs = 120000)
+        {
+            DateTime fin = DateTime.Now.AddMilliseconds(limiteMs);
+            while (!hecho() && DateTime.Now < fin)
+                if (cola.TryTake(out Action a, 20)) Ejecutar(a);
+        }
+
         /// <summary>Runs the UI queue for a while (the device's "wait").</summary>
         public static void Esperar(int ms)
         {

@@ -355,11 +355,11 @@ namespace Java.IO
 
 namespace Firebase.Iid
 {
-    /// <summary>The push token: none on this device (no push service).</summary>
+    /// <summary>The push token: this device's (Android.StandIn.Phone.TokenMensajeria).</summary>
     public partial class FirebaseInstanceId : Java.Lang.Object
     {
         public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
-        public string Token => null;
+        public string Token => Phone.TokenMensajeria;
     }
 }
 

@@ -1,13 +1,20 @@
 // The device's commands (one a line):
 //   tap <id|text>          tap a view, a dialog button, a dialog list item or an open menu's item
 //   tap <list> <n> [id]    tap row n of a list, or the view id (or text) inside that row (g.c id: in an expandable list)
-//   type <id> <text>       put text into a field (replacing what it had)
+//   type <id> <text>       put text into a field (replacing what it had); a date (16/12/2026) into a
+//                          DatePicker, a time (10:30) into a TimePicker
 //   pick <id> <n>          choose row n of a list / item n of a spinner (g or g.c in an expandable list;
 //                          "pick dialog <n>" a dialog's list item)
 //   hold <id|text> [n]     long-press a view, or row n of a list
 //   menu <id|title>        press an item of the options menu
 //   enter <id>             press the keyboard's action key in a field
 //   back                   the back key
+//   sign [id|text]         draw a signature on a signature pad (that view, the pad it is in or holds;
+//                          with no id, the first pad the finger reaches)
+//   scan <code>            the barcode scanner on the screen reads the code (else it waits for the next scan)
+//   gps <lat> <lon>        the device is at this position (the location providers and their listeners)
+//   push <title> | <body> | key=value ...
+//                          a push message to the app's messaging service (no title and body: data only)
 //   wifi on|off            switch the device's network (the app's connectivity checks)
 //   screen                 show the screen again
 //   wait [seconds]         let the app run a while (default 2 s), then show the screen
@@ -30,7 +37,8 @@ namespace Device
 
     public static class Comandos
     {
-        public const string Ayuda = "commands: tap <id|text> | tap <list> <n> [id] | type <id> <text> | pick <id> <n> | hold <id|text> [n] | menu <id|title> | enter <id> | back | wifi on|off | screen | wait [s] | quit";
+        public const string Ayuda = "commands: tap <id|text> | tap <list> <n> [id] | type <id> <text|16/12/2026|10:30> | pick <id> <n> | hold <id|text> [n] | menu <id|title> | enter <id> | back"
+            + " | sign [id|text] | scan <code> | gps <lat> <lon> | push <title> | <body> | key=value ... | wifi on|off | screen | wait [s] | quit";
 
         /// <summary>Runs a command on the UI thread; returns a note for the screen, or null.</summary>
         public static string Ejecutar(string linea)

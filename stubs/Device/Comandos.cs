@@ -94,20 +94,25 @@ namespace Device
 
         static Dialog DialogoArriba => Phone.DialogosEnOrden().FirstOrDefault();
 
-        /// <summary>The windows the finger can reach: the dialogs on the screen, the top one first
-        /// (those left over a lower activity too, which the device shows); the activity when no
-        /// dialog of its own covers it.</summary>
+        /// <summary>The windows the finger can reach, in this order: the dialogs over the activity
+        /// (the top one first), else the activity itself; then the dialogs left open over the
+        /// activities below it, which the device shows.</summary>
         static IEnumerable<View> Raices()
         {
             var dialogos = Phone.DialogosEnOrden();
-            foreach (var d in dialogos)
+            bool Propio(Dialog d) => !(d.Context is Activity a) || a == Phone.Actual;
+            IEnumerable<View> Vistas(Dialog d)
             {
                 if (d.Contenido != null) yield return d.Contenido;
                 if (d is AlertDialog ad) foreach (var b in ad.Botones.Values) yield return b;
             }
-            if (dialogos.Any(d => !(d.Context is Activity a) || a == Phone.Actual)) yield break;
-            if (Phone.Actual?.ActionBar.Barra != null && Phone.Actual.ActionBar.IsShowing) yield return Phone.Actual.ActionBar.Barra;
-            if (Phone.Actual?.Contenido != null) yield return Phone.Actual.Contenido;
+            foreach (var v in dialogos.Where(Propio).SelectMany(Vistas)) yield return v;
+            if (!dialogos.Any(Propio))
+            {
+                if (Phone.Actual?.ActionBar.Barra != null && Phone.Actual.ActionBar.IsShowing) yield return Phone.Actual.ActionBar.Barra;
+                if (Phone.Actual?.Contenido != null) yield return Phone.Actual.Contenido;
+            }
+            foreach (var v in dialogos.Where(d => !Propio(d)).SelectMany(Vistas)) yield return v;
         }
 
         static IEnumerable<View> Visibles(View v)

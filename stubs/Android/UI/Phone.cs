@@ -78,7 +78,7 @@ namespace Android.StandIn
                     if ((c - cpu).TotalMilliseconds > 0.02 * (DateTime.Now - medida).TotalMilliseconds) activa = DateTime.Now;
                     cpu = c;
                     medida = DateTime.Now;
-                    if (DateTime.Now - activa >= TimeSpan.FromSeconds(5)) return;
+                    if (DateTime.Now - activa >= TimeSpan.FromSeconds(3)) return;
                 }
             }
         }

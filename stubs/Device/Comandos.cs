@@ -1,13 +1,20 @@
 // The device's commands (one a line):
 //   tap <id|text>          tap a view, a dialog button, a dialog list item or an open menu's item
 //   tap <list> <n> [id]    tap row n of a list, or the view id (or text) inside that row (g.c id: in an expandable list)
-//   type <id> <text>       put text into a field (replacing what it had)
+//   type <id> <text>       put text into a field (replacing what it had); a date (16/12/2026) into a
+//                          DatePicker, a time (10:30) into a TimePicker
 //   pick <id> <n>          choose row n of a list / item n of a spinner (g or g.c in an expandable list;
 //                          "pick dialog <n>" a dialog's list item)
 //   hold <id|text> [n]     long-press a view, or row n of a list
 //   menu <id|title>        press an item of the options menu
 //   enter <id>             press the keyboard's action key in a field
 //   back                   the back key
+//   sign [id|text]         draw a signature on a signature pad (that view, the pad it is in or holds;
+//                          with no id, the first pad the finger reaches)
+//   scan <code>            the barcode scanner on the screen reads the code (else it waits for the next scan)
+//   gps <lat> <lon>        the device is at this position (the location providers and their listeners)
+//   push <title> | <body> | key=value ...
+//                          a push message to the app's messaging service (no title and body: data only)
 //   wifi on|off            switch the device's network (the app's connectivity checks)
 //   screen                 show the screen again
 //   wait [seconds]         let the app run a while (default 2 s), then show the screen
@@ -30,7 +37,8 @@ namespace Device
 
     public static class Comandos
     {
-        public const string Ayuda = "commands: tap <id|text> | tap <list> <n> [id] | type <id> <text> | pick <id> <n> | hold <id|text> [n] | menu <id|title> | enter <id> | back | wifi on|off | screen | wait [s] | quit";
+        public const string Ayuda = "commands: tap <id|text> | tap <list> <n> [id] | type <id> <text|16/12/2026|10:30> | pick <id> <n> | hold <id|text> [n] | menu <id|title> | enter <id> | back"
+            + " | sign [id|text] | scan <code> | gps <lat> <lon> | push <title> | <body> | key=value ... | wifi on|off | screen | wait [s] | quit";
 
         /// <summary>Runs a command on the UI thread; returns a note for the screen, or null.</summary>
         public static string Ejecutar(string linea)
@@ -65,6 +73,17 @@ namespace Device
                     }
                 case "pick": return Elegir(resto);
                 case "sign": return Firmar(resto);
+                case "gps":
+                    {
+                        string[] q = resto.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                        var c = System.Globalization.CultureInfo.InvariantCulture;
+                        if (q.Length != 2 || !double.TryParse(q[0], System.Globalization.NumberStyles.Float, c, out double lat) || !double.TryParse(q[1], System.Globalization.NumberStyles.Float, c, out double lon)
+                            || Math.Abs(lat) > 90 || Math.Abs(lon) > 180)
+                            throw new ComandoInvalido("gps <latitude> <longitude>, e.g. gps 43.2630 -2.9350");
+                        Phone.Ubicar(lat, lon);
+                        return null;
+                    }
+                case "push": return Empujar(resto);
                 case "scan":
                     if (resto.Length == 0) throw new ComandoInvalido("scan <code>");
                     return Phone.Escanear(resto) ? null : "(no scan is waiting: the code is kept for the next scan)";
@@ -75,20 +94,25 @@ namespace Device
 
         static Dialog DialogoArriba => Phone.DialogosEnOrden().FirstOrDefault();
 
-        /// <summary>The windows the finger can reach: the dialogs on the screen, the top one first
-        /// (those left over a lower activity too, which the device shows); the activity when no
-        /// dialog of its own covers it.</summary>
+        /// <summary>The windows the finger can reach, in this order: the dialogs over the activity
+        /// (the top one first), else the activity itself; then the dialogs left open over the
+        /// activities below it, which the device shows.</summary>
         static IEnumerable<View> Raices()
         {
             var dialogos = Phone.DialogosEnOrden();
-            foreach (var d in dialogos)
+            bool Propio(Dialog d) => !(d.Context is Activity a) || a == Phone.Actual;
+            IEnumerable<View> Vistas(Dialog d)
             {
                 if (d.Contenido != null) yield return d.Contenido;
                 if (d is AlertDialog ad) foreach (var b in ad.Botones.Values) yield return b;
             }
-            if (dialogos.Any(d => !(d.Context is Activity a) || a == Phone.Actual)) yield break;
-            if (Phone.Actual?.ActionBar.Barra != null && Phone.Actual.ActionBar.IsShowing) yield return Phone.Actual.ActionBar.Barra;
-            if (Phone.Actual?.Contenido != null) yield return Phone.Actual.Contenido;
+            foreach (var v in dialogos.Where(Propio).SelectMany(Vistas)) yield return v;
+            if (!dialogos.Any(Propio))
+            {
+                if (Phone.Actual?.ActionBar.Barra != null && Phone.Actual.ActionBar.IsShowing) yield return Phone.Actual.ActionBar.Barra;
+                if (Phone.Actual?.Contenido != null) yield return Phone.Actual.Contenido;
+            }
+            foreach (var v in dialogos.Where(d => !Propio(d)).SelectMany(Vistas)) yield return v;
         }
 
         static IEnumerable<View> Visibles(View v)
@@ -109,6 +133,26 @@ namespace Device
                 ?? todas.FirstOrDefault(v => Rotulo(v) is string t && string.Equals(t.Trim(), clave, StringComparison.OrdinalIgnoreCase))
                 ?? todas.FirstOrDefault(v => Rotulo(v) is string t && t.Length > 0 && t.Contains(clave, StringComparison.OrdinalIgnoreCase))
                 ?? todas.FirstOrDefault(v => string.Equals(v.GetType().Name, clave, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>push &lt;title&gt; | &lt;body&gt; | key=value ...: a message to the app's messaging
+        /// service; with no title and no body it carries data only. After the second bar come the
+        /// data keys, each key=value, separated by bars or spaces (a value runs on to the next key=).</summary>
+        static string Empujar(string resto)
+        {
+            string[] p = resto.Split('|');
+            var datos = new Dictionary<string, string>();
+            string clave = null;
+            foreach (string parte in p.Skip(2))
+                foreach (string palabra in parte.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                {
+                    var m = System.Text.RegularExpressions.Regex.Match(palabra, "^([A-Za-z_][\\w.-]*)=(.*)$");
+                    if (m.Success) datos[clave = m.Groups[1].Value] = m.Groups[2].Value;
+                    else if (clave != null) datos[clave] += " " + palabra;
+                    else throw new ComandoInvalido("push <title> | <body> | key=value ...");
+                }
+            if (!Phone.Push(p[0].Trim(), p.Length > 1 ? p[1].Trim() : "", datos)) return "(the app has no messaging service)";
+            return null;
         }
 
         /// <summary>type into a date picker (16/12/2026) or a time picker (10:30): the wheels turn to it.</summary>

@@ -1,20 +1,44 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using Xunit;
 
 namespace Tests
 {
-    /// <summary>A pickup on the device: the technician writes its notes, saves, syncs and opens it again.</summary>
+    /// <summary>
+    /// Pickups, deliveries and the workshop on the device: the lists, a pickup's card (its notes,
+    /// dates, equipment and closing) and what reaches the server.
+    /// </summary>
     public class DeviceTestsRecogida
     {
+        static readonly string[] Entrar = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar" };
+
+        /// <summary>The pickup RE26-00001 opened from its list.</summary>
+        static readonly string[] AbrirRecogida = Entrar.Concat(new[] { "tap btnRecogidaEntrega", "tap lstRecogidasEntregas 0 imgEntrarRecogidaEntrega", "tap btnDialogConfirmacionNO" }).ToArray();
+
+        static string Tras(string pantalla, string comando) => pantalla.Substring(pantalla.LastIndexOf("> " + comando, StringComparison.Ordinal));
+
+        /// <summary>What the device showed after that command, up to the next one.</summary>
+        static string Paso(string pantalla, string comando)
+        {
+            string tras = Tras(pantalla, comando);
+            int fin = tras.IndexOf("\n> ", StringComparison.Ordinal);
+            return fin < 0 ? tras : tras.Substring(0, fin);
+        }
+
+        /// <summary>The rows of a table of the server stand-in's store after a run.</summary>
+        static XElement[] Filas(string carpeta, string tabla) => XDocument.Parse(DeviceTests.Servidor(carpeta)).Root.Elements(tabla).ToArray();
+
+        static string Campo(XElement fila, string nombre) => (string)fila.Element(nombre) ?? "";
+
         [Fact]
         public void ElTecnicoAnotaLaRecogida_LaGuardaYSincroniza()
         {
             string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
-                "tap btnRecogidaEntrega", "tap lstRecogidasEntregas 0 imgEntrarRecogidaEntrega", "tap btnDialogConfirmacionNO",
+            string pantalla = DeviceTests.UsarEn(carpeta, AbrirRecogida.Concat(new[] {
                 "type txtObservacion Retirados 2 extintores del garaje", "tap bt_guardar", "tap btnCerrarMainTab",
-                "tap imgActualizarIcono", "wait 4", "tap lstRecogidasEntregas 0 imgEntrarRecogidaEntrega");
+                "tap imgActualizarIcono", "wait 4", "tap lstRecogidasEntregas 0 imgEntrarRecogidaEntrega" }).ToArray());
 
             Assert.Contains("Los datos se han guardado correctamente", pantalla);
             string ficha = pantalla.Substring(pantalla.LastIndexOf("== MainTabsRecogidasEntregas", StringComparison.Ordinal));
@@ -22,6 +46,110 @@ namespace Tests
             Assert.Contains("txtObservacion           EditText \"Retirados 2 extintores del garaje\"", ficha);
             Assert.DoesNotContain("Sincronizando...", ficha);
             Assert.Contains("Retirados 2 extintores del garaje", DeviceTests.Servidor(carpeta));
+        }
+
+        [Fact]
+        public void DesdeTrabajosCadaIconoAbreSuLista_YLaRecogidaDelDiaAbreSuFicha()
+        {
+            string pantalla = DeviceTests.Usar(Entrar.Concat(new[] {
+                "tap imgRecogidas", "back", "tap imgEntregas", "back", "tap btnTaller", "back", "tap imgTaller", "back",
+                "tap list 3 entrar", "tap btnCancelarFechas" }).ToArray());
+
+            Assert.Contains("EN26-00001", Tras(pantalla, "tap imgEntregas"));
+            Assert.Contains("Listado de Entregas", Tras(pantalla, "tap imgEntregas"));
+            foreach (string icono in new[] { "tap btnTaller", "tap imgTaller" })
+            {
+                string taller = Paso(pantalla, icono);
+                Assert.Contains("lstListado               ListView, 1 rows", taller);
+                Assert.Contains("[0] TA26-00001 | ", taller);
+            }
+            string ficha = Tras(pantalla, "tap btnCancelarFechas");
+            Assert.Contains("lblIntervencionCabCodigoTitulo TextView \"Recogida:\"", ficha);
+            Assert.Contains("txtCodigo                TextView \"RE26-00001\"", ficha);
+        }
+
+        [Fact]
+        public void ElTecnicoCreaUnaRecogidaConSuFechaPrevista_YLlegaAlServidor()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, Entrar.Concat(new[] {
+                "tap btnRecogidaEntrega", "tap imgAñadirIcono", "pick cmbCliente 1", "pick comboCentro 1", "pick cmbTipoEquipamiento 1",
+                "pick cmbAlmacen 1", "type txtDescripcion Recogida nueva de extintores", "tap txtFechaPrevista",
+                "type datepickerFechaPrevista 16/12/2026", "type timepickerFechaPrevista 10:30", "tap btnAceptar", "tap bt_guardar", "wait 3" }).ToArray());
+
+            Assert.Contains("toast: Los datos se han guardado correctamente", pantalla);
+            Assert.Contains("txtFechaPrevista         TextView \"16/12/2026 10:30\"", Tras(pantalla, "wait 3"));
+            XElement nueva = Filas(carpeta, "Recogida").Single(f => Campo(f, "descripcion") == "Recogida nueva de extintores");
+            Assert.StartsWith("2026-12-16T10:30:00", Campo(nueva, "FechaPrevista"));
+            Assert.Equal("1", Campo(nueva, "IdObjCentro"));
+            Assert.Equal("1", Campo(nueva, "IdObjEstadoRecogida"));
+            Assert.NotEqual("", Campo(nueva, "codigo"));
+            Assert.Contains("txtCodigo                TextView \"" + Campo(nueva, "codigo") + "\"", Tras(pantalla, "wait 3"));
+        }
+
+        [Fact]
+        public void ElTecnicoAgregaEquiposDeLaListaYPorCodigo_QuitaUno_YMarcaOtroRecogido()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, AbrirRecogida.Concat(new[] {
+                "tap btnDos", "tap btnAgregarEquipo", "tap lstListado 0 Seleccionar", "tap Aceptar", "tap Si",
+                "hold EXT-0003", "back", "tap EXT-0003", "tap btnQuitarEquipo", "tap btnaceptar",
+                "tap buttonAgregarEquipo", "tap btnAceptar", "scan EXT-0003", "tap Completado",
+                "tap btnUno", "tap bt_guardar", "wait 3", "tap btnDos" }).ToArray());
+
+            Assert.Contains("[0] Seleccionar | EXT-0003 | Extintor polvo ABC 9 kg | PS-3310", Tras(pantalla, "tap btnAgregarEquipo"));
+            Assert.Contains("== DetalleRevisionEquipo", Tras(pantalla, "hold EXT-0003"));
+            Assert.DoesNotContain("EXT-0003", Paso(pantalla, "tap btnaceptar"));
+            string equipos = Tras(pantalla, "tap btnDos");
+            Assert.Contains("CheckedTextView \"Completado\" [x]", equipos);
+            Assert.Contains("TextView \"EXT-0003\"", equipos);
+
+            XElement[] enlaces = Filas(carpeta, "RecogidaEquipamiento").Where(f => Campo(f, "IdObjRecogida") == "1").ToArray();
+            Assert.Equal("1", Campo(enlaces.Single(f => Campo(f, "IdObjEquipamiento") == "3"), "completado"));
+            Assert.Single(enlaces, f => Campo(f, "IdObjEquipamiento") == "4");
+        }
+
+        [Fact]
+        public void ElTecnicoCierraLaRecogidaConLasDosFirmas_ElServidorRecibeElCierre()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, AbrirRecogida.Concat(new[] {
+                "tap btnCuatro", "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "back",
+                "sign Firma de Cliente", "sign", "tap imgAcoptarFirma", "back",
+                "type txtObservacionTecnico Sin incidencias", "tap imgGuardarObservaciones", "tap btnaceptar",
+                "type etDniCliente 12345678Z", "type etNombreApellido Ana Lopez", "type etObservTecnico Retirado el extintor",
+                "tap output_equipamientos", "tap btnGuardarCierre", "wait 3" }).ToArray());
+
+            Assert.Contains("toast: Las observaciones de la recogida se ha guardado correctamente", pantalla);
+            Assert.Contains("txtTexto2                TextView \"Total:0 Recogidos:0 Entregados:0\"", Tras(pantalla, "tap output_equipamientos"));
+            Assert.Contains("toast: El cierre de la recogida se ha guardado correctamente", pantalla);
+            XElement recogida = Filas(carpeta, "Recogida").Single(f => Campo(f, "codigo") == "RE26-00001");
+            Assert.Equal("3", Campo(recogida, "IdObjEstadoRecogida"));
+            Assert.Equal("1", Campo(recogida, "cerrada"));
+            Assert.Equal("12345678Z", Campo(recogida, "dnicliente"));
+            Assert.Equal("Retirado el extintor", Campo(recogida, "observaciontecnico"));
+            Assert.StartsWith("iVBOR", Campo(recogida, "firma"));
+            Assert.StartsWith("iVBOR", Campo(recogida, "firmacliente"));
+        }
+
+        [Fact]
+        public void ElTecnicoFiltraLasRecogidasPorEstadoYFechas()
+        {
+            string desde = DateTime.Today.ToString("dd/MM/yyyy"), hasta = DateTime.Today.AddDays(5).ToString("dd/MM/yyyy");
+            string pantalla = DeviceTests.Usar(Entrar.Concat(new[] {
+                "tap btnRecogidaEntrega", "tap imgFiltrarIcono", "pick spnCliente 1", "tap rbTecnicoOtrosTrabajos", "tap btnFiltrar",
+                "tap rbClienteDejaRecogida", "tap btnFechaDesde", "type date_picker " + desde, "tap save_button",
+                "tap btnFechaHasta", "type date_picker " + hasta, "tap save_button", "tap btnFiltrar", "tap btnCancelarCalendario" }).ToArray());
+
+            Assert.Contains("spnCentro                Spinner \"Todos\" (1/2)", Tras(pantalla, "pick spnCliente 1"));
+            string cumplidas = pantalla.Substring(pantalla.IndexOf("> tap btnFiltrar", StringComparison.Ordinal));
+            cumplidas = cumplidas.Substring(0, cumplidas.IndexOf("> tap rbClienteDejaRecogida", StringComparison.Ordinal));
+            Assert.Contains("lstRecogidasEntregas     ListView, 0 rows", cumplidas);
+            Assert.Contains("No se encontraron recogidas para los criterios especificados", cumplidas);
+            string lista = Tras(pantalla, "tap btnCancelarCalendario");
+            Assert.Contains("Listado de Recogidas - [ " + desde + " - " + hasta + " ]", lista);
+            Assert.Contains("lstRecogidasEntregas     ListView, 1 rows", lista);
+            Assert.Contains("RE26-00001", lista);
         }
     }
 }

@@ -10,11 +10,13 @@ namespace aaaaaaaaaaaaaa.Adapters
     /// <summary>
     /// The equipment of a pickup or delivery, shown in a plain LinearLayout (inside a horizontal
     /// scroll) rather than a ListView: one row view per equipment, drawn as the grid adapter draws
-    /// it, drawn again whenever the list changes. Tapping a row selects it.
+    /// it, drawn again whenever the list changes. Tapping a row selects it; a long press raises
+    /// ItemLongClick, as a list's row does.
     /// </summary>
     public class AdaptadorCargaEquipamientoRecogidaEntrega : GeneralListViewAdapter<DataRow>
     {
         public Action StrongClickHandler;
+        public EventHandler<AdapterView.ItemLongClickEventArgs> ItemLongClick;
         LinearLayout oLista;
         DataRowViewHolderCheckAlmacen oHolder;
 

@@ -1,12 +1,13 @@
 using Android.App;
 using Android.Views;
+using Android.Widget;
 
 namespace aaaaaaaaaaaaaa.Adapters
 {
     /// <summary>
     /// Binds one equipment row of AdaptadorCargaEquipamientoRecogidaEntrega: the row view drawn by
     /// the adapter (with its completed check), which selects the row when tapped and then runs the
-    /// adapter's StrongClickHandler.
+    /// adapter's StrongClickHandler, and raises the adapter's ItemLongClick when long-pressed.
     /// </summary>
     public class DataRowViewHolderCheckAlmacen
     {
@@ -29,6 +30,7 @@ namespace aaaaaaaaaaaaaa.Adapters
                 oAdaptador.SetSelectedItem(pPosicion, false);
                 (oAdaptador as AdaptadorCargaEquipamientoRecogidaEntrega)?.StrongClickHandler?.Invoke();
             };
+            oView.LongClick += (s, e) => (oAdaptador as AdaptadorCargaEquipamientoRecogidaEntrega)?.ItemLongClick?.Invoke(oView, new AdapterView.ItemLongClickEventArgs(true, null, oView, pPosicion, oAdaptador.GetItemId(pPosicion)));
             return oView;
         }
     }

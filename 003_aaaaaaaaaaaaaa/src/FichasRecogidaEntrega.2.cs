@@ -1126,6 +1126,7 @@ namespace aaaaaaaaaaaaaa
 									this.oEquiposAdapter.SetCheckEvent += oAdaptadorFicha.oLista.MarcarCompletado;
 									this.oEquiposAdapter.CheckEvent += oAdaptadorFicha.CambiarCompletado;
 									this.oEquiposAdapter.TextoCheck = "Completado";
+									((Adapters.AdaptadorCargaEquipamientoRecogidaEntrega)this.oEquiposAdapter).ItemLongClick += this.LstEquipos_ItemLongClick;
 
 									var listEquipo = ((HorizontalScrollView)oView.FindViewById(Resource.Id.layout_Equipos)).FindViewById<LinearLayout>(Resource.Id.lista_equipamiento);
 

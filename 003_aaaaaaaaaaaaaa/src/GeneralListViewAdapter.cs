@@ -194,7 +194,9 @@ namespace aaaaaaaaaaaaaa
                 SetFieldValueEvent?.Invoke(txt, args);
                 txt.Text = (args.CurrentValue == null || args.CurrentValue.ToString() == "") ? Convert.ToString(GetValor(oItem, strColumna)) : args.CurrentValue.ToString();
                 if (MaxLines > 0) txt.SetMaxLines(MaxLines);
-                txt.Click += (s, e) => FieldClickEvent?.Invoke(txt, new FieldClickEventArgs(strColumna, oItem));
+                // A cell nobody listens to passes the touch on to its row.
+                txt.Click += (s, e) => { if (FieldClickEvent != null) FieldClickEvent(txt, new FieldClickEventArgs(strColumna, oItem)); else oFila.PerformClick(); };
+                txt.LongClick += (s, e) => oFila.PerformLongClick();
                 oFila.AddView(txt);
             }
 

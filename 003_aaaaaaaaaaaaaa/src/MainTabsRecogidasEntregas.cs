@@ -18,7 +18,7 @@ namespace aaaaaaaaaaaaaa
     /// the data page, the centre's equipment, the own equipment and the closing page of one
     /// FichasRecogidaEntrega form. intIdLayoutPorDefecto opens on that tab, and LeerEquipo then
     /// starts reading an equipment code. The equipment chosen in the picker (requests 2001 to
-    /// 2004) is added to the job here.
+    /// 2004) and the one whose code the scanner read (request 0) are added to the job here.
     /// </summary>
     [Activity(Label = "Recogidas y entregas")]
     public class MainTabsRecogidasEntregas : Activity
@@ -192,6 +192,13 @@ namespace aaaaaaaaaaaaaa
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
+            // The code the scanner read (request 0) is looked up in the attribute chosen for the search.
+            if (requestCode == 0)
+            {
+                if (resultCode == Result.Ok && data != null && FichasRecogidaEntrega.oCampoBusqueda != null)
+                    AgregarEquipoLector(data.GetStringExtra("SCAN_RESULT"), new List<ConfTipoEq> { FichasRecogidaEntrega.oCampoBusqueda });
+                return;
+            }
             if (resultCode != Result.Ok || data == null || requestCode < 2001 || requestCode > 2004)
                 return;
             bool bPropio = requestCode == 2002 || requestCode == 2004;

@@ -80,22 +80,22 @@ namespace Tests
             Assert.Equal("REV-0001", ds.Tables["RevisionPlanificadaTecnico"].Rows[0]["codigo"]);
 
             // A zone made on the device gets a temporary id, and the server's one once sent.
-            Zona nueva = new Zona { Codigo = "Z03", Descripcion = "Cuarto de calderas", IdObjCentro = 1 };
+            Zona nueva = new Zona { Codigo = "Z04", Descripcion = "Cuarto de calderas", IdObjCentro = 1 };
             Assert.True(new Negocio.ZonaNE().Guardar(ref nueva));
-            Assert.True(Convert.ToInt32(Zona("Z03")["IdObjeto"]) < 0);
+            Assert.True(Convert.ToInt32(Zona("Z04")["IdObjeto"]) < 0);
             double porc = 0;
             string mensaje = "", mensajePrivoLor = "";
             Assert.True(DataProvider.UpdateGeneral(false, ref porc, ref mensaje, ref mensajePrivoLor));
             Assert.Equal("OK", mensaje);
-            int idServidor = Convert.ToInt32(Zona("Z03")["IdObjeto"]);
-            Assert.Equal(4, idServidor);
+            int idServidor = Convert.ToInt32(Zona("Z04")["IdObjeto"]);
+            Assert.Equal(5, idServidor);
 
             // Another technician's device sees it; it gets his own groups only.
             Assert.Equal("OK", IniciarSesion("tecnico2", "abcd"));
             Assert.Equal(2, DataProvider.IdObjTecnico);
             Assert.Equal(new[] { 1 }, DataProvider.GruposTecnico);
-            Assert.Equal("Cuarto de calderas", Zona("Z03")["descripcion"]);
-            Assert.Equal(idServidor, Convert.ToInt32(Zona("Z03")["IdObjeto"]));
+            Assert.Equal("Cuarto de calderas", Zona("Z04")["descripcion"]);
+            Assert.Equal(idServidor, Convert.ToInt32(Zona("Z04")["IdObjeto"]));
         }
     }
 }

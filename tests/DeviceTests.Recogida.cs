@@ -55,8 +55,10 @@ namespace Tests
                 "tap imgRecogidas", "back", "tap imgEntregas", "back", "tap btnTaller", "back", "tap imgTaller", "back",
                 "tap list 3 entrar", "tap btnCancelarFechas" }).ToArray());
 
-            Assert.Contains("EN26-00001", Tras(pantalla, "tap imgEntregas"));
-            Assert.Contains("Listado de Entregas", Tras(pantalla, "tap imgEntregas"));
+            Assert.Contains("[0] RE26-00001 | ", Paso(pantalla, "tap imgRecogidas"));
+            string entregas = Paso(pantalla, "tap imgEntregas");
+            Assert.Contains("Listado de Entregas", entregas);
+            Assert.Contains("[0] EN26-00001 | ", entregas);
             foreach (string icono in new[] { "tap btnTaller", "tap imgTaller" })
             {
                 string taller = Paso(pantalla, icono);

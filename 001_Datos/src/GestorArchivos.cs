@@ -723,8 +723,8 @@ public sealed class GestorArchivos
                     lock (LOCK)
                     {
                         System.IO.Stream memoryTributary = new MemoryTributary();
-                        _archivodat.Ds.Tables["ResultadoRevision"].Columns["IdObjeto"].ReadOnly = false;
-                        _archivodat.Ds.Tables["Equipamiento"].Columns["IdObjeto"].ReadOnly = false;
+                        if (_archivodat.Ds.Tables.Contains("ResultadoRevision")) _archivodat.Ds.Tables["ResultadoRevision"].Columns["IdObjeto"].ReadOnly = false;
+                        if (_archivodat.Ds.Tables.Contains("Equipamiento")) _archivodat.Ds.Tables["Equipamiento"].Columns["IdObjeto"].ReadOnly = false;
                         if (_archivocambios.Ds != null)
                         {
                            

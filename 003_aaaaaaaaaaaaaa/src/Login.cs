@@ -71,20 +71,25 @@ namespace aaaaaaaaaaaaaa
         static string Entrar(string usuario, string pass)
         {
             string mensaje = "", mensajeprivoLor = "";
+            bool sinEnviar = false;
             DataProvider.ResstablecerConexion(true);
             if (!DataProvider.Desconectado)
             {
                 try
                 {
-                    string token = Guid.NewGuid().ToString();
-                    DataProvider.dicTokensLogin[token] = true;
-                    DataProvider.Sincronizar(ref mensaje, ref mensajeprivoLor, usuario, pass, true, true, token);
+                    sinEnviar = !EnviarCambiosPendientes(usuario, pass);
+                    if (!sinEnviar)
+                    {
+                        string token = Guid.NewGuid().ToString();
+                        DataProvider.dicTokensLogin[token] = true;
+                        DataProvider.Sincronizar(ref mensaje, ref mensajeprivoLor, usuario, pass, true, true, token);
+                    }
                 }
                 catch (Exception) when (DataProvider.Desconectado)
                 {
                 }
             }
-            if (DataProvider.Desconectado)
+            if (DataProvider.Desconectado || sinEnviar)
             {
                 bool sincronizar = false;
                 if (GestorArchivos.ArchivoDat.Ds == null && Data.DataService.AbrirModoOffLineGeneral() != 1)
@@ -97,6 +102,20 @@ namespace aaaaaaaaaaaaaa
                 GestorArchivos.GuardarLogin(DataProvider.IdObjTecnico, usuario, pass);
             }
             return mensaje;
+        }
+
+        /// <summary>The changes left on the device by work done offline are sent first, as the screens'
+        /// syncs do (DataProvider.GuardarGeneral), since the complete sync replaces the local data; false
+        /// when they could not all be sent (the login then goes on with the local data).</summary>
+        static bool EnviarCambiosPendientes(string usuario, string pass)
+        {
+            GestorArchivos.IdTecnico = usuario.ToLower();
+            if (!GestorArchivos.ExisteArchivoCambios() || Data.DataService.AbrirModoOffLineGeneral() != 1)
+                return true;
+            DataProvider.SetLogin(usuario, pass);
+            double porc = 0;
+            string mensaje = "", mensajeprivoLor = "";
+            return DataProvider.GuardarGeneral(ref porc, ref mensaje, ref mensajeprivoLor) && porc == 100;
         }
     }
 }

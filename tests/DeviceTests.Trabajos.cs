@@ -1,0 +1,28 @@
+using System;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The job list (Trabajos) and what hangs from it, through the device from Login: work done
+    /// offline, the filter, the activity state, pushed messages.
+    /// </summary>
+    public class DeviceTestsTrabajos
+    {
+        internal static readonly string[] Entrar = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar" };
+
+        [Fact]
+        public void UnTiempoImputadoSinConexion_LlegaAlServidorEnLaSiguienteEntradaConConexion()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            DeviceTests.UsarEn(carpeta, Entrar);
+            DeviceTests.UsarEn(carpeta, "wifi off", "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
+                "tap list 1 entrar", "tap btnGuardarCambios", "tap btnRegistroTiempos", "tap btnNuevoTiempo", "tap optDuracion",
+                "type txtDuracionTiempoTrabajo 45", "pick cmbTipoTrabajo 1", "tap btnContinuar", "back");
+            Assert.DoesNotContain("<duracion>45</duracion>", DeviceTests.Servidor(carpeta));
+
+            DeviceTests.UsarEn(carpeta, Entrar);
+            Assert.Contains("<duracion>45</duracion>", DeviceTests.Servidor(carpeta));
+        }
+    }
+}

@@ -24,5 +24,16 @@ namespace Tests
             DeviceTests.UsarEn(carpeta, Entrar);
             Assert.Contains("<duracion>45</duracion>", DeviceTests.Servidor(carpeta));
         }
+
+        [Fact]
+        public void ElFiltroDejaLosTrabajosDelEstadoElegido_YTodasLosDevuelveEnOrdenDeFecha()
+        {
+            string pantalla = DeviceTests.Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
+                "tap btnFiltrar", "tap firmadas", "tap BtnConfirmar", "wait 1", "tap btnFiltrar", "tap todas", "tap BtnConfirmar", "wait 1");
+            int firmadas = pantalla.IndexOf("> tap btnFiltrar", pantalla.IndexOf("> tap firmadas", StringComparison.Ordinal), StringComparison.Ordinal);
+            Assert.Contains("ListView, 0 rows", pantalla.Substring(0, firmadas));
+            string todas = pantalla.Substring(pantalla.LastIndexOf("== Trabajos", StringComparison.Ordinal));
+            Assert.Matches(@"ListView, 3 rows\n +\[0\] Aviso AV26-00001.*\n +\[1\] Revision REV-0001.*\n +\[2\] Correctivo AC26-00001", todas);
+        }
     }
 }

@@ -26,16 +26,27 @@ namespace aaaaaaaaaaaaaa
             }
             foreach (List<DataRow> lista in filas)
                 oLista.AddRange(lista.Select(f => new Trabajo { Item = f }));
-            return oLista;
+            // By date, as the list is first built (Trabajos.5: each day's jobs ordered by Fecha).
+            return oLista.OrderBy(t => t.Fecha).ToList();
         }
 
-        /// <summary>The jobs in the given state (the filter's index, 0 all) and, with date type
-        /// 1, within the dates; by priority first when the company asks for it.</summary>
+        /// <summary>The jobs within the dates in the given state (the filter's index): through the
+        /// technician's planning when the company plans the work (FiltrarTrabajosPlan), else as
+        /// Trabajos.Filtrar does without a centre.</summary>
         public List<Trabajo> ObtenerListaTrabajosTecnicoPrioridadesFiltros(string pUsuario, int pIdCentro, int pEstado, int pPrioridad, int pUrgencia, bool pUsarPrioridadesUrgencias, string pFiltro, int pEstadoFiltro, int pTipoFecha, DateTime pFechaDesde, DateTime pFechaHasta)
         {
-            List<Trabajo> oLista = ObtenerTrabajos("", new ConfigNE().Get());
-            oLista = new PlanificacionTrabajoTecnicoNE().FiltrarTrabajosPlan(oLista, pIdCentro > 0 ? new[] { pIdCentro } : null, pEstadoFiltro, pTipoFecha == 1 ? pFechaDesde : DateTime.MinValue, pTipoFecha == 1 ? pFechaHasta : DateTime.MinValue);
-            return oLista;
+            ConfigApp oConfig = new ConfigNE().Get();
+            List<Trabajo> oLista = ObtenerTrabajos("", oConfig);
+            if (oConfig != null && oConfig.RequierePlanificacionTrabajoTecnico != 0)
+                return new PlanificacionTrabajoTecnicoNE().FiltrarTrabajosPlan(oLista, pIdCentro > 0 ? new[] { pIdCentro } : null, pEstadoFiltro, pFechaDesde, pFechaHasta);
+            return oLista.Where(r => r.Fecha.Date >= pFechaDesde.Date && r.Fecha.Date <= pFechaHasta.Date && pEstadoFiltro switch
+            {
+                2 => r.Cerrado == 0 && r.PreCerrado == 0,
+                3 => r.EstadoAvance == 1 && r.PreCerrado == 0,
+                4 => r.PreCerrado == 1,
+                5 => r.Cerrado == 1,
+                _ => true,
+            }).ToList();
         }
     }
 }

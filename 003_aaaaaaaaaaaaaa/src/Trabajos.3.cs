@@ -802,20 +802,20 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                // The ivTipoClase Tag holds either a RevisionPlanificadaTecnico or an int record
-                // code. For codes, the row's own Tag holds the int type used below.
-                ImageView imgClase = (ImageView)e.View.FindViewById(Resource.Id.ivTipoClase);
+                // The row's job is either a RevisionPlanificadaTecnico or a record's row (its id
+                // the code). For records, the row's own Tag holds the int type used below.
+                object oItem = ((Trabajo)adapter.ListaTrabajos[e.Position]).Item;
 
-                if (imgClase != null)
+                if (oItem != null)
                 {
-                    if (imgClase.Tag is RevisionPlanificadaTecnico)
+                    if (oItem is RevisionPlanificadaTecnico)
                     {
-                        RevisionPlanificadaTecnico revisiontecnico = (RevisionPlanificadaTecnico)imgClase.Tag;
+                        RevisionPlanificadaTecnico revisiontecnico = (RevisionPlanificadaTecnico)oItem;
                         adapter.EntrarARevision(revisiontecnico);
                     }
                     else
                     {
-                        int codigo = (int)imgClase.Tag;
+                        int codigo = (int)((System.Data.DataRow)oItem)["IdObjeto"];
                         int tipo = (int)e.View.Tag;
                         // Row types: 2 corrective action, 3 breakdown, 4 notice, 5 pickup, 6
                         // delivery. Any other type does nothing.

@@ -73,6 +73,13 @@ namespace aaaaaaaaaaaaaa
                             Trabajos.adapter.EstadosRevisiones.Clear();
                         }
 
+                    // The revisions' states as the list showed them before the sync, to tell
+                    // below which ones the sync changed.
+                    this.oEstadosRevisionAnterior = new Dictionary<string, int>();
+                    foreach (Trabajo oAnterior in this.oListTrabajos ?? new List<Trabajo>())
+                        if (oAnterior.Item is RevisionPlanificadaTecnico)
+                            this.oEstadosRevisionAnterior[oAnterior.Codigo] = oAnterior.Estado;
+
                     // download: true is passed here, as opposed to other reloads of the list.
                     this.oListTrabajos = await this.ObtenerTrabajos(download: true);
                     Negocio.Global.StopClock("Fin ObtenerTrabajos", true);

@@ -256,8 +256,8 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>
-        /// Makes sure the technician has at least one time record. Offline, it then opens the time
-        /// view. Online, it syncs the time tables and closes this screen.
+        /// Makes sure the technician has at least one time record, then opens the time view; online,
+        /// after syncing the time tables.
         /// </summary>
         private async void IrRegistroTiemposClick()
         {
@@ -374,18 +374,17 @@ namespace aaaaaaaaaaaaaa
 
                     await Global.EsperarTareaSincronizacion();
 
-                    // When online, this screen closes with Result.Ok and DatosActualizados = true
-                    // instead of opening the time view. The caller receives that result.
+                    // When online, the time view opens once the time tables are synced, with
+                    // DatosActualizados = true, as the stock view does after its sync.
                     await Task.Factory.StartNew(() => Global.SincronizarGeneralBBDDExterna("SyncDestajosPDA", "", "", oLista), tokenTask)
                     .ContinueWith(t =>
                     {
-                        Intent new_intent = new Intent();
-                        new_intent.AddFlags(ActivityFlags.NoHistory | ActivityFlags.SingleTop | ActivityFlags.ClearTop);
-                        new_intent.PutExtra("DatosActualizados", true);
+                        oRegistroTiempos.AddFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTop);
+                        oRegistroTiempos.PutExtra("IdObjDocumentoVinculado", "");
+                        oRegistroTiempos.PutExtra("TipoTrabajo", 0);
+                        oRegistroTiempos.PutExtra("DatosActualizados", true);
                         ActualizarDatos.finalizado = true;
-                        this.SetResult(Result.Ok, new_intent);
-
-                        this.Finish();
+                        StartActivityForResult(oRegistroTiempos, 2007);
                     }, tokenTask);
                 }
             }

@@ -16,7 +16,7 @@ namespace Tests
         {
             string carpeta = DeviceTests.NuevaCarpeta();
             DeviceTests.UsarEn(carpeta, Entrar);
-            DeviceTests.UsarEn(carpeta, "wifi off", "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
+            DeviceTests.UsarEn(carpeta, true, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
                 "tap list 1 entrar", "tap btnGuardarCambios", "tap btnRegistroTiempos", "tap btnNuevoTiempo", "tap optDuracion",
                 "type txtDuracionTiempoTrabajo 45", "pick cmbTipoTrabajo 1", "tap btnContinuar", "back");
             Assert.DoesNotContain("<duracion>45</duracion>", DeviceTests.Servidor(carpeta));

@@ -2112,11 +2112,12 @@ namespace aaaaaaaaaaaaaa
 
         /// <summary>
         /// Changes the technician's password: a dialog asks for the new one; it is kept in the
-        /// technician's data (sent to the server with the next sync) and in the saved login.
+        /// technician's local data and in the saved login, for the offline login (the sync never
+        /// sends TecnicoGrupoTecnico, and a complete sync brings the server's password back).
         /// </summary>
         public static void ModificarPassword(Activity pActivity, string pMensaje)
         {
-            EditText txtPassword = new EditText(pActivity) { Hint = "Nueva contraseña" };
+            EditText txtPassword = new EditText(pActivity) { Hint = "Nueva contraseña", Id = Resource.Id.txtNuevaPassword };
             new AlertDialog.Builder(pActivity)
                 .SetTitle("Modificar contraseña")
                 .SetMessage(pMensaje)

@@ -1,0 +1,13 @@
+// The resources the job list (Trabajos), its activity state, pushes, work time and attendance reports
+// use that the other Resource files lack (group trabajos: numbers from the range k = 7).
+namespace aaaaaaaaaaaaaa
+{
+    public partial class Resource
+    {
+        public partial class Id
+        {
+            /// <summary>The new password's field of UIHelper.ModificarPassword's dialog.</summary>
+            public const int txtNuevaPassword = 2131377000;
+        }
+    }
+}

@@ -35,5 +35,27 @@ namespace Tests
             string todas = pantalla.Substring(pantalla.LastIndexOf("== Trabajos", StringComparison.Ordinal));
             Assert.Matches(@"ListView, 3 rows\n +\[0\] Aviso AV26-00001.*\n +\[1\] Revision REV-0001.*\n +\[2\] Correctivo AC26-00001", todas);
         }
+
+        [Fact]
+        public void LaParadaPideSuTipo_YLlegaAlServidor()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
+                "menu Actividad", "tap img_parada", "tap btnCambiarEstado", "pick cmbAlerta 1", "tap btnAceptar", "wait 1", "menu Actividad");
+            Assert.Contains("-- dialog \"Seleccione el tipo de parada\"", pantalla);
+            Assert.Contains("toast: Se cambio el estado a Parada", pantalla);
+            Assert.Contains("txtDestino               TextView \"Tipo de parada: Descanso\"", pantalla);
+            Assert.Contains("<CodigoAccionVinculada>Descanso</CodigoAccionVinculada>", DeviceTests.Servidor(carpeta));
+        }
+
+        [Fact]
+        public void TrasUnCambioDeActividadRechazado_ElTrabajoSePuedeElegirYElCambioSeHace()
+        {
+            string pantalla = DeviceTests.Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
+                "menu Actividad", "tap img_trabajando", "tap btnCambiarEstado", "pick cmbActividad 1", "tap btnCambiarEstado");
+            Assert.Contains("toast: Acceda a una revision preventiva o accion correctiva", pantalla);
+            Assert.Contains("Destino: AV26-00001 - Edificio Las Palmeras", pantalla);
+            Assert.Contains("toast: Se cambio el estado a Trabajando", pantalla);
+        }
     }
 }

@@ -650,7 +650,6 @@ namespace aaaaaaaaaaaaaa
                             oAvisosNE = new AvisoNE();
 
 
-                            UIHelper.ResetComboEvents();
                             bool bSinCentro = false;
                             bool bSinTrabajo = false;
                             byte idTipoAccionVinculada = 0;
@@ -857,6 +856,7 @@ namespace aaaaaaaaaaaaaa
                                                 string sMensaje = "";
                                                 if (CambiarActividad(intActividadActual, idTipoAccionVinculada, strAccionVinculadaAux, sObservaciones, ref sMensaje))
                                                 {
+                                                    UIHelper.ResetComboEvents();
                                                     dialogCombo.Dismiss();
                                                     oDialogActividad.Dismiss();
                                                 }
@@ -977,6 +977,9 @@ namespace aaaaaaaaaaaaaa
                                         // id when Travelling and the job code when Working.
                                         if (CambiarActividad(intActividadActual, idTipoAccionVinculada, codTrabajo, sObservaciones, ref sMensaje))
                                         {
+                                            // The pickers' handlers go only once the change is made:
+                                            // after a refused one the dialog stays, and so do they.
+                                            UIHelper.ResetComboEvents();
                                             oDialogActividad.Dismiss();
                                         }
                                         else

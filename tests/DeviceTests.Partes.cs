@@ -28,5 +28,20 @@ namespace Tests
             Assert.Contains("<duracion>60</duracion>", servidor);
             Assert.Contains("<observaciones>Revision anual sin incidencias</observaciones>", servidor);
         }
+
+        [Fact]
+        public void UnTiempoPorHorasSeEligeConElRelojYLlegaAlServidorConSuInicioYFin()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta,
+                "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap list 1 entrar", "tap btnGuardarCambios",
+                "tap btnRegistroTiempos", "tap btnNuevoTiempo", "tap txtHoraInicioTiempoTrabajo", "type timepicker 09:15", "tap btnAceptaFecha",
+                "tap txtHoraFinTiempoTrabajo", "type timepicker 10:45", "tap btnAceptaFecha", "pick cmbTipoTrabajo 1", "tap btnContinuar", "back", "wait 2");
+
+            Assert.Contains("Juan Perez | 09:15 | 10:45 | 01:30 | Entrada Manual", pantalla);
+            string servidor = DeviceTests.Servidor(carpeta);
+            Assert.Contains("<inicio>" + DateTime.Today.ToString("yyyy-MM-dd") + "T09:15:00", servidor);
+            Assert.Contains("<duracion>90</duracion>", servidor);
+        }
     }
 }

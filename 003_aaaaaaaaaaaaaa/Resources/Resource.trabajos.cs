@@ -9,5 +9,11 @@ namespace aaaaaaaaaaaaaa
             /// <summary>The new password's field of UIHelper.ModificarPassword's dialog.</summary>
             public const int txtNuevaPassword = 2131377000;
         }
+
+        public partial class Layout
+        {
+            /// <summary>The time picker dialog (TelratorFechaHoraDialog): its timepicker and the date dialog's buttons.</summary>
+            public const int fecha_hora_dialog = 2131566400;
+        }
     }
 }

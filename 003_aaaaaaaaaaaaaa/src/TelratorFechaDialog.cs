@@ -62,8 +62,8 @@ namespace aaaaaaaaaaaaaa
     }
 
     /// <summary>
-    /// Time picker (or date and time, the same layout with its timepicker) that rounds the minutes to
-    /// Step; accept writes the time into the text view and hands the date and time to GuardarFechaEvent.
+    /// Time picker (layout fecha_hora_dialog: the time on the date it is given, today when none) that rounds the minutes
+    /// to Step; accept writes the time into the text view and hands the date and time to GuardarFechaEvent.
     /// </summary>
     public class TelratorFechaHoraDialog : TelratorFechaDialog
     {
@@ -74,6 +74,10 @@ namespace aaaaaaaaaaaaaa
             : base(context, ref pFecha, pTexto, pFechaInicial)
         {
             bSoloHora = pSoloHora;
+            // An unset date (a new time entry's start or end) takes today's: the sync drops 01/01/0001.
+            if (pFechaInicial == DateTime.MinValue)
+                dtFecha = DateTime.Today;
+            SetContentView(Resource.Layout.fecha_hora_dialog);
         }
 
         public override void Show()

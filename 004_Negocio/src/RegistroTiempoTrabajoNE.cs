@@ -480,18 +480,20 @@ namespace Negocio
                     pRegistroDetalle["idObjTipoTrabajoRegistroTiempoTrabajo"] = pIdTipoTrabajo;
                     pRegistroDetalle["IdObjSubTipoTrabajoRegistroTiempoTrabajo"] = pIdSubTipoTrabajo;
                     //calcular duracion.
-                    pRegistroDetalle["inicio"] = pInicio;
-                    pRegistroDetalle["fin"] = pFin;
                     pRegistroDetalle["FechaOperacion"] = DateTime.Now;
                     if (!pPorDuracion)
                     {
-                        // As when adding, the duration is taken from inicio and fin unless
-                        // pPorDuracion is set. Here inicio and fin are written in both cases.
+                        // As when adding, inicio and fin are kept and the duration is taken from
+                        // them unless pPorDuracion is set; a duration row has no inicio or fin.
+                        pRegistroDetalle["inicio"] = pInicio;
+                        pRegistroDetalle["fin"] = pFin;
                         TimeSpan pDurationTime = pFin - pInicio;
                         pRegistroDetalle["duracion"] = pDurationTime.TotalMinutes;
                     }
                     else
                     {
+                        pRegistroDetalle["inicio"] = DBNull.Value;
+                        pRegistroDetalle["fin"] = DBNull.Value;
                         pRegistroDetalle["duracion"] = pDuracion;
                     }
                     // A new id_sincro on every edit makes the changed row distinct for sync.

@@ -1,0 +1,84 @@
+using System;
+using System.Data;
+using System.IO;
+using Data;
+using Datos;
+using Negocio;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The rules under the job list's jobs: the general store's pending changes (which the login
+    /// sends first) and the work-time rows, on a store in a temporary folder (as NegocioTests).
+    /// </summary>
+    [Collection("Almacen local")]
+    public class NegocioTestsTrabajos
+    {
+        static readonly string Carpeta = Path.Combine(Path.GetTempPath(), "tecnicos-tests-" + Guid.NewGuid().ToString("N"));
+
+        static NegocioTestsTrabajos()
+        {
+            Directory.CreateDirectory(Path.Combine(Carpeta, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", Carpeta);
+            Environment.SetEnvironmentVariable("TECNICOS_DATA_DIR", Carpeta);
+        }
+
+        static DataTable Tabla(DataSet ds, string nombre, params (string, Type)[] columnas)
+        {
+            DataTable t = ds.Tables.Add(nombre);
+            foreach (string c in new[] { "IdObjeto", "IdCliente", "IdServer" })
+                t.Columns.Add(c, typeof(int));
+            foreach (var (c, tipo) in columnas)
+                t.Columns.Add(c, tipo);
+            t.PrimaryKey = new[] { t.Columns["IdObjeto"] };
+            return t;
+        }
+
+        static void AbrirAlmacen(string tecnico, DataSet ds)
+        {
+            ds.AcceptChanges();
+            GestorArchivos.IdTecnico = tecnico;
+            GestorArchivos.ArchivoDat = new ArchivoDat { Ds = ds };
+            GestorArchivos.ArchivoCambios = new ArchivoCambios();
+            GestorArchivos.Open();
+        }
+
+        [Fact]
+        public void ElAlmacenGeneralSinTablasDeRevisionGuardaSusCambiosPendientes()
+        {
+            DataSet ds = new DataSet("Datos");
+            Tabla(ds, "ActividadTecnico", ("CodigoAccionVinculada", typeof(string))).Rows.Add(1, 1, 1, "Comer");
+            AbrirAlmacen("trabajos1", ds);
+            ds.Tables["ActividadTecnico"].Rows.Add(-1, -1, -1, "Descanso");
+
+            DataService.PermitirGuardar = true;
+            Assert.True(GestorArchivos.GuardarArchivoCambios());
+            Assert.True(GestorArchivos.ExisteArchivoCambios());
+            Assert.Equal("Descanso", GestorArchivos.ArchivoCambios.Ds.Tables["ActividadTecnico"].Rows.Find(-1)["CodigoAccionVinculada"]);
+        }
+
+        [Fact]
+        public void UnTiempoEditadoPorDuracionQuedaSinInicioNiFin_ComoUnoNuevo()
+        {
+            DataSet ds = new DataSet("Datos");
+            Tabla(ds, "RegistroTiempoTrabajo", ("TiempoEjecutado", typeof(double))).Rows.Add(1, 1, 1, 60d);
+            Tabla(ds, "RegistroTiempoTrabajoDetalle", ("idObjRegistroTiempoTrabajo", typeof(int)), ("fecha", typeof(DateTime)), ("IdObjTecnico", typeof(int)),
+                ("idObjTipoTrabajoRegistroTiempoTrabajo", typeof(int)), ("IdObjSubTipoTrabajoRegistroTiempoTrabajo", typeof(int)), ("inicio", typeof(DateTime)),
+                ("fin", typeof(DateTime)), ("duracion", typeof(double)), ("FechaOperacion", typeof(DateTime)), ("IdObjTipoHorario", typeof(int)))
+                .Rows.Add(5, 5, 5, 1, DateTime.Today, 1, 1, 0, DateTime.Today.AddHours(9), DateTime.Today.AddHours(10), 60d, DateTime.Today, 0);
+            AbrirAlmacen("trabajos2", ds);
+
+            DateTime sinHora = new DateTime(1900, 1, 1);
+            Assert.True(new RegistroTiempoTrabajoNE().EditarDetalleTiempo(5, DateTime.Today, sinHora, sinHora, 45, 1, 1, 0, true));
+            DataRow fila = ds.Tables["RegistroTiempoTrabajoDetalle"].Rows.Find(5);
+            Assert.Equal(DBNull.Value, fila["inicio"]);
+            Assert.Equal(DBNull.Value, fila["fin"]);
+            Assert.Equal(45d, fila["duracion"]);
+
+            Assert.True(new RegistroTiempoTrabajoNE().EditarDetalleTiempo(5, DateTime.Today, DateTime.Today.AddHours(8), DateTime.Today.AddHours(9.5), 0, 1, 1, 0));
+            Assert.Equal(DateTime.Today.AddHours(8), fila["inicio"]);
+            Assert.Equal(90d, fila["duracion"]);
+        }
+    }
+}

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Tests
@@ -42,6 +43,29 @@ namespace Tests
             string servidor = DeviceTests.Servidor(carpeta);
             Assert.Contains("<inicio>" + DateTime.Today.ToString("yyyy-MM-dd") + "T09:15:00", servidor);
             Assert.Contains("<duracion>90</duracion>", servidor);
+        }
+
+        [Fact]
+        public void ElParteSeEditaConUnTrabajadorFirmadoYUnMaterial_VuelveAlEntrarDeNuevoYSeElimina()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string[] partes = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap list 1 entrar", "tap btnGuardarCambios", "tap btnPartesAsistencia" };
+            DeviceTests.UsarEn(carpeta, partes.Concat(new[] {
+                "tap imageViewAdd", "type txt_observaciones_dialogparteasistencia Revision anual", "tap btn_dialogconfirmacion_aceptar",
+                "tap lstgeneral 0 btnEditarFila", "tap btn_addtecnico_dialogparteasistencia", "pick cmbTecnico_dialogparteasistenciatecnico 1",
+                "tap btn_addtecnico_dialogparteasistencia", "tap tv_hora_inicio_diahorario_dialog", "type timepicker 08:00", "tap btnAceptaFecha",
+                "tap tv_hora_fin_diahorario_dialog", "type timepicker 12:00", "tap btnAceptaFecha", "tap btn_dialogconfirmacion_aceptar",
+                "tap btnFirma_dialogparteasistencia_volver", "sign", "tap imgAcoptarFirma", "tap btn_dialogconfirmacion_aceptar",
+                "tap btn_addmaterial_dialogparteasistencia", "type txt_concepto_partematerial_dialogparteasistencia Manguera 25 mm",
+                "type txt_cantidad_partematerial_dialogparteasistencia 2", "tap btn_dialogconfirmacion_aceptar", "tap btn_dialogconfirmacion_aceptar",
+                "back", "back", "wait 2" }).ToArray());
+            string servidor = DeviceTests.Servidor(carpeta);
+            Assert.Matches(@"<ParteDiarioAsistenciaTecnico>(?:(?!</ParteDiarioAsistenciaTecnico>)[\s\S])*<firma>\w", servidor);
+            Assert.Contains("<concepto>Manguera 25 mm</concepto>", servidor);
+
+            string pantalla = DeviceTests.UsarEn(carpeta, partes.Concat(new[] { "tap lstgeneral 0 btnEliminarFila", "tap btnSi", "back", "back", "wait 2" }).ToArray());
+            Assert.Contains("[0] " + DateTime.Today.ToString("dd'/'MM'/'yyyy") + " | (1) Juan Perez | 4:00 | Revision anual | No", pantalla);
+            Assert.DoesNotContain("<ParteDiarioAsistencia>", DeviceTests.Servidor(carpeta));
         }
     }
 }

@@ -8,6 +8,9 @@ namespace aaaaaaaaaaaaaa
         {
             /// <summary>The new password's field of UIHelper.ModificarPassword's dialog.</summary>
             public const int txtNuevaPassword = 2131377000;
+            /// <summary>The edit and delete buttons of an editable GeneralListViewAdapter row.</summary>
+            public const int btnEditarFila = 2131377001;
+            public const int btnEliminarFila = 2131377002;
         }
 
         public partial class Layout

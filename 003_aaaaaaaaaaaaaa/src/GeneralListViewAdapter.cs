@@ -200,10 +200,10 @@ namespace aaaaaaaaaaaaaa
 
             if (Editable)
             {
-                var btnEditar = new ImageButton(oContext);
+                var btnEditar = new ImageButton(oContext) { Id = Resource.Id.btnEditarFila };
                 btnEditar.Click += (s, e) => EditEvent?.Invoke(btnEditar, new ListadoEventArgs(id));
                 oFila.AddView(btnEditar);
-                var btnEliminar = new ImageButton(oContext);
+                var btnEliminar = new ImageButton(oContext) { Id = Resource.Id.btnEliminarFila };
                 btnEliminar.Click += (s, e) => DeleteEvent?.Invoke(btnEliminar, new ListadoEventArgs(id));
                 oFila.AddView(btnEliminar);
             }

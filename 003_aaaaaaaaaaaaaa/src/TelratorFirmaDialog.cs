@@ -21,7 +21,7 @@ namespace aaaaaaaaaaaaaa
     }
 
     /// <summary>
-    /// Signature dialog over the layout its caller sets (layoutdialogfirma): the pad starts with the
+    /// Signature dialog over layoutdialogfirma, or the layout its caller sets: the pad starts with the
     /// previous points; accept (imgAcoptarFirma) hands the image and the points to GuardarFirmaEvent
     /// and closes, clear (imgLimpiarFirma) empties the pad.
     /// </summary>
@@ -36,6 +36,7 @@ namespace aaaaaaaaaaaaaa
         {
             oPoints = pPoints;
             oFirma = pFirma;
+            SetContentView(Resource.Layout.layoutdialogfirma);
         }
 
         public override void Show()

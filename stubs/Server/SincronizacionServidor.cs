@@ -192,11 +192,13 @@ namespace Negocio.WebReference
             return ds;
         }
 
-        /// <summary>The technician's rows: those of other technicians or of groups not his are left out.</summary>
+        /// <summary>The technician's rows: those of other technicians or of groups not his are left out; a row
+        /// he synced himself (IdObjTecnicoSincroniza, as an attendance report) is his.</summary>
         public static Func<DataRow, bool> DelTecnico(int idTecnico)
         {
             int[] grupos = AlmacenServidor.GruposTecnico(idTecnico);
-            return r => (!r.Table.Columns.Contains("IdObjTecnico") || r["IdObjTecnico"] == DBNull.Value || Convert.ToInt64(r["IdObjTecnico"]) == idTecnico)
+            return r => (!r.Table.Columns.Contains("IdObjTecnico") || r["IdObjTecnico"] == DBNull.Value || Convert.ToInt64(r["IdObjTecnico"]) == idTecnico
+                    || (r.Table.Columns.Contains("IdObjTecnicoSincroniza") && r["IdObjTecnicoSincroniza"] != DBNull.Value && Convert.ToInt64(r["IdObjTecnicoSincroniza"]) == idTecnico))
                 && (!r.Table.Columns.Contains("IdObjGrupoTecnico") || r["IdObjGrupoTecnico"] == DBNull.Value || Convert.ToInt32(r["IdObjGrupoTecnico"]) == 0
                     || grupos.Contains(Convert.ToInt32(r["IdObjGrupoTecnico"])));
         }

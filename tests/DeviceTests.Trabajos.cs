@@ -37,15 +37,18 @@ namespace Tests
         }
 
         [Fact]
-        public void LaParadaPideSuTipo_YLlegaAlServidor()
+        public void LaParadaPideSuTipo_YLlegaAlServidorConLaPosicionDelDispositivo()
         {
             string carpeta = DeviceTests.NuevaCarpeta();
             string pantalla = DeviceTests.UsarEn(carpeta, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
-                "menu Actividad", "tap img_parada", "tap btnCambiarEstado", "pick cmbAlerta 1", "tap btnAceptar", "wait 1", "menu Actividad");
+                "gps 43.2630 -2.9350", "menu Actividad", "tap img_parada", "tap btnCambiarEstado", "pick cmbAlerta 1", "tap btnAceptar", "wait 1", "menu Actividad");
             Assert.Contains("-- dialog \"Seleccione el tipo de parada\"", pantalla);
             Assert.Contains("toast: Se cambio el estado a Parada", pantalla);
             Assert.Contains("txtDestino               TextView \"Tipo de parada: Descanso\"", pantalla);
-            Assert.Contains("<CodigoAccionVinculada>Descanso</CodigoAccionVinculada>", DeviceTests.Servidor(carpeta));
+            string servidor = DeviceTests.Servidor(carpeta);
+            Assert.Matches(@"<CodigoAccionVinculada>Descanso</CodigoAccionVinculada>(?:(?!</ActividadTecnico>)[\s\S])*<Latitud>43.263</Latitud>", servidor);
+            // The job list follows the position too: the fix it heard is recorded and sent.
+            Assert.Matches(@"<GPS>(?:(?!</GPS>)[\s\S])*<latitud>43.263</latitud>", servidor);
         }
 
         [Fact]

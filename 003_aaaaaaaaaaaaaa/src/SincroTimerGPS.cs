@@ -15,7 +15,7 @@ using Android.Locations;
 namespace aaaaaaaaaaaaaa
 {
     /// <summary>
-    /// GPS recording helper. _timer is never created or started in this class.
+    /// GPS recording helper: once started, its timer records the position every minute.
     /// </summary>
     public static class SincroTimerGPS
     {
@@ -25,7 +25,8 @@ namespace aaaaaaaaaaaaaa
         private static bool _activado = true;
 
         /// <summary>
-        /// Keeps the activity and initialises GPS. Errors are swallowed.
+        /// Keeps the activity, initialises GPS and starts the timer (created once, every 60000 ms,
+        /// the period the screens ask the location provider for). Errors are swallowed.
         /// </summary>
         public static void TStart(Activity pActivity)
         {
@@ -34,6 +35,12 @@ namespace aaaaaaaaaaaaaa
                 _activity = pActivity;
 
                 GPSNE.Init();
+                if (_timer == null)
+                {
+                    _timer = new System.Timers.Timer(60000);
+                    _timer.Elapsed += _timer_Elapsed;
+                    _timer.Start();
+                }
             }
             catch (Exception ex)
             {

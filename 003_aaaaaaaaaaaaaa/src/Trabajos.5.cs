@@ -1392,6 +1392,9 @@ namespace aaaaaaaaaaaaaa
                 _locationManager = (Android.Locations.LocationManager)GetSystemService(Android.Content.Context.LocationService);
                 var acceptableLocationProviders = _locationManager.GetProviders(new Android.Locations.Criteria { Accuracy = Android.Locations.Accuracy.Coarse }, true);
                 _locationProvider = acceptableLocationProviders.Any() ? acceptableLocationProviders.First() : string.Empty;
+                // The screen hears the position as Revisiones asks for it: at most every 60000 ms.
+                if (_locationProvider != string.Empty)
+                    _locationManager.RequestLocationUpdates(_locationProvider, 60000, 1, this);
             }
             catch (Exception ex)
             {

@@ -60,5 +60,20 @@ namespace Tests
             Assert.Contains("Destino: AV26-00001 - Edificio Las Palmeras", pantalla);
             Assert.Contains("toast: Se cambio el estado a Trabajando", pantalla);
         }
+
+        [Fact]
+        public void LosMensajesPushSeMuestran_UnoSoloDeDatosNoRompeNada_YAvisarNuevosTrabajosPreguntaYSincroniza()
+        {
+            string pantalla = DeviceTests.Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
+                "push Aviso | Revise el extintor del garaje | json={\"IdObjTecnico\":1,\"Operacion\":3,\"MethodType\":1,\"ShowMsgBox\":true}", "wait 1",
+                "push | | json={\"IdObjTecnico\":1,\"Operacion\":3,\"MethodType\":1}", "wait 1",
+                "push Trabajos | Tiene trabajos nuevos | json={\"IdObjTecnico\":1,\"Operacion\":3,\"MethodType\":2,\"Method\":\"AvisarNuevosTrabajos\",\"AskToUser\":true}",
+                "wait 1", "tap btnAceptar", "wait 4");
+            Assert.Contains("toast: Revise el extintor del garaje", pantalla);
+            Assert.DoesNotContain("app error", pantalla);
+            Assert.Contains("txtMessage               TextView \"Tiene trabajos nuevos\"", pantalla);
+            string tras = pantalla.Substring(pantalla.IndexOf("> tap btnAceptar", StringComparison.Ordinal));
+            Assert.Matches("Iniciando sincronización con el servidor[\\s\\S]*toast: Termine de sincronizar las revisiones", tras);
+        }
     }
 }

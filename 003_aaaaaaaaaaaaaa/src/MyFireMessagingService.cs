@@ -30,7 +30,7 @@ namespace aaaaaaaaaaaaaa
         {
             base.OnMessageReceived(message);
             
-            SendNotification(message.GetNotification().Title, message.GetNotification().Body, message.Data["json"]);
+            SendNotification(message.GetNotification()?.Title, message.GetNotification()?.Body, message.Data["json"]);
         }
 
         public override void OnMessageSent(string msgId)

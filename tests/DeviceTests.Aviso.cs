@@ -23,10 +23,50 @@ namespace Tests
             Assert.Contains("Fuga en BIE del garaje", datos);
             Assert.Contains("Cliente avisa de goteo en la BIE de la planta -1", Tras(pantalla, "tap btnDos"));
 
-            pantalla = Usar("tap imgAvisos", "tap list 0 imgEntrarAviso");
+            // Opened again from the notices list (here through Revisiones), it shows its first page.
+            pantalla = Usar("tap list 0 entrar", "tap Aceptar", "tap btnDos", "back", "tap btnRevisiones", "tap btnResponderAvisos", "tap list 0 imgEntrarAviso");
             datos = Tras(pantalla, "tap list 0 imgEntrarAviso");
             Assert.Contains("== MainTabsAvisos", datos);
+            Assert.Contains("btnDos                   Button \"Actividades\"", datos);
+            Assert.Contains("txtEstadoAviso           TextView \"Pendiente\"", datos);
             Assert.Contains("Fuga en BIE del garaje", datos);
+        }
+
+        [Fact]
+        public void ElTecnicoRespondeElAviso_ElServidorTieneSusActividadesMensajesYDocumentos()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, Entrar.Concat(new[] { "tap list 0 entrar", "tap Aceptar",
+                "tap btnDos", "tap lstAviso 0", "tap btnEliminarAviso", "wait 2",
+                "tap btnAgregarAviso", "type txtDescripcionAviso Cambiada la junta", "tap btnGuardarAviso", "wait 2",
+                "tap lstAviso 0", "type txtDescripcionAviso Cambiada la junta de la BIE", "tap btnGuardarAviso", "wait 2",
+                "tap btnTres", "tap btnAgregarAviso", "type txtDescripcionAviso Pasamos el jueves", "tap btnGuardarAviso", "wait 2",
+                "tap btnCuatro", "tap btnAgregarAviso", "type txtDescripcionAviso Foto de la junta", "tap btnGuardarAviso", "wait 2",
+                "tap lstAviso 0", "tap btnEliminarAviso", "wait 2" }).ToArray());
+            Assert.Contains("Foto de la junta", Tras(pantalla, "tap lstAviso 0"));
+            Assert.Contains("lstAviso                 ListView, 0 rows", Tras(pantalla, "tap btnEliminarAviso"));
+
+            string servidor = DeviceTests.Servidor(carpeta);
+            Assert.DoesNotContain("Cliente avisa de goteo", servidor);
+            Assert.Contains("<descripcion>Cambiada la junta de la BIE</descripcion>\n    <tipoAviso>1</tipoAviso>", servidor);
+            Assert.Contains("<descripcion>Pasamos el jueves</descripcion>\n    <tipoAviso>2</tipoAviso>", servidor);
+            // Added, then removed: the removal reached the server too.
+            Assert.DoesNotContain("Foto de la junta", servidor);
+        }
+
+        [Fact]
+        public void ElTecnicoCierraElAvisoConLaFirmaDelCliente_ElServidorLoTienePrecerrado()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, Entrar.Concat(new[] { "tap list 0 entrar", "tap Aceptar",
+                "tap btnCerrarAviso", "tap btnAceptarCierreAviso", "sign firmaClienteAviso", "tap btnAceptarCierreAviso", "wait 2" }).ToArray());
+            Assert.Contains("toast: La firma del cliente es obligatoria", pantalla);
+            Assert.Contains("txtEstadoAviso           TextView \"Precerrado\"", Tras(pantalla, "wait 2"));
+
+            string servidor = DeviceTests.Servidor(carpeta);
+            Assert.Contains("<IdObjEstadoAviso>3</IdObjEstadoAviso>", servidor);
+            Assert.Contains("<fechacierre>", servidor);
+            Assert.Contains("<observacion>Firma del cliente</observacion>", servidor);
         }
 
         [Fact]

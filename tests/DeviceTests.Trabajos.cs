@@ -33,7 +33,7 @@ namespace Tests
             int firmadas = pantalla.IndexOf("> tap btnFiltrar", pantalla.IndexOf("> tap firmadas", StringComparison.Ordinal), StringComparison.Ordinal);
             Assert.Contains("ListView, 0 rows", pantalla.Substring(0, firmadas));
             string todas = pantalla.Substring(pantalla.LastIndexOf("== Trabajos", StringComparison.Ordinal));
-            Assert.Matches(@"ListView, 3 rows\n +\[0\] Aviso AV26-00001.*\n +\[1\] Revision REV-0001.*\n +\[2\] Correctivo AC26-00001", todas);
+            Assert.Matches(@"ListView, 5 rows\n +\[0\] Aviso AV26-00001.*\n +\[1\] Revision REV-0001.*\n +\[2\] Correctivo AC26-00001", todas);
         }
 
         [Fact]

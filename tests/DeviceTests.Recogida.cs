@@ -17,7 +17,7 @@ namespace Tests
         /// <summary>The pickup RE26-00001 opened from its list.</summary>
         static readonly string[] AbrirRecogida = Entrar.Concat(new[] { "tap btnRecogidaEntrega", "tap lstRecogidasEntregas 0 imgEntrarRecogidaEntrega", "tap btnDialogConfirmacionNO" }).ToArray();
 
-        static string Tras(string pantalla, string comando) => pantalla.Substring(pantalla.LastIndexOf("> " + comando, StringComparison.Ordinal));
+        static string Tras(string pantalla, string comando) => pantalla.Substring(pantalla.LastIndexOf("> " + comando + "\n", StringComparison.Ordinal));
 
         /// <summary>What the device showed after that command, up to the next one.</summary>
         static string Paso(string pantalla, string comando)
@@ -90,13 +90,14 @@ namespace Tests
         }
 
         [Fact]
-        public void ElTecnicoAgregaEquiposDeLaListaYPorCodigo_QuitaUno_YMarcaOtroRecogido()
+        public void ElTecnicoAgregaEquiposDeLaListaYPorCodigo_QuitaUno_MarcaOtroRecogido_YAgregaUnoPropio()
         {
             string carpeta = DeviceTests.NuevaCarpeta();
             string pantalla = DeviceTests.UsarEn(carpeta, AbrirRecogida.Concat(new[] {
                 "tap btnDos", "tap btnAgregarEquipo", "tap lstListado 0 Seleccionar", "tap Aceptar", "tap Si",
                 "hold EXT-0003", "back", "tap EXT-0003", "tap btnQuitarEquipo", "tap btnaceptar",
                 "tap buttonAgregarEquipo", "tap btnAceptar", "scan EXT-0003", "tap Completado",
+                "tap btnTres", "tap btnAgregarEquipoPropio", "tap lstListado 0 Seleccionar", "tap Aceptar", "tap Si",
                 "tap btnUno", "tap bt_guardar", "wait 3", "tap btnDos" }).ToArray());
 
             Assert.Contains("[0] Seleccionar | EXT-0003 | Extintor polvo ABC 9 kg | PS-3310", Tras(pantalla, "tap btnAgregarEquipo"));
@@ -109,6 +110,7 @@ namespace Tests
             XElement[] enlaces = Filas(carpeta, "RecogidaEquipamiento").Where(f => Campo(f, "IdObjRecogida") == "1").ToArray();
             Assert.Equal("1", Campo(enlaces.Single(f => Campo(f, "IdObjEquipamiento") == "3"), "completado"));
             Assert.Single(enlaces, f => Campo(f, "IdObjEquipamiento") == "4");
+            Assert.Single(Filas(carpeta, "RecogidaEquipamientoPropio"), f => Campo(f, "IdObjRecogida") == "1" && Campo(f, "IdObjEquipamiento") == "1");
         }
 
         [Fact]
@@ -135,13 +137,14 @@ namespace Tests
         }
 
         [Fact]
-        public void ElTecnicoFiltraLasRecogidasPorEstadoYFechas()
+        public void ElTecnicoFiltraLasRecogidasPorEstadoYFechas_YAbreUnaManteniendola()
         {
             string desde = DateTime.Today.ToString("dd/MM/yyyy"), hasta = DateTime.Today.AddDays(5).ToString("dd/MM/yyyy");
             string pantalla = DeviceTests.Usar(Entrar.Concat(new[] {
                 "tap btnRecogidaEntrega", "tap imgFiltrarIcono", "pick spnCliente 1", "tap rbTecnicoOtrosTrabajos", "tap btnFiltrar",
                 "tap rbClienteDejaRecogida", "tap btnFechaDesde", "type date_picker " + desde, "tap save_button",
-                "tap btnFechaHasta", "type date_picker " + hasta, "tap save_button", "tap btnFiltrar", "tap btnCancelarCalendario" }).ToArray());
+                "tap btnFechaHasta", "type date_picker " + hasta, "tap save_button", "tap btnFiltrar", "tap btnCancelarCalendario",
+                "hold lstRecogidasEntregas 0", "tap btnDialogConfirmacionNO" }).ToArray());
 
             Assert.Contains("spnCentro                Spinner \"Todos\" (1/2)", Tras(pantalla, "pick spnCliente 1"));
             string cumplidas = pantalla.Substring(pantalla.IndexOf("> tap btnFiltrar", StringComparison.Ordinal));
@@ -152,6 +155,7 @@ namespace Tests
             Assert.Contains("Listado de Recogidas - [ " + desde + " - " + hasta + " ]", lista);
             Assert.Contains("lstRecogidasEntregas     ListView, 1 rows", lista);
             Assert.Contains("RE26-00001", lista);
+            Assert.Contains("txtCodigo                TextView \"RE26-00001\"", Paso(pantalla, "tap btnDialogConfirmacionNO"));
         }
     }
 }

@@ -7,7 +7,7 @@
 //                          "pick dialog <n>" a dialog's list item)
 //   hold <id|text> [n]     long-press a view, or row n of a list
 //   menu <id|title>        press an item of the options menu
-//   enter <id>             press the keyboard's action key in a field
+//   enter <id>             press Enter in a field (its key listeners, then the keyboard's action key)
 //   back                   the back key
 //   sign [id|text]         draw a signature on a signature pad (that view, the pad it is in or holds;
 //                          with no id, the first pad the finger reaches)
@@ -68,7 +68,9 @@ namespace Device
                 case "enter":
                     {
                         if (!(Buscar(resto) is TextView t)) throw new ComandoInvalido("no text field '" + resto + "' on the screen");
-                        t.AccionTeclado(ImeAction.Done);
+                        // The field's key listeners hear Enter first; what they leave is the keyboard's action.
+                        t.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, Keycode.Enter));
+                        t.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, Keycode.Enter));
                         return null;
                     }
                 case "pick": return Elegir(resto);

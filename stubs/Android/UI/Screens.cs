@@ -131,6 +131,7 @@ namespace Android.Widget
         public void SetCompoundDrawables(Android.Graphics.Drawables.Drawable left, Android.Graphics.Drawables.Drawable top, Android.Graphics.Drawables.Drawable right, Android.Graphics.Drawables.Drawable bottom) { }
         public bool DispatchKeyEvent(KeyEvent e)
         {
+            if (OirTecla(e)) return true;
             if (e.Action == KeyEventActions.Down && e.KeyCode == Keycode.Enter) return AccionTeclado(ImeAction.Done);
             return false;
         }

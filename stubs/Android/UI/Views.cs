@@ -79,6 +79,15 @@ namespace Android.Views
         public event EventHandler<FocusChangeEventArgs> FocusChange;
         public event EventHandler<KeyEventArgs> KeyPress;
 
+        /// <summary>A key event reaches the view's key listeners first, as on a phone; returns whether they took it.</summary>
+        protected bool OirTecla(KeyEvent e)
+        {
+            if (KeyPress == null) return false;
+            var a = new KeyEventArgs(true, e.KeyCode, e);
+            KeyPress(this, a);
+            return a.Handled;
+        }
+
         public void SetOnClickListener(IOnClickListener l) => oyenteClick = l;
         public void SetOnLongClickListener(IOnLongClickListener l) => oyenteLargo = l;
         public void SetOnTouchListener(IOnTouchListener l) { }

@@ -131,6 +131,7 @@ namespace Android.Widget
         public void SetCompoundDrawables(Android.Graphics.Drawables.Drawable left, Android.Graphics.Drawables.Drawable top, Android.Graphics.Drawables.Drawable right, Android.Graphics.Drawables.Drawable bottom) { }
         public bool DispatchKeyEvent(KeyEvent e)
         {
+            if (OirTecla(e)) return true;
             if (e.Action == KeyEventActions.Down && e.KeyCode == Keycode.Enter) return AccionTeclado(ImeAction.Done);
             return false;
         }
@@ -355,11 +356,11 @@ namespace Java.IO
 
 namespace Firebase.Iid
 {
-    /// <summary>The push token: none on this device (no push service).</summary>
+    /// <summary>The push token: this device's (Android.StandIn.Phone.TokenMensajeria).</summary>
     public partial class FirebaseInstanceId : Java.Lang.Object
     {
         public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
-        public string Token => null;
+        public string Token => Phone.TokenMensajeria;
     }
 }
 

@@ -1,0 +1,79 @@
+using System;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The job list (Trabajos) and what hangs from it, through the device from Login: work done
+    /// offline, the filter, the activity state, pushed messages.
+    /// </summary>
+    public class DeviceTestsTrabajos
+    {
+        internal static readonly string[] Entrar = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar" };
+
+        [Fact]
+        public void UnTiempoImputadoSinConexion_LlegaAlServidorEnLaSiguienteEntradaConConexion()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            DeviceTests.UsarEn(carpeta, Entrar);
+            DeviceTests.UsarEn(carpeta, true, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
+                "tap list 1 entrar", "tap btnGuardarCambios", "tap btnRegistroTiempos", "tap btnNuevoTiempo", "tap optDuracion",
+                "type txtDuracionTiempoTrabajo 45", "pick cmbTipoTrabajo 1", "tap btnContinuar", "back");
+            Assert.DoesNotContain("<duracion>45</duracion>", DeviceTests.Servidor(carpeta));
+
+            DeviceTests.UsarEn(carpeta, Entrar);
+            Assert.Contains("<duracion>45</duracion>", DeviceTests.Servidor(carpeta));
+        }
+
+        [Fact]
+        public void ElFiltroDejaLosTrabajosDelEstadoElegido_YTodasLosDevuelveEnOrdenDeFecha()
+        {
+            string pantalla = DeviceTests.Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
+                "tap btnFiltrar", "tap firmadas", "tap BtnConfirmar", "wait 1", "tap btnFiltrar", "tap todas", "tap BtnConfirmar", "wait 1");
+            int firmadas = pantalla.IndexOf("> tap btnFiltrar", pantalla.IndexOf("> tap firmadas", StringComparison.Ordinal), StringComparison.Ordinal);
+            Assert.Contains("ListView, 0 rows", pantalla.Substring(0, firmadas));
+            string todas = pantalla.Substring(pantalla.LastIndexOf("== Trabajos", StringComparison.Ordinal));
+            Assert.Matches(@"ListView, 5 rows\n +\[0\] Aviso AV26-00001.*\n +\[1\] Revision REV-0001.*\n +\[2\] Correctivo AC26-00001", todas);
+        }
+
+        [Fact]
+        public void LaParadaPideSuTipo_YLlegaAlServidorConLaPosicionDelDispositivo()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
+                "gps 43.2630 -2.9350", "menu Actividad", "tap img_parada", "tap btnCambiarEstado", "pick cmbAlerta 1", "tap btnAceptar", "wait 1", "menu Actividad");
+            Assert.Contains("-- dialog \"Seleccione el tipo de parada\"", pantalla);
+            Assert.Contains("toast: Se cambio el estado a Parada", pantalla);
+            Assert.Contains("txtDestino               TextView \"Tipo de parada: Descanso\"", pantalla);
+            string servidor = DeviceTests.Servidor(carpeta);
+            Assert.Matches(@"<CodigoAccionVinculada>Descanso</CodigoAccionVinculada>(?:(?!</ActividadTecnico>)[\s\S])*<Latitud>43.263</Latitud>", servidor);
+            // The job list follows the position too: the fix it heard is recorded and sent.
+            Assert.Matches(@"<GPS>(?:(?!</GPS>)[\s\S])*<latitud>43.263</latitud>", servidor);
+        }
+
+        [Fact]
+        public void TrasUnCambioDeActividadRechazado_ElTrabajoSePuedeElegirYElCambioSeHace()
+        {
+            string pantalla = DeviceTests.Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
+                "menu Actividad", "tap img_trabajando", "tap btnCambiarEstado", "pick cmbActividad 1", "tap btnCambiarEstado");
+            Assert.Contains("toast: Acceda a una revision preventiva o accion correctiva", pantalla);
+            Assert.Contains("Destino: AV26-00001 - Edificio Las Palmeras", pantalla);
+            Assert.Contains("toast: Se cambio el estado a Trabajando", pantalla);
+        }
+
+        [Fact]
+        public void LosMensajesPushSeMuestran_UnoSoloDeDatosNoRompeNada_YAvisarNuevosTrabajosPreguntaYSincroniza()
+        {
+            string pantalla = DeviceTests.Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
+                "push Aviso | Revise el extintor del garaje | json={\"IdObjTecnico\":1,\"Operacion\":3,\"MethodType\":1,\"ShowMsgBox\":true}", "wait 1",
+                "push | | json={\"IdObjTecnico\":1,\"Operacion\":3,\"MethodType\":1}", "wait 1",
+                "push Trabajos | Tiene trabajos nuevos | json={\"IdObjTecnico\":1,\"Operacion\":3,\"MethodType\":2,\"Method\":\"AvisarNuevosTrabajos\",\"AskToUser\":true}",
+                "wait 1", "tap btnAceptar", "wait 4");
+            Assert.Contains("toast: Revise el extintor del garaje", pantalla);
+            Assert.DoesNotContain("app error", pantalla);
+            Assert.Contains("txtMessage               TextView \"Tiene trabajos nuevos\"", pantalla);
+            string tras = pantalla.Substring(pantalla.IndexOf("> tap btnAceptar", StringComparison.Ordinal));
+            Assert.Matches("Iniciando sincronización con el servidor[\\s\\S]*toast: Termine de sincronizar las revisiones", tras);
+        }
+    }
+}

@@ -380,7 +380,7 @@ namespace aaaaaaaaaaaaaa
 
                 configureActionBar();
                 oConfig = oConfigNE.Get();
-                if (oConfig.MostrarRevisionesCerradas == 0)
+                if (oConfig != null && oConfig.MostrarRevisionesCerradas == 0)
                     strFiltroRevisiones = "Cerrado <> 1";
                 oListRevisiones = oRevisionPlanificadaNE.GetAll(strFiltroRevisiones, "FechaPlanificada ASC");
                 if (oListRevisiones.Count > 0)

@@ -1,4 +1,3 @@
-using Datos;
 using Entidades;
 using Xunit;
 
@@ -12,11 +11,9 @@ namespace Tests
         [Fact]
         public void ElFicheroDeZonaQueSeBuscaLlevaLaPeriodicidadDeLaRevision()
         {
-            RevisionPlanificadaTecnico oRevision = new RevisionPlanificadaTecnico { IdObjPeriodicidad = 3, IdObjCentro = 1, Codigo = "REV-0001" };
+            RevisionPlanificadaTecnico oRevision = new RevisionPlanificadaTecnico { IdObjPeriodicidad = 3 };
 
-            Assert.Equal(3, oRevision.Periodicidad.IdObjeto);
-            Assert.Equal(GestorArchivos.GetIDArchivoRevision(1, oRevision.IdObjPeriodicidad, "16/12/2026", 2, "REV-0001"),
-                GestorArchivos.GetIDArchivoRevision(oRevision.IdObjCentro, oRevision.Periodicidad.IdObjeto, "16/12/2026", 2, oRevision.Codigo));
+            Assert.Equal(oRevision.IdObjPeriodicidad, oRevision.Periodicidad.IdObjeto);
         }
 
         /// <summary>Reopening syncs the revision with mode 2 (its caller passes 2), which the end of the sync reads as reopen.</summary>

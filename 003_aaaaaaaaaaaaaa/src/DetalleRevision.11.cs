@@ -386,7 +386,7 @@ namespace aaaaaaaaaaaaaa
                 imgReAbrir.LongClick -= imgReAbrir_longClick;
                 imgReAbrir.LongClick += imgReAbrir_longClick;
 
-                imgReAbrir.Click += imgReAbrir_Click;
+                imgReAbrir.Click += btnReAbrir_Click;
 
                 imgRevisionesAnteriores = (ImageView)FindViewById(Resource.Id.imgRevisionesAnteriores);
                 imgRevisionesAnteriores.Enabled = bEditable;
@@ -814,7 +814,6 @@ namespace aaaaaaaaaaaaaa
         // Handlers OnCreate hooks to its icons that no piece of the first commit declares (the finish, reopen and send
         // icons do their work on a long press).
         // Nothing in the first commit says what this does (each of the handlers below).
-        void imgReAbrir_Click(object sender, EventArgs e) { }
         void imgSincronizarRevision_Click(object sender, EventArgs e) { }
         void BtnCambiarEstadoCorrectivo_Click(object sender, EventArgs e) { }
         void BtnExcel_Click(object sender, EventArgs e) { }

@@ -112,7 +112,7 @@ public class Equipamiento : Base<Equipamiento>, IGetMappedProp, IDisplayName
 			Int64 intUltimoIdObjeto;
 			if (dtEquipamientoRevisar.DefaultView.Count > 0)
 			{
-				intUltimoIdObjeto = (Int64)dtEquipamientoRevisar.DefaultView[0]["IdObjeto"];
+				intUltimoIdObjeto = Convert.ToInt64(dtEquipamientoRevisar.DefaultView[0]["IdObjeto"]);
 			}
 			else
 			{

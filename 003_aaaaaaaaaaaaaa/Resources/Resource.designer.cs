@@ -1014,7 +1014,7 @@ namespace aaaaaaaaaaaaaa
             public const int spnArea = 2131362668;
             public const int spnCentro = 2131362669;
             public const int spnCliente = 2131362670;
-            public const int spnCombo = 2131362671;
+            public const int spnCombo = 2131230910;
             public const int spnComboValores = 2131362672;
             public const int spnPedidoAlbaranDialogo = 2131362673;
             public const int spnTipoBusqueda = 2131362674;

@@ -80,6 +80,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     try
                     {
+                        Data.DataService.PermitirGuardar = true;
                         // Equipment-installation mode forces the change flag to true, so Guardar
                         // is asked to save even when the detail list reports no edits.
                         bResultadoGuardar = this.Guardar(ref bRequiereSincronizarZona, ref dFechaUltimaSincronizacion, this._bModoEquiposInstalacion || DetalleRevisionListViewAdapter.TieneCambiosGeneral);

@@ -75,7 +75,8 @@ namespace Negocio
 
         /// <summary>
         /// The result of the attribute for the equipment in the revision: its id, its value
-        /// (valorrevision), whether it is approved, and its row. False when there is none.
+        /// (valorrevision, null when it has none), whether it is approved, and its row. False when
+        /// there is none.
         /// </summary>
         public bool GetValorResultadoAtributo(AtributoRevision pAtributo, Revision pRevision, int pIdEquipo, ref int pIdResultado, ref object pValor, ref bool pConforme, ref DataRow pFila)
         {
@@ -83,7 +84,7 @@ namespace Negocio
             if (pFila == null)
                 return false;
             pIdResultado = Convert.ToInt32(pFila["IdObjeto"]);
-            pValor = pFila["valorrevision"];
+            pValor = pFila["valorrevision"] == DBNull.Value ? null : pFila["valorrevision"];
             pConforme = pFila["aprobado"] != DBNull.Value && Convert.ToInt32(pFila["aprobado"]) == 1;
             return true;
         }

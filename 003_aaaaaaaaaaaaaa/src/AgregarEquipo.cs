@@ -36,7 +36,7 @@ namespace aaaaaaaaaaaaaa
             IdEquipo = Intent.GetIntExtra("IdEquipo", 0);
 
             IList<string> oColumnas = Intent.GetStringArrayListExtra("Columnas") ?? new List<string> { "Alias", "editorValor" };
-            oAdapter = new GeneralListViewAdapter<T>(this, this, oColumnas, Intent.GetStringExtra("Filtro") ?? "", Intent.GetStringExtra("Orden") ?? "", Title, null, false, new List<string> { "Atributo", "Valor" });
+            oAdapter = new GeneralListViewAdapter<T>(this, this, oColumnas, GetFiltro(), Intent.GetStringExtra("Orden") ?? "Orden ASC", Title, null, false, new List<string> { "Atributo", "Valor" });
             oAdapter.Editable = false;
 
             // The form starts from the values of the equipment it duplicates or edits.
@@ -87,6 +87,9 @@ namespace aaaaaaaaaaaaaa
                 Finish();
             };
         }
+
+        /// <summary>The attributes of the form (the caller's Filtro).</summary>
+        protected virtual string GetFiltro() => Intent.GetStringExtra("Filtro") ?? "";
 
         /// <summary>The equipment the form starts from: the one duplicated (Duplicar 1), else none.</summary>
         protected virtual DataRow GetEquipoOrigen()

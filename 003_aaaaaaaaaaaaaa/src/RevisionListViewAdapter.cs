@@ -200,9 +200,14 @@ namespace aaaaaaaaaaaaaa
                 cabecera.Text = "Nº orden - Estado (" + _equipos.Count + ")";
         }
 
+        /// <summary>Shows the list again with the review state read again from the store.</summary>
         public void ActualizarLista()
         {
-            _activity.RunOnUiThread(NotifyDataSetChanged);
+            _activity.RunOnUiThread(() =>
+            {
+                _dicRevisado.Clear();
+                NotifyDataSetChanged();
+            });
         }
 
         /// <summary>Reloads the equipment from the store and tells the screen.</summary>

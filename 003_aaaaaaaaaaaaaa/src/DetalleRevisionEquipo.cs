@@ -66,10 +66,10 @@ namespace aaaaaaaaaaaaaa
         public void inicializarEditorResultadoAtributoRevision(AtributoRevision pAtributo, Activity pActividad, int pPosicion, ValorPredefinidoAtrib pValor, int pIdGrupo)
             => oAdapter.EditarResultadoAtributoRevision(pAtributo, pPosicion);
 
+        /// <summary>The result icon of an attribute: the editor of its result, from the value shown
+        /// in the field the icon holds (_oTextViewTemp).</summary>
         public void inicializarEditorResultadoAtributoRevisionProposal(AtributoRevision pAtributo, Activity pActividad, int pPosicion, string pValor, string pComentario, Equipamiento pEquipo, int pIdAtributoRevision, DataTable pAtributosTecnico)
-        {
-            // Nothing in the first commit says what this does.
-        }
+            => oAdapter.EditarResultadoAtributoRevision(pAtributo, pPosicion, _oTextViewTemp);
 
         /// <summary>Offers the note of the previous revision for the result (as its copy icon does).</summary>
         public void ProposeObservacionAnteriorResultadoRevision(int pIdResultadoRevision)

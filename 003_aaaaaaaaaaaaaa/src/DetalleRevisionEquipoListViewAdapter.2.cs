@@ -890,6 +890,7 @@ namespace aaaaaaaaaaaaaa {
                                     // above. It is stored in the activity as the field the
                                     // proposal editor writes back to.
                                     _actividadActual._oTextViewTemp = (TextView)oTag;
+                                    oOptionTrue = (View)oTag;
                                 }
                             }
 

@@ -50,12 +50,13 @@ namespace aaaaaaaaaaaaaa
         /// <summary>
         /// Opens the dialog of the attribute's result: its predefined values (a change is saved at
         /// once, CargarComboDialogValoresPredefinidos) or, when it has none, a text saved with OK.
+        /// The value field is pValor, else the one its value tap registered at pPosicion.
         /// </summary>
-        internal void EditarResultadoAtributoRevision(AtributoRevision pAtributo, int pPosicion)
+        internal void EditarResultadoAtributoRevision(AtributoRevision pAtributo, int pPosicion, TextView pValor = null)
         {
             idAtributoRevision = pAtributo.IdObjeto;
             idResultadoRevision = (int)pAtributo.Aux;
-            TextView txtValor = oDicTextViewValorEndidoRapidoRevision[pAtributo.IdObjeto][pPosicion];
+            TextView txtValor = pValor ?? oDicTextViewValorEndidoRapidoRevision[pAtributo.IdObjeto][pPosicion];
             List<ValorPredefinidoAtrib> oLista = getValoresAtributoRevision(pAtributo.IdObjeto);
             Dialog dialog = new TelratorDialog(_activity, 1);
             dialog.SetTitle(pAtributo.Descripcion);

@@ -297,6 +297,11 @@ namespace aaaaaaaaaaaaaa
             {
                 this.CargarDetalleGlobal();
             }
+            // The equipment picked to pick up (SeleccionarEquiposRecogida).
+            if ((num == 2006 || num == 2007) && resultCode == Android.App.Result.Ok && data != null)
+            {
+                this.GenerarRecogidaEquipos(data.GetIntArrayExtra("IdsSeleccionados"));
+            }
 
 
             if (data != null)

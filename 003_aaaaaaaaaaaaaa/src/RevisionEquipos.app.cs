@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Android.Content;
 using Android.Views;
 
@@ -18,6 +19,25 @@ namespace aaaaaaaaaaaaaa
                 oAdapter.Editable = pEditable;
                 oAdapter.NotifyDataSetChanged();
             }
+        }
+
+        /// <summary>
+        /// The pickup of the equipment picked (pIdsEquipos) behind a progress bar: the revision's
+        /// service and pickup are made, or the pickup the equipment already has is used
+        /// (GenerarServicioTarea); then the pickup opens (GenerarRecogidaHandler).
+        /// </summary>
+        private void GenerarRecogidaEquipos(int[] pIdsEquipos)
+        {
+            if (pIdsEquipos == null || pIdsEquipos.Length == 0)
+            {
+                return;
+            }
+            GenerarRecogidaHandler estado = new GenerarRecogidaHandler { this_ = this, oServicioNE = new Negocio.ServicioNE(), oRecogidaNE = oRecogidaNE, oList = pIdsEquipos.Select(id => id.ToString()).ToList(), marcar_completos = true };
+            estado.drRecogidaAux = oRecogidaNE.GetRecogidaRevision(oRevisionPlanificada.Codigo, pIdsEquipos);
+            Global.FijarRotacion(this);
+            UIHelper.CrearProgressBar("Telrator", "Generando recogida, por favor espere...", 0);
+            GenerarServicioTarea tarea = new GenerarServicioTarea { estado = estado, mensaje_guardar = "" };
+            Task.Factory.StartNew(tarea.GenerarServicio).ContinueWith(estado.OnTareaFinalizada);
         }
 
         /////////////////////////////////////////////////////////////////

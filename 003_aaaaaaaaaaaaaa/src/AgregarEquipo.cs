@@ -138,6 +138,12 @@ namespace aaaaaaaaaaaaaa
             drEquipo["IdObjTipoEquipamiento"] = Intent.GetIntExtra("IdTipoEquipo", 0);
             drEquipo["CodigoRevision"] = oRevisionPlanificada.Codigo;
             EscribirAtributos(drEquipo);
+            // Unless the form has it, the order number follows the last one of the zone.
+            if (!oAdapter.GetItems().OfType<ConfTipoEq>().Any(a => string.Equals(a.NombreAtributo, "Nroorden", StringComparison.OrdinalIgnoreCase)))
+            {
+                drEquipo["Nroorden"] = drEquipo.Table.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && Equals(r["IdObjZona_Centro"], drEquipo["IdObjZona_Centro"]) && r["Nroorden"] != DBNull.Value)
+                    .Select(r => Convert.ToInt32(r["Nroorden"])).DefaultIfEmpty(0).Max() + 1;
+            }
             oEquipo.CommitRow(true);
 
             DataTable dtEquipamientoGeneral = GestorArchivos.ArchivoDat.Ds.Tables["EquipamientoGeneral"];

@@ -204,6 +204,7 @@ namespace aaaaaaaaaaaaaa
                 Intent oIntent = new Intent(this, typeof(MantenimientoEquipo));
 
                 int idequip = this.oAdapter.GetSeletectId();
+                this.drRevisionEquipo = Negocio.EquipamientoNE.GetEquipoRevisado(idequip, this.oAdapter.GetIdRevisionEquipamiento(RevisionEquipos.oEquipamientoSelected));
 
                 oIntent.PutExtra("EsNuevo", false);
                 oIntent.PutExtra("IdEquipo", idequip);

@@ -1,0 +1,143 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The equipment of a zone of the inspection REV-0001 (Planta baja: the extinguisher EXT-0001) through the device.</summary>
+    public class DeviceTestsEquipos
+    {
+        /// <summary>From Login to the zone's equipment list (RevisionEquipos).</summary>
+        static readonly string[] Zona = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
+            "tap list 1 entrar", "tap btnGuardarCambios", "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1" };
+
+        static string Usar(string carpeta, params string[] comandos) => DeviceTests.UsarEn(carpeta, Zona.Concat(comandos).ToArray());
+
+        /// <summary>What the device showed after the last time it ran this command.</summary>
+        static string Tras(string pantalla, string comando) => pantalla.Substring(pantalla.LastIndexOf("> " + comando, StringComparison.Ordinal));
+
+        /// <summary>The server's row of a table that holds the given text.</summary>
+        static string Fila(string servidor, string tabla, string texto)
+        {
+            int i = servidor.IndexOf(texto, StringComparison.Ordinal);
+            Assert.True(i > 0, "the server has no " + texto);
+            string fila = servidor.Substring(servidor.LastIndexOf("<" + tabla + ">", i, StringComparison.Ordinal));
+            return fila.Substring(0, fila.IndexOf("</" + tabla + ">", StringComparison.Ordinal));
+        }
+
+        [Fact]
+        public void ElTecnicoAgregaUnExtintorYLoValora_ElServidorRecibeElEquipoYSuResultado()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = Usar(carpeta, "tap imgViewSeleccionarEquipo", "tap Agregar equipo", "tap lstListado 0",
+                "type pdicedit_edtxtvalor EXT-0009", "tap pdiacedit_btnok", "tap btnGuardarEquipo", "wait 1",
+                "hold lstEquipos 1", "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.0 tvValorRevision",
+                "type dialogValorAtributo_txtvalorAtributo 11 bar", "tap oK_BTN", "back", "tap imgVolverEquipos", "wait 3");
+
+            Assert.Contains("== AgregarEquipo \"Agregar Equipo - Extintor\"", pantalla);
+            Assert.Contains("[1] 2 - No revisado", Tras(pantalla, "tap btnGuardarEquipo"));
+            string servidor = DeviceTests.Servidor(carpeta);
+            string equipo = Fila(servidor, "Equipamiento", "<codigo>EXT-0009</codigo>");
+            Assert.Contains("<IdObjZona_Centro>1</IdObjZona_Centro>", equipo);
+            string id = equipo.Substring(equipo.IndexOf("<IdObjeto>", StringComparison.Ordinal) + 10).Split('<')[0];
+            string resultado = Fila(servidor, "ResultadoRevision", "<valorrevision>11 bar</valorrevision>");
+            Assert.Contains("<idObjEquipamiento>" + id + "</idObjEquipamiento>", resultado);
+            Assert.Contains("<IdObjEquipamiento>" + id + "</IdObjEquipamiento>", Fila(servidor, "EquipamientoRevisar", "<IdObjEquipamiento>" + id + "<"));
+        }
+
+        [Fact]
+        public void ElTecnicoCorrigeElNumeroDeSerieDelExtintor_ElServidorLoRecibe()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = Usar(carpeta, "tap lstEquipos 0", "tap imgViewSeleccionarEquipo", "tap Editar equipo", "tap lstListado 2",
+                "type pdicedit_edtxtvalor PS-9999", "tap pdiacedit_btnok", "tap btnGuardarEquipo", "tap imgVolverEquipos", "wait 3");
+
+            Assert.Contains("[2] Nº de serie | PS-2231", Tras(pantalla, "tap Editar equipo"));
+            Assert.Contains("== RevisionEquipos", Tras(pantalla, "tap btnGuardarEquipo"));
+            Assert.Contains("<codigo>EXT-0001</codigo>", Fila(DeviceTests.Servidor(carpeta), "Equipamiento", "<numeroserie>PS-9999</numeroserie>"));
+        }
+
+        [Fact]
+        public void ElTecnicoAplicaUnValorATodosLosEquipos_ElServidorLoRecibe()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = Usar(carpeta, "tap imgAplicarValorAtributo", "pick spnComboValores 1", "tap btnAplicarCampo", "tap btnOk", "wait 2",
+                "tap imgVolverEquipos", "wait 3");
+
+            Assert.Contains("spnCombo                 Spinner \"Estado general\"", pantalla);
+            string resultado = Fila(DeviceTests.Servidor(carpeta), "ResultadoRevision", "<valorrevision>Defectuoso</valorrevision>");
+            Assert.Contains("<idObjAtributoRevision>2</idObjAtributoRevision>", resultado);
+            Assert.Contains("<idObjEquipamiento>1</idObjEquipamiento>", resultado);
+        }
+
+        [Fact]
+        public void ElTecnicoPasaTodosLosEquiposARevisados()
+        {
+            string pantalla = Usar(DeviceTests.NuevaCarpeta(), "tap imgModoMasivoEquipos", "tap btnConfirmacionSi", "wait 2");
+
+            Assert.Contains("¿Seguro quiere pasar a revisados todos los equipos?", pantalla);
+            Assert.Contains("[0] 1 - Revisado", Tras(pantalla, "wait 2"));
+        }
+
+        [Fact]
+        public void ElTecnicoBuscaUnExtintorPorSuCodigo()
+        {
+            string pantalla = Usar(DeviceTests.NuevaCarpeta(), "tap imgSearchEquipment", "tap btnAceptarBusqueda", "type txtValorBusqueda EXT-0007",
+                "tap btnAceptarBusqueda", "type txtValorBusqueda EXT-0001", "tap btnAceptarBusqueda");
+
+            Assert.Contains("No se encontro el equipo especificado", Tras(pantalla, "type txtValorBusqueda EXT-0007"));
+            Assert.StartsWith("== DetalleRevisionEquipo", Tras(pantalla, "tap btnAceptarBusqueda").Split('\n')[1]);
+        }
+
+        [Fact]
+        public void ElTecnicoVeLasObservacionesDeLaZona()
+        {
+            string pantalla = Usar(DeviceTests.NuevaCarpeta(), "tap btnListarObservaciones", "tap Observaciones del técnico");
+
+            string lista = Tras(pantalla, "tap Observaciones del técnico");
+            Assert.Contains("== ListadoObservacionesTecnico \"Observaciones del técnico\"", lista);
+            Assert.Contains("Extintor tapado por una estanteria", lista);
+        }
+
+        [Fact]
+        public void ElTecnicoFotografiaComentaYCalificaAtributosDelExtintor_ElServidorRecibeFotoYComentario()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = Usar(carpeta, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
+                "tap lstDetalleRevisionEquipo 3.0 imgFotoRevision", "type edValor Manometro rayado", "tap btAceptar",
+                "tap lstDetalleRevisionEquipo 3.0 imgComentario", "type edValor Aguja floja", "tap btAceptar",
+                "tap lstDetalleRevisionEquipo 3.1 imgResultadoAtributo", "pick dialogValorAtributo_spinnerValoresAtributo 1",
+                "back", "tap imgVolverEquipos", "wait 3");
+
+            Assert.Contains("[3.0] PRES - Presion del manometro | 1", Tras(pantalla, "tap btAceptar"));
+            Assert.Contains("[3.1] EST - Estado general | Defectuoso", Tras(pantalla, "pick dialogValorAtributo_spinnerValoresAtributo 1"));
+            string servidor = DeviceTests.Servidor(carpeta);
+            Assert.Contains("<idobjAtributoRevision>1</idobjAtributoRevision>", Fila(servidor, "CapturaRevision", "<observaciones>Manometro rayado</observaciones>"));
+            Assert.Contains("<idObjAtributoRevision>1</idObjAtributoRevision>", Fila(servidor, "ResultadoRevision", "Aguja floja"));
+        }
+
+        [Fact]
+        public void AlSalirConAtrasSeConservaLaValoracion()
+        {
+            string pantalla = Usar(DeviceTests.NuevaCarpeta(), "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
+                "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 12 bar", "tap oK_BTN",
+                "back", "back", "wait 3", "pick lstDetalleRevision 2.0", "wait 1");
+
+            Assert.Contains("== DetalleRevision", Tras(pantalla, "wait 3"));
+            Assert.Contains("[0] 1 - Revisado parcial", Tras(pantalla, "wait 1"));
+        }
+
+        [Fact]
+        public void ElTecnicoVeElHistorialDelExtintorEnPdf()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = Usar(carpeta, "tap lstEquipos 0", "tap imgPrintHojaVida", "tap ButtonAddTask", "wait 2");
+
+            string visor = Tras(pantalla, "wait 2");
+            Assert.Contains("== DocumentActivity", visor);
+            string ruta = visor.Substring(visor.IndexOf("PDF: file://", StringComparison.Ordinal) + 12).Split('"')[0];
+            Assert.StartsWith("%PDF", File.ReadAllText(ruta));
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using System.Data;
+using Datos;
+using Entidades;
+using Negocio;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The rules the equipment screens rest on, on a revision file in memory: a result the
+    /// technician hasn't rated yet has no value (the review's rows read it as a string), and an
+    /// equipment added to the revision gets the next local id of EquipamientoRevisar.
+    /// </summary>
+    [Collection("Almacen local")]
+    public class NegocioTestsEquipos
+    {
+        static DataTable Tabla(DataSet ds, string nombre, params (string, Type)[] columnas)
+        {
+            DataTable t = ds.Tables.Add(nombre);
+            foreach (string c in new[] { "IdObjeto", "IdCliente", "IdServer" })
+                t.Columns.Add(c, typeof(int));
+            foreach (var (c, tipo) in columnas)
+                t.Columns.Add(c, tipo);
+            t.PrimaryKey = new[] { t.Columns["IdObjeto"] };
+            return t;
+        }
+
+        /// <summary>The revision file ds, loaded and saved, next to an empty general file.</summary>
+        static void AbrirRevision(DataSet ds)
+        {
+            ds.AcceptChanges();
+            GestorArchivos.ArchivoDat = new ArchivoDat { Ds = new DataSet("Datos"), Guardado = true, Cargado = true };
+            GestorArchivos.ArchivoDatRevision = new ArchivoDatRevision { Ds = ds, Guardado = true, Cargado = true };
+        }
+
+        [Fact]
+        public void UnResultadoSinValorNoTieneValor_ElValoradoDaSuTexto()
+        {
+            DataSet ds = new DataSet("Revision");
+            DataTable t = Tabla(ds, "ResultadoRevision", ("idObjRevision", typeof(int)), ("idObjAtributoRevision", typeof(int)), ("idObjEquipamiento", typeof(int)),
+                ("aprobado", typeof(byte)), ("valorrevision", typeof(string)));
+            t.Rows.Add(1, 1, 1, 2, 1, -1001, (byte)0, null);
+            t.Rows.Add(2, 2, 2, 2, 1, 1, (byte)1, "12 bar");
+            AbrirRevision(ds);
+            ResultadoRevisionNE ne = new ResultadoRevisionNE();
+            Revision revision = new Revision { IdObjeto = 2 };
+            AtributoRevision atributo = new AtributoRevision { IdObjeto = 1 };
+            int id = 0;
+            object valor = "";
+            bool conforme = true;
+            DataRow fila = null;
+
+            Assert.True(ne.GetValorResultadoAtributo(atributo, revision, -1001, ref id, ref valor, ref conforme, ref fila));
+            Assert.Equal(1, id);
+            Assert.Null(valor);
+            Assert.False(conforme);
+
+            Assert.True(ne.GetValorResultadoAtributo(atributo, revision, 1, ref id, ref valor, ref conforme, ref fila));
+            Assert.Equal("12 bar", valor);
+            Assert.True(conforme);
+
+            Assert.False(ne.GetValorResultadoAtributo(atributo, revision, 7, ref id, ref valor, ref conforme, ref fila));
+        }
+
+        [Fact]
+        public void ElEquipoAgregadoVaALaRevisionConElSiguienteIdLocal()
+        {
+            DataSet ds = new DataSet("Revision");
+            DataTable t = Tabla(ds, "EquipamientoRevisar", ("IdObjEquipamiento", typeof(int)), ("IdObjRevision", typeof(int)));
+            AbrirRevision(ds);
+            Assert.Equal(-1, new Equipamiento().NewIdRevisar());
+
+            t.Rows.Add(5, 5, 5, 1, 2);
+            Assert.Equal(-1, new Equipamiento().NewIdRevisar());
+
+            t.Rows.Add(-3, -3, -3, -1001, 2);
+            Assert.Equal(-4, new Equipamiento().NewIdRevisar());
+        }
+    }
+}

@@ -129,6 +129,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ElMenuDeLaPantallaAbreElControlDeActividadYPreguntaAntesDeSalir()
+        {
+            string pantalla = Usar(DeviceTests.NuevaCarpeta(), "menu Actividad", "back", "menu Salir", "tap btnDialogNo");
+
+            Assert.Contains("-- dialog \"Control de Actividad\"", Tras(pantalla, "menu Actividad"));
+            Assert.Contains("¿Seguro quiere salir de la aplicación?", Tras(pantalla, "menu Salir"));
+            Assert.StartsWith("== RevisionEquipos", Tras(pantalla, "tap btnDialogNo").Split('\n')[1]);
+        }
+
+        [Fact]
         public void ElTecnicoVeElHistorialDelExtintorEnPdf()
         {
             string carpeta = DeviceTests.NuevaCarpeta();

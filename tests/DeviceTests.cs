@@ -49,7 +49,7 @@ namespace Tests
 
             pantalla = Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar");
             string trabajos = pantalla.Substring(pantalla.LastIndexOf("== Trabajos", StringComparison.Ordinal));
-            Assert.Contains("ListView, 3 rows", trabajos);
+            Assert.Contains("ListView, 5 rows", trabajos);
             Assert.Contains("REV-0001", trabajos);
             Assert.Contains("AC26-00001", trabajos);
             Assert.Contains("AV26-00001", trabajos);

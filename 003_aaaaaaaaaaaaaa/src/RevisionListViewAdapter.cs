@@ -210,10 +210,11 @@ namespace aaaaaaaaaaaaaa
             });
         }
 
-        /// <summary>Reloads the equipment from the store and tells the screen.</summary>
+        /// <summary>Reloads the equipment from the store (and the count over the list) and tells the screen.</summary>
         public void ActualizarListaEquipos()
         {
             CargarEquipos();
+            CreateFixedHeader(_activity.Window.DecorView);
             NotifyDataSetChanged();
             RefreshEvent?.Invoke();
         }

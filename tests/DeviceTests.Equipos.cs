@@ -129,6 +129,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ElTecnicoGeneraLaRecogidaDelExtintor_ElServidorLaRecibe()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = Usar(carpeta, "tap imgRecogidaSearchEquipment", "tap lstListado 0 Seleccionar", "tap Aceptar", "tap Si", "wait 2",
+                "tap bt_guardar", "wait 3");
+
+            Assert.Contains("[0] Seleccionar | EXT-0001", Tras(pantalla, "tap imgRecogidaSearchEquipment"));
+            string recogida = Tras(pantalla, "wait 2");
+            Assert.Contains("== MainTabsRecogidasEntregas", recogida);
+            Assert.Contains("\"Generada desde revision REV-0001\"", recogida);
+            string servidor = DeviceTests.Servidor(carpeta);
+            string id = Fila(servidor, "Recogida", "<descripcion>Generada desde revision REV-0001</descripcion>").Split("<IdObjeto>")[1].Split('<')[0];
+            Assert.Contains("<IdObjEquipamiento>1</IdObjEquipamiento>", Fila(servidor, "RecogidaEquipamiento", "<IdObjRecogida>" + id + "</IdObjRecogida>"));
+        }
+
+        [Fact]
         public void ElMenuDeLaPantallaAbreElControlDeActividadYPreguntaAntesDeSalir()
         {
             string pantalla = Usar(DeviceTests.NuevaCarpeta(), "menu Actividad", "back", "menu Salir", "tap btnDialogNo");

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using Android.App;
 using Datos;
@@ -25,10 +26,14 @@ namespace aaaaaaaaaaaaaa
         protected override int Guardar()
         {
             DataRow drEquipo = GetEquipoOrigen();
+            // The sync sends a general equipment's change only when its aux says so, in the five
+            // parts FichasCorrectivo.5 writes for a removal: order | operation | technician | date | note.
+            string strAux = Intent.GetIntExtra("IdObjDocumentoVinculado", 0) + "|sincronizar|" + DataProvider.IdObjTecnico + "|" + DateTime.Now.ToDateTimeString() + "|";
             if (drEquipo != null)
             {
                 Global.GenerarIDSincroModificacion(drEquipo);
                 EscribirAtributos(drEquipo);
+                drEquipo["aux"] = strAux;
             }
             else
             {
@@ -42,6 +47,7 @@ namespace aaaaaaaaaaaaaa
                 drEquipo["IdObjZona_Centro"] = Intent.GetIntExtra("IdZona", 0);
                 drEquipo["IdObjTipoEquipamiento"] = Intent.GetIntExtra("IdObjTipoEquipamientoHijo", Intent.GetIntExtra("IdTipoEquipo", 0));
                 EscribirAtributos(drEquipo);
+                drEquipo["aux"] = strAux;
                 Global.GenerarIDSincroAlta(drEquipo);
                 dtEquipamientoGeneral.Rows.Add(drEquipo);
                 new AccionCorrectivaNE().AgregarEquipo(Intent.GetIntExtra("IdObjDocumentoVinculado", 0), idEquipo, 0, DataProvider.IdObjTecnico);

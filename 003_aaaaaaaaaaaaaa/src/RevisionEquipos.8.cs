@@ -80,6 +80,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     try
                     {
+                        Data.DataService.PermitirGuardar = true;
                         // Equipment-installation mode forces the change flag to true, so Guardar
                         // is asked to save even when the detail list reports no edits.
                         bResultadoGuardar = this.Guardar(ref bRequiereSincronizarZona, ref dFechaUltimaSincronizacion, this._bModoEquiposInstalacion || DetalleRevisionListViewAdapter.TieneCambiosGeneral);
@@ -203,6 +204,7 @@ namespace aaaaaaaaaaaaaa
                 Intent oIntent = new Intent(this, typeof(MantenimientoEquipo));
 
                 int idequip = this.oAdapter.GetSeletectId();
+                this.drRevisionEquipo = Negocio.EquipamientoNE.GetEquipoRevisado(idequip, this.oAdapter.GetIdRevisionEquipamiento(RevisionEquipos.oEquipamientoSelected));
 
                 oIntent.PutExtra("EsNuevo", false);
                 oIntent.PutExtra("IdEquipo", idequip);
@@ -295,6 +297,11 @@ namespace aaaaaaaaaaaaaa
             else
             {
                 this.CargarDetalleGlobal();
+            }
+            // The equipment picked to pick up (SeleccionarEquiposRecogida).
+            if ((num == 2006 || num == 2007) && resultCode == Android.App.Result.Ok && data != null)
+            {
+                this.GenerarRecogidaEquipos(data.GetIntArrayExtra("IdsSeleccionados"));
             }
 
 

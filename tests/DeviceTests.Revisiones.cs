@@ -61,6 +61,29 @@ namespace Tests
         }
 
         [Fact]
+        public void AlVolverDeLosEquiposLaZonaMuestraSuEstadoNuevo()
+        {
+            string salida = DeviceTests.Usar(Con(AbrirRevision, "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1", "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
+                "tap lstDetalleRevisionEquipo 3.1 tvValorRevision", "pick dialogValorAtributo_spinnerValoresAtributo 1", "back", "tap imgVolverEquipos", "wait 2"));
+
+            Assert.Contains("[2.0] Extintores - Extintor | Sin Comenzar Total: 1 Revisados:0 Anomalias:0", salida.Split("\n> ")[7]);
+            Assert.Contains("[2.0] Extintores - Extintor | En Proceso Total: 1 Revisados:0 Anomalias:1", Tras(salida, "wait 2"));
+        }
+
+        [Fact]
+        public void LaSincronizacionDeLaRevisionEnviaLoValoradoQueNoSeEnvioAlSalir()
+        {
+            string[] valorar = Con(AbrirRevision, "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1", "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
+                "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 13 bar", "tap oK_BTN", "back", "back", "wait 1");
+            string sinSincronizar = DeviceTests.NuevaCarpeta(), sincronizada = DeviceTests.NuevaCarpeta();
+            DeviceTests.UsarEn(sinSincronizar, valorar);
+            DeviceTests.UsarEn(sincronizada, Con(valorar, "hold imgEnviarRevision", "tap btnDialogAceptar", "wait 2"));
+
+            Assert.DoesNotContain("13 bar", DeviceTests.Servidor(sinSincronizar));
+            Assert.Contains("<valorrevision>13 bar</valorrevision>", DeviceTests.Servidor(sincronizada));
+        }
+
+        [Fact]
         public void EnLaPrevisionDeMaterialesSeAgregaUnArticuloYSuConsumo_ElServidorLosRecibe()
         {
             string carpeta = DeviceTests.NuevaCarpeta();

@@ -20,18 +20,18 @@ namespace Tests
             "tap btnFirmaTecnico", "sign padFirmaRevision", "tap imgAcoptarFirma", "tap btnFirmaCliente", "sign padFirmaRevision", "tap imgAcoptarFirma", "tap btnEnviarFirmas", "wait 2" };
 
         [Fact]
-        public void LaListaDeRevisionesCargaFiltraPorEstadoYCentroYAbreUnaRevision()
+        public void LaListaDeRevisionesCargaFiltraPorEstadoYPorElCentroBuscadoYAbreUnaRevision()
         {
             string salida = DeviceTests.Usar(Con(Entrar, "tap btnRevisiones", "tap btnFiltrar", "tap rbIniciadas", "tap btnAceptarFiltroRevisiones",
-                "tap btnFiltrar", "tap rbCerradas", "pick spinnerCentroReal 1", "tap btnAceptarFiltroRevisiones", "tap listRevisions 0 imgEntrarRevision", "tap btnSeguimActividadSI"));
+                "tap btnFiltrar", "tap rbCerradas", "tap btnBuscarCentroReal", "type txtGenericoBuscar Edif", "pick txtGenericoBuscar 0", "tap btnAceptarFiltroRevisiones", "tap listRevisions 0 imgEntrarRevision", "tap btnSeguimActividadSI"));
 
             string[] pantallas = salida.Split("\n> ");
             Assert.Matches(@"listRevisions +ListView, 1 rows\n +\[0\] REV-0001 ", pantallas[4]);
             Assert.Contains("rbIniciadas              RadioButton \"Precerradas\" [x]", pantallas[6]);
             Assert.Contains("listRevisions            ListView, 0 rows", pantallas[7]);
-            Assert.Contains("spinnerCentroReal        Spinner \"Edificio Las Palmeras\"", pantallas[10]);
-            Assert.Matches(@"listRevisions +ListView, 1 rows\n +\[0\] REV-0001 ", pantallas[11]);
-            Assert.StartsWith("tap btnSeguimActividadSI\n== DetalleRevision", pantallas[13]);
+            Assert.Contains("spinnerCentroReal        Spinner \"Edificio Las Palmeras\"", pantallas[12]);
+            Assert.Matches(@"listRevisions +ListView, 1 rows\n +\[0\] REV-0001 ", pantallas[13]);
+            Assert.StartsWith("tap btnSeguimActividadSI\n== DetalleRevision", pantallas[15]);
         }
 
         [Fact]

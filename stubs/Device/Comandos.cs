@@ -3,7 +3,7 @@
 //   tap <list> <n> [id]    tap row n of a list, or the view id (or text) inside that row (g.c id: in an expandable list)
 //   type <id> <text>       put text into a field (replacing what it had); a date (16/12/2026) into a
 //                          DatePicker, a time (10:30) into a TimePicker
-//   pick <id> <n>          choose row n of a list / item n of a spinner (g or g.c in an expandable list;
+//   pick <id> <n>          choose row n of a list / item n of a spinner / suggestion n of an auto-complete field (g or g.c in an expandable list;
 //                          "pick dialog <n>" a dialog's list item)
 //   hold <id|text> [n]     long-press a view, or row n of a list
 //   menu <id|title>        press an item of the options menu
@@ -286,6 +286,9 @@ namespace Device
                         if (av is AbsListView al && al.ChoiceMode != ChoiceMode.None) al.SetItemChecked(i, !(al.ChoiceMode == ChoiceMode.Multiple && al.IsItemChecked(i)));
                         return av.PerformItemClick(av.Fila(i), i, av.GetItemIdAtPosition(i)) ? null : "(nothing happens)";
                     }
+                case AutoCompleteTextView ac:
+                    ac.ElegirSugerencia(Fila(q[1], ac.Adapter?.Count ?? 0));
+                    return null;
                 default: throw new ComandoInvalido(q[0] + " is not a list");
             }
         }

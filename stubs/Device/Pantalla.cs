@@ -110,6 +110,9 @@ namespace Device
             }
             string desc = Describir(v);
             if (desc != null) s.AppendLine(sangria + desc);
+            // The suggestions an auto-complete field drops down ("pick <id> <n>" takes one).
+            if (v is AutoCompleteTextView ac && ac.Adapter != null)
+                for (int i = 0; i < ac.Adapter.Count && i < MaxFilas; i++) s.AppendLine(sangria + "  [" + i + "] " + ac.Adapter.GetItem(i));
         }
 
         public static string Describir(View v)

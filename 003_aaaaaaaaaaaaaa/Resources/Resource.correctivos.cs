@@ -31,6 +31,8 @@ namespace aaaaaaaaaaaaaa
             public const int txt_customer_reserve = 2131364015;
             public const int txt_prevision_visible = 2131364016;
             public const int txtdialg_buscar_articulostock = 2131364017;
+            public const int btnCinco = 2131373000;
+            public const int btnSeis = 2131373001;
         }
 
         public partial class Layout
@@ -38,6 +40,7 @@ namespace aaaaaaaaaaaaaa
             public const int buscar_articulostock = 2131559715;
             public const int dialog_acciontecnica_materiales = 2131559716;
             public const int nuevo_material = 2131559717;
+            public const int MainTabsCorrectivos = 2131565600;
         }
     }
 }

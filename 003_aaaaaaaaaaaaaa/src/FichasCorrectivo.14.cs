@@ -65,10 +65,10 @@ namespace aaaaaaaaaaaaaa
             string descripcion_problema;
             string referenciaExterna;
 
-            // IDPrincipal 0 means a new order. Only then are the centre, zone, equipment, urgency,
-            // fault, description and reference read from the form. An existing order keeps zeros
-            // and empty strings here, and those zeros are still written to IdObjCentro and the
-            // other IdObj fields further down.
+            // IDPrincipal 0 means a new order: the centre, zone, equipment, urgency and fault come
+            // from the form. An existing order keeps the ones it has; the description and
+            // reference are read from the form in both cases.
+            var dr_accion_correctiva = IDPrincipal == 0 ? null : oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
             if (IDPrincipal == 0)
             {
                 idCentro = oCentro.IdObjeto;
@@ -88,18 +88,15 @@ namespace aaaaaaaaaaaaaa
             }
             else
             {
-                idCentro = 0;
-                idZona = 0;
-                idTipoEquipamiento = 0;
-                idUrgencia = 0;
-                idTipoFallo = 0;
-                descripcion_problema = "";
-                referenciaExterna = "";
+                idCentro = dr_accion_correctiva.Field<int?>("IdObjCentro") ?? 0;
+                idZona = dr_accion_correctiva.Field<int?>("IdObjZona_Centro") ?? 0;
+                idTipoEquipamiento = dr_accion_correctiva.Field<int?>("IdObjTipoEquipamiento") ?? 0;
+                idUrgencia = dr_accion_correctiva.Field<int?>("IdObjNivelUrgencia") ?? 0;
+                idTipoFallo = dr_accion_correctiva.Field<int?>("IdObjTipoFallo") ?? 0;
+                descripcion_problema = txtDescripcionProblema.Text;
+                referenciaExterna = txtReferenciaExterna.Text;
             }
 
-            // Loaded only for an existing order. The else branch below depends on it being
-            // non-null.
-            var dr_accion_correctiva = IDPrincipal == 0 ? null : oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
             DateTime fecha_notificacion;
             DateTime fecha_prevista;
             DateTime fecha_prevista_fin;
@@ -156,11 +153,9 @@ namespace aaaaaaaaaaaaaa
                     fecha_primera_atencion = (DateTime) dr_accion_correctiva["fechaAsignacion"];
                 }
 
-                // The second argument picks which dynamic description is read: 1 for contact
-                // person, 2 for phone, 3 for email.
-                persona_contacto = oAccionCorrectivaNE.GetDescripcionDin(IDPrincipal, 1);
-                telefono = oAccionCorrectivaNE.GetDescripcionDin(IDPrincipal, 2);
-                email = oAccionCorrectivaNE.GetDescripcionDin(IDPrincipal, 3);
+                persona_contacto = txtPersonaContacto.Text;
+                telefono = txtTelefono.Text;
+                email = txtEmail.Text;
 
                 // Assigned in both branches so the continuation can enable or disable the field
                 // after saving.

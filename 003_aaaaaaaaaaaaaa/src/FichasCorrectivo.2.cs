@@ -1078,6 +1078,9 @@ namespace aaaaaaaaaaaaaa
                             oZona = ((BaseNegocio.BaseNE<Zona>)oActivity.oZonaNE).GetByID(idZona);
                         }
 
+                        if (idTipoEquipamiento != 0)
+                            oTipoEquipamiento = oTipoEquipamientoNE.GetByID(idTipoEquipamiento.ToString());
+
                         if (idCentro != 0)
                         {
                             oCentro = ((BaseNegocio.BaseNE<Centro>)oActivity.oCentroNE).GetByID(idCentro);
@@ -1390,9 +1393,12 @@ namespace aaaaaaaaaaaaaa
                         EditText edtFechaNotificacion = oView.FindViewById<EditText>(Resource.Id.txtFechaNotificacion);
                                                 
                         if (drAccionCorrectiva["PersonaContacto"] != DBNull.Value) txtPersonaContacto.Text = drAccionCorrectiva.Field<string>("PersonaContacto");
-                        if (drAccionCorrectiva["Telefono"] != DBNull.Value) txtTelefono.Text = drAccionCorrectiva.Field<string>("Telefono");
-                        if (drAccionCorrectiva["Email"] != DBNull.Value) txtEmail.Text = drAccionCorrectiva.Field<string>("Email");
+                        if (drAccionCorrectiva["TelefonoContacto"] != DBNull.Value) txtTelefono.Text = drAccionCorrectiva.Field<string>("TelefonoContacto");
+                        if (drAccionCorrectiva["EmailContacto"] != DBNull.Value) txtEmail.Text = drAccionCorrectiva.Field<string>("EmailContacto");
                         if (drAccionCorrectiva["Descripcion"] != DBNull.Value) txtDescripcionProblema.Text = drAccionCorrectiva.Field<string>("Descripcion");
+                        if (drAccionCorrectiva["notas"] != DBNull.Value) txtNotas.Text = drAccionCorrectiva.Field<string>("notas");
+                        txtReferenciaExterna = oView.FindViewById<TextView>(Resource.Id.txtReferenciaExterna);
+                        if (drAccionCorrectiva["referenciaExterna"] != DBNull.Value) txtReferenciaExterna.Text = drAccionCorrectiva.Field<string>("referenciaExterna");
 
                         if (drAccionCorrectiva["FechaPrevista"] != DBNull.Value)
                         {

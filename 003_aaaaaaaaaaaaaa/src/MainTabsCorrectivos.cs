@@ -49,7 +49,7 @@ namespace aaaaaaaaaaaaaa
         public Tecnico oTecnico;
         public DatosMostrar datosMostrar = new DatosMostrar();
         public Dictionary<string, TabInfo> mapTabInfo = new Dictionary<string, TabInfo>();
-        public Button btnUno, btnDos, btnTres, btnCuatro;
+        public Button btnUno, btnDos, btnTres, btnCuatro, btnCinco, btnSeis;
         public View barra1, barra2;
         public TextView txtTecnico;
         public bool bEstoyCargandoDatos;
@@ -66,7 +66,7 @@ namespace aaaaaaaaaaaaaa
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
-            SetContentView(Resource.Layout.MainTabs);
+            SetContentView(Resource.Layout.MainTabsCorrectivos);
             Consola.SetContext(this);
 
             intIDContenido = Intent.GetIntExtra("intIDContenido", 0);
@@ -78,6 +78,8 @@ namespace aaaaaaaaaaaaaa
             btnDos = (Button)FindViewById(Resource.Id.btnDos);
             btnTres = (Button)FindViewById(Resource.Id.btnTres);
             btnCuatro = (Button)FindViewById(Resource.Id.btnCuatro);
+            btnCinco = (Button)FindViewById(Resource.Id.btnCinco);
+            btnSeis = (Button)FindViewById(Resource.Id.btnSeis);
             panel_contenedor = (RelativeLayout)FindViewById(Resource.Id.panel_contenedor);
             txtEstado = (TextView)FindViewById(Resource.Id.txtEstado);
             txtTecnico = (TextView)FindViewById(Resource.Id.txtTecnico);
@@ -89,6 +91,9 @@ namespace aaaaaaaaaaaaaa
             Pestana(btnDos, "Datos", Resource.Layout.Correctivos_Datos);
             Pestana(btnTres, "Materiales", Resource.Layout.Correctivos_Materiales);
             Pestana(btnCuatro, "Tiempos", Resource.Layout.Correctivos_Tiempos);
+            // The callers also send the images (button five) and signature (button six) tabs.
+            Pestana(btnCinco, "Imágenes", Resource.Layout.Correctivos_Documentos);
+            Pestana(btnSeis, "Cierre", Resource.Layout.Correctivos_Cierre);
 
             ((Button)FindViewById(Resource.Id.btnCerrarMainTab)).Click += (a, b) => Finish();
 

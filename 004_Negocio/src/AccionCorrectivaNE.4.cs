@@ -125,13 +125,6 @@ namespace Negocio
                 throw (ex);
             }
         }
-        /// <summary>The order's contact data by number: 1 contact person, 2 phone, 3 email ("" when not set).</summary>
-        public string GetDescripcionDin(int pIdAccionCorrectiva, int pDescripcion)
-        {
-            DataRow dr = GetAccionCorrectiva(pIdAccionCorrectiva);
-            string strCampo = pDescripcion == 1 ? "PersonaContacto" : pDescripcion == 2 ? "Telefono" : "Email";
-            return dr == null || dr[strCampo] == DBNull.Value ? "" : dr[strCampo].ToString();
-        }
         public void AgregarEquipo(int pIdObjAccionCorrectiva, DataRow pEquipamiento, string pObservaciones = "", string pCodigoRevision = "")
         {
             // The whole duplicate check, insert and count update runs under lockObject. Another

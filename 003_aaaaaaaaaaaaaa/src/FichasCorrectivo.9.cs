@@ -273,26 +273,25 @@ namespace aaaaaaaaaaaaaa
             if (oAccionCorrectiva != null)
             {
                 ControlActividad.RegistrarTrabajandoAutomatico(oActivity, (string)oAccionCorrectiva["Codigo"]);
-                List<DataRow> oListAccionesTiempos = oAccionCorrectivaNE.GetAccionTiempos(IDPrincipal);
+                oListAccionesTiempos = oAccionCorrectivaNE.GetAccionTiempos(IDPrincipal);
 
-                List<string> oColumnas = new List<string>();
+                oColumnas = new List<string>();
                 oColumnas.Add("<fecha");
                 oColumnas.Add("<descripciontrabajo");
                 oColumnas.Add("^horasnormales");
                 oColumnas.Add("^horasextra");
 
-                List<string> oColumnasAlias = new List<string>();
+                oColumnasAlias = new List<string>();
                 oColumnasAlias.Add("Fecha");
                 oColumnasAlias.Add("Descripción del Trabajo");
                 oColumnasAlias.Add("Horas Normales");
                 oColumnasAlias.Add("Horas Extra");
                 UIHelper.CrearProgressBar("Cargando...", "Cargando acciones realizadas, por favor espere", 0, false, false, "Ocultar", false);
-                // The adapter is built off the UI thread; the progress bar is closed on the UI
-                // thread once it is built.
+                // The adapter is built off the UI thread; the list is shown and the progress bar
+                // closed on the UI thread once it is built.
                 new Thread(() =>
                 {
-                    oAccionesTiemposAdapter = new GeneralListViewAdapter<DataRow>(oView.Context, this.oActivity, oColumnas, "", "", "Listado de trabajos realizados", oListAccionesTiempos, false, oColumnasAlias);
-                    ((Activity)this.oActivity).RunOnUiThread(() => UIHelper.FinalizarProgressBar());
+                    CrearAdaptadorAccionesTiempos();
                 }).Start();
 
                 var btnAgregarAccion = ((ImageView)oView.FindViewById(Resource.Id.iv_agregar));

@@ -236,9 +236,13 @@ namespace aaaaaaaaaaaaaa
             return valor == null || valor == DBNull.Value ? 0 : Convert.ToInt32(valor);
         }
 
-        /// <summary>The column of a DataRow, or the property of that name of an entity (any case).</summary>
+        /// <summary>The column of a DataRow, or the property of that name of an entity (any case). A column
+        /// may start with its alignment mark (&lt;, ^) and may join columns ("A + B").</summary>
         private static object GetValor(T oItem, string strCampo)
         {
+            strCampo = strCampo.TrimStart('<', '^');
+            if (strCampo.Contains(" + "))
+                return string.Join(" - ", strCampo.Split(" + ").Select(c => Convert.ToString(GetValor(oItem, c))));
             if (oItem is DataRow dr)
                 return dr.Table.Columns.Contains(strCampo) ? dr[strCampo] : null;
             var prop = typeof(T).GetProperties().FirstOrDefault(p => string.Equals(p.Name, strCampo, StringComparison.OrdinalIgnoreCase));

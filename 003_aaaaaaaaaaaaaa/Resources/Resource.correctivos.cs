@@ -33,6 +33,8 @@ namespace aaaaaaaaaaaaaa
             public const int txtdialg_buscar_articulostock = 2131364017;
             public const int btnCinco = 2131373000;
             public const int btnSeis = 2131373001;
+            /// <summary>The check of a row of the table lists (GeneralListViewAdapter with multiple selection).</summary>
+            public const int chkListado = 2131373002;
         }
 
         public partial class Layout

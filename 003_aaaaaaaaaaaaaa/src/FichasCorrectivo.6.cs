@@ -539,6 +539,8 @@ namespace aaaaaaaaaaaaaa
 
 
                         });
+                        // The order's equipment list with its checks, icons and handlers.
+                        CrearAdaptadorEquipos(oAccionCorrectiva, oColumnas, oListEquipos, oColumnasAlias, revision_cerrada, oListAnomaliasRevision, oListResultadoRevisionAccionCorrectiva, oDicTiposEquiposHijos, estado);
                     }).Start();
 
                 }

@@ -172,7 +172,7 @@ namespace aaaaaaaaaaaaaa
 
             if (SeleccionMultiple)
             {
-                var chk = new CheckedTextView(oContext) { Text = TextoCheck, Clickable = true, Checked = oChecks.Contains(id) };
+                var chk = new CheckedTextView(oContext) { Id = Resource.Id.chkListado, Text = TextoCheck, Clickable = true, Checked = oChecks.Contains(id) };
                 SetCheckEvent?.Invoke(chk, new ListadoEventArgs(id));
                 chk.Click += (s, e) =>
                 {
@@ -187,8 +187,11 @@ namespace aaaaaaaaaaaaaa
             {
                 var txt = new TextView(oContext) { TextSize = FontSize, Clickable = true };
                 var args = new SetFieldValueEventArgs(id, strColumna);
+                // The column's value first: a SetFieldValueEvent handler may write the cell itself.
+                txt.Text = Convert.ToString(GetValor(oItem, strColumna));
                 SetFieldValueEvent?.Invoke(txt, args);
-                txt.Text = (args.CurrentValue == null || args.CurrentValue.ToString() == "") ? Convert.ToString(GetValor(oItem, strColumna)) : args.CurrentValue.ToString();
+                if (args.CurrentValue != null && args.CurrentValue.ToString() != "")
+                    txt.Text = args.CurrentValue.ToString();
                 if (MaxLines > 0) txt.SetMaxLines(MaxLines);
                 txt.Click += (s, e) => FieldClickEvent?.Invoke(txt, new FieldClickEventArgs(strColumna, oItem));
                 oFila.AddView(txt);

@@ -46,8 +46,8 @@ namespace aaaaaaaaaaaaaa
             oPantalla.AddView(new TextView(this) { Text = Intent.GetStringExtra("Titulo") });
             var oCabecera = new LinearLayout(this) { Id = Resource.Id.fixed_header };
             oPantalla.AddView(oCabecera);
-            oPantalla.AddView(new ListView(this) { Adapter = oAdapter });
-            var btnAceptar = new Button(this) { Text = "Aceptar" };
+            oPantalla.AddView(new ListView(this) { Id = Resource.Id.lstListado, Adapter = oAdapter });
+            var btnAceptar = new Button(this) { Id = Resource.Id.btnAceptar, Text = "Aceptar" };
             oPantalla.AddView(btnAceptar);
             SetContentView(oPantalla);
             oAdapter.CreateFixedHeader(oColumnas.Count, oPantalla, Resource.Id.fixed_header);

@@ -172,6 +172,19 @@ namespace aaaaaaaaaaaaaa
             datosMostrar.IdPrincipal = pID;
         }
 
+        /// <summary>
+        /// The results the order's pages wait for: the equipment picked (1100) or added and changed
+        /// (1030) shows the equipment page again.
+        /// </summary>
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+            if (resultCode != Result.Ok)
+                return;
+            if (requestCode == 1100 || requestCode == 1030)
+                CargarVistaContenido(btnUno, oLayoutBoton[btnUno]);
+        }
+
         /// <summary>Shows the centre's risk message (sMensajeRiesgo) to the technician.</summary>
         public void ObtenerInformacionCentroClave()
         {

@@ -228,9 +228,7 @@ namespace aaaaaaaaaaaaaa
 
                 imgCorrectivos.Click += delegate
                 {
-                    Intent myIntent = new Intent(this, typeof(FichasCorrectivo));
-                    StartActivity(myIntent);
-                    Overridependingtransition();
+                    onClickBtnAccionesCorrectivas(null, null);
                 };
 
                 var imgInstalaciones = FindViewById<ImageView>(Resource.Id.imgInstalaciones);
@@ -248,9 +246,7 @@ namespace aaaaaaaaaaaaaa
                 imgInstalaciones.Touch += Global.TouchIcon;
                 imgInstalaciones.Click += delegate
                 {
-                    Intent myIntent = new Intent(this, typeof(FichasCorrectivo));
-                    StartActivity(myIntent);
-                    Overridependingtransition();
+                    onClickBtnPorAverias(null, null);
                 };
 
                 var imgAvisos = FindViewById<ImageView>(Resource.Id.imgAvisos);

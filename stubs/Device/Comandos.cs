@@ -1,13 +1,20 @@
 // The device's commands (one a line):
 //   tap <id|text>          tap a view, a dialog button, a dialog list item or an open menu's item
 //   tap <list> <n> [id]    tap row n of a list, or the view id (or text) inside that row (g.c id: in an expandable list)
-//   type <id> <text>       put text into a field (replacing what it had)
+//   type <id> <text>       put text into a field (replacing what it had); a date (16/12/2026) into a
+//                          DatePicker, a time (10:30) into a TimePicker
 //   pick <id> <n>          choose row n of a list / item n of a spinner (g or g.c in an expandable list;
 //                          "pick dialog <n>" a dialog's list item)
 //   hold <id|text> [n]     long-press a view, or row n of a list
 //   menu <id|title>        press an item of the options menu
 //   enter <id>             press the keyboard's action key in a field
 //   back                   the back key
+//   sign [id|text]         draw a signature on a signature pad (that view, the pad it is in or holds;
+//                          with no id, the first pad the finger reaches)
+//   scan <code>            the barcode scanner on the screen reads the code (else it waits for the next scan)
+//   gps <lat> <lon>        the device is at this position (the location providers and their listeners)
+//   push <title> | <body> | key=value ...
+//                          a push message to the app's messaging service (no title and body: data only)
 //   wifi on|off            switch the device's network (the app's connectivity checks)
 //   screen                 show the screen again
 //   wait [seconds]         let the app run a while (default 2 s), then show the screen
@@ -30,7 +37,8 @@ namespace Device
 
     public static class Comandos
     {
-        public const string Ayuda = "commands: tap <id|text> | tap <list> <n> [id] | type <id> <text> | pick <id> <n> | hold <id|text> [n] | menu <id|title> | enter <id> | back | wifi on|off | screen | wait [s] | quit";
+        public const string Ayuda = "commands: tap <id|text> | tap <list> <n> [id] | type <id> <text|16/12/2026|10:30> | pick <id> <n> | hold <id|text> [n] | menu <id|title> | enter <id> | back"
+            + " | sign [id|text] | scan <code> | gps <lat> <lon> | push <title> | <body> | key=value ... | wifi on|off | screen | wait [s] | quit";
 
         /// <summary>Runs a command on the UI thread; returns a note for the screen, or null.</summary>
         public static string Ejecutar(string linea)
@@ -50,6 +58,7 @@ namespace Device
                     {
                         string[] q = resto.Split(' ', 2);
                         View v = Buscar(q[0]) ?? throw new ComandoInvalido("no view '" + q[0] + "' on the screen");
+                        if (v is DatePicker || v is TimePicker) return Fijar(v, q.Length > 1 ? q[1].Trim() : "");
                         if (!(v is TextView t)) throw new ComandoInvalido(q[0] + " is not a text field");
                         if (!v.Enabled) return "(" + q[0] + " is disabled)";
                         v.RequestFocus();
@@ -63,43 +72,131 @@ namespace Device
                         return null;
                     }
                 case "pick": return Elegir(resto);
+                case "sign": return Firmar(resto);
+                case "gps":
+                    {
+                        string[] q = resto.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                        var c = System.Globalization.CultureInfo.InvariantCulture;
+                        if (q.Length != 2 || !double.TryParse(q[0], System.Globalization.NumberStyles.Float, c, out double lat) || !double.TryParse(q[1], System.Globalization.NumberStyles.Float, c, out double lon)
+                            || Math.Abs(lat) > 90 || Math.Abs(lon) > 180)
+                            throw new ComandoInvalido("gps <latitude> <longitude>, e.g. gps 43.2630 -2.9350");
+                        Phone.Ubicar(lat, lon);
+                        return null;
+                    }
+                case "push": return Empujar(resto);
+                case "scan":
+                    if (resto.Length == 0) throw new ComandoInvalido("scan <code>");
+                    return Phone.Escanear(resto) ? null : "(no scan is waiting: the code is kept for the next scan)";
                 case "menu": return Menu(resto);
                 default: return "unknown command. " + Ayuda;
             }
         }
 
-        static Dialog DialogoArriba => Phone.Dialogos.LastOrDefault();
+        static Dialog DialogoArriba => Phone.DialogosEnOrden().FirstOrDefault();
 
-        /// <summary>The windows the finger can reach: the top dialog, else the activity.</summary>
+        /// <summary>The windows the finger can reach, in this order: the dialogs over the activity
+        /// (the top one first), else the activity itself; then the dialogs left open over the
+        /// activities below it, which the device shows.</summary>
         static IEnumerable<View> Raices()
         {
-            var d = DialogoArriba;
-            if (d != null)
+            var dialogos = Phone.DialogosEnOrden();
+            bool Propio(Dialog d) => !(d.Context is Activity a) || a == Phone.Actual;
+            IEnumerable<View> Vistas(Dialog d)
             {
                 if (d.Contenido != null) yield return d.Contenido;
                 if (d is AlertDialog ad) foreach (var b in ad.Botones.Values) yield return b;
-                yield break;
             }
-            if (Phone.Actual?.ActionBar.Barra != null && Phone.Actual.ActionBar.IsShowing) yield return Phone.Actual.ActionBar.Barra;
-            if (Phone.Actual?.Contenido != null) yield return Phone.Actual.Contenido;
+            foreach (var v in dialogos.Where(Propio).SelectMany(Vistas)) yield return v;
+            if (!dialogos.Any(Propio))
+            {
+                if (Phone.Actual?.ActionBar.Barra != null && Phone.Actual.ActionBar.IsShowing) yield return Phone.Actual.ActionBar.Barra;
+                if (Phone.Actual?.Contenido != null) yield return Phone.Actual.Contenido;
+            }
+            foreach (var v in dialogos.Where(d => !Propio(d)).SelectMany(Vistas)) yield return v;
         }
 
         static IEnumerable<View> Visibles(View v)
         {
             if (v == null || v.Visibility != ViewStates.Visible) yield break;
             yield return v;
-            if (v is ViewGroup g && !(v is AdapterView))
+            if (v is ViewGroup g && !(v is AdapterView) && !(v is SignaturePad.SignaturePadView))
                 foreach (var h in g.Hijos) foreach (var x in Visibles(h)) yield return x;
             if (v is ListView lv) foreach (var h in lv.Cabeceras) foreach (var x in Visibles(h)) yield return x;
         }
 
-        /// <summary>A visible view by id name, else by its exact text, else by a text containing it.</summary>
+        /// <summary>A visible view by id name, else by its exact text, else by a text containing it,
+        /// else by its kind (e.g. DatePicker: a platform dialog's picker has no id of the app).</summary>
         public static View Buscar(string clave)
         {
             var todas = Raices().SelectMany(Visibles).ToList();
             return todas.FirstOrDefault(v => string.Equals(v.IdNombre, clave, StringComparison.OrdinalIgnoreCase))
-                ?? todas.FirstOrDefault(v => v is TextView t && string.Equals(t.Text.Trim(), clave, StringComparison.OrdinalIgnoreCase))
-                ?? todas.FirstOrDefault(v => v is TextView t && t.Text.Length > 0 && t.Text.Contains(clave, StringComparison.OrdinalIgnoreCase));
+                ?? todas.FirstOrDefault(v => Rotulo(v) is string t && string.Equals(t.Trim(), clave, StringComparison.OrdinalIgnoreCase))
+                ?? todas.FirstOrDefault(v => Rotulo(v) is string t && t.Length > 0 && t.Contains(clave, StringComparison.OrdinalIgnoreCase))
+                ?? todas.FirstOrDefault(v => string.Equals(v.GetType().Name, clave, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>push &lt;title&gt; | &lt;body&gt; | key=value ...: a message to the app's messaging
+        /// service; with no title and no body it carries data only. After the second bar come the
+        /// data keys, each key=value, separated by bars or spaces (a value runs on to the next key=).</summary>
+        static string Empujar(string resto)
+        {
+            string[] p = resto.Split('|');
+            var datos = new Dictionary<string, string>();
+            string clave = null;
+            foreach (string parte in p.Skip(2))
+                foreach (string palabra in parte.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                {
+                    var m = System.Text.RegularExpressions.Regex.Match(palabra, "^([A-Za-z_][\\w.-]*)=(.*)$");
+                    if (m.Success) datos[clave = m.Groups[1].Value] = m.Groups[2].Value;
+                    else if (clave != null) datos[clave] += " " + palabra;
+                    else throw new ComandoInvalido("push <title> | <body> | key=value ...");
+                }
+            if (!Phone.Push(p[0].Trim(), p.Length > 1 ? p[1].Trim() : "", datos)) return "(the app has no messaging service)";
+            return null;
+        }
+
+        /// <summary>type into a date picker (16/12/2026) or a time picker (10:30): the wheels turn to it.</summary>
+        static string Fijar(View v, string valor)
+        {
+            var cultura = System.Globalization.CultureInfo.InvariantCulture;
+            if (!v.Enabled) return "(" + (v.IdNombre ?? v.GetType().Name) + " is disabled)";
+            if (v is DatePicker dp)
+            {
+                if (!DateTime.TryParseExact(valor, new[] { "d/M/yyyy", "yyyy-MM-dd" }, cultura, System.Globalization.DateTimeStyles.None, out DateTime f))
+                    throw new ComandoInvalido("a date such as 16/12/2026");
+                dp.UpdateDate(f.Year, f.Month - 1, f.Day);
+                return null;
+            }
+            if (!DateTime.TryParseExact(valor, new[] { "H:mm", "H:mm:ss" }, cultura, System.Globalization.DateTimeStyles.None, out DateTime h))
+                throw new ComandoInvalido("a time such as 10:30");
+            var tp = (TimePicker)v;
+            tp.Hour = h.Hour;
+            tp.Minute = h.Minute;
+            return null;
+        }
+
+        /// <summary>The text a view shows: a text view's, a signature pad's caption.</summary>
+        static string Rotulo(View v) => v is TextView t ? t.Text : v is SignaturePad.SignaturePadView p ? p.Caption.Text : null;
+
+        /// <summary>sign [id|text]: the finger signs on a pad (that view, the pad it is in or the
+        /// first in it; with no id, the first pad the finger reaches, a dialog's before the screen's).</summary>
+        static string Firmar(string clave)
+        {
+            SignaturePad.SignaturePadView pad;
+            if (clave.Length == 0)
+                pad = Raices().SelectMany(Visibles).OfType<SignaturePad.SignaturePadView>().FirstOrDefault()
+                    ?? throw new ComandoInvalido("no signature pad on the screen");
+            else
+            {
+                View v = Buscar(clave) ?? throw new ComandoInvalido("no view '" + clave + "' on the screen");
+                pad = v as SignaturePad.SignaturePadView;
+                for (var p = v.Parent as View; pad == null && p != null; p = p.Parent as View) pad = p as SignaturePad.SignaturePadView;
+                pad ??= Visibles(v).OfType<SignaturePad.SignaturePadView>().FirstOrDefault()
+                    ?? throw new ComandoInvalido("no signature pad at '" + clave + "'");
+            }
+            if (!pad.Enabled) return "(the pad is disabled)";
+            int n = pad.Firmar();
+            return n < 0 ? "(the app took the touch on the pad: nothing drawn)" : n == 0 ? "(the pad takes no strokes)" : null;
         }
 
         static string Tocar(string clave)
@@ -110,7 +207,7 @@ namespace Device
                 var i = sub.Visibles.FirstOrDefault(x => Coincide(x, clave));
                 if (i != null) { Phone.ElegirMenu(i); return null; }
             }
-            if (DialogoArriba is AlertDialog ad && ad.Items != null)
+            foreach (var ad in Phone.DialogosEnOrden().OfType<AlertDialog>().Where(x => x.Items != null))
             {
                 int k = Array.FindIndex(ad.Items, x => string.Equals(x, clave, StringComparison.OrdinalIgnoreCase));
                 if (k >= 0) { ad.ElegirItem(k); return null; }

@@ -141,7 +141,7 @@ namespace aaaaaaaaaaaaaa
         /// Saves a captured photo for the current order. Camera shots for the corrective action
         /// first ask for notes in a dialog, and other sources are saved at once with empty notes.
         /// </summary>
-        private void GuardarFoto(MediaFile pFile, int idEquipo, int idAccionCorrectiva, int Devolucion, ref Dialog pDialogoTexto)
+        internal void GuardarFoto(MediaFile pFile, int idEquipo, int idAccionCorrectiva, int Devolucion, ref Dialog pDialogoTexto)
         {
             try
             {

@@ -174,7 +174,8 @@ namespace aaaaaaaaaaaaaa
 
         /// <summary>
         /// The results the order's pages wait for: the equipment picked (1100) or added and changed
-        /// (1030) shows the equipment page again.
+        /// (1030) shows the equipment page again; the photo taken for the order
+        /// (IMAGEN_ACCION_CORRECTIVA_CAMARA, in Foto.RutaCaptura) is stored by its form.
         /// </summary>
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
@@ -183,6 +184,11 @@ namespace aaaaaaaaaaaaaa
                 return;
             if (requestCode == 1100 || requestCode == 1030)
                 CargarVistaContenido(btnUno, oLayoutBoton[btnUno]);
+            else if (requestCode == (int)Constantes.IMAGEN_ACCION_CORRECTIVA_CAMARA && oDicFichas.TryGetValue(intIDContenido.ToString(), out var oFicha))
+            {
+                Dialog oDialogo = null;
+                oFicha.GuardarFoto(new Plugin.Media.Abstractions.MediaFile(Foto.RutaCaptura), 0, intIDContenido, requestCode, ref oDialogo);
+            }
         }
 
         /// <summary>Shows the centre's risk message (sMensajeRiesgo) to the technician.</summary>

@@ -35,6 +35,9 @@ namespace aaaaaaaaaaaaaa
             public const int btnSeis = 2131373001;
             /// <summary>The check of a row of the table lists (GeneralListViewAdapter with multiple selection).</summary>
             public const int chkListado = 2131373002;
+            /// <summary>A new order's planned start and end dates on the data page (each holds its txtvalor).</summary>
+            public const int cmbFechaPrevista = 2131373003;
+            public const int cmbFechaPrevistaFin = 2131373004;
         }
 
         public partial class Layout

@@ -71,18 +71,18 @@ namespace aaaaaaaaaaaaaa
             var dr_accion_correctiva = IDPrincipal == 0 ? null : oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
             if (IDPrincipal == 0)
             {
-                idCentro = oCentro.IdObjeto;
+                idCentro = oCentro?.IdObjeto ?? 0;
                 if (tipoOrdenTrabajo == 1)
                 {
-                    idZona = oZona.IdObjeto;
+                    idZona = oZona?.IdObjeto ?? 0;
                 }
                 else
                 {
                     idZona = 0;
                 }
-                idTipoEquipamiento = oTipoEquipamiento.IdObjeto;
-                idUrgencia = oSeveridad.IdObjeto;
-                idTipoFallo = oTipoFallo.IdObjeto;
+                idTipoEquipamiento = oTipoEquipamiento?.IdObjeto ?? 0;
+                idUrgencia = oSeveridad?.IdObjeto ?? 0;
+                idTipoFallo = oTipoFallo?.IdObjeto ?? 0;
                 descripcion_problema = txtDescripcionProblema.Text;
                 referenciaExterna = txtReferenciaExterna.Text;
             }

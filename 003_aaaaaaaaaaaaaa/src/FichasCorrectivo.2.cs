@@ -880,6 +880,39 @@ namespace aaaaaaaaaaaaaa
             // Nothing in the first commit says what this does.
         }
 
+        /// <summary>
+        /// What the technician picks for a new order becomes its centre (whose zones are then
+        /// offered), zone (whose equipment types are then offered), equipment type, urgency or fault
+        /// type.
+        /// </summary>
+        private void ComboNuevoSeleccionado(object sender, SelectItemComboEventArgs e)
+        {
+            switch (e.Parameter)
+            {
+                case Centro oCentroElegido:
+                    oCentro = oCentroElegido;
+                    oCliente = oClienteNE.GetByID(oCentro.IdObjCliente);
+                    oZona = null;
+                    oListZona = oZonaNE.GetAll("IdObjCentro=" + oCentro.IdObjeto, "Descripcion ASC", 0);
+                    CargarComboLista<Zona>("Zona", oView.FindViewById<Spinner>(Resource.Id.txtZona), oListZona, "Descripcion");
+                    break;
+                case Zona oZonaElegida:
+                    oZona = oZonaElegida;
+                    oListTipoEquipamiento = oTipoEquipamientoNE.GetTiposEquiposCentroZona(oCentro.IdObjeto, oZona.IdObjeto);
+                    CargarComboLista<TipoEquipamiento>("Tipo de Equipamiento", cmbTipoEquipamiento, oListTipoEquipamiento, "Descripcion");
+                    break;
+                case TipoEquipamiento oTipoElegido:
+                    oTipoEquipamiento = oTipoElegido;
+                    break;
+                case Severidad oSeveridadElegida:
+                    oSeveridad = oSeveridadElegida;
+                    break;
+                case TipoFallo oTipoFalloElegido:
+                    oTipoFallo = oTipoFalloElegido;
+                    break;
+            }
+        }
+
 		public async void CargarFichaDatosCorrectivo(View oldView = null)
         {
             try
@@ -1003,6 +1036,11 @@ namespace aaaaaaaaaaaaaa
                         oCliente = ((BaseNegocio.BaseNE<Cliente>)oClienteNE).GetByID(oActivity.datosMostrar.IdObjCliente);
                     }
                     DataTable dtAccionCorrectiva = oAccionCorrectivaNE.GetDataTable();
+                    off = IDPrincipal == 0 ? 1 : 0;
+                    txtPersonaContacto = oView.FindViewById<TextView>(Resource.Id.txtPersonaContacto);
+                    txtTelefono = oView.FindViewById<TextView>(Resource.Id.txtTelefono);
+                    txtEmail = oView.FindViewById<TextView>(Resource.Id.txtEmail);
+                    txtReferenciaExterna = oView.FindViewById<TextView>(Resource.Id.txtReferenciaExterna);
                     //Si me pasan una averia creada la cargo
                     if (off == 0)
                     {
@@ -1384,9 +1422,6 @@ namespace aaaaaaaaaaaaaa
                         #region Datos Generales de la averia
                         TextView txtDescripcionProblema = oView.FindViewById<TextView>(Resource.Id.txtDescripcionProblema);
                         TextView txtNotas = oView.FindViewById<TextView>(Resource.Id.txtNotas);
-                        txtPersonaContacto = oView.FindViewById<TextView>(Resource.Id.txtPersonaContacto);
-                        txtTelefono = oView.FindViewById<TextView>(Resource.Id.txtTelefono);
-                        txtEmail = oView.FindViewById<TextView>(Resource.Id.txtEmail);
                         EditText edtFechaPrevista = oView.FindViewById<EditText>(Resource.Id.txtFechaPrevista);
                         TextView txtFechaPrevistaFin = oView.FindViewById<TextView>(Resource.Id.txtFechaPrevistaFin);
                         EditText edtFechaAsignacion = oView.FindViewById<EditText>(Resource.Id.txtFechaAsignacion);
@@ -1397,7 +1432,6 @@ namespace aaaaaaaaaaaaaa
                         if (drAccionCorrectiva["EmailContacto"] != DBNull.Value) txtEmail.Text = drAccionCorrectiva.Field<string>("EmailContacto");
                         if (drAccionCorrectiva["Descripcion"] != DBNull.Value) txtDescripcionProblema.Text = drAccionCorrectiva.Field<string>("Descripcion");
                         if (drAccionCorrectiva["notas"] != DBNull.Value) txtNotas.Text = drAccionCorrectiva.Field<string>("notas");
-                        txtReferenciaExterna = oView.FindViewById<TextView>(Resource.Id.txtReferenciaExterna);
                         if (drAccionCorrectiva["referenciaExterna"] != DBNull.Value) txtReferenciaExterna.Text = drAccionCorrectiva.Field<string>("referenciaExterna");
 
                         if (drAccionCorrectiva["FechaPrevista"] != DBNull.Value)
@@ -1524,6 +1558,19 @@ namespace aaaaaaaaaaaaaa
                     }
                     else
                     {
+                        // A new order: the technician picks its centre, zone, equipment type,
+                        // urgency and fault type (ComboNuevoSeleccionado keeps them) and its dates.
+                        vEquipo.Visibility = ViewStates.Visible;
+                        cmbFechaPrevista = oView.FindViewById<View>(Resource.Id.cmbFechaPrevista);
+                        cmbFechaPrevistaFin = oView.FindViewById<View>(Resource.Id.cmbFechaPrevistaFin);
+                        cmbCentro = oView.FindViewById<Spinner>(Resource.Id.txtCentro);
+                        cmbTipoEquipamiento = oView.FindViewById<Spinner>(Resource.Id.cmbTipoEquipamiento);
+                        CargarComboLista<Centro>("Centro", cmbCentro, oCentroNE.GetAll("activo=1", "Descripcion ASC", false), "Descripcion");
+                        CargarComboLista<Severidad>("Nivel de Urgencia", oView.FindViewById<Spinner>(Resource.Id.txtNivelUrgencia), oSeveridadNE.GetAll("", "Descripcion ASC", 0), "Descripcion");
+                        CargarComboLista<TipoFallo>("Tipo de Correctivo", oView.FindViewById<Spinner>(Resource.Id.txtCorrectivo), oTipoFalloNE.GetAll("", "Descripcion ASC", 0), "Descripcion");
+                        SelectItemComboEvent -= ComboNuevoSeleccionado;
+                        SelectItemComboEvent += ComboNuevoSeleccionado;
+
                         if (oRevisionPlanificadaTecnico == null)
                         {
                             oRevisionPlanificadaTecnico = ((BaseNegocio.BaseNE<RevisionPlanificadaTecnico>)oActivity.oRevisionPlanificadaTecnicoNE).GetByID(IDPrincipal);
@@ -1597,7 +1644,7 @@ namespace aaaaaaaaaaaaaa
                         {
                             if (oGrupoTecnico == null)
                             {
-                                int idGrupoTecnico = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal).Field<int>("IdObjGrupoTecnico");
+                                int idGrupoTecnico = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal)?.Field<int>("IdObjGrupoTecnico") ?? 0;
                                 if (idGrupoTecnico != 0)
                                 {
                                     oGrupoTecnico = ((BaseNegocio.BaseNE<GrupoTecnico>)oActivity.oGrupoTecnicoNE).GetByID(idGrupoTecnico);

@@ -1,0 +1,166 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The corrective action AC26-00001 and the correctives list through the device, from Login: the
+    /// data page, equipment, times, images and closing tabs, a new corrective, and what the server gets.
+    /// </summary>
+    public class DeviceTestsCorrectivos
+    {
+        /// <summary>Login, then the corrective of the day's jobs (the activity question answered no).</summary>
+        static readonly string[] Entrar = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap list 2 entrar", "tap btnCancelarFechas" };
+
+        static string[] Con(params string[] comandos) => Entrar.Concat(comandos).ToArray();
+
+        static string Tras(string pantalla, string comando) => pantalla.Substring(pantalla.LastIndexOf("> " + comando, StringComparison.Ordinal));
+
+        /// <summary>The server's row of the corrective with this code.</summary>
+        static string Correctivo(string servidor, string codigo)
+        {
+            int i = servidor.IndexOf("<codigo>" + codigo + "</codigo>", StringComparison.Ordinal);
+            Assert.True(i > 0, "the server has no corrective " + codigo);
+            int inicio = servidor.LastIndexOf("<AccionCorrectiva>", i, StringComparison.Ordinal);
+            return servidor.Substring(inicio, servidor.IndexOf("</AccionCorrectiva>", i, StringComparison.Ordinal) - inicio);
+        }
+
+        [Fact]
+        public void ElTecnicoGuardaLosDatosDelCorrectivo_ElServidorLosTiene()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, Con("type txtNotas Llevar manometro", "type txtTelefono 600111222",
+                "type txtReferenciaExterna PED-77", "tap btnConfiguracionCorrectivos", "wait 2"));
+            Assert.Contains("toast: Los datos se han guardado correctamente", Tras(pantalla, "wait 2"));
+            string fila = Correctivo(DeviceTests.Servidor(carpeta), "AC26-00001");
+            Assert.Contains("<descripcion>Extintor descargado en planta baja</descripcion>", fila);
+            Assert.Contains("<notas>Llevar manometro</notas>", fila);
+            Assert.Contains("<TelefonoContacto>600111222</TelefonoContacto>", fila);
+            Assert.Contains("<referenciaExterna>PED-77</referenciaExterna>", fila);
+            Assert.Contains("<IdObjCentro>1</IdObjCentro>", fila);
+            Assert.Contains("<idObjTipoEquipamiento>1</idObjTipoEquipamiento>", fila);
+        }
+
+        [Fact]
+        public void SinDescripcionElCorrectivoNoSeGuarda()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, Con("type txtDescripcionProblema", "type txtNotas Llevar manometro",
+                "tap btnConfiguracionCorrectivos", "wait 2"));
+            string guardar = Tras(pantalla, "tap btnConfiguracionCorrectivos");
+            Assert.Contains("toast: Introduzca la descripción del problema", guardar);
+            Assert.DoesNotContain("guardado correctamente", guardar);
+            Assert.DoesNotContain("Llevar manometro", Correctivo(DeviceTests.Servidor(carpeta), "AC26-00001"));
+        }
+
+        [Fact]
+        public void ElTecnicoVinculaYDesvinculaEquiposYVeSuHistorial()
+        {
+            string pantalla = DeviceTests.Usar(Con("tap btnUno", "tap btSeleccionarEquipo", "tap lstListado 0 chkListado", "tap btnAceptar",
+                "tap btnCerrarMainTab", "tap imgActualizarTodoIcono", "wait 3", "tap list 1 entrar", "tap btnUno",
+                "tap lstListado 1", "tap btDesseleccionarEquipo", "tap bt_dialogFDPibe_aceptar", "tap lstListado 0", "tap btHojaVida", "tap btnAceptarFiltro"));
+            Assert.Contains("[0] Solucionado | Vinculado | EXT-0001 | Extintor polvo ABC 6 kg", Tras(pantalla, "tap btnUno"));
+            Assert.Contains("[0] EXT-0031 | Extintor CO2 2 kg", Tras(pantalla, "tap btSeleccionarEquipo"));
+            string vinculados = pantalla.Substring(pantalla.LastIndexOf("> tap btnUno", StringComparison.Ordinal));
+            Assert.Contains("lstListado               ListView, 2 rows", vinculados);
+            Assert.Contains("EXT-0031 | Extintor CO2 2 kg", vinculados);
+            Assert.Contains("lstListado               ListView, 1 rows", Tras(pantalla, "tap bt_dialogFDPibe_aceptar"));
+            Assert.Contains("== DocumentActivity", Tras(pantalla, "tap btnAceptarFiltro"));
+        }
+
+        [Fact]
+        public void ElTecnicoVeYQuitaLosTiemposAnotados()
+        {
+            string pantalla = DeviceTests.Usar(Con("tap btnCuatro", "tap iv_agregar", "tap txt_fecha", "type edValorFecha 10/12/2026", "tap btnAceptaFecha",
+                "type txt_descripcion Recarga del extintor", "type txt_horas 1,5", "tap btn_confirmacion_aceptar",
+                "tap iv_agregar", "type txt_descripcion Prueba", "type txt_horas 2", "tap btn_confirmacion_aceptar",
+                "tap listViewObjPadre 1", "tap iv_quitar", "tap btn_confirmacion_aceptar"));
+            Assert.Contains("txt_fecha                TextView \"10/12/2026\"", Tras(pantalla, "tap btnAceptaFecha"));
+            string lista = Tras(pantalla, "tap iv_quitar");
+            Assert.Contains("[0] 10/12/2026 0:00:00 | Recarga del extintor | 1,5 | 0", lista);
+            Assert.Contains("| Prueba | 2 | 0", lista);
+            string quitado = pantalla.Substring(pantalla.LastIndexOf("> tap btn_confirmacion_aceptar", StringComparison.Ordinal));
+            Assert.Contains("listViewObjPadre         ListView, 1 rows", quitado);
+            Assert.DoesNotContain("Prueba", quitado);
+        }
+
+        [Fact]
+        public void ElTecnicoHaceUnaFotoYLaQuita()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, Con("tap btnCinco", "tap iv_agregar", "type edValorAuxiliar Manometro cambiado", "tap btnAceptarAux",
+                "wait 2", "tap btnCinco", "tap lstImagenes 0", "tap iv_quitar", "tap btnSi"));
+            Assert.Contains("[0] ", Tras(pantalla, "tap btnCinco"));
+            Assert.Contains("| Manometro cambiado", Tras(pantalla, "tap btnCinco"));
+            Assert.Contains("lstImagenes              ListView, 0 rows", Tras(pantalla, "tap btnSi"));
+        }
+
+        [Fact]
+        public void ElTecnicoCierraElCorrectivoConLasDosFirmas_ElServidorLoTieneHecho()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, Con("tap btnSeis", "type etObservTecnico_Cierre Cambiado el manometro",
+                "type dtDniCliente_Cierre 12345678Z", "type dtNombreApellido_Cierre Ana Lopez",
+                "sign pnFirmaTecnico", "sign", "tap imgAcoptarFirma", "back", "sign pnFirmaCliente", "sign", "tap imgAcoptarFirma", "back",
+                "tap btnGuardarCierreCorrectivo", "wait 3"));
+            Assert.Contains("toast: El cierre del correctivo se ha guardado correctamente", Tras(pantalla, "tap btnGuardarCierreCorrectivo"));
+            string fila = Correctivo(DeviceTests.Servidor(carpeta), "AC26-00001");
+            Assert.Contains("<IdObjEstadoCorrectivo>3</IdObjEstadoCorrectivo>", fila);
+            Assert.Contains("<cerrada>1</cerrada>", fila);
+            Assert.Contains("<FechaCierre>", fila);
+            Assert.Contains("<observaciontecnico>Cambiado el manometro</observaciontecnico>", fila);
+            Assert.Contains("<dnicliente>12345678Z</dnicliente>", fila);
+            Assert.Contains("<nombreapellidoscliente>Ana Lopez</nombreapellidoscliente>", fila);
+            Assert.Contains("<firma>", fila);
+            Assert.Contains("<firmacliente>", fila);
+        }
+
+        [Fact]
+        public void SinLaFirmaDelTecnicoNoSeCierra_YUnCorrectivoCerradoQuedaSoloLectura()
+        {
+            string pantalla = DeviceTests.Usar(Con("tap btnSeis", "tap btnGuardarCierreCorrectivo",
+                "sign pnFirmaTecnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierreCorrectivo", "wait 3", "tap btnCuatro", "tap btnSeis"));
+            Assert.Contains("toast: La firma del técnico no puede estar vacia", pantalla.Substring(pantalla.IndexOf("> tap btnGuardarCierreCorrectivo", StringComparison.Ordinal)));
+            string cerrado = Tras(pantalla, "tap btnSeis");
+            Assert.Contains("iv_agregar", Tras(pantalla, "tap btnCuatro"));
+            Assert.Contains("(disabled)", Tras(pantalla, "tap btnCuatro").Split('\n').First(l => l.Contains("iv_agregar")));
+            Assert.Contains("etObservTecnico_Cierre   EditText (hint \"Observaciones del técnico\") (disabled)", cerrado);
+            Assert.DoesNotContain("btnGuardarCierreCorrectivo", cerrado);
+        }
+
+        [Fact]
+        public void ElTecnicoFiltraLaListaDeCorrectivosYEntraEnUno()
+        {
+            string pantalla = DeviceTests.Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap imgCorrectivos",
+                "tap imgBuscarFiltros", "type txtLocalidad Getxo", "tap btnAplicarFiltro", "tap imgBuscarFiltros", "type txtLocalidad Bilbao",
+                "tap btnAplicarFiltro", "tap lstCorrectivo 0 imgBtnEntrarCorrectivoFLC", "tap btnModalNo");
+            Assert.Contains("Listado de Acciones Correctivas", Tras(pantalla, "tap imgCorrectivos"));
+            Assert.Contains("[0] AC26-00001 |", Tras(pantalla, "tap imgCorrectivos"));
+            Assert.Contains("lstCorrectivo            ListView, 0 rows", pantalla.Substring(pantalla.IndexOf("> tap btnAplicarFiltro", StringComparison.Ordinal)));
+            Assert.Contains("[0] AC26-00001 |", Tras(pantalla, "tap btnAplicarFiltro"));
+            string correctivo = Tras(pantalla, "tap btnModalNo");
+            Assert.Contains("== MainTabsCorrectivos", correctivo);
+            Assert.Contains("Extintor descargado en planta baja", correctivo);
+        }
+
+        [Fact]
+        public void ElTecnicoCreaUnCorrectivo_ElServidorLoTiene()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap btnMenuAccionesCorrectivas",
+                "tap ImgAdd", "pick txtCentro 1", "pick txtZona 2", "pick cmbTipoEquipamiento 1", "pick txtNivelUrgencia 1", "pick txtCorrectivo 1",
+                "type txtDescripcionProblema Pulsador de alarma roto", "tap btnConfiguracionCorrectivos", "wait 3");
+            Assert.Contains("toast: Seleccione un centro", Tras(pantalla, "tap ImgAdd"));
+            Assert.Contains("toast: Los datos se han guardado correctamente", Tras(pantalla, "wait 3"));
+            string servidor = DeviceTests.Servidor(carpeta);
+            int i = servidor.IndexOf("<descripcion>Pulsador de alarma roto</descripcion>", StringComparison.Ordinal);
+            Assert.True(i > 0, "the server did not get the new corrective");
+            string fila = servidor.Substring(servidor.LastIndexOf("<AccionCorrectiva>", i, StringComparison.Ordinal));
+            fila = fila.Substring(0, fila.IndexOf("</AccionCorrectiva>", StringComparison.Ordinal));
+            Assert.Contains("<IdObjCentro>1</IdObjCentro>", fila);
+            Assert.Contains("<IdObjZona_Centro>1</IdObjZona_Centro>", fila);
+            Assert.Contains("<IdObjEstadoCorrectivo>1</IdObjEstadoCorrectivo>", fila);
+        }
+    }
+}

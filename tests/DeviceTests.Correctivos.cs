@@ -149,7 +149,7 @@ namespace Tests
         {
             string carpeta = DeviceTests.NuevaCarpeta();
             string pantalla = DeviceTests.UsarEn(carpeta, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap btnMenuAccionesCorrectivas",
-                "tap ImgAdd", "pick txtCentro 1", "pick txtZona 2", "pick cmbTipoEquipamiento 1", "pick txtNivelUrgencia 1", "pick txtCorrectivo 1",
+                "tap ImgAdd", "pick txtCentro 1", "pick txtZona 3", "pick cmbTipoEquipamiento 1", "pick txtNivelUrgencia 1", "pick txtCorrectivo 1",
                 "type txtDescripcionProblema Pulsador de alarma roto", "tap btnConfiguracionCorrectivos", "wait 3");
             Assert.Contains("toast: Seleccione un centro", Tras(pantalla, "tap ImgAdd"));
             Assert.Contains("toast: Los datos se han guardado correctamente", Tras(pantalla, "wait 3"));

@@ -31,7 +31,6 @@ namespace aaaaaaaaaaaaaa
             public const int txt_customer_reserve = 2131364015;
             public const int txt_prevision_visible = 2131364016;
             public const int txtdialg_buscar_articulostock = 2131364017;
-            public const int btnCinco = 2131373000;
             public const int btnSeis = 2131373001;
             /// <summary>The check of a row of the table lists (GeneralListViewAdapter with multiple selection).</summary>
             public const int chkListado = 2131373002;

@@ -23,7 +23,7 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class FichasCorrectivo
     {
-        private string IdObjProductoPrevision;
+        private string IdObjProductoPrevision = "";
         private Dictionary<string, List<Datos.IBase>> oDicListas = new Dictionary<string, List<Datos.IBase>>();
 
         private void ChkFiltrarFechas_CheckedChange(object sender, Android.Widget.CompoundButton.CheckedChangeEventArgs e)

@@ -155,7 +155,7 @@ namespace aaaaaaaaaaaaaa
                 oCabecera.AddView(new TextView(oContext) { Text = TextoCheck, TextSize = FontSizeCabecera });
             for (int i = 0; i < pCantidadColumnas && i < oColumnas.Count; i++)
             {
-                string strTitulo = oColumnasAlias != null && i < oColumnasAlias.Count ? oColumnasAlias[i] : oColumnas[i];
+                string strTitulo = (oColumnasAlias != null && i < oColumnasAlias.Count ? oColumnasAlias[i] : oColumnas[i]).TrimStart('<', '^');
                 oCabecera.AddView(new TextView(oContext) { Text = strTitulo, TextSize = FontSizeCabecera });
             }
         }

@@ -4,7 +4,7 @@
 //   type <id> <text>       put text into a field (replacing what it had); a date (16/12/2026) into a
 //                          DatePicker, a time (10:30) into a TimePicker
 //   pick <id> <n>          choose row n of a list / item n of a spinner (g or g.c in an expandable list;
-//                          "pick dialog <n>" a dialog's list item)
+//                          "pick dialog <n>" a dialog's list item; a search box's suggestion n)
 //   hold <id|text> [n]     long-press a view, or row n of a list
 //   menu <id|title>        press an item of the options menu
 //   enter <id>             press the keyboard's action key in a field
@@ -277,6 +277,9 @@ namespace Device
                     }
                 case AbsSpinner sp:
                     sp.SetSelection(Fila(q[1], sp.Count));
+                    return null;
+                case AutoCompleteTextView ac when ac.Adapter != null:
+                    ac.ElegirSugerencia(Fila(q[1], ac.Adapter.Count));
                     return null;
                 case AdapterView av:
                     {

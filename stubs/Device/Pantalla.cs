@@ -110,6 +110,10 @@ namespace Device
             }
             string desc = Describir(v);
             if (desc != null) s.AppendLine(sangria + desc);
+            // A search box: the suggestions dropped down under it.
+            if (v is AutoCompleteTextView ac && ac.Adapter != null)
+                for (int i = 0; i < ac.Adapter.Count && i < MaxFilas; i++)
+                    s.AppendLine(sangria + "  [" + i + "] " + ac.Adapter.GetItem(i));
         }
 
         public static string Describir(View v)

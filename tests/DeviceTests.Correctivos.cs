@@ -145,6 +145,24 @@ namespace Tests
         }
 
         [Fact]
+        public void ElTecnicoConAlmacenConsultaSuStock()
+        {
+            // The technician's configuration with the stock of the back office on (syncroprivolor 1),
+            // as the server stand-in's store of this run starts.
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string datos = System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "ServidorDatos.xml"));
+            string config = "<Config><IdObjeto>1</IdObjeto><usardashboard>0</usardashboard><IdObjTecnico>1</IdObjTecnico><mostrarrevisionescerradas>0</mostrarrevisionescerradas><syncroprivolor>0</syncroprivolor>";
+            Assert.Contains(config, datos);
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(carpeta, "servidor"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(carpeta, "servidor", "ServidorDatos.xml"), datos.Replace(config, config.Replace("<syncroprivolor>0<", "<syncroprivolor>1<")));
+
+            string pantalla = DeviceTests.UsarEn(carpeta, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap imgStock");
+            string stock = Tras(pantalla, "tap imgStock");
+            Assert.Contains("== ConsultaStock \"Existencias\"", stock);
+            Assert.Contains("[0] ART-001 | Manometro para extintor | 8 | 2", stock);
+        }
+
+        [Fact]
         public void ElTecnicoCreaUnCorrectivo_ElServidorLoTiene()
         {
             string carpeta = DeviceTests.NuevaCarpeta();

@@ -321,9 +321,7 @@ namespace aaaaaaaaaaaaaa
                 imgStock.Touch += Global.TouchIcon;
                 imgStock.Click += delegate
                 {
-                    Intent myIntent = new Intent(this, typeof(Almacen));
-                    StartActivity(myIntent);
-                    Overridependingtransition();
+                    ReservarAlmacenClick();
                 };
 
                 var icoStockSerie = FindViewById<ImageView>(Resource.Id.imgStockSerie);

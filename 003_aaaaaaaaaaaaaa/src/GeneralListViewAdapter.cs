@@ -249,6 +249,9 @@ namespace aaaaaaaaaaaaaa
             if (oItem is DataRow dr)
                 return dr.Table.Columns.Contains(strCampo) ? dr[strCampo] : null;
             var prop = typeof(T).GetProperties().FirstOrDefault(p => string.Equals(p.Name, strCampo, StringComparison.OrdinalIgnoreCase));
+            // An entity that keeps its columns by name (GetValor) gives the column of that name.
+            if (prop == null && typeof(T).GetMethod("GetValor", new[] { typeof(string) }) is System.Reflection.MethodInfo oGetValor)
+                return oGetValor.Invoke(oItem, new object[] { strCampo });
             return prop?.GetValue(oItem);
         }
     }

@@ -38,7 +38,7 @@ namespace aaaaaaaaaaaaaa
 
             LinearLayout pantalla = new LinearLayout(this) { Orientation = Orientation.Vertical };
             pantalla.AddView(new TextView(this) { Text = Intent.GetStringExtra("Titulo") });
-            pantalla.AddView(new ListView(this) { Adapter = oAdapter });
+            pantalla.AddView(new ListView(this) { Id = Resource.Id.lstListado, Adapter = oAdapter });
             Button btnConfirmar = new Button(this) { Text = "Confirmar" };
             btnConfirmar.Click += Confirmar;
             pantalla.AddView(btnConfirmar);

@@ -70,6 +70,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ElTecnicoDaDeBajaUnEquipoConSuMotivo_ElServidorLoTiene()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, Con("tap btnUno", "tap lstListado 0", "tap btBajaEquipo", "tap bt_dialogFDPibe_aceptar",
+                "type txtTextoDialogo Extintor caducado", "tap btnAceptar", "tap btnCerrarMainTab", "tap imgActualizarTodoIcono", "wait 3"));
+            Assert.Contains("[0] Solucionado | Baja | EXT-0001", Tras(pantalla, "tap btnAceptar"));
+            string servidor = DeviceTests.Servidor(carpeta);
+            Assert.Contains("<motivo_baja>Extintor caducado</motivo_baja>", servidor);
+            string equipo = servidor.Substring(servidor.IndexOf("<codigo>EXT-0001</codigo>", StringComparison.Ordinal));
+            Assert.Contains("<activo>0</activo>", equipo.Substring(0, equipo.IndexOf("</Equipamiento>", StringComparison.Ordinal)));
+        }
+
+        [Fact]
         public void ElTecnicoVeYQuitaLosTiemposAnotados()
         {
             string pantalla = DeviceTests.Usar(Con("tap btnCuatro", "tap iv_agregar", "tap txt_fecha", "type edValorFecha 10/12/2026", "tap btnAceptaFecha",

@@ -1,13 +1,52 @@
 using System;
+using Android.App;
+using Android.Widget;
 
 namespace aaaaaaaaaaaaaa
 {
     public partial class FichasCorrectivo
     {
+        /// <summary>
+        /// Removes the selected equipment of the order, with its reason, through the first commit's
+        /// pieces of that flow: the confirmation, then the reason (EliminarEquipoConMotivo retires the
+        /// equipment, ActualizarEquiposTrasBaja shows the list again, CancelarMotivoBajaEquipamiento
+        /// closes both dialogs). The first commit's older version (FichasCorrectivo.4.clickBajaEquipo.cs,
+        /// out of the build) did it through server SQL and an ERP call that exist nowhere.
+        /// </summary>
         public void clickBajaEquipo(object sender, EventArgs ev)
         {
-            // The first commit's clickBajaEquipo (FichasCorrectivo.4.clickBajaEquipo.cs, out of the build)
-            // decommissions through server SQL and an ERP call that exist nowhere, so the button does nothing here.
+            int idEquipamiento = oEquiposAdapter == null ? 0 : oEquiposAdapter.getSelectedId();
+            if (idEquipamiento == 0)
+            {
+                Consola.MostrarMensaje("Seleccione el equipo a dar de baja", "", 0, true, false, false, false);
+                return;
+            }
+
+            Dialog dialogConfirmacion = new TelratorDialog(oActivity, 1);
+            dialogConfirmacion.SetTitle("Eliminar");
+            dialogConfirmacion.SetCancelable(true);
+            dialogConfirmacion.SetContentView(Resource.Layout.FichaConfirmacionQuitar);
+            dialogConfirmacion.FindViewById<TextView>(Resource.Id.tvFichaConfirmacionQuitarDato).Text = "¿Seguro quiere dar de baja el equipo seleccionado?";
+            dialogConfirmacion.FindViewById<Button>(Resource.Id.bt_dialogFDPibe_cancelar).Click += (a, b) => dialogConfirmacion.Dismiss();
+            dialogConfirmacion.FindViewById<Button>(Resource.Id.bt_dialogFDPibe_aceptar).Click += (a, b) =>
+            {
+                Dialog dialogMotivoBajaEquipamiento = new TelratorDialog(oActivity, 1);
+                dialogMotivoBajaEquipamiento.SetTitle("Motivo de la baja");
+                dialogMotivoBajaEquipamiento.SetCancelable(false);
+                dialogMotivoBajaEquipamiento.SetContentView(Resource.Layout.DialogoTexto);
+                EditText txtMotivo = dialogMotivoBajaEquipamiento.FindViewById<EditText>(Resource.Id.txtTextoDialogo);
+                dialogMotivoBajaEquipamiento.FindViewById<Button>(Resource.Id.btnCancelarDialogo).Click += (c, d) => CancelarMotivoBajaEquipamiento(dialogMotivoBajaEquipamiento, dialogConfirmacion);
+                dialogMotivoBajaEquipamiento.FindViewById<Button>(Resource.Id.btnAceptar).Click += (c, d) =>
+                {
+                    bool bResultadoGuardar = false;
+                    string mensaje_eliminar = "";
+                    UIHelper.CrearProgressBar("Telrator", "Dando de baja el equipo, por favor espere...", 2, false, false, "Ocultar", false);
+                    EliminarEquipoConMotivo(dialogConfirmacion, idEquipamiento, txtMotivo.Text, ref bResultadoGuardar, ref mensaje_eliminar);
+                    ActualizarEquiposTrasBaja(dialogMotivoBajaEquipamiento, bResultadoGuardar, mensaje_eliminar);
+                };
+                dialogMotivoBajaEquipamiento.Show();
+            };
+            dialogConfirmacion.Show();
         }
     }
 }

@@ -830,7 +830,8 @@ namespace Negocio
 
                     /* Detalle tiempos de trabajo */
 
-                    if (dataRow.RowState != DataRowState.Added)
+                    // Also an entry not uploaded yet (Added): the changes file already holds it, and
+                    // only a deleted row takes it out of there before the next upload.
                     {
                         if (dtAccionCorrectivaTiempo.Columns.Contains("id_sincro"))
                         {

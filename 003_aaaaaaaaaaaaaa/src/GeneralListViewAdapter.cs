@@ -183,6 +183,10 @@ namespace aaaaaaaaaaaaaa
                 oFila.AddView(chk);
             }
 
+            // A list of texts without columns shows each text.
+            if (oColumnas.Count == 0 && oItem is string strTexto)
+                oFila.AddView(new TextView(oContext) { Text = strTexto, TextSize = FontSize });
+
             foreach (string strColumna in oColumnas)
             {
                 var txt = new TextView(oContext) { TextSize = FontSize, Clickable = true };
@@ -193,7 +197,9 @@ namespace aaaaaaaaaaaaaa
                 if (args.CurrentValue != null && args.CurrentValue.ToString() != "")
                     txt.Text = args.CurrentValue.ToString();
                 if (MaxLines > 0) txt.SetMaxLines(MaxLines);
-                txt.Click += (s, e) => FieldClickEvent?.Invoke(txt, new FieldClickEventArgs(strColumna, oItem));
+                // A cell nobody listens to passes the touch on to its row.
+                txt.Click += (s, e) => { if (FieldClickEvent != null) FieldClickEvent(txt, new FieldClickEventArgs(strColumna, oItem)); else oFila.PerformClick(); };
+                txt.LongClick += (s, e) => oFila.PerformLongClick();
                 oFila.AddView(txt);
             }
 
@@ -203,10 +209,10 @@ namespace aaaaaaaaaaaaaa
 
             if (Editable)
             {
-                var btnEditar = new ImageButton(oContext);
+                var btnEditar = new ImageButton(oContext) { Id = Resource.Id.btnEditarFila };
                 btnEditar.Click += (s, e) => EditEvent?.Invoke(btnEditar, new ListadoEventArgs(id));
                 oFila.AddView(btnEditar);
-                var btnEliminar = new ImageButton(oContext);
+                var btnEliminar = new ImageButton(oContext) { Id = Resource.Id.btnEliminarFila };
                 btnEliminar.Click += (s, e) => DeleteEvent?.Invoke(btnEliminar, new ListadoEventArgs(id));
                 oFila.AddView(btnEliminar);
             }
@@ -239,8 +245,8 @@ namespace aaaaaaaaaaaaaa
             return valor == null || valor == DBNull.Value ? 0 : Convert.ToInt32(valor);
         }
 
-        /// <summary>The column of a DataRow, or the property of that name of an entity (any case). A column
-        /// may start with its alignment mark (&lt;, ^) and may join columns ("A + B").</summary>
+        /// <summary>The column of a DataRow, or the property of that name of an entity (any case), else its row's
+        /// column. A column may start with its alignment mark (&lt;, ^) and may join columns ("A + B").</summary>
         private static object GetValor(T oItem, string strCampo)
         {
             strCampo = strCampo.TrimStart('<', '^');
@@ -249,10 +255,11 @@ namespace aaaaaaaaaaaaaa
             if (oItem is DataRow dr)
                 return dr.Table.Columns.Contains(strCampo) ? dr[strCampo] : null;
             var prop = typeof(T).GetProperties().FirstOrDefault(p => string.Equals(p.Name, strCampo, StringComparison.OrdinalIgnoreCase));
-            // An entity that keeps its columns by name (GetValor) gives the column of that name.
-            if (prop == null && typeof(T).GetMethod("GetValor", new[] { typeof(string) }) is System.Reflection.MethodInfo oGetValor)
-                return oGetValor.Invoke(oItem, new object[] { strCampo });
-            return prop?.GetValue(oItem);
+            if (prop != null)
+                return prop.GetValue(oItem);
+            // An entity that keeps its values in its row of the store (EquipamientoGeneral) is read from that row.
+            DataRow fila = new BaseNE<T>().GetDataTable()?.Select("IdObjeto=" + GetId(oItem)).FirstOrDefault();
+            return fila != null && fila.Table.Columns.Contains(strCampo) ? fila[strCampo] : null;
         }
     }
 }

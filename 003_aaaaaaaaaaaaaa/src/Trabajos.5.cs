@@ -271,6 +271,7 @@ namespace aaaaaaaaaaaaaa
                 imgRecogidas.Touch += Global.TouchIcon;
                 imgRecogidas.Click += delegate
                 {
+                    FichasRecogidaEntrega.tipoTrabajo = 1;
                     Intent myIntent = new Intent(this, typeof(ListadoRecogidas));
                     StartActivity(myIntent);
                     Overridependingtransition();
@@ -280,6 +281,7 @@ namespace aaaaaaaaaaaaaa
                 imgEntregas.Touch += Global.TouchIcon;
                 imgEntregas.Click += delegate
                 {
+                    FichasRecogidaEntrega.tipoTrabajo = 2;
                     Intent myIntent = new Intent(this, typeof(ListadoEntregas));
                     StartActivity(myIntent);
                     Overridependingtransition();
@@ -1386,6 +1388,9 @@ namespace aaaaaaaaaaaaaa
                 _locationManager = (Android.Locations.LocationManager)GetSystemService(Android.Content.Context.LocationService);
                 var acceptableLocationProviders = _locationManager.GetProviders(new Android.Locations.Criteria { Accuracy = Android.Locations.Accuracy.Coarse }, true);
                 _locationProvider = acceptableLocationProviders.Any() ? acceptableLocationProviders.First() : string.Empty;
+                // The screen hears the position as Revisiones asks for it: at most every 60000 ms.
+                if (_locationProvider != string.Empty)
+                    _locationManager.RequestLocationUpdates(_locationProvider, 60000, 1, this);
             }
             catch (Exception ex)
             {

@@ -58,7 +58,7 @@ namespace Tests
         public void ElTecnicoVinculaYDesvinculaEquiposYVeSuHistorial()
         {
             string pantalla = DeviceTests.Usar(Con("tap btnUno", "tap btSeleccionarEquipo", "tap lstListado 0 chkListado", "tap btnAceptar",
-                "tap btnCerrarMainTab", "tap imgActualizarTodoIcono", "wait 3", "tap list 1 entrar", "tap btnUno",
+                "tap btnCerrarMainTab", "tap imgActualizarTodoIcono", "wait 3", "tap list 2 entrar", "tap btnUno",
                 "tap lstListado 1", "tap btDesseleccionarEquipo", "tap bt_dialogFDPibe_aceptar", "tap lstListado 0", "tap btHojaVida", "tap btnAceptarFiltro"));
             Assert.Contains("[0] Solucionado | Vinculado | EXT-0001 | Extintor polvo ABC 6 kg", Tras(pantalla, "tap btnUno"));
             Assert.Contains("[0] EXT-0031 | Extintor CO2 2 kg", Tras(pantalla, "tap btSeleccionarEquipo"));
@@ -173,6 +173,17 @@ namespace Tests
             string stock = Tras(pantalla, "tap imgStock");
             Assert.Contains("== ConsultaStock \"Existencias\"", stock);
             Assert.Contains("[0] ART-001 | Manometro para extintor | 8 | 2", stock);
+        }
+
+        [Fact]
+        public void ElTecnicoEligeEquiposDeSustitucionParaSuAlmacen()
+        {
+            string pantalla = DeviceTests.Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap imgReservarAlmacen",
+                "pick cmbCentro 1", "pick cmbSistema 1", "pick cmbAlmacen 1", "tap btnAceptarReservarEquipo", "tap lstListado 0 chkListado", "tap Confirmar", "tap Si");
+            Assert.Contains("cmbCentro                Spinner \"Inventario de sustitucion\"", Tras(pantalla, "pick cmbCentro 1"));
+            Assert.Contains("[0] EXT-0032 | Extintor polvo ABC 6 kg de sustitucion", Tras(pantalla, "tap btnAceptarReservarEquipo"));
+            Assert.Contains("Esta seguro que quiere reservar los equipos seleccionados", Tras(pantalla, "tap Confirmar"));
+            Assert.Contains("== Trabajos", Tras(pantalla, "tap Si"));
         }
 
         [Fact]

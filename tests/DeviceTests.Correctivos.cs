@@ -157,17 +157,22 @@ namespace Tests
             Assert.Contains("Extintor descargado en planta baja", correctivo);
         }
 
+        /// <summary>A run folder whose server store starts as the stand-in's, changed by cambio.</summary>
+        static string CarpetaConServidor(Func<string, string> cambio)
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string datos = System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "ServidorDatos.xml"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(carpeta, "servidor"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(carpeta, "servidor", "ServidorDatos.xml"), cambio(datos));
+            return carpeta;
+        }
+
         [Fact]
         public void ElTecnicoConAlmacenConsultaSuStock()
         {
-            // The technician's configuration with the stock of the back office on (syncroprivolor 1),
-            // as the server stand-in's store of this run starts.
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string datos = System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "ServidorDatos.xml"));
+            // The technician's configuration with the stock of the back office on (syncroprivolor 1).
             string config = "<Config><IdObjeto>1</IdObjeto><usardashboard>0</usardashboard><IdObjTecnico>1</IdObjTecnico><mostrarrevisionescerradas>0</mostrarrevisionescerradas><syncroprivolor>0</syncroprivolor>";
-            Assert.Contains(config, datos);
-            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(carpeta, "servidor"));
-            System.IO.File.WriteAllText(System.IO.Path.Combine(carpeta, "servidor", "ServidorDatos.xml"), datos.Replace(config, config.Replace("<syncroprivolor>0<", "<syncroprivolor>1<")));
+            string carpeta = CarpetaConServidor(datos => { Assert.Contains(config, datos); return datos.Replace(config, config.Replace("<syncroprivolor>0<", "<syncroprivolor>1<")); });
 
             string pantalla = DeviceTests.UsarEn(carpeta, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap imgStock");
             string stock = Tras(pantalla, "tap imgStock");
@@ -175,10 +180,18 @@ namespace Tests
             Assert.Contains("[0] ART-001 | Manometro para extintor | 8 | 2", stock);
         }
 
+        // A substitution inventory (a centre with esInventarioSustitucion 1) holding one extinguisher.
+        // Kept out of the shared store: with an inventory, every own-equipment pick lists its equipment only.
+        const string Inventario =
+            "<Centro><IdObjeto>31</IdObjeto><idObjCliente>1001</idObjCliente><idObjGrupoTecnico>1</idObjGrupoTecnico><codigo>INV-031</codigo><descripcion>Inventario de sustitucion</descripcion><activo>0</activo><esInventarioSustitucion>1</esInventarioSustitucion><IdObjEmpresa>1</IdObjEmpresa><idObjSerie_Correctivo>1</idObjSerie_Correctivo><requierepresupuesto>0</requierepresupuesto><idobjTipoBloqueo>0</idobjTipoBloqueo><idObjArea>1</idObjArea><IdCliente>31</IdCliente><IdServer>31</IdServer></Centro>" +
+            "<TipoEquipamientoZona><IdObjeto>31</IdObjeto><IdObjTipoEquipamiento>1</IdObjTipoEquipamiento><IdObjTipoEquipamiento_Padre>0</IdObjTipoEquipamiento_Padre><IdObjZona_Centro>0</IdObjZona_Centro><IdObjCentro>31</IdObjCentro><esGeneral>0</esGeneral><esVisibleAppAndroidPadre>1</esVisibleAppAndroidPadre><EstadoEquipos>Activo</EstadoEquipos><IdCliente>31</IdCliente><IdServer>31</IdServer></TipoEquipamientoZona>" +
+            "<Equipamiento><IdObjeto>32</IdObjeto><Nroorden>1</Nroorden><IdObjCentro>31</IdObjCentro><IdObjZona_Centro>0</IdObjZona_Centro><IdObjTipoEquipamiento>1</IdObjTipoEquipamiento><IdObjTipoEquipamiento_Padre>0</IdObjTipoEquipamiento_Padre><codigo>EXT-0032</codigo><descripcion>Extintor polvo ABC 6 kg de sustitucion</descripcion><numeroserie>PS-3032</numeroserie><activo>1</activo><ExcluirRevision>0</ExcluirRevision><IdCliente>32</IdCliente><IdServer>32</IdServer></Equipamiento>";
+
         [Fact]
         public void ElTecnicoEligeEquiposDeSustitucionParaSuAlmacen()
         {
-            string pantalla = DeviceTests.Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap imgReservarAlmacen",
+            string carpeta = CarpetaConServidor(datos => datos.Replace("</Servidor>", Inventario + "</Servidor>"));
+            string pantalla = DeviceTests.UsarEn(carpeta, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap imgReservarAlmacen",
                 "pick cmbCentro 1", "pick cmbSistema 1", "pick cmbAlmacen 1", "tap btnAceptarReservarEquipo", "tap lstListado 0 chkListado", "tap Confirmar", "tap Si");
             Assert.Contains("cmbCentro                Spinner \"Inventario de sustitucion\"", Tras(pantalla, "pick cmbCentro 1"));
             Assert.Contains("[0] EXT-0032 | Extintor polvo ABC 6 kg de sustitucion", Tras(pantalla, "tap btnAceptarReservarEquipo"));

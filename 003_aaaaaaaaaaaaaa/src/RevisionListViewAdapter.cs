@@ -200,15 +200,21 @@ namespace aaaaaaaaaaaaaa
                 cabecera.Text = "Nº orden - Estado (" + _equipos.Count + ")";
         }
 
+        /// <summary>Shows the list again with the review state read again from the store.</summary>
         public void ActualizarLista()
         {
-            _activity.RunOnUiThread(NotifyDataSetChanged);
+            _activity.RunOnUiThread(() =>
+            {
+                _dicRevisado.Clear();
+                NotifyDataSetChanged();
+            });
         }
 
-        /// <summary>Reloads the equipment from the store and tells the screen.</summary>
+        /// <summary>Reloads the equipment from the store (and the count over the list) and tells the screen.</summary>
         public void ActualizarListaEquipos()
         {
             CargarEquipos();
+            CreateFixedHeader(_activity.Window.DecorView);
             NotifyDataSetChanged();
             RefreshEvent?.Invoke();
         }

@@ -26,6 +26,18 @@ namespace Tests
             return servidor.Substring(inicio, servidor.IndexOf("</AccionCorrectiva>", i, StringComparison.Ordinal) - inicio);
         }
 
+        /// <summary>The server's row of a table that holds the given text.</summary>
+        static string Fila(string servidor, string tabla, string texto)
+        {
+            int i = servidor.IndexOf(texto, StringComparison.Ordinal);
+            Assert.True(i > 0, "the server has no " + texto);
+            int inicio = servidor.LastIndexOf("<" + tabla + ">", i, StringComparison.Ordinal);
+            return servidor.Substring(inicio, servidor.IndexOf("</" + tabla + ">", i, StringComparison.Ordinal) - inicio);
+        }
+
+        /// <summary>Back to the job list, whose refresh sends the device's changes.</summary>
+        static readonly string[] CerrarYSincronizar = { "tap btnCerrarMainTab", "tap imgActualizarTodoIcono", "wait 3" };
+
         [Fact]
         public void ElTecnicoGuardaLosDatosDelCorrectivo_ElServidorLosTiene()
         {
@@ -80,6 +92,52 @@ namespace Tests
             Assert.Contains("<motivo_baja>Extintor caducado</motivo_baja>", servidor);
             string equipo = servidor.Substring(servidor.IndexOf("<codigo>EXT-0001</codigo>", StringComparison.Ordinal));
             Assert.Contains("<activo>0</activo>", equipo.Substring(0, equipo.IndexOf("</Equipamiento>", StringComparison.Ordinal)));
+        }
+
+        [Fact]
+        public void ElTecnicoDaDeAltaUnEquipoYModificaOtro_ElServidorLosTiene()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, Con("tap btnUno", "tap btAltaEquipo", "tap lstListado 0", "type pdicedit_edtxtvalor EXT-0009",
+                "tap pdiacedit_btnok", "tap btnGuardarEquipo", "wait 1", "tap lstListado 0", "tap btModificarEquipo", "tap lstListado 2",
+                "type pdicedit_edtxtvalor PS-9999", "tap pdiacedit_btnok", "tap btnGuardarEquipo", "wait 1").Concat(CerrarYSincronizar).ToArray());
+            Assert.Contains("== AgregarEquipoInstalacion \"Agregar Equipo - Extintor\"", Tras(pantalla, "tap btAltaEquipo"));
+            Assert.Contains("[2] Nº de serie | PS-2231", Tras(pantalla, "tap btModificarEquipo"));
+            string servidor = DeviceTests.Servidor(carpeta);
+            string nuevo = Fila(servidor, "Equipamiento", "<codigo>EXT-0009</codigo>");
+            Assert.Contains("<IdObjZona_Centro>1</IdObjZona_Centro>", nuevo);
+            string id = nuevo.Substring(nuevo.IndexOf("<IdObjeto>", StringComparison.Ordinal) + 10).Split('<')[0];
+            Assert.Contains("<IdObjEquipamiento>" + id + "</IdObjEquipamiento>", Fila(servidor, "AccionCorrectivaEquipamiento", "<operacion>Alta</operacion>"));
+            Assert.Contains("<codigo>EXT-0001</codigo>", Fila(servidor, "Equipamiento", "<numeroserie>PS-9999</numeroserie>"));
+        }
+
+        /// <summary>The materials tab with the manometer forecast (2, found by the search) and one used.</summary>
+        static readonly string[] UnMaterial = { "tap btnTres", "tap btnGuardarPrevision", "tap imgCambiarProducto", "type txtdialg_buscar_articulostock Mano",
+            "pick txtdialg_buscar_articulostock 0", "type txtUnidades 2", "tap btnGuardarPrevision",
+            "tap imgAgregarMaterial", "type dialg_cantidad 1", "type dia_mat_pr_observaciones Cambio de manometro", "tap dial_act_tec_save" };
+
+        [Fact]
+        public void ElTecnicoPreveYAnotaUnMaterial_ElServidorLoTiene()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string pantalla = DeviceTests.UsarEn(carpeta, Con(UnMaterial).Concat(CerrarYSincronizar).ToArray());
+            Assert.Contains("toast: Seleccione un material para poder guardar la prevision del mismo", Tras(pantalla, "tap btnTres"));
+            Assert.Contains("[0] ART-001", Tras(pantalla, "type txtdialg_buscar_articulostock Mano"));
+            Assert.Contains("toast: Datos guardados correctamente", Tras(pantalla, "type txtUnidades 2"));
+            Assert.Contains("[0] ART-001 - Manometro para extintor | Cambio de manometro | 1", Tras(pantalla, "tap dial_act_tec_save"));
+            string servidor = DeviceTests.Servidor(carpeta);
+            string material = Fila(servidor, "AccionCorrectivaMaterial", "<Observaciones>Cambio de manometro</Observaciones>");
+            Assert.Contains("<IdObjProducto>ART-001</IdObjProducto>", material);
+            Assert.Contains("<Cantidad>1</Cantidad>", material);
+            Assert.Contains("<cantidad>2</cantidad>", Fila(servidor, "MaterialPrevisionEntidad", "<idObjAccionCorrectiva>1</idObjAccionCorrectiva>"));
+        }
+
+        [Fact]
+        public void ElTecnicoQuitaUnMaterial()
+        {
+            string pantalla = DeviceTests.Usar(Con(UnMaterial.Concat(new[] { "tap listMateriales 0", "tap imgDelMaterial", "tap btn_confirmacion_aceptar" }).ToArray()));
+            Assert.Contains("¿Seguro quiere quitar el material seleccionado?", Tras(pantalla, "tap imgDelMaterial"));
+            Assert.Contains("listMateriales           ListView, 0 rows", Tras(pantalla, "tap btn_confirmacion_aceptar"));
         }
 
         [Fact]

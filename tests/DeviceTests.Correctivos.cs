@@ -225,17 +225,30 @@ namespace Tests
             return carpeta;
         }
 
+        /// <summary>The technician's configuration with the stock of the back office on (syncroprivolor 1).</summary>
+        static string CarpetaConStock()
+        {
+            string config = "<Config><IdObjeto>1</IdObjeto><usardashboard>0</usardashboard><IdObjTecnico>1</IdObjTecnico><mostrarrevisionescerradas>0</mostrarrevisionescerradas><syncroprivolor>0</syncroprivolor>";
+            return CarpetaConServidor(datos => { Assert.Contains(config, datos); return datos.Replace(config, config.Replace("<syncroprivolor>0<", "<syncroprivolor>1<")); });
+        }
+
         [Fact]
         public void ElTecnicoConAlmacenConsultaSuStock()
         {
-            // The technician's configuration with the stock of the back office on (syncroprivolor 1).
-            string config = "<Config><IdObjeto>1</IdObjeto><usardashboard>0</usardashboard><IdObjTecnico>1</IdObjTecnico><mostrarrevisionescerradas>0</mostrarrevisionescerradas><syncroprivolor>0</syncroprivolor>";
-            string carpeta = CarpetaConServidor(datos => { Assert.Contains(config, datos); return datos.Replace(config, config.Replace("<syncroprivolor>0<", "<syncroprivolor>1<")); });
-
-            string pantalla = DeviceTests.UsarEn(carpeta, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap imgStock");
+            string pantalla = DeviceTests.UsarEn(CarpetaConStock(), "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap imgStock");
             string stock = Tras(pantalla, "tap imgStock");
             Assert.Contains("== ConsultaStock \"Existencias\"", stock);
             Assert.Contains("[0] ART-001 | Manometro para extintor | 8 | 2", stock);
+        }
+
+        [Fact]
+        public void ElTecnicoConAlmacenConsultaElStockDesdeLosMateriales()
+        {
+            string pantalla = DeviceTests.UsarEn(CarpetaConStock(), Con("tap btnTres", "tap imgBuscarConStockPrevision", "wait 2"));
+            Assert.Contains("imgBuscarConStockPrevision ImageView", Tras(pantalla, "tap btnTres"));
+            string stock = Tras(pantalla, "wait 2");
+            Assert.Contains("== ConsultaStock \"Existencias\"", stock);
+            Assert.Contains("[0] ART-001 | Manometro para extintor |", stock);
         }
 
         // A substitution inventory (a centre with esInventarioSustitucion 1) holding one extinguisher.

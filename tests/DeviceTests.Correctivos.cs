@@ -124,7 +124,7 @@ namespace Tests
             Assert.Contains("toast: Seleccione un material para poder guardar la prevision del mismo", Tras(pantalla, "tap btnTres"));
             Assert.Contains("[0] ART-001", Tras(pantalla, "type txtdialg_buscar_articulostock Mano"));
             Assert.Contains("toast: Datos guardados correctamente", Tras(pantalla, "type txtUnidades 2"));
-            Assert.Contains("[0] ART-001 - Manometro para extintor | Cambio de manometro | 1", Tras(pantalla, "tap dial_act_tec_save"));
+            Assert.Contains("[0] ART-001 Manometro para extintor | Cambio de manometro | 1", Tras(pantalla, "tap dial_act_tec_save"));
             string servidor = DeviceTests.Servidor(carpeta);
             string material = Fila(servidor, "AccionCorrectivaMaterial", "<Observaciones>Cambio de manometro</Observaciones>");
             Assert.Contains("<IdObjProducto>ART-001</IdObjProducto>", material);

@@ -228,9 +228,7 @@ namespace aaaaaaaaaaaaaa
 
                 imgCorrectivos.Click += delegate
                 {
-                    Intent myIntent = new Intent(this, typeof(FichasCorrectivo));
-                    StartActivity(myIntent);
-                    Overridependingtransition();
+                    onClickBtnAccionesCorrectivas(null, null);
                 };
 
                 var imgInstalaciones = FindViewById<ImageView>(Resource.Id.imgInstalaciones);
@@ -248,9 +246,7 @@ namespace aaaaaaaaaaaaaa
                 imgInstalaciones.Touch += Global.TouchIcon;
                 imgInstalaciones.Click += delegate
                 {
-                    Intent myIntent = new Intent(this, typeof(FichasCorrectivo));
-                    StartActivity(myIntent);
-                    Overridependingtransition();
+                    onClickBtnPorAverias(null, null);
                 };
 
                 var imgAvisos = FindViewById<ImageView>(Resource.Id.imgAvisos);
@@ -327,9 +323,7 @@ namespace aaaaaaaaaaaaaa
                 imgStock.Touch += Global.TouchIcon;
                 imgStock.Click += delegate
                 {
-                    Intent myIntent = new Intent(this, typeof(Almacen));
-                    StartActivity(myIntent);
-                    Overridependingtransition();
+                    ReservarAlmacenClick();
                 };
 
                 var icoStockSerie = FindViewById<ImageView>(Resource.Id.imgStockSerie);

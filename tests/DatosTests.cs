@@ -5,28 +5,19 @@ using Data;
 using Datos;
 using Entidades;
 using Xunit;
+using static Tests.AlmacenLocal;
 
 namespace Tests
 {
     /// <summary>
-    /// The local store (001) and the entities (002) through the program's own code. The store
-    /// keeps its files by the app's personal folder (on this system $HOME/Documents), the device's
-    /// shared storage is TECNICOS_DATA_DIR: both point at a temporary folder.
+    /// The local store (001) and the entities (002) through the program's own code, on the store in a
+    /// temporary folder (AlmacenLocal).
     /// </summary>
     [Collection("Almacen local")]
     public class DatosTests
     {
-        static readonly string Carpeta = Path.Combine(Path.GetTempPath(), "tecnicos-tests-" + Guid.NewGuid().ToString("N"));
-        static readonly string Archivos;
-
-        static DatosTests()
-        {
-            Directory.CreateDirectory(Path.Combine(Carpeta, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", Carpeta);
-            Environment.SetEnvironmentVariable("TECNICOS_DATA_DIR", Carpeta);
-            // The store names its files by appending them to this path.
-            Archivos = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-        }
+        /// <summary>The store names its files by appending them to this path.</summary>
+        static string Archivos => Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
         class AreaDatos : ABMDataSet<Area>
         {
@@ -41,13 +32,7 @@ namespace Tests
         static DataSet DatosTecnico()
         {
             DataSet ds = new DataSet("Datos");
-            DataTable area = ds.Tables.Add("Area");
-            area.Columns.Add("IdObjeto", typeof(int));
-            area.Columns.Add("IdCliente", typeof(int));
-            area.Columns.Add("IdServer", typeof(int));
-            area.Columns.Add("codigo", typeof(string));
-            area.Columns.Add("descripcion", typeof(string));
-            area.PrimaryKey = new[] { area.Columns["IdObjeto"] };
+            DataTable area = Tabla(ds, "Area", ("codigo", typeof(string)), ("descripcion", typeof(string)));
             area.Rows.Add(1, 1, 1, "A1", "Planta baja");
             area.Rows.Add(2, 2, 2, "A2", "Sótano");
             ds.Tables.Add("ResultadoRevision").Columns.Add("IdObjeto", typeof(int));
@@ -90,10 +75,7 @@ namespace Tests
         [Fact]
         public void ABMDataSetAltaModificacionLecturaYBajaDeUnArea()
         {
-            GestorArchivos.IdTecnico = "tecnico2";
-            GestorArchivos.ArchivoDat = new ArchivoDat { Ds = DatosTecnico() };
-            GestorArchivos.ArchivoCambios = new ArchivoCambios();
-            GestorArchivos.Open();
+            AbrirAlmacen("tecnico2", DatosTecnico());
             AreaDatos datos = new AreaDatos();
 
             Area nueva = new Area { Codigo = "A3", Descripcion = "Azotea" };

@@ -1,22 +1,15 @@
-using System;
-using System.IO;
-using System.Linq;
 using Xunit;
+using static Tests.DeviceTests;
 
 namespace Tests
 {
     /// <summary>The notice AV26-00001 through the device: from Trabajos and from the notices list to its tabs.</summary>
     public class DeviceTestsAviso
     {
-        static readonly string[] Entrar = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar" };
-        static string Usar(params string[] comandos) => DeviceTests.Usar(Entrar.Concat(comandos).ToArray());
-
-        static string Tras(string pantalla, string comando) => pantalla.Substring(pantalla.LastIndexOf("> " + comando, StringComparison.Ordinal));
-
         [Fact]
         public void ElTecnicoAbreElAvisoYVeSusDatosYActividades()
         {
-            string pantalla = Usar("tap list 0 entrar", "tap Aceptar", "tap btnDos");
+            string pantalla = Usar(Con(Entrar, "tap list 0 entrar", "tap Aceptar", "tap btnDos"));
             string datos = Tras(pantalla, "tap Aceptar");
             Assert.StartsWith("> tap Aceptar\n== MainTabsAvisos", datos.Replace("\r", ""));
             Assert.Contains("AV26-00001", datos);
@@ -24,7 +17,7 @@ namespace Tests
             Assert.Contains("Cliente avisa de goteo en la BIE de la planta -1", Tras(pantalla, "tap btnDos"));
 
             // Opened again from the notices list (here through Revisiones), it shows its first page.
-            pantalla = Usar("tap list 0 entrar", "tap Aceptar", "tap btnDos", "back", "tap btnRevisiones", "tap btnResponderAvisos", "tap list 0 imgEntrarAviso");
+            pantalla = Usar(Con(Entrar, "tap list 0 entrar", "tap Aceptar", "tap btnDos", "back", "tap btnRevisiones", "tap btnResponderAvisos", "tap list 0 imgEntrarAviso"));
             datos = Tras(pantalla, "tap list 0 imgEntrarAviso");
             Assert.Contains("== MainTabsAvisos", datos);
             Assert.Contains("btnDos                   Button \"Actividades\"", datos);
@@ -35,18 +28,18 @@ namespace Tests
         [Fact]
         public void ElTecnicoRespondeElAviso_ElServidorTieneSusActividadesMensajesYDocumentos()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, Entrar.Concat(new[] { "tap list 0 entrar", "tap Aceptar",
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(Entrar, "tap list 0 entrar", "tap Aceptar",
                 "tap btnDos", "tap lstAviso 0", "tap btnEliminarAviso", "wait 2",
                 "tap btnAgregarAviso", "type txtDescripcionAviso Cambiada la junta", "tap btnGuardarAviso", "wait 2",
                 "tap lstAviso 0", "type txtDescripcionAviso Cambiada la junta de la BIE", "tap btnGuardarAviso", "wait 2",
                 "tap btnTres", "tap btnAgregarAviso", "type txtDescripcionAviso Pasamos el jueves", "tap btnGuardarAviso", "wait 2",
                 "tap btnCuatro", "tap btnAgregarAviso", "type txtDescripcionAviso Foto de la junta", "tap btnGuardarAviso", "wait 2",
-                "tap lstAviso 0", "tap btnEliminarAviso", "wait 2" }).ToArray());
+                "tap lstAviso 0", "tap btnEliminarAviso", "wait 2"));
             Assert.Contains("Foto de la junta", Tras(pantalla, "tap lstAviso 0"));
             Assert.Contains("lstAviso                 ListView, 0 rows", Tras(pantalla, "tap btnEliminarAviso"));
 
-            string servidor = DeviceTests.Servidor(carpeta);
+            string servidor = Servidor(carpeta);
             Assert.DoesNotContain("Cliente avisa de goteo", servidor);
             Assert.Contains("<descripcion>Cambiada la junta de la BIE</descripcion>\n    <tipoAviso>1</tipoAviso>", servidor);
             Assert.Contains("<descripcion>Pasamos el jueves</descripcion>\n    <tipoAviso>2</tipoAviso>", servidor);
@@ -57,13 +50,13 @@ namespace Tests
         [Fact]
         public void ElTecnicoCierraElAvisoConLaFirmaDelCliente_ElServidorLoTienePrecerrado()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, Entrar.Concat(new[] { "tap list 0 entrar", "tap Aceptar",
-                "tap btnCerrarAviso", "tap btnAceptarCierreAviso", "sign firmaClienteAviso", "tap btnAceptarCierreAviso", "wait 2" }).ToArray());
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(Entrar, "tap list 0 entrar", "tap Aceptar",
+                "tap btnCerrarAviso", "tap btnAceptarCierreAviso", "sign firmaClienteAviso", "tap btnAceptarCierreAviso", "wait 2"));
             Assert.Contains("toast: La firma del cliente es obligatoria", pantalla);
             Assert.Contains("txtEstadoAviso           TextView \"Precerrado\"", Tras(pantalla, "wait 2"));
 
-            string servidor = DeviceTests.Servidor(carpeta);
+            string servidor = Servidor(carpeta);
             Assert.Contains("<IdObjEstadoAviso>3</IdObjEstadoAviso>", servidor);
             Assert.Contains("<fechacierre>", servidor);
             Assert.Contains("<observacion>Firma del cliente</observacion>", servidor);
@@ -72,11 +65,11 @@ namespace Tests
         [Fact]
         public void ElTecnicoSePoneATrabajarEnElAviso_ElServidorRecibeLaActividad()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, Entrar.Concat(new[] { "menu Actividad", "tap img_trabajando", "pick cmbActividad 1", "tap btnCambiarEstado", "wait 1" }).ToArray());
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(Entrar, "menu Actividad", "tap img_trabajando", "pick cmbActividad 1", "tap btnCambiarEstado", "wait 1"));
             Assert.Contains("Destino: AV26-00001", pantalla);
             Assert.Contains("toast: Se cambio el estado a Trabajando", pantalla);
-            string servidor = DeviceTests.Servidor(carpeta);
+            string servidor = Servidor(carpeta);
             Assert.Contains("<CodigoAccionVinculada>AV26-00001</CodigoAccionVinculada>", servidor);
         }
     }

@@ -1,39 +1,19 @@
 using System;
 using System.Linq;
 using Xunit;
+using static Tests.DeviceTests;
 
 namespace Tests
 {
     /// <summary>
     /// The corrective action AC26-00001 and the correctives list through the device, from Login: the
-    /// data page, equipment, times, images and closing tabs, a new corrective, and what the server gets.
+    /// data page, equipment, times (one recorded and synced), images and closing tabs, a new corrective,
+    /// and what the server gets.
     /// </summary>
     public class DeviceTestsCorrectivos
     {
         /// <summary>Login, then the corrective of the day's jobs (the activity question answered no).</summary>
-        static readonly string[] Entrar = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap list 2 entrar", "tap btnCancelarFechas" };
-
-        static string[] Con(params string[] comandos) => Entrar.Concat(comandos).ToArray();
-
-        static string Tras(string pantalla, string comando) => pantalla.Substring(pantalla.LastIndexOf("> " + comando, StringComparison.Ordinal));
-
-        /// <summary>The server's row of the corrective with this code.</summary>
-        static string Correctivo(string servidor, string codigo)
-        {
-            int i = servidor.IndexOf("<codigo>" + codigo + "</codigo>", StringComparison.Ordinal);
-            Assert.True(i > 0, "the server has no corrective " + codigo);
-            int inicio = servidor.LastIndexOf("<AccionCorrectiva>", i, StringComparison.Ordinal);
-            return servidor.Substring(inicio, servidor.IndexOf("</AccionCorrectiva>", i, StringComparison.Ordinal) - inicio);
-        }
-
-        /// <summary>The server's row of a table that holds the given text.</summary>
-        static string Fila(string servidor, string tabla, string texto)
-        {
-            int i = servidor.IndexOf(texto, StringComparison.Ordinal);
-            Assert.True(i > 0, "the server has no " + texto);
-            int inicio = servidor.LastIndexOf("<" + tabla + ">", i, StringComparison.Ordinal);
-            return servidor.Substring(inicio, servidor.IndexOf("</" + tabla + ">", i, StringComparison.Ordinal) - inicio);
-        }
+        static readonly string[] AbrirCorrectivo = Con(Entrar, "tap list 2 entrar", "tap btnCancelarFechas");
 
         /// <summary>Back to the job list, whose refresh sends the device's changes.</summary>
         static readonly string[] CerrarYSincronizar = { "tap btnCerrarMainTab", "tap imgActualizarTodoIcono", "wait 3" };
@@ -41,11 +21,11 @@ namespace Tests
         [Fact]
         public void ElTecnicoGuardaLosDatosDelCorrectivo_ElServidorLosTiene()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, Con("type txtNotas Llevar manometro", "type txtTelefono 600111222",
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(AbrirCorrectivo, "type txtNotas Llevar manometro", "type txtTelefono 600111222",
                 "type txtReferenciaExterna PED-77", "tap btnConfiguracionCorrectivos", "wait 2"));
             Assert.Contains("toast: Los datos se han guardado correctamente", Tras(pantalla, "wait 2"));
-            string fila = Correctivo(DeviceTests.Servidor(carpeta), "AC26-00001");
+            string fila = Fila(Servidor(carpeta), "AccionCorrectiva", "<codigo>AC26-00001</codigo>");
             Assert.Contains("<descripcion>Extintor descargado en planta baja</descripcion>", fila);
             Assert.Contains("<notas>Llevar manometro</notas>", fila);
             Assert.Contains("<TelefonoContacto>600111222</TelefonoContacto>", fila);
@@ -57,24 +37,24 @@ namespace Tests
         [Fact]
         public void SinDescripcionElCorrectivoNoSeGuarda()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, Con("type txtDescripcionProblema", "type txtNotas Llevar manometro",
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(AbrirCorrectivo, "type txtDescripcionProblema", "type txtNotas Llevar manometro",
                 "tap btnConfiguracionCorrectivos", "wait 2"));
             string guardar = Tras(pantalla, "tap btnConfiguracionCorrectivos");
             Assert.Contains("toast: Introduzca la descripción del problema", guardar);
             Assert.DoesNotContain("guardado correctamente", guardar);
-            Assert.DoesNotContain("Llevar manometro", Correctivo(DeviceTests.Servidor(carpeta), "AC26-00001"));
+            Assert.DoesNotContain("Llevar manometro", Fila(Servidor(carpeta), "AccionCorrectiva", "<codigo>AC26-00001</codigo>"));
         }
 
         [Fact]
         public void ElTecnicoVinculaYDesvinculaEquiposYVeSuHistorial()
         {
-            string pantalla = DeviceTests.Usar(Con("tap btnUno", "tap btSeleccionarEquipo", "tap lstListado 0 chkListado", "tap btnAceptar",
+            string pantalla = Usar(Con(AbrirCorrectivo, "tap btnUno", "tap btSeleccionarEquipo", "tap lstListado 0 chkListado", "tap btnAceptar",
                 "tap btnCerrarMainTab", "tap imgActualizarTodoIcono", "wait 3", "tap list 2 entrar", "tap btnUno",
                 "tap lstListado 1", "tap btDesseleccionarEquipo", "tap bt_dialogFDPibe_aceptar", "tap lstListado 0", "tap btHojaVida", "tap btnAceptarFiltro"));
             Assert.Contains("[0] Solucionado | Vinculado | EXT-0001 | Extintor polvo ABC 6 kg", Tras(pantalla, "tap btnUno"));
             Assert.Contains("[0] EXT-0031 | Extintor CO2 2 kg", Tras(pantalla, "tap btSeleccionarEquipo"));
-            string vinculados = pantalla.Substring(pantalla.LastIndexOf("> tap btnUno", StringComparison.Ordinal));
+            string vinculados = Tras(pantalla, "tap btnUno");
             Assert.Contains("lstListado               ListView, 2 rows", vinculados);
             Assert.Contains("EXT-0031 | Extintor CO2 2 kg", vinculados);
             Assert.Contains("lstListado               ListView, 1 rows", Tras(pantalla, "tap bt_dialogFDPibe_aceptar"));
@@ -84,26 +64,25 @@ namespace Tests
         [Fact]
         public void ElTecnicoDaDeBajaUnEquipoConSuMotivo_ElServidorLoTiene()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, Con("tap btnUno", "tap lstListado 0", "tap btBajaEquipo", "tap bt_dialogFDPibe_aceptar",
-                "type txtTextoDialogo Extintor caducado", "tap btnAceptar", "tap btnCerrarMainTab", "tap imgActualizarTodoIcono", "wait 3"));
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(Con(AbrirCorrectivo, "tap btnUno", "tap lstListado 0", "tap btBajaEquipo", "tap bt_dialogFDPibe_aceptar",
+                "type txtTextoDialogo Extintor caducado", "tap btnAceptar"), CerrarYSincronizar));
             Assert.Contains("[0] Solucionado | Baja | EXT-0001", Tras(pantalla, "tap btnAceptar"));
-            string servidor = DeviceTests.Servidor(carpeta);
+            string servidor = Servidor(carpeta);
             Assert.Contains("<motivo_baja>Extintor caducado</motivo_baja>", servidor);
-            string equipo = servidor.Substring(servidor.IndexOf("<codigo>EXT-0001</codigo>", StringComparison.Ordinal));
-            Assert.Contains("<activo>0</activo>", equipo.Substring(0, equipo.IndexOf("</Equipamiento>", StringComparison.Ordinal)));
+            Assert.Contains("<activo>0</activo>", Fila(servidor, "Equipamiento", "<codigo>EXT-0001</codigo>"));
         }
 
         [Fact]
         public void ElTecnicoDaDeAltaUnEquipoYModificaOtro_ElServidorLosTiene()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, Con("tap btnUno", "tap btAltaEquipo", "tap lstListado 0", "type pdicedit_edtxtvalor EXT-0009",
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(Con(AbrirCorrectivo, "tap btnUno", "tap btAltaEquipo", "tap lstListado 0", "type pdicedit_edtxtvalor EXT-0009",
                 "tap pdiacedit_btnok", "tap btnGuardarEquipo", "wait 1", "tap lstListado 0", "tap btModificarEquipo", "tap lstListado 2",
-                "type pdicedit_edtxtvalor PS-9999", "tap pdiacedit_btnok", "tap btnGuardarEquipo", "wait 1").Concat(CerrarYSincronizar).ToArray());
+                "type pdicedit_edtxtvalor PS-9999", "tap pdiacedit_btnok", "tap btnGuardarEquipo", "wait 1"), CerrarYSincronizar));
             Assert.Contains("== AgregarEquipoInstalacion \"Agregar Equipo - Extintor\"", Tras(pantalla, "tap btAltaEquipo"));
             Assert.Contains("[2] Nº de serie | PS-2231", Tras(pantalla, "tap btModificarEquipo"));
-            string servidor = DeviceTests.Servidor(carpeta);
+            string servidor = Servidor(carpeta);
             string nuevo = Fila(servidor, "Equipamiento", "<codigo>EXT-0009</codigo>");
             Assert.Contains("<IdObjZona_Centro>1</IdObjZona_Centro>", nuevo);
             string id = nuevo.Substring(nuevo.IndexOf("<IdObjeto>", StringComparison.Ordinal) + 10).Split('<')[0];
@@ -119,13 +98,13 @@ namespace Tests
         [Fact]
         public void ElTecnicoPreveYAnotaUnMaterial_ElServidorLoTiene()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, Con(UnMaterial).Concat(CerrarYSincronizar).ToArray());
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(AbrirCorrectivo, Con(UnMaterial, CerrarYSincronizar)));
             Assert.Contains("toast: Seleccione un material para poder guardar la prevision del mismo", Tras(pantalla, "tap btnTres"));
             Assert.Contains("[0] ART-001", Tras(pantalla, "type txtdialg_buscar_articulostock Mano"));
             Assert.Contains("toast: Datos guardados correctamente", Tras(pantalla, "type txtUnidades 2"));
             Assert.Contains("[0] ART-001 Manometro para extintor | Cambio de manometro | 1", Tras(pantalla, "tap dial_act_tec_save"));
-            string servidor = DeviceTests.Servidor(carpeta);
+            string servidor = Servidor(carpeta);
             string material = Fila(servidor, "AccionCorrectivaMaterial", "<Observaciones>Cambio de manometro</Observaciones>");
             Assert.Contains("<IdObjProducto>ART-001</IdObjProducto>", material);
             Assert.Contains("<Cantidad>1</Cantidad>", material);
@@ -135,7 +114,7 @@ namespace Tests
         [Fact]
         public void ElTecnicoQuitaUnMaterial()
         {
-            string pantalla = DeviceTests.Usar(Con(UnMaterial.Concat(new[] { "tap listMateriales 0", "tap imgDelMaterial", "tap btn_confirmacion_aceptar" }).ToArray()));
+            string pantalla = Usar(Con(AbrirCorrectivo, Con(UnMaterial, "tap listMateriales 0", "tap imgDelMaterial", "tap btn_confirmacion_aceptar")));
             Assert.Contains("¿Seguro quiere quitar el material seleccionado?", Tras(pantalla, "tap imgDelMaterial"));
             Assert.Contains("listMateriales           ListView, 0 rows", Tras(pantalla, "tap btn_confirmacion_aceptar"));
         }
@@ -143,7 +122,7 @@ namespace Tests
         [Fact]
         public void ElTecnicoVeYQuitaLosTiemposAnotados()
         {
-            string pantalla = DeviceTests.Usar(Con("tap btnCuatro", "tap iv_agregar", "tap txt_fecha", "type edValorFecha 10/12/2026", "tap btnAceptaFecha",
+            string pantalla = Usar(Con(AbrirCorrectivo, "tap btnCuatro", "tap iv_agregar", "tap txt_fecha", "type edValorFecha 10/12/2026", "tap btnAceptaFecha",
                 "type txt_descripcion Recarga del extintor", "type txt_horas 1,5", "tap btn_confirmacion_aceptar",
                 "tap iv_agregar", "type txt_descripcion Prueba", "type txt_horas 2", "tap btn_confirmacion_aceptar",
                 "tap listViewObjPadre 1", "tap iv_quitar", "tap btn_confirmacion_aceptar"));
@@ -151,16 +130,33 @@ namespace Tests
             string lista = Tras(pantalla, "tap iv_quitar");
             Assert.Contains("[0] 10/12/2026 0:00:00 | Recarga del extintor | 1,5 | 0", lista);
             Assert.Contains("| Prueba | 2 | 0", lista);
-            string quitado = pantalla.Substring(pantalla.LastIndexOf("> tap btn_confirmacion_aceptar", StringComparison.Ordinal));
+            string quitado = Tras(pantalla, "tap btn_confirmacion_aceptar");
             Assert.Contains("listViewObjPadre         ListView, 1 rows", quitado);
             Assert.DoesNotContain("Prueba", quitado);
         }
 
         [Fact]
+        public void ElTecnicoAnotaUnTiempoEnElCorrectivo_ElServidorLoRecibe()
+        {
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(Con(AbrirCorrectivo, "tap btnCuatro", "tap iv_agregar",
+                "type txt_descripcion Recarga del extintor", "type txt_horas 1,5", "tap btn_confirmacion_aceptar"), CerrarYSincronizar));
+
+            string datos = Tras(pantalla, "tap btnCancelarFechas");
+            Assert.Contains("== MainTabsCorrectivos", datos);
+            Assert.Contains("Extintor descargado en planta baja", datos);
+            Assert.Contains("-- dialog \"Agregar accion\"", pantalla);
+
+            string fila = Fila(Servidor(carpeta), "AccionCorrectivaTiempo", "<descripciontrabajo>Recarga del extintor</descripciontrabajo>");
+            Assert.Contains("<IdObjAccionCorrectiva>1</IdObjAccionCorrectiva>", fila);
+            Assert.Contains("<horasnormales>1.5</horasnormales>", fila);
+        }
+
+        [Fact]
         public void ElTecnicoHaceUnaFotoYLaQuita()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, Con("tap btnCinco", "tap iv_agregar", "type edValorAuxiliar Manometro cambiado", "tap btnAceptarAux",
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(AbrirCorrectivo, "tap btnCinco", "tap iv_agregar", "type edValorAuxiliar Manometro cambiado", "tap btnAceptarAux",
                 "wait 2", "tap btnCinco", "tap lstImagenes 0", "tap iv_quitar", "tap btnSi"));
             Assert.Contains("[0] ", Tras(pantalla, "tap btnCinco"));
             Assert.Contains("| Manometro cambiado", Tras(pantalla, "tap btnCinco"));
@@ -170,13 +166,13 @@ namespace Tests
         [Fact]
         public void ElTecnicoCierraElCorrectivoConLasDosFirmas_ElServidorLoTieneHecho()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, Con("tap btnSeis", "type etObservTecnico_Cierre Cambiado el manometro",
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(AbrirCorrectivo, "tap btnSeis", "type etObservTecnico_Cierre Cambiado el manometro",
                 "type dtDniCliente_Cierre 12345678Z", "type dtNombreApellido_Cierre Ana Lopez",
                 "sign pnFirmaTecnico", "sign", "tap imgAcoptarFirma", "back", "sign pnFirmaCliente", "sign", "tap imgAcoptarFirma", "back",
                 "tap btnGuardarCierreCorrectivo", "wait 3"));
             Assert.Contains("toast: El cierre del correctivo se ha guardado correctamente", Tras(pantalla, "tap btnGuardarCierreCorrectivo"));
-            string fila = Correctivo(DeviceTests.Servidor(carpeta), "AC26-00001");
+            string fila = Fila(Servidor(carpeta), "AccionCorrectiva", "<codigo>AC26-00001</codigo>");
             Assert.Contains("<IdObjEstadoCorrectivo>3</IdObjEstadoCorrectivo>", fila);
             Assert.Contains("<cerrada>1</cerrada>", fila);
             Assert.Contains("<FechaCierre>", fila);
@@ -190,7 +186,7 @@ namespace Tests
         [Fact]
         public void SinLaFirmaDelTecnicoNoSeCierra_YUnCorrectivoCerradoQuedaSoloLectura()
         {
-            string pantalla = DeviceTests.Usar(Con("tap btnSeis", "tap btnGuardarCierreCorrectivo",
+            string pantalla = Usar(Con(AbrirCorrectivo, "tap btnSeis", "tap btnGuardarCierreCorrectivo",
                 "sign pnFirmaTecnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierreCorrectivo", "wait 3", "tap btnCuatro", "tap btnSeis"));
             Assert.Contains("toast: La firma del técnico no puede estar vacia", pantalla.Substring(pantalla.IndexOf("> tap btnGuardarCierreCorrectivo", StringComparison.Ordinal)));
             string cerrado = Tras(pantalla, "tap btnSeis");
@@ -203,9 +199,9 @@ namespace Tests
         [Fact]
         public void ElTecnicoFiltraLaListaDeCorrectivosYEntraEnUno()
         {
-            string pantalla = DeviceTests.Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap imgCorrectivos",
+            string pantalla = Usar(Con(Entrar, "tap imgCorrectivos",
                 "tap imgBuscarFiltros", "type txtLocalidad Getxo", "tap btnAplicarFiltro", "tap imgBuscarFiltros", "type txtLocalidad Bilbao",
-                "tap btnAplicarFiltro", "tap lstCorrectivo 0 imgBtnEntrarCorrectivoFLC", "tap btnModalNo");
+                "tap btnAplicarFiltro", "tap lstCorrectivo 0 imgBtnEntrarCorrectivoFLC", "tap btnModalNo"));
             Assert.Contains("Listado de Acciones Correctivas", Tras(pantalla, "tap imgCorrectivos"));
             Assert.Contains("[0] AC26-00001 |", Tras(pantalla, "tap imgCorrectivos"));
             Assert.Contains("lstCorrectivo            ListView, 0 rows", pantalla.Substring(pantalla.IndexOf("> tap btnAplicarFiltro", StringComparison.Ordinal)));
@@ -218,7 +214,7 @@ namespace Tests
         /// <summary>A run folder whose server store starts as the stand-in's, changed by cambio.</summary>
         static string CarpetaConServidor(Func<string, string> cambio)
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
+            string carpeta = NuevaCarpeta();
             string datos = System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "ServidorDatos.xml"));
             System.IO.Directory.CreateDirectory(System.IO.Path.Combine(carpeta, "servidor"));
             System.IO.File.WriteAllText(System.IO.Path.Combine(carpeta, "servidor", "ServidorDatos.xml"), cambio(datos));
@@ -235,7 +231,7 @@ namespace Tests
         [Fact]
         public void ElTecnicoConAlmacenConsultaSuStock()
         {
-            string pantalla = DeviceTests.UsarEn(CarpetaConStock(), "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap imgStock");
+            string pantalla = UsarEn(CarpetaConStock(), Con(Entrar, "tap imgStock"));
             string stock = Tras(pantalla, "tap imgStock");
             Assert.Contains("== ConsultaStock \"Existencias\"", stock);
             Assert.Contains("[0] ART-001 | Manometro para extintor | 8 | 2", stock);
@@ -244,7 +240,7 @@ namespace Tests
         [Fact]
         public void ElTecnicoConAlmacenConsultaElStockDesdeLosMateriales()
         {
-            string pantalla = DeviceTests.UsarEn(CarpetaConStock(), Con("tap btnTres", "tap imgBuscarConStockPrevision", "wait 2"));
+            string pantalla = UsarEn(CarpetaConStock(), Con(AbrirCorrectivo, "tap btnTres", "tap imgBuscarConStockPrevision", "wait 2"));
             Assert.Contains("imgBuscarConStockPrevision ImageView", Tras(pantalla, "tap btnTres"));
             string stock = Tras(pantalla, "wait 2");
             Assert.Contains("== ConsultaStock \"Existencias\"", stock);
@@ -262,8 +258,8 @@ namespace Tests
         public void ElTecnicoEligeEquiposDeSustitucionParaSuAlmacen()
         {
             string carpeta = CarpetaConServidor(datos => datos.Replace("</Servidor>", Inventario + "</Servidor>"));
-            string pantalla = DeviceTests.UsarEn(carpeta, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap imgReservarAlmacen",
-                "pick cmbCentro 1", "pick cmbSistema 1", "pick cmbAlmacen 1", "tap btnAceptarReservarEquipo", "tap lstListado 0 chkListado", "tap Confirmar", "tap Si");
+            string pantalla = UsarEn(carpeta, Con(Entrar, "tap imgReservarAlmacen",
+                "pick cmbCentro 1", "pick cmbSistema 1", "pick cmbAlmacen 1", "tap btnAceptarReservarEquipo", "tap lstListado 0 chkListado", "tap Confirmar", "tap Si"));
             Assert.Contains("cmbCentro                Spinner \"Inventario de sustitucion\"", Tras(pantalla, "pick cmbCentro 1"));
             Assert.Contains("[0] EXT-0032 | Extintor polvo ABC 6 kg de sustitucion", Tras(pantalla, "tap btnAceptarReservarEquipo"));
             Assert.Contains("Esta seguro que quiere reservar los equipos seleccionados", Tras(pantalla, "tap Confirmar"));
@@ -273,17 +269,13 @@ namespace Tests
         [Fact]
         public void ElTecnicoCreaUnCorrectivo_ElServidorLoTiene()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap btnMenuAccionesCorrectivas",
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(Entrar, "tap btnMenuAccionesCorrectivas",
                 "tap ImgAdd", "pick txtCentro 1", "pick txtZona 3", "pick cmbTipoEquipamiento 1", "pick txtNivelUrgencia 1", "pick txtCorrectivo 1",
-                "type txtDescripcionProblema Pulsador de alarma roto", "tap btnConfiguracionCorrectivos", "wait 3");
+                "type txtDescripcionProblema Pulsador de alarma roto", "tap btnConfiguracionCorrectivos", "wait 3"));
             Assert.Contains("toast: Seleccione un centro", Tras(pantalla, "tap ImgAdd"));
             Assert.Contains("toast: Los datos se han guardado correctamente", Tras(pantalla, "wait 3"));
-            string servidor = DeviceTests.Servidor(carpeta);
-            int i = servidor.IndexOf("<descripcion>Pulsador de alarma roto</descripcion>", StringComparison.Ordinal);
-            Assert.True(i > 0, "the server did not get the new corrective");
-            string fila = servidor.Substring(servidor.LastIndexOf("<AccionCorrectiva>", i, StringComparison.Ordinal));
-            fila = fila.Substring(0, fila.IndexOf("</AccionCorrectiva>", StringComparison.Ordinal));
+            string fila = Fila(Servidor(carpeta), "AccionCorrectiva", "<descripcion>Pulsador de alarma roto</descripcion>");
             Assert.Contains("<IdObjCentro>1</IdObjCentro>", fila);
             Assert.Contains("<IdObjZona_Centro>1</IdObjZona_Centro>", fila);
             Assert.Contains("<IdObjEstadoCorrectivo>1</IdObjEstadoCorrectivo>", fila);

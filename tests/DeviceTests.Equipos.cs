@@ -1,43 +1,25 @@
 using System;
 using System.IO;
-using System.Linq;
 using Xunit;
+using static Tests.DeviceTests;
 
 namespace Tests
 {
     /// <summary>The equipment of a zone of the inspection REV-0001 (Planta baja: the extinguisher EXT-0001) through the device.</summary>
     public class DeviceTestsEquipos
     {
-        /// <summary>From Login to the zone's equipment list (RevisionEquipos).</summary>
-        static readonly string[] Zona = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
-            "tap list 1 entrar", "tap btnGuardarCambios", "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1" };
-
-        static string Usar(string carpeta, params string[] comandos) => DeviceTests.UsarEn(carpeta, Zona.Concat(comandos).ToArray());
-
-        /// <summary>What the device showed after the last time it ran this command.</summary>
-        static string Tras(string pantalla, string comando) => pantalla.Substring(pantalla.LastIndexOf("> " + comando, StringComparison.Ordinal));
-
-        /// <summary>The server's row of a table that holds the given text.</summary>
-        static string Fila(string servidor, string tabla, string texto)
-        {
-            int i = servidor.IndexOf(texto, StringComparison.Ordinal);
-            Assert.True(i > 0, "the server has no " + texto);
-            string fila = servidor.Substring(servidor.LastIndexOf("<" + tabla + ">", i, StringComparison.Ordinal));
-            return fila.Substring(0, fila.IndexOf("</" + tabla + ">", StringComparison.Ordinal));
-        }
-
         [Fact]
         public void ElTecnicoAgregaUnExtintorYLoValora_ElServidorRecibeElEquipoYSuResultado()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = Usar(carpeta, "tap imgViewSeleccionarEquipo", "tap Agregar equipo", "tap lstListado 0",
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(Zona, "tap imgViewSeleccionarEquipo", "tap Agregar equipo", "tap lstListado 0",
                 "type pdicedit_edtxtvalor EXT-0009", "tap pdiacedit_btnok", "tap btnGuardarEquipo", "wait 1",
                 "hold lstEquipos 1", "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.0 tvValorRevision",
-                "type dialogValorAtributo_txtvalorAtributo 11 bar", "tap oK_BTN", "back", "tap imgVolverEquipos", "wait 3");
+                "type dialogValorAtributo_txtvalorAtributo 11 bar", "tap oK_BTN", "back", "tap imgVolverEquipos", "wait 3"));
 
             Assert.Contains("== AgregarEquipo \"Agregar Equipo - Extintor\"", pantalla);
             Assert.Contains("[1] 2 - No revisado", Tras(pantalla, "tap btnGuardarEquipo"));
-            string servidor = DeviceTests.Servidor(carpeta);
+            string servidor = Servidor(carpeta);
             string equipo = Fila(servidor, "Equipamiento", "<codigo>EXT-0009</codigo>");
             Assert.Contains("<IdObjZona_Centro>1</IdObjZona_Centro>", equipo);
             string id = equipo.Substring(equipo.IndexOf("<IdObjeto>", StringComparison.Ordinal) + 10).Split('<')[0];
@@ -49,24 +31,24 @@ namespace Tests
         [Fact]
         public void ElTecnicoCorrigeElNumeroDeSerieDelExtintor_ElServidorLoRecibe()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = Usar(carpeta, "tap lstEquipos 0", "tap imgViewSeleccionarEquipo", "tap Editar equipo", "tap lstListado 2",
-                "type pdicedit_edtxtvalor PS-9999", "tap pdiacedit_btnok", "tap btnGuardarEquipo", "tap imgVolverEquipos", "wait 3");
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(Zona, "tap lstEquipos 0", "tap imgViewSeleccionarEquipo", "tap Editar equipo", "tap lstListado 2",
+                "type pdicedit_edtxtvalor PS-9999", "tap pdiacedit_btnok", "tap btnGuardarEquipo", "tap imgVolverEquipos", "wait 3"));
 
             Assert.Contains("[2] Nº de serie | PS-2231", Tras(pantalla, "tap Editar equipo"));
             Assert.Contains("== RevisionEquipos", Tras(pantalla, "tap btnGuardarEquipo"));
-            Assert.Contains("<codigo>EXT-0001</codigo>", Fila(DeviceTests.Servidor(carpeta), "Equipamiento", "<numeroserie>PS-9999</numeroserie>"));
+            Assert.Contains("<codigo>EXT-0001</codigo>", Fila(Servidor(carpeta), "Equipamiento", "<numeroserie>PS-9999</numeroserie>"));
         }
 
         [Fact]
         public void ElTecnicoAplicaUnValorATodosLosEquipos_ElServidorLoRecibe()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = Usar(carpeta, "tap imgAplicarValorAtributo", "pick spnComboValores 1", "tap btnAplicarCampo", "tap btnOk", "wait 2",
-                "tap imgVolverEquipos", "wait 3");
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(Zona, "tap imgAplicarValorAtributo", "pick spnComboValores 1", "tap btnAplicarCampo", "tap btnOk", "wait 2",
+                "tap imgVolverEquipos", "wait 3"));
 
             Assert.Contains("spnCombo                 Spinner \"Estado general\"", pantalla);
-            string resultado = Fila(DeviceTests.Servidor(carpeta), "ResultadoRevision", "<valorrevision>Defectuoso</valorrevision>");
+            string resultado = Fila(Servidor(carpeta), "ResultadoRevision", "<valorrevision>Defectuoso</valorrevision>");
             Assert.Contains("<idObjAtributoRevision>2</idObjAtributoRevision>", resultado);
             Assert.Contains("<idObjEquipamiento>1</idObjEquipamiento>", resultado);
         }
@@ -74,7 +56,7 @@ namespace Tests
         [Fact]
         public void ElTecnicoPasaTodosLosEquiposARevisados()
         {
-            string pantalla = Usar(DeviceTests.NuevaCarpeta(), "tap imgModoMasivoEquipos", "tap btnConfirmacionSi", "wait 2");
+            string pantalla = Usar(Con(Zona, "tap imgModoMasivoEquipos", "tap btnConfirmacionSi", "wait 2"));
 
             Assert.Contains("¿Seguro quiere pasar a revisados todos los equipos?", pantalla);
             Assert.Contains("[0] 1 - Revisado", Tras(pantalla, "wait 2"));
@@ -83,8 +65,8 @@ namespace Tests
         [Fact]
         public void ElTecnicoBuscaUnExtintorPorSuCodigo()
         {
-            string pantalla = Usar(DeviceTests.NuevaCarpeta(), "tap imgSearchEquipment", "tap btnAceptarBusqueda", "type txtValorBusqueda EXT-0007",
-                "tap btnAceptarBusqueda", "type txtValorBusqueda EXT-0001", "tap btnAceptarBusqueda");
+            string pantalla = Usar(Con(Zona, "tap imgSearchEquipment", "tap btnAceptarBusqueda", "type txtValorBusqueda EXT-0007",
+                "tap btnAceptarBusqueda", "type txtValorBusqueda EXT-0001", "tap btnAceptarBusqueda"));
 
             Assert.Contains("No se encontro el equipo especificado", Tras(pantalla, "type txtValorBusqueda EXT-0007"));
             Assert.StartsWith("== DetalleRevisionEquipo", Tras(pantalla, "tap btnAceptarBusqueda").Split('\n')[1]);
@@ -93,7 +75,7 @@ namespace Tests
         [Fact]
         public void ElTecnicoVeLasObservacionesDeLaZona()
         {
-            string pantalla = Usar(DeviceTests.NuevaCarpeta(), "tap btnListarObservaciones", "tap Observaciones del técnico");
+            string pantalla = Usar(Con(Zona, "tap btnListarObservaciones", "tap Observaciones del técnico"));
 
             string lista = Tras(pantalla, "tap Observaciones del técnico");
             Assert.Contains("== ListadoObservacionesTecnico \"Observaciones del técnico\"", lista);
@@ -103,16 +85,16 @@ namespace Tests
         [Fact]
         public void ElTecnicoFotografiaComentaYCalificaAtributosDelExtintor_ElServidorRecibeFotoYComentario()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = Usar(carpeta, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
                 "tap lstDetalleRevisionEquipo 3.0 imgFotoRevision", "type edValor Manometro rayado", "tap btAceptar",
                 "tap lstDetalleRevisionEquipo 3.0 imgComentario", "type edValor Aguja floja", "tap btAceptar",
                 "tap lstDetalleRevisionEquipo 3.1 imgResultadoAtributo", "pick dialogValorAtributo_spinnerValoresAtributo 1",
-                "back", "tap imgVolverEquipos", "wait 3");
+                "back", "tap imgVolverEquipos", "wait 3"));
 
             Assert.Contains("[3.0] PRES - Presion del manometro | 1", Tras(pantalla, "tap btAceptar"));
             Assert.Contains("[3.1] EST - Estado general | Defectuoso", Tras(pantalla, "pick dialogValorAtributo_spinnerValoresAtributo 1"));
-            string servidor = DeviceTests.Servidor(carpeta);
+            string servidor = Servidor(carpeta);
             Assert.Contains("<idobjAtributoRevision>1</idobjAtributoRevision>", Fila(servidor, "CapturaRevision", "<observaciones>Manometro rayado</observaciones>"));
             Assert.Contains("<idObjAtributoRevision>1</idObjAtributoRevision>", Fila(servidor, "ResultadoRevision", "Aguja floja"));
         }
@@ -120,9 +102,9 @@ namespace Tests
         [Fact]
         public void AlSalirConAtrasSeConservaLaValoracion()
         {
-            string pantalla = Usar(DeviceTests.NuevaCarpeta(), "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
+            string pantalla = Usar(Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
                 "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 12 bar", "tap oK_BTN",
-                "back", "back", "wait 3", "pick lstDetalleRevision 2.0", "wait 1");
+                "back", "back", "wait 3", "pick lstDetalleRevision 2.0", "wait 1"));
 
             Assert.Contains("== DetalleRevision", Tras(pantalla, "wait 3"));
             Assert.Contains("[0] 1 - Revisado parcial", Tras(pantalla, "wait 1"));
@@ -131,15 +113,15 @@ namespace Tests
         [Fact]
         public void ElTecnicoGeneraLaRecogidaDelExtintor_ElServidorLaRecibe()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = Usar(carpeta, "tap imgRecogidaSearchEquipment", "tap lstListado 0 Seleccionar", "tap Aceptar", "tap Si", "wait 2",
-                "tap bt_guardar", "wait 3");
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(Zona, "tap imgRecogidaSearchEquipment", "tap lstListado 0 Seleccionar", "tap Aceptar", "tap Si", "wait 2",
+                "tap bt_guardar", "wait 3"));
 
             Assert.Contains("[0] Seleccionar | EXT-0001", Tras(pantalla, "tap imgRecogidaSearchEquipment"));
             string recogida = Tras(pantalla, "wait 2");
             Assert.Contains("== MainTabsRecogidasEntregas", recogida);
             Assert.Contains("\"Generada desde revision REV-0001\"", recogida);
-            string servidor = DeviceTests.Servidor(carpeta);
+            string servidor = Servidor(carpeta);
             string id = Fila(servidor, "Recogida", "<descripcion>Generada desde revision REV-0001</descripcion>").Split("<IdObjeto>")[1].Split('<')[0];
             Assert.Contains("<IdObjEquipamiento>1</IdObjEquipamiento>", Fila(servidor, "RecogidaEquipamiento", "<IdObjRecogida>" + id + "</IdObjRecogida>"));
         }
@@ -147,7 +129,7 @@ namespace Tests
         [Fact]
         public void ElMenuDeLaPantallaAbreElControlDeActividadYPreguntaAntesDeSalir()
         {
-            string pantalla = Usar(DeviceTests.NuevaCarpeta(), "menu Actividad", "back", "menu Salir", "tap btnDialogNo");
+            string pantalla = Usar(Con(Zona, "menu Actividad", "back", "menu Salir", "tap btnDialogNo"));
 
             Assert.Contains("-- dialog \"Control de Actividad\"", Tras(pantalla, "menu Actividad"));
             Assert.Contains("¿Seguro quiere salir de la aplicación?", Tras(pantalla, "menu Salir"));
@@ -157,8 +139,8 @@ namespace Tests
         [Fact]
         public void ElTecnicoVeElHistorialDelExtintorEnPdf()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = Usar(carpeta, "tap lstEquipos 0", "tap imgPrintHojaVida", "tap ButtonAddTask", "wait 2");
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(Zona, "tap lstEquipos 0", "tap imgPrintHojaVida", "tap ButtonAddTask", "wait 2"));
 
             string visor = Tras(pantalla, "wait 2");
             Assert.Contains("== DocumentActivity", visor);

@@ -1,6 +1,5 @@
-using System;
-using System.Linq;
 using Xunit;
+using static Tests.DeviceTests;
 
 namespace Tests
 {
@@ -10,18 +9,17 @@ namespace Tests
     /// </summary>
     public class DeviceTestsIntervenciones
     {
-        static readonly string[] Entrar = { "type txtUsuario tecnico2", "type txtPassword abcd", "tap btnEntrar" };
-
-        static string Tras(string pantalla, string comando) => pantalla.Substring(pantalla.LastIndexOf("> " + comando, StringComparison.Ordinal));
+        /// <summary>Login as the Dashboard technician tecnico2 / abcd.</summary>
+        static readonly string[] EntrarTecnico2 = { "type txtUsuario tecnico2", "type txtPassword abcd", "tap btnEntrar" };
 
         [Fact]
         public void ElInicioEsElDashboardSoloParaElTecnicoConUsarDashBoard()
         {
-            string pantalla = DeviceTests.Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar");
+            string pantalla = Usar(Entrar);
             Assert.Contains("== Trabajos", pantalla);
             Assert.DoesNotContain("== Dashboard", pantalla);
 
-            pantalla = DeviceTests.Usar(Entrar);
+            pantalla = Usar(EntrarTecnico2);
             Assert.Contains("== Dashboard", pantalla);
             Assert.DoesNotContain("== Trabajos", pantalla);
         }
@@ -29,7 +27,7 @@ namespace Tests
         [Fact]
         public void ElTecnicoDelDashboardAbreUnaIntervencion()
         {
-            string pantalla = DeviceTests.Usar(Entrar.Concat(new[] { "tap gridIntervencionPlanificadaTecnico 0", "tap btnGestionar" }).ToArray());
+            string pantalla = Usar(Con(EntrarTecnico2, "tap gridIntervencionPlanificadaTecnico 0", "tap btnGestionar"));
             string centro = Tras(pantalla, "tap gridIntervencionPlanificadaTecnico 0");
             Assert.Contains("== DasboardCentro", centro);
             Assert.Contains("Incidencia | Puerta cortafuegos del garaje no cierra", centro);
@@ -42,17 +40,17 @@ namespace Tests
         [Fact]
         public void ElTecnicoAnadeUnGastoYUnaAccionDeLaIncidencia_ElServidorLosTiene()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, Entrar.Concat(new[] {
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(EntrarTecnico2,
                 "tap gridIntervencionPlanificadaTecnico 0", "tap btnGestionar", "tap btnTres", "tap btnAgregarGasto",
                 "pick spDlgGastos 1", "type txtDlgImporteGasto 12.5", "type txtObservacionesIntervencion Peaje", "tap btnAceptarGasto",
                 "back", "tap grdTrabajosCentro 0", "tap btnDos", "tap ibtFichaAccionesIncidenciaNuevo", "pick ddlListaAccion 0",
-                "type txtAccionIncidenciaHoras 1.5", "type txtHistorialDatosAsociadosObservacionesInternas Muelle cambiado", "tap btn_seleccion_aceptar" }).ToArray());
+                "type txtAccionIncidenciaHoras 1.5", "type txtHistorialDatosAsociadosObservacionesInternas Muelle cambiado", "tap btn_seleccion_aceptar"));
             Assert.Contains("[0] 12,5 | Dietas | 1", Tras(pantalla, "tap btnAceptarGasto"));
             string accion = Tras(pantalla, "tap btn_seleccion_aceptar");
             Assert.Contains("[0] Reparacion | 1,5", accion);
             Assert.Contains("txt_ultima_sincro        TextView \"Ultima sincro:", accion);
-            string servidor = DeviceTests.Servidor(carpeta);
+            string servidor = Servidor(carpeta);
             Assert.Contains("<ob>Peaje</ob>", servidor);
             Assert.Contains("<descripcionaccion>Reparacion</descripcionaccion>", servidor);
         }

@@ -1,7 +1,6 @@
 using System;
-using System.IO;
-using System.Linq;
 using Xunit;
+using static Tests.DeviceTests;
 
 namespace Tests
 {
@@ -15,17 +14,16 @@ namespace Tests
         [Fact]
         public void ElTecnicoImputaTiempoYCreaElParteDeAsistencia_YLleganAlServidor()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta,
-                "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap list 1 entrar", "tap btnGuardarCambios",
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(AbrirRevision,
                 "tap btnRegistroTiempos", "tap btnNuevoTiempo", "tap optDuracion", "type txtDuracionTiempoTrabajo 60",
                 "pick cmbTipoTrabajo 1", "tap btnContinuar", "back",
                 "tap btnPartesAsistencia", "tap imageViewAdd", "type txt_observaciones_dialogparteasistencia Revision anual sin incidencias",
-                "tap btn_dialogconfirmacion_aceptar", "back", "wait 2");
+                "tap btn_dialogconfirmacion_aceptar", "back", "wait 2"));
 
             Assert.Contains("Juan Perez | 01:00 | Entrada Manual", pantalla);
             Assert.Contains("| Revision anual sin incidencias | No", pantalla);
-            string servidor = DeviceTests.Servidor(carpeta);
+            string servidor = Servidor(carpeta);
             Assert.Contains("<duracion>60</duracion>", servidor);
             Assert.Contains("<observaciones>Revision anual sin incidencias</observaciones>", servidor);
         }
@@ -33,14 +31,13 @@ namespace Tests
         [Fact]
         public void UnTiempoPorHorasSeEligeConElRelojYLlegaAlServidorConSuInicioYFin()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta,
-                "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap list 1 entrar", "tap btnGuardarCambios",
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(AbrirRevision,
                 "tap btnRegistroTiempos", "tap btnNuevoTiempo", "tap txtHoraInicioTiempoTrabajo", "type timepicker 09:15", "tap btnAceptaFecha",
-                "tap txtHoraFinTiempoTrabajo", "type timepicker 10:45", "tap btnAceptaFecha", "pick cmbTipoTrabajo 1", "tap btnContinuar", "back", "wait 2");
+                "tap txtHoraFinTiempoTrabajo", "type timepicker 10:45", "tap btnAceptaFecha", "pick cmbTipoTrabajo 1", "tap btnContinuar", "back", "wait 2"));
 
             Assert.Contains("Juan Perez | 09:15 | 10:45 | 01:30 | Entrada Manual", pantalla);
-            string servidor = DeviceTests.Servidor(carpeta);
+            string servidor = Servidor(carpeta);
             Assert.Contains("<inicio>" + DateTime.Today.ToString("yyyy-MM-dd") + "T09:15:00", servidor);
             Assert.Contains("<duracion>90</duracion>", servidor);
         }
@@ -48,9 +45,9 @@ namespace Tests
         [Fact]
         public void ElParteSeEditaConUnTrabajadorFirmadoYUnMaterial_VuelveAlEntrarDeNuevoYSeElimina()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string[] partes = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap list 1 entrar", "tap btnGuardarCambios", "tap btnPartesAsistencia" };
-            DeviceTests.UsarEn(carpeta, partes.Concat(new[] {
+            string carpeta = NuevaCarpeta();
+            string[] partes = Con(AbrirRevision, "tap btnPartesAsistencia");
+            UsarEn(carpeta, Con(partes,
                 "tap imageViewAdd", "type txt_observaciones_dialogparteasistencia Revision anual", "tap btn_dialogconfirmacion_aceptar",
                 "tap lstgeneral 0 btnEditarFila", "tap btn_addtecnico_dialogparteasistencia", "pick cmbTecnico_dialogparteasistenciatecnico 1",
                 "tap btn_addtecnico_dialogparteasistencia", "tap tv_hora_inicio_diahorario_dialog", "type timepicker 08:00", "tap btnAceptaFecha",
@@ -58,14 +55,14 @@ namespace Tests
                 "tap btnFirma_dialogparteasistencia_volver", "sign", "tap imgAcoptarFirma", "tap btn_dialogconfirmacion_aceptar",
                 "tap btn_addmaterial_dialogparteasistencia", "type txt_concepto_partematerial_dialogparteasistencia Manguera 25 mm",
                 "type txt_cantidad_partematerial_dialogparteasistencia 2", "tap btn_dialogconfirmacion_aceptar", "tap btn_dialogconfirmacion_aceptar",
-                "back", "back", "wait 2" }).ToArray());
-            string servidor = DeviceTests.Servidor(carpeta);
+                "back", "back", "wait 2"));
+            string servidor = Servidor(carpeta);
             Assert.Matches(@"<ParteDiarioAsistenciaTecnico>(?:(?!</ParteDiarioAsistenciaTecnico>)[\s\S])*<firma>\w", servidor);
             Assert.Contains("<concepto>Manguera 25 mm</concepto>", servidor);
 
-            string pantalla = DeviceTests.UsarEn(carpeta, partes.Concat(new[] { "tap lstgeneral 0 btnEliminarFila", "tap btnSi", "back", "back", "wait 2" }).ToArray());
+            string pantalla = UsarEn(carpeta, Con(partes, "tap lstgeneral 0 btnEliminarFila", "tap btnSi", "back", "back", "wait 2"));
             Assert.Contains("[0] " + DateTime.Today.ToString("dd'/'MM'/'yyyy") + " | (1) Juan Perez | 4:00 | Revision anual | No", pantalla);
-            Assert.DoesNotContain("<ParteDiarioAsistencia>", DeviceTests.Servidor(carpeta));
+            Assert.DoesNotContain("<ParteDiarioAsistencia>", Servidor(carpeta));
         }
     }
 }

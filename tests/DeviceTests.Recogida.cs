@@ -1,8 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Xunit;
+using static Tests.DeviceTests;
 
 namespace Tests
 {
@@ -12,48 +12,31 @@ namespace Tests
     /// </summary>
     public class DeviceTestsRecogida
     {
-        static readonly string[] Entrar = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar" };
-
         /// <summary>The pickup RE26-00001 opened from its list.</summary>
-        static readonly string[] AbrirRecogida = Entrar.Concat(new[] { "tap btnRecogidaEntrega", "tap lstRecogidasEntregas 0 imgEntrarRecogidaEntrega", "tap btnDialogConfirmacionNO" }).ToArray();
-
-        static string Tras(string pantalla, string comando) => pantalla.Substring(pantalla.LastIndexOf("> " + comando + "\n", StringComparison.Ordinal));
-
-        /// <summary>What the device showed after that command, up to the next one.</summary>
-        static string Paso(string pantalla, string comando)
-        {
-            string tras = Tras(pantalla, comando);
-            int fin = tras.IndexOf("\n> ", StringComparison.Ordinal);
-            return fin < 0 ? tras : tras.Substring(0, fin);
-        }
-
-        /// <summary>The rows of a table of the server stand-in's store after a run.</summary>
-        static XElement[] Filas(string carpeta, string tabla) => XDocument.Parse(DeviceTests.Servidor(carpeta)).Root.Elements(tabla).ToArray();
-
-        static string Campo(XElement fila, string nombre) => (string)fila.Element(nombre) ?? "";
+        static readonly string[] AbrirRecogida = Con(Entrar, "tap btnRecogidaEntrega", "tap lstRecogidasEntregas 0 imgEntrarRecogidaEntrega", "tap btnDialogConfirmacionNO");
 
         [Fact]
         public void ElTecnicoAnotaLaRecogida_LaGuardaYSincroniza()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, AbrirRecogida.Concat(new[] {
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(AbrirRecogida,
                 "type txtObservacion Retirados 2 extintores del garaje", "tap bt_guardar", "tap btnCerrarMainTab",
-                "tap imgActualizarIcono", "wait 4", "tap lstRecogidasEntregas 0 imgEntrarRecogidaEntrega" }).ToArray());
+                "tap imgActualizarIcono", "wait 4", "tap lstRecogidasEntregas 0 imgEntrarRecogidaEntrega"));
 
             Assert.Contains("Los datos se han guardado correctamente", pantalla);
             string ficha = pantalla.Substring(pantalla.LastIndexOf("== MainTabsRecogidasEntregas", StringComparison.Ordinal));
             Assert.Contains("txtCodigo                TextView \"RE26-00001\"", ficha);
             Assert.Contains("txtObservacion           EditText \"Retirados 2 extintores del garaje\"", ficha);
             Assert.DoesNotContain("Sincronizando...", ficha);
-            Assert.Contains("Retirados 2 extintores del garaje", DeviceTests.Servidor(carpeta));
+            Assert.Contains("Retirados 2 extintores del garaje", Servidor(carpeta));
         }
 
         [Fact]
         public void DesdeTrabajosCadaIconoAbreSuLista_YLaRecogidaDelDiaAbreSuFicha()
         {
-            string pantalla = DeviceTests.Usar(Entrar.Concat(new[] {
+            string pantalla = Usar(Con(Entrar,
                 "tap imgRecogidas", "back", "tap imgEntregas", "back", "tap btnTaller", "back", "tap imgTaller", "back",
-                "tap list 3 entrar", "tap btnCancelarFechas" }).ToArray());
+                "tap list 3 entrar", "tap btnCancelarFechas"));
 
             Assert.Contains("[0] RE26-00001 | ", Paso(pantalla, "tap imgRecogidas"));
             string entregas = Paso(pantalla, "tap imgEntregas");
@@ -73,11 +56,11 @@ namespace Tests
         [Fact]
         public void ElTecnicoCreaUnaRecogidaConSuFechaPrevista_YLlegaAlServidor()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, Entrar.Concat(new[] {
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(Entrar,
                 "tap btnRecogidaEntrega", "tap imgAñadirIcono", "pick cmbCliente 1", "pick comboCentro 1", "pick cmbTipoEquipamiento 1",
                 "pick cmbAlmacen 1", "type txtDescripcion Recogida nueva de extintores", "tap txtFechaPrevista",
-                "type datepickerFechaPrevista 16/12/2026", "type timepickerFechaPrevista 10:30", "tap btnAceptar", "tap bt_guardar", "wait 3" }).ToArray());
+                "type datepickerFechaPrevista 16/12/2026", "type timepickerFechaPrevista 10:30", "tap btnAceptar", "tap bt_guardar", "wait 3"));
 
             Assert.Contains("toast: Los datos se han guardado correctamente", pantalla);
             Assert.Contains("txtFechaPrevista         TextView \"16/12/2026 10:30\"", Tras(pantalla, "wait 3"));
@@ -92,13 +75,13 @@ namespace Tests
         [Fact]
         public void ElTecnicoAgregaEquiposDeLaListaYPorCodigo_QuitaUno_MarcaOtroRecogido_YAgregaUnoPropio()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, AbrirRecogida.Concat(new[] {
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(AbrirRecogida,
                 "tap btnDos", "tap btnAgregarEquipo", "tap lstListado 0 Seleccionar", "tap Aceptar", "tap Si",
                 "hold EXT-0003", "back", "tap EXT-0003", "tap btnQuitarEquipo", "tap btnaceptar",
                 "tap buttonAgregarEquipo", "tap btnAceptar", "scan EXT-0003", "tap Completado",
                 "tap btnTres", "tap btnAgregarEquipoPropio", "tap lstListado 0 Seleccionar", "tap Aceptar", "tap Si",
-                "tap btnUno", "tap bt_guardar", "wait 3", "tap btnDos" }).ToArray());
+                "tap btnUno", "tap bt_guardar", "wait 3", "tap btnDos"));
 
             Assert.Contains("[0] Seleccionar | EXT-0003 | Extintor polvo ABC 9 kg | PS-3310", Tras(pantalla, "tap btnAgregarEquipo"));
             Assert.Contains("== DetalleRevisionEquipo", Tras(pantalla, "hold EXT-0003"));
@@ -116,13 +99,13 @@ namespace Tests
         [Fact]
         public void ElTecnicoCierraLaRecogidaConLasDosFirmas_ElServidorRecibeElCierre()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, AbrirRecogida.Concat(new[] {
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(AbrirRecogida,
                 "tap btnCuatro", "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "back",
                 "sign Firma de Cliente", "sign", "tap imgAcoptarFirma", "back",
                 "type txtObservacionTecnico Sin incidencias", "tap imgGuardarObservaciones", "tap btnaceptar",
                 "type etDniCliente 12345678Z", "type etNombreApellido Ana Lopez", "type etObservTecnico Retirado el extintor",
-                "tap output_equipamientos", "tap btnGuardarCierre", "wait 3" }).ToArray());
+                "tap output_equipamientos", "tap btnGuardarCierre", "wait 3"));
 
             Assert.Contains("toast: Las observaciones de la recogida se ha guardado correctamente", pantalla);
             Assert.Contains("txtTexto2                TextView \"Total:0 Recogidos:0 Entregados:0\"", Tras(pantalla, "tap output_equipamientos"));
@@ -140,11 +123,11 @@ namespace Tests
         public void ElTecnicoFiltraLasRecogidasPorEstadoYFechas_YAbreUnaManteniendola()
         {
             string desde = DateTime.Today.ToString("dd/MM/yyyy"), hasta = DateTime.Today.AddDays(5).ToString("dd/MM/yyyy");
-            string pantalla = DeviceTests.Usar(Entrar.Concat(new[] {
+            string pantalla = Usar(Con(Entrar,
                 "tap btnRecogidaEntrega", "tap imgFiltrarIcono", "pick spnCliente 1", "tap rbTecnicoOtrosTrabajos", "tap btnFiltrar",
                 "tap rbClienteDejaRecogida", "tap btnFechaDesde", "type date_picker " + desde, "tap save_button",
                 "tap btnFechaHasta", "type date_picker " + hasta, "tap save_button", "tap btnFiltrar", "tap btnCancelarCalendario",
-                "hold lstRecogidasEntregas 0", "tap btnDialogConfirmacionNO" }).ToArray());
+                "hold lstRecogidasEntregas 0", "tap btnDialogConfirmacionNO"));
 
             Assert.Contains("spnCentro                Spinner \"Todos\" (1/2)", Tras(pantalla, "pick spnCliente 1"));
             string cumplidas = pantalla.Substring(pantalla.IndexOf("> tap btnFiltrar", StringComparison.Ordinal));

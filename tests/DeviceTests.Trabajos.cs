@@ -1,5 +1,6 @@
 using System;
 using Xunit;
+using static Tests.DeviceTests;
 
 namespace Tests
 {
@@ -9,27 +10,24 @@ namespace Tests
     /// </summary>
     public class DeviceTestsTrabajos
     {
-        internal static readonly string[] Entrar = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar" };
-
         [Fact]
         public void UnTiempoImputadoSinConexion_LlegaAlServidorEnLaSiguienteEntradaConConexion()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            DeviceTests.UsarEn(carpeta, Entrar);
-            DeviceTests.UsarEn(carpeta, true, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
-                "tap list 1 entrar", "tap btnGuardarCambios", "tap btnRegistroTiempos", "tap btnNuevoTiempo", "tap optDuracion",
-                "type txtDuracionTiempoTrabajo 45", "pick cmbTipoTrabajo 1", "tap btnContinuar", "back");
-            Assert.DoesNotContain("<duracion>45</duracion>", DeviceTests.Servidor(carpeta));
+            string carpeta = NuevaCarpeta();
+            UsarEn(carpeta, Entrar);
+            UsarEn(carpeta, true, Con(AbrirRevision, "tap btnRegistroTiempos", "tap btnNuevoTiempo", "tap optDuracion",
+                "type txtDuracionTiempoTrabajo 45", "pick cmbTipoTrabajo 1", "tap btnContinuar", "back"));
+            Assert.DoesNotContain("<duracion>45</duracion>", Servidor(carpeta));
 
-            DeviceTests.UsarEn(carpeta, Entrar);
-            Assert.Contains("<duracion>45</duracion>", DeviceTests.Servidor(carpeta));
+            UsarEn(carpeta, Entrar);
+            Assert.Contains("<duracion>45</duracion>", Servidor(carpeta));
         }
 
         [Fact]
         public void ElFiltroDejaLosTrabajosDelEstadoElegido_YTodasLosDevuelveEnOrdenDeFecha()
         {
-            string pantalla = DeviceTests.Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
-                "tap btnFiltrar", "tap firmadas", "tap BtnConfirmar", "wait 1", "tap btnFiltrar", "tap todas", "tap BtnConfirmar", "wait 1");
+            string pantalla = Usar(Con(Entrar,
+                "tap btnFiltrar", "tap firmadas", "tap BtnConfirmar", "wait 1", "tap btnFiltrar", "tap todas", "tap BtnConfirmar", "wait 1"));
             int firmadas = pantalla.IndexOf("> tap btnFiltrar", pantalla.IndexOf("> tap firmadas", StringComparison.Ordinal), StringComparison.Ordinal);
             Assert.Contains("ListView, 0 rows", pantalla.Substring(0, firmadas));
             string todas = pantalla.Substring(pantalla.LastIndexOf("== Trabajos", StringComparison.Ordinal));
@@ -39,13 +37,13 @@ namespace Tests
         [Fact]
         public void LaParadaPideSuTipo_YLlegaAlServidorConLaPosicionDelDispositivo()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string pantalla = DeviceTests.UsarEn(carpeta, "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
-                "gps 43.2630 -2.9350", "menu Actividad", "tap img_parada", "tap btnCambiarEstado", "pick cmbAlerta 1", "tap btnAceptar", "wait 1", "menu Actividad");
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(Entrar,
+                "gps 43.2630 -2.9350", "menu Actividad", "tap img_parada", "tap btnCambiarEstado", "pick cmbAlerta 1", "tap btnAceptar", "wait 1", "menu Actividad"));
             Assert.Contains("-- dialog \"Seleccione el tipo de parada\"", pantalla);
             Assert.Contains("toast: Se cambio el estado a Parada", pantalla);
             Assert.Contains("txtDestino               TextView \"Tipo de parada: Descanso\"", pantalla);
-            string servidor = DeviceTests.Servidor(carpeta);
+            string servidor = Servidor(carpeta);
             Assert.Matches(@"<CodigoAccionVinculada>Descanso</CodigoAccionVinculada>(?:(?!</ActividadTecnico>)[\s\S])*<Latitud>43.263</Latitud>", servidor);
             // The job list follows the position too: the fix it heard is recorded and sent.
             Assert.Matches(@"<GPS>(?:(?!</GPS>)[\s\S])*<latitud>43.263</latitud>", servidor);
@@ -54,8 +52,8 @@ namespace Tests
         [Fact]
         public void TrasUnCambioDeActividadRechazado_ElTrabajoSePuedeElegirYElCambioSeHace()
         {
-            string pantalla = DeviceTests.Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
-                "menu Actividad", "tap img_trabajando", "tap btnCambiarEstado", "pick cmbActividad 1", "tap btnCambiarEstado");
+            string pantalla = Usar(Con(Entrar,
+                "menu Actividad", "tap img_trabajando", "tap btnCambiarEstado", "pick cmbActividad 1", "tap btnCambiarEstado"));
             Assert.Contains("toast: Acceda a una revision preventiva o accion correctiva", pantalla);
             Assert.Contains("Destino: AV26-00001 - Edificio Las Palmeras", pantalla);
             Assert.Contains("toast: Se cambio el estado a Trabajando", pantalla);
@@ -64,15 +62,15 @@ namespace Tests
         [Fact]
         public void LosMensajesPushSeMuestran_UnoSoloDeDatosNoRompeNada_YAvisarNuevosTrabajosPreguntaYSincroniza()
         {
-            string pantalla = DeviceTests.Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar",
+            string pantalla = Usar(Con(Entrar,
                 "push Aviso | Revise el extintor del garaje | json={\"IdObjTecnico\":1,\"Operacion\":3,\"MethodType\":1,\"ShowMsgBox\":true}", "wait 1",
                 "push | | json={\"IdObjTecnico\":1,\"Operacion\":3,\"MethodType\":1}", "wait 1",
                 "push Trabajos | Tiene trabajos nuevos | json={\"IdObjTecnico\":1,\"Operacion\":3,\"MethodType\":2,\"Method\":\"AvisarNuevosTrabajos\",\"AskToUser\":true}",
-                "wait 1", "tap btnAceptar", "wait 4");
+                "wait 1", "tap btnAceptar", "wait 4"));
             Assert.Contains("toast: Revise el extintor del garaje", pantalla);
             Assert.DoesNotContain("app error", pantalla);
             Assert.Contains("txtMessage               TextView \"Tiene trabajos nuevos\"", pantalla);
-            string tras = pantalla.Substring(pantalla.IndexOf("> tap btnAceptar", StringComparison.Ordinal));
+            string tras = Tras(pantalla, "tap btnAceptar");
             Assert.Matches("Iniciando sincronización con el servidor[\\s\\S]*toast: Termine de sincronizar las revisiones", tras);
         }
     }

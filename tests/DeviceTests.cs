@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using Xunit;
 
 namespace Tests
@@ -44,6 +46,46 @@ namespace Tests
         /// <summary>The server stand-in's store after a run in this folder.</summary>
         internal static string Servidor(string carpeta) => File.ReadAllText(Path.Combine(carpeta, "servidor", "ServidorDatos.xml")).Replace("\r", "");
 
+        // What the DeviceTests.* files share (they read it through `using static Tests.DeviceTests`).
+
+        /// <summary>Login as the technician tecnico / 1234: the day's jobs (Trabajos).</summary>
+        internal static readonly string[] Entrar = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar" };
+
+        /// <summary>Login, then the inspection REV-0001 of the day's jobs.</summary>
+        internal static readonly string[] AbrirRevision = Con(Entrar, "tap list 1 entrar", "tap btnGuardarCambios");
+
+        /// <summary>From Login to the equipment list (RevisionEquipos) of REV-0001's zone Planta baja: the extinguisher EXT-0001.</summary>
+        internal static readonly string[] Zona = Con(AbrirRevision, "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1");
+
+        /// <summary>These commands after those of inicio.</summary>
+        internal static string[] Con(string[] inicio, params string[] comandos) => [.. inicio, .. comandos];
+
+        /// <summary>What the device showed from the last time it ran this command on.</summary>
+        internal static string Tras(string pantalla, string comando) => pantalla.Substring(pantalla.LastIndexOf("> " + comando + "\n", StringComparison.Ordinal));
+
+        /// <summary>What the device showed after that command, up to the next one.</summary>
+        internal static string Paso(string pantalla, string comando)
+        {
+            string tras = Tras(pantalla, comando);
+            int fin = tras.IndexOf("\n> ", StringComparison.Ordinal);
+            return fin < 0 ? tras : tras.Substring(0, fin);
+        }
+
+        /// <summary>The server's row of a table that holds the given text.</summary>
+        internal static string Fila(string servidor, string tabla, string texto)
+        {
+            int i = servidor.IndexOf(texto, StringComparison.Ordinal);
+            Assert.True(i > 0, "the server has no " + texto);
+            int inicio = servidor.LastIndexOf("<" + tabla + ">", i, StringComparison.Ordinal);
+            return servidor.Substring(inicio, servidor.IndexOf("</" + tabla + ">", i, StringComparison.Ordinal) - inicio);
+        }
+
+        /// <summary>The rows of a table of the server stand-in's store after a run.</summary>
+        internal static XElement[] Filas(string carpeta, string tabla) => XDocument.Parse(Servidor(carpeta)).Root.Elements(tabla).ToArray();
+
+        /// <summary>A field of such a row ("" when the row has none).</summary>
+        internal static string Campo(XElement fila, string nombre) => (string)fila.Element(nombre) ?? "";
+
         [Fact]
         public void ElTecnicoEntraYVeSusTrabajos_ConOtraContrasenaSeQuedaEnLogin()
         {
@@ -52,7 +94,7 @@ namespace Tests
             Assert.Contains("El nombre de usuario o contraseña es incorrecta", pantalla);
             Assert.DoesNotContain("== Trabajos", pantalla);
 
-            pantalla = Usar("type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar");
+            pantalla = Usar(Entrar);
             string trabajos = pantalla.Substring(pantalla.LastIndexOf("== Trabajos", StringComparison.Ordinal));
             Assert.Contains("ListView, 5 rows", trabajos);
             Assert.Contains("REV-0001", trabajos);

@@ -1,10 +1,8 @@
 using System;
 using System.Data;
-using System.IO;
-using Data;
-using Datos;
 using Negocio;
 using Xunit;
+using static Tests.AlmacenLocal;
 
 namespace Tests
 {
@@ -12,35 +10,6 @@ namespace Tests
     [Collection("Almacen local")]
     public class NegocioTestsAviso
     {
-        static readonly string Carpeta = Path.Combine(Path.GetTempPath(), "tecnicos-tests-" + Guid.NewGuid().ToString("N"));
-
-        static NegocioTestsAviso()
-        {
-            Directory.CreateDirectory(Path.Combine(Carpeta, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", Carpeta);
-            Environment.SetEnvironmentVariable("TECNICOS_DATA_DIR", Carpeta);
-        }
-
-        static DataTable Tabla(DataSet ds, string nombre, params (string, Type)[] columnas)
-        {
-            DataTable t = ds.Tables.Add(nombre);
-            foreach (string c in new[] { "IdObjeto", "IdCliente", "IdServer" })
-                t.Columns.Add(c, typeof(int));
-            foreach (var (c, tipo) in columnas)
-                t.Columns.Add(c, tipo);
-            t.PrimaryKey = new[] { t.Columns["IdObjeto"] };
-            return t;
-        }
-
-        static void AbrirAlmacen(string tecnico, DataSet ds)
-        {
-            ds.AcceptChanges();
-            GestorArchivos.IdTecnico = tecnico;
-            GestorArchivos.ArchivoDat = new ArchivoDat { Ds = ds };
-            GestorArchivos.ArchivoCambios = new ArchivoCambios();
-            GestorArchivos.Open();
-        }
-
         [Theory]
         [InlineData(1, 0, true)]
         [InlineData(0, 1, false)]

@@ -1,44 +1,24 @@
 using System;
 using System.Data;
-using System.IO;
 using System.Linq;
 using Negocio;
 using Xunit;
+using static Tests.ServerTests;
 
 namespace Tests
 {
     /// <summary>
     /// The rules the corrective pages rest on, through the app's own client against the server stand-in
-    /// (as ServerTests): a work time removed before it was uploaded is not sent, and a closed order (state 3,
+    /// (with ServerTests' helpers): a work time removed before it was uploaded is not sent, and a closed order (state 3,
     /// closed, signed) is what the upload sends as a pre-close.
     /// </summary>
     [Collection("Almacen local")]
     public class NegocioTestsCorrectivos
     {
-        static NegocioTestsCorrectivos()
-        {
-            // The local store and the server stand-in's folders, as ServerTests sets them.
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ServerTests).TypeHandle);
-        }
-
-        /// <summary>A new device logged in (full sync) as the corrective's technician.</summary>
-        static void IniciarSesion()
-        {
-            GestorArchivos.ArchivoDat = new Datos.ArchivoDat();
-            GestorArchivos.ArchivoCambios = new Datos.ArchivoCambios();
-            DataProvider.ResetValues();
-            string mensaje = "", mensajePrivoLor = "", token = Guid.NewGuid().ToString();
-            DataProvider.dicTokensLogin[token] = true;
-            DataProvider.Sincronizar(ref mensaje, ref mensajePrivoLor, "tecnico", "1234", true, true, token);
-            Assert.Equal("OK", mensaje);
-        }
-
-        static string Servidor() => File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("TECNICOS_SERVER_DIR"), "ServidorDatos.xml"));
-
         [Fact]
         public void UnTiempoQuitadoAntesDeSubirloNoLlegaAlServidor()
         {
-            IniciarSesion();
+            Assert.Equal("OK", IniciarSesion("tecnico", "1234"));
             AccionCorrectivaNE ne = new AccionCorrectivaNE();
             ne.AgregarTiempo(DateTime.Today, 1, "Revision del manometro", 1, 0, 1, 1);
             ne.AgregarTiempo(DateTime.Today, 1, "Tiempo anotado por error", 2, 0, 1, 1);
@@ -47,9 +27,7 @@ namespace Tests
             ne.QuitarTiempo(1, idError);
             Global.GuardarCambiosLocalesGeneralDirecto(false);
 
-            double porc = 0;
-            string mensaje = "", mensajePrivoLor = "";
-            Assert.True(DataProvider.UpdateGeneral(false, ref porc, ref mensaje, ref mensajePrivoLor));
+            Sincronizar();
             Assert.Contains("<descripciontrabajo>Revision del manometro</descripciontrabajo>", Servidor());
             Assert.DoesNotContain("Tiempo anotado por error", Servidor());
         }
@@ -57,7 +35,7 @@ namespace Tests
         [Fact]
         public void UnCorrectivoCerradoYFirmadoSeEnviaComoPrecierre()
         {
-            IniciarSesion();
+            Assert.Equal("OK", IniciarSesion("tecnico", "1234"));
             DataRow correctivo = new AccionCorrectivaNE().GetAccionCorrectiva(1);
             Assert.Null(Data.DataService.GetPreCierreGeneral());
 

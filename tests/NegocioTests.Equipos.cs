@@ -1,9 +1,9 @@
-using System;
 using System.Data;
 using Datos;
 using Entidades;
 using Negocio;
 using Xunit;
+using static Tests.AlmacenLocal;
 
 namespace Tests
 {
@@ -15,17 +15,6 @@ namespace Tests
     [Collection("Almacen local")]
     public class NegocioTestsEquipos
     {
-        static DataTable Tabla(DataSet ds, string nombre, params (string, Type)[] columnas)
-        {
-            DataTable t = ds.Tables.Add(nombre);
-            foreach (string c in new[] { "IdObjeto", "IdCliente", "IdServer" })
-                t.Columns.Add(c, typeof(int));
-            foreach (var (c, tipo) in columnas)
-                t.Columns.Add(c, tipo);
-            t.PrimaryKey = new[] { t.Columns["IdObjeto"] };
-            return t;
-        }
-
         /// <summary>The revision file ds, loaded and saved, next to an empty general file.</summary>
         static void AbrirRevision(DataSet ds)
         {

@@ -1,12 +1,11 @@
 using System;
 using System.Data;
-using System.IO;
 using System.Linq;
 using Data;
-using Datos;
 using Entidades;
 using Negocio;
 using Xunit;
+using static Tests.AlmacenLocal;
 
 namespace Tests
 {
@@ -14,26 +13,6 @@ namespace Tests
     [Collection("Almacen local")]
     public class NegocioTestsRecogida
     {
-        static readonly string Carpeta = Path.Combine(Path.GetTempPath(), "tecnicos-tests-" + Guid.NewGuid().ToString("N"));
-
-        static NegocioTestsRecogida()
-        {
-            Directory.CreateDirectory(Path.Combine(Carpeta, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", Carpeta);
-            Environment.SetEnvironmentVariable("TECNICOS_DATA_DIR", Carpeta);
-        }
-
-        static DataTable Tabla(DataSet ds, string nombre, params (string, Type)[] columnas)
-        {
-            DataTable t = ds.Tables.Add(nombre);
-            foreach (string c in new[] { "IdObjeto", "IdCliente", "IdServer" })
-                t.Columns.Add(c, typeof(int));
-            foreach (var (c, tipo) in columnas)
-                t.Columns.Add(c, tipo);
-            t.PrimaryKey = new[] { t.Columns["IdObjeto"] };
-            return t;
-        }
-
         [Fact]
         public void LaFabricaCreaUnTipoCuyoUnicoConstructorTieneParametrosOpcionales()
         {
@@ -58,11 +37,7 @@ namespace Tests
             DataTable equipos = Tabla(ds, "EquipamientoGeneral", ("codigo", typeof(string)));
             equipos.Rows.Add(10, 10, 10, "EXT-10");
             equipos.Rows.Add(11, 11, 11, "EXT-11");
-            ds.AcceptChanges();
-            GestorArchivos.IdTecnico = "recogidas1";
-            GestorArchivos.ArchivoDat = new ArchivoDat { Ds = ds };
-            GestorArchivos.ArchivoCambios = new ArchivoCambios();
-            GestorArchivos.Open();
+            AbrirAlmacen("recogidas1", ds);
 
             var filas = new TallerNE().GetAllDataRow();
 

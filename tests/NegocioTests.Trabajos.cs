@@ -1,10 +1,9 @@
 using System;
 using System.Data;
-using System.IO;
 using Data;
-using Datos;
 using Negocio;
 using Xunit;
+using static Tests.AlmacenLocal;
 
 namespace Tests
 {
@@ -15,35 +14,6 @@ namespace Tests
     [Collection("Almacen local")]
     public class NegocioTestsTrabajos
     {
-        static readonly string Carpeta = Path.Combine(Path.GetTempPath(), "tecnicos-tests-" + Guid.NewGuid().ToString("N"));
-
-        static NegocioTestsTrabajos()
-        {
-            Directory.CreateDirectory(Path.Combine(Carpeta, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", Carpeta);
-            Environment.SetEnvironmentVariable("TECNICOS_DATA_DIR", Carpeta);
-        }
-
-        static DataTable Tabla(DataSet ds, string nombre, params (string, Type)[] columnas)
-        {
-            DataTable t = ds.Tables.Add(nombre);
-            foreach (string c in new[] { "IdObjeto", "IdCliente", "IdServer" })
-                t.Columns.Add(c, typeof(int));
-            foreach (var (c, tipo) in columnas)
-                t.Columns.Add(c, tipo);
-            t.PrimaryKey = new[] { t.Columns["IdObjeto"] };
-            return t;
-        }
-
-        static void AbrirAlmacen(string tecnico, DataSet ds)
-        {
-            ds.AcceptChanges();
-            GestorArchivos.IdTecnico = tecnico;
-            GestorArchivos.ArchivoDat = new ArchivoDat { Ds = ds };
-            GestorArchivos.ArchivoCambios = new ArchivoCambios();
-            GestorArchivos.Open();
-        }
-
         [Fact]
         public void ElAlmacenGeneralSinTablasDeRevisionGuardaSusCambiosPendientes()
         {

@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Linq;
-using Data;
 using Datos;
 using Entidades;
 using Negocio;
 using Xunit;
+using static Tests.AlmacenLocal;
 
 namespace Tests
 {
@@ -18,35 +17,6 @@ namespace Tests
     [Collection("Almacen local")]
     public class NegocioTests
     {
-        static readonly string Carpeta = Path.Combine(Path.GetTempPath(), "tecnicos-tests-" + Guid.NewGuid().ToString("N"));
-
-        static NegocioTests()
-        {
-            Directory.CreateDirectory(Path.Combine(Carpeta, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", Carpeta);
-            Environment.SetEnvironmentVariable("TECNICOS_DATA_DIR", Carpeta);
-        }
-
-        static DataTable Tabla(DataSet ds, string nombre, params (string, Type)[] columnas)
-        {
-            DataTable t = ds.Tables.Add(nombre);
-            foreach (string c in new[] { "IdObjeto", "IdCliente", "IdServer" })
-                t.Columns.Add(c, typeof(int));
-            foreach (var (c, tipo) in columnas)
-                t.Columns.Add(c, tipo);
-            t.PrimaryKey = new[] { t.Columns["IdObjeto"] };
-            return t;
-        }
-
-        static void AbrirAlmacen(string tecnico, DataSet ds)
-        {
-            ds.AcceptChanges();
-            GestorArchivos.IdTecnico = tecnico;
-            GestorArchivos.ArchivoDat = new ArchivoDat { Ds = ds };
-            GestorArchivos.ArchivoCambios = new ArchivoCambios();
-            GestorArchivos.Open();
-        }
-
         static void AbrirTiposFallo(string tecnico)
         {
             DataSet ds = new DataSet("Datos");

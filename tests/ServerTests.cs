@@ -3,7 +3,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using Entidades;
-using Sincronizacion;
 using Xunit;
 
 namespace Tests
@@ -11,15 +10,14 @@ namespace Tests
     /// <summary>
     /// The app's sync jobs through its own client (DataProvider, SyncroServiceCliente) against the
     /// server stand-in (stubs/Server), which starts from its data file ServidorDatos.xml and keeps
-    /// its store in TECNICOS_SERVER_DIR (here a new temporary folder).
+    /// its store in TECNICOS_SERVER_DIR (here a new temporary folder), with the local store of AlmacenLocal.
+    /// NegocioTestsCorrectivos and NegocioTestsIntervenciones use its helpers too.
     /// </summary>
     [Collection("Almacen local")]
     public class ServerTests
     {
         static ServerTests()
         {
-            // The local store's folder (HOME) is set by DatosTests: both share it.
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(DatosTests).TypeHandle);
             Environment.SetEnvironmentVariable("TECNICOS_SERVER_DIR", Path.Combine(Path.GetTempPath(), "tecnicos-servidor-" + Guid.NewGuid().ToString("N")));
             Environment.SetEnvironmentVariable("TECNICOS_SERVER_UNREACHABLE", null);
             // The app installed on the device, as the device stand-in does from its manifest.
@@ -28,7 +26,7 @@ namespace Tests
         }
 
         /// <summary>A new device: nothing in memory, and logged in (full sync) as this user.</summary>
-        static string IniciarSesion(string usuario, string password)
+        internal static string IniciarSesion(string usuario, string password)
         {
             GestorArchivos.ArchivoDat = new Datos.ArchivoDat();
             GestorArchivos.ArchivoCambios = new Datos.ArchivoCambios();
@@ -38,6 +36,18 @@ namespace Tests
             DataProvider.Sincronizar(ref mensaje, ref mensajePrivoLor, usuario, password, true, true, token);
             return mensaje;
         }
+
+        /// <summary>The device's changes sent to the server (the app's general sync); its message.</summary>
+        internal static string Sincronizar()
+        {
+            double porc = 0;
+            string mensaje = "", mensajePrivoLor = "";
+            Assert.True(DataProvider.UpdateGeneral(false, ref porc, ref mensaje, ref mensajePrivoLor));
+            return mensaje;
+        }
+
+        /// <summary>The server stand-in's store.</summary>
+        internal static string Servidor() => File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("TECNICOS_SERVER_DIR"), "ServidorDatos.xml"));
 
         static DataRow Zona(string codigo) =>
             GestorArchivos.ArchivoDat.Ds.Tables["Zona"].AsEnumerable().FirstOrDefault(z => z.RowState != DataRowState.Deleted && z["codigo"] as string == codigo);
@@ -83,10 +93,7 @@ namespace Tests
             Zona nueva = new Zona { Codigo = "Z04", Descripcion = "Cuarto de calderas", IdObjCentro = 1 };
             Assert.True(new Negocio.ZonaNE().Guardar(ref nueva));
             Assert.True(Convert.ToInt32(Zona("Z04")["IdObjeto"]) < 0);
-            double porc = 0;
-            string mensaje = "", mensajePrivoLor = "";
-            Assert.True(DataProvider.UpdateGeneral(false, ref porc, ref mensaje, ref mensajePrivoLor));
-            Assert.Equal("OK", mensaje);
+            Assert.Equal("OK", Sincronizar());
             int idServidor = Convert.ToInt32(Zona("Z04")["IdObjeto"]);
             Assert.Equal(5, idServidor);
 

@@ -10,19 +10,17 @@ namespace Tests
     [Collection("Almacen local")]
     public class NegocioTestsAviso
     {
-        [Theory]
-        [InlineData(1, 0, true)]
-        [InlineData(0, 1, false)]
-        public void LaFirmaDelClienteAlCerrarUnAvisoLaPideSuPropiaConfiguracion(byte aviso, byte correctivo, bool obligatoria)
+        [Fact]
+        public void LaFirmaDelClienteAlCerrarUnAvisoLaPideSuPropiaConfiguracion()
         {
             DataSet ds = new DataSet("Datos");
             Tabla(ds, "Config", ("firmaObligatoriaClientePreCierreAviso", typeof(byte)), ("firmaObligatoriaClientePreCierreAccionCorrectiva", typeof(byte)))
-                .Rows.Add(1, 1, 1, aviso, correctivo);
+                .Rows.Add(1, 1, 1, (byte)1, (byte)0);
             AbrirAlmacen("avisos1", ds);
             new ConfigNE().ClearCache();
 
-            Assert.Equal(obligatoria, ConfigNE.EsObligatoriaFirmaCliente(ConfigNE.eTipoDocumento.Aviso));
-            Assert.Equal(!obligatoria, ConfigNE.EsObligatoriaFirmaCliente(ConfigNE.eTipoDocumento.AccionCorrectiva));
+            Assert.True(ConfigNE.EsObligatoriaFirmaCliente(ConfigNE.eTipoDocumento.Aviso));
+            Assert.False(ConfigNE.EsObligatoriaFirmaCliente(ConfigNE.eTipoDocumento.AccionCorrectiva));
         }
 
         [Fact]

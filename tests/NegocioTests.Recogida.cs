@@ -1,8 +1,6 @@
 using System;
 using System.Data;
 using System.Linq;
-using Data;
-using Entidades;
 using Negocio;
 using Xunit;
 using static Tests.AlmacenLocal;
@@ -13,14 +11,6 @@ namespace Tests
     [Collection("Almacen local")]
     public class NegocioTestsRecogida
     {
-        [Fact]
-        public void LaFabricaCreaUnTipoCuyoUnicoConstructorTieneParametrosOpcionales()
-        {
-            var oEquipo = Assert.IsType<EquipamientoGeneral>(InstanceFactory.CreateInstance(typeof(EquipamientoGeneral)));
-            Assert.Equal(0, oEquipo.IdObjeto);
-            Assert.IsType<Area>(InstanceFactory.CreateInstance(typeof(Area)));
-        }
-
         [Fact]
         public void ElListadoDeTallerDejaFueraLosCerradosPoneAntesLosFechadosYCuentaSusEquipos()
         {

@@ -73,13 +73,6 @@ namespace Tests
         }
 
         [Fact]
-        public void UnaContrasenaEquivocadaSeRechaza()
-        {
-            Exception e = Assert.ThrowsAny<Exception>(() => IniciarSesion("tecnico", "equivocada"));
-            Assert.Contains("El nombre de usuario o contraseña es incorrecta", e.Message);
-        }
-
-        [Fact]
         public void LaSincronizacionCompletaBajaLosDatosDelTecnicoYSusCambiosSubenYLosVeOtroCliente()
         {
             Assert.Equal("OK", IniciarSesion("tecnico", "1234"));

@@ -325,11 +325,12 @@ namespace aaaaaaaaaaaaaa
                             oCfg_temp = new Entidades.ConfigApp();
                         }
 
-                        // The zone detail row is matched on system type, zone, revision code, UTC
+                        // The zone detail row is matched on the type (a heritable system on the
+                        // row's system, any other type on its child type), zone, revision code, UTC
                         // planned date and centre. The code has its single quotes doubled so the
                         // filter stays valid. With several matches, only the first by IdObjZona
                         // ascending is used.
-                        lstZdr = oZonaDetalleRevisionNE.GetAll("IdObjTipoEquipamientoSistema=" + oTipoEquipamientoSeleccionado.IdObjeto
+                        lstZdr = oZonaDetalleRevisionNE.GetAll((oTipoEquipamientoSeleccionado.SistemaHeredable == (int)NAVISIONEnums.Enums.SiNo.SI ? "IdObjTipoEquipamientoSistema=" : "IdObjTipoEquipamientoHijo=") + oTipoEquipamientoSeleccionado.IdObjeto
                                                                 + " AND IdObjZona=" + oZonaResultado.IdObjeto
                                                                 + " AND CodigoRevision='" + (oRevision.Codigo ?? "").Replace("'", "''") + "' AND IdObjZona > 0"
                                                                 + " AND FechaPrevista='" + oRevision.FechaPrevista.ToUniversalTime().ToShortDateString2() + "' AND IdObjCentro=" + oRevision.Centro.IdObjeto, "IdObjZona ASC");

@@ -15,7 +15,7 @@ namespace aaaaaaaaaaaaaa
     /// <summary>
     /// A table list: one row per item (a DataRow or an entity), one cell per column, with an optional
     /// check (multiple selection), edit and delete buttons and up to three icons, each raising its
-    /// event with the item's IdObjeto. Without a given list the items are read from the store
+    /// event with the item's IdObjeto (edit and delete: an entity's list gives the entity itself). Without a given list the items are read from the store
     /// (BaseNE&lt;T&gt;) with Filtros and the order.
     /// </summary>
     public class GeneralListViewAdapter<T> : BaseAdapter<T>
@@ -206,11 +206,12 @@ namespace aaaaaaaaaaaaaa
 
             if (Editable)
             {
+                object oParametro = oItem is DataRow ? id : oItem;
                 var btnEditar = new ImageButton(oContext) { Id = Resource.Id.btnEditarFila };
-                btnEditar.Click += (s, e) => EditEvent?.Invoke(btnEditar, new ListadoEventArgs(id));
+                btnEditar.Click += (s, e) => EditEvent?.Invoke(btnEditar, new ListadoEventArgs(oParametro));
                 oFila.AddView(btnEditar);
                 var btnEliminar = new ImageButton(oContext) { Id = Resource.Id.btnEliminarFila };
-                btnEliminar.Click += (s, e) => DeleteEvent?.Invoke(btnEliminar, new ListadoEventArgs(id));
+                btnEliminar.Click += (s, e) => DeleteEvent?.Invoke(btnEliminar, new ListadoEventArgs(oParametro));
                 oFila.AddView(btnEliminar);
             }
 

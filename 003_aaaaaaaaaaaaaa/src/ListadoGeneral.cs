@@ -118,9 +118,12 @@ namespace aaaaaaaaaaaaaa
             oNueva.dialogTexto.Show();
         }
 
-        /// <summary>The edit dialog of a correction, which reads the correction from its button's tag.</summary>
+        /// <summary>The edit dialog of a correction, which reads the correction from its button's tag, the result's
+        /// corrections and all the corrections.</summary>
         private void EditarCorreccion(Entidades.ResultadoRevisionCorreccion pCorreccion, int pIdResultadoRevision)
         {
+            oResultadosCorrecciones = oResultadoRevisionCorreccionNE.GetAll("IdObjResultadoRevision=" + pIdResultadoRevision);
+            oListCorrecciones = new Negocio.CorreccionNE().GetAll();
             ButtonEditarCorreccion_Click(new Button(this) { Tag = pCorreccion }, EventArgs.Empty);
         }
 

@@ -191,8 +191,9 @@ namespace Negocio
             /// <summary>
             /// Downloads the revision zone data (with the results of earlier revisions) changed on
             /// the server since the zone's last sync and makes it the open zone data: merged into it
-            /// when pAcumular, in its place otherwise; then saves it as the zone's file. "OK", or the error message. pToken names the
-            /// caller's download, as in the multiple download.
+            /// when pAcumular, in its place otherwise; then saves it as the zone's file, and the revision's model (its schema
+            /// and empty tables, which a zone added later is made from: GetDataSetRevisionVacio). "OK", or the error message.
+            /// pToken names the caller's download, as in the multiple download.
             /// </summary>
             public string GetDatosResultadoRevisionAnterior(int pIdCentro, DateTime pFechaPrevista, int pIdPeriodicidad, int pIdZona, DateTimeOffset? pFechaUltimaSincronizacion,
                                                             string pCodigoRevision = "", string pToken = "", bool pAcumular = false)
@@ -207,6 +208,7 @@ namespace Negocio
                     else
                         GestorArchivos.ArchivoDatRevision.Ds = oDs;
                     GestorArchivos.GuardarArchivoDatRevision();
+                    GestorArchivos.GuardarArchivoModeloRevision(GestorArchivos.ArchivoDatRevision.Ds, pIdZona, pFechaPrevista.ToShortDateString2(), pIdCentro, pIdPeriodicidad, pCodigoRevision);
                     return "OK";
                 }
                 catch (Exception err)

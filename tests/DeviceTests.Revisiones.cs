@@ -1,10 +1,12 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Tests
 {
-    /// <summary>The planned inspection REV-0001 beyond rating: its list, its close and reopen, its listings and expenses.</summary>
+    /// <summary>The planned inspection REV-0001 beyond rating: its list, its close and reopen, its listings and expenses,
+    /// its icons, the equipment search, a new zone and the corrections of a result.</summary>
     public class DeviceTestsRevisiones
     {
         static readonly string[] Entrar = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar" };
@@ -106,6 +108,90 @@ namespace Tests
             Assert.Contains("[0] Aparcamiento | GA26-00001 |", Tras(salida, "tap btnGastos"));
             Assert.Matches(@"\[1\] Dietas \| [^|]+ \| [^|]+ \| 8,4 \| Comida en obra", Tras(salida, "tap btnGastosAsistencia"));
             Assert.Matches(@"(?s)<GastoActividad>(?:(?!</GastoActividad>).)*<CodigoDocumentoVinculado>REV-0001</CodigoDocumentoVinculado>(?:(?!</GastoActividad>).)*<importe>8.4</importe>", DeviceTests.Servidor(carpeta));
+        }
+
+        /// <summary>The revision's zones downloaded (what the search and the reopen ask for first).</summary>
+        static readonly string[] Descargar = { "tap btnDescargarRevision", "tap btnSi", "wait 1" };
+
+        /// <summary>A server row (table) with this id.</summary>
+        static string FilaServidor(string pServidor, string pTabla, int pId) =>
+            Regex.Match(pServidor, "<" + pTabla + @">\s*<IdObjeto>" + pId + "</IdObjeto>(?:(?!</" + pTabla + ">).)*</" + pTabla + ">", RegexOptions.Singleline).Value;
+
+        [Fact]
+        public void ElEquipoBuscadoPorTecladoYPorCodigoDeBarrasAbreSuRevision()
+        {
+            string salida = DeviceTests.Usar(Con(AbrirRevision, Con(Descargar, "tap btnBuscarEquipo", "tap optTeclado", "tap chkTipoBusqueda_Global", "tap btnAceptar",
+                "type txtTextoDialogo EXT-0001", "tap btnAceptar", "wait 2", "tap btnDialogConfirmacionSi", "back", "back",
+                "tap btnAgregarEquiposCodigoBarras", "wait 2", "scan EXT-0001", "wait 2", "tap btnDialogConfirmacionSi")));
+
+            Assert.Contains("Zona: Planta baja.", Tras(salida, "tap btnAceptar"));
+            Assert.Contains("Zona: Planta baja.", Tras(salida, "scan EXT-0001"));
+            string[] abiertas = salida.Split("\n> ").Where(p => p.StartsWith("tap btnDialogConfirmacionSi")).ToArray();
+            Assert.Equal(2, abiertas.Length);
+            Assert.All(abiertas, p => Assert.Contains("== DetalleRevisionEquipo \"Telrator\" ==\n  lstDetalleRevisionEquipo ExpandableListView, 4 groups\n    [0] > Caracteristicas (Extintor)", p));
+        }
+
+        [Fact]
+        public void AlReabrirConUnToqueElServidorRecibeLaFilaDeLaPrimeraZonaReabierta()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string salida = DeviceTests.UsarEn(carpeta, Con(AbrirRevision, Con(Precerrar, "tap list 1 entrar", "wait 1", "tap imgReAbrir", "wait 2")));
+
+            Assert.Contains("El proceso se ha completado correctamente", Tras(salida, "tap imgReAbrir"));
+            string garaje = FilaServidor(DeviceTests.Servidor(carpeta), "Revision", 3);
+            Assert.Contains("<precerrado>2</precerrado>", garaje);
+            Assert.Contains("<cerrado>0</cerrado>", garaje);
+            Assert.DoesNotContain("<firma>", garaje);
+        }
+
+        [Fact]
+        public void UnaZonaAgregadaTieneSuFicheroDeRevision_LaBusquedaNoPideDescargarla()
+        {
+            string salida = DeviceTests.Usar(Con(AbrirRevision, Con(Descargar, "tap imgAgregarZona", "tap btnGuardar", "pick lstAplicaciones 0", "back",
+                "tap list 1 entrar", "wait 1", "tap btnBuscarEquipo")));
+
+            Assert.Contains("[0] Cuarto de instalaciones", Tras(salida, "tap btnGuardar"));
+            Assert.Contains("> Cuarto de instalaciones (0)", Tras(salida, "pick lstAplicaciones 0"));
+            Assert.Contains("-- dialog \"Seleccione tipo de busqueda\" --", Tras(salida, "tap btnBuscarEquipo"));
+            Assert.DoesNotContain("descargar toda la revision", Tras(salida, "tap btnBuscarEquipo"));
+        }
+
+        [Fact]
+        public void UnaCorreccionAgregadaALaPresionSeCambiaEnSuFila_ElServidorRecibeLaNueva()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta();
+            string salida = DeviceTests.UsarEn(carpeta, Con(AbrirRevision, "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1", "hold lstEquipos 0",
+                "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.0 chkbRevisado", "tap imgAgregarItem", "pick spinner_Correcciones 1", "tap button_confirmar2",
+                "tap lstListado 0 btnEditarFila", "pick spinner_Correcciones 1", "tap button_confirmar2", "back", "back", "tap imgVolverEquipos", "wait 2", "back", "tap imgActualizarTodoIcono", "wait 3"));
+
+            Assert.Contains("[0] CMAN | Cambio de manometro", salida.Substring(salida.IndexOf("> tap button_confirmar2", StringComparison.Ordinal)));
+            Assert.Contains("[0] RECA | Recarga del extintor", Tras(salida, "tap button_confirmar2"));
+            Assert.Matches(@"(?s)<ResultadoRevisionCorreccion>(?:(?!</ResultadoRevisionCorreccion>).)*<idObjResultadoRevision>2</idObjResultadoRevision>\s*<idObjCorreccion>2</idObjCorreccion>", DeviceTests.Servidor(carpeta));
+        }
+
+        [Fact]
+        public void LaFilaDeUnaPrevisionSeEditaYSeElimina()
+        {
+            string salida = DeviceTests.Usar(Con(AbrirRevision, "tap btnMaterialesGeneral", "wait 1", "tap lstListado 0 btnEditarFila", "back", "tap lstListado 0 btnEliminarFila", "tap btAceptar"));
+
+            Assert.Contains("spProductoPrevision      Spinner \"ART-001 Manometro para extintor\"", Tras(salida, "tap lstListado 0 btnEditarFila"));
+            Assert.Contains("¿Seguro que quiere eliminar esta previsión?", Tras(salida, "tap lstListado 0 btnEliminarFila"));
+            Assert.Contains("lstListado               ListView, 0 rows", Tras(salida, "tap btAceptar"));
+        }
+
+        [Fact]
+        public void LosIconosDeLaRevisionAbrenSusPantallas_LaObservacionDelCentroLlegaAlServidor()
+        {
+            string carpeta = DeviceTests.NuevaCarpeta(), fecha = DateTime.Today.AddDays(3).ToString("dd/MM/yyyy");
+            string salida = DeviceTests.UsarEn(carpeta, Con(AbrirRevision, "tap btnAnomalias", "back", "tap btnDocumentos", "back", "tap btnNuevoPresupuesto", "back",
+                "tap btnEditarFecha", "type edValorFecha " + fecha, "tap btnAceptaFecha", "type edValorFecha " + fecha, "tap btnAceptaFecha", "tap btnEditarFecha", "tap btnCancelaFecha",
+                "tap btnObservacionCentro", "type txtObservacionCentro Llave en conserjeria", "tap Aceptar", "back", "tap imgActualizarTodoIcono", "wait 3"));
+
+            Assert.Contains("== DetalleAnomaliasRevision", Tras(salida, "tap btnAnomalias"));
+            Assert.Contains("[0] Pedido PV26-00001", Tras(salida, "tap btnDocumentos"));
+            Assert.Contains("WebView (url http://localhost/ven_presupuesto_cab?cliente=1001", Tras(salida, "tap btnNuevoPresupuesto"));
+            Assert.Contains("edValorFecha             DatePicker " + fecha, Tras(salida, "tap btnEditarFecha"));
+            Assert.Contains("<observacion>Llave en conserjeria</observacion>", DeviceTests.Servidor(carpeta));
         }
     }
 }

@@ -155,7 +155,7 @@ namespace aaaaaaaaaaaaaa
                 oCabecera.AddView(new TextView(oContext) { Text = TextoCheck, TextSize = FontSizeCabecera });
             for (int i = 0; i < pCantidadColumnas && i < oColumnas.Count; i++)
             {
-                string strTitulo = oColumnasAlias != null && i < oColumnasAlias.Count ? oColumnasAlias[i] : oColumnas[i];
+                string strTitulo = (oColumnasAlias != null && i < oColumnasAlias.Count ? oColumnasAlias[i] : oColumnas[i]).TrimStart('<', '^');
                 oCabecera.AddView(new TextView(oContext) { Text = strTitulo, TextSize = FontSizeCabecera });
             }
         }
@@ -172,7 +172,7 @@ namespace aaaaaaaaaaaaaa
 
             if (SeleccionMultiple)
             {
-                var chk = new CheckedTextView(oContext) { Text = TextoCheck, Clickable = true, Checked = oChecks.Contains(id) };
+                var chk = new CheckedTextView(oContext) { Id = Resource.Id.chkListado, Text = TextoCheck, Clickable = true, Checked = oChecks.Contains(id) };
                 SetCheckEvent?.Invoke(chk, new ListadoEventArgs(id));
                 chk.Click += (s, e) =>
                 {
@@ -191,8 +191,11 @@ namespace aaaaaaaaaaaaaa
             {
                 var txt = new TextView(oContext) { TextSize = FontSize, Clickable = true };
                 var args = new SetFieldValueEventArgs(id, strColumna);
+                // The column's value first: a SetFieldValueEvent handler may write the cell itself.
+                txt.Text = Convert.ToString(GetValor(oItem, strColumna));
                 SetFieldValueEvent?.Invoke(txt, args);
-                txt.Text = (args.CurrentValue == null || args.CurrentValue.ToString() == "") ? Convert.ToString(GetValor(oItem, strColumna)) : args.CurrentValue.ToString();
+                if (args.CurrentValue != null && args.CurrentValue.ToString() != "")
+                    txt.Text = args.CurrentValue.ToString();
                 if (MaxLines > 0) txt.SetMaxLines(MaxLines);
                 // A cell nobody listens to passes the touch on to its row.
                 txt.Click += (s, e) => { if (FieldClickEvent != null) FieldClickEvent(txt, new FieldClickEventArgs(strColumna, oItem)); else oFila.PerformClick(); };
@@ -244,12 +247,12 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>The column of a DataRow, or the property of that name of an entity (any case), else its row's column;
-        /// a column "a + b" shows its fields joined, and a leading "^" (a figure's column) names the field after it.</summary>
+        /// a column "a + b" shows its fields joined, and a leading alignment mark ("^" a figure's column, "&lt;") names the field after it.</summary>
         private static object GetValor(T oItem, string strCampo)
         {
             if (strCampo.Contains('+'))
                 return string.Join(" ", strCampo.Split('+').Select(c => Convert.ToString(GetValor(oItem, c.Trim()))));
-            strCampo = strCampo.TrimStart('^');
+            strCampo = strCampo.TrimStart('<', '^');
             if (oItem is DataRow dr)
                 return dr.Table.Columns.Contains(strCampo) ? dr[strCampo] : null;
             var prop = typeof(T).GetProperties().FirstOrDefault(p => string.Equals(p.Name, strCampo, StringComparison.OrdinalIgnoreCase));

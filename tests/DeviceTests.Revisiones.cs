@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Tests.DeviceTests;
 
 namespace Tests
 {
@@ -9,13 +10,7 @@ namespace Tests
     /// its icons, the equipment search, a new zone and the corrections of a result.</summary>
     public class DeviceTestsRevisiones
     {
-        static readonly string[] Entrar = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar" };
-        static readonly string[] AbrirRevision = { "type txtUsuario tecnico", "type txtPassword 1234", "tap btnEntrar", "tap list 1 entrar", "tap btnGuardarCambios", "wait 1" };
-
-        /// <summary>The screen after the last command that starts with pComando.</summary>
-        static string Tras(string pSalida, string pComando) => pSalida.Substring(pSalida.LastIndexOf("> " + pComando, StringComparison.Ordinal));
-
-        static string[] Con(string[] pInicio, params string[] pComandos) => [.. pInicio, .. pComandos];
+        static readonly string[] AbrirRevision = Con(DeviceTests.AbrirRevision, "wait 1");
 
         /// <summary>The revision's pre-close confirmed and signed by both (what the close test and the reopen test do).</summary>
         static readonly string[] Precerrar = { "tap btnDescargarRevision", "tap btnSi", "wait 1", "hold imgFinalizarRevision", "tap btnDialogAceptar", "wait 2", "tap Si",
@@ -24,7 +19,7 @@ namespace Tests
         [Fact]
         public void LaListaDeRevisionesCargaFiltraPorEstadoYPorElCentroBuscadoYAbreUnaRevision()
         {
-            string salida = DeviceTests.Usar(Con(Entrar, "tap btnRevisiones", "tap btnFiltrar", "tap rbIniciadas", "tap btnAceptarFiltroRevisiones",
+            string salida = Usar(Con(Entrar, "tap btnRevisiones", "tap btnFiltrar", "tap rbIniciadas", "tap btnAceptarFiltroRevisiones",
                 "tap btnFiltrar", "tap rbCerradas", "tap btnBuscarCentroReal", "type txtGenericoBuscar Edif", "pick txtGenericoBuscar 0", "tap btnAceptarFiltroRevisiones", "tap listRevisions 0 imgEntrarRevision", "tap btnSeguimActividadSI"));
 
             string[] pantallas = salida.Split("\n> ");
@@ -39,12 +34,12 @@ namespace Tests
         [Fact]
         public void ElTecnicoYElClienteFirmanElCierre_ElServidorRecibeLaRevisionPrecerradaConSusFirmas()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string salida = DeviceTests.UsarEn(carpeta, Con(AbrirRevision, Precerrar));
+            string carpeta = NuevaCarpeta();
+            string salida = UsarEn(carpeta, Con(AbrirRevision, Precerrar));
 
             Assert.Contains("btnQuitarFirmaCliente", Tras(salida, "tap imgAcoptarFirma"));
             Assert.StartsWith("== Trabajos", Tras(salida, "tap btnEnviarFirmas").Split('\n', 2)[1]);
-            string servidor = DeviceTests.Servidor(carpeta);
+            string servidor = Servidor(carpeta);
             Match fila = Regex.Match(servidor, @"<Revision>(?:(?!</Revision>).)*<codigo>REV-0001</codigo>(?:(?!</Revision>).)*</Revision>", RegexOptions.Singleline);
             Assert.True(fila.Success, "the server has no revision REV-0001");
             Assert.Contains("<precerrado>1</precerrado>", fila.Value);
@@ -55,7 +50,7 @@ namespace Tests
         [Fact]
         public void UnaRevisionPrecerradaSeReabre_VuelveASerEditable()
         {
-            string salida = DeviceTests.Usar(Con(AbrirRevision, Con(Precerrar, "tap list 1 entrar", "wait 1", "hold imgReAbrir", "wait 2", "back", "tap list 1 entrar", "wait 1")));
+            string salida = Usar(Con(AbrirRevision, Con(Precerrar, "tap list 1 entrar", "wait 1", "hold imgReAbrir", "wait 2", "back", "tap list 1 entrar", "wait 1")));
 
             Assert.Contains("imgFinalizarRevision     ImageView (disabled)", Tras(salida, "hold imgReAbrir"));
             Assert.Contains("La revisión volverá a ser una revisión pendiente", Tras(salida, "hold imgReAbrir"));
@@ -65,7 +60,7 @@ namespace Tests
         [Fact]
         public void AlVolverDeLosEquiposLaZonaMuestraSuEstadoNuevo()
         {
-            string salida = DeviceTests.Usar(Con(AbrirRevision, "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1", "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
+            string salida = Usar(Con(AbrirRevision, "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1", "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
                 "tap lstDetalleRevisionEquipo 3.1 tvValorRevision", "pick dialogValorAtributo_spinnerValoresAtributo 1", "back", "tap imgVolverEquipos", "wait 2"));
 
             Assert.Contains("[2.0] Extintores - Extintor | Sin Comenzar Total: 1 Revisados:0 Anomalias:0", salida.Split("\n> ")[7]);
@@ -77,23 +72,23 @@ namespace Tests
         {
             string[] valorar = Con(AbrirRevision, "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1", "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
                 "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 13 bar", "tap oK_BTN", "back", "back", "wait 1");
-            string sinSincronizar = DeviceTests.NuevaCarpeta(), sincronizada = DeviceTests.NuevaCarpeta();
-            DeviceTests.UsarEn(sinSincronizar, valorar);
-            DeviceTests.UsarEn(sincronizada, Con(valorar, "hold imgEnviarRevision", "tap btnDialogAceptar", "wait 2"));
+            string sinSincronizar = NuevaCarpeta(), sincronizada = NuevaCarpeta();
+            UsarEn(sinSincronizar, valorar);
+            UsarEn(sincronizada, Con(valorar, "hold imgEnviarRevision", "tap btnDialogAceptar", "wait 2"));
 
-            Assert.DoesNotContain("13 bar", DeviceTests.Servidor(sinSincronizar));
-            Assert.Contains("<valorrevision>13 bar</valorrevision>", DeviceTests.Servidor(sincronizada));
+            Assert.DoesNotContain("13 bar", Servidor(sinSincronizar));
+            Assert.Contains("<valorrevision>13 bar</valorrevision>", Servidor(sincronizada));
         }
 
         [Fact]
         public void EnLaPrevisionDeMaterialesSeAgregaUnArticuloYSuConsumo_ElServidorLosRecibe()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string salida = DeviceTests.UsarEn(carpeta, Con(AbrirRevision, "tap btnMaterialesGeneral", "wait 1", "tap imgAgregarItem", "pick spProductoPrevision 1",
+            string carpeta = NuevaCarpeta();
+            string salida = UsarEn(carpeta, Con(AbrirRevision, "tap btnMaterialesGeneral", "wait 1", "tap imgAgregarItem", "pick spProductoPrevision 1",
                 "type txtCantidadPrevista 3", "tap imgGuardarPrevision", "tap buttonAgregarMaterialRevision", "type txt_cantidad 1", "tap button_confirmar", "back", "wait 1", "back", "wait 1"));
 
             Assert.Contains("[1] ART-002 | Pasador de seguridad | 3 | 1", salida.Split("\n> ")[17]);
-            string servidor = DeviceTests.Servidor(carpeta);
+            string servidor = Servidor(carpeta);
             Assert.Matches(@"(?s)<MaterialPrevisionEntidad>(?:(?!</MaterialPrevisionEntidad>).)*<IdObjProducto>ART-002</IdObjProducto>\s*<cantidad>3</cantidad>", servidor);
             Assert.Matches(@"(?s)<MaterialRevisionGeneral>(?:(?!</MaterialRevisionGeneral>).)*<idobjproducto>ART-002</idobjproducto>\s*<cantidad>1</cantidad>", servidor);
         }
@@ -101,13 +96,13 @@ namespace Tests
         [Fact]
         public void SeAgregaUnGastoALaRevision_ElServidorLoRecibeYTrabajosLoLista()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string salida = DeviceTests.UsarEn(carpeta, Con(AbrirRevision, "tap btnGastos", "tap imgAgregarGasto", "pick spDlgGastos 1", "type txtDlgImporteGasto 8,40",
+            string carpeta = NuevaCarpeta();
+            string salida = UsarEn(carpeta, Con(AbrirRevision, "tap btnGastos", "tap imgAgregarGasto", "pick spDlgGastos 1", "type txtDlgImporteGasto 8,40",
                 "type txtObservacionesIntervencion Comida en obra", "tap btnAceptarGasto", "back", "back", "tap btnGastosAsistencia"));
 
             Assert.Contains("[0] Aparcamiento | GA26-00001 |", Tras(salida, "tap btnGastos"));
             Assert.Matches(@"\[1\] Dietas \| [^|]+ \| [^|]+ \| 8,4 \| Comida en obra", Tras(salida, "tap btnGastosAsistencia"));
-            Assert.Matches(@"(?s)<GastoActividad>(?:(?!</GastoActividad>).)*<CodigoDocumentoVinculado>REV-0001</CodigoDocumentoVinculado>(?:(?!</GastoActividad>).)*<importe>8.4</importe>", DeviceTests.Servidor(carpeta));
+            Assert.Matches(@"(?s)<GastoActividad>(?:(?!</GastoActividad>).)*<CodigoDocumentoVinculado>REV-0001</CodigoDocumentoVinculado>(?:(?!</GastoActividad>).)*<importe>8.4</importe>", Servidor(carpeta));
         }
 
         /// <summary>The revision's zones downloaded (what the search and the reopen ask for first).</summary>
@@ -120,7 +115,7 @@ namespace Tests
         [Fact]
         public void ElEquipoBuscadoPorTecladoYPorCodigoDeBarrasAbreSuRevision()
         {
-            string salida = DeviceTests.Usar(Con(AbrirRevision, Con(Descargar, "tap btnBuscarEquipo", "tap optTeclado", "tap chkTipoBusqueda_Global", "tap btnAceptar",
+            string salida = Usar(Con(AbrirRevision, Con(Descargar, "tap btnBuscarEquipo", "tap optTeclado", "tap chkTipoBusqueda_Global", "tap btnAceptar",
                 "type txtTextoDialogo EXT-0001", "tap btnAceptar", "wait 2", "tap btnDialogConfirmacionSi", "back", "back",
                 "tap btnAgregarEquiposCodigoBarras", "wait 2", "scan EXT-0001", "wait 2", "tap btnDialogConfirmacionSi")));
 
@@ -134,11 +129,11 @@ namespace Tests
         [Fact]
         public void AlReabrirConUnToqueElServidorRecibeLaFilaDeLaPrimeraZonaReabierta()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string salida = DeviceTests.UsarEn(carpeta, Con(AbrirRevision, Con(Precerrar, "tap list 1 entrar", "wait 1", "tap imgReAbrir", "wait 2")));
+            string carpeta = NuevaCarpeta();
+            string salida = UsarEn(carpeta, Con(AbrirRevision, Con(Precerrar, "tap list 1 entrar", "wait 1", "tap imgReAbrir", "wait 2")));
 
             Assert.Contains("El proceso se ha completado correctamente", Tras(salida, "tap imgReAbrir"));
-            string garaje = FilaServidor(DeviceTests.Servidor(carpeta), "Revision", 3);
+            string garaje = FilaServidor(Servidor(carpeta), "Revision", 3);
             Assert.Contains("<precerrado>2</precerrado>", garaje);
             Assert.Contains("<cerrado>0</cerrado>", garaje);
             Assert.DoesNotContain("<firma>", garaje);
@@ -147,7 +142,7 @@ namespace Tests
         [Fact]
         public void UnaZonaAgregadaTieneSuFicheroDeRevision_LaBusquedaNoPideDescargarla()
         {
-            string salida = DeviceTests.Usar(Con(AbrirRevision, Con(Descargar, "tap imgAgregarZona", "tap btnGuardar", "pick lstAplicaciones 0", "back",
+            string salida = Usar(Con(AbrirRevision, Con(Descargar, "tap imgAgregarZona", "tap btnGuardar", "pick lstAplicaciones 0", "back",
                 "tap list 1 entrar", "wait 1", "tap btnBuscarEquipo")));
 
             Assert.Contains("[0] Cuarto de instalaciones", Tras(salida, "tap btnGuardar"));
@@ -159,20 +154,20 @@ namespace Tests
         [Fact]
         public void UnaCorreccionAgregadaALaPresionSeCambiaEnSuFila_ElServidorRecibeLaNueva()
         {
-            string carpeta = DeviceTests.NuevaCarpeta();
-            string salida = DeviceTests.UsarEn(carpeta, Con(AbrirRevision, "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1", "hold lstEquipos 0",
+            string carpeta = NuevaCarpeta();
+            string salida = UsarEn(carpeta, Con(AbrirRevision, "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1", "hold lstEquipos 0",
                 "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.0 chkbRevisado", "tap imgAgregarItem", "pick spinner_Correcciones 1", "tap button_confirmar2",
                 "tap lstListado 0 btnEditarFila", "pick spinner_Correcciones 1", "tap button_confirmar2", "back", "back", "tap imgVolverEquipos", "wait 2", "back", "tap imgActualizarTodoIcono", "wait 3"));
 
             Assert.Contains("[0] CMAN | Cambio de manometro", salida.Substring(salida.IndexOf("> tap button_confirmar2", StringComparison.Ordinal)));
             Assert.Contains("[0] RECA | Recarga del extintor", Tras(salida, "tap button_confirmar2"));
-            Assert.Matches(@"(?s)<ResultadoRevisionCorreccion>(?:(?!</ResultadoRevisionCorreccion>).)*<idObjResultadoRevision>2</idObjResultadoRevision>\s*<idObjCorreccion>2</idObjCorreccion>", DeviceTests.Servidor(carpeta));
+            Assert.Matches(@"(?s)<ResultadoRevisionCorreccion>(?:(?!</ResultadoRevisionCorreccion>).)*<idObjResultadoRevision>2</idObjResultadoRevision>\s*<idObjCorreccion>2</idObjCorreccion>", Servidor(carpeta));
         }
 
         [Fact]
         public void LaFilaDeUnaPrevisionSeEditaYSeElimina()
         {
-            string salida = DeviceTests.Usar(Con(AbrirRevision, "tap btnMaterialesGeneral", "wait 1", "tap lstListado 0 btnEditarFila", "back", "tap lstListado 0 btnEliminarFila", "tap btAceptar"));
+            string salida = Usar(Con(AbrirRevision, "tap btnMaterialesGeneral", "wait 1", "tap lstListado 0 btnEditarFila", "back", "tap lstListado 0 btnEliminarFila", "tap btAceptar"));
 
             Assert.Contains("spProductoPrevision      Spinner \"ART-001 Manometro para extintor\"", Tras(salida, "tap lstListado 0 btnEditarFila"));
             Assert.Contains("¿Seguro que quiere eliminar esta previsión?", Tras(salida, "tap lstListado 0 btnEliminarFila"));
@@ -182,8 +177,8 @@ namespace Tests
         [Fact]
         public void LosIconosDeLaRevisionAbrenSusPantallas_LaObservacionDelCentroLlegaAlServidor()
         {
-            string carpeta = DeviceTests.NuevaCarpeta(), fecha = DateTime.Today.AddDays(3).ToString("dd/MM/yyyy");
-            string salida = DeviceTests.UsarEn(carpeta, Con(AbrirRevision, "tap btnAnomalias", "back", "tap btnDocumentos", "back", "tap btnNuevoPresupuesto", "back",
+            string carpeta = NuevaCarpeta(), fecha = DateTime.Today.AddDays(3).ToString("dd/MM/yyyy");
+            string salida = UsarEn(carpeta, Con(AbrirRevision, "tap btnAnomalias", "back", "tap btnDocumentos", "back", "tap btnNuevoPresupuesto", "back",
                 "tap btnEditarFecha", "type edValorFecha " + fecha, "tap btnAceptaFecha", "type edValorFecha " + fecha, "tap btnAceptaFecha", "tap btnEditarFecha", "tap btnCancelaFecha",
                 "tap btnObservacionCentro", "type txtObservacionCentro Llave en conserjeria", "tap Aceptar", "back", "tap imgActualizarTodoIcono", "wait 3"));
 
@@ -191,7 +186,7 @@ namespace Tests
             Assert.Contains("[0] Pedido PV26-00001", Tras(salida, "tap btnDocumentos"));
             Assert.Contains("WebView (url http://localhost/ven_presupuesto_cab?cliente=1001", Tras(salida, "tap btnNuevoPresupuesto"));
             Assert.Contains("edValorFecha             DatePicker " + fecha, Tras(salida, "tap btnEditarFecha"));
-            Assert.Contains("<observacion>Llave en conserjeria</observacion>", DeviceTests.Servidor(carpeta));
+            Assert.Contains("<observacion>Llave en conserjeria</observacion>", Servidor(carpeta));
         }
     }
 }

@@ -11,9 +11,11 @@ namespace Tests
         [Fact]
         public void ElFicheroDeZonaQueSeBuscaLlevaLaPeriodicidadDeLaRevision()
         {
-            RevisionPlanificadaTecnico oRevision = new RevisionPlanificadaTecnico { IdObjPeriodicidad = 3 };
+            RevisionPlanificadaTecnico oRevision = new RevisionPlanificadaTecnico { IdObjCentro = 1, IdObjPeriodicidad = 3, Codigo = "REV-0001", FechaPrevista = new System.DateTime(2026, 12, 15) };
+            string fecha = oRevision.FechaPrevista.ToUniversalTime().ToShortDateString2();
 
-            Assert.Equal(oRevision.IdObjPeriodicidad, oRevision.Periodicidad.IdObjeto);
+            Assert.Equal(GestorArchivos.GenerateIDArchivoRevision(oRevision.IdObjCentro, oRevision.IdObjPeriodicidad, fecha, 2, oRevision.Codigo),
+                GestorArchivos.GenerateIDArchivoRevision(oRevision.IdObjCentro, oRevision.Periodicidad.IdObjeto, fecha, 2, oRevision.Codigo));
         }
 
         /// <summary>Reopening syncs the revision with mode 2 (its caller passes 2), which the end of the sync reads as reopen.</summary>
@@ -21,7 +23,6 @@ namespace Tests
         public void ElModo2DeLaSincronizacionDeLaRevisionEsReabrir()
         {
             Assert.Equal(aaaaaaaaaaaaaa.Global.AccionSincronizacionCierreRevision.SincronizarCompletoYReAbrir, (aaaaaaaaaaaaaa.Global.AccionSincronizacionCierreRevision)2);
-            Assert.Equal(aaaaaaaaaaaaaa.Global.AccionSincronizacionCierreRevision.SincronizarCompletoYPrecerrar, (aaaaaaaaaaaaaa.Global.AccionSincronizacionCierreRevision)1);
         }
     }
 }

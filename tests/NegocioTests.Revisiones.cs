@@ -4,6 +4,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>The rules the revision screens rest on.</summary>
+    [Collection("Almacen local")]
     public class NegocioTestsRevisiones
     {
         /// <summary>A zone's file is named with the revision's periodicity (IdObjPeriodicidad, as downloads name it); the
@@ -14,8 +15,8 @@ namespace Tests
             RevisionPlanificadaTecnico oRevision = new RevisionPlanificadaTecnico { IdObjCentro = 1, IdObjPeriodicidad = 3, Codigo = "REV-0001", FechaPrevista = new System.DateTime(2026, 12, 15) };
             string fecha = oRevision.FechaPrevista.ToUniversalTime().ToShortDateString2();
 
-            Assert.Equal(GestorArchivos.GenerateIDArchivoRevision(oRevision.IdObjCentro, oRevision.IdObjPeriodicidad, fecha, 2, oRevision.Codigo),
-                GestorArchivos.GenerateIDArchivoRevision(oRevision.IdObjCentro, oRevision.Periodicidad.IdObjeto, fecha, 2, oRevision.Codigo));
+            Assert.Equal(GestorArchivos.GetIDArchivoRevision(oRevision.IdObjCentro, oRevision.IdObjPeriodicidad, fecha, 2, oRevision.Codigo),
+                GestorArchivos.GetIDArchivoRevision(oRevision.IdObjCentro, oRevision.Periodicidad.IdObjeto, fecha, 2, oRevision.Codigo));
         }
 
         /// <summary>Reopening syncs the revision with mode 2 (its caller passes 2), which the end of the sync reads as reopen.</summary>

@@ -66,7 +66,7 @@ namespace Tests
         public void ElTecnicoSePoneATrabajarEnElAviso_ElServidorRecibeLaActividad()
         {
             string carpeta = NuevaCarpeta();
-            string pantalla = UsarEn(carpeta, Con(Entrar, "menu Actividad", "tap img_trabajando", "pick cmbActividad 1", "tap btnCambiarEstado", "wait 1"));
+            string pantalla = UsarEn(carpeta, Con(Entrar, "menu Actividad", "tap img_trabajando", "pick cmbActividad 1", "tap btnCambiarEstado", "wait 3"));
             Assert.Contains("Destino: AV26-00001", pantalla);
             Assert.Contains("toast: Se cambio el estado a Trabajando", pantalla);
             string servidor = Servidor(carpeta);

@@ -101,7 +101,7 @@ public class Equipamiento : Base<Equipamiento>, IGetMappedProp, IDisplayName
 
 	/// <summary>
 	/// Next local id for EquipamientoRevisar: with a smallest id of -7 this returns -8, and with an
-	/// empty or all-positive table it returns -1. IdObjeto here is read as Int64.
+	/// empty or all-positive table it returns -1. IdObjeto here is converted to Int64.
 	/// </summary>
 	public Int32 NewIdRevisar()
 	{

@@ -811,7 +811,7 @@ namespace aaaaaaaaaaaaaa
             return availableActivities != null && availableActivities.Count > 0;
         }
 
-        // Handlers OnCreate hooks to its icons that no piece of the first commit declares (the finish, reopen and send
+        // Handlers OnCreate hooks to its icons that no piece of the first commit declares (the finish and send
         // icons do their work on a long press).
         // Nothing in the first commit says what this does (each of the handlers below).
         void imgSincronizarRevision_Click(object sender, EventArgs e) { }

@@ -13,7 +13,8 @@ namespace aaaaaaaaaaaaaa
     /// <summary>
     /// The launcher: the technician's user and password and an enter button. Online the login is
     /// checked by the first sync with the server; offline against the local data. On success the
-    /// login is saved, the technician's data loaded and Trabajos opened as the first access.
+    /// login is saved, the technician's data loaded and Trabajos (Dashboard when the configuration's
+    /// UsarDashBoard is set) opened as the first access.
     /// </summary>
     [Activity(Label = "@string/app_name", MainLauncher = true)]
     public class Login : Activity
@@ -68,9 +69,9 @@ namespace aaaaaaaaaaaaaa
             Finish();
         }
 
-        /// <summary>Checks the login and loads the technician's data: a full sync with the server
-        /// (it checks the user), or, when the server can't be reached, the local data; "OK"/"OK2" or
-        /// the message to show.</summary>
+        /// <summary>Checks the login and loads the technician's data: the changes left offline sent,
+        /// then a full sync with the server (it checks the user), or, when the server can't be reached
+        /// or those changes could not be sent, the local data; "OK"/"OK2" or the message to show.</summary>
         static string Entrar(string usuario, string pass)
         {
             string mensaje = "", mensajeprivoLor = "";

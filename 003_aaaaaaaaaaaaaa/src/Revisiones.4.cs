@@ -792,8 +792,8 @@ namespace aaaaaaaaaaaaaa
                         lstRevisiones = FindViewById<ListView>(Resource.Id.listRevisions);
                         lstRevisiones.ViewTreeObserver.GlobalLayout += Global.OnGlobalLayoutWithPosition;
                         SincronizarListadoRevisiones();
-                        // The adapter is static, so a recreated activity shows the same data
-                        // without reloading.
+                        // The adapter is static: SincronizarListadoRevisiones above builds it when
+                        // missing and fills it with the revisions the current filters select.
                         lstRevisiones.Adapter = adapter;
 
                         lstRevisiones.ItemLongClick += (sender, e) =>

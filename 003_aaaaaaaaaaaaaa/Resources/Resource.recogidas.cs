@@ -1,5 +1,5 @@
 // The ids the pickup/delivery screens use that Resource.designer.cs lacks (group recogidas: numbers from the highest + 2000 up;
-// new names of dev11 from its range, k = 4).
+// newer names from the range k = 4).
 namespace aaaaaaaaaaaaaa
 {
     public partial class Resource

@@ -158,7 +158,6 @@ namespace aaaaaaaaaaaaaa
                                 StartActivityForResult(intent, 1600);
                                 dialogAgregarZona.Dismiss();
                             };
-                            ((FlatUI.FlatButton)dialogAgregarZona.FindViewById(Resource.Id.btnCancelar)).Click += delegate { dialogAgregarZona.Dismiss(); };
 
                             dialogAgregarZona.Show();
                         }

@@ -150,17 +150,14 @@ namespace Plugin.Media
         public static Abstractions.IMedia Current { get; } = new Camara();
 
         /// <summary>The plugin over the device's camera: the shot is the placeholder photo, saved in
-        /// the app's pictures folder (Android/data/&lt;package&gt;/files/Pictures/&lt;Directory&gt;/&lt;Name&gt;).</summary>
+        /// the app's pictures folder (Android/data/&lt;package&gt;/files/Pictures/&lt;Directory&gt;/IMG_&lt;date&gt;.jpg).</summary>
         sealed class Camara : Abstractions.IMedia
         {
-            public bool IsCameraAvailable => true;
-            public bool IsTakePhotoSupported => true;
-            public Task<bool> Initialize() => Task.FromResult(true);
             public Task<Abstractions.MediaFile> TakePhotoAsync(Abstractions.StoreCameraMediaOptions options) => Task.Run(() =>
             {
                 string dir = Path.Combine(Android.OS.Environment.DataDir, "external", "Android", "data", Application.Context.PackageName ?? "app", "files", "Pictures", options?.Directory ?? "");
                 Directory.CreateDirectory(dir);
-                string nombre = options?.Name ?? "IMG_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".jpg";
+                string nombre = "IMG_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".jpg";
                 string ruta = Path.Combine(dir, nombre);
                 for (int n = 1; File.Exists(ruta); n++)
                     ruta = Path.Combine(dir, Path.GetFileNameWithoutExtension(nombre) + "_" + n + Path.GetExtension(nombre));

@@ -30,7 +30,6 @@ namespace Plugin.Media.Abstractions
     public partial class StoreCameraMediaOptions
     {
         public string Directory { get; set; }
-        public string Name { get; set; }
         public bool SaveToAlbum { get; set; }
         public int CompressionQuality { get; set; } = 100;
         public int CustomPhotoSize { get; set; } = 100;
@@ -50,9 +49,6 @@ namespace Plugin.Media.Abstractions
 
     public partial interface IMedia
     {
-        bool IsCameraAvailable { get; }
-        bool IsTakePhotoSupported { get; }
-        Task<bool> Initialize();
         Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
     }
 }

@@ -101,8 +101,8 @@ namespace SignaturePad
             int dibujados = 0;
             foreach (var t in nuevos)
             {
-                bool tomado = Toque(new MotionEvent(MotionEventActions.Down, t[0].X, t[0].Y));
-                tomado |= Toque(new MotionEvent(MotionEventActions.Up, t[t.Length - 1].X, t[t.Length - 1].Y));
+                bool tomado = Toque(new MotionEvent(MotionEventActions.Down));
+                tomado |= Toque(new MotionEvent(MotionEventActions.Up));
                 if (tomado) return dibujados == 0 ? -1 : dibujados;
                 if (!EnabledPad) continue;
                 trazos.Add(t);

@@ -138,17 +138,12 @@ namespace Android.Locations
         public const string GpsProvider = "gps", NetworkProvider = "network", PassiveProvider = "passive";
         public IList<string> AllProviders => new List<string> { PassiveProvider, GpsProvider, NetworkProvider };
         public IList<string> GetProviders(Criteria criteria, bool enabledOnly) => new List<string> { GpsProvider, NetworkProvider };
-        public string GetBestProvider(Criteria criteria, bool enabledOnly) => criteria?.Accuracy == Accuracy.Coarse ? NetworkProvider : GpsProvider;
         public bool IsProviderEnabled(string provider) => AllProviders.Contains(provider);
         public Location GetLastKnownLocation(string provider) => IsProviderEnabled(provider) ? Phone.Fijo(provider) : null;
         public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
         {
             lock (Phone.OyentesUbicacion) Phone.OyentesUbicacion.Add((provider, listener));
             if (Phone.Fijo(provider) is Location l) Phone.Post(() => listener.OnLocationChanged(l));
-        }
-        public void RemoveUpdates(ILocationListener listener)
-        {
-            lock (Phone.OyentesUbicacion) Phone.OyentesUbicacion.RemoveAll(o => o.Item2 == listener);
         }
     }
 }

@@ -127,9 +127,6 @@ namespace Android.Views
             return PerformClick();
         }
 
-        /// <summary>Whether the app listens to touches on this view (its Touch event).</summary>
-        internal bool EscuchaToques => Touch != null;
-
         /// <summary>One touch event of the device's finger to the view's Touch handlers; true when
         /// they consumed it (a Touch handler consumes unless it sets Handled = false).</summary>
         internal bool Toque(MotionEvent e)
@@ -611,14 +608,8 @@ namespace Android.Views
 
     public partial class MotionEvent : Java.Lang.Object
     {
-        readonly float x, y;
         public MotionEvent(MotionEventActions action) { Action = action; }
-        internal MotionEvent(MotionEventActions action, float x, float y) { Action = action; this.x = x; this.y = y; }
         public MotionEventActions Action { get; }
-        public float GetX() => x;
-        public float GetY() => y;
-        public float RawX => x;
-        public float RawY => y;
     }
 }
 

@@ -419,21 +419,8 @@ namespace Android.Widget
         public int Year { get; private set; } = DateTime.Today.Year;
         public int Month { get; private set; } = DateTime.Today.Month - 1;
         public int DayOfMonth { get; private set; } = DateTime.Today.Day;
-        IOnDateChangedListener oyente;
-        public DateTime DateTime { get => new DateTime(Year, Month + 1, DayOfMonth); set => UpdateDate(value.Year, value.Month - 1, value.Day); }
-        /// <summary>Sets the date (month from 0); a listener given to Init hears of a change.</summary>
-        public void UpdateDate(int year, int month, int dayOfMonth)
-        {
-            bool cambia = year != Year || month != Month || dayOfMonth != DayOfMonth;
-            Year = year; Month = month; DayOfMonth = dayOfMonth;
-            if (cambia) oyente?.OnDateChanged(this, year, month, dayOfMonth);
-        }
-        public void Init(int year, int month, int dayOfMonth, IOnDateChangedListener l) { Year = year; Month = month; DayOfMonth = dayOfMonth; oyente = l; }
-        public long MinDate { get; set; }
-        public long MaxDate { get; set; }
-        public bool CalendarViewShown { get; set; }
-        public bool SpinnersShown { get; set; }
-        public partial interface IOnDateChangedListener { void OnDateChanged(DatePicker view, int year, int monthOfYear, int dayOfMonth); }
+        public DateTime DateTime { get => new DateTime(Year, Month + 1, DayOfMonth); set { Year = value.Year; Month = value.Month - 1; DayOfMonth = value.Day; } }
+        public void UpdateDate(int year, int month, int dayOfMonth) { Year = year; Month = month; DayOfMonth = dayOfMonth; }
     }
 
     public partial class TimePicker : FrameLayout

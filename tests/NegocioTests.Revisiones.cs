@@ -4,6 +4,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>The rules the revision screens rest on.</summary>
+    [Collection("Almacen local")]
     public class NegocioTestsRevisiones
     {
         /// <summary>A zone's file is named with the revision's periodicity (IdObjPeriodicidad, as downloads name it); the

@@ -30,6 +30,8 @@ namespace Tests
         {
             GestorArchivos.ArchivoDat = new Datos.ArchivoDat();
             GestorArchivos.ArchivoCambios = new Datos.ArchivoCambios();
+            GestorArchivos.CloseZonaRevision();
+            Data.Cache.ClearCache();
             DataProvider.ResetValues();
             string mensaje = "", mensajePrivoLor = "", token = Guid.NewGuid().ToString();
             DataProvider.dicTokensLogin[token] = true;

@@ -192,7 +192,7 @@ namespace aaaaaaaaaaaaaa
                 var txt = new TextView(oContext) { TextSize = FontSize, Clickable = true };
                 var args = new SetFieldValueEventArgs(id, strColumna);
                 // The column's value first: a SetFieldValueEvent handler may write the cell itself.
-                txt.Text = Convert.ToString(GetValor(oItem, strColumna));
+                txt.Text = Convert.ToString(GetValor(oItem, strColumna, id));
                 SetFieldValueEvent?.Invoke(txt, args);
                 if (args.CurrentValue != null && args.CurrentValue.ToString() != "")
                     txt.Text = args.CurrentValue.ToString();
@@ -246,21 +246,25 @@ namespace aaaaaaaaaaaaaa
             return valor == null || valor == DBNull.Value ? 0 : Convert.ToInt32(valor);
         }
 
-        /// <summary>The column of a DataRow, or the property of that name of an entity (any case), else its row's column;
+        /// <summary>The column of a DataRow, or the property of that name of an entity (any case), else the column of its row
+        /// of the store, the row of IdObjeto pId (GetId passes none: that row is found by the id it asks for);
         /// a column "a + b" shows its fields joined, and a leading alignment mark ("^" a figure's column, "&lt;") names the field after it.</summary>
-        private static object GetValor(T oItem, string strCampo)
+        private static object GetValor(T oItem, string strCampo, int? pId = null)
         {
             if (strCampo.Contains('+'))
-                return string.Join(" ", strCampo.Split('+').Select(c => Convert.ToString(GetValor(oItem, c.Trim()))));
+                return string.Join(" ", strCampo.Split('+').Select(c => Convert.ToString(GetValor(oItem, c.Trim(), pId))));
             strCampo = strCampo.TrimStart('<', '^');
             if (oItem is DataRow dr)
                 return dr.Table.Columns.Contains(strCampo) ? dr[strCampo] : null;
             var prop = typeof(T).GetProperties().FirstOrDefault(p => string.Equals(p.Name, strCampo, StringComparison.OrdinalIgnoreCase));
             if (prop != null)
                 return prop.GetValue(oItem);
-            // An entity that keeps its values in its row of the store (EquipamientoGeneral) is read from that row.
-            DataRow fila = new BaseNE<T>().GetDataTable()?.Select("IdObjeto=" + GetId(oItem)).FirstOrDefault();
-            return fila != null && fila.Table.Columns.Contains(strCampo) ? fila[strCampo] : null;
+            // An entity that keeps its values in its row of the store (EquipamientoGeneral) is read from that row;
+            // a column its table lacks is not looked for.
+            DataTable dt = pId == null ? null : new BaseNE<T>().GetDataTable();
+            if (dt == null || !dt.Columns.Contains(strCampo))
+                return null;
+            return dt.Select("IdObjeto=" + pId).FirstOrDefault()?[strCampo];
         }
     }
 }

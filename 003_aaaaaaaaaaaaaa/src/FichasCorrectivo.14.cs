@@ -66,8 +66,7 @@ namespace aaaaaaaaaaaaaa
             string referenciaExterna;
 
             // IDPrincipal 0 means a new order: the centre, zone, equipment, urgency and fault come
-            // from the form. An existing order keeps the ones it has; the description and
-            // reference are read from the form in both cases.
+            // from the form; an existing order keeps the ones it has.
             var dr_accion_correctiva = IDPrincipal == 0 ? null : oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
             if (IDPrincipal == 0)
             {
@@ -83,8 +82,6 @@ namespace aaaaaaaaaaaaaa
                 idTipoEquipamiento = oTipoEquipamiento?.IdObjeto ?? 0;
                 idUrgencia = oSeveridad?.IdObjeto ?? 0;
                 idTipoFallo = oTipoFallo?.IdObjeto ?? 0;
-                descripcion_problema = txtDescripcionProblema.Text;
-                referenciaExterna = txtReferenciaExterna.Text;
             }
             else
             {
@@ -93,9 +90,9 @@ namespace aaaaaaaaaaaaaa
                 idTipoEquipamiento = dr_accion_correctiva.Field<int?>("IdObjTipoEquipamiento") ?? 0;
                 idUrgencia = dr_accion_correctiva.Field<int?>("IdObjNivelUrgencia") ?? 0;
                 idTipoFallo = dr_accion_correctiva.Field<int?>("IdObjTipoFallo") ?? 0;
-                descripcion_problema = txtDescripcionProblema.Text;
-                referenciaExterna = txtReferenciaExterna.Text;
             }
+            descripcion_problema = txtDescripcionProblema.Text;
+            referenciaExterna = txtReferenciaExterna.Text;
 
             DateTime fecha_notificacion;
             DateTime fecha_prevista;
@@ -117,9 +114,6 @@ namespace aaaaaaaaaaaaaa
                 DateTime.TryParse(((TextView) cmbFechaPrevista.FindViewById(Resource.Id.txtvalor)).Text, out fecha_prevista);
                 DateTime.TryParse(((TextView) cmbFechaPrevistaFin.FindViewById(Resource.Id.txtvalor)).Text, out fecha_prevista_fin);
                 DateTime.TryParse(oAccionCorrectivaNE.GetFechaPrimeraAtencion(IDPrincipal), out fecha_primera_atencion);
-                persona_contacto = txtPersonaContacto.Text;
-                telefono = txtTelefono.Text;
-                email = txtEmail.Text;
             }
             else
             {
@@ -153,14 +147,13 @@ namespace aaaaaaaaaaaaaa
                     fecha_primera_atencion = (DateTime) dr_accion_correctiva["fechaAsignacion"];
                 }
 
-                persona_contacto = txtPersonaContacto.Text;
-                telefono = txtTelefono.Text;
-                email = txtEmail.Text;
-
                 // Assigned in both branches so the continuation can enable or disable the field
                 // after saving.
                 txtFechaNotificacion = (EditText) oView.FindViewById(Resource.Id.txtFechaNotificacion);
             }
+            persona_contacto = txtPersonaContacto.Text;
+            telefono = txtTelefono.Text;
+            email = txtEmail.Text;
 
 
             // The whole save is skipped while a timer sync or a general sync is running. In that

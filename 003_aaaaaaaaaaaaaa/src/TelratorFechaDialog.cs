@@ -15,7 +15,7 @@ namespace aaaaaaaaaaaaaa
     }
 
     /// <summary>
-    /// Date picker dialog (layout fecha_dialog): starts on the given date; accept writes the date into
+    /// Date picker dialog (layout fecha_dialog, a subclass gives its own): starts on the given date; accept writes the date into
     /// the given text view and hands it to GuardarFechaEvent.
     /// </summary>
     public class TelratorFechaDialog : TelratorDialog
@@ -24,11 +24,15 @@ namespace aaaaaaaaaaaaaa
         protected readonly TextView txtDestino;
         public event EventHandler<GuardarFechaEventArgs> GuardarFechaEvent;
 
-        public TelratorFechaDialog(Context context, ref DateTime pFecha, TextView pTexto, DateTime pFechaInicial) : base(context)
+        public TelratorFechaDialog(Context context, ref DateTime pFecha, TextView pTexto, DateTime pFechaInicial) : this(context, pTexto, pFechaInicial, Resource.Layout.fecha_dialog)
+        {
+        }
+
+        protected TelratorFechaDialog(Context context, TextView pTexto, DateTime pFechaInicial, int pLayout) : base(context)
         {
             dtFecha = pFechaInicial;
             txtDestino = pTexto;
-            SetContentView(Resource.Layout.fecha_dialog);
+            SetContentView(pLayout);
         }
 
         public override void Show()
@@ -71,13 +75,12 @@ namespace aaaaaaaaaaaaaa
         private readonly bool bSoloHora;
 
         public TelratorFechaHoraDialog(Context context, ref DateTime pFecha, TextView pTexto, bool pSoloHora, DateTime pFechaInicial)
-            : base(context, ref pFecha, pTexto, pFechaInicial)
+            : base(context, pTexto, pFechaInicial, Resource.Layout.fecha_hora_dialog)
         {
             bSoloHora = pSoloHora;
             // An unset date (a new time entry's start or end) takes today's: the sync drops 01/01/0001.
             if (pFechaInicial == DateTime.MinValue)
                 dtFecha = DateTime.Today;
-            SetContentView(Resource.Layout.fecha_hora_dialog);
         }
 
         public override void Show()

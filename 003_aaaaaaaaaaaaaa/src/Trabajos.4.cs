@@ -42,7 +42,7 @@ namespace aaaaaaaaaaaaaa
 
                 if (DataProvider.Desconectado)
                 {
-                    ReservarAlmacen();
+                    ReservarAlmacen(this);
                 }
                 else
                 {

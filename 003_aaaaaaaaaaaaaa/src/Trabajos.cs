@@ -28,15 +28,14 @@ namespace aaaaaaaaaaaaaa
         private System.Threading.CancellationTokenSource source;
         private CentroNE oCentroNE;
         private IMenu oMenuConfig;
-        private Spinner cmbCentro;
 
         /// <summary>
         /// Opens a dialog where the technician picks a site, a system or equipment type and a
         /// destination warehouse, then launches the replacement-equipment list in reserve mode.
         /// Nothing is reserved here: this method only builds the filter, columns and sort order for
-        /// the next screen.
+        /// the next screen. Any activity can host it (pActividad): Trabajos and ReservaAlmacen do.
         /// </summary>
-        private void ReservarAlmacen()
+        internal static Dialog ReservarAlmacen(Activity pActividad)
         {
             try
             {
@@ -48,7 +47,7 @@ namespace aaaaaaaaaaaaaa
                 List<TipoEquipamiento> oListSistemas = new List<TipoEquipamiento>();
                 TipoEquipamiento oSistemaTipoEquipamientoSeleccionado = null;
 
-                Dialog dialogReservarEquipos = new TelratorDialog(this, 1)
+                Dialog dialogReservarEquipos = new TelratorDialog(pActividad, 1)
                 {
                 };
 
@@ -69,9 +68,9 @@ namespace aaaaaaaaaaaaaa
                 // its list depends on the site.
                 cmbSistemas.Enabled = false;
 
-                cmbCentro = dialogReservarEquipos.FindViewById<Android.Widget.Spinner>(Resource.Id.cmbCentro);
+                var cmbCentro = dialogReservarEquipos.FindViewById<Android.Widget.Spinner>(Resource.Id.cmbCentro);
 
-                var oListInventarios = oCentroNE.GetInventariosSustitucion();
+                var oListInventarios = new CentroNE().GetInventariosSustitucion();
 
                 Global.CargarComboListaItems("Centro", cmbCentro, oListInventarios, "Descripcion");
                 var oListalmacen = oAlmacenNE.GetAll("", "descripcion asc");
@@ -172,7 +171,7 @@ namespace aaaaaaaaaaaaaa
                         // first.
                         if(oSistemaTipoEquipamientoSeleccionado != null && oAlmacen != null)
                         {
-                            Intent oListadoEquiposSustitucion = new Intent(this, typeof(ListadoEquiposSustitucion));
+                            Intent oListadoEquiposSustitucion = new Intent(pActividad, typeof(ListadoEquiposSustitucion));
                             List<string> oAtributos = new List<string>();
                             List<string> oAtributosAlias = new List<string>();
                             var oTipoEquipamiento = oSistemaTipoEquipamientoSeleccionado;
@@ -331,12 +330,12 @@ namespace aaaaaaaaaaaaaa
 
                             // The result comes back to this activity under request code 2005,
                             // which is how it is told apart from other launches.
-                            StartActivityForResult(oListadoEquiposSustitucion, 2005);
+                            pActividad.StartActivityForResult(oListadoEquiposSustitucion, 2005);
                             try
                             {
                                 // Disables the transition animation. Any failure here is ignored
                                 // so the dialog still closes.
-                                OverridePendingTransition(0, 0);
+                                pActividad.OverridePendingTransition(0, 0);
                             }
                             catch (Exception)
                             {
@@ -367,16 +366,18 @@ namespace aaaaaaaaaaaaaa
                 dialogReservarEquipos.FindViewById<Button>(Resource.Id.btnCancelarReservarEquipo).Click += (a, b) =>
                 {
                     // Cancelling releases the rotation lock before closing the dialog.
-                    Global.QuitarFijacionRotacion(this);
+                    Global.QuitarFijacionRotacion(pActividad);
                     dialogReservarEquipos.Dismiss();
                 };
 
                 dialogReservarEquipos.Show();
+                return dialogReservarEquipos;
             }
             catch (Exception ex)
             {
                 // Any failure while building the dialog is reported, and the dialog is not shown.
                 Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
+                return null;
             }
         }
 

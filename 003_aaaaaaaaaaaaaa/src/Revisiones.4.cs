@@ -736,7 +736,7 @@ namespace aaaaaaaaaaaaaa
                     }
                 };
 
-                ActivityChangeReceiver.ActivityChangeEvent += (object sender, EventArgs args) =>
+                ControlActividad.ActivityChangeEvent += (object sender, EventArgs args) =>
                 {
                     try
                     {

@@ -1,8 +1,6 @@
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
-using Entidades;
-using Negocio;
 
 namespace aaaaaaaaaaaaaa
 {
@@ -25,22 +23,6 @@ namespace aaaaaaaaaaaaaa
                 .SetPositiveButton("Si", (s, e) => { SetResult(Result.Ok); Finish(); })
                 .SetNegativeButton("No", (s, e) => { SetResult(Result.Canceled); Finish(); })
                 .Show();
-        }
-
-        /// <summary>Pre-closes (1) or reopens (0, closed flag and revision date cleared, as DetalleRevision's
-        /// reopen does) the revision, saves it locally and closes the screen with Ok.</summary>
-        internal static void CambiarEstado(Activity pActivity, string pCodigoRevision, byte pPreCerrado)
-        {
-            RevisionPlanificadaTecnicoNE oRevisionPlanificadaNE = new RevisionPlanificadaTecnicoNE();
-            RevisionPlanificadaTecnico oRevision = oRevisionPlanificadaNE.GetByCodigo(pCodigoRevision, true);
-            oRevision.PreCerrado = pPreCerrado;
-            if (pPreCerrado == 0)
-                oRevision.Cerrado = 0;
-            oRevision.FechaRevision = pPreCerrado == 0 ? System.DateTime.MinValue : System.DateTime.Now;
-            oRevisionPlanificadaNE.Guardar(ref oRevision);
-            Global.GuardarCambiosLocalesGeneralDirecto(false);
-            pActivity.SetResult(Result.Ok);
-            pActivity.Finish();
         }
     }
 }

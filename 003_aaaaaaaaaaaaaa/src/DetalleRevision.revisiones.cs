@@ -100,12 +100,10 @@ namespace aaaaaaaaaaaaaa
                 // The zone's sync saves its changes first, which needs saving allowed.
                 Data.DataService.PermitirGuardar = true;
                 oAdapter.SincronizarZonaProceso(oZona, false, false, false, false, false, false, false);
-                Data.DataService.PermitirGuardar = false;
             }
             oRevision.PreCerrado = 1;
             oRevision.FechaRevision = DateTime.Now;
             oRevisionPlanificadaNE.Guardar(ref oRevision, false, false);
-            Global.GuardarCambiosLocalesGeneralDirecto(false);
             GuardarGeneral(false);
             dialogTextoFirmar.Dismiss();
             OnMostrarTextoFirmar(null, null);

@@ -208,7 +208,6 @@ namespace aaaaaaaaaaaaaa
                     DataProvider.SincronizarAlSalirRevision = true;
                     Data.DataService.PermitirGuardar = true;
                     SincronizarZonaProceso(oZona, false, false, false, false, false, false, false);
-                    Data.DataService.PermitirGuardar = false;
                     DataProvider.SincronizarAlSalirRevision = vlSA;
                 }
             }

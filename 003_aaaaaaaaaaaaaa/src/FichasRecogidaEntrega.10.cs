@@ -628,14 +628,7 @@ namespace aaaaaaaaaaaaaa
                     catch (Exception)
                     {
                     }
-                    oFicha.oEquiposAdapter.EditEvent += oFicha.EditarEquipo;
-                    oFicha.oEquiposAdapter.DeleteEvent += oFicha.EliminarEquipo;
-                    oFicha.oEquiposAdapter.IconClickEvent += oFicha.IconoEquipoClick;
-                    oFicha.oEquiposAdapter.SetFieldValueEvent += oFicha.EstablecerValorEquipo;
-                    // SetCheckEvent reads the stored state to draw each row, and CheckEvent writes
-                    // the user's change.
-                    oFicha.oEquiposAdapter.SetCheckEvent += oLista.MarcarCompletado;
-                    oFicha.oEquiposAdapter.CheckEvent += CambiarCompletado;
+                    EnlazarEventos();
                     oFicha.lstEquipos.ItemClick += oFicha.LstEquipos_ItemClick;
                     oFicha.lstEquipos.ItemLongClick += oFicha.LstEquipos_ItemLongClick;
                     oFicha.lstEquipos.Adapter = (IListAdapter)oFicha.oEquiposAdapter;
@@ -651,6 +644,21 @@ namespace aaaaaaaaaaaaaa
                     UIHelper.Init(oFicha.oActivity, null);
                     UIHelper.FinalizarProgressBar();
                 }
+            }
+
+            /// <summary>Hooks the screen's handlers and the rows' completed check to the equipment adapter
+            /// (here and when FichasRecogidaEntrega builds the picker rows' adapter).</summary>
+            internal void EnlazarEventos()
+            {
+                FichasRecogidaEntrega oFicha = oLista.oFicha;
+                oFicha.oEquiposAdapter.EditEvent += oFicha.EditarEquipo;
+                oFicha.oEquiposAdapter.DeleteEvent += oFicha.EliminarEquipo;
+                oFicha.oEquiposAdapter.IconClickEvent += oFicha.IconoEquipoClick;
+                oFicha.oEquiposAdapter.SetFieldValueEvent += oFicha.EstablecerValorEquipo;
+                // SetCheckEvent reads the stored state to draw each row, and CheckEvent writes
+                // the user's change.
+                oFicha.oEquiposAdapter.SetCheckEvent += oLista.MarcarCompletado;
+                oFicha.oEquiposAdapter.CheckEvent += CambiarCompletado;
             }
 
             internal void CambiarCompletado(object sender, EventArgs e)

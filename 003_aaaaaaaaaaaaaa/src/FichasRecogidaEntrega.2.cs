@@ -1117,14 +1117,8 @@ namespace aaaaaaaaaaaaaa
 
 									bool editableLista = (!Convert.ToBoolean(enteroLista));
 									this.oEquiposAdapter = new Adapters.AdaptadorCargaEquipamientoRecogidaEntrega(this.oActivity, oListEquipos, listaColumnas, listaColumnasAlias, editableLista, true);
-									// The rows' completed check and the equipment detail, as AdaptadorEquiposFicha hooks them.
-									var oAdaptadorFicha = new AdaptadorEquiposFicha { estado = estado, oLista = new ListaEquiposFicha { oRecogidaEntrega = oRecogidaEntrega, oFicha = this } };
-									this.oEquiposAdapter.EditEvent += this.EditarEquipo;
-									this.oEquiposAdapter.DeleteEvent += this.EliminarEquipo;
-									this.oEquiposAdapter.IconClickEvent += this.IconoEquipoClick;
-									this.oEquiposAdapter.SetFieldValueEvent += this.EstablecerValorEquipo;
-									this.oEquiposAdapter.SetCheckEvent += oAdaptadorFicha.oLista.MarcarCompletado;
-									this.oEquiposAdapter.CheckEvent += oAdaptadorFicha.CambiarCompletado;
+									// The screen's handlers and the rows' completed check, as AdaptadorEquiposFicha hooks them.
+									new AdaptadorEquiposFicha { estado = estado, oLista = new ListaEquiposFicha { oRecogidaEntrega = oRecogidaEntrega, oFicha = this } }.EnlazarEventos();
 									this.oEquiposAdapter.TextoCheck = "Completado";
 									((Adapters.AdaptadorCargaEquipamientoRecogidaEntrega)this.oEquiposAdapter).ItemLongClick += this.LstEquipos_ItemLongClick;
 

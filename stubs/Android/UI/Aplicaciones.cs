@@ -138,8 +138,8 @@ namespace Android.Content
     public partial class Intent
     {
         /// <summary>An extra as it was put (a Uri, a bitmap...).</summary>
-        internal object Extra(string k) => Extras?.Valores.TryGetValue(k, out var v) == true ? v : null;
-        internal Intent PonerExtra(string k, Java.Lang.Object v) { var b = new Android.OS.Bundle(); b.Valores[k] = v; return PutExtras(b); }
+        internal object Extra(string k) => Leer<object>(k, null);
+        internal Intent PonerExtra(string k, Java.Lang.Object v) => Poner(k, v);
     }
 }
 

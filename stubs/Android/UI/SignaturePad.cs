@@ -101,9 +101,7 @@ namespace SignaturePad
             int dibujados = 0;
             foreach (var t in nuevos)
             {
-                bool tomado = Toque(new MotionEvent(MotionEventActions.Down));
-                tomado |= Toque(new MotionEvent(MotionEventActions.Up));
-                if (tomado) return dibujados == 0 ? -1 : dibujados;
+                if (Toque()) return dibujados == 0 ? -1 : dibujados;
                 if (!EnabledPad) continue;
                 trazos.Add(t);
                 dibujados++;

@@ -116,25 +116,19 @@ namespace Android.Views
         public bool Tocar()
         {
             if (!Enabled) return false;
-            if (Touch != null)
-            {
-                var abajo = new TouchEventArgs(true, new MotionEvent(MotionEventActions.Down));
-                Touch(this, abajo);
-                var arriba = new TouchEventArgs(true, new MotionEvent(MotionEventActions.Up));
-                Touch(this, arriba);
-                if (abajo.Handled || arriba.Handled) return true;
-            }
-            return PerformClick();
+            return Toque() || PerformClick();
         }
 
-        /// <summary>One touch event of the device's finger to the view's Touch handlers; true when
-        /// they consumed it (a Touch handler consumes unless it sets Handled = false).</summary>
-        internal bool Toque(MotionEvent e)
+        /// <summary>The device's finger touches down and up on the view's Touch handlers; true when
+        /// they consumed either (a Touch handler consumes unless it sets Handled = false).</summary>
+        internal bool Toque()
         {
             if (Touch == null) return false;
-            var a = new TouchEventArgs(true, e);
-            Touch(this, a);
-            return a.Handled;
+            var abajo = new TouchEventArgs(true, new MotionEvent(MotionEventActions.Down));
+            Touch(this, abajo);
+            var arriba = new TouchEventArgs(true, new MotionEvent(MotionEventActions.Up));
+            Touch(this, arriba);
+            return abajo.Handled || arriba.Handled;
         }
 
         public bool PerformLongClick()

@@ -158,10 +158,7 @@ namespace Device
             try { Filas(s, av, sangria); }
             catch (System.Exception ex)
             {
-                System.Exception e = ex is System.Reflection.TargetInvocationException t ? t.InnerException : ex;
-                Android.Runtime.AndroidEnvironment.Avisar(e);
-                Phone.Registrar("uncaught: " + e);
-                Phone.Errores.Add(e.GetType().Name + ": " + e.Message);
+                Phone.Errores.Add(Telefono.Fallo(ex));
                 s.AppendLine(sangria + "  (" + (av.IdNombre ?? av.GetType().Name) + ": the app's adapter failed to draw its rows)");
             }
         }

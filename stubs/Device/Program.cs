@@ -103,7 +103,7 @@ namespace Device
             // The push service registers the app and hands it its token.
             string nota = null;
             try { Phone.TokenNuevo(); }
-            catch (Exception ex) { nota = Fallo(ex); }
+            catch (Exception ex) { nota = "! app error: " + Fallo(ex); }
             Phone.Procesar();
             return (nota != null ? nota + "\n" : "") + Pantalla.Mostrar();
         }
@@ -120,20 +120,15 @@ namespace Device
             string respuesta;
             try { respuesta = Comandos.Ejecutar(linea); }
             catch (ComandoInvalido ex) { respuesta = "! " + ex.Message; }
-            catch (Exception ex) { respuesta = Fallo(ex); }
+            catch (Exception ex) { respuesta = "! app error: " + Fallo(ex); }
             Phone.Procesar();
             if (respuesta != null) return respuesta + "\n" + Pantalla.Mostrar();
             return Pantalla.Mostrar();
         }
 
-        /// <summary>The app's own code threw (on a phone: a crash report).</summary>
-        static string Fallo(Exception ex)
-        {
-            Exception e = ex is TargetInvocationException t ? t.InnerException : ex;
-            Android.Runtime.AndroidEnvironment.Avisar(e);
-            Phone.Registrar("uncaught: " + e);
-            return "! app error: " + e.GetType().Name + ": " + e.Message;
-        }
+        /// <summary>The app's own code threw (on a phone: a crash report); of a reflected call, what the
+        /// app's code inside it threw. Returns it as the screen reports it ("Type: message").</summary>
+        internal static string Fallo(Exception ex) => Phone.Caida(ex is TargetInvocationException t ? t.InnerException : ex);
 
         async void Atender()
         {

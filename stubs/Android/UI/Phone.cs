@@ -112,12 +112,16 @@ namespace Android.StandIn
         static void Ejecutar(Action a)
         {
             try { a(); }
-            catch (Exception ex)
-            {
-                Android.Runtime.AndroidEnvironment.Avisar(ex);
-                Errores.Add(ex.GetType().Name + ": " + ex.Message);
-                Registrar("uncaught: " + ex);
-            }
+            catch (Exception ex) { Errores.Add(Caida(ex)); }
+        }
+
+        /// <summary>An exception the app let through (on a phone: a crash report): the app's handler
+        /// hears it and the log keeps it. Returns it as the screen reports it ("Type: message").</summary>
+        internal static string Caida(Exception e)
+        {
+            Android.Runtime.AndroidEnvironment.Avisar(e);
+            Registrar("uncaught: " + e);
+            return e.GetType().Name + ": " + e.Message;
         }
 
         /// <summary>Runs now on the UI thread, or waits for the UI thread to run it.</summary>

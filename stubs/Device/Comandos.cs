@@ -180,8 +180,9 @@ namespace Device
         /// <summary>The text a view shows: a text view's, a signature pad's caption.</summary>
         static string Rotulo(View v) => v is TextView t ? t.Text : v is SignaturePad.SignaturePadView p ? p.Caption.Text : null;
 
-        /// <summary>sign [id|text]: the finger signs on a pad (that view, the pad it is in or the
-        /// first in it; with no id, the first pad the finger reaches, a dialog's before the screen's).</summary>
+        /// <summary>sign [id|text]: the finger signs on a pad (that view, the pad its caption names, or
+        /// the first in it; with no id, the first pad the finger reaches, a dialog's before the screen's).
+        /// The views inside a pad are not reachable (Visibles stops at a pad).</summary>
         static string Firmar(string clave)
         {
             SignaturePad.SignaturePadView pad;
@@ -191,9 +192,7 @@ namespace Device
             else
             {
                 View v = Buscar(clave) ?? throw new ComandoInvalido("no view '" + clave + "' on the screen");
-                pad = v as SignaturePad.SignaturePadView;
-                for (var p = v.Parent as View; pad == null && p != null; p = p.Parent as View) pad = p as SignaturePad.SignaturePadView;
-                pad ??= Visibles(v).OfType<SignaturePad.SignaturePadView>().FirstOrDefault()
+                pad = Visibles(v).OfType<SignaturePad.SignaturePadView>().FirstOrDefault()
                     ?? throw new ComandoInvalido("no signature pad at '" + clave + "'");
             }
             if (!pad.Enabled) return "(the pad is disabled)";

@@ -102,19 +102,18 @@ namespace Device
         static IEnumerable<View> Raices()
         {
             var dialogos = Phone.DialogosEnOrden();
-            bool Propio(Dialog d) => !(d.Context is Activity a) || a == Phone.Actual;
             IEnumerable<View> Vistas(Dialog d)
             {
                 if (d.Contenido != null) yield return d.Contenido;
                 if (d is AlertDialog ad) foreach (var b in ad.Botones.Values) yield return b;
             }
-            foreach (var v in dialogos.Where(Propio).SelectMany(Vistas)) yield return v;
-            if (!dialogos.Any(Propio))
+            foreach (var v in dialogos.Where(Phone.SobreActual).SelectMany(Vistas)) yield return v;
+            if (!dialogos.Any(Phone.SobreActual))
             {
                 if (Phone.Actual?.ActionBar.Barra != null && Phone.Actual.ActionBar.IsShowing) yield return Phone.Actual.ActionBar.Barra;
                 if (Phone.Actual?.Contenido != null) yield return Phone.Actual.Contenido;
             }
-            foreach (var v in dialogos.Where(d => !Propio(d)).SelectMany(Vistas)) yield return v;
+            foreach (var v in dialogos.Where(d => !Phone.SobreActual(d)).SelectMany(Vistas)) yield return v;
         }
 
         static IEnumerable<View> Visibles(View v)

@@ -38,9 +38,9 @@ namespace Device
             }
             // The dialogs over this activity, then those left open over the activities below it
             // (the finger reaches them too).
-            foreach (Dialog d in Phone.Dialogos.Where(d => d.Context == a || !(d.Context is Activity)))
+            foreach (Dialog d in Phone.Dialogos.Where(Phone.SobreActual))
                 Dialogo(s, d, null);
-            foreach (Dialog d in Phone.Dialogos.Where(d => d.Context is Activity x && x != a))
+            foreach (Dialog d in Phone.Dialogos.Where(d => !Phone.SobreActual(d)))
                 Dialogo(s, d, d.Context.GetType().Name);
             if (Phone.SubMenuAbierto != null)
             {

@@ -449,7 +449,7 @@ namespace Android.StandIn
         static void Quitar(Activity a)
         {
             if (!Pila.Remove(a)) return;
-            foreach (var d in Dialogos.Where(d => DeActividad(d) == a).ToList()) Dialogos.Remove(d);
+            foreach (var d in Dialogos.Where(d => d.Context == a).ToList()) Dialogos.Remove(d);
             a.Pausar(); a.Detener(); a.Destruir();
         }
 
@@ -468,7 +468,9 @@ namespace Android.StandIn
             });
         }
 
-        static Activity DeActividad(Dialog d) => d.Context as Activity;
+        /// <summary>A dialog over the current activity, or over no activity (not one left open over an
+        /// activity below it).</summary>
+        internal static bool SobreActual(Dialog d) => !(d.Context is Activity a) || a == Actual;
 
         /// <summary>Finishes an activity after the current UI message; the one below comes back
         /// and gets the result if it asked for one.</summary>
@@ -490,13 +492,13 @@ namespace Android.StandIn
         public static List<Dialog> DialogosEnOrden()
         {
             var l = Dialogos.AsEnumerable().Reverse().ToList();
-            return l.Where(d => !(DeActividad(d) is Activity a) || a == Actual).Concat(l.Where(d => DeActividad(d) is Activity a && a != Actual)).ToList();
+            return l.Where(SobreActual).Concat(l.Where(d => !SobreActual(d))).ToList();
         }
 
         /// <summary>The back key: closes the top dialog over the current activity, else the activity handles it.</summary>
         public static void Atras()
         {
-            var d = Dialogos.LastOrDefault(x => !(DeActividad(x) is Activity a) || a == Actual);
+            var d = Dialogos.LastOrDefault(SobreActual);
             if (d != null) d.OnBackPressed();
             else Actual?.Atras();
         }

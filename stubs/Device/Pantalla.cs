@@ -38,9 +38,9 @@ namespace Device
             }
             // The dialogs over this activity, then those left open over the activities below it
             // (the finger reaches them too).
-            foreach (Dialog d in Phone.Dialogos.Where(d => d.Context == a || !(d.Context is Activity)))
+            foreach (Dialog d in Phone.Dialogos.Where(Phone.SobreActual))
                 Dialogo(s, d, null);
-            foreach (Dialog d in Phone.Dialogos.Where(d => d.Context is Activity x && x != a))
+            foreach (Dialog d in Phone.Dialogos.Where(d => !Phone.SobreActual(d)))
                 Dialogo(s, d, d.Context.GetType().Name);
             if (Phone.SubMenuAbierto != null)
             {
@@ -158,10 +158,7 @@ namespace Device
             try { Filas(s, av, sangria); }
             catch (System.Exception ex)
             {
-                System.Exception e = ex is System.Reflection.TargetInvocationException t ? t.InnerException : ex;
-                Android.Runtime.AndroidEnvironment.Avisar(e);
-                Phone.Registrar("uncaught: " + e);
-                Phone.Errores.Add(e.GetType().Name + ": " + e.Message);
+                Phone.Errores.Add(Telefono.Fallo(ex));
                 s.AppendLine(sangria + "  (" + (av.IdNombre ?? av.GetType().Name) + ": the app's adapter failed to draw its rows)");
             }
         }

@@ -9,15 +9,14 @@ namespace Tests
         [Fact]
         public void ElTecnicoAbreElAvisoYVeSusDatosYActividades()
         {
-            string pantalla = Usar(Con(Entrar, "tap list 0 entrar", "tap Aceptar", "tap btnDos"));
-            string datos = Tras(pantalla, "tap Aceptar");
+            string pantalla = Usar(Con(Entrar, "tap list 0 entrar", "tap Aceptar", "tap btnDos", "back", "tap btnRevisiones", "tap btnResponderAvisos", "tap list 0 imgEntrarAviso"));
+            string datos = Paso(pantalla, "tap Aceptar");
             Assert.StartsWith("> tap Aceptar\n== MainTabsAvisos", datos.Replace("\r", ""));
             Assert.Contains("AV26-00001", datos);
             Assert.Contains("Fuga en BIE del garaje", datos);
-            Assert.Contains("Cliente avisa de goteo en la BIE de la planta -1", Tras(pantalla, "tap btnDos"));
+            Assert.Contains("Cliente avisa de goteo en la BIE de la planta -1", Paso(pantalla, "tap btnDos"));
 
             // Opened again from the notices list (here through Revisiones), it shows its first page.
-            pantalla = Usar(Con(Entrar, "tap list 0 entrar", "tap Aceptar", "tap btnDos", "back", "tap btnRevisiones", "tap btnResponderAvisos", "tap list 0 imgEntrarAviso"));
             datos = Tras(pantalla, "tap list 0 imgEntrarAviso");
             Assert.Contains("== MainTabsAvisos", datos);
             Assert.Contains("btnDos                   Button \"Actividades\"", datos);

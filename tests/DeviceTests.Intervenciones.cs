@@ -13,21 +13,12 @@ namespace Tests
         static readonly string[] EntrarTecnico2 = { "type txtUsuario tecnico2", "type txtPassword abcd", "tap btnEntrar" };
 
         [Fact]
-        public void ElInicioEsElDashboardSoloParaElTecnicoConUsarDashBoard()
-        {
-            string pantalla = Usar(Entrar);
-            Assert.Contains("== Trabajos", pantalla);
-            Assert.DoesNotContain("== Dashboard", pantalla);
-
-            pantalla = Usar(EntrarTecnico2);
-            Assert.Contains("== Dashboard", pantalla);
-            Assert.DoesNotContain("== Trabajos", pantalla);
-        }
-
-        [Fact]
         public void ElTecnicoDelDashboardAbreUnaIntervencion()
         {
             string pantalla = Usar(Con(EntrarTecnico2, "tap gridIntervencionPlanificadaTecnico 0", "tap btnGestionar"));
+            // The start screen follows the configuration: this technician's sets UsarDashBoard.
+            Assert.Contains("== Dashboard", Paso(pantalla, "tap btnEntrar"));
+            Assert.DoesNotContain("== Trabajos", pantalla);
             string centro = Tras(pantalla, "tap gridIntervencionPlanificadaTecnico 0");
             Assert.Contains("== DasboardCentro", centro);
             Assert.Contains("Incidencia | Puerta cortafuegos del garaje no cierra", centro);

@@ -95,6 +95,8 @@ namespace Tests
             Assert.DoesNotContain("== Trabajos", pantalla);
 
             pantalla = Usar(Entrar);
+            Assert.Contains("== Trabajos", pantalla);
+            Assert.DoesNotContain("== Dashboard", pantalla);
             string trabajos = pantalla.Substring(pantalla.LastIndexOf("== Trabajos", StringComparison.Ordinal));
             Assert.Contains("ListView, 5 rows", trabajos);
             Assert.Contains("REV-0001", trabajos);

@@ -62,11 +62,12 @@ namespace Tests
         }
 
         [Fact]
-        public void ElTecnicoSePoneATrabajarEnElAviso_ElServidorRecibeLaActividad()
+        public void TrasUnCambioRechazadoElTecnicoSePoneATrabajarEnElAviso_ElServidorRecibeLaActividad()
         {
             string carpeta = NuevaCarpeta();
-            string pantalla = UsarEn(carpeta, Con(Entrar, "menu Actividad", "tap img_trabajando", "pick cmbActividad 1", "tap btnCambiarEstado", "wait 3"));
-            Assert.Contains("Destino: AV26-00001", pantalla);
+            string pantalla = UsarEn(carpeta, Con(Entrar, "menu Actividad", "tap img_trabajando", "tap btnCambiarEstado", "pick cmbActividad 1", "tap btnCambiarEstado", "wait 3"));
+            Assert.Contains("toast: Acceda a una revision preventiva o accion correctiva", pantalla);
+            Assert.Contains("Destino: AV26-00001 - Edificio Las Palmeras", pantalla);
             Assert.Contains("toast: Se cambio el estado a Trabajando", pantalla);
             string servidor = Servidor(carpeta);
             Assert.Contains("<CodigoAccionVinculada>AV26-00001</CodigoAccionVinculada>", servidor);

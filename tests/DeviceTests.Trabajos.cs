@@ -50,16 +50,6 @@ namespace Tests
         }
 
         [Fact]
-        public void TrasUnCambioDeActividadRechazado_ElTrabajoSePuedeElegirYElCambioSeHace()
-        {
-            string pantalla = Usar(Con(Entrar,
-                "menu Actividad", "tap img_trabajando", "tap btnCambiarEstado", "pick cmbActividad 1", "tap btnCambiarEstado"));
-            Assert.Contains("toast: Acceda a una revision preventiva o accion correctiva", pantalla);
-            Assert.Contains("Destino: AV26-00001 - Edificio Las Palmeras", pantalla);
-            Assert.Contains("toast: Se cambio el estado a Trabajando", pantalla);
-        }
-
-        [Fact]
         public void LosMensajesPushSeMuestran_UnoSoloDeDatosNoRompeNada_YAvisarNuevosTrabajosPreguntaYSincroniza()
         {
             string pantalla = Usar(Con(Entrar,

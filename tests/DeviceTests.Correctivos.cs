@@ -49,9 +49,9 @@ namespace Tests
         [Fact]
         public void ElTecnicoVinculaYDesvinculaEquiposYVeSuHistorial()
         {
-            string pantalla = Usar(Con(AbrirCorrectivo, "tap btnUno", "tap btSeleccionarEquipo", "tap lstListado 0 chkListado", "tap btnAceptar",
-                "tap btnCerrarMainTab", "tap imgActualizarTodoIcono", "wait 3", "tap list 2 entrar", "tap btnUno",
-                "tap lstListado 1", "tap btDesseleccionarEquipo", "tap bt_dialogFDPibe_aceptar", "tap lstListado 0", "tap btHojaVida", "tap btnAceptarFiltro"));
+            string pantalla = Usar(Con(Con(AbrirCorrectivo, "tap btnUno", "tap btSeleccionarEquipo", "tap lstListado 0 chkListado", "tap btnAceptar"),
+                Con(CerrarYSincronizar, "tap list 2 entrar", "tap btnUno",
+                "tap lstListado 1", "tap btDesseleccionarEquipo", "tap bt_dialogFDPibe_aceptar", "tap lstListado 0", "tap btHojaVida", "tap btnAceptarFiltro")));
             Assert.Contains("[0] Solucionado | Vinculado | EXT-0001 | Extintor polvo ABC 6 kg", Tras(pantalla, "tap btnUno"));
             Assert.Contains("[0] EXT-0031 | Extintor CO2 2 kg", Tras(pantalla, "tap btSeleccionarEquipo"));
             string vinculados = Tras(pantalla, "tap btnUno");

@@ -10,11 +10,12 @@ namespace Tests
     /// its icons, the equipment search, a new zone and the corrections of a result.</summary>
     public class DeviceTestsRevisiones
     {
-        static readonly string[] AbrirRevision = Con(DeviceTests.AbrirRevision, "wait 1");
+        /// <summary>The revision's zones downloaded (what the search and the reopen ask for first).</summary>
+        static readonly string[] Descargar = { "tap btnDescargarRevision", "tap btnSi", "wait 1" };
 
         /// <summary>The revision's pre-close confirmed and signed by both (what the close test and the reopen test do).</summary>
-        static readonly string[] Precerrar = { "tap btnDescargarRevision", "tap btnSi", "wait 1", "hold imgFinalizarRevision", "tap btnDialogAceptar", "wait 2", "tap Si",
-            "tap btnFirmaTecnico", "sign padFirmaRevision", "tap imgAcoptarFirma", "tap btnFirmaCliente", "sign padFirmaRevision", "tap imgAcoptarFirma", "tap btnEnviarFirmas", "wait 2" };
+        static readonly string[] Precerrar = Con(Descargar, "hold imgFinalizarRevision", "tap btnDialogAceptar", "wait 2", "tap Si",
+            "tap btnFirmaTecnico", "sign padFirmaRevision", "tap imgAcoptarFirma", "tap btnFirmaCliente", "sign padFirmaRevision", "tap imgAcoptarFirma", "tap btnEnviarFirmas", "wait 2");
 
         [Fact]
         public void LaListaDeRevisionesCargaFiltraPorEstadoYPorElCentroBuscadoYAbreUnaRevision()
@@ -60,17 +61,17 @@ namespace Tests
         [Fact]
         public void AlVolverDeLosEquiposLaZonaMuestraSuEstadoNuevo()
         {
-            string salida = Usar(Con(AbrirRevision, "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1", "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
+            string salida = Usar(Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
                 "tap lstDetalleRevisionEquipo 3.1 tvValorRevision", "pick dialogValorAtributo_spinnerValoresAtributo 1", "back", "tap imgVolverEquipos", "wait 2"));
 
-            Assert.Contains("[2.0] Extintores - Extintor | Sin Comenzar Total: 1 Revisados:0 Anomalias:0", salida.Split("\n> ")[7]);
+            Assert.Contains("[2.0] Extintores - Extintor | Sin Comenzar Total: 1 Revisados:0 Anomalias:0", Paso(salida, "pick lstDetalleRevision 2"));
             Assert.Contains("[2.0] Extintores - Extintor | En Proceso Total: 1 Revisados:0 Anomalias:1", Tras(salida, "wait 2"));
         }
 
         [Fact]
         public void LaSincronizacionDeLaRevisionEnviaLoValoradoQueNoSeEnvioAlSalir()
         {
-            string[] valorar = Con(AbrirRevision, "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1", "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
+            string[] valorar = Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
                 "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 13 bar", "tap oK_BTN", "back", "back", "wait 1");
             string sinSincronizar = NuevaCarpeta(), sincronizada = NuevaCarpeta();
             UsarEn(sinSincronizar, valorar);
@@ -87,7 +88,7 @@ namespace Tests
             string salida = UsarEn(carpeta, Con(AbrirRevision, "tap btnMaterialesGeneral", "wait 1", "tap imgAgregarItem", "pick spProductoPrevision 1",
                 "type txtCantidadPrevista 3", "tap imgGuardarPrevision", "tap buttonAgregarMaterialRevision", "type txt_cantidad 1", "tap button_confirmar", "back", "wait 1", "back", "wait 1"));
 
-            Assert.Contains("[1] ART-002 | Pasador de seguridad | 3 | 1", salida.Split("\n> ")[17]);
+            Assert.Contains("[1] ART-002 | Pasador de seguridad | 3 | 1", Tras(salida, "tap button_confirmar").Split("\n> ")[2]);
             string servidor = Servidor(carpeta);
             Assert.Matches(@"(?s)<MaterialPrevisionEntidad>(?:(?!</MaterialPrevisionEntidad>).)*<IdObjProducto>ART-002</IdObjProducto>\s*<cantidad>3</cantidad>", servidor);
             Assert.Matches(@"(?s)<MaterialRevisionGeneral>(?:(?!</MaterialRevisionGeneral>).)*<idobjproducto>ART-002</idobjproducto>\s*<cantidad>1</cantidad>", servidor);
@@ -104,9 +105,6 @@ namespace Tests
             Assert.Matches(@"\[1\] Dietas \| [^|]+ \| [^|]+ \| 8,4 \| Comida en obra", Tras(salida, "tap btnGastosAsistencia"));
             Assert.Matches(@"(?s)<GastoActividad>(?:(?!</GastoActividad>).)*<CodigoDocumentoVinculado>REV-0001</CodigoDocumentoVinculado>(?:(?!</GastoActividad>).)*<importe>8.4</importe>", Servidor(carpeta));
         }
-
-        /// <summary>The revision's zones downloaded (what the search and the reopen ask for first).</summary>
-        static readonly string[] Descargar = { "tap btnDescargarRevision", "tap btnSi", "wait 1" };
 
         /// <summary>A server row (table) with this id.</summary>
         static string FilaServidor(string pServidor, string pTabla, int pId) =>
@@ -155,7 +153,7 @@ namespace Tests
         public void UnaCorreccionAgregadaALaPresionSeCambiaEnSuFila_ElServidorRecibeLaNueva()
         {
             string carpeta = NuevaCarpeta();
-            string salida = UsarEn(carpeta, Con(AbrirRevision, "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1", "hold lstEquipos 0",
+            string salida = UsarEn(carpeta, Con(Zona, "hold lstEquipos 0",
                 "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.0 chkbRevisado", "tap imgAgregarItem", "pick spinner_Correcciones 1", "tap button_confirmar2",
                 "tap lstListado 0 btnEditarFila", "pick spinner_Correcciones 1", "tap button_confirmar2", "back", "back", "tap imgVolverEquipos", "wait 2", "back", "tap imgActualizarTodoIcono", "wait 3"));
 

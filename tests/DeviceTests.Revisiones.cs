@@ -13,7 +13,7 @@ namespace Tests
         /// <summary>The revision's zones downloaded (what the search and the reopen ask for first).</summary>
         static readonly string[] Descargar = { "tap btnDescargarRevision", "tap btnSi", "wait 1" };
 
-        /// <summary>The revision's pre-close confirmed and signed by both (what the close test and the reopen test do).</summary>
+        /// <summary>The revision's pre-close confirmed and signed by both (what the reopen tests do first).</summary>
         static readonly string[] Precerrar = Con(Descargar, "hold imgFinalizarRevision", "tap btnDialogAceptar", "wait 2", "tap Si",
             "tap btnFirmaTecnico", "sign padFirmaRevision", "tap imgAcoptarFirma", "tap btnFirmaCliente", "sign padFirmaRevision", "tap imgAcoptarFirma", "tap btnEnviarFirmas", "wait 2");
 
@@ -33,29 +33,24 @@ namespace Tests
         }
 
         [Fact]
-        public void ElTecnicoYElClienteFirmanElCierre_ElServidorRecibeLaRevisionPrecerradaConSusFirmas()
+        public void ElTecnicoYElClienteFirmanElCierre_ElServidorLaTienePrecerradaConSusFirmas_YAlReabrirlaVuelveASerEditable()
         {
             string carpeta = NuevaCarpeta();
-            string salida = UsarEn(carpeta, Con(AbrirRevision, Precerrar));
+            string salida = UsarEn(carpeta, Con(AbrirRevision, Con(Precerrar, "tap list 1 entrar", "wait 1", "hold imgReAbrir", "wait 2", "back", "tap list 1 entrar", "wait 1")));
 
-            Assert.Contains("btnQuitarFirmaCliente", Tras(salida, "tap imgAcoptarFirma"));
+            Assert.Contains("btnQuitarFirmaCliente", Paso(salida, "tap imgAcoptarFirma"));
             Assert.StartsWith("== Trabajos", Tras(salida, "tap btnEnviarFirmas").Split('\n', 2)[1]);
+            Assert.Contains("imgFinalizarRevision     ImageView (disabled)", Tras(salida, "hold imgReAbrir"));
+            Assert.Contains("La revisión volverá a ser una revisión pendiente", Tras(salida, "hold imgReAbrir"));
+            Assert.DoesNotContain("(disabled)", Tras(salida, "tap list 1 entrar").Split("lstDetalleRevision")[0]);
+
+            // Holding the icon reopens only on the device: the server keeps the signed pre-close.
             string servidor = Servidor(carpeta);
             Match fila = Regex.Match(servidor, @"<Revision>(?:(?!</Revision>).)*<codigo>REV-0001</codigo>(?:(?!</Revision>).)*</Revision>", RegexOptions.Singleline);
             Assert.True(fila.Success, "the server has no revision REV-0001");
             Assert.Contains("<precerrado>1</precerrado>", fila.Value);
             Assert.Matches("<firma>[^<]{20,}</firma>", fila.Value);
             Assert.Matches("<firmacliente>[^<]{20,}</firmacliente>", fila.Value);
-        }
-
-        [Fact]
-        public void UnaRevisionPrecerradaSeReabre_VuelveASerEditable()
-        {
-            string salida = Usar(Con(AbrirRevision, Con(Precerrar, "tap list 1 entrar", "wait 1", "hold imgReAbrir", "wait 2", "back", "tap list 1 entrar", "wait 1")));
-
-            Assert.Contains("imgFinalizarRevision     ImageView (disabled)", Tras(salida, "hold imgReAbrir"));
-            Assert.Contains("La revisión volverá a ser una revisión pendiente", Tras(salida, "hold imgReAbrir"));
-            Assert.DoesNotContain("(disabled)", Tras(salida, "tap list 1 entrar").Split("lstDetalleRevision")[0]);
         }
 
         [Fact]

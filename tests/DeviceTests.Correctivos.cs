@@ -83,10 +83,9 @@ namespace Tests
             Assert.Contains("== AgregarEquipoInstalacion \"Agregar Equipo - Extintor\"", Tras(pantalla, "tap btAltaEquipo"));
             Assert.Contains("[2] Nº de serie | PS-2231", Tras(pantalla, "tap btModificarEquipo"));
             string servidor = Servidor(carpeta);
-            string nuevo = Fila(servidor, "Equipamiento", "<codigo>EXT-0009</codigo>");
-            Assert.Contains("<IdObjZona_Centro>1</IdObjZona_Centro>", nuevo);
-            string id = nuevo.Substring(nuevo.IndexOf("<IdObjeto>", StringComparison.Ordinal) + 10).Split('<')[0];
-            Assert.Contains("<IdObjEquipamiento>" + id + "</IdObjEquipamiento>", Fila(servidor, "AccionCorrectivaEquipamiento", "<operacion>Alta</operacion>"));
+            var nuevo = Filas(carpeta, "Equipamiento").Single(f => Campo(f, "codigo") == "EXT-0009");
+            Assert.Equal("1", Campo(nuevo, "IdObjZona_Centro"));
+            Assert.Contains("<IdObjEquipamiento>" + Campo(nuevo, "IdObjeto") + "</IdObjEquipamiento>", Fila(servidor, "AccionCorrectivaEquipamiento", "<operacion>Alta</operacion>"));
             Assert.Contains("<codigo>EXT-0001</codigo>", Fila(servidor, "Equipamiento", "<numeroserie>PS-9999</numeroserie>"));
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 using static Tests.DeviceTests;
 
@@ -20,12 +21,12 @@ namespace Tests
             Assert.Contains("== AgregarEquipo \"Agregar Equipo - Extintor\"", pantalla);
             Assert.Contains("[1] 2 - No revisado", Tras(pantalla, "tap btnGuardarEquipo"));
             string servidor = Servidor(carpeta);
-            string equipo = Fila(servidor, "Equipamiento", "<codigo>EXT-0009</codigo>");
-            Assert.Contains("<IdObjZona_Centro>1</IdObjZona_Centro>", equipo);
-            string id = equipo.Substring(equipo.IndexOf("<IdObjeto>", StringComparison.Ordinal) + 10).Split('<')[0];
+            var equipo = Filas(carpeta, "Equipamiento").Single(f => Campo(f, "codigo") == "EXT-0009");
+            Assert.Equal("1", Campo(equipo, "IdObjZona_Centro"));
+            string id = Campo(equipo, "IdObjeto");
             string resultado = Fila(servidor, "ResultadoRevision", "<valorrevision>11 bar</valorrevision>");
             Assert.Contains("<idObjEquipamiento>" + id + "</idObjEquipamiento>", resultado);
-            Assert.Contains("<IdObjEquipamiento>" + id + "</IdObjEquipamiento>", Fila(servidor, "EquipamientoRevisar", "<IdObjEquipamiento>" + id + "<"));
+            Assert.Contains(Filas(carpeta, "EquipamientoRevisar"), f => Campo(f, "IdObjEquipamiento") == id);
         }
 
         [Fact]
@@ -122,7 +123,7 @@ namespace Tests
             Assert.Contains("== MainTabsRecogidasEntregas", recogida);
             Assert.Contains("\"Generada desde revision REV-0001\"", recogida);
             string servidor = Servidor(carpeta);
-            string id = Fila(servidor, "Recogida", "<descripcion>Generada desde revision REV-0001</descripcion>").Split("<IdObjeto>")[1].Split('<')[0];
+            string id = Campo(Filas(carpeta, "Recogida").Single(f => Campo(f, "descripcion") == "Generada desde revision REV-0001"), "IdObjeto");
             Assert.Contains("<IdObjEquipamiento>1</IdObjEquipamiento>", Fila(servidor, "RecogidaEquipamiento", "<IdObjRecogida>" + id + "</IdObjRecogida>"));
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using Xunit;
 using static Tests.DeviceTests;
 
@@ -56,9 +57,8 @@ namespace Tests
                 "tap btn_addmaterial_dialogparteasistencia", "type txt_concepto_partematerial_dialogparteasistencia Manguera 25 mm",
                 "type txt_cantidad_partematerial_dialogparteasistencia 2", "tap btn_dialogconfirmacion_aceptar", "tap btn_dialogconfirmacion_aceptar",
                 "back", "back", "wait 2"));
-            string servidor = Servidor(carpeta);
-            Assert.Matches(@"<ParteDiarioAsistenciaTecnico>(?:(?!</ParteDiarioAsistenciaTecnico>)[\s\S])*<firma>\w", servidor);
-            Assert.Contains("<concepto>Manguera 25 mm</concepto>", servidor);
+            Assert.Contains(Filas(carpeta, "ParteDiarioAsistenciaTecnico"), f => Regex.IsMatch(Campo(f, "firma"), @"^\w"));
+            Assert.Contains("<concepto>Manguera 25 mm</concepto>", Servidor(carpeta));
 
             string pantalla = UsarEn(carpeta, Con(partes, "tap lstgeneral 0 btnEliminarFila", "tap btnSi", "back", "back", "wait 2"));
             Assert.Contains("[0] " + DateTime.Today.ToString("dd'/'MM'/'yyyy") + " | (1) Juan Perez | 4:00 | Revision anual | No", pantalla);

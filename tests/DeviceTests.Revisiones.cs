@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 using static Tests.DeviceTests;
 
@@ -45,12 +44,10 @@ namespace Tests
             Assert.DoesNotContain("(disabled)", Tras(salida, "tap list 1 entrar").Split("lstDetalleRevision")[0]);
 
             // Holding the icon reopens only on the device: the server keeps the signed pre-close.
-            string servidor = Servidor(carpeta);
-            Match fila = Regex.Match(servidor, @"<Revision>(?:(?!</Revision>).)*<codigo>REV-0001</codigo>(?:(?!</Revision>).)*</Revision>", RegexOptions.Singleline);
-            Assert.True(fila.Success, "the server has no revision REV-0001");
-            Assert.Contains("<precerrado>1</precerrado>", fila.Value);
-            Assert.Matches("<firma>[^<]{20,}</firma>", fila.Value);
-            Assert.Matches("<firmacliente>[^<]{20,}</firmacliente>", fila.Value);
+            var fila = Filas(carpeta, "Revision").First(f => Campo(f, "codigo") == "REV-0001");
+            Assert.Equal("1", Campo(fila, "precerrado"));
+            Assert.Matches("^[^<]{20,}$", Campo(fila, "firma"));
+            Assert.Matches("^[^<]{20,}$", Campo(fila, "firmacliente"));
         }
 
         [Fact]
@@ -84,9 +81,8 @@ namespace Tests
                 "type txtCantidadPrevista 3", "tap imgGuardarPrevision", "tap buttonAgregarMaterialRevision", "type txt_cantidad 1", "tap button_confirmar", "back", "wait 1", "back", "wait 1"));
 
             Assert.Contains("[1] ART-002 | Pasador de seguridad | 3 | 1", Tras(salida, "tap button_confirmar").Split("\n> ")[2]);
-            string servidor = Servidor(carpeta);
-            Assert.Matches(@"(?s)<MaterialPrevisionEntidad>(?:(?!</MaterialPrevisionEntidad>).)*<IdObjProducto>ART-002</IdObjProducto>\s*<cantidad>3</cantidad>", servidor);
-            Assert.Matches(@"(?s)<MaterialRevisionGeneral>(?:(?!</MaterialRevisionGeneral>).)*<idobjproducto>ART-002</idobjproducto>\s*<cantidad>1</cantidad>", servidor);
+            Assert.Contains(Filas(carpeta, "MaterialPrevisionEntidad"), f => Campo(f, "IdObjProducto") == "ART-002" && Campo(f, "cantidad") == "3");
+            Assert.Contains(Filas(carpeta, "MaterialRevisionGeneral"), f => Campo(f, "idobjproducto") == "ART-002" && Campo(f, "cantidad") == "1");
         }
 
         [Fact]
@@ -98,12 +94,8 @@ namespace Tests
 
             Assert.Contains("[0] Aparcamiento | GA26-00001 |", Tras(salida, "tap btnGastos"));
             Assert.Matches(@"\[1\] Dietas \| [^|]+ \| [^|]+ \| 8,4 \| Comida en obra", Tras(salida, "tap btnGastosAsistencia"));
-            Assert.Matches(@"(?s)<GastoActividad>(?:(?!</GastoActividad>).)*<CodigoDocumentoVinculado>REV-0001</CodigoDocumentoVinculado>(?:(?!</GastoActividad>).)*<importe>8.4</importe>", Servidor(carpeta));
+            Assert.Contains(Filas(carpeta, "GastoActividad"), f => Campo(f, "CodigoDocumentoVinculado") == "REV-0001" && Campo(f, "importe") == "8.4");
         }
-
-        /// <summary>A server row (table) with this id.</summary>
-        static string FilaServidor(string pServidor, string pTabla, int pId) =>
-            Regex.Match(pServidor, "<" + pTabla + @">\s*<IdObjeto>" + pId + "</IdObjeto>(?:(?!</" + pTabla + ">).)*</" + pTabla + ">", RegexOptions.Singleline).Value;
 
         [Fact]
         public void ElEquipoBuscadoPorTecladoYPorCodigoDeBarrasAbreSuRevision()
@@ -126,10 +118,10 @@ namespace Tests
             string salida = UsarEn(carpeta, Con(AbrirRevision, Con(Precerrar, "tap list 1 entrar", "wait 1", "tap imgReAbrir", "wait 2")));
 
             Assert.Contains("El proceso se ha completado correctamente", Tras(salida, "tap imgReAbrir"));
-            string garaje = FilaServidor(Servidor(carpeta), "Revision", 3);
-            Assert.Contains("<precerrado>2</precerrado>", garaje);
-            Assert.Contains("<cerrado>0</cerrado>", garaje);
-            Assert.DoesNotContain("<firma>", garaje);
+            var garaje = Filas(carpeta, "Revision").Single(f => Campo(f, "IdObjeto") == "3");
+            Assert.Equal("2", Campo(garaje, "precerrado"));
+            Assert.Equal("0", Campo(garaje, "cerrado"));
+            Assert.Null(garaje.Element("firma"));
         }
 
         [Fact]
@@ -154,7 +146,7 @@ namespace Tests
 
             Assert.Contains("[0] CMAN | Cambio de manometro", salida.Substring(salida.IndexOf("> tap button_confirmar2", StringComparison.Ordinal)));
             Assert.Contains("[0] RECA | Recarga del extintor", Tras(salida, "tap button_confirmar2"));
-            Assert.Matches(@"(?s)<ResultadoRevisionCorreccion>(?:(?!</ResultadoRevisionCorreccion>).)*<idObjResultadoRevision>2</idObjResultadoRevision>\s*<idObjCorreccion>2</idObjCorreccion>", Servidor(carpeta));
+            Assert.Contains(Filas(carpeta, "ResultadoRevisionCorreccion"), f => Campo(f, "idObjResultadoRevision") == "2" && Campo(f, "idObjCorreccion") == "2");
         }
 
         [Fact]

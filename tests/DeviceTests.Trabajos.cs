@@ -43,10 +43,9 @@ namespace Tests
             Assert.Contains("-- dialog \"Seleccione el tipo de parada\"", pantalla);
             Assert.Contains("toast: Se cambio el estado a Parada", pantalla);
             Assert.Contains("txtDestino               TextView \"Tipo de parada: Descanso\"", pantalla);
-            string servidor = Servidor(carpeta);
-            Assert.Matches(@"<CodigoAccionVinculada>Descanso</CodigoAccionVinculada>(?:(?!</ActividadTecnico>)[\s\S])*<Latitud>43.263</Latitud>", servidor);
+            Assert.Contains(Filas(carpeta, "ActividadTecnico"), f => Campo(f, "CodigoAccionVinculada") == "Descanso" && Campo(f, "Latitud") == "43.263");
             // The job list follows the position too: the fix it heard is recorded and sent.
-            Assert.Matches(@"<GPS>(?:(?!</GPS>)[\s\S])*<latitud>43.263</latitud>", servidor);
+            Assert.Contains(Filas(carpeta, "GPS"), f => Campo(f, "latitud") == "43.263");
         }
 
         [Fact]

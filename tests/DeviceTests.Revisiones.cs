@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 using static Tests.DeviceTests;
 
@@ -10,11 +9,12 @@ namespace Tests
     /// its icons, the equipment search, a new zone and the corrections of a result.</summary>
     public class DeviceTestsRevisiones
     {
-        static readonly string[] AbrirRevision = Con(DeviceTests.AbrirRevision, "wait 1");
+        /// <summary>The revision's zones downloaded (what the search and the reopen ask for first).</summary>
+        static readonly string[] Descargar = { "tap btnDescargarRevision", "tap btnSi", "wait 1" };
 
-        /// <summary>The revision's pre-close confirmed and signed by both (what the close test and the reopen test do).</summary>
-        static readonly string[] Precerrar = { "tap btnDescargarRevision", "tap btnSi", "wait 1", "hold imgFinalizarRevision", "tap btnDialogAceptar", "wait 2", "tap Si",
-            "tap btnFirmaTecnico", "sign padFirmaRevision", "tap imgAcoptarFirma", "tap btnFirmaCliente", "sign padFirmaRevision", "tap imgAcoptarFirma", "tap btnEnviarFirmas", "wait 2" };
+        /// <summary>The revision's pre-close confirmed and signed by both (what the reopen tests do first).</summary>
+        static readonly string[] Precerrar = Con(Descargar, "hold imgFinalizarRevision", "tap btnDialogAceptar", "wait 2", "tap Si",
+            "tap btnFirmaTecnico", "sign padFirmaRevision", "tap imgAcoptarFirma", "tap btnFirmaCliente", "sign padFirmaRevision", "tap imgAcoptarFirma", "tap btnEnviarFirmas", "wait 2");
 
         [Fact]
         public void LaListaDeRevisionesCargaFiltraPorEstadoYPorElCentroBuscadoYAbreUnaRevision()
@@ -32,45 +32,38 @@ namespace Tests
         }
 
         [Fact]
-        public void ElTecnicoYElClienteFirmanElCierre_ElServidorRecibeLaRevisionPrecerradaConSusFirmas()
+        public void ElTecnicoYElClienteFirmanElCierre_ElServidorLaTienePrecerradaConSusFirmas_YAlReabrirlaVuelveASerEditable()
         {
             string carpeta = NuevaCarpeta();
-            string salida = UsarEn(carpeta, Con(AbrirRevision, Precerrar));
+            string salida = UsarEn(carpeta, Con(AbrirRevision, Con(Precerrar, "tap list 1 entrar", "wait 1", "hold imgReAbrir", "wait 2", "back", "tap list 1 entrar", "wait 1")));
 
-            Assert.Contains("btnQuitarFirmaCliente", Tras(salida, "tap imgAcoptarFirma"));
+            Assert.Contains("btnQuitarFirmaCliente", Paso(salida, "tap imgAcoptarFirma"));
             Assert.StartsWith("== Trabajos", Tras(salida, "tap btnEnviarFirmas").Split('\n', 2)[1]);
-            string servidor = Servidor(carpeta);
-            Match fila = Regex.Match(servidor, @"<Revision>(?:(?!</Revision>).)*<codigo>REV-0001</codigo>(?:(?!</Revision>).)*</Revision>", RegexOptions.Singleline);
-            Assert.True(fila.Success, "the server has no revision REV-0001");
-            Assert.Contains("<precerrado>1</precerrado>", fila.Value);
-            Assert.Matches("<firma>[^<]{20,}</firma>", fila.Value);
-            Assert.Matches("<firmacliente>[^<]{20,}</firmacliente>", fila.Value);
-        }
-
-        [Fact]
-        public void UnaRevisionPrecerradaSeReabre_VuelveASerEditable()
-        {
-            string salida = Usar(Con(AbrirRevision, Con(Precerrar, "tap list 1 entrar", "wait 1", "hold imgReAbrir", "wait 2", "back", "tap list 1 entrar", "wait 1")));
-
             Assert.Contains("imgFinalizarRevision     ImageView (disabled)", Tras(salida, "hold imgReAbrir"));
             Assert.Contains("La revisión volverá a ser una revisión pendiente", Tras(salida, "hold imgReAbrir"));
             Assert.DoesNotContain("(disabled)", Tras(salida, "tap list 1 entrar").Split("lstDetalleRevision")[0]);
+
+            // Holding the icon reopens only on the device: the server keeps the signed pre-close.
+            var fila = Filas(carpeta, "Revision").First(f => Campo(f, "codigo") == "REV-0001");
+            Assert.Equal("1", Campo(fila, "precerrado"));
+            Assert.Matches("^[^<]{20,}$", Campo(fila, "firma"));
+            Assert.Matches("^[^<]{20,}$", Campo(fila, "firmacliente"));
         }
 
         [Fact]
         public void AlVolverDeLosEquiposLaZonaMuestraSuEstadoNuevo()
         {
-            string salida = Usar(Con(AbrirRevision, "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1", "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
+            string salida = Usar(Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
                 "tap lstDetalleRevisionEquipo 3.1 tvValorRevision", "pick dialogValorAtributo_spinnerValoresAtributo 1", "back", "tap imgVolverEquipos", "wait 2"));
 
-            Assert.Contains("[2.0] Extintores - Extintor | Sin Comenzar Total: 1 Revisados:0 Anomalias:0", salida.Split("\n> ")[7]);
+            Assert.Contains("[2.0] Extintores - Extintor | Sin Comenzar Total: 1 Revisados:0 Anomalias:0", Paso(salida, "pick lstDetalleRevision 2"));
             Assert.Contains("[2.0] Extintores - Extintor | En Proceso Total: 1 Revisados:0 Anomalias:1", Tras(salida, "wait 2"));
         }
 
         [Fact]
         public void LaSincronizacionDeLaRevisionEnviaLoValoradoQueNoSeEnvioAlSalir()
         {
-            string[] valorar = Con(AbrirRevision, "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1", "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
+            string[] valorar = Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
                 "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 13 bar", "tap oK_BTN", "back", "back", "wait 1");
             string sinSincronizar = NuevaCarpeta(), sincronizada = NuevaCarpeta();
             UsarEn(sinSincronizar, valorar);
@@ -87,10 +80,9 @@ namespace Tests
             string salida = UsarEn(carpeta, Con(AbrirRevision, "tap btnMaterialesGeneral", "wait 1", "tap imgAgregarItem", "pick spProductoPrevision 1",
                 "type txtCantidadPrevista 3", "tap imgGuardarPrevision", "tap buttonAgregarMaterialRevision", "type txt_cantidad 1", "tap button_confirmar", "back", "wait 1", "back", "wait 1"));
 
-            Assert.Contains("[1] ART-002 | Pasador de seguridad | 3 | 1", salida.Split("\n> ")[17]);
-            string servidor = Servidor(carpeta);
-            Assert.Matches(@"(?s)<MaterialPrevisionEntidad>(?:(?!</MaterialPrevisionEntidad>).)*<IdObjProducto>ART-002</IdObjProducto>\s*<cantidad>3</cantidad>", servidor);
-            Assert.Matches(@"(?s)<MaterialRevisionGeneral>(?:(?!</MaterialRevisionGeneral>).)*<idobjproducto>ART-002</idobjproducto>\s*<cantidad>1</cantidad>", servidor);
+            Assert.Contains("[1] ART-002 | Pasador de seguridad | 3 | 1", Tras(salida, "tap button_confirmar").Split("\n> ")[2]);
+            Assert.Contains(Filas(carpeta, "MaterialPrevisionEntidad"), f => Campo(f, "IdObjProducto") == "ART-002" && Campo(f, "cantidad") == "3");
+            Assert.Contains(Filas(carpeta, "MaterialRevisionGeneral"), f => Campo(f, "idobjproducto") == "ART-002" && Campo(f, "cantidad") == "1");
         }
 
         [Fact]
@@ -102,15 +94,8 @@ namespace Tests
 
             Assert.Contains("[0] Aparcamiento | GA26-00001 |", Tras(salida, "tap btnGastos"));
             Assert.Matches(@"\[1\] Dietas \| [^|]+ \| [^|]+ \| 8,4 \| Comida en obra", Tras(salida, "tap btnGastosAsistencia"));
-            Assert.Matches(@"(?s)<GastoActividad>(?:(?!</GastoActividad>).)*<CodigoDocumentoVinculado>REV-0001</CodigoDocumentoVinculado>(?:(?!</GastoActividad>).)*<importe>8.4</importe>", Servidor(carpeta));
+            Assert.Contains(Filas(carpeta, "GastoActividad"), f => Campo(f, "CodigoDocumentoVinculado") == "REV-0001" && Campo(f, "importe") == "8.4");
         }
-
-        /// <summary>The revision's zones downloaded (what the search and the reopen ask for first).</summary>
-        static readonly string[] Descargar = { "tap btnDescargarRevision", "tap btnSi", "wait 1" };
-
-        /// <summary>A server row (table) with this id.</summary>
-        static string FilaServidor(string pServidor, string pTabla, int pId) =>
-            Regex.Match(pServidor, "<" + pTabla + @">\s*<IdObjeto>" + pId + "</IdObjeto>(?:(?!</" + pTabla + ">).)*</" + pTabla + ">", RegexOptions.Singleline).Value;
 
         [Fact]
         public void ElEquipoBuscadoPorTecladoYPorCodigoDeBarrasAbreSuRevision()
@@ -133,10 +118,10 @@ namespace Tests
             string salida = UsarEn(carpeta, Con(AbrirRevision, Con(Precerrar, "tap list 1 entrar", "wait 1", "tap imgReAbrir", "wait 2")));
 
             Assert.Contains("El proceso se ha completado correctamente", Tras(salida, "tap imgReAbrir"));
-            string garaje = FilaServidor(Servidor(carpeta), "Revision", 3);
-            Assert.Contains("<precerrado>2</precerrado>", garaje);
-            Assert.Contains("<cerrado>0</cerrado>", garaje);
-            Assert.DoesNotContain("<firma>", garaje);
+            var garaje = Filas(carpeta, "Revision").Single(f => Campo(f, "IdObjeto") == "3");
+            Assert.Equal("2", Campo(garaje, "precerrado"));
+            Assert.Equal("0", Campo(garaje, "cerrado"));
+            Assert.Null(garaje.Element("firma"));
         }
 
         [Fact]
@@ -155,13 +140,13 @@ namespace Tests
         public void UnaCorreccionAgregadaALaPresionSeCambiaEnSuFila_ElServidorRecibeLaNueva()
         {
             string carpeta = NuevaCarpeta();
-            string salida = UsarEn(carpeta, Con(AbrirRevision, "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1", "hold lstEquipos 0",
+            string salida = UsarEn(carpeta, Con(Zona, "hold lstEquipos 0",
                 "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.0 chkbRevisado", "tap imgAgregarItem", "pick spinner_Correcciones 1", "tap button_confirmar2",
                 "tap lstListado 0 btnEditarFila", "pick spinner_Correcciones 1", "tap button_confirmar2", "back", "back", "tap imgVolverEquipos", "wait 2", "back", "tap imgActualizarTodoIcono", "wait 3"));
 
             Assert.Contains("[0] CMAN | Cambio de manometro", salida.Substring(salida.IndexOf("> tap button_confirmar2", StringComparison.Ordinal)));
             Assert.Contains("[0] RECA | Recarga del extintor", Tras(salida, "tap button_confirmar2"));
-            Assert.Matches(@"(?s)<ResultadoRevisionCorreccion>(?:(?!</ResultadoRevisionCorreccion>).)*<idObjResultadoRevision>2</idObjResultadoRevision>\s*<idObjCorreccion>2</idObjCorreccion>", Servidor(carpeta));
+            Assert.Contains(Filas(carpeta, "ResultadoRevisionCorreccion"), f => Campo(f, "idObjResultadoRevision") == "2" && Campo(f, "idObjCorreccion") == "2");
         }
 
         [Fact]

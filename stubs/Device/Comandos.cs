@@ -9,8 +9,8 @@
 //   menu <id|title>        press an item of the options menu
 //   enter <id>             press Enter in a field (its key listeners, then the keyboard's action key)
 //   back                   the back key
-//   sign [id|text]         draw a signature on a signature pad (that view, the pad it is in or holds;
-//                          with no id, the first pad the finger reaches)
+//   sign [id|text]         draw a signature on a signature pad (that view, the pad its caption names, or
+//                          the first it holds; with no id, the first pad the finger reaches)
 //   scan <code>            the barcode scanner on the screen reads the code (else it waits for the next scan)
 //   gps <lat> <lon>        the device is at this position (the location providers and their listeners)
 //   push <title> | <body> | key=value ...

@@ -38,16 +38,18 @@ namespace Negocio
         }
 
         /// <summary>
-        /// Equipment of one revision (that of one equipment type): total and revised as the revision
-        /// counts them, anomalies = its equipments with a result not approved (Aprobado 0). The zone
-        /// and group are those of the revision itself.
+        /// Equipment of one revision (that of one equipment type) in the zone and group (0: any) of
+        /// the open revision file: total = the equipment listed to revise there, revised = those
+        /// marked fully revised (EquipamientoRevisar.Revisado 2), anomalies = the sum of their
+        /// EquipamientoRevisar.Anomalias.
         /// </summary>
         public void GetCantidadesEquipos(int pIdRevision, int pIdTipoEquipamiento, ref int pTotal, ref int pRevisados, ref int pAnomalias, int pIdZona, int pIdGrupoEquipamiento)
         {
-            DataRow oRevision = new RevisionNE().GetDataTable().AsEnumerable().FirstOrDefault(r => r.RowState != DataRowState.Deleted && r.Field<int>("IdObjeto") == pIdRevision);
-            pTotal = oRevision == null ? 0 : oRevision.Field<int>("CantEquipos");
-            pRevisados = oRevision == null ? 0 : oRevision.Field<int>("CantEquiposRevisados");
-            pAnomalias = GetAllRows("IdObjRevision=" + pIdRevision + " AND Aprobado=0", "", 0).Select(r => r.Field<int>("IdObjEquipamiento")).Distinct().Count();
+            int[] equipos = new EquipamientoNE().GetAll2(pIdRevision, null, pZona: pIdZona, pConjunto: pIdGrupoEquipamiento).Select(e => e.IdObjeto).ToArray();
+            int[] revisiones = new int[] { pIdRevision };
+            pTotal = equipos.Length;
+            pRevisados = EquipamientoNE.GetCantEquiposRevisados(equipos, revisiones);
+            pAnomalias = EquipamientoNE.GetCantAnomaliasEquipos(equipos, revisiones);
         }
 
         /// <summary>

@@ -34,8 +34,11 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>
-        /// Writes pValor as the value of the attribute's result (pIdResultado) for the equipment and
-        /// marks the equipment as partly reviewed. False when the result is not found.
+        /// Writes pValor as the value of the attribute's result (pIdResultado) for the equipment,
+        /// approved when its predefined value (of pValores) is conforming, and moves the
+        /// equipment's and the zone's anomalies when the approval changes, as a single rating
+        /// does (an equipment not yet considered counts as approved before). The equipment is
+        /// marked as partly reviewed. False when the result is not found.
         /// </summary>
         private bool GuardarAtributoRevision(List<ValorPredefinidoAtrib> pValores, List<AtributoRevision> pAtributos, int pIdEquipo, int pIdTipoEquipo, int pIdRevision, AtributoRevision pAtributo, int pIdResultado, string pValor)
         {
@@ -45,7 +48,22 @@ namespace aaaaaaaaaaaaaa
                 return false;
             }
             Global.GenerarIDSincroModificacion(oResultado.GetDataRow());
+            ValorPredefinidoAtrib oValor = pValores.FirstOrDefault(v => v.Valor == pValor);
+            bool bConforme = oValor == null || Convert.ToBoolean(oValor.Conforme);
+            byte aprob = oEquipamientoNE.EquipoRevisado(pIdRevision, pIdEquipo) == 0 ? (byte)1 : Convert.ToByte(oResultado.GetValor("Aprobado"));
             oResultado.SetValor("ValorRevision", pValor);
+            oResultado.SetValor("Aprobado", bConforme ? 1 : 0);
+            if (bConforme && aprob == 0)
+            {
+                Negocio.EquipamientoNE.DecrementarAnomalias(pIdEquipo, pIdRevision);
+                new Negocio.ZonaDetalleAnomaliaNE().QuitarAnomalia(oResultado.IdObjeto, pIdEquipo);
+                oResultado.SetValor("resuelto", 0);
+            }
+            else if (!bConforme && aprob == 1)
+            {
+                Negocio.EquipamientoNE.IncrementarAnomalias(pIdEquipo, pIdRevision);
+                new Negocio.ZonaDetalleAnomaliaNE().AgregarAnomalia(oResultado, oZona, oTipoEquipamientoSistema, oRevisionPlanificada.Codigo);
+            }
             oEquipamientoNE.MarcarEquipoRevisadoParcial(pIdEquipo, pIdRevision);
             return true;
         }
@@ -589,6 +607,7 @@ namespace aaaaaaaaaaaaaa
                             {
                                 bool bRequiereSincronizarzona = true;
                                 DateTimeOffset? dtFechaUltimaSincronizacion = null;
+                                Data.DataService.PermitirGuardar = true;
                                 bResultadoGuardar = Guardar(ref bRequiereSincronizarzona, ref dtFechaUltimaSincronizacion, pUpdateGeneral: false);
                             }
                             catch (Exception ex)
@@ -673,6 +692,7 @@ namespace aaaaaaaaaaaaaa
                         {
                             bool bRequiereSincronizarzona = true;
                             DateTimeOffset? dtFechaUltimaSincronizacion = null;
+                            Data.DataService.PermitirGuardar = true;
                             bResultadoGuardar =
                             Guardar(ref bRequiereSincronizarzona, ref dtFechaUltimaSincronizacion, pUpdateGeneral: false);
                         }

@@ -139,6 +139,7 @@ namespace aaaaaaaaaaaaaa
                                 intent.PutExtra("codigo_revision", codigo_revision);
                                 intent.AddFlags(ActivityFlags.NewTask);
                                 StartActivityForResult(intent, 1500);
+                                dialogNuevaZona = dialogAgregarZona;
                                 // The dialog is dismissed only after the next activity has been
                                 // requested, so the choice cannot be tapped twice while the dialog
                                 // is still showing.
@@ -156,6 +157,7 @@ namespace aaaaaaaaaaaaaa
                                 intent.PutExtra("edicioncompleta", "1");
                                 intent.AddFlags(ActivityFlags.NewTask);
                                 StartActivityForResult(intent, 1600);
+                                dialogNuevaZona = dialogAgregarZona;
                                 dialogAgregarZona.Dismiss();
                             };
 

@@ -24,10 +24,11 @@ namespace aaaaaaaaaaaaaa
                 case 5000:
                     bUsandoVisor = false;
                     break;
-                // A zone added (ListadoAplicaciones): the list shows it.
+                // A zone added (ListadoAplicaciones, ListadoPeriodosAgregarZona): it is sent at once.
                 case 1500:
+                case 1600:
                     if (resultCode == Result.Ok && data != null)
-                        oAdapter.ActualizarLista(oRevision, 0, 0, true, data.GetIntExtra("IdZona", 0));
+                        EnviarZonaAgregada(data.GetIntExtra("IdZona", 0));
                     break;
                 // The close confirmed (CierreRevision): the technician and the client sign.
                 case 3000:
@@ -45,6 +46,32 @@ namespace aaaaaaaaaaaaaa
                     CargarListaDetalleRevision();
                     break;
             }
+        }
+
+        /// <summary>The "Nueva zona" dialog whose list added the zone (ActualizarZonaPeriodicidad closes it).</summary>
+        TelratorDialog dialogNuevaZona;
+
+        /// <summary>Sends the zone just added with the general changes (GuardarGeneral) under a progress bar;
+        /// ActualizarZonaPeriodicidad then shows the revision again with the zone as the server has it, or says
+        /// it could not be sent.</summary>
+        private void EnviarZonaAgregada(int pIdZona)
+        {
+            Zona oZona = oZonaNE.GetByID(pIdZona.ToString());
+            mensaje_error = "";
+            sincronizado = false;
+            Global.FijarRotacion(this);
+            UIHelper.CrearProgressBar("Telrator", "Agregando zona, por favor espere...", 0, false, false, "Ocultar", false);
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
+            {
+                try
+                {
+                    sincronizado = GuardarGeneral(false);
+                }
+                catch (Exception ex)
+                {
+                    mensaje_error = ex.Message;
+                }
+            }).ContinueWith(task => RunOnUiThread(() => ActualizarZonaPeriodicidad(oZona, dialogNuevaZona)));
         }
 
         /// <summary>The signing of the close (dialogTextoFirmar): each signature is taken in the signature dialog

@@ -142,6 +142,9 @@ namespace aaaaaaaaaaaaaa
                             }
                         }
                     }
+                    // The save is over: the exit sync, which OnBackPressed found on and cleared
+                    // for it, is on again.
+                    DataProvider.SincronizarAlSalirRevision = true;
 
                     if (mensaje_guardar != "")
                     {
@@ -283,6 +286,30 @@ namespace aaaaaaaaaaaaaa
                     break;
             }
         }
+        /// <summary>
+        /// Looks for the scanned code in the attribute chosen for the search (strAtributoBusqueda)
+        /// as the typed search does: an equipment of the list found is opened for revision (in
+        /// installation or corrective mode, in the add-equipment screen); else the technician is
+        /// told it was not found.
+        /// </summary>
+        private void BuscarEquipoEscaneado(string pCodigo)
+        {
+            int[] intEquiposEncontrados = this.oEquipamientoNE.BuscarEquipo(pCodigo, this.strAtributoBusqueda, this.oTipoEquipamiento.IdObjeto, this.oZonaDetalleRevision.IdObjCentro);
+            Equipamiento oEquipoEncontrado = this.oListaEquipos.LastOrDefault(e => intEquiposEncontrados != null && intEquiposEncontrados.Contains(e.IdObjeto));
+            if (oEquipoEncontrado == null)
+            {
+                Consola.MostrarMensaje("No se encontro el equipo especificado", "Telrator", 0, true, false, false, false);
+            }
+            else if (!this._bModoEquiposInstalacion && !this._bModoEquiposCorrectivo)
+            {
+                this.oAdapter.EntrarARevisarEquipo(oEquipoEncontrado);
+            }
+            else
+            {
+                this.AbrirPantallaAgregarEquipo(null, oEquipoEncontrado.IdObjeto, this.oTipoEquipamiento);
+            }
+        }
+
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Android.App.Result resultCode, Intent data)
         {
             int posicion = 0;
@@ -302,6 +329,11 @@ namespace aaaaaaaaaaaaaa
             if ((num == 2006 || num == 2007) && resultCode == Android.App.Result.Ok && data != null)
             {
                 this.GenerarRecogidaEquipos(data.GetIntArrayExtra("IdsSeleccionados"));
+            }
+            // A code scanned for the equipment search (BuscarEquipoClick).
+            if (num == 0 && resultCode == Android.App.Result.Ok && data != null && data.Action == "com.google.zxing.client.android.SCAN")
+            {
+                this.BuscarEquipoEscaneado(data.GetStringExtra("SCAN_RESULT").Trim());
             }
 
 

@@ -811,6 +811,12 @@ namespace aaaaaaaaaaaaaa
             return availableActivities != null && availableActivities.Count > 0;
         }
 
+        /// <summary>A tap on the zone / set filter opens its context menu ("Filtrar por").</summary>
+        void imgFiltrarConjunto_Click(object sender, EventArgs e)
+        {
+            OpenContextMenu(imgFiltrarConjunto);
+        }
+
         // Handlers OnCreate hooks to its icons that no piece of the first commit declares (the finish and send
         // icons do their work on a long press).
         // Nothing in the first commit says what this does (each of the handlers below).
@@ -818,7 +824,6 @@ namespace aaaaaaaaaaaaaa
         void BtnCambiarEstadoCorrectivo_Click(object sender, EventArgs e) { }
         void BtnExcel_Click(object sender, EventArgs e) { }
         void btnExcelDel_LinClick(object sender, EventArgs e) { }
-        void imgFiltrarConjunto_Click(object sender, EventArgs e) { }
         void btnMostrarPublicidad_Click(object sender, EventArgs e) { }
         void imgFinalizarRevision_Click(object sender, EventArgs e) { }
         void imgFotos_Click(object sender, EventArgs e) { }

@@ -44,7 +44,9 @@ namespace Negocio
                 {
                     GestorArchivos.ArchivoDatRevision.LimpiarTabla(GetTable());
                     DataSet oDs = SyncroServiceCliente.GetHistoricoRevisionFromServer(pIdCentro, pUltimaRevision, pIdPeriodicidad);
-                    if (oDs != null)
+                    // The server's history goes into the open zone file; with none open (the
+                    // revision just opened) the list is the history the general data holds.
+                    if (oDs != null && GestorArchivos.ArchivoDatRevision.Ds != null)
                     {
                         GestorArchivos.ArchivoDatRevision.Ds.Merge(oDs);
                     }

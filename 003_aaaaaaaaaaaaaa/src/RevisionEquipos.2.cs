@@ -692,6 +692,9 @@ namespace aaaaaaaaaaaaaa
                         {
                             bool bRequiereSincronizarzona = true;
                             DateTimeOffset? dtFechaUltimaSincronizacion = null;
+                            // The local save RevisarTodos' end started (GuardarCambiosLocales)
+                            // ends first: Guardar does nothing while it runs.
+                            Negocio.Global.WaitProcess();
                             Data.DataService.PermitirGuardar = true;
                             bResultadoGuardar =
                             Guardar(ref bRequiereSincronizarzona, ref dtFechaUltimaSincronizacion, pUpdateGeneral: false);

@@ -860,6 +860,7 @@ namespace aaaaaaaaaaaaaa
                         {
                             RunOnUiThread(() =>
                             {
+                                Global.FinalizarTareaSincronizacion();
                                 mensaje_guardar = DataProvider.Mensaje;
 
                                 if (bResultadoGuardar)

@@ -42,35 +42,45 @@ namespace Tests
         }
 
         [Fact]
-        public void ElTecnicoAplicaUnValorATodosLosEquipos_ElServidorLoRecibe()
+        public void ElTecnicoAplicaUnValorATodosLosEquipos_ElServidorLoRecibeAlMomentoConSuConformidad()
         {
             string carpeta = NuevaCarpeta();
-            string pantalla = UsarEn(carpeta, Con(Zona, "tap imgAplicarValorAtributo", "pick spnComboValores 1", "tap btnAplicarCampo", "tap btnOk", "wait 2",
-                "tap imgVolverEquipos", "wait 3"));
+            string pantalla = UsarEn(carpeta, Con(Zona, "tap imgAplicarValorAtributo", "pick spnComboValores 0", "tap btnAplicarCampo", "tap btnOk", "wait 3"));
 
             Assert.Contains("spnCombo                 Spinner \"Estado general\"", pantalla);
-            string resultado = Fila(Servidor(carpeta), "ResultadoRevision", "<valorrevision>Defectuoso</valorrevision>");
-            Assert.Contains("<idObjAtributoRevision>2</idObjAtributoRevision>", resultado);
-            Assert.Contains("<idObjEquipamiento>1</idObjEquipamiento>", resultado);
+            var resultado = Filas(carpeta, "ResultadoRevision").Single(f => Campo(f, "valorrevision") == "Correcto");
+            Assert.Equal("2", Campo(resultado, "idObjAtributoRevision"));
+            Assert.Equal("1", Campo(resultado, "idObjEquipamiento"));
+            Assert.Equal("1", Campo(resultado, "aprobado"));
         }
 
         [Fact]
-        public void ElTecnicoPasaTodosLosEquiposARevisados()
+        public void ElTecnicoPasaTodosLosEquiposARevisados_ElServidorLoRecibeAlMomentoYLaZonaLosCuentaRevisados()
         {
-            string pantalla = Usar(Con(Zona, "tap imgModoMasivoEquipos", "tap btnConfirmacionSi", "wait 2"));
+            // The pressure, a mandatory attribute, is rated first: without it the equipment is only partly reviewed.
+            string[] revisarTodos = Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.0 tvValorRevision",
+                "type dialogValorAtributo_txtvalorAtributo 12 bar", "tap oK_BTN", "back", "tap imgModoMasivoEquipos", "tap btnConfirmacionSi", "wait 4");
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, revisarTodos);
+            string zona = Usar(Con(revisarTodos, "tap imgVolverEquipos", "wait 2"));
 
             Assert.Contains("¿Seguro quiere pasar a revisados todos los equipos?", pantalla);
-            Assert.Contains("[0] 1 - Revisado", Tras(pantalla, "wait 2"));
+            Assert.Contains("La revision de todos los equipos se ha completado", Tras(pantalla, "tap btnConfirmacionSi"));
+            Assert.Contains("[0] 1 - Revisado\n", Tras(pantalla, "wait 4"));
+            Assert.Contains(Filas(carpeta, "EquipamientoRevisar"), f => Campo(f, "IdObjEquipamiento") == "1" && Campo(f, "Revisado") == "2");
+            Assert.Contains("[2.0] Extintores - Extintor | Completada Total: 1 Revisados:1 Anomalias:0", Tras(zona, "wait 2"));
         }
 
         [Fact]
-        public void ElTecnicoBuscaUnExtintorPorSuCodigo()
+        public void ElTecnicoBuscaUnExtintorPorSuCodigoEscritoOLeidoConElEscaner()
         {
             string pantalla = Usar(Con(Zona, "tap imgSearchEquipment", "tap btnAceptarBusqueda", "type txtValorBusqueda EXT-0007",
-                "tap btnAceptarBusqueda", "type txtValorBusqueda EXT-0001", "tap btnAceptarBusqueda"));
+                "tap btnAceptarBusqueda", "type txtValorBusqueda EXT-0001", "tap btnAceptarBusqueda", "back",
+                "tap imgSearchEquipment", "tap rbBusquedaCodigoBarras", "tap btnAceptarBusqueda", "scan EXT-0001"));
 
             Assert.Contains("No se encontro el equipo especificado", Tras(pantalla, "type txtValorBusqueda EXT-0007"));
-            Assert.StartsWith("== DetalleRevisionEquipo", Tras(pantalla, "tap btnAceptarBusqueda").Split('\n')[1]);
+            Assert.Contains("> tap btnAceptarBusqueda\n== DetalleRevisionEquipo", Tras(pantalla, "type txtValorBusqueda EXT-0001"));
+            Assert.StartsWith("== DetalleRevisionEquipo", Tras(pantalla, "scan EXT-0001").Split('\n')[1]);
         }
 
         [Fact]
@@ -101,14 +111,20 @@ namespace Tests
         }
 
         [Fact]
-        public void AlSalirConAtrasSeConservaLaValoracion()
+        public void AlSalirConAtrasSeConservaLaValoracion_LaSalidaSiguienteConImgVolverEquiposLaSincronizaYOtroAtrasNoCierraLaApp()
         {
-            string pantalla = Usar(Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
                 "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 12 bar", "tap oK_BTN",
-                "back", "back", "wait 3", "pick lstDetalleRevision 2.0", "wait 1"));
+                "back", "back", "wait 3", "pick lstDetalleRevision 2.0", "wait 1",
+                "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.0 tvValorRevision",
+                "type dialogValorAtributo_txtvalorAtributo 15 bar", "tap oK_BTN", "back", "tap imgVolverEquipos", "wait 3",
+                "pick lstDetalleRevision 2.0", "back", "wait 2"));
 
             Assert.Contains("== DetalleRevision", Tras(pantalla, "wait 3"));
             Assert.Contains("[0] 1 - Revisado parcial", Tras(pantalla, "wait 1"));
+            Assert.Contains(Filas(carpeta, "ResultadoRevision"), f => Campo(f, "valorrevision") == "15 bar");
+            Assert.StartsWith("== DetalleRevision", Tras(pantalla, "wait 2").Split('\n')[1]);
         }
 
         [Fact]

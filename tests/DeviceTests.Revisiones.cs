@@ -132,6 +132,8 @@ namespace Tests
 
             Assert.Contains("[0] Cuarto de instalaciones", Tras(salida, "tap btnGuardar"));
             Assert.Contains("> Cuarto de instalaciones (0)", Tras(salida, "pick lstAplicaciones 0"));
+            // Sent at once (GuardarGeneral), the revision is opened again with the zone.
+            Assert.Contains("toast: Telrator: Proceso completado correctamente", Paso(salida, "pick lstAplicaciones 0"));
             Assert.Contains("-- dialog \"Seleccione tipo de busqueda\" --", Tras(salida, "tap btnBuscarEquipo"));
             Assert.DoesNotContain("descargar toda la revision", Tras(salida, "tap btnBuscarEquipo"));
         }
@@ -160,13 +162,17 @@ namespace Tests
         }
 
         [Fact]
-        public void LosIconosDeLaRevisionAbrenSusPantallas_LaObservacionDelCentroLlegaAlServidor()
+        public void LosIconosDeLaRevisionAbrenSusPantallasYFiltranPorZona_LaObservacionDelCentroLlegaAlServidor()
         {
             string carpeta = NuevaCarpeta(), fecha = DateTime.Today.AddDays(3).ToString("dd/MM/yyyy");
-            string salida = UsarEn(carpeta, Con(AbrirRevision, "tap btnAnomalias", "back", "tap btnDocumentos", "back", "tap btnNuevoPresupuesto", "back",
+            string salida = UsarEn(carpeta, Con(AbrirRevision, "tap imgRevisionesAnteriores", "back", "tap btnMostrarConjunto", "tap Zona", "pick cmDetalleRevision 2",
+                "tap btnAceptarDetalleRevision", "tap btnAnomalias", "back", "tap btnDocumentos", "back", "tap btnNuevoPresupuesto", "back",
                 "tap btnEditarFecha", "type edValorFecha " + fecha, "tap btnAceptaFecha", "type edValorFecha " + fecha, "tap btnAceptaFecha", "tap btnEditarFecha", "tap btnCancelaFecha",
                 "tap btnObservacionCentro", "type txtObservacionCentro Llave en conserjeria", "tap Aceptar", "back", "tap imgActualizarTodoIcono", "wait 3"));
 
+            Assert.Contains("[0] REV-0000 | Edificio Las Palmeras | Trimestral", Tras(salida, "tap imgRevisionesAnteriores"));
+            Assert.Contains("-- menu \"Filtrar por\" --", Tras(salida, "tap btnMostrarConjunto"));
+            Assert.Matches(@"lstDetalleRevision +ExpandableListView, 2 groups\n.*\n +\[1\] > Planta baja", Tras(salida, "tap btnAceptarDetalleRevision"));
             Assert.Contains("== DetalleAnomaliasRevision", Tras(salida, "tap btnAnomalias"));
             Assert.Contains("[0] Pedido PV26-00001", Tras(salida, "tap btnDocumentos"));
             Assert.Contains("WebView (url http://localhost/ven_presupuesto_cab?cliente=1001", Tras(salida, "tap btnNuevoPresupuesto"));

@@ -34,6 +34,12 @@ namespace aaaaaaaaaaaaaa
             int idRevision = Intent.GetIntExtra("IdRevision", Intent.GetIntExtra("IdRevisionPlanificada", 0));
             Revision oRevision = new RevisionNE().GetByID(idRevision.ToString());
             Zona oZona = new ZonaNE().GetByID(Intent.GetIntExtra("IdZona", 0).ToString());
+            // ModoCorrectivos 1 is the corrective mode, where the adapter takes the equipment's type from its Tag.
+            bool bModoCorrectivos = Intent.GetIntExtra("ModoCorrectivos", 0) == 1;
+            if (bModoCorrectivos)
+            {
+                oEquipo.Tag = Intent.GetIntExtra("idTipoEquipamientoHijo", 0);
+            }
 
             // Group 0 the equipment's data, 1 its set, 2 its pickup, 3 the attributes to review;
             // the adapter fills the attribute lists of groups 0 and 3.
@@ -43,7 +49,7 @@ namespace aaaaaaaaaaaaaa
                 oGrupos.Add(i, new GrupoEquipo { ID = i, Equipamiento = oEquipo, Revision = oRevision });
             }
 
-            oAdapter = new DetalleRevisionEquipoListViewAdapter(this, oGrupos, Intent.GetBooleanExtra("ModoCorrectivos", false), Intent.GetStringExtra("CodigoRevision") ?? "", oZona, Intent.GetIntExtra("idTipoEquipamientoSistema", 0));
+            oAdapter = new DetalleRevisionEquipoListViewAdapter(this, oGrupos, bModoCorrectivos, Intent.GetStringExtra("CodigoRevision") ?? "", oZona, Intent.GetIntExtra("idTipoEquipamientoSistema", 0));
             lstDetalle = new ExpandableListView(this) { Id = Resource.Id.lstDetalleRevisionEquipo };
             lstDetalle.SetAdapter(oAdapter);
             SetContentView(lstDetalle);

@@ -178,7 +178,7 @@ namespace aaaaaaaaaaaaaa
             oIntent.PutExtra("idTipoEquipamientoSistema", _idTipoEquipamientoSistema);
             oIntent.PutExtra("idTipoEquipamientoHijo", _idTipoEquipamientoHijo);
             oIntent.PutExtra("revision_cerrada", !Editable);
-            oIntent.PutExtra("ModoCorrectivos", _bCorrectivo);
+            oIntent.PutExtra("ModoCorrectivos", _bCorrectivo ? 1 : 0);
             _huboCambios = true;
             _activity.StartActivityForResult(oIntent, 1030);
         }

@@ -711,8 +711,20 @@ namespace aaaaaaaaaaaaaa
         /// <summary>Opens the detail of the equipment of the row (its anomalies).</summary>
         void EditarEquipo(object sender, EventArgs e) => SeleccionarAnomaliasEquipo((int)((ListadoEventArgs)e).Parameter);
 
-        /// <summary>Asks to confirm, then takes the selected equipment out of the job.</summary>
-        void EliminarEquipo(object sender, EventArgs e) => QuitarEquipo();
+        /// <summary>Selects the equipment of the row, then takes it out of the job as btnQuitarEquipo does
+        /// (its warehouse and workshop checks, then the confirmation).</summary>
+        void EliminarEquipo(object sender, EventArgs e)
+        {
+            int idEquipo = (int)((ListadoEventArgs)e).Parameter;
+            for (int i = 0; i < oEquiposAdapter.Count; i++)
+            {
+                if (oEquiposAdapter.GetItemId(i) == idEquipo)
+                {
+                    oEquiposAdapter.SetSelectedItem(i);
+                }
+            }
+            clickQuitarEquipo(sender, e);
+        }
 
         void IconoEquipoClick(object sender, EventArgs e) => SeleccionarAnomaliasEquipo((int)((ListadoEventArgs)e).Parameter);
 

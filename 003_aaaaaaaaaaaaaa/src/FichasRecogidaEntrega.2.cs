@@ -1104,8 +1104,9 @@ namespace aaaaaaaaaaaaaa
 								Global.OcultarProgressBar();
 								// Once the adapter exists it is reused and only refilled. Columns,
 								// aliases and the editable flag are therefore fixed by whatever
-								// the first load used.
-								if(this.oEquiposAdapter != null)
+								// the first load used. The own page puts its own list's adapter
+								// in oEquiposAdapter, so after it this page makes a new one.
+								if(this.oEquiposAdapter is Adapters.AdaptadorCargaEquipamientoRecogidaEntrega)
 								{
 									this.oEquiposAdapter.ActualizarListaItems(oListEquipos);
 								}

@@ -400,6 +400,7 @@ namespace aaaaaaaaaaaaaa
                                 // filtered count below.
                                 listview.Tag = 0;
                                 listview.Adapter = listadapter;
+                                oEquiposAdapter = listadapter;
                             });
                         }
                         else
@@ -454,9 +455,16 @@ namespace aaaaaaaaaaaaaa
 
                                 ListView oListGeneral;
                                 oListGeneral = (ListView)oActivity.FindViewById(Resource.Id.lstMateriales);
-                                GeneralListViewAdapter<string> oListadapterGeneral = new GeneralListViewAdapter<string>(oActivity, oListFiltradaResult);
+                                // The own rows whose names passed the filter, through the adapter the remove acts on;
+                                // tapping a row selects it.
+                                List<DataRow> oListPropios = oDicGeneralPropio.Where(p => oListFiltradaResult.Any(n => n.StartsWith(p.Key + " - "))).Select(p => p.Value).ToList();
+                                GeneralListViewAdapter<DataRow> oListadapterGeneral = new GeneralListViewAdapter<DataRow>(oActivity, oActivity, oColumnas, "", "", "Equipos propios", oListPropios, false, oColumnasAlias);
+                                oListadapterGeneral.Editable = false;
                                 oListGeneral.Tag = oListFiltradaResult.Count();
                                 oListGeneral.Adapter = oListadapterGeneral;
+                                oListGeneral.ItemClick -= LstEquipos_ItemClick;
+                                oListGeneral.ItemClick += LstEquipos_ItemClick;
+                                oEquiposAdapter = oListadapterGeneral;
 
                             });
                         }

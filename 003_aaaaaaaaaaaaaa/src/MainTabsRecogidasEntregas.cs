@@ -148,22 +148,36 @@ namespace aaaaaaaaaaaaaa
 
         /// <summary>
         /// Adds the equipment whose value of one of the given attributes is the read code (first
-        /// attribute that finds it), and shows the equipment page again. False when none has it.
+        /// attribute that finds it), and shows its page again. False when none has it. From the own
+        /// equipment page (busqueda_equipo_propio) it is looked for where the own picker looks, the
+        /// replacement inventories (every centre when there are none), and added as own equipment;
+        /// otherwise in the job's centre.
         /// </summary>
         public bool AgregarEquipoLector(string pCodigo, List<ConfTipoEq> pListaAtributos)
         {
             DataRow drFicha = FichaActual();
             if (drFicha == null || pListaAtributos == null) return false;
             EquipamientoNE oEquipamientoNE = new EquipamientoNE();
+            bool bPropio = FichasRecogidaEntrega.busqueda_equipo_propio;
+            List<int> oIdsCentros = new List<int> { drFicha.Field<int>("IdObjCentro") };
+            if (bPropio)
+            {
+                CentroNE oCentroNE = new CentroNE();
+                List<Centro> oInventarios = oCentroNE.GetInventariosSustitucion();
+                oIdsCentros = (oInventarios.Count > 0 ? oInventarios : oCentroNE.GetAll()).Select(c => c.IdObjeto).ToList();
+            }
             foreach (ConfTipoEq oAtributo in pListaAtributos)
             {
-                int idEquipo = oEquipamientoNE.BuscarEquipoGeneral(pCodigo, oAtributo.NombreAtributo, drFicha.Field<int>("IdObjCentro"), drFicha.Field<int>("IdObjTipoEquipamiento"));
-                if (idEquipo != 0)
+                foreach (int idCentro in oIdsCentros)
                 {
-                    AgregarEquipo(idEquipo, false);
-                    Global.GuardarCambiosLocalesGeneralDirecto(false);
-                    CargarVistaContenido(btnDos);
-                    return true;
+                    int idEquipo = oEquipamientoNE.BuscarEquipoGeneral(pCodigo, oAtributo.NombreAtributo, idCentro, drFicha.Field<int>("IdObjTipoEquipamiento"));
+                    if (idEquipo != 0)
+                    {
+                        AgregarEquipo(idEquipo, bPropio);
+                        Global.GuardarCambiosLocalesGeneralDirecto(false);
+                        CargarVistaContenido(bPropio ? btnTres : btnDos);
+                        return true;
+                    }
                 }
             }
             MostrarMensaje("No se ha encontrado el equipo " + pCodigo);
@@ -175,13 +189,11 @@ namespace aaaaaaaaaaaaaa
             RunOnUiThread(() => Toast.MakeText(this, pMensaje, ToastLength.Long).Show());
         }
 
-        /// <summary>The names (id and description) of the centre's equipment, for the search of the equipment page.</summary>
+        /// <summary>The names ("id - description") of the job's own equipment, for the search of the own equipment page.</summary>
         public void FormarArraysComun()
         {
-            DataRow drFicha = FichaActual();
-            DataTable dtEquipos = new EquipamientoGeneralNE().GetDataTable();
-            oListArrayName = drFicha == null || dtEquipos == null ? new List<string>() : dtEquipos.Select("IdObjCentro=" + drFicha.Field<int>("IdObjCentro"))
-                .Select(e => e["IdObjeto"] + " - " + e["descripcion"]).ToList();
+            List<DataRow> oEquipos = FichasRecogidaEntrega.tipoTrabajo == 1 ? new RecogidaNE().GetEquipamientosPropios(intIDContenido) : new EntregaNE().GetEquipamientosPropios(intIDContenido);
+            oListArrayName = oEquipos.Select(e => e["IdObjeto"] + " - " + e["descripcion"]).ToList();
         }
 
         /// <summary>

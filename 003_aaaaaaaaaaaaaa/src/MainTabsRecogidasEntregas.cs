@@ -73,13 +73,14 @@ namespace aaaaaaaaaaaaaa
             }
         }
 
-        /// <summary>The form of the job: one per job, made on its first tab and kept for the others.</summary>
-        private FichasRecogidaEntrega Ficha(View pView, int pLayout)
+        /// <summary>The form of the job: one per job, made on its first tab and kept for the others. Its
+        /// layout is this activity's, which the header save icon saves the general page for.</summary>
+        private FichasRecogidaEntrega Ficha(View pView)
         {
             FichasRecogidaEntrega oFicha;
             if (!oDicFichas.TryGetValue(intIDContenido.ToString(), out oFicha))
             {
-                oFicha = new FichasRecogidaEntrega(pView, this, pLayout, intIDContenido, false);
+                oFicha = new FichasRecogidaEntrega(pView, this, Resource.Layout.recogida_entrega_activity, intIDContenido, false);
                 oDicFichas.Add(intIDContenido.ToString(), oFicha);
             }
             FichasRecogidaEntrega.oView = pView;
@@ -105,7 +106,7 @@ namespace aaaaaaaaaaaaaa
                 CurrentButton = pBoton;
                 intCurrentLayout = intLayout;
 
-                FichasRecogidaEntrega oFicha = Ficha(oNewView, intLayout);
+                FichasRecogidaEntrega oFicha = Ficha(oNewView);
                 if (pBoton == btnUno)
                     oFicha.CargarFichaDatosRecogidaEntrega(null);
                 else if (pBoton == btnDos)

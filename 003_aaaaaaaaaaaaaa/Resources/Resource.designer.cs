@@ -495,7 +495,7 @@ namespace aaaaaaaaaaaaaa
             public const int cmbSistema = 2131362149;
             public const int cmbTecnico = 2131362150;
             public const int cmbTecnico_dialogparteasistenciatecnico = 2131362151;
-            public const int cmbTipoEquipamiento = 2131362152;
+            public const int cmbTipoEquipamiento = 2131231886;
             public const int cmbTipoHorario = 2131362153;
             public const int cmbTipohorario = 2131362154;
             public const int cmbTipoTrabajo = 2131362155;

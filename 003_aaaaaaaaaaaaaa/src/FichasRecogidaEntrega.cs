@@ -366,8 +366,8 @@ namespace aaaaaaaaaaaaaa
 
         /// <summary>
         /// Opens the customer search. Because dialogBuscar is tested for null, a second dialog
-        /// cannot open while one exists. Closing it does not reset the field, so this method and
-        /// BuscarCentro only open a dialog while that field is still null.
+        /// cannot open while one exists; choosing a customer (SelectCliente) or cancelling
+        /// (dialogBuscar_Cancelar) resets the field.
         /// </summary>
         public void BuscarCliente(object sender, EventArgs e)
         {
@@ -448,6 +448,8 @@ namespace aaaaaaaaaaaaaa
                     }
 
                     dialogBuscar.Dismiss();
+                    // The form's client and centre lists follow the chosen client, and the search is freed.
+                    SelectCliente(sender2, e2);
                 };
 
                 var btnCancelBuscar = dialogBuscar.FindViewById<FlatButton>(Resource.Id.btnCancelBuscar);
@@ -457,6 +459,8 @@ namespace aaaaaaaaaaaaaa
                 {
                     dialogBuscar.Dismiss();
                 };
+                // Cancelling frees the search for the next one and the rotation.
+                btnCancelBuscar.Click += dialogBuscar_Cancelar;
 
                 dialogBuscar.Show();
             }
@@ -499,6 +503,8 @@ namespace aaaaaaaaaaaaaa
                 busador2.LoadingIndicator = loading;
                 busador2.UsarOperadorIzquierda = true;
                 busador2.LoadingIndicator = loading;
+                // The form's lists and the centre's equipment types follow the chosen centre, and the search is freed.
+                busador2.SelectItemEvent += SelectCentro;
                 busador2.SelectItemEvent += (sender2, e2) =>
                 {
                     oCentro = oCentroNE.GetByID(e2.Parameter.Field<int>("IdObjeto").ToString());
@@ -594,6 +600,8 @@ namespace aaaaaaaaaaaaaa
                 {
                     dialogBuscar.Dismiss();
                 };
+                // Cancelling frees the search for the next one and the rotation.
+                btnCancelBuscar.Click += dialogBuscar_Cancelar;
 
                 dialogBuscar.Show();
             }

@@ -163,6 +163,7 @@ namespace aaaaaaaaaaaaaa
                     bGuardando = false;
                     dialogConfirmacion.Dismiss();
                 };
+                dialogConfirmacion.Show();
             }            
         }        
     }

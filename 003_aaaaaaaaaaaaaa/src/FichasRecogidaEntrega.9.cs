@@ -704,17 +704,12 @@ namespace aaaaaaaaaaaaaa
         public void GuardarEvento(object sender, EventArgs ev) => GuardarFichaGeneral(true);
 
         /// <summary>
-        /// Reopens a closed pickup or delivery: it goes back to planned (state 2) and open, is
-        /// saved locally, and the data page is loaded again.
+        /// Reopens a closed pickup or delivery as RegenerarRecogida does: after its confirmation the
+        /// close data are cleared, and the job is saved and sent.
         /// </summary>
         public void ReAbrirEvento(object sender, EventArgs ev)
         {
-            DataRow drFicha = tipoTrabajo == 1 ? oRecogidaNE.GetRecogida(IDPrincipal) : oEntregaNE.GetEntrega(IDPrincipal);
-            Global.GenerarIDSincroModificacion(drFicha, false);
-            drFicha.SetField(tipoTrabajo == 1 ? "IdObjEstadoRecogida" : "IdObjEstadoEntrega", 2);
-            drFicha.SetField("cerrada", (byte)0);
-            Global.GuardarCambiosLocalesGeneralDirecto(false);
-            CargarFichaDatosRecogidaEntrega(null);
+            RegenerarRecogida();
         }
 
         /// <summary>Marks the field that has the focus, as the other forms do.</summary>

@@ -227,6 +227,50 @@ namespace aaaaaaaaaaaaaa
 			}
 		}
 
-        private void BtnGuardarCierre_Click(object sender, EventArgs e) => OnClickGuardarCierre(null);
+		/// <summary>
+		/// Checks the close as the corrective's does: the technician's pad must be signed, and the
+		/// client's too when the configuration makes it compulsory for pickups or deliveries. Then it
+		/// fixes the rotation, opens the progress bar and waits for any running sync before
+		/// OnClickGuardarCierre saves; that method's end releases all of it and bCerrando, which
+		/// blocks a second tap meanwhile.
+		/// </summary>
+		private async void BtnGuardarCierre_Click(object sender, EventArgs e)
+		{
+			try
+			{
+				if(!bCerrando)
+				{
+					bCerrando = true;
+					bool valido = true;
+					if(mSignature.IsBlank)
+					{
+						valido = false;
+						Toast.MakeText(oActivity, "La firma del técnico no puede estar vacia", ToastLength.Short).Show();
+					}
+					ConfigNE.eTipoDocumento tipoDocumento = tipoTrabajo == 1 ? ConfigNE.eTipoDocumento.Recogida : ConfigNE.eTipoDocumento.Entrega;
+					if(ConfigNE.EsObligatoriaFirmaCliente(tipoDocumento) && mSignatureCliente.IsBlank)
+					{
+						valido = false;
+						Toast.MakeText(oActivity, "La firma del cliente es obligatoria", ToastLength.Long).Show();
+					}
+
+					if(valido)
+					{
+						Global.FijarRotacion(oActivity);
+						UIHelper.CrearProgressBar("Telrator", "Guardando cierre, por favor espere...", 0, false, false, "Ocultar");
+						await Global.EsperarTareaSincronizacion();
+						OnClickGuardarCierre(null);
+					}
+					else
+					{
+						bCerrando = false;
+					}
+				}
+			}
+			catch(Exception ex)
+			{
+				Toast.MakeText(oActivity, ex.Message, ToastLength.Short).Show();
+			}
+		}
 	}
 }

@@ -147,10 +147,9 @@ namespace aaaaaaaaaaaaaa
                                     dFechaHastaMaxRecogidas = r.Field<DateTime>("FechaPrevista");
                                 }
                                 // The lower bound is taken from FechaPrevistaFin while the upper
-                                // bound uses FechaPrevista. Rows are filtered only on
-                                // FechaPrevista, so a row with a null FechaPrevistaFin makes
-                                // Field<DateTime> throw and the method returns false.
-                                if (r.Field<DateTime>("FechaPrevistaFin") < dFechaDesdeMinRecogidas)
+                                // bound uses FechaPrevista; a row with no FechaPrevistaFin leaves
+                                // the lower bound as it is.
+                                if (r["FechaPrevistaFin"] != DBNull.Value && r.Field<DateTime>("FechaPrevistaFin") < dFechaDesdeMinRecogidas)
                                 {
                                     dFechaDesdeMinRecogidas = r.Field<DateTime>("FechaPrevistaFin");
                                 }
@@ -178,9 +177,9 @@ namespace aaaaaaaaaaaaaa
                                 {
                                     dFechaHastaMaxEntregas = r.Field<DateTime>("FechaPrevista");
                                 }
-                                // As in the pickup branch, a null FechaPrevistaFin on a dated row
-                                // throws here.
-                                if (r.Field<DateTime>("FechaPrevistaFin") < dFechaDesdeMinEntregas)
+                                // As in the pickup branch, a row with no FechaPrevistaFin leaves
+                                // the lower bound as it is.
+                                if (r["FechaPrevistaFin"] != DBNull.Value && r.Field<DateTime>("FechaPrevistaFin") < dFechaDesdeMinEntregas)
                                 {
                                     dFechaDesdeMinEntregas = r.Field<DateTime>("FechaPrevistaFin");
                                 }
@@ -201,6 +200,32 @@ namespace aaaaaaaaaaaaaa
 
                 return bCambiosCargados;
             }
+
+        /// <summary>
+        /// The card of a pickup or delivery (request 1000) has closed. For a job it opened new
+        /// ("nuevo") the date range is taken again from the jobs (CargarCambios); then the list is
+        /// read and filtered again over the range (FinIniciarActualizarLista), so the new job shows.
+        /// </summary>
+        protected override async void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            try
+            {
+                base.OnActivityResult(requestCode, resultCode, data);
+                if (resultCode == Result.Ok && requestCode == 1000 && data != null)
+                {
+                    if (data.GetBooleanExtra("nuevo", false) && await CargarCambios(data))
+                    {
+                        titulofiltro = "[ " + dFechaDesdeActual.ToShortDateString2() + " - " + dFechaHastaActual.ToShortDateString2() + " ]";
+                        configureActionBar();
+                    }
+                    FinIniciarActualizarLista("OK");
+                }
+            }
+            catch (Exception ex)
+            {
+                Datos.Consola.WriteLine("Error al actualizar el listado:" + ex.Message);
+            }
+        }
 
 
 

@@ -73,6 +73,14 @@ namespace aaaaaaaaaaaaaa
             }
         }
 
+        /// <summary>Tells the list the card was opened from (request 1000) how it leaves: "nuevo" for a
+        /// job opened new, and intEstadoGuardado.</summary>
+        public override void Finish()
+        {
+            SetResult(Result.Ok, new Intent().PutExtra("nuevo", Intent.GetIntExtra("intIDContenido", 0) == 0).PutExtra("intEstadoGuardado", intEstadoGuardado));
+            base.Finish();
+        }
+
         /// <summary>The form of the job: one per job, made on its first tab and kept for the others. Its
         /// layout is this activity's, which the header save icon saves the general page for.</summary>
         private FichasRecogidaEntrega Ficha(View pView)

@@ -16,11 +16,11 @@ namespace Tests
         static readonly string[] AbrirRecogida = Con(Entrar, "tap btnRecogidaEntrega", "tap lstRecogidasEntregas 0 imgEntrarRecogidaEntrega", "tap btnDialogConfirmacionNO");
 
         [Fact]
-        public void ElTecnicoAnotaLaRecogida_LaGuardaYSincroniza()
+        public void ElTecnicoAnotaLaRecogida_LaGuardaConElIconoDeCabeceraYSincroniza()
         {
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, Con(AbrirRecogida,
-                "type txtObservacion Retirados 2 extintores del garaje", "tap bt_guardar", "tap btnCerrarMainTab",
+                "type txtObservacion Retirados 2 extintores del garaje", "tap save_icon_header", "tap btnCerrarMainTab",
                 "tap imgActualizarIcono", "wait 4", "tap lstRecogidasEntregas 0 imgEntrarRecogidaEntrega"));
 
             Assert.Contains("Los datos se han guardado correctamente", pantalla);
@@ -54,46 +54,68 @@ namespace Tests
         }
 
         [Fact]
-        public void ElTecnicoCreaUnaRecogidaConSuFechaPrevista_YLlegaAlServidor()
+        public void ElTecnicoCreaUnaRecogidaBuscandoClienteYCentro_LlegaAlServidorYSaleEnLaLista()
         {
+            // Today, before RE26-00001's day, which alone makes the list's range when it opens.
+            string hoy = DateTime.Today.ToString("dd/MM/yyyy");
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, Con(Entrar,
-                "tap btnRecogidaEntrega", "tap imgAñadirIcono", "pick cmbCliente 1", "pick comboCentro 1", "pick cmbTipoEquipamiento 1",
+                "tap btnRecogidaEntrega", "tap imgAñadirIcono", "tap btnBuscarCliente", "type ednombrebusqueda Comunidad", "pick ednombrebusqueda 0",
+                "tap btnBuscarCentro", "type ednombrebusqueda Edif", "pick ednombrebusqueda 0", "wait 2", "pick cmbTipoEquipamiento 1",
                 "pick cmbAlmacen 1", "type txtDescripcion Recogida nueva de extintores", "tap txtFechaPrevista",
-                "type datepickerFechaPrevista 16/12/2026", "type timepickerFechaPrevista 10:30", "tap btnAceptar", "tap bt_guardar", "wait 3"));
+                "type datepickerFechaPrevista " + hoy, "type timepickerFechaPrevista 10:30", "tap btnAceptar", "tap bt_guardar", "wait 3",
+                "tap btnCerrarMainTab"));
 
+            Assert.Contains("[0] 1001 Comunidad de Propietarios Las Palmeras", Tras(pantalla, "type ednombrebusqueda Comunidad"));
+            Assert.Contains("cmbCliente               Spinner \"Comunidad de Propietarios Las Palmeras\"", Paso(pantalla, "pick ednombrebusqueda 0"));
+            Assert.Contains("-- dialog \"Buscar Centro\" --", Paso(pantalla, "tap btnBuscarCentro"));
+            Assert.Contains("cmbCentro                Spinner \"Edificio Las Palmeras\"", Paso(pantalla, "wait 2"));
             Assert.Contains("toast: Los datos se han guardado correctamente", pantalla);
-            Assert.Contains("txtFechaPrevista         TextView \"16/12/2026 10:30\"", Tras(pantalla, "wait 3"));
+            Assert.Contains("txtFechaPrevista         TextView \"" + hoy + " 10:30\"", Paso(pantalla, "wait 3"));
             XElement nueva = Filas(carpeta, "Recogida").Single(f => Campo(f, "descripcion") == "Recogida nueva de extintores");
-            Assert.StartsWith("2026-12-16T10:30:00", Campo(nueva, "FechaPrevista"));
+            Assert.StartsWith(DateTime.Today.ToString("yyyy-MM-dd") + "T10:30:00", Campo(nueva, "FechaPrevista"));
             Assert.Equal("1", Campo(nueva, "IdObjCentro"));
             Assert.Equal("1", Campo(nueva, "IdObjEstadoRecogida"));
             Assert.NotEqual("", Campo(nueva, "codigo"));
-            Assert.Contains("txtCodigo                TextView \"" + Campo(nueva, "codigo") + "\"", Tras(pantalla, "wait 3"));
+            Assert.Contains("txtCodigo                TextView \"" + Campo(nueva, "codigo") + "\"", Paso(pantalla, "wait 3"));
+            string lista = Tras(pantalla, "tap btnCerrarMainTab");
+            Assert.Contains("lstRecogidasEntregas     ListView, 2 rows", lista);
+            Assert.Contains("[0] " + Campo(nueva, "codigo") + " | " + hoy + " 10:30", lista);
         }
 
         [Fact]
-        public void ElTecnicoAgregaEquiposDeLaListaYPorCodigo_QuitaUno_MarcaOtroRecogido_YAgregaUnoPropio()
+        public void ElTecnicoAgregaEquiposDeLaListaYPorCodigo_QuitaDos_MarcaOtroRecogido_YAgregaYQuitaPropios()
         {
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, Con(AbrirRecogida,
                 "tap btnDos", "tap btnAgregarEquipo", "tap lstListado 0 Seleccionar", "tap Aceptar", "tap Si",
+                "tap btnEliminarFila", "tap btnaceptar",
                 "hold EXT-0003", "back", "tap EXT-0003", "tap btnQuitarEquipo", "tap btnaceptar",
                 "tap buttonAgregarEquipo", "tap btnAceptar", "scan EXT-0003", "tap Completado",
                 "tap btnTres", "tap btnAgregarEquipoPropio", "tap lstListado 0 Seleccionar", "tap Aceptar", "tap Si",
+                "tap btnAgregarBarecodeEquipoPropio2", "type txtLecturaEditText EXT-0031", "enter txtLecturaEditText", "tap btnCancelar",
+                "tap lstMateriales 0", "tap btnQuitarEquipoPropio", "tap btnaceptar",
                 "tap btnUno", "tap bt_guardar", "wait 3", "tap btnDos"));
 
             Assert.Contains("[0] Seleccionar | EXT-0003 | Extintor polvo ABC 9 kg | PS-3310", Tras(pantalla, "tap btnAgregarEquipo"));
-            Assert.Contains("== DetalleRevisionEquipo", Tras(pantalla, "hold EXT-0003"));
-            Assert.DoesNotContain("EXT-0003", Paso(pantalla, "tap btnaceptar"));
+            string detalle = Paso(pantalla, "hold EXT-0003");
+            Assert.Contains("== DetalleRevisionEquipo", detalle);
+            Assert.Contains("[3] > Anomalias encontradas en el equipamiento", detalle);
+            Assert.DoesNotContain("toast", detalle);
+            Assert.DoesNotContain("TextView \"EXT-0003\"", Paso(pantalla, "tap buttonAgregarEquipo"));
+            Assert.Contains("[1] EXT-0031 | Extintor CO2 2 kg | C-0931", Paso(pantalla, "enter txtLecturaEditText"));
+            string propios = Paso(pantalla, "tap btnaceptar");
+            Assert.Contains("lstMateriales            ListView, 1 rows", propios);
+            Assert.Contains("[0] EXT-0031 | ", propios);
             string equipos = Tras(pantalla, "tap btnDos");
             Assert.Contains("CheckedTextView \"Completado\" [x]", equipos);
             Assert.Contains("TextView \"EXT-0003\"", equipos);
+            Assert.DoesNotContain("EXT-0002", equipos);
 
             XElement[] enlaces = Filas(carpeta, "RecogidaEquipamiento").Where(f => Campo(f, "IdObjRecogida") == "1").ToArray();
-            Assert.Equal("1", Campo(enlaces.Single(f => Campo(f, "IdObjEquipamiento") == "3"), "completado"));
-            Assert.Single(enlaces, f => Campo(f, "IdObjEquipamiento") == "4");
-            Assert.Single(Filas(carpeta, "RecogidaEquipamientoPropio"), f => Campo(f, "IdObjRecogida") == "1" && Campo(f, "IdObjEquipamiento") == "1");
+            Assert.Equal("1", Campo(Assert.Single(enlaces), "completado"));
+            Assert.Equal("4", Campo(enlaces[0], "IdObjEquipamiento"));
+            Assert.Equal(new[] { "31" }, Filas(carpeta, "RecogidaEquipamientoPropio").Where(f => Campo(f, "IdObjRecogida") == "1").Select(f => Campo(f, "IdObjEquipamiento")).ToArray());
         }
 
         [Fact]
@@ -117,6 +139,27 @@ namespace Tests
             Assert.Equal("Retirado el extintor", Campo(recogida, "observaciontecnico"));
             Assert.StartsWith("iVBOR", Campo(recogida, "firma"));
             Assert.StartsWith("iVBOR", Campo(recogida, "firmacliente"));
+        }
+
+        [Fact]
+        public void SinFirmaDelTecnicoNoSeCierra_YLaRecogidaCerradaSeReabreEnElServidor()
+        {
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(AbrirRecogida,
+                "tap btnCuatro", "type etDniCliente 12345678Z", "tap btnGuardarCierre", "wait 1",
+                "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierre", "wait 3",
+                "tap btnUno", "tap btnReAbrir", "tap btnAceptarConfirmacion", "wait 3"));
+
+            Assert.Contains("toast: La firma del técnico no puede estar vacia", pantalla);
+            Assert.DoesNotContain("se ha guardado correctamente", Paso(pantalla, "wait 1"));
+            Assert.Contains("toast: El cierre de la recogida se ha guardado correctamente", pantalla);
+            Assert.Contains("Estado: Finalizado por el técnico", Paso(pantalla, "tap btnUno"));
+            Assert.Contains("toast: La recogida se re abrio correctamente", Paso(pantalla, "tap btnAceptarConfirmacion"));
+            XElement recogida = Filas(carpeta, "Recogida").Single(f => Campo(f, "codigo") == "RE26-00001");
+            Assert.Equal("2", Campo(recogida, "IdObjEstadoRecogida"));
+            Assert.Equal("2", Campo(recogida, "cerrada"));
+            Assert.Equal("", Campo(recogida, "dnicliente"));
+            Assert.Equal("", Campo(recogida, "firma"));
         }
 
         [Fact]

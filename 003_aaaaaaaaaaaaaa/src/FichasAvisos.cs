@@ -16,6 +16,7 @@ namespace aaaaaaaaaaaaaa
     /// The pages of a notice (Aviso) in MainTabsAvisos, filled by CargadorFichas: its data (and its
     /// close), its activities, its messages, its documents, and a preview of it in the page's web
     /// view. Every change goes through AvisoNE; the page is then loaded again and the changes sent.
+    /// A locked notice (bBloqueado: pre-closed, closed or dismissed) is shown read-only.
     /// </summary>
     public class FichasAvisos
     {
@@ -46,6 +47,7 @@ namespace aaaaaaaaaaaaaa
             ((TextView)oView.FindViewById(Resource.Id.txtFechaRegistroAviso)).Text = drAviso["FechaRegistro"] == DBNull.Value ? "" : drAviso.Field<DateTime>("FechaRegistro").ToString("dd/MM/yyyy HH:mm");
             ((TextView)oView.FindViewById(Resource.Id.txtEstadoAviso)).Text = drAviso["IdObjEstadoAviso"] == DBNull.Value ? "" : strEstados[drAviso.Field<int>("IdObjEstadoAviso") - 1];
             ((TextView)oView.FindViewById(Resource.Id.txtDescripcion)).Text = drAviso.Field<string>("Descripcion");
+            oView.FindViewById(Resource.Id.btnCerrarAviso).Visibility = bBloqueado ? ViewStates.Gone : ViewStates.Visible;
             oView.FindViewById(Resource.Id.btnCerrarAviso).Click += BtnCerrarAviso_Click;
         }
 
@@ -53,7 +55,10 @@ namespace aaaaaaaaaaaaaa
 
         public void CargarFichaMensajes() => CargarActividadesMensajes(AvisoNE.TipoAviso.Mensaje);
 
-        /// <summary>Its documents: a row opens it to be removed; the add button takes a photo.</summary>
+        /// <summary>
+        /// Its documents: a row opens its caption to be edited (the document keeps its image) or
+        /// removed; the add button takes a photo.
+        /// </summary>
         public void CargarFichaDocumentos()
         {
             ListView lstAviso = Mostrar(oAvisoNE.GetAvisoDocumentos(IDPrincipal), "fecha", "observacion");
@@ -61,8 +66,11 @@ namespace aaaaaaaaaaaaaa
             {
                 DataRow drDocumento = oAvisoNE.GetDocumento(IDPrincipal, (int)e.Id);
                 if (drDocumento != null)
-                    AbrirDialogo("Documento", drDocumento.Field<string>("observacion"), null, () => oAvisoNE.QuitarDocumento((int)e.Id));
+                    AbrirDialogo("Documento", drDocumento.Field<string>("observacion"),
+                        pTexto => oAvisoNE.EditarDocumento((int)e.Id, IDPrincipal, pTexto, drDocumento.Field<byte[]>("documento")),
+                        () => oAvisoNE.QuitarDocumento((int)e.Id));
             };
+            oView.FindViewById(Resource.Id.btnAgregarAviso).Visibility = bBloqueado ? ViewStates.Gone : ViewStates.Visible;
             oView.FindViewById(Resource.Id.btnAgregarAviso).Click += BtnAgregarDocumento_Click;
         }
 
@@ -91,6 +99,7 @@ namespace aaaaaaaaaaaaaa
                         pTexto => oAvisoNE.EditarActividadMensaje(intIdActividad, "", pTexto),
                         () => oAvisoNE.QuitarActividadMensaje(intIdActividad));
             };
+            oView.FindViewById(Resource.Id.btnAgregarAviso).Visibility = bBloqueado ? ViewStates.Gone : ViewStates.Visible;
             oView.FindViewById(Resource.Id.btnAgregarAviso).Click += (s, e) =>
                 AbrirDialogo(strTitulo, "", pTexto => oAvisoNE.AgregarActividadMensaje(IDPrincipal, "", pTexto, pTipo), null);
         }
@@ -143,14 +152,18 @@ namespace aaaaaaaaaaaaaa
                             oAvisoNE.AgregarDocumento(IDPrincipal, "Firma del cliente", ms.ToArray());
                         }
                     }
-                    oAvisoNE.CerrarAviso(IDPrincipal, DateTime.Now, intEstado);
+                    oAvisoNE.CerrarAviso(IDPrincipal, DateTime.Now.ToDMY(), intEstado);
+                    bBloqueado = true;
                 });
             };
             oDialog.FindViewById(Resource.Id.btnCancelarCierreAviso).Click += delegate { oDialog.Dismiss(); };
             oDialog.Show();
         }
 
-        /// <summary>The entry's text in a dialog: pGuardar (when given) saves the text typed, pEliminar (when given) removes it.</summary>
+        /// <summary>
+        /// The entry's text in a dialog: pGuardar (when given) saves the text typed, pEliminar (when
+        /// given) removes it; on a locked notice it is only shown.
+        /// </summary>
         private void AbrirDialogo(string pTitulo, string pTexto, Action<string> pGuardar, Action pEliminar)
         {
             Dialog oDialog = new Dialog(oActivity);
@@ -158,11 +171,11 @@ namespace aaaaaaaaaaaaaa
             oDialog.SetTitle(pTitulo);
             EditText txtDescripcion = (EditText)oDialog.FindViewById(Resource.Id.txtDescripcionAviso);
             txtDescripcion.Text = pTexto;
-            txtDescripcion.Enabled = pGuardar != null;
+            txtDescripcion.Enabled = pGuardar != null && !bBloqueado;
             Button btnGuardar = (Button)oDialog.FindViewById(Resource.Id.btnGuardarAviso);
             Button btnEliminar = (Button)oDialog.FindViewById(Resource.Id.btnEliminarAviso);
-            btnGuardar.Visibility = pGuardar == null ? ViewStates.Gone : ViewStates.Visible;
-            btnEliminar.Visibility = pEliminar == null ? ViewStates.Gone : ViewStates.Visible;
+            btnGuardar.Visibility = pGuardar == null || bBloqueado ? ViewStates.Gone : ViewStates.Visible;
+            btnEliminar.Visibility = pEliminar == null || bBloqueado ? ViewStates.Gone : ViewStates.Visible;
             btnGuardar.Click += delegate { Guardar(oDialog, () => pGuardar(txtDescripcion.Text)); };
             btnEliminar.Click += delegate { Guardar(oDialog, pEliminar); };
             oDialog.FindViewById(Resource.Id.btnCancelarAviso).Click += delegate { oDialog.Dismiss(); };

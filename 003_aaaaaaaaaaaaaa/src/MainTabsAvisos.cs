@@ -13,7 +13,8 @@ namespace aaaaaaaaaaaaaa
     /// Tab screen of a notice: the caller sends its id (intIDContenido) and code label; the tab
     /// buttons show, through CargadorFichas on one FichasAvisos form per notice, its data, its
     /// activities, its messages, its documents and its preview. A tab whose button layout the
-    /// caller did not send (intIdLayoutBoton...) is hidden.
+    /// caller did not send (intIdLayoutBoton...) is hidden. A notice pre-closed, closed or dismissed
+    /// opens locked (read-only). The header shows the notice's centre, the last sync and the connection.
     /// </summary>
     [Activity(Label = "Avisos")]
     public class MainTabsAvisos : Activity
@@ -25,6 +26,7 @@ namespace aaaaaaaaaaaaaa
         private readonly Dictionary<Button, int> oPaginaBoton = new Dictionary<Button, int>();
         private RelativeLayout panel_contenedor;
         private int intIDContenido;
+        private bool bBloqueado;
 
         protected override void OnCreate(Bundle bundle)
         {
@@ -38,7 +40,15 @@ namespace aaaaaaaaaaaaaa
 
             DataRow drAviso = new AvisoNE().GetAviso(intIDContenido);
             if (drAviso != null)
+            {
                 ((TextView)FindViewById(Resource.Id.lblIntervencionCabCodigo)).Text = drAviso.Field<string>("Codigo");
+                bBloqueado = drAviso["IdObjEstadoAviso"] != DBNull.Value && drAviso.Field<int>("IdObjEstadoAviso") >= (int)AvisoNE.EstadoAviso.PreCerrado;
+                Entidades.Centro oCentro = new CentroNE().GetByID(drAviso.Field<int>("IdObjCentro").ToString());
+                if (oCentro != null)
+                    ((TextView)FindViewById(Resource.Id.lblIntervencionCabZona)).Text = oCentro.Descripcion;
+            }
+            ((TextView)FindViewById(Resource.Id.lblFechaUltimoSync)).Text = "Ultima sincro: " + DataProvider.GetLastSincro().ToString();
+            ((ImageView)FindViewById(Resource.Id.imageView1)).SetImageResource(Sincronizacion.SyncroServiceCliente.Desconectado ? Resource.Drawable.puntorojo : Resource.Drawable.puntoverde);
 
             Button btnUno = (Button)FindViewById(Resource.Id.btnUno);
             Pestana(btnUno, "intIdLayoutBotonUno", Resource.String.aviso_tab_datos, Resource.Layout.Avisos_DatosAvisos);
@@ -83,7 +93,7 @@ namespace aaaaaaaaaaaaaa
                     oBoton.Activated = oBoton == pBoton;
                 CurrentButton = pBoton;
                 intCurrentLayout = intPagina;
-                new CargadorFichas(oNewView, this, intPagina, 0, intIDContenido, null, oDicFichas);
+                new CargadorFichas(oNewView, this, intPagina, 0, intIDContenido, null, oDicFichas, null, null, bBloqueado);
             }
             catch (Exception ex)
             {

@@ -44,6 +44,8 @@ namespace aaaaaaaaaaaaaa
             }
 
             oAdapter = new DetalleRevisionEquipoListViewAdapter(this, oGrupos, Intent.GetBooleanExtra("ModoCorrectivos", false), Intent.GetStringExtra("CodigoRevision") ?? "", oZona, Intent.GetIntExtra("idTipoEquipamientoSistema", 0));
+            // The revision code the rated anomalies are written under (the constructor keeps it only in corrective mode).
+            oAdapter.CodigoRevision = Intent.GetStringExtra("CodigoRevision") ?? "";
             lstDetalle = new ExpandableListView(this) { Id = Resource.Id.lstDetalleRevisionEquipo };
             lstDetalle.SetAdapter(oAdapter);
             SetContentView(lstDetalle);

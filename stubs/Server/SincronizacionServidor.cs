@@ -2,6 +2,7 @@
 // sends back. New rows get server ids (and documents their codes); the answer repeats each of
 // them with IdCliente = the client's id and IdServer = the new one, which is how the app finds
 // and renumbers its rows, and the returns DataSet carries the codes (DataService.ActualizarRetornos).
+// The planned revisions follow the pre-close that reaches their Revision rows.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -99,7 +100,38 @@ namespace Negocio.WebReference
                         && (c.DataType == typeof(int) || c.DataType == typeof(long)) && Convert.ToInt64(rs[c]) < 0
                         && mapa.TryGetValue((c.ColumnName.Substring(5).TrimStart('_').ToLower(), AlmacenServidor.Clave(rs[c])), out object id))
                         rs[c] = Convert.ChangeType(id, c.DataType);
+            PreCierres(tocadas);
             return eco;
+        }
+
+        /// <summary>
+        /// The planned revisions (RevisionesPlanificadasTecnico, RevisionPlanificadaTecnico) of the
+        /// Revision rows changed follow their pre-close as the app reads it from those rows
+        /// (RevisionNE.EstaPreCerradaRevision): pre-closed while a row of the code has precerrado 1
+        /// and none 2 (reopened).
+        /// </summary>
+        static void PreCierres(List<DataRow> tocadas)
+        {
+            DataTable revisiones = AlmacenServidor.Ds.Tables["Revision"];
+            var codigos = tocadas.Where(r => r.RowState != DataRowState.Deleted && r.Table == revisiones && r["codigo"] is string).Select(r => (string)r["codigo"]).Distinct().ToList();
+            foreach (string codigo in codigos)
+            {
+                var estados = revisiones.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && r["codigo"] as string == codigo && r["precerrado"] != DBNull.Value)
+                    .Select(r => Convert.ToInt32(r["precerrado"])).ToList();
+                byte precerrado = (byte)(estados.Contains(1) && !estados.Contains(2) ? 1 : 0);
+                foreach (string tabla in new[] { "RevisionesPlanificadasTecnico", "RevisionPlanificadaTecnico" })
+                {
+                    DataTable t = AlmacenServidor.Ds.Tables[tabla];
+                    if (t == null)
+                        continue;
+                    foreach (DataRow p in t.Rows)
+                        if (p.RowState != DataRowState.Deleted && p["codigo"] as string == codigo && !Equals(p["PreCerrado"], precerrado))
+                        {
+                            p["PreCerrado"] = precerrado;
+                            AlmacenServidor.MarcarCambio(tabla, p["IdObjeto"], false);
+                        }
+                }
+            }
         }
 
         /// <summary>The store's table for a table of changes: made from it when the store has none,

@@ -1,4 +1,4 @@
-// The device's commands (one a line):
+// Stands in for the phone's touch screen, keys, sensors and network: the device's commands (one a line):
 //   tap <id|text>          tap a view, a dialog button, a dialog list item or an open menu's item
 //   tap <list> <n> [id]    tap row n of a list, or the view id (or text) inside that row (g.c id: in an expandable list)
 //   type <id> <text>       put text into a field (replacing what it had); a date (16/12/2026) into a
@@ -15,7 +15,7 @@
 //   gps <lat> <lon>        the device is at this position (the location providers and their listeners)
 //   push <title> | <body> | key=value ...
 //                          a push message to the app's messaging service (no title and body: data only)
-//   wifi on|off            switch the device's network (the app's connectivity checks)
+//   wifi on|off            switch the device's network (the app's connectivity checks and its calls to the server)
 //   screen                 show the screen again
 //   wait [seconds]         let the app run a while (default 2 s), then show the screen
 //   quit                   switch the device off

@@ -1,8 +1,8 @@
-// The phone's screen as text: the top activity (its title, visible views with their id name,
-// text and state, list rows drawn by the adapter, pickers, signature pads, a web view's text,
-// options menu), the open dialogs with their buttons (those over the top activity, then those left
-// open over the activities below it), an open context menu, the toasts shown and the errors the
-// app let through.
+// Stands in for the phone's screen, shown as text: the top activity (its title, visible views with
+// their id name, text and state, list rows drawn by the adapter, pickers, signature pads, a web
+// view's text, options menu), the open dialogs with their buttons (those over the top activity,
+// then those left open over the activities below it), an open context menu, the toasts shown and
+// the errors the app let through.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;

@@ -4,7 +4,8 @@
 // DataSet, [X] gzip of an XML-serialized DataSet, [B] gzip of a BinaryFormatter DataSet, [P] gzip
 // of a ProtoBuf.Data.DataSerializer DataSet. Settings: TECNICOS_SERVER_DIR (the store's folder),
 // TECNICOS_SERVER_URL (the Url it starts with) and TECNICOS_SERVER_UNREACHABLE=1 (every call
-// throws WebException, as a server that can't be reached, so the app works offline).
+// throws WebException, as a server that can't be reached, so the app works offline). The phone's
+// network off (the device's "wifi off") makes every call throw the same way.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -40,7 +41,7 @@ namespace Negocio.WebReference
         static void Conexion()
         {
             string s = Environment.GetEnvironmentVariable("TECNICOS_SERVER_UNREACHABLE");
-            if (s == "1" || string.Equals(s, "true", StringComparison.OrdinalIgnoreCase))
+            if (s == "1" || string.Equals(s, "true", StringComparison.OrdinalIgnoreCase) || !Android.StandIn.Phone.WifiConectado)
                 throw new WebException("ConnectFailure (Network is unreachable)", WebExceptionStatus.ConnectFailure);
         }
 
@@ -250,6 +251,7 @@ namespace Negocio.WebReference
 
         public byte[][] GetDatosRevisionCentro2Multiple(string usuario, string password, int idCentro, DateTime fechaRevision, int[] idPeriodicidades, int[] idZonas, string codigoRevision, ref string[] fechasUltimaSincronizacion, ref string mensaje)
         {
+            Conexion();
             var resultado = new List<byte[]>();
             for (int i = 0; i < (idZonas ?? new int[0]).Length; i++)
             {

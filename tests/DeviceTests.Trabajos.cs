@@ -24,9 +24,9 @@ namespace Tests
         }
 
         [Fact]
-        public void ElFiltroDejaLosTrabajosDelEstadoElegido_YTodasLosDevuelveEnOrdenDeFecha()
+        public void TrasSincronizarElFiltroDejaLosTrabajosDelEstadoElegido_YTodasLosDevuelveEnOrdenDeFecha()
         {
-            string pantalla = Usar(Con(Entrar,
+            string pantalla = Usar(Con(Entrar, "tap imgActualizarTodoIcono", "wait 3",
                 "tap btnFiltrar", "tap firmadas", "tap BtnConfirmar", "wait 1", "tap btnFiltrar", "tap todas", "tap BtnConfirmar", "wait 1"));
             int firmadas = pantalla.IndexOf("> tap btnFiltrar", pantalla.IndexOf("> tap firmadas", StringComparison.Ordinal), StringComparison.Ordinal);
             Assert.Contains("ListView, 0 rows", pantalla.Substring(0, firmadas));
@@ -60,7 +60,7 @@ namespace Tests
             Assert.DoesNotContain("app error", pantalla);
             Assert.Contains("txtMessage               TextView \"Tiene trabajos nuevos\"", pantalla);
             string tras = Tras(pantalla, "tap btnAceptar");
-            Assert.Matches("Iniciando sincronización con el servidor[\\s\\S]*toast: Termine de sincronizar las revisiones", tras);
+            Assert.Matches("Iniciando sincronización con el servidor[\\s\\S]*toast: La sincronización de las revisiones ha terminado", tras);
         }
     }
 }

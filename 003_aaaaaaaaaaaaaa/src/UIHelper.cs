@@ -2118,6 +2118,7 @@ namespace aaaaaaaaaaaaaa
         public static void ModificarPassword(Activity pActivity, string pMensaje)
         {
             EditText txtPassword = new EditText(pActivity) { Hint = "Nueva contraseña", Id = Resource.Id.txtNuevaPassword };
+            txtPassword.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationPassword;
             new AlertDialog.Builder(pActivity)
                 .SetTitle("Modificar contraseña")
                 .SetMessage(pMensaje)

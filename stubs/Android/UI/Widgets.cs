@@ -56,7 +56,13 @@ namespace Android.Widget
         public string Hint { get; set; }
         public string Error { get; set; }
         public void SetError(string error, Android.Graphics.Drawables.Drawable icon) => Error = error;
-        public InputTypes InputType { get; set; }
+        InputTypes tipoEntrada;
+        /// <summary>The field's input type: a text password variation hides the text, as the layout's inputType does.</summary>
+        public InputTypes InputType
+        {
+            get => tipoEntrada;
+            set { tipoEntrada = value; Oculto = (value & (InputTypes)0xFF0) == InputTypes.TextVariationPassword; }
+        }
         public ImeAction ImeOptions { get; set; }
         public GravityFlags Gravity { get; set; }
         public float TextSize { get; set; } = 14;

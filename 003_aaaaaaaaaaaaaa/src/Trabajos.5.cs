@@ -1234,7 +1234,7 @@ namespace aaaaaaaaaaaaaa
 
                         ListView oListView = FindViewById<ListView>(Resource.Id.list);
                         lvItems = oListView;
-                        adapter = new DraggablePlanningListAdapter(this, oListTrabajos.Cast<object>().ToList());
+                        adapter = new AdaptadorTrabajos.AdaptadorRevisionesSincro(this, oListTrabajos.Cast<object>().ToList());
                         adapter.CorrectivoClickEvent += ImagenCorrectivoClick;
                         adapter.AvisoClickEvent += ImagenAvisoClick;
                         adapter.RecogidaClickEvent += ImagenRecogidaClick;

@@ -99,5 +99,23 @@ namespace Tests
             Assert.Equal("Cuarto de calderas", Zona("Z04")["descripcion"]);
             Assert.Equal(idServidor, Convert.ToInt32(Zona("Z04")["IdObjeto"]));
         }
+
+        [Fact]
+        public void LosCambiosQueSeEnvianConUnaFilaBorrada_MarcanComoInsertadaLaFilaDeIdTemporalQueNoLoEstaba()
+        {
+            DataSet ds = new DataSet("Datos");
+            DataTable zonas = AlmacenLocal.Tabla(ds, "Zona", ("descripcion", typeof(string)));
+            DataRow borrada = zonas.Rows.Add(3, 3, 3, "Sotano");
+            DataRow nueva = zonas.Rows.Add(-1, -1, -1, "Cuarto de calderas");
+            ds.AcceptChanges();
+            borrada.Delete();
+            nueva["descripcion"] = "Cuarto de calderas norte";
+
+            int filas = 0, capturas = 0;
+            bool gps = false, actividad = false;
+            Sincronizacion.SyncroServiceCliente.ControlarDatosEnviados(ref ds, ref filas, ref capturas, ref gps, ref actividad);
+            Assert.Equal(DataRowState.Added, nueva.RowState);
+            Assert.Equal(DataRowState.Deleted, borrada.RowState);
+        }
     }
 }

@@ -3159,7 +3159,7 @@ namespace Sincronizacion
                         //Volver a marcar como insertadas las filas con id temporal que no figuran como insertadas
                         try
                         {
-                            DataRow[] drRows = dtAux.AsEnumerable().Where(x => x.RowState != DataRowState.Added && x.Field<int>("IdObjeto") < 0).Select(dr => dr).ToArray();
+                            DataRow[] drRows = dtAux.AsEnumerable().Where(x => x.RowState != DataRowState.Added && x.RowState != DataRowState.Deleted && x.Field<int>("IdObjeto") < 0).Select(dr => dr).ToArray();
                             foreach (DataRow dr in drRows)
                             {
                                 try

@@ -1531,6 +1531,37 @@ namespace aaaaaaaaaaaaaa
                         }
                         #endregion
 
+                        // A closed order (cerrada 1, or states 3 and 4) or a blocked one opens
+                        // locked, as its other tabs do: cerrada 2 stays editable, and a technician
+                        // who may not create work edits only the notes.
+                        byte cerrada = drAccionCorrectiva.Field<byte>("cerrada");
+                        int estado = drAccionCorrectiva.Field<int>("IdObjEstadoCorrectivo");
+                        if (estado == 3 || estado == 4)
+                        {
+                            cerrada = 1;
+                        }
+
+                        bool able = cerrada == 2 || !Convert.ToBoolean(cerrada);
+                        if (!TecnicoNE.PuedeCrearTrabajo())
+                        {
+                            able = false;
+                            bSoloOservaciones = true;
+                        }
+
+                        if (bBloqueado)
+                        {
+                            able = false;
+                        }
+
+                        bEditable = able;
+                        txtDescripcionProblema.Enabled = able;
+                        txtNotas.Enabled = able || bSoloOservaciones;
+                        txtPersonaContacto.Enabled = able;
+                        txtTelefono.Enabled = able;
+                        txtEmail.Enabled = able;
+                        txtReferenciaExterna.Enabled = able;
+                        oView.FindViewById<View>(Resource.Id.btnConfiguracionCorrectivos).Enabled = able || bSoloOservaciones;
+
                         //Compruebo si todos los campos obligatorios han sido rellenados
                         ValidarObligatorio(txtDescripcionProblema.Text);
 

@@ -22,6 +22,13 @@ namespace aaaaaaaaaaaaaa
                 return;
             }
 
+            // An equipment is decommissioned once within the order.
+            if (oAccionCorrectivaNE.TieneBajaEquipo(IDPrincipal, idEquipamiento))
+            {
+                Consola.MostrarMensaje("El equipo seleccionado ya se encuentra dado de baja", "Telrator", 0, true, false, false, false);
+                return;
+            }
+
             Dialog dialogConfirmacion = new TelratorDialog(oActivity, 1);
             dialogConfirmacion.SetTitle("Eliminar");
             dialogConfirmacion.SetCancelable(true);

@@ -526,9 +526,21 @@ namespace aaaaaaaaaaaaaa
 
         private void OnIconoEquipoClick(object sender, EventArgs e) => FotoEquipo_Click(sender, e);
 
+        /// <summary>
+        /// A long press selects the equipment and opens its form, as the equipment list of a
+        /// revision does in corrective and installation mode.
+        /// </summary>
         private void OnEquipoItemLongClick(object sender, AdapterView.ItemLongClickEventArgs e)
         {
-            // Nothing in the first commit says what this does.
+            try
+            {
+                oEquiposAdapter.SetSelectedItem(e.Position, false);
+                AbrirPantallaAgregarEquipo(null, oEquiposAdapter.getSelectedId(), oTipoEquipamiento);
+            }
+            catch (Exception ex)
+            {
+                Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
+            }
         }
     }
 }

@@ -321,7 +321,7 @@ namespace aaaaaaaaaaaaaa
                                     }
                                 case (int)Constantes.IMAGEN_ACCION_CORRECTIVA_CAMARA:
                                     {
-                                        var oAuxListView = (ListView)oView.FindViewById(Resource.Id.lstAsistencia);
+                                        var oAuxListView = (ListView)oView.FindViewById(Resource.Id.lstImagenes);
                                         if (oAuxListView != null) { ((GeneralListViewAdapter<DataRow>)oAuxListView.Adapter).ActualizarListaItems(oAccionCorrectivaNE.GetImagenes(IDPrincipal)); }
                                         break;
                                     }

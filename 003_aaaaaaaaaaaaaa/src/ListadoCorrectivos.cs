@@ -1596,6 +1596,37 @@ namespace aaaaaaaaaaaaaa
                 }
             }
         }
+
+        /// <summary>
+        /// Whether an order is in the state the list's filter asks for (the index of its radio
+        /// button): Creados (0) and Todos (2) take every state, Finalizados (1) and Firmados (3)
+        /// the orders the technician finished (3), Enviados (4) those closed in the office (4),
+        /// which AccionCorrectivaNE.GetAll leaves out of the list.
+        /// </summary>
+        private static bool EnFiltroEstado(DataRow oCorrectivo, int estado)
+        {
+            int estadoCorrectivo = oCorrectivo.Field<int>("IdObjEstadoCorrectivo");
+            switch (estado)
+            {
+                case 1:
+                case 3:
+                    return estadoCorrectivo == (int)CorrectivoEstados.Completado;
+                case 4:
+                    return estadoCorrectivo == (int)CorrectivoEstados.CompletadoOFI;
+                default:
+                    return true;
+            }
+        }
+
+        /// <summary>
+        /// Whether an order has no planned date: none, or DateTime.MinValue, which the data page
+        /// stores for an order saved without one.
+        /// </summary>
+        private static bool SinFechaPrevista(DataRow oCorrectivo)
+        {
+            return oCorrectivo["FechaPrevista"] == DBNull.Value || oCorrectivo.Field<DateTime>("FechaPrevista") == DateTime.MinValue;
+        }
+
         #region Pruebas
         private void ImgActualizarIcono_LongClick(object sender, Android.Views.View.LongClickEventArgs e)
         {
@@ -1703,13 +1734,13 @@ namespace aaaaaaaaaaaaaa
                             switch (estado)
                             {
                                 case 0: //creados
-                                    query = ListaCorrectivosNuevaFuente.AsEnumerable().Where(x => x["FechaPrevista"] != DBNull.Value).Where(oCorrectivo => idCentro.Contains(oCorrectivo.Field<int>("IdObjCentro")) && oCorrectivo.Field<DateTime>("FechaPrevista").Date >= dFechaDesde.Date && oCorrectivo.Field<DateTime>("FechaPrevista").Date <= dFechaHasta.Date && idCentro.Contains(oCorrectivo.Field<int>("IdObjCentro")));
+                                    query = ListaCorrectivosNuevaFuente.AsEnumerable().Where(x => !SinFechaPrevista(x)).Where(oCorrectivo => idCentro.Contains(oCorrectivo.Field<int>("IdObjCentro")) && oCorrectivo.Field<DateTime>("FechaPrevista").Date >= dFechaDesde.Date && oCorrectivo.Field<DateTime>("FechaPrevista").Date <= dFechaHasta.Date && idCentro.Contains(oCorrectivo.Field<int>("IdObjCentro")));
                                     break;
                                 case 1://finalizados
                                 case 2://todos
                                 case 3://firmado
                                 case 4://enviado
-                                    query = ListaCorrectivosNuevaFuente.AsEnumerable().Where(x => x["FechaPrevista"] != DBNull.Value).Where(oCorrectivo => oCorrectivo.Field<DateTime>("FechaPrevista").Date >= dFechaDesde.Date && oCorrectivo.Field<DateTime>("FechaPrevista").Date <= dFechaHasta.Date && oCorrectivo.Field<int>("IdObjEstadoCorrectivo").Equals(estado) && idCentro.Contains(oCorrectivo.Field<int>("IdObjCentro")));
+                                    query = ListaCorrectivosNuevaFuente.AsEnumerable().Where(x => !SinFechaPrevista(x)).Where(oCorrectivo => oCorrectivo.Field<DateTime>("FechaPrevista").Date >= dFechaDesde.Date && oCorrectivo.Field<DateTime>("FechaPrevista").Date <= dFechaHasta.Date && EnFiltroEstado(oCorrectivo, estado) && idCentro.Contains(oCorrectivo.Field<int>("IdObjCentro")));
                                     break;
                             }
                         }
@@ -1725,13 +1756,13 @@ namespace aaaaaaaaaaaaaa
                             switch (estado)
                             {
                                 case 0: //creados
-                                    query = ListaCorrectivosNuevaFuente.AsEnumerable().Where(x => x["FechaPrevista"] != DBNull.Value).Where(oCorrectivo => oCorrectivo.Field<DateTime>("FechaPrevista").Date >= dFechaDesde.Date && oCorrectivo.Field<DateTime>("FechaPrevista").Date <= dFechaHasta.Date);
+                                    query = ListaCorrectivosNuevaFuente.AsEnumerable().Where(x => !SinFechaPrevista(x)).Where(oCorrectivo => oCorrectivo.Field<DateTime>("FechaPrevista").Date >= dFechaDesde.Date && oCorrectivo.Field<DateTime>("FechaPrevista").Date <= dFechaHasta.Date);
                                     break;
                                 case 1://finalizados
                                 case 2://todos
                                 case 3://firmado
                                 case 4://enviados
-                                    query = ListaCorrectivosNuevaFuente.AsEnumerable().Where(x => x["FechaPrevista"] != DBNull.Value).Where(oCorrectivo => oCorrectivo.Field<DateTime>("FechaPrevista").Date >= dFechaDesde.Date && oCorrectivo.Field<DateTime>("FechaPrevista").Date <= dFechaHasta.Date && oCorrectivo.Field<int>("IdObjEstadoCorrectivo").Equals(estado));
+                                    query = ListaCorrectivosNuevaFuente.AsEnumerable().Where(x => !SinFechaPrevista(x)).Where(oCorrectivo => oCorrectivo.Field<DateTime>("FechaPrevista").Date >= dFechaDesde.Date && oCorrectivo.Field<DateTime>("FechaPrevista").Date <= dFechaHasta.Date && EnFiltroEstado(oCorrectivo, estado));
                                     break;
                             }
                         }
@@ -1762,12 +1793,11 @@ namespace aaaaaaaaaaaaaa
                         {
                             foreach (DataRow oCorrectivo in ListaCorrectivosNuevaFuente)
                             {
-                                if (oCorrectivo["FechaPrevista"] == DBNull.Value)
+                                if (SinFechaPrevista(oCorrectivo))
                                 {
                                     if (idCentro.Contains(oCorrectivo.Field<int>("IdObjCentro")))
                                     {
-                                        int estadoCorrectivo = oCorrectivo.Field<int>("IdObjEstadoCorrectivo");
-                                        if (estadoCorrectivo.Equals(estado))
+                                        if (EnFiltroEstado(oCorrectivo, estado))
                                         {
                                             results.Add(oCorrectivo);
                                         }
@@ -1780,10 +1810,9 @@ namespace aaaaaaaaaaaaaa
                         {
                             foreach (DataRow oCorrectivo in ListaCorrectivosNuevaFuente)
                             {
-                                if (oCorrectivo["FechaPrevista"] == DBNull.Value)
+                                if (SinFechaPrevista(oCorrectivo))
                                 {
-                                    int estadoCorrectivo = oCorrectivo.Field<int>("IdObjEstadoCorrectivo");
-                                    if (estadoCorrectivo.Equals(estado))
+                                    if (EnFiltroEstado(oCorrectivo, estado))
                                     {
                                         results.Add(oCorrectivo);
                                     }
@@ -1800,9 +1829,9 @@ namespace aaaaaaaaaaaaaa
                         {
                             foreach (DataRow oCorrectivo in ListaCorrectivosNuevaFuente)
                             {
-                                if (oCorrectivo["FechaPrevista"] == DBNull.Value)
+                                if (SinFechaPrevista(oCorrectivo))
                                 {
-                                    if (idCentro.Contains(oCorrectivo.Field<int>("IdObjCentro")))
+                                    if (idCentro.Contains(oCorrectivo.Field<int>("IdObjCentro")) && EnFiltroEstado(oCorrectivo, estado))
                                     {
                                         results.Add(oCorrectivo);
                                     }
@@ -1814,7 +1843,7 @@ namespace aaaaaaaaaaaaaa
                         {
                             foreach (DataRow oCorrectivo in ListaCorrectivosNuevaFuente)
                             {
-                                if (oCorrectivo["FechaPrevista"] == DBNull.Value)
+                                if (SinFechaPrevista(oCorrectivo) && EnFiltroEstado(oCorrectivo, estado))
                                 {
                                     results.Add(oCorrectivo);
                                 }
@@ -1831,13 +1860,13 @@ namespace aaaaaaaaaaaaaa
 
                         List<DataRow> lstTrabajosConFechaYEnHora = null;
 
-                        lstTrabajosConFechaYEnHora = results.Where(dataRow => dataRow.RowState != DataRowState.Deleted && dataRow["FechaPrevista"] != DBNull.Value).
+                        lstTrabajosConFechaYEnHora = results.Where(dataRow => dataRow.RowState != DataRowState.Deleted && !SinFechaPrevista(dataRow)).
                                Where(a => a.Field<int>("IdObjEstadoCorrectivo") != 4).OrderBy(x => x.Field<DateTime>("FechaPrevista").Date).
                                ThenBy(x => x.Field<DateTime>("FechaPrevista").ToFullDateHHMMString()).ToList();
 
                         foreach (var ac in results.Where(dataRow => dataRow.RowState != DataRowState.Deleted).Where(a => a.Field<int>("IdObjEstadoCorrectivo") != 4).ToList())
                         {
-                            if (ac["FechaPrevista"] == DBNull.Value || ac["FechaPrevista"] == null)
+                            if (SinFechaPrevista(ac))
                             {
                                 lstTrabajosConFechaYEnHora.Add(ac);
                             }

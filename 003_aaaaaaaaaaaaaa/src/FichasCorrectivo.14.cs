@@ -209,6 +209,13 @@ namespace aaaaaaaaaaaaaa
                             drAccionCorrectiva.SetField("IdObjGrupoTecnico", idObjGrupoTecnico);
                             drAccionCorrectiva.SetField("CodigoRevision", "");
                             drAccionCorrectiva.SetField("IdObjAccionCorrectiva_Vinculada", 0);
+                            // The columns the data page reads the order back by: the zone and
+                            // urgency picked, and no client or responsible technician of its own
+                            // (the page takes the centre's).
+                            drAccionCorrectiva.SetField("IdObjZona", idZona);
+                            drAccionCorrectiva.SetField("IdObjUrgencia", idUrgencia);
+                            drAccionCorrectiva.SetField("IdObjCliente", 0);
+                            drAccionCorrectiva.SetField("IdObjTecnico_Responsable", 0);
                             // A new order starts in state 1, not closed, with no resolving
                             // technician. Closing and assignment dates start as MinValue, not
                             // DBNull.

@@ -236,6 +236,7 @@ namespace aaaaaaaaaaaaaa
                             // BroughtToFront instead.
                             oConsultaStock.AddFlags(ActivityFlags.NoHistory | ActivityFlags.SingleTop | ActivityFlags.ClearTop);
 
+                            FinalizarProgressBar();
                             StartActivityForResult(oConsultaStock, 2005);
 
                             try

@@ -99,7 +99,50 @@ namespace Negocio.WebReference
                         && (c.DataType == typeof(int) || c.DataType == typeof(long)) && Convert.ToInt64(rs[c]) < 0
                         && mapa.TryGetValue((c.ColumnName.Substring(5).TrimStart('_').ToLower(), AlmacenServidor.Clave(rs[c])), out object id))
                         rs[c] = Convert.ChangeType(id, c.DataType);
+            Previsiones();
             return eco;
+        }
+
+        /// <summary>
+        /// The forecast listing of the orders (MaterialPrevisionEntidadListado, which the app reads
+        /// but never sends): a row per order and product forecast in MaterialPrevisionEntidad, with
+        /// the units forecast and those the order's materials (AccionCorrectivaMaterial) used.
+        /// </summary>
+        static void Previsiones()
+        {
+            DataSet ds = AlmacenServidor.Ds;
+            DataTable listado = ds.Tables["MaterialPrevisionEntidadListado"], ordenes = ds.Tables["AccionCorrectiva"];
+            if (listado == null || ordenes == null || !ds.Tables.Contains("MaterialPrevisionEntidad"))
+                return;
+            foreach (DataRow p in ds.Tables["MaterialPrevisionEntidad"].Rows)
+            {
+                DataRow orden = p.RowState == DataRowState.Deleted || p["idObjAccionCorrectiva"] == DBNull.Value ? null : ordenes.Rows.Find(p["idObjAccionCorrectiva"]);
+                if (orden == null)
+                    continue;
+                string producto = p["IdObjProducto"] as string, codigo = orden["codigo"] as string;
+                double consumidas = ds.Tables.Contains("AccionCorrectivaMaterial") ? ds.Tables["AccionCorrectivaMaterial"].AsEnumerable()
+                    .Where(m => m.RowState != DataRowState.Deleted && Convert.ToString(m["IdObjAccionCorrectiva"]) == Convert.ToString(orden["IdObjeto"]) && m["IdObjProducto"] as string == producto)
+                    .Sum(m => m["Cantidad"] == DBNull.Value ? 0 : Convert.ToDouble(m["Cantidad"])) : 0;
+                DataRow fila = listado.AsEnumerable().FirstOrDefault(l => l.RowState != DataRowState.Deleted && l["codigotrabajo"] as string == codigo && l["IdObjProducto"] as string == producto);
+                if (fila == null)
+                {
+                    long id = AlmacenServidor.NuevoId(listado);
+                    DataRow articulo = ds.Tables["Producto"]?.AsEnumerable().FirstOrDefault(a => a["referencia"] as string == producto);
+                    fila = listado.NewRow();
+                    fila["IdObjeto"] = fila["IdCliente"] = fila["IdServer"] = (int)id;
+                    fila["IdObjProducto"] = producto;
+                    fila["articulo"] = articulo == null ? producto : articulo["descripcion"];
+                    fila["identidad"] = orden["IdObjeto"];
+                    fila["tipoentidad"] = 101;
+                    fila["codigotrabajo"] = codigo;
+                    listado.Rows.Add(fila);
+                }
+                else if (Equals(fila["unidadesprevistas"], p["cantidad"]) && Equals(fila["unidadesconsumidas"], consumidas))
+                    continue;
+                fila["unidadesprevistas"] = p["cantidad"];
+                fila["unidadesconsumidas"] = consumidas;
+                AlmacenServidor.MarcarCambio(listado.TableName, fila["IdObjeto"], false);
+            }
         }
 
         /// <summary>The store's table for a table of changes: made from it when the store has none,

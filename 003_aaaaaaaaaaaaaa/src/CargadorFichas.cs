@@ -157,7 +157,10 @@ namespace aaaaaaaaaaaaaa
                         oFichasCorrectivo.CargarFichaEquipos(OldView);
                         break;
 
+                    // A forecast of the order, opened from its list to edit it or to make a new one.
                     case Resource.Layout.Correctivos_Materiales:
+                    case Resource.Layout.AccionCorrectivaMaterialPrevisionLayout:
+                    case Resource.Layout.nuevo_material:
                         oFichasCorrectivo.CargarFichaMateriales();
                         break;
                     // The blocked layout loads the same materials form; whether it is editable

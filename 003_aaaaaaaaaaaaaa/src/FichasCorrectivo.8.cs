@@ -260,7 +260,7 @@ namespace aaaaaaaaaaaaaa{
 						    CargarComboProductoPrevision(true, false, sItemSeleccionado);
 						    IdObjProductoPrevision = sItemSeleccionado;
 
-						    Spinner spClientes = (Spinner) oView.FindViewById(Resource.Id.sp_material);
+						    Spinner spClientes = (Spinner) oView.FindViewById(Resource.Id.cmbProductoPrevision);
 						    SeleccionarItemCombo<Producto>(spClientes, sItemSeleccionado, oListProductos, "Referencia");
 						    dialogBuscar.Dismiss();
 						    dialogBuscar = null;
@@ -328,7 +328,7 @@ namespace aaaaaaaaaaaaaa{
 
 				}
 
-				var sp_material = (Spinner) oView.FindViewById(Resource.Id.sp_material);
+				var sp_material = (Spinner) oView.FindViewById(Resource.Id.cmbProductoPrevision);
 
 				ArrayAdapter adapter = new ArrayAdapter<String>(oActivity, 2131427379, oListaProductos);
 				// Position 0 is a blank entry, so the ItemSelected handler treats Id 0 as "no

@@ -89,7 +89,7 @@ namespace aaaaaaaaaaaaaa
             // only its image); each tab shows its page.
             Pestana(btnUno, "Equipos", Resource.Layout.Correctivos_Equipos);
             Pestana(btnDos, "Datos", Resource.Layout.Correctivos_Datos);
-            Pestana(btnTres, "Materiales", Resource.Layout.Correctivos_Materiales);
+            Pestana(btnTres, "Materiales", Resource.Layout.Correctivos_MaterialesPrevision);
             Pestana(btnCuatro, "Tiempos", Resource.Layout.Correctivos_Tiempos);
             // The callers also send the images (button five) and signature (button six) tabs.
             Pestana(btnCinco, "Imágenes", Resource.Layout.Correctivos_Documentos);

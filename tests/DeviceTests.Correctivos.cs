@@ -50,15 +50,19 @@ namespace Tests
         public void ElTecnicoVinculaYDesvinculaEquiposYVeSuHistorial()
         {
             string pantalla = Usar(Con(Con(AbrirCorrectivo, "tap btnUno", "tap btSeleccionarEquipo", "tap lstListado 0 chkListado", "tap btnAceptar"),
-                Con(CerrarYSincronizar, "tap list 2 entrar", "tap btnUno",
-                "tap lstListado 1", "tap btDesseleccionarEquipo", "tap bt_dialogFDPibe_aceptar", "tap lstListado 0", "tap btHojaVida", "tap btnAceptarFiltro")));
-            Assert.Contains("[0] Solucionado | Vinculado | EXT-0001 | Extintor polvo ABC 6 kg", Tras(pantalla, "tap btnUno"));
+                Con(CerrarYSincronizar, "tap list 2 entrar", "tap btnUno", "tap lstListado 0", "tap btHojaVida", "tap btnAceptarFiltro", "back", "tap btnCancelarFiltro",
+                "tap lstListado 1", "tap btDesseleccionarEquipo", "tap bt_dialogFDPibe_aceptar", "tap lstListado 0", "tap btDesseleccionarEquipo", "tap bt_dialogFDPibe_aceptar")));
+            Assert.Contains("[0] Solucionado | Vinculado | EXT-0001 | Extintor polvo ABC 6 kg", Paso(pantalla, "tap btnUno"));
             Assert.Contains("[0] EXT-0031 | Extintor CO2 2 kg", Tras(pantalla, "tap btSeleccionarEquipo"));
             string vinculados = Tras(pantalla, "tap btnUno");
             Assert.Contains("lstListado               ListView, 2 rows", vinculados);
             Assert.Contains("EXT-0031 | Extintor CO2 2 kg", vinculados);
-            Assert.Contains("lstListado               ListView, 1 rows", Tras(pantalla, "tap bt_dialogFDPibe_aceptar"));
             Assert.Contains("== DocumentActivity", Tras(pantalla, "tap btnAceptarFiltro"));
+            Assert.Contains("lstListado               ListView, 1 rows", Paso(pantalla, "tap lstListado 0"));
+            // The last one: the confirmation closes and the list empties.
+            string ninguno = Tras(pantalla, "tap bt_dialogFDPibe_aceptar");
+            Assert.Contains("lstListado               ListView, 0 rows", ninguno);
+            Assert.DoesNotContain("-- dialog", ninguno);
         }
 
         [Fact]
@@ -66,8 +70,10 @@ namespace Tests
         {
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, Con(Con(AbrirCorrectivo, "tap btnUno", "tap lstListado 0", "tap btBajaEquipo", "tap bt_dialogFDPibe_aceptar",
-                "type txtTextoDialogo Extintor caducado", "tap btnAceptar"), CerrarYSincronizar));
+                "type txtTextoDialogo Extintor caducado", "tap btnAceptar", "tap lstListado 0", "tap btBajaEquipo", "hold lstListado 0", "back"), CerrarYSincronizar));
             Assert.Contains("[0] Solucionado | Baja | EXT-0001", Tras(pantalla, "tap btnAceptar"));
+            Assert.Contains("toast: Telrator: El equipo seleccionado ya se encuentra dado de baja", Paso(pantalla, "tap btBajaEquipo"));
+            Assert.Contains("== AgregarEquipoInstalacion \"Agregar Equipo - Extintor\"", Paso(pantalla, "hold lstListado 0"));
             string servidor = Servidor(carpeta);
             Assert.Contains("<motivo_baja>Extintor caducado</motivo_baja>", servidor);
             Assert.Contains("<activo>0</activo>", Fila(servidor, "Equipamiento", "<codigo>EXT-0001</codigo>"));
@@ -89,17 +95,17 @@ namespace Tests
             Assert.Contains("<codigo>EXT-0001</codigo>", Fila(servidor, "Equipamiento", "<numeroserie>PS-9999</numeroserie>"));
         }
 
-        /// <summary>The materials tab with the manometer forecast (2, found by the search) and one used.</summary>
-        static readonly string[] UnMaterial = { "tap btnTres", "tap btnGuardarPrevision", "tap imgCambiarProducto", "type txtdialg_buscar_articulostock Mano",
+        /// <summary>The materials tab: a new forecast of the manometer (2, found by the search) and one used.</summary>
+        static readonly string[] UnMaterial = { "tap btnTres", "tap btn_inflater_accion_correctiva_materiales_agregar_material", "tap btnGuardarPrevision", "tap imgCambiarProducto", "type txtdialg_buscar_articulostock Mano",
             "pick txtdialg_buscar_articulostock 0", "type txtUnidades 2", "tap btnGuardarPrevision",
             "tap imgAgregarMaterial", "type dialg_cantidad 1", "type dia_mat_pr_observaciones Cambio de manometro", "tap dial_act_tec_save" };
 
         [Fact]
-        public void ElTecnicoPreveYAnotaUnMaterial_ElServidorLoTiene()
+        public void ElTecnicoPreveYAnotaUnMaterial_ElServidorLoTiene_YTrasReiniciarLoVeYAnotaOtro()
         {
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, Con(AbrirCorrectivo, Con(UnMaterial, CerrarYSincronizar)));
-            Assert.Contains("toast: Seleccione un material para poder guardar la prevision del mismo", Tras(pantalla, "tap btnTres"));
+            Assert.Contains("toast: Seleccione un material para poder guardar la prevision del mismo", Tras(pantalla, "tap btn_inflater_accion_correctiva_materiales_agregar_material"));
             Assert.Contains("[0] ART-001", Tras(pantalla, "type txtdialg_buscar_articulostock Mano"));
             Assert.Contains("toast: Datos guardados correctamente", Tras(pantalla, "type txtUnidades 2"));
             Assert.Contains("[0] ART-001 Manometro para extintor | Cambio de manometro | 1", Tras(pantalla, "tap dial_act_tec_save"));
@@ -108,14 +114,25 @@ namespace Tests
             Assert.Contains("<IdObjProducto>ART-001</IdObjProducto>", material);
             Assert.Contains("<Cantidad>1</Cantidad>", material);
             Assert.Contains("<cantidad>2</cantidad>", Fila(servidor, "MaterialPrevisionEntidad", "<idObjAccionCorrectiva>1</idObjAccionCorrectiva>"));
+
+            // The app again: the tab lists the order's forecasts (the planned revision's, whose listing has the same
+            // entity id 1, first); the forecast's page shows its line and takes another.
+            string otra = UsarEn(carpeta, Con(AbrirCorrectivo, "tap btnTres", "tap listMateriales 1 btnEditarFila",
+                "tap imgAgregarMaterial", "type dialg_cantidad 3", "type dia_mat_pr_observaciones Segundo manometro", "tap dial_act_tec_save"));
+            Assert.Contains("[1] ART-001 | Manometro para extintor | 2 | 1", Paso(otra, "tap btnTres"));
+            Assert.Contains("[0] ART-001 Manometro para extintor | Cambio de manometro | 1", Paso(otra, "tap listMateriales 1 btnEditarFila"));
+            Assert.Contains("[1] ART-001 Manometro para extintor | Segundo manometro | 3", Paso(otra, "tap dial_act_tec_save"));
         }
 
         [Fact]
-        public void ElTecnicoQuitaUnMaterial()
+        public void ElTecnicoQuitaUnMaterial_ElServidorNoLoRecibe()
         {
-            string pantalla = Usar(Con(AbrirCorrectivo, Con(UnMaterial, "tap listMateriales 0", "tap imgDelMaterial", "tap btn_confirmacion_aceptar")));
+            string carpeta = NuevaCarpeta();
+            string pantalla = UsarEn(carpeta, Con(AbrirCorrectivo, Con(UnMaterial, Con(new[] { "tap listMateriales 0", "tap imgDelMaterial", "tap btn_confirmacion_aceptar" }, CerrarYSincronizar))));
             Assert.Contains("¿Seguro quiere quitar el material seleccionado?", Tras(pantalla, "tap imgDelMaterial"));
-            Assert.Contains("listMateriales           ListView, 0 rows", Tras(pantalla, "tap btn_confirmacion_aceptar"));
+            Assert.Contains("listMateriales           ListView, 0 rows", Paso(pantalla, "tap btn_confirmacion_aceptar"));
+            Assert.Single(Filas(carpeta, "MaterialPrevisionEntidad"));
+            Assert.Empty(Filas(carpeta, "AccionCorrectivaMaterial"));
         }
 
         [Fact]
@@ -156,9 +173,8 @@ namespace Tests
         {
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, Con(AbrirCorrectivo, "tap btnCinco", "tap iv_agregar", "type edValorAuxiliar Manometro cambiado", "tap btnAceptarAux",
-                "wait 2", "tap btnCinco", "tap lstImagenes 0", "tap iv_quitar", "tap btnSi"));
-            Assert.Contains("[0] ", Tras(pantalla, "tap btnCinco"));
-            Assert.Contains("| Manometro cambiado", Tras(pantalla, "tap btnCinco"));
+                "wait 2", "tap lstImagenes 0", "tap iv_quitar", "tap btnSi"));
+            Assert.Contains("| Manometro cambiado", Paso(pantalla, "wait 2"));
             Assert.Contains("lstImagenes              ListView, 0 rows", Tras(pantalla, "tap btnSi"));
         }
 
@@ -186,13 +202,16 @@ namespace Tests
         public void SinLaFirmaDelTecnicoNoSeCierra_YUnCorrectivoCerradoQuedaSoloLectura()
         {
             string pantalla = Usar(Con(AbrirCorrectivo, "tap btnSeis", "tap btnGuardarCierreCorrectivo",
-                "sign pnFirmaTecnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierreCorrectivo", "wait 3", "tap btnCuatro", "tap btnSeis"));
+                "sign pnFirmaTecnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierreCorrectivo", "wait 3", "tap btnCuatro", "tap btnSeis", "tap btnDos"));
             Assert.Contains("toast: La firma del técnico no puede estar vacia", pantalla.Substring(pantalla.IndexOf("> tap btnGuardarCierreCorrectivo", StringComparison.Ordinal)));
             string cerrado = Tras(pantalla, "tap btnSeis");
             Assert.Contains("iv_agregar", Tras(pantalla, "tap btnCuatro"));
             Assert.Contains("(disabled)", Tras(pantalla, "tap btnCuatro").Split('\n').First(l => l.Contains("iv_agregar")));
             Assert.Contains("etObservTecnico_Cierre   EditText (hint \"Observaciones del técnico\") (disabled)", cerrado);
             Assert.DoesNotContain("btnGuardarCierreCorrectivo", cerrado);
+            string datos = Tras(pantalla, "tap btnDos");
+            Assert.Contains("txtDescripcionProblema   EditText \"Extintor descargado en planta baja\" (disabled)", datos);
+            Assert.Contains("btnConfiguracionCorrectivos Button \"Guardar\" (disabled)", datos);
         }
 
         [Fact]
@@ -200,11 +219,11 @@ namespace Tests
         {
             string pantalla = Usar(Con(Entrar, "tap imgCorrectivos",
                 "tap imgBuscarFiltros", "type txtLocalidad Getxo", "tap btnAplicarFiltro", "tap imgBuscarFiltros", "type txtLocalidad Bilbao",
-                "tap btnAplicarFiltro", "tap lstCorrectivo 0 imgBtnEntrarCorrectivoFLC", "tap btnModalNo"));
+                "tap btnAplicarFiltro", "tap imgBuscarFiltros", "tap rbTodos", "tap btnAplicarFiltro", "tap lstCorrectivo 0 imgBtnEntrarCorrectivoFLC", "tap btnModalNo"));
             Assert.Contains("Listado de Acciones Correctivas", Tras(pantalla, "tap imgCorrectivos"));
             Assert.Contains("[0] AC26-00001 |", Tras(pantalla, "tap imgCorrectivos"));
             Assert.Contains("lstCorrectivo            ListView, 0 rows", pantalla.Substring(pantalla.IndexOf("> tap btnAplicarFiltro", StringComparison.Ordinal)));
-            Assert.Contains("[0] AC26-00001 |", Tras(pantalla, "tap btnAplicarFiltro"));
+            Assert.Contains("[0] AC26-00001 |", Paso(pantalla, "tap btnAplicarFiltro"));
             string correctivo = Tras(pantalla, "tap btnModalNo");
             Assert.Contains("== MainTabsCorrectivos", correctivo);
             Assert.Contains("Extintor descargado en planta baja", correctivo);
@@ -230,17 +249,20 @@ namespace Tests
         [Fact]
         public void ElTecnicoConAlmacenConsultaSuStock()
         {
-            string pantalla = UsarEn(CarpetaConStock(), Con(Entrar, "tap imgStock"));
-            string stock = Tras(pantalla, "tap imgStock");
+            string pantalla = UsarEn(CarpetaConStock(), Con(Entrar, "tap imgStock", "back"));
+            string stock = Paso(pantalla, "tap imgStock");
             Assert.Contains("== ConsultaStock \"Existencias\"", stock);
             Assert.Contains("[0] ART-001 | Manometro para extintor | 8 | 2", stock);
+            string trabajos = Tras(pantalla, "back");
+            Assert.Contains("== Trabajos", trabajos);
+            Assert.DoesNotContain("Sincronizando stock", trabajos);
         }
 
         [Fact]
         public void ElTecnicoConAlmacenConsultaElStockDesdeLosMateriales()
         {
-            string pantalla = UsarEn(CarpetaConStock(), Con(AbrirCorrectivo, "tap btnTres", "tap imgBuscarConStockPrevision", "wait 2"));
-            Assert.Contains("imgBuscarConStockPrevision ImageView", Tras(pantalla, "tap btnTres"));
+            string pantalla = UsarEn(CarpetaConStock(), Con(AbrirCorrectivo, "tap btnTres", "tap btn_inflater_accion_correctiva_materiales_agregar_material", "tap imgBuscarConStockPrevision", "wait 2"));
+            Assert.Contains("imgBuscarConStockPrevision ImageView", Tras(pantalla, "tap btn_inflater_accion_correctiva_materiales_agregar_material"));
             string stock = Tras(pantalla, "wait 2");
             Assert.Contains("== ConsultaStock \"Existencias\"", stock);
             Assert.Contains("[0] ART-001 | Manometro para extintor |", stock);
@@ -266,14 +288,20 @@ namespace Tests
         }
 
         [Fact]
-        public void ElTecnicoCreaUnCorrectivo_ElServidorLoTiene()
+        public void ElTecnicoCreaUnCorrectivo_ElServidorLoTiene_YLoVuelveAAbrir()
         {
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, Con(Entrar, "tap btnMenuAccionesCorrectivas",
                 "tap ImgAdd", "pick txtCentro 1", "pick txtZona 3", "pick cmbTipoEquipamiento 1", "pick txtNivelUrgencia 1", "pick txtCorrectivo 1",
-                "type txtDescripcionProblema Pulsador de alarma roto", "tap btnConfiguracionCorrectivos", "wait 3"));
+                "type txtDescripcionProblema Pulsador de alarma roto", "tap btnConfiguracionCorrectivos", "wait 3",
+                "tap btnCerrarMainTab", "tap imgBuscarFiltros", "tap btnAplicarFiltro", "tap ImgActualizarIcono", "wait 3", "tap lstCorrectivo 1 imgBtnEntrarCorrectivoFLC", "tap btnModalNo"));
             Assert.Contains("toast: Seleccione un centro", Tras(pantalla, "tap ImgAdd"));
-            Assert.Contains("toast: Los datos se han guardado correctamente", Tras(pantalla, "wait 3"));
+            Assert.Contains("toast: Los datos se han guardado correctamente", Tras(pantalla, "tap btnConfiguracionCorrectivos"));
+            // Saved with no planned date, it is listed as an undated order.
+            string lista = Paso(pantalla, "tap btnAplicarFiltro");
+            Assert.Contains("lstCorrectivo            ListView, 2 rows", lista);
+            Assert.Contains("| Pulsador de alarma roto |", lista);
+            Assert.Contains("txtDescripcionProblema   EditText \"Pulsador de alarma roto\"", Tras(pantalla, "tap btnModalNo"));
             string fila = Fila(Servidor(carpeta), "AccionCorrectiva", "<descripcion>Pulsador de alarma roto</descripcion>");
             Assert.Contains("<IdObjCentro>1</IdObjCentro>", fila);
             Assert.Contains("<IdObjZona_Centro>1</IdObjZona_Centro>", fila);

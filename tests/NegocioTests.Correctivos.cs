@@ -9,27 +9,36 @@ namespace Tests
 {
     /// <summary>
     /// The rules the corrective pages rest on, through the app's own client against the server stand-in
-    /// (with ServerTests' helpers): a work time removed before it was uploaded is not sent, and a closed order (state 3,
-    /// closed, signed) is what the upload sends as a pre-close.
+    /// (with ServerTests' helpers): a work time, material, photo or equipment link removed before it was uploaded is not
+    /// sent, and a closed order (state 3, closed, signed) is what the upload sends as a pre-close.
     /// </summary>
     [Collection("Almacen local")]
     public class NegocioTestsCorrectivos
     {
         [Fact]
-        public void UnTiempoQuitadoAntesDeSubirloNoLlegaAlServidor()
+        public void UnTiempoUnMaterialUnaFotoYUnEquipoQuitadosAntesDeSubirlosNoLleganAlServidor()
         {
             Assert.Equal("OK", IniciarSesion("tecnico", "1234"));
             AccionCorrectivaNE ne = new AccionCorrectivaNE();
             ne.AgregarTiempo(DateTime.Today, 1, "Revision del manometro", 1, 0, 1, 1);
             ne.AgregarTiempo(DateTime.Today, 1, "Tiempo anotado por error", 2, 0, 1, 1);
+            ne.AgregarMaterial(1, "ART-002", 1, pObservaciones: "Material anotado por error");
+            ne.AgregarImagen(1, "Foto hecha por error", new byte[] { 1, 2, 3 });
+            ne.AgregarEquipo(1, 31);
             Global.GuardarCambiosLocalesGeneralDirecto(false);
             int idError = ne.GetAccionTiempos(1).Single(t => t.Field<string>("descripciontrabajo") == "Tiempo anotado por error").Field<int>("IdObjeto");
             ne.QuitarTiempo(1, idError);
+            ne.QuitarMaterial(ne.GetAccionMateriales(1).Single().Field<int>("IdObjeto"));
+            ne.QuitarImagen(ne.GetImagenes(1).Single().Field<int>("IdObjeto"));
+            Assert.True(ne.QuitarEquipo(1, 31));
             Global.GuardarCambiosLocalesGeneralDirecto(false);
 
             Sincronizar();
             Assert.Contains("<descripciontrabajo>Revision del manometro</descripciontrabajo>", Servidor());
             Assert.DoesNotContain("Tiempo anotado por error", Servidor());
+            Assert.DoesNotContain("Material anotado por error", Servidor());
+            Assert.DoesNotContain("Foto hecha por error", Servidor());
+            Assert.DoesNotContain("<IdObjEquipamiento>31</IdObjEquipamiento>", Servidor());
         }
 
         [Fact]

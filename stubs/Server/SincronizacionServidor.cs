@@ -2,6 +2,7 @@
 // sends back. New rows get server ids (and documents their codes); the answer repeats each of
 // them with IdCliente = the client's id and IdServer = the new one, which is how the app finds
 // and renumbers its rows, and the returns DataSet carries the codes (DataService.ActualizarRetornos).
+// The planned revisions follow the pre-close that reaches their Revision rows.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -99,7 +100,81 @@ namespace Negocio.WebReference
                         && (c.DataType == typeof(int) || c.DataType == typeof(long)) && Convert.ToInt64(rs[c]) < 0
                         && mapa.TryGetValue((c.ColumnName.Substring(5).TrimStart('_').ToLower(), AlmacenServidor.Clave(rs[c])), out object id))
                         rs[c] = Convert.ChangeType(id, c.DataType);
+            PreCierres(tocadas);
+            Previsiones();
             return eco;
+        }
+
+        /// <summary>
+        /// The forecast listing of the orders (MaterialPrevisionEntidadListado, which the app reads
+        /// but never sends): a row per order and product forecast in MaterialPrevisionEntidad, with
+        /// the units forecast and those the order's materials (AccionCorrectivaMaterial) used.
+        /// </summary>
+        static void Previsiones()
+        {
+            DataSet ds = AlmacenServidor.Ds;
+            DataTable listado = ds.Tables["MaterialPrevisionEntidadListado"], ordenes = ds.Tables["AccionCorrectiva"];
+            if (listado == null || ordenes == null || !ds.Tables.Contains("MaterialPrevisionEntidad"))
+                return;
+            foreach (DataRow p in ds.Tables["MaterialPrevisionEntidad"].Rows)
+            {
+                DataRow orden = p.RowState == DataRowState.Deleted || p["idObjAccionCorrectiva"] == DBNull.Value ? null : ordenes.Rows.Find(p["idObjAccionCorrectiva"]);
+                if (orden == null)
+                    continue;
+                string producto = p["IdObjProducto"] as string, codigo = orden["codigo"] as string;
+                double consumidas = ds.Tables.Contains("AccionCorrectivaMaterial") ? ds.Tables["AccionCorrectivaMaterial"].AsEnumerable()
+                    .Where(m => m.RowState != DataRowState.Deleted && Convert.ToString(m["IdObjAccionCorrectiva"]) == Convert.ToString(orden["IdObjeto"]) && m["IdObjProducto"] as string == producto)
+                    .Sum(m => m["Cantidad"] == DBNull.Value ? 0 : Convert.ToDouble(m["Cantidad"])) : 0;
+                DataRow fila = listado.AsEnumerable().FirstOrDefault(l => l.RowState != DataRowState.Deleted && l["codigotrabajo"] as string == codigo && l["IdObjProducto"] as string == producto);
+                if (fila == null)
+                {
+                    long id = AlmacenServidor.NuevoId(listado);
+                    DataRow articulo = ds.Tables["Producto"]?.AsEnumerable().FirstOrDefault(a => a["referencia"] as string == producto);
+                    fila = listado.NewRow();
+                    fila["IdObjeto"] = fila["IdCliente"] = fila["IdServer"] = (int)id;
+                    fila["IdObjProducto"] = producto;
+                    fila["articulo"] = articulo == null ? producto : articulo["descripcion"];
+                    fila["identidad"] = orden["IdObjeto"];
+                    fila["tipoentidad"] = 101;
+                    fila["codigotrabajo"] = codigo;
+                    listado.Rows.Add(fila);
+                }
+                else if (Equals(fila["unidadesprevistas"], p["cantidad"]) && Equals(fila["unidadesconsumidas"], consumidas))
+                    continue;
+                fila["unidadesprevistas"] = p["cantidad"];
+                fila["unidadesconsumidas"] = consumidas;
+                AlmacenServidor.MarcarCambio(listado.TableName, fila["IdObjeto"], false);
+            }
+        }
+
+        /// <summary>
+        /// The planned revisions (RevisionesPlanificadasTecnico, RevisionPlanificadaTecnico) of the
+        /// Revision rows changed follow their pre-close as the app reads it from those rows
+        /// (RevisionNE.EstaPreCerradaRevision): pre-closed while a row of the code has precerrado 1
+        /// and none 2 (reopened).
+        /// </summary>
+        static void PreCierres(List<DataRow> tocadas)
+        {
+            DataTable revisiones = AlmacenServidor.Ds.Tables["Revision"];
+            var codigos = tocadas.Where(r => r.RowState != DataRowState.Deleted && r.Table == revisiones && r["codigo"] is string).Select(r => (string)r["codigo"]).Distinct().ToList();
+            foreach (string codigo in codigos)
+            {
+                var estados = revisiones.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && r["codigo"] as string == codigo && r["precerrado"] != DBNull.Value)
+                    .Select(r => Convert.ToInt32(r["precerrado"])).ToList();
+                byte precerrado = (byte)(estados.Contains(1) && !estados.Contains(2) ? 1 : 0);
+                foreach (string tabla in new[] { "RevisionesPlanificadasTecnico", "RevisionPlanificadaTecnico" })
+                {
+                    DataTable t = AlmacenServidor.Ds.Tables[tabla];
+                    if (t == null)
+                        continue;
+                    foreach (DataRow p in t.Rows)
+                        if (p.RowState != DataRowState.Deleted && p["codigo"] as string == codigo && !Equals(p["PreCerrado"], precerrado))
+                        {
+                            p["PreCerrado"] = precerrado;
+                            AlmacenServidor.MarcarCambio(tabla, p["IdObjeto"], false);
+                        }
+                }
+            }
         }
 
         /// <summary>The store's table for a table of changes: made from it when the store has none,

@@ -3,7 +3,6 @@ using System.Data;
 using System.IO;
 using Data;
 using Datos;
-using Entidades;
 using Xunit;
 using static Tests.AlmacenLocal;
 
@@ -18,16 +17,6 @@ namespace Tests
     {
         /// <summary>The store names its files by appending them to this path.</summary>
         static string Archivos => Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-
-        class AreaDatos : ABMDataSet<Area>
-        {
-            public AreaDatos()
-            {
-                mstrTableName = "Area";
-                mstrKeyField = "IdObjeto";
-                mstrOrderField = "codigo";
-            }
-        }
 
         static DataSet DatosTecnico()
         {
@@ -70,28 +59,6 @@ namespace Tests
             Assert.Equal(2, borrada["IdObjeto", DataRowVersion.Original]);
             Assert.Equal(DataRowState.Added, area.Rows.Find(-1).RowState);
             Assert.Equal("A3", area.Rows.Find(-1)["codigo"]);
-        }
-
-        [Fact]
-        public void ABMDataSetAltaModificacionLecturaYBajaDeUnArea()
-        {
-            AbrirAlmacen("tecnico2", DatosTecnico());
-            AreaDatos datos = new AreaDatos();
-
-            Area nueva = new Area { Codigo = "A3", Descripcion = "Azotea" };
-            Assert.True(datos.Insert(nueva));
-            Assert.Equal(-1, nueva.IdObjeto);
-            Assert.True(File.Exists(Archivos + "DataChangestecnico2.dat"));
-
-            Area leida = datos.GetByID("-1");
-            Assert.Equal("Azotea", leida.Descripcion);
-            leida.Descripcion = "Terraza";
-            Assert.True(datos.Update(leida));
-            Assert.Equal("Terraza", datos.GetByID("-1").Descripcion);
-            Assert.Equal(new[] { "A1", "A2", "A3" }, datos.GetAll("", "codigo ASC").ConvertAll(a => a.Codigo));
-
-            Assert.True(datos.Delete(ref leida));
-            Assert.Equal(new[] { "A1", "A2" }, datos.GetAll("", "codigo ASC").ConvertAll(a => a.Codigo));
         }
     }
 }

@@ -11,13 +11,17 @@ namespace Tests
         [Fact]
         public void ElTecnicoAbreElAvisoYVeSusDatosYActividades()
         {
-            string pantalla = Usar(Con(Entrar, "tap list 0 entrar", "tap Aceptar", "tap btnDos", "back", "tap btnRevisiones", "tap btnResponderAvisos", "tap list 0 imgEntrarAviso"));
+            string pantalla = Usar(Con(Entrar, "tap list 0 entrar", "tap Aceptar", "tap btnDos", "back", "tap imgAvisos", "back", "tap btnRevisiones", "tap btnResponderAvisos", "tap list 0 imgEntrarAviso"));
             string datos = Paso(pantalla, "tap Aceptar");
             Assert.StartsWith("> tap Aceptar\n== MainTabsAvisos", datos.Replace("\r", ""));
             Assert.Contains("AV26-00001", datos);
             Assert.Contains("Fuga en BIE del garaje", datos);
             Assert.Contains("lblIntervencionCabZona   TextView \"Edificio Las Palmeras\"", datos);
             Assert.Contains("Cliente avisa de goteo en la BIE de la planta -1", Paso(pantalla, "tap btnDos"));
+
+            string avisos = Paso(pantalla, "tap imgAvisos");
+            Assert.Contains("== ListadoAvisos1 \"Avisos\"", avisos);
+            Assert.Contains("[0] AV26-00001 | ", avisos);
 
             // Opened again from the notices list (here through Revisiones), it shows its first page.
             datos = Tras(pantalla, "tap list 0 imgEntrarAviso");

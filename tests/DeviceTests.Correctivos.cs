@@ -136,36 +136,31 @@ namespace Tests
         }
 
         [Fact]
-        public void ElTecnicoVeYQuitaLosTiemposAnotados()
-        {
-            string pantalla = Usar(Con(AbrirCorrectivo, "tap btnCuatro", "tap iv_agregar", "tap txt_fecha", "type edValorFecha 10/12/2026", "tap btnAceptaFecha",
-                "type txt_descripcion Recarga del extintor", "type txt_horas 1,5", "tap btn_confirmacion_aceptar",
-                "tap iv_agregar", "type txt_descripcion Prueba", "type txt_horas 2", "tap btn_confirmacion_aceptar",
-                "tap listViewObjPadre 1", "tap iv_quitar", "tap btn_confirmacion_aceptar"));
-            Assert.Contains("txt_fecha                TextView \"10/12/2026\"", Tras(pantalla, "tap btnAceptaFecha"));
-            string lista = Tras(pantalla, "tap iv_quitar");
-            Assert.Contains("[0] 10/12/2026 0:00:00 | Recarga del extintor | 1,5 | 0", lista);
-            Assert.Contains("| Prueba | 2 | 0", lista);
-            string quitado = Tras(pantalla, "tap btn_confirmacion_aceptar");
-            Assert.Contains("listViewObjPadre         ListView, 1 rows", quitado);
-            Assert.DoesNotContain("Prueba", quitado);
-        }
-
-        [Fact]
-        public void ElTecnicoAnotaUnTiempoEnElCorrectivo_ElServidorLoRecibe()
+        public void ElTecnicoAnotaDosTiemposEnElCorrectivoYQuitaUno_ElServidorRecibeElQueQueda()
         {
             string carpeta = NuevaCarpeta();
-            string pantalla = UsarEn(carpeta, Con(Con(AbrirCorrectivo, "tap btnCuatro", "tap iv_agregar",
-                "type txt_descripcion Recarga del extintor", "type txt_horas 1,5", "tap btn_confirmacion_aceptar"), CerrarYSincronizar));
+            string pantalla = UsarEn(carpeta, Con(Con(AbrirCorrectivo, "tap btnCuatro", "tap iv_agregar", "tap txt_fecha", "type edValorFecha 10/12/2026", "tap btnAceptaFecha",
+                "type txt_descripcion Recarga del extintor", "type txt_horas 1,5", "tap btn_confirmacion_aceptar",
+                "tap iv_agregar", "type txt_descripcion Prueba", "type txt_horas 2", "tap btn_confirmacion_aceptar",
+                "tap listViewObjPadre 1", "tap iv_quitar", "tap btn_confirmacion_aceptar"), CerrarYSincronizar));
 
             string datos = Tras(pantalla, "tap btnCancelarFechas");
             Assert.Contains("== MainTabsCorrectivos", datos);
             Assert.Contains("Extintor descargado en planta baja", datos);
-            Assert.Contains("-- dialog \"Agregar accion\"", pantalla);
+            Assert.Contains("-- dialog \"Agregar accion\"", Paso(pantalla, "tap iv_agregar"));
+            Assert.Contains("txt_fecha                TextView \"10/12/2026\"", Tras(pantalla, "tap btnAceptaFecha"));
+            string lista = Tras(pantalla, "tap iv_quitar");
+            Assert.Contains("[0] 10/12/2026 0:00:00 | Recarga del extintor | 1,5 | 0", lista);
+            Assert.Contains("| Prueba | 2 | 0", lista);
+            string quitado = Paso(pantalla, "tap btn_confirmacion_aceptar");
+            Assert.Contains("listViewObjPadre         ListView, 1 rows", quitado);
+            Assert.DoesNotContain("Prueba", quitado);
 
-            string fila = Fila(Servidor(carpeta), "AccionCorrectivaTiempo", "<descripciontrabajo>Recarga del extintor</descripciontrabajo>");
-            Assert.Contains("<IdObjAccionCorrectiva>1</IdObjAccionCorrectiva>", fila);
-            Assert.Contains("<horasnormales>1.5</horasnormales>", fila);
+            var tiempos = Filas(carpeta, "AccionCorrectivaTiempo");
+            var tiempo = Assert.Single(tiempos, f => Campo(f, "descripciontrabajo") == "Recarga del extintor");
+            Assert.Equal("1", Campo(tiempo, "IdObjAccionCorrectiva"));
+            Assert.Equal("1.5", Campo(tiempo, "horasnormales"));
+            Assert.DoesNotContain(tiempos, f => Campo(f, "descripciontrabajo") == "Prueba");
         }
 
         [Fact]
@@ -215,11 +210,13 @@ namespace Tests
         }
 
         [Fact]
-        public void ElTecnicoFiltraLaListaDeCorrectivosYEntraEnUno()
+        public void LosIconosDeInstalacionesAbrenSuLista_ElTecnicoFiltraLaListaDeCorrectivosYEntraEnUno()
         {
-            string pantalla = Usar(Con(Entrar, "tap imgCorrectivos",
+            string pantalla = Usar(Con(Entrar, "tap imgInstalaciones", "back", "tap btnMenuSyncPVL", "back", "tap imgCorrectivos",
                 "tap imgBuscarFiltros", "type txtLocalidad Getxo", "tap btnAplicarFiltro", "tap imgBuscarFiltros", "type txtLocalidad Bilbao",
                 "tap btnAplicarFiltro", "tap imgBuscarFiltros", "tap rbTodos", "tap btnAplicarFiltro", "tap lstCorrectivo 0 imgBtnEntrarCorrectivoFLC", "tap btnModalNo"));
+            foreach (string icono in new[] { "tap imgInstalaciones", "tap btnMenuSyncPVL" })
+                Assert.Contains("txtTitulo                TextView \"Listado de Instalaciones\"", Paso(pantalla, icono));
             Assert.Contains("Listado de Acciones Correctivas", Tras(pantalla, "tap imgCorrectivos"));
             Assert.Contains("[0] AC26-00001 |", Tras(pantalla, "tap imgCorrectivos"));
             Assert.Contains("lstCorrectivo            ListView, 0 rows", pantalla.Substring(pantalla.IndexOf("> tap btnAplicarFiltro", StringComparison.Ordinal)));

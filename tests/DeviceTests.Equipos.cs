@@ -30,15 +30,20 @@ namespace Tests
         }
 
         [Fact]
-        public void ElTecnicoCorrigeElNumeroDeSerieDelExtintor_ElServidorLoRecibe()
+        public void ElTecnicoCorrigeElNumeroDeSerieDelExtintorYLoDuplica_ElServidorRecibeAmbos()
         {
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, Con(Zona, "tap lstEquipos 0", "tap imgViewSeleccionarEquipo", "tap Editar equipo", "tap lstListado 2",
-                "type pdicedit_edtxtvalor PS-9999", "tap pdiacedit_btnok", "tap btnGuardarEquipo", "tap imgVolverEquipos", "wait 3"));
+                "type pdicedit_edtxtvalor PS-9999", "tap pdiacedit_btnok", "tap btnGuardarEquipo",
+                "tap imgViewSeleccionarEquipo", "tap Duplicar equipo", "tap lstListado 0", "type pdicedit_edtxtvalor EXT-0009", "tap pdiacedit_btnok",
+                "tap btnGuardarEquipo", "wait 1", "tap imgVolverEquipos", "wait 3"));
 
             Assert.Contains("[2] Nº de serie | PS-2231", Tras(pantalla, "tap Editar equipo"));
-            Assert.Contains("== RevisionEquipos", Tras(pantalla, "tap btnGuardarEquipo"));
-            Assert.Contains("<codigo>EXT-0001</codigo>", Fila(Servidor(carpeta), "Equipamiento", "<numeroserie>PS-9999</numeroserie>"));
+            Assert.Contains("[2] Nº de serie | PS-9999", Tras(pantalla, "tap Duplicar equipo"));
+            Assert.Contains("[1] 2 - No revisado", Tras(pantalla, "tap btnGuardarEquipo"));
+            var equipos = Filas(carpeta, "Equipamiento").Where(f => Campo(f, "numeroserie") == "PS-9999").ToArray();
+            Assert.Equal(new[] { "EXT-0001", "EXT-0009" }, equipos.Select(f => Campo(f, "codigo")).OrderBy(c => c).ToArray());
+            Assert.All(equipos, f => Assert.Equal("Extintor polvo ABC 6 kg", Campo(f, "descripcion")));
         }
 
         [Fact]
@@ -111,19 +116,22 @@ namespace Tests
         }
 
         [Fact]
-        public void AlSalirConAtrasSeConservaLaValoracion_LaSalidaSiguienteConImgVolverEquiposLaSincronizaYOtroAtrasNoCierraLaApp()
+        public void AlSalirConAtrasSeConservaLaValoracionSinEnviarla_LaSincronizacionDeLaRevisionLaEnvia_LaSalidaSiguienteConImgVolverEquiposSincronizaYOtroAtrasNoCierraLaApp()
         {
-            string carpeta = NuevaCarpeta();
-            string pantalla = UsarEn(carpeta, Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
-                "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 12 bar", "tap oK_BTN",
-                "back", "back", "wait 3", "pick lstDetalleRevision 2.0", "wait 1",
-                "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.0 tvValorRevision",
-                "type dialogValorAtributo_txtvalorAtributo 15 bar", "tap oK_BTN", "back", "tap imgVolverEquipos", "wait 3",
-                "pick lstDetalleRevision 2.0", "back", "wait 2"));
+            string[] valorar = Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
+                "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 12 bar", "tap oK_BTN", "back", "back", "wait 3");
+            string sinSincronizar = NuevaCarpeta(), carpeta = NuevaCarpeta();
+            string salida = UsarEn(sinSincronizar, Con(valorar, "pick lstDetalleRevision 2.0", "wait 1"));
+            string pantalla = UsarEn(carpeta, Con(valorar, "hold imgEnviarRevision", "tap btnDialogAceptar", "wait 2",
+                "pick lstDetalleRevision 2.0", "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.1 tvValorRevision",
+                "pick dialogValorAtributo_spinnerValoresAtributo 1", "back", "tap imgVolverEquipos", "wait 3", "pick lstDetalleRevision 2.0", "back", "wait 2"));
 
-            Assert.Contains("== DetalleRevision", Tras(pantalla, "wait 3"));
-            Assert.Contains("[0] 1 - Revisado parcial", Tras(pantalla, "wait 1"));
-            Assert.Contains(Filas(carpeta, "ResultadoRevision"), f => Campo(f, "valorrevision") == "15 bar");
+            Assert.Contains("== DetalleRevision", Paso(salida, "wait 3"));
+            Assert.Contains("[0] 1 - Revisado parcial", Tras(salida, "wait 1"));
+            Assert.DoesNotContain("12 bar", Servidor(sinSincronizar));
+            // 12 bar is sent by the revision's sync, Defectuoso by leaving with imgVolverEquipos.
+            Assert.Contains(Filas(carpeta, "ResultadoRevision"), f => Campo(f, "valorrevision") == "12 bar");
+            Assert.Contains(Filas(carpeta, "ResultadoRevision"), f => Campo(f, "valorrevision") == "Defectuoso");
             Assert.StartsWith("== DetalleRevision", Tras(pantalla, "wait 2").Split('\n')[1]);
         }
 

@@ -13,19 +13,22 @@ namespace Tests
         static readonly string[] EntrarTecnico2 = { "type txtUsuario tecnico2", "type txtPassword abcd", "tap btnEntrar" };
 
         [Fact]
-        public void ElTecnicoDelDashboardAbreUnaIntervencion()
+        public void ElTecnicoDelDashboardAbreUnaIntervencionYVeSusAcciones()
         {
-            string pantalla = Usar(Con(EntrarTecnico2, "tap gridIntervencionPlanificadaTecnico 0", "tap btnGestionar"));
+            string pantalla = Usar(Con(EntrarTecnico2, "tap gridIntervencionPlanificadaTecnico 0", "tap btnGestionar", "tap btnDos"));
             // The start screen follows the configuration: this technician's sets UsarDashBoard.
             Assert.Contains("== Dashboard", Paso(pantalla, "tap btnEntrar"));
             Assert.DoesNotContain("== Trabajos", pantalla);
-            string centro = Tras(pantalla, "tap gridIntervencionPlanificadaTecnico 0");
+            string centro = Paso(pantalla, "tap gridIntervencionPlanificadaTecnico 0");
             Assert.Contains("== DasboardCentro", centro);
             Assert.Contains("Incidencia | Puerta cortafuegos del garaje no cierra", centro);
             Assert.Contains("Preventivo | Revision trimestral de extintores y BIEs", centro);
-            string datos = Tras(pantalla, "tap btnGestionar");
+            string datos = Paso(pantalla, "tap btnGestionar");
             Assert.Contains("== MainTabs", datos);
             Assert.Contains("txtObservacionesIntervencion TextView \"Llevar muelle de repuesto\"", datos);
+            string acciones = Tras(pantalla, "tap btnDos");
+            Assert.Contains("grdAccionesIntervencion  GridView, 2 rows", acciones);
+            Assert.Contains("[0] Incidencia | Puerta cortafuegos del garaje no cierra", acciones);
         }
 
         [Fact]

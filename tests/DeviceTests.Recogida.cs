@@ -32,25 +32,31 @@ namespace Tests
         }
 
         [Fact]
-        public void DesdeTrabajosCadaIconoAbreSuLista_YLaRecogidaDelDiaAbreSuFicha()
+        public void DesdeTrabajosCadaIconoAbreSuLista_YLaRecogidaYLaEntregaDelDiaAbrenSuFicha()
         {
             string pantalla = Usar(Con(Entrar,
-                "tap imgRecogidas", "back", "tap imgEntregas", "back", "tap btnTaller", "back", "tap imgTaller", "back",
-                "tap list 3 entrar", "tap btnCancelarFechas"));
+                "tap imgRecogidas", "back", "tap imgEntregas", "back", "tap btnEntregas", "back", "tap btnTaller", "back", "tap imgTaller", "back",
+                "tap list 3 entrar", "tap btnCancelarFechas", "tap btnCerrarMainTab", "tap list 4 entrar"));
 
             Assert.Contains("[0] RE26-00001 | ", Paso(pantalla, "tap imgRecogidas"));
-            string entregas = Paso(pantalla, "tap imgEntregas");
-            Assert.Contains("Listado de Entregas", entregas);
-            Assert.Contains("[0] EN26-00001 | ", entregas);
+            foreach (string icono in new[] { "tap imgEntregas", "tap btnEntregas" })
+            {
+                string entregas = Paso(pantalla, icono);
+                Assert.Contains("Listado de Entregas", entregas);
+                Assert.Contains("[0] EN26-00001 | ", entregas);
+            }
             foreach (string icono in new[] { "tap btnTaller", "tap imgTaller" })
             {
                 string taller = Paso(pantalla, icono);
                 Assert.Contains("lstListado               ListView, 1 rows", taller);
                 Assert.Contains("[0] TA26-00001 | ", taller);
             }
-            string ficha = Tras(pantalla, "tap btnCancelarFechas");
+            string ficha = Paso(pantalla, "tap btnCancelarFechas");
             Assert.Contains("lblIntervencionCabCodigoTitulo TextView \"Recogida:\"", ficha);
             Assert.Contains("txtCodigo                TextView \"RE26-00001\"", ficha);
+            ficha = Tras(pantalla, "tap list 4 entrar");
+            Assert.Contains("lblIntervencionCabCodigoTitulo TextView \"Entrega:\"", ficha);
+            Assert.Contains("txtCodigo                TextView \"EN26-00001\"", ficha);
         }
 
         [Fact]
@@ -92,8 +98,9 @@ namespace Tests
                 "tap btnEliminarFila", "tap btnaceptar",
                 "hold EXT-0003", "back", "tap EXT-0003", "tap btnQuitarEquipo", "tap btnaceptar",
                 "tap buttonAgregarEquipo", "tap btnAceptar", "scan EXT-0003", "tap Completado",
+                "tap buttonAgregarEquipo2", "type txtLecturaEditText EXT-0002", "enter txtLecturaEditText", "tap btnCancelar",
                 "tap btnTres", "tap btnAgregarEquipoPropio", "tap lstListado 0 Seleccionar", "tap Aceptar", "tap Si",
-                "tap btnAgregarBarecodeEquipoPropio2", "type txtLecturaEditText EXT-0031", "enter txtLecturaEditText", "tap btnCancelar",
+                "tap btnAgregarBarecodeEquipoPropio", "tap btnAceptar", "scan EXT-0002", "tap btnAgregarBarecodeEquipoPropio2", "type txtLecturaEditText EXT-0031", "enter txtLecturaEditText", "tap btnCancelar",
                 "tap lstMateriales 0", "tap btnQuitarEquipoPropio", "tap btnaceptar",
                 "tap btnUno", "tap bt_guardar", "wait 3", "tap btnDos"));
 
@@ -103,19 +110,20 @@ namespace Tests
             Assert.Contains("[3] > Anomalias encontradas en el equipamiento", detalle);
             Assert.DoesNotContain("toast", detalle);
             Assert.DoesNotContain("TextView \"EXT-0003\"", Paso(pantalla, "tap buttonAgregarEquipo"));
-            Assert.Contains("[1] EXT-0031 | Extintor CO2 2 kg | C-0931", Paso(pantalla, "enter txtLecturaEditText"));
+            Assert.Contains("[1] EXT-0002 | Extintor CO2 5 kg | C-0455", Paso(pantalla, "scan EXT-0002"));
+            Assert.Contains("[2] EXT-0031 | Extintor CO2 2 kg | C-0931", Paso(pantalla, "enter txtLecturaEditText"));
             string propios = Paso(pantalla, "tap btnaceptar");
-            Assert.Contains("lstMateriales            ListView, 1 rows", propios);
-            Assert.Contains("[0] EXT-0031 | ", propios);
+            Assert.Contains("lstMateriales            ListView, 2 rows", propios);
+            Assert.Contains("[0] EXT-0002 | ", propios);
             string equipos = Tras(pantalla, "tap btnDos");
-            Assert.Contains("CheckedTextView \"Completado\" [x]", equipos);
-            Assert.Contains("TextView \"EXT-0003\"", equipos);
-            Assert.DoesNotContain("EXT-0002", equipos);
+            Assert.Contains("CheckedTextView \"Completado\" [ ]\n                           TextView \"EXT-0002\"", equipos);
+            Assert.Contains("CheckedTextView \"Completado\" [x]\n                           TextView \"EXT-0003\"", equipos);
 
+            // EXT-0002's first link was removed (btnEliminarFila); the code typed links it again in a new row.
             XElement[] enlaces = Filas(carpeta, "RecogidaEquipamiento").Where(f => Campo(f, "IdObjRecogida") == "1").ToArray();
-            Assert.Equal("1", Campo(Assert.Single(enlaces), "completado"));
-            Assert.Equal("4", Campo(enlaces[0], "IdObjEquipamiento"));
-            Assert.Equal(new[] { "31" }, Filas(carpeta, "RecogidaEquipamientoPropio").Where(f => Campo(f, "IdObjRecogida") == "1").Select(f => Campo(f, "IdObjEquipamiento")).ToArray());
+            Assert.Equal(new[] { "3:0", "4:1" }, enlaces.Select(f => Campo(f, "IdObjEquipamiento") + ":" + Campo(f, "completado")).OrderBy(e => e).ToArray());
+            Assert.DoesNotContain(enlaces, f => Campo(f, "IdObjeto") == "1");
+            Assert.Equal(new[] { "3", "31" }, Filas(carpeta, "RecogidaEquipamientoPropio").Where(f => Campo(f, "IdObjRecogida") == "1").Select(f => Campo(f, "IdObjEquipamiento")).ToArray());
         }
 
         [Fact]

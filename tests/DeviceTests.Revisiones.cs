@@ -51,29 +51,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AlVolverDeLosEquiposLaZonaMuestraSuEstadoNuevo()
-        {
-            string salida = Usar(Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
-                "tap lstDetalleRevisionEquipo 3.1 tvValorRevision", "pick dialogValorAtributo_spinnerValoresAtributo 1", "back", "tap imgVolverEquipos", "wait 2"));
-
-            Assert.Contains("[2.0] Extintores - Extintor | Sin Comenzar Total: 1 Revisados:0 Anomalias:0", Paso(salida, "pick lstDetalleRevision 2"));
-            Assert.Contains("[2.0] Extintores - Extintor | En Proceso Total: 1 Revisados:0 Anomalias:1", Tras(salida, "wait 2"));
-        }
-
-        [Fact]
-        public void LaSincronizacionDeLaRevisionEnviaLoValoradoQueNoSeEnvioAlSalir()
-        {
-            string[] valorar = Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
-                "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 13 bar", "tap oK_BTN", "back", "back", "wait 1");
-            string sinSincronizar = NuevaCarpeta(), sincronizada = NuevaCarpeta();
-            UsarEn(sinSincronizar, valorar);
-            UsarEn(sincronizada, Con(valorar, "hold imgEnviarRevision", "tap btnDialogAceptar", "wait 2"));
-
-            Assert.DoesNotContain("13 bar", Servidor(sinSincronizar));
-            Assert.Contains("<valorrevision>13 bar</valorrevision>", Servidor(sincronizada));
-        }
-
-        [Fact]
         public void EnLaPrevisionDeMaterialesSeAgregaUnArticuloYSuConsumo_ElServidorLosRecibe()
         {
             string carpeta = NuevaCarpeta();
@@ -165,13 +142,17 @@ namespace Tests
         public void LosIconosDeLaRevisionAbrenSusPantallasYFiltranPorZona_LaObservacionDelCentroLlegaAlServidor()
         {
             string carpeta = NuevaCarpeta(), fecha = DateTime.Today.AddDays(3).ToString("dd/MM/yyyy");
-            string salida = UsarEn(carpeta, Con(AbrirRevision, "tap imgRevisionesAnteriores", "back", "tap btnMostrarConjunto", "tap Zona", "pick cmDetalleRevision 2",
+            string salida = UsarEn(carpeta, Con(AbrirRevision, "tap imgRevisionesAnteriores", "back",
+                "tap btnMostrarConjunto", "tap Conjunto de equipos", "tap rbFiltroConjunto", "tap btnDialogTipoBusquedaAceptar", "tap btnAceptarDetalleRevision", "tap btnMostrarConjunto", "tap Zona", "pick cmDetalleRevision 2",
                 "tap btnAceptarDetalleRevision", "tap btnAnomalias", "back", "tap btnDocumentos", "back", "tap btnNuevoPresupuesto", "back",
                 "tap btnEditarFecha", "type edValorFecha " + fecha, "tap btnAceptaFecha", "type edValorFecha " + fecha, "tap btnAceptaFecha", "tap btnEditarFecha", "tap btnCancelaFecha",
                 "tap btnObservacionCentro", "type txtObservacionCentro Llave en conserjeria", "tap Aceptar", "back", "tap imgActualizarTodoIcono", "wait 3"));
 
             Assert.Contains("[0] REV-0000 | Edificio Las Palmeras | Trimestral", Tras(salida, "tap imgRevisionesAnteriores"));
             Assert.Contains("-- menu \"Filtrar por\" --", Tras(salida, "tap btnMostrarConjunto"));
+            // The centre has no equipment sets: the set filter lists none and asks for one.
+            Assert.Contains("-- dialog \"Buscar equipo por conjunto\" --", Paso(salida, "tap btnDialogTipoBusquedaAceptar"));
+            Assert.Contains("toast: TELRATOR: Seleccione un conjuunto", salida);
             Assert.Matches(@"lstDetalleRevision +ExpandableListView, 2 groups\n.*\n +\[1\] > Planta baja", Tras(salida, "tap btnAceptarDetalleRevision"));
             Assert.Contains("== DetalleAnomaliasRevision", Tras(salida, "tap btnAnomalias"));
             Assert.Contains("[0] Pedido PV26-00001", Tras(salida, "tap btnDocumentos"));

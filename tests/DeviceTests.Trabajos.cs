@@ -15,7 +15,7 @@ namespace Tests
         {
             string carpeta = NuevaCarpeta();
             UsarEn(carpeta, Entrar);
-            UsarEn(carpeta, true, Con(AbrirRevision, "tap btnRegistroTiempos", "tap btnNuevoTiempo", "tap optDuracion",
+            UsarEn(carpeta, Con(Con(new[] { "wifi off" }, AbrirRevision), "tap btnRegistroTiempos", "tap btnNuevoTiempo", "tap optDuracion",
                 "type txtDuracionTiempoTrabajo 45", "pick cmbTipoTrabajo 1", "tap btnContinuar", "back"));
             Assert.DoesNotContain("<duracion>45</duracion>", Servidor(carpeta));
 
@@ -24,14 +24,17 @@ namespace Tests
         }
 
         [Fact]
-        public void TrasSincronizarElFiltroDejaLosTrabajosDelEstadoElegido_YTodasLosDevuelveEnOrdenDeFecha()
+        public void TrasSincronizarElFiltroDejaLosTrabajosDelEstadoElegido_TodasLosDevuelveEnOrdenDeFecha_YUnaPulsacionLargaAbreUno()
         {
             string pantalla = Usar(Con(Entrar, "tap imgActualizarTodoIcono", "wait 3",
-                "tap btnFiltrar", "tap firmadas", "tap BtnConfirmar", "wait 1", "tap btnFiltrar", "tap todas", "tap BtnConfirmar", "wait 1"));
+                "tap btnFiltrar", "tap firmadas", "tap BtnConfirmar", "wait 1", "tap btnFiltrar", "tap todas", "tap BtnConfirmar", "wait 1", "hold list 2"));
             int firmadas = pantalla.IndexOf("> tap btnFiltrar", pantalla.IndexOf("> tap firmadas", StringComparison.Ordinal), StringComparison.Ordinal);
             Assert.Contains("ListView, 0 rows", pantalla.Substring(0, firmadas));
-            string todas = pantalla.Substring(pantalla.LastIndexOf("== Trabajos", StringComparison.Ordinal));
+            string todas = Paso(pantalla, "wait 1");
             Assert.Matches(@"ListView, 5 rows\n +\[0\] Aviso AV26-00001.*\n +\[1\] Revision REV-0001.*\n +\[2\] Correctivo AC26-00001", todas);
+            string correctivo = Tras(pantalla, "hold list 2");
+            Assert.Contains("== MainTabsCorrectivos", correctivo);
+            Assert.Contains("txtDescripcionProblema   EditText \"Extintor descargado en planta baja\"", correctivo);
         }
 
         [Fact]

@@ -19,10 +19,7 @@ namespace Tests
         /// <summary>Runs the device in its own process with these commands and returns what it showed.</summary>
         internal static string Usar(params string[] comandos) => UsarEn(NuevaCarpeta(), comandos);
 
-        internal static string UsarEn(string carpeta, params string[] comandos) => UsarEn(carpeta, false, comandos);
-
-        /// <summary>As UsarEn; with sinServidor the server stand-in can't be reached (TECNICOS_SERVER_UNREACHABLE).</summary>
-        internal static string UsarEn(string carpeta, bool sinServidor, params string[] comandos)
+        internal static string UsarEn(string carpeta, params string[] comandos)
         {
             var inicio = new ProcessStartInfo("dotnet", "exec \"" + Path.Combine(AppContext.BaseDirectory, "Device.dll") + "\"")
             {
@@ -32,8 +29,6 @@ namespace Tests
             };
             inicio.Environment["TECNICOS_DATA_DIR"] = Path.Combine(carpeta, "telefono");
             inicio.Environment["TECNICOS_SERVER_DIR"] = Path.Combine(carpeta, "servidor");
-            if (sinServidor)
-                inicio.Environment["TECNICOS_SERVER_UNREACHABLE"] = "1";
             using Process dispositivo = Process.Start(inicio);
             var salida = dispositivo.StandardOutput.ReadToEndAsync();
             foreach (string comando in comandos)

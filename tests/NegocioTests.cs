@@ -28,18 +28,19 @@ namespace Tests
         }
 
         [Fact]
-        public void GuardarDaDeAltaUnaEntidadNuevaYModificaUnaExistente()
+        public void GuardarDaDeAltaUnaEntidadNuevaYModificaUnaExistente_GetAllFiltraYOrdena_YEliminarLaQuita()
         {
             AbrirTiposFallo("negocio1");
             TipoFalloNE ne = new TipoFalloNE();
 
-            TipoFallo nuevo = new TipoFallo { Cod = "F4", Descripcion = "Golpe" };
+            TipoFallo nuevo = new TipoFallo { Cod = "F4", Descripcion = "Golpe", PorDefecto = 1 };
             Assert.True(ne.Guardar(ref nuevo));
             Assert.Equal(-1, nuevo.IdObjeto);
             DataRow fila = ne.GetDataTable().Rows.Find(-1);
             Assert.Equal(DataRowState.Added, fila.RowState);
             Assert.Equal("Golpe", fila["descripcion"]);
             Assert.False(string.IsNullOrEmpty((string)fila["id_sincro"]));
+            Assert.True(System.IO.File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "DataChangesnegocio1.dat"));
 
             TipoFallo existente = ne.GetById("2");
             existente.Descripcion = "Presión insuficiente";
@@ -47,17 +48,13 @@ namespace Tests
             Assert.Equal("Presión insuficiente", ne.GetById("2").Descripcion);
             Assert.Equal(DataRowState.Modified, ne.GetDataTable().Rows.Find(2).RowState);
             Assert.Equal(4, ne.GetCount());
-        }
 
-        [Fact]
-        public void GetAllFiltraYOrdena()
-        {
-            AbrirTiposFallo("negocio2");
-            TipoFalloNE ne = new TipoFalloNE();
+            Assert.Equal(new[] { "F3", "F1" }, ne.GetAll("pordefecto = 0", "cod DESC").Select(t => t.Cod));
+            Assert.Equal(new[] { "F4", "F3", "F2", "F1" }, ne.GetAllAsync("", "cod DESC").Result.Select(t => t.Cod));
 
-            List<TipoFallo> lista = ne.GetAll("pordefecto = 0", "cod DESC");
-            Assert.Equal(new[] { "F3", "F1" }, lista.Select(t => t.Cod));
-            Assert.Equal(new[] { "F3", "F2", "F1" }, ne.GetAllAsync("", "cod DESC").Result.Select(t => t.Cod));
+            nuevo = ne.GetById("-1");
+            Assert.True(ne.Eliminar(ref nuevo));
+            Assert.Equal(new[] { "F1", "F2", "F3" }, ne.GetAll("", "cod ASC").Select(t => t.Cod));
         }
 
         [Fact]

@@ -116,22 +116,22 @@ namespace Tests
         }
 
         [Fact]
-        public void AlSalirConAtrasSeConservaLaValoracionSinEnviarla_LaSincronizacionDeLaRevisionLaEnvia_LaSalidaSiguienteConImgVolverEquiposSincronizaYOtroAtrasNoCierraLaApp()
+        public void AlSalirConAtrasSeConservaLaValoracionSinEnviarla_LaSincronizacionDeLaRevisionLaEnvia_YLaSalidaSiguienteConImgVolverEquiposSincronizaYOtroAtrasNoCierraLaApp()
         {
             string[] valorar = Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
                 "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 12 bar", "tap oK_BTN", "back", "back", "wait 3");
-            string sinSincronizar = NuevaCarpeta(), carpeta = NuevaCarpeta();
+            string sinSincronizar = NuevaCarpeta(), sincronizada = NuevaCarpeta(), carpeta = NuevaCarpeta();
             string salida = UsarEn(sinSincronizar, Con(valorar, "pick lstDetalleRevision 2.0", "wait 1"));
-            string pantalla = UsarEn(carpeta, Con(valorar, "hold imgEnviarRevision", "tap btnDialogAceptar", "wait 2",
-                "pick lstDetalleRevision 2.0", "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.1 tvValorRevision",
-                "pick dialogValorAtributo_spinnerValoresAtributo 1", "back", "tap imgVolverEquipos", "wait 3", "pick lstDetalleRevision 2.0", "back", "wait 2"));
+            UsarEn(sincronizada, Con(valorar, "hold imgEnviarRevision", "tap btnDialogAceptar", "wait 2"));
+            string pantalla = UsarEn(carpeta, Con(valorar, "pick lstDetalleRevision 2.0", "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
+                "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 15 bar", "tap oK_BTN", "back", "tap imgVolverEquipos", "wait 3",
+                "pick lstDetalleRevision 2.0", "back", "wait 2"));
 
             Assert.Contains("== DetalleRevision", Paso(salida, "wait 3"));
             Assert.Contains("[0] 1 - Revisado parcial", Tras(salida, "wait 1"));
             Assert.DoesNotContain("12 bar", Servidor(sinSincronizar));
-            // 12 bar is sent by the revision's sync, Defectuoso by leaving with imgVolverEquipos.
-            Assert.Contains(Filas(carpeta, "ResultadoRevision"), f => Campo(f, "valorrevision") == "12 bar");
-            Assert.Contains(Filas(carpeta, "ResultadoRevision"), f => Campo(f, "valorrevision") == "Defectuoso");
+            Assert.Contains("<valorrevision>12 bar</valorrevision>", Servidor(sincronizada));
+            Assert.Contains(Filas(carpeta, "ResultadoRevision"), f => Campo(f, "valorrevision") == "15 bar");
             Assert.StartsWith("== DetalleRevision", Tras(pantalla, "wait 2").Split('\n')[1]);
         }
 

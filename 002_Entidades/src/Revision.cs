@@ -1914,11 +1914,10 @@ public class Revision : Base<Revision>, IGetMappedProp, IDisplayName
             }
         }
 
-        /// <summary>The technician's code (idtrab), name (NombreApellido) and mail, as the corrective
+        /// <summary>The technician's code (idtrab) and name (NombreApellido), as the corrective
         /// form reads them; Alta ("S") and FDateBaja say whether and until when the technician is active.</summary>
         public string Codigo => idtrab;
         public string Nombre => NombreApellido;
-        public string Email => email;
         public string Alta { get; set; }
         public DateTime FDateBaja { get; set; }
 

@@ -56,8 +56,6 @@ namespace aaaaaaaaaaaaaa
             public const int forward = 2131230752;
             public const int fotos = 2131230753;
             public const int general_32 = 2131230754;
-            public const int gradient_list_blue_one = 2131230755;
-            public const int gradient_list_red_one = 2131230756;
             public const int GreenButton = 2131230757;
             public const int ic_accept = 2131230758;
             public const int ic_action_sync_complete = 2131230759;
@@ -121,7 +119,6 @@ namespace aaaaaaaaaaaaaa
             public const int tab_indicator_holo_action_bar_red = 2131230816;
             public const int tab_indicator_holo_orange = 2131230817;
             public const int tareas = 2131230818;
-            public const int telrator_sync = 2131230819;
             public const int textbox_bordered_recibo = 2131230820;
             public const int textbox_bordered_with_focused = 2131230821;
             public const int textViewCampoNormal = 2131230822;
@@ -219,7 +216,6 @@ namespace aaaaaaaaaaaaaa
             public const int btnAgregarGasto = 2131361873;
             public const int btnAplicarCampo = 2131361874;
             public const int btnAplicarFiltro = 2131361875;
-            public const int btnAtras = 2131361876;
             public const int btnBack = 2131361877;
             public const int btnBuscar = 2131361878;
             public const int btnBuscarArea = 2131361879;
@@ -231,7 +227,6 @@ namespace aaaaaaaaaaaaaa
             public const int btnBuscarSpinnerArea2 = 2131361885;
             public const int btnBuscarSpinnerCentro2 = 2131361886;
             public const int btnBuscarSpinnerCliente = 2131361887;
-            public const int btnCalendarioSistema = 2131361888;
             public const int btnCambiarEstado = 2131361889;
             public const int btnCambiarEstadoCorrectivo = 2131361890;
             public const int btnCambiarRutaOperario = 2131361891;
@@ -259,7 +254,6 @@ namespace aaaaaaaaaaaaaa
             public const int btnCancelarObsEquipo = 2131361913;
             public const int BtnCancelarPedidoAlbaranDialogo = 2131361914;
             public const int btnCancelarReservarEquipo = 2131361915;
-            public const int btnCancelarSelEstado = 2131361916;
             public const int btnCancelBuscar = 2131361917;
             public const int btnCancelFechaGasto = 2131361918;
             public const int btnCentro = 2131361919;
@@ -313,7 +307,6 @@ namespace aaaaaaaaaaaaaa
             public const int btnFechaHasta = 2131361967;
             public const int btnFechaHastaF = 2131361968;
             public const int btnFechaHastaHV = 2131361969;
-            public const int btnFecLimite = 2131361970;
             public const int btnFiltrar = 2131361971;
             public const int btnFiltrarConjunto = 2131361972;
             public const int btnFiltrarPorFecha = 2131361973;
@@ -363,7 +356,6 @@ namespace aaaaaaaaaaaaaa
             public const int btnOkEditarFechasGasto = 2131362017;
             public const int btnOkEditarMaterial = 2131362018;
             public const int btnOkEliminarHorario = 2131362019;
-            public const int btnOkSelEstado = 2131362020;
             public const int btnPlanificar = 2131362021;
             public const int btnPlanificarRevision = 2131362022;
             public const int btnQR = 2131362023;
@@ -472,7 +464,6 @@ namespace aaaaaaaaaaaaaa
             public const int chkVerTodosPartes = 2131362126;
             public const int chkVerTrabajosTaller = 2131362127;
             public const int chkVertranspasosCentroCliente = 2131362128;
-            public const int circularProgress = 2131362129;
             public const int cjxTipoAccion = 2131362130;
             public const int cliente = 2131362131;
             public const int cmb_Centro = 2131362132;
@@ -548,9 +539,6 @@ namespace aaaaaaaaaaaaaa
             public const int editImg3 = 2131362202;
             public const int editor = 2131362203;
             public const int editText_observacion = 2131362204;
-            public const int EditTextCodPostalFiltro = 2131362205;
-            public const int EditTextLocalidadFiltros = 2131362206;
-            public const int EditTextProvinciaFiltros = 2131362207;
             public const int editTextSincronizar = 2131362208;
             public const int editTextUsuario = 2131362209;
             public const int editTextUsuarioServidor = 2131362210;
@@ -631,7 +619,6 @@ namespace aaaaaaaaaaaaaa
             public const int idTituloBtnGuardar = 2131362285;
             public const int idTituloEquipo = 2131362286;
             public const int imageGalleryEquipos = 2131362287;
-            public const int imagenListViewRecogidaEntrega = 2131362288;
             public const int imageSyncEquipos = 2131362289;
             public const int imageView = 2131362290;
             public const int imageView1 = 2131362291;
@@ -647,15 +634,12 @@ namespace aaaaaaaaaaaaaa
             public const int img_finjornada = 2131362301;
             public const int img_parada = 2131362302;
             public const int img_trabajando = 2131362303;
-            public const int imgA = 2131362304;
             public const int imgABMOperario = 2131362305;
             public const int imgAcoptarFirma = 2131362306;
             public const int imgActividadActual = 2131362307;
             public const int imgActualiza = 2131362308;
-            public const int imgActualizar = 2131362309;
             public const int ImgActualizarIcono = 2131362310;
             public const int imgActualizarIcono = 2131362311;
-            public const int imgActualizarRevisionesIcon = 2131362312;
             public const int imgActualizarTodo = 2131362313;
             public const int imgActualizarTodoIcono = 2131362314;
             public const int ImgAdd = 2131362315;
@@ -674,15 +658,11 @@ namespace aaaaaaaaaaaaaa
             public const int imgBuscarConStockPrevision = 2131362328;
             public const int imgBuscarFiltros = 2131362329;
             public const int imgBuscarPresupuesto = 2131362330;
-            public const int imgBusquedaCacenlIcon = 2131362331;
-            public const int imgBusquedaIcon = 2131362332;
             public const int imgCambiarProducto = 2131362333;
             public const int imgCapturasRevisiones = 2131362334;
             public const int imgCerrar = 2131362335;
-            public const int imgClearFilter = 2131362336;
             public const int imgComentario = 2131362337;
             public const int imgComentarioCopiarRevAnterior = 2131362338;
-            public const int imgConfigFiltroIcon = 2131362339;
             public const int imgConformidadAtributoPrincipal = 2131362340;
             public const int imgCorrectivos = 2131362341;
             public const int imgDeleteEquipment = 2131362342;
@@ -697,8 +677,6 @@ namespace aaaaaaaaaaaaaa
             public const int imgEstadoTaller = 2131362351;
             public const int ImgExitIndex = 2131362352;
             public const int imgExportar = 2131362353;
-            public const int imgExportarIcon = 2131362354;
-            public const int imgExportarXLSIcon = 2131362355;
             public const int ImgFiltrar = 2131362356;
             public const int imgFiltrarIcono = 2131362357;
             public const int imgFinalizarRevision = 2131362358;
@@ -711,23 +689,19 @@ namespace aaaaaaaaaaaaaa
             public const int imgGuardarEquipos = 2131362365;
             public const int imgGuardarObservaciones = 2131362366;
             public const int imgHojaRuta = 2131362367;
-            public const int imgHome = 2131362368;
             public const int imgIconCamera = 2131362369;
             public const int imgIconoConfirmacion = 2131362370;
             public const int imgIconTaller = 2131362371;
-            public const int imgIFichaIcon = 2131362372;
             public const int imgImpHora = 2131362373;
             public const int imgInsertarIcono = 2131362374;
             public const int imgInstalaciones = 2131362375;
             public const int imgLimpiarFirma = 2131362376;
             public const int imgLogoEmpresa = 2131362377;
-            public const int imgMapaIcon = 2131362378;
             public const int imgMateriales = 2131362379;
             public const int imgmenu_conexion = 2131362380;
             public const int imgMenuSincronizar = 2131362381;
             public const int imgModoMasivoEquipos = 2131362382;
             public const int imgmostrarmaquinaria = 2131362383;
-            public const int imgOrdenarIcon = 2131362384;
             public const int imgOrdenTrabajoEditar = 2131362385;
             public const int imgPlanificar = 2131362386;
             public const int imgPrintHojaVida = 2131362387;
@@ -763,7 +737,6 @@ namespace aaaaaaaaaaaaaa
             public const int iv_quitar = 2131362417;
             public const int ivBuscarMateriales = 2131362418;
             public const int ivIconOnline = 2131362419;
-            public const int ivTipoClase = 2131362420;
             public const int layout_caja_dialogo_privolor = 2131362421;
             public const int layout_Equipos = 2131362422;
             public const int layoutCargando = 2131362423;
@@ -794,7 +767,6 @@ namespace aaaaaaaaaaaaaa
             public const int lblFechaHastaEntrega = 2131362448;
             public const int lblFechaHastaF = 2131362449;
             public const int lblFechaHastaHV = 2131362450;
-            public const int lblFechaLimite = 2131362451;
             public const int lblFechaTrabajos = 2131362452;
             public const int lblFechaUltimoSync = 2131362453;
             public const int lblFiltrarFechas = 2131362454;
@@ -830,7 +802,6 @@ namespace aaaaaaaaaaaaaa
             public const int lilayEsqSupIzqFLC = 2131362484;
             public const int linearEquiposListadoView = 2131362485;
             public const int linearLayoutFloatingButtonContainer = 2131362486;
-            public const int linearLayoutLimite = 2131362487;
             public const int linearListaEquipamientos = 2131362488;
             public const int linLayoutCabeceraListView = 2131362489;
             public const int list = 2131362490;
@@ -863,7 +834,6 @@ namespace aaaaaaaaaaaaaa
             public const int lstListaEquipos = 2131362517;
             public const int lstMateriales = 2131362518;
             public const int lstRecogidasEntregas = 2131362519;
-            public const int lstRevisiones = 2131362520;
             public const int lvIdAtributo = 2131362521;
             public const int ly_items_resumen = 2131362522;
             public const int lyAccioCorrectivaVinculada = 2131362523;
@@ -989,7 +959,6 @@ namespace aaaaaaaaaaaaaa
             public const int sp_TipoEquipo_Tipo = 2131362643;
             public const int spAccionesCorrectivas = 2131362644;
             public const int spArea = 2131362645;
-            public const int spCalifAlerta = 2131362646;
             public const int spCentro = 2131362647;
             public const int spCliente = 2131362648;
             public const int spComboValores = 2131362649;
@@ -1003,10 +972,8 @@ namespace aaaaaaaaaaaaaa
             public const int spinner_equipos = 2131362657;
             public const int spinner_tipo_horario = 2131362658;
             public const int spinnerArea = 2131362659;
-            public const int SpinnerAreas = 2131362660;
             public const int spinnerBuscar = 2131362661;
             public const int spinnerCentroReal = 2131362662;
-            public const int SpinnerCentros = 2131362663;
             public const int spinnerCliente = 2131362664;
             public const int spinnerConjunto = 2131362665;
             public const int spinnerSistemas_ReservarEquipoAlmacen = 2131362666;
@@ -1047,8 +1014,6 @@ namespace aaaaaaaaaaaaaa
             public const int textView22 = 2131362701;
             public const int textView65 = 2131362702;
             public const int textView_mensaje_validacion = 2131362703;
-            public const int TextViewFechaRecogidaDesde = 2131362704;
-            public const int TextViewFechaRecogidaHasta = 2131362705;
             public const int textViewIdvisitaPedidoXSincroId = 2131362706;
             public const int textViewTipoHorario = 2131362707;
             public const int TextViewUltimaSincronizacion = 2131362708;
@@ -1135,7 +1100,6 @@ namespace aaaaaaaaaaaaaa
             public const int txtAccionCorrectivaVinculada = 2131362789;
             public const int txtAccionIncidenciaHoras = 2131362790;
             public const int txtActividad = 2131362791;
-            public const int txtAlertaRevision = 2131362792;
             public const int txtBuscar = 2131362793;
             public const int txtCabecera1 = 2131362794;
             public const int txtCabecera2 = 2131362795;
@@ -1145,7 +1109,6 @@ namespace aaaaaaaaaaaaaa
             public const int txtCantVisitas = 2131362799;
             public const int txtCentro = 2131362800;
             public const int txtCentroFLC = 2131362801;
-            public const int txtClaseFallo = 2131362802;
             public const int txtCliente = 2131362803;
             public const int txtClienteFLC = 2131362804;
             public const int txtCodigo = 2131362805;
@@ -1172,10 +1135,6 @@ namespace aaaaaaaaaaaaaa
             public const int txtDescripcionConfirmacion = 2131362826;
             public const int txtDescripcionFLC = 2131362827;
             public const int txtDescripcionProblema = 2131362828;
-            public const int txtDescripcionSeveridad = 2131362829;
-            public const int txtDescripcionTipoFalla = 2131362830;
-            public const int txtDescripcionTipoFallaElemento = 2131362831;
-            public const int txtDescripcionTipoTransaccion = 2131362832;
             public const int txtDestino = 2131362833;
             public const int txtDetalleFecha = 2131362834;
             public const int txtDialogCodigoZona = 2131362835;
@@ -1192,7 +1151,6 @@ namespace aaaaaaaaaaaaaa
             public const int txtEmail = 2131362846;
             public const int txtEmailContactoCentro = 2131362847;
             public const int txtEquipamiento = 2131362848;
-            public const int txtEquipo = 2131362849;
             public const int txtEquiposResolver = 2131362850;
             public const int txtEstado = 2131362851;
             public const int txtEstadoCorrectivo = 2131362852;
@@ -1220,7 +1178,6 @@ namespace aaaaaaaaaaaaaa
             public const int txtFechaSalidaIntervention = 2131362874;
             public const int txtFechaSincro = 2131362875;
             public const int txtFechaTiempoTrabajo = 2131362876;
-            public const int txtFecLimite = 2131362877;
             public const int txtFicha = 2131362878;
             public const int txtFichasCorrectivoDatosCmbReferencia = 2131362879;
             public const int txtGenericoBuscar = 2131362880;
@@ -1269,7 +1226,6 @@ namespace aaaaaaaaaaaaaa
             public const int txtNroSerieLote = 2131362923;
             public const int txtObservacion = 2131362924;
             public const int txtObservacionCliente = 2131362925;
-            public const int txtObservaciones = 2131362926;
             public const int txtObservacionesIntervencion = 2131362927;
             public const int txtObservacionesTecnicas = 2131362928;
             public const int txtObservacionTecnico = 2131362929;
@@ -1287,9 +1243,7 @@ namespace aaaaaaaaaaaaaa
             public const int txtRiesgo = 2131362941;
             public const int txtRiesgos = 2131362942;
             public const int txtSeguimActividad = 2131362943;
-            public const int txtSeveridad = 2131362944;
             public const int txtSistemas = 2131362945;
-            public const int txtSubSistema = 2131362946;
             public const int txtTecnico = 2131362947;
             public const int txtTelefono = 2131362948;
             public const int txtTelefonoContactoCentro = 2131362949;
@@ -1297,9 +1251,7 @@ namespace aaaaaaaaaaaaaa
             public const int txtTexto2 = 2131362951;
             public const int txtTextoDialogo = 2131362952;
             public const int txtTextoDialogoConfirmacion = 2131362953;
-            public const int txtTipoFallo = 2131362954;
             public const int txtTipoIntervencion = 2131362955;
-            public const int txtTipoTransaccion = 2131362956;
             public const int txtTitulo = 2131362957;
             public const int txtTitulo1 = 2131362958;
             public const int txtTitulo2 = 2131362959;
@@ -1327,7 +1279,6 @@ namespace aaaaaaaaaaaaaa
             public const int txvPregunta = 2131362981;
             public const int urgencia = 2131362982;
             public const int verequipamientosfinalizadoslink = 2131362983;
-            public const int videoSyncTelrator = 2131362984;
             public const int viewNotificarProgramacion = 2131362985;
             public const int viewTecnicoInstalador = 2131362986;
             public const int viewVerMapa = 2131362987;
@@ -1376,14 +1327,9 @@ namespace aaaaaaaaaaaaaa
             public const int BtnCorrectivoImagen = 2131558435;
             public const int BtnCorrectivoPreview = 2131558436;
             public const int BtnCorrectivoTiempo = 2131558437;
-            public const int BtnRecogidaEquipamiento = 2131558438;
-            public const int BtnRecogidaEsquema = 2131558439;
-            public const int BtnRecogidaGeneral = 2131558440;
-            public const int BtnRecogidaImagen = 2131558441;
             public const int buscardialog = 2131558442;
             public const int cabecera_plantillaequipo = 2131558443;
             public const int CalificarAtributoRevisionCombo = 2131558444;
-            public const int CambiarEstadoRevision = 2131558445;
             public const int cargaequipolector = 2131558446;
             public const int ColapsableItemEquipoDetalle = 2131558447;
             public const int ColapseExpandableHeaderRevisionItemDetalle = 2131558448;
@@ -1505,7 +1451,6 @@ namespace aaaaaaaaaaaaaa
             public const int fecha_dialog = 2131558564;
             public const int ficha_incidencia_acciones_item = 2131558565;
             public const int ficha_incidencia_materiales_itemlist = 2131558566;
-            public const int FichaConfirmacion = 2131558567;
             public const int FichaConfirmacionQuitar = 2131558568;
             public const int FichaContenidoDiagnostico = 2131558569;
             public const int FichaContenidoMateriales = 2131558570;
@@ -1580,7 +1525,6 @@ namespace aaaaaaaaaaaaaa
             public const int MyTextView = 2131558639;
             public const int NuevoGasto = 2131558640;
             public const int ObservacionesPdf = 2131558641;
-            public const int pantalla_lista_revisiones = 2131558642;
             public const int parte_diario_asistencia = 2131558643;
             public const int parte_diario_asistencia_dialogo = 2131558644;
             public const int parte_diario_asistencia_tecnico = 2131558645;
@@ -1599,11 +1543,9 @@ namespace aaaaaaaaaaaaaa
             public const int RecogidaEquipamiento = 2131558658;
             public const int RecogidaEquipamientoPropio = 2131558659;
             public const int reservarEquipoAlmacen = 2131558660;
-            public const int Revision = 2131558661;
             public const int Revision_Datos = 2131558662;
             public const int Revision_Materiales = 2131558663;
             public const int RevisionDatosGenerales = 2131558664;
-            public const int Revisiones = 2131558665;
             public const int RevisionIncidencia = 2131558666;
             public const int RevisionMaterial = 2131558667;
             public const int RevisionWordPdf = 2131558668;
@@ -1699,7 +1641,6 @@ namespace aaaaaaaaaaaaaa
             public const int no_seleccion_conjunto = 2131820556;
             public const int nueva_foto_title = 2131820557;
             public const int nuevo_comentario_title = 2131820558;
-            public const int Revisi = 2131820559;
             public const int revision_anterior_title = 2131820560;
             public const int Sincronizando_revision_completa = 2131820561;
             public const int Sincronizando_revision_completa_en_modo_total = 2131820562;

@@ -64,13 +64,6 @@ namespace aaaaaaaaaaaaaa
             Mostrar(c => new AlertDialog.Builder(c).SetTitle(pTitulo).SetMessage(pMensaje).SetPositiveButton("Ok", delegate { }).Show());
         }
 
-        /// <summary>An error no screen handled: it goes to the log.</summary>
-        public static void HandleException(Exception pExcepcion)
-        {
-            WriteLine("Error no controlado: " + pExcepcion?.Message);
-            Datos.Log.RegisterException(pExcepcion);
-        }
-
         static void Mostrar(Action<Context> pMostrar)
         {
             Context c = _context ?? Application.Context;

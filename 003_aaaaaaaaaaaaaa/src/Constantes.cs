@@ -3,7 +3,7 @@ using Entidades;
 namespace aaaaaaaaaaaaaa
 {
     /// <summary>The app's constants: photo request codes, document types (the planner's linked
-    /// document types, Entidades.TipoItemPlanificador), lookup categories and field names.</summary>
+    /// document types, Entidades.TipoItemPlanificador) and field names.</summary>
     public static class Constantes
     {
         public const int IMAGEN_ACCION_CORRECTIVA_CAMARA = 3001;
@@ -26,15 +26,5 @@ namespace aaaaaaaaaaaaaa
         public enum TIPOS_DOCUMENTOS { ACCION_CORRECTIVA = (int)TipoItemPlanificador.AccionCorrectivaTecnico, PREVISION = 109 }
 
         public enum TIPOS_SOURCE { PREVISION = 3 }
-
-        public static class Categorias
-        {
-            public const int PREVIO_ZONADETALLEREVISION = 1;
-        }
-
-        public static class Lookup
-        {
-            public const string ALERTA = "ALERTA";
-        }
     }
 }

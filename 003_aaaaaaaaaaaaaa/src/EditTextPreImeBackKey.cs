@@ -7,7 +7,6 @@ namespace aaaaaaaaaaaaaa
     /// <summary>A text field used in the app's dialogs (named in their layouts).</summary>
     public class EditTextPreImeBackKey : EditText
     {
-        public EditTextPreImeBackKey(Context context) : base(context) { }
         public EditTextPreImeBackKey(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }

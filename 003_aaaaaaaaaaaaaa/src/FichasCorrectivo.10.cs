@@ -43,7 +43,6 @@ namespace aaaaaaaaaaaaaa
         private Negocio.ConfigNE oConfigNE = new Negocio.ConfigNE();
         private string[] lotes_seleccionados;
         private double[] cantidades_seleccionadas;
-        private List<DataRow> oListMateriales;
 
         private static Negocio.ProductoNE oProductoNE = new Negocio.ProductoNE();
         private static int IDLayout = 0;

@@ -22,9 +22,6 @@ namespace aaaaaaaaaaaaaa
 
         public static ConfigApp pConfig => new ConfigNE().Get();
 
-        /// <summary>The technician logged in.</summary>
-        public static Tecnico oTecnico => new TecnicoNE().GetByID(DataProvider.IdObjTecnico.ToString());
-
         /// <summary>Waits for the sync slot; FinalizarTareaSincronizacion frees it.</summary>
         public static void IniciarTareaSincronizacion() => EsperarTareaSincronizacion().Wait();
 

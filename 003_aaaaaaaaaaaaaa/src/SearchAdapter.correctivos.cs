@@ -35,19 +35,9 @@ namespace aaaaaaaaaaaaaa
             public Suscriptores(IEnumerable<Delegate> pLista = null) { _lista = (pLista ?? new Delegate[0]).ToList(); }
 
             static Suscriptores Mas(Suscriptores s, Delegate d) => d == null ? s : new Suscriptores((s?._lista ?? new List<Delegate>()).Append(d));
-            static Suscriptores Menos(Suscriptores s, Delegate d)
-            {
-                List<Delegate> lista = s?._lista.ToList() ?? new List<Delegate>();
-                int i = lista.LastIndexOf(d);
-                if (i >= 0) lista.RemoveAt(i);
-                return new Suscriptores(lista);
-            }
             public static Suscriptores operator +(Suscriptores s, SelectItemEventHandler d) => Mas(s, d);
             public static Suscriptores operator +(Suscriptores s, Action<object> d) => Mas(s, d);
             public static Suscriptores operator +(Suscriptores s, EventHandler d) => Mas(s, d);
-            public static Suscriptores operator -(Suscriptores s, SelectItemEventHandler d) => Menos(s, d);
-            public static Suscriptores operator -(Suscriptores s, Action<object> d) => Menos(s, d);
-            public static Suscriptores operator -(Suscriptores s, EventHandler d) => Menos(s, d);
 
             internal void Invocar(SearchAdapter pAdapter, DataRow pFila)
             {

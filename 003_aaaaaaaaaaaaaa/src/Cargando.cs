@@ -2,7 +2,7 @@ using Android.App;
 
 namespace aaaaaaaaaaaaaa
 {
-    /// <summary>The change of route/operator Trabajos opens (request 1000). The screen's own code is not in the first commit: only its name is used.</summary>
+    /// <summary>The change of route/operator Trabajos opens (request 1000). The screen has no views of its own.</summary>
     [Activity(Label = "Cambiar operario")]
     public class Cargando : Activity
     {

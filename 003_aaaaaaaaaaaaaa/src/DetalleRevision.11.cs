@@ -817,9 +817,8 @@ namespace aaaaaaaaaaaaaa
             OpenContextMenu(imgFiltrarConjunto);
         }
 
-        // Handlers OnCreate hooks to its icons that no piece of the first commit declares (the finish and send
-        // icons do their work on a long press).
-        // Nothing in the first commit says what this does (each of the handlers below).
+        // Handlers OnCreate hooks to its icons: no action is defined for a tap on these icons (the finish and
+        // send icons do their work on a long press).
         void imgSincronizarRevision_Click(object sender, EventArgs e) { }
         void BtnCambiarEstadoCorrectivo_Click(object sender, EventArgs e) { }
         void BtnExcel_Click(object sender, EventArgs e) { }

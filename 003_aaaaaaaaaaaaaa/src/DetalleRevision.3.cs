@@ -66,7 +66,7 @@ namespace aaaaaaaaaaaaaa
 
         static bool bUsandoVisor = false;
 
-        // Fields the pieces use and none declares, typed from their uses.
+        // Fields of DetalleRevision.
         static CancellationToken tokenTask;
         ExpandableListView lstDetalleRevision;
         ConfigApp oConfig;

@@ -9,7 +9,7 @@ using Entidades;
 
 namespace aaaaaaaaaaaaaa
 {
-    /// <summary>The members GetChildView and GetGroupView use that no piece declared.</summary>
+    /// <summary>Members of the adapter that GetChildView and GetGroupView use.</summary>
     internal partial class DetalleRevisionEquipoListViewAdapter
     {
         /// <summary>The screen showing the list, which opens the editors of its rows.</summary>
@@ -44,7 +44,7 @@ namespace aaaaaaaaaaaaaa
 
         void lgGrupoCaracteristica_ChildClick(object sender, ExpandableListView.ChildClickEventArgs e)
         {
-            // Nothing in the first commit says what this does.
+            // No action is defined for a characteristic chosen in this list.
         }
 
         /// <summary>

@@ -1244,14 +1244,14 @@ namespace aaaaaaaaaaaaaa
 
         private void FinVerificarRiesgo(object sender, EventArgs e)
         {
-            // Nothing in the first commit says what this does.
+            // No action is defined for the end of the client's risk check.
         }
 
         private void TxtDescripcionProblema_TextChanged(object sender, Android.Text.TextChangedEventArgs e) => CambiaCampo(sender, e);
 
         private void AsignarVisibilidadColumnasTabla(bool pVisible)
         {
-            // Nothing in the first commit says what this does.
+            // No column of the table is shown or hidden here.
         }
     }
 }

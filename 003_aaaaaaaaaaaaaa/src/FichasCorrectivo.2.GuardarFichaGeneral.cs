@@ -1,4 +1,4 @@
-// The shorter copy of FichasCorrectivo.GuardarFichaGeneral, moved here from FichasCorrectivo.2.cs;
+// The shorter copy of FichasCorrectivo.GuardarFichaGeneral;
 // FichasCorrectivo.14.cs holds the fullest one (with the client risk check). Left out of the build (see the csproj).
 using Android.App;
 using Android.Content;

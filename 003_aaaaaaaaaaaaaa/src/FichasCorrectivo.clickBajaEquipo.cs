@@ -7,11 +7,9 @@ namespace aaaaaaaaaaaaaa
     public partial class FichasCorrectivo
     {
         /// <summary>
-        /// Removes the selected equipment of the order, with its reason, through the first commit's
-        /// pieces of that flow: the confirmation, then the reason (EliminarEquipoConMotivo retires the
-        /// equipment, ActualizarEquiposTrasBaja shows the list again, CancelarMotivoBajaEquipamiento
-        /// closes both dialogs). The first commit's older version (FichasCorrectivo.4.clickBajaEquipo.cs,
-        /// out of the build) did it through server SQL and an ERP call that exist nowhere.
+        /// Removes the selected equipment of the order, with its reason: the confirmation, then the
+        /// reason (EliminarEquipoConMotivo retires the equipment, ActualizarEquiposTrasBaja shows the
+        /// list again, CancelarMotivoBajaEquipamiento closes both dialogs).
         /// </summary>
         public void clickBajaEquipo(object sender, EventArgs ev)
         {

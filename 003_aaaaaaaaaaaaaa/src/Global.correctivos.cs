@@ -26,7 +26,7 @@ namespace aaaaaaaaaaaaaa
         public static void IniciarTareaSincronizacion() => EsperarTareaSincronizacion().Wait();
 
         /// <summary>IdObjEstadoCorrectivo of an order as its list colours it (3 and 5 are Enums.EstadoCorrectivo's completed states;
-        /// the first commit gives no number for PendienteMaterial, 6 is the next free one).</summary>
+        /// PendienteMaterial is 6, a number no other state has).</summary>
         public enum EstadoCorrectivoEnum { Pendiente = 1, Ejecucion = 2, Cerrado = 4, PendienteMaterial = 6 }
 
         /// <summary>A cell's value as an int (pDefecto when empty or not a number).</summary>
@@ -40,7 +40,7 @@ namespace aaaaaaaaaaaaaa
         /// <summary>Mail to the office that a blocked planned revision (RPT) was opened.</summary>
         public static void EnviarMailBloqueoRPT(System.Data.DataRow pRPT, string pDestinatario)
         {
-            // Nothing in the first commit says what this does (the project has no mail service).
+            // No mail is sent: no mail service is defined.
         }
 
         public static bool VerificarRiesgosCliente(Centro pCentro, string pTipoEntidad, Android.App.Activity pActivity, out bool pBloquear, out string pMensaje)

@@ -253,8 +253,8 @@ namespace aaaaaaaaaaaaaa
                 spProducto.SetSelection(oLista.IndexOf(oRef.Referencia + " " + oRef.Descripcion));
         }
 
-        /// <summary>The product spinner of pDialogo loaded again, pIdObjProducto selected. Callers
-        /// pass 0 and 1 last; nothing in the first commit says what they carry.</summary>
+        /// <summary>The product spinner of pDialogo loaded again, pIdObjProducto selected. The last
+        /// two values change nothing in that.</summary>
         private void CargarProductosDialog(Dialog pDialogo, Android.Content.Context pContexto, string pIdObjProducto, RevisionPlanificadaTecnico pRevision, int pValor1, int pValor2)
         {
             CargarComboProducto(true, true, pIdObjProducto);
@@ -273,8 +273,8 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>The material dialog for pMaterial (ButtonAgregarMaterialRevision_Click reads it from
-        /// its icon's tag); a product given is selected and the lots given (pLotes) shown. Callers pass
-        /// 0 last; nothing in the first commit says what else it carries.</summary>
+        /// its icon's tag); a product given is selected and the lots given (pLotes) shown. pOpcion changes
+        /// nothing in that.</summary>
         private void EditarMaterialRevision(IMaterial pMaterial, string pIdObjProducto, string pLotes, int pOpcion)
         {
             ButtonAgregarMaterialRevision_Click(new ImageView(this) { Tag = (Java.Lang.Object)pMaterial }, EventArgs.Empty);

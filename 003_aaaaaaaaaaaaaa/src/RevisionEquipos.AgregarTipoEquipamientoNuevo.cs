@@ -1,7 +1,7 @@
-// RevisionEquipos.AgregarTipoEquipamientoNuevo as RevisionEquipos.cs had it: it has the server copy the
-// equipment type to the centre (TipoEquipamiento.EjecutarProyectoCopiarTipoEquipamientoCentro, a server
-// process that exists nowhere). RevisionEquipos.4.cs holds the version whose handler class
-// (AgregarTipoEquipamientoHandler) survives there. Left out of the build (see the csproj).
+// A copy of RevisionEquipos.AgregarTipoEquipamientoNuevo that has the server copy the equipment type
+// to the centre (TipoEquipamiento.EjecutarProyectoCopiarTipoEquipamientoCentro, a server process that
+// exists nowhere). RevisionEquipos.4.cs holds the version built, beside its handler class
+// (AgregarTipoEquipamientoHandler). Left out of the build (see the csproj).
 using System;
 using System.Collections.Generic;
 using System.Linq;

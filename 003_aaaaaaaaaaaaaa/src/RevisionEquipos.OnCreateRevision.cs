@@ -1,4 +1,4 @@
-// The second copy of RevisionEquipos.OnCreate (the "Revision" layout), moved here from RevisionEquipos.cs;
+// The second copy of RevisionEquipos.OnCreate (the "Revision" layout);
 // RevisionEquipos.7.cs holds the fullest one ("EquiposListado"). Left out of the build (see the csproj).
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Revisiones.cs's own OnCreate (layout pantalla_lista_revisiones), moved here verbatim: Revisiones.4.cs's
+// A copy of Revisiones.OnCreate (layout pantalla_lista_revisiones): Revisiones.4.cs's
 // OnCreate (wActivity_RevisionesTec) is the fullest and is the one built. Left out of the build.
 using Android.App;
 using Android.Content;

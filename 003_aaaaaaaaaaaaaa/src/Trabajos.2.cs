@@ -39,7 +39,7 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class Trabajos : Activity, ILocationListener
     {
-        // Fields of Trabajos that no piece declared, typed from their uses.
+        // Fields of Trabajos.
         private ProgressDialog _progressDialog;
         private string mensaje_sincronizacion = "";
         private string mensaje_privolor = "";

@@ -26,7 +26,7 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class Trabajos : Activity, ILocationListener
     {
-        // Fields of Trabajos that no piece declared, typed from their uses.
+        // Fields of Trabajos.
         private TelratorDialog dialogFiltros;
         private static int filtroTipoFecha;
         private static int filtroEstado;

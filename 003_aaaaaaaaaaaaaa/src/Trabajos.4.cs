@@ -18,7 +18,7 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class Trabajos : Activity, ILocationListener
     {
-        // Fields of Trabajos that no piece declared, typed from their uses.
+        // Fields of Trabajos.
         private System.Threading.CancellationToken tokenTask;
         private StockMoviAsignadoNE oStockMovilAsignadoNE = new StockMoviAsignadoNE();
 

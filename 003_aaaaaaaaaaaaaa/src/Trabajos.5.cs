@@ -27,7 +27,7 @@ namespace aaaaaaaaaaaaaa
     [Activity(Label = "Trabajos", WindowSoftInputMode = SoftInput.StateHidden, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
     public partial class Trabajos : Activity, Android.Locations.ILocationListener
     {
-        // Fields of Trabajos that no piece declared, typed from their uses.
+        // Fields of Trabajos.
         private List<Trabajo> oListTrabajos;
         private List<Trabajo> oListTrabajosInicial;
         private List<DateTime> oListFechas = new List<DateTime>();

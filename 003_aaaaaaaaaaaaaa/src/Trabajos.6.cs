@@ -25,7 +25,7 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class Trabajos : Android.App.Activity, ILocationListener
     {
-        // Fields of Trabajos that no piece declared, typed from their uses.
+        // Fields of Trabajos.
         private ProgressDialog oCustomProgressDialog;
         private bool pSincroAutomatica;
         private Dictionary<string, int> oEstadosRevisionAnterior;

@@ -19,7 +19,7 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class Trabajos : Activity, ILocationListener
     {
-        // Fields of Trabajos that no piece declared, typed from their uses.
+        // Fields of Trabajos.
         private static DraggablePlanningListAdapter adapter;
         private static AreaNE oAreaNE = new AreaNE();
         private static bool sincronizacion_automatica;

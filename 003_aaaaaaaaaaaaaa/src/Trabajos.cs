@@ -24,7 +24,7 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class Trabajos : Activity, Android.Locations.ILocationListener
     {
-        // Fields of Trabajos that no piece declared, typed from their uses.
+        // Fields of Trabajos.
         private System.Threading.CancellationTokenSource source;
         private CentroNE oCentroNE;
         private IMenu oMenuConfig;

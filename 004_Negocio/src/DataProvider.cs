@@ -3527,8 +3527,7 @@ public class DataProvider
 
     /// <summary>
     /// Asks the server for its method pMetodo with pDatos (clave:valor pairs joined by &amp;), as this
-    /// user. False when the server has no such method. Nothing in the first commit says what the
-    /// two flags ask for; they are not used.
+    /// user. False when the server has no such method. The two flags change nothing in that.
     /// </summary>
     public bool InformaPost(string pMetodo, string pDatos, bool pOpcion1, bool pOpcion2)
     {

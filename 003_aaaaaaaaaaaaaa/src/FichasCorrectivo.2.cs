@@ -863,21 +863,14 @@ namespace aaaaaaaaaaaaaa
         }
         #endregion
 
-		
-		/// <summary>
-		/// Resets every cached selection and signature, then reloads the order into the form. The
-		/// bEstoyCargandoDatos flag makes a second call while loading do nothing. The view is
-		/// hidden behind the progress bar until the end, so a half-filled form is never shown. If
-		/// an exception is thrown, the flag is not cleared and the view stays invisible.
-		/// </summary>
         private void ComprobarEstadoRevisionesTrabajo()
         {
-            // Nothing in the first commit says what this does.
+            // No check of the job's revisions is defined.
         }
 
         private void MostrarPequenyaZona(View pView)
         {
-            // Nothing in the first commit says what this does.
+            // No action is defined for the small zone view.
         }
 
         /// <summary>
@@ -913,6 +906,13 @@ namespace aaaaaaaaaaaaaa
             }
         }
 
+		
+		/// <summary>
+		/// Resets every cached selection and signature, then reloads the order into the form. The
+		/// bEstoyCargandoDatos flag makes a second call while loading do nothing. The view is
+		/// hidden behind the progress bar until the end, so a half-filled form is never shown. If
+		/// an exception is thrown, the flag is not cleared and the view stays invisible.
+		/// </summary>
 		public async void CargarFichaDatosCorrectivo(View oldView = null)
         {
             try

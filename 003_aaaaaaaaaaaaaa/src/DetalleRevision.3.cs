@@ -175,16 +175,35 @@ namespace aaaaaaaaaaaaaa
         /// <summary>Cancels the previous task of this screen and gives tokenTask a new source.</summary>
         public CancellationTokenSource IniciarTarea()
         {
-            CancelarTareaPrevia();
-            CancellationTokenSource oSource = new CancellationTokenSource();
-            tokenTask = oSource.Token;
-            oDicSource[tokenTask.GetHashCode()] = oSource;
-            return oSource;
+            try
+            {
+                CancelarTareaPrevia();
+                CancellationTokenSource oSource = new CancellationTokenSource();
+                tokenTask = oSource.Token;
+                oDicSource.Add(tokenTask.GetHashCode(), oSource);
+                return oSource;
+            }
+            catch (Exception ex)
+            {
+                return null;
+            }
         }
         public void CancelarTareaPrevia()
         {
-            if (tokenTask.CanBeCanceled && oDicSource.Remove(tokenTask.GetHashCode(), out CancellationTokenSource oSource))
-                oSource.Cancel();
+            try
+            {
+                if (tokenTask.CanBeCanceled)
+                {
+                    if (oDicSource.ContainsKey(tokenTask.GetHashCode()))
+                    {
+                        oDicSource[tokenTask.GetHashCode()].Cancel();
+                        oDicSource.Remove(tokenTask.GetHashCode());
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+            }
         }
 
         /// <summary>

@@ -18,13 +18,9 @@ namespace Android.Widget
         Java.Lang.Object GetItem(int position);
         long GetItemId(int position);
         View GetView(int position, View convertView, ViewGroup parent);
-        bool HasStableIds { get; }
-        bool IsEmpty { get; }
-        int ViewTypeCount { get; }
-        int GetItemViewType(int position);
     }
-    public partial interface IListAdapter : IAdapter { bool IsEnabled(int position); }
-    public partial interface ISpinnerAdapter : IAdapter { View GetDropDownView(int position, View convertView, ViewGroup parent); }
+    public partial interface IListAdapter : IAdapter { }
+    public partial interface ISpinnerAdapter : IAdapter { }
 
     public abstract partial class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
     {
@@ -35,14 +31,8 @@ namespace Android.Widget
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
         public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
-        public virtual bool HasStableIds => false;
-        public virtual bool IsEmpty => Count == 0;
-        public virtual int ViewTypeCount => 1;
-        public virtual int GetItemViewType(int position) => 0;
-        public virtual bool IsEnabled(int position) => true;
         public virtual bool AreAllItemsEnabled() => true;
         public virtual void NotifyDataSetChanged() => Cambio?.Invoke();
-        public virtual void NotifyDataSetInvalidated() => Cambio?.Invoke();
     }
 
     public abstract partial class BaseAdapter<T> : BaseAdapter
@@ -59,26 +49,18 @@ namespace Android.Widget
         internal readonly List<object> Elementos;
 
         public ArrayAdapter(Context context, int resource) : this(context, resource, 0, new List<object>()) { }
-        public ArrayAdapter(Context context, int resource, int textViewResourceId) : this(context, resource, textViewResourceId, new List<object>()) { }
-        public ArrayAdapter(Context context, int resource, System.Collections.IList objects) : this(context, resource, 0, objects) { }
         public ArrayAdapter(Context context, int resource, int textViewResourceId, System.Collections.IList objects)
         {
             contexto = context; recurso = resource; recursoDesplegable = resource; campo = textViewResourceId;
             Elementos = objects == null ? new List<object>() : objects.Cast<object>().ToList();
         }
 
-        public Context Context => contexto;
         public override int Count => Elementos.Count;
         public override Java.Lang.Object GetItem(int position) => Java.Lang.Object.Envolver(Elementos[position]);
         public override long GetItemId(int position) => position;
-        public override bool HasStableIds => true;
         public void SetDropDownViewResource(int resource) => recursoDesplegable = resource;
-        public void Add(Java.Lang.Object item) { Elementos.Add(Java.Lang.Object.Desenvolver(item)); NotifyDataSetChanged(); }
         public void Insert(Java.Lang.Object item, int index) { Elementos.Insert(index, Java.Lang.Object.Desenvolver(item)); NotifyDataSetChanged(); }
-        public void Remove(Java.Lang.Object item) { Elementos.Remove(Java.Lang.Object.Desenvolver(item)); NotifyDataSetChanged(); }
         public void Clear() { Elementos.Clear(); NotifyDataSetChanged(); }
-        public int GetPosition(Java.Lang.Object item) => Elementos.IndexOf(Java.Lang.Object.Desenvolver(item));
-        public void Sort(IComparer<object> comparer) { Elementos.Sort(comparer); NotifyDataSetChanged(); }
 
         public override View GetView(int position, View convertView, ViewGroup parent) => Vista(position, convertView, parent, recurso);
         public override View GetDropDownView(int position, View convertView, ViewGroup parent) => Vista(position, convertView, parent, recursoDesplegable);
@@ -96,17 +78,10 @@ namespace Android.Widget
     public partial class ArrayAdapter<T> : ArrayAdapter
     {
         public ArrayAdapter(Context context, int resource) : base(context, resource) { }
-        public ArrayAdapter(Context context, int resource, int textViewResourceId) : base(context, resource, textViewResourceId) { }
         public ArrayAdapter(Context context, int resource, IList<T> objects) : base(context, resource, 0, objects?.ToList()) { }
-        public ArrayAdapter(Context context, int resource, T[] objects) : base(context, resource, 0, objects?.ToList()) { }
-        public ArrayAdapter(Context context, int resource, int textViewResourceId, IList<T> objects) : base(context, resource, textViewResourceId, objects?.ToList()) { }
 
-        public new T GetItem(int position) => (T)Elementos[position];
         public void Add(T item) { Elementos.Add(item); NotifyDataSetChanged(); }
-        public void AddAll(ICollection<T> items) { Elementos.AddRange(items.Cast<object>()); NotifyDataSetChanged(); }
         public void Insert(T item, int index) { Elementos.Insert(index, item); NotifyDataSetChanged(); }
-        public void Remove(T item) { Elementos.Remove(item); NotifyDataSetChanged(); }
-        public int GetPosition(T item) => Elementos.IndexOf(item);
     }
 
     /// <summary>The non-generic base the event args hang from (AdapterView.ItemClickEventArgs...).</summary>
@@ -119,26 +94,16 @@ namespace Android.Widget
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-        public event EventHandler<NothingSelectedEventArgs> NothingSelected;
-        IOnItemClickListener oyenteClick;
-        IOnItemSelectedListener oyenteSeleccion;
-        public void SetOnItemClickListener(IOnItemClickListener l) => oyenteClick = l;
-        public IOnItemClickListener OnItemClickListener { get => oyenteClick; set => oyenteClick = value; }
-        public void SetOnItemSelectedListener(IOnItemSelectedListener l) => oyenteSeleccion = l;
-        public IOnItemSelectedListener OnItemSelectedListener { get => oyenteSeleccion; set => oyenteSeleccion = value; }
 
         internal abstract IAdapter AdapterBase { get; }
         public int Count => AdapterBase?.Count ?? 0;
         public View EmptyView { get; set; }
         public int FirstVisiblePosition => 0;
-        public int LastVisiblePosition => Count - 1;
         public virtual int SelectedItemPosition { get; protected set; } = InvalidPosition;
         public long SelectedItemId => SelectedItemPosition >= 0 && SelectedItemPosition < Count ? AdapterBase.GetItemId(SelectedItemPosition) : long.MinValue;
         public Java.Lang.Object SelectedItem => SelectedItemPosition >= 0 && SelectedItemPosition < Count ? AdapterBase.GetItem(SelectedItemPosition) : null;
-        public View SelectedView => null;
         public Java.Lang.Object GetItemAtPosition(int position) => AdapterBase?.GetItem(position);
         public long GetItemIdAtPosition(int position) => AdapterBase?.GetItemId(position) ?? long.MinValue;
-        public int GetPositionForView(View view) => view?.Tag is Java.Lang.Object ? InvalidPosition : InvalidPosition;
         public virtual void SetSelection(int position) { SelectedItemPosition = position; }
 
         /// <summary>The row view of a position, as the adapter draws it.</summary>
@@ -148,7 +113,6 @@ namespace Android.Widget
         public bool PerformItemClick(View view, int position, long id)
         {
             bool hecho = false;
-            if (oyenteClick != null) { oyenteClick.OnItemClick(this, view, position, id); hecho = true; }
             if (ItemClick != null) { ItemClick(this, new ItemClickEventArgs(this, view, position, id)); hecho = true; }
             return hecho;
         }
@@ -164,16 +128,10 @@ namespace Android.Widget
 
         protected void AvisarSeleccion(int position)
         {
-            if (position < 0 || position >= Count)
-            {
-                NothingSelected?.Invoke(this, new NothingSelectedEventArgs(this));
-                oyenteSeleccion?.OnNothingSelected(this);
-                return;
-            }
+            if (position < 0 || position >= Count) return;
             long id = AdapterBase.GetItemId(position);
             View v = Fila(position);
             ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, v, position, id));
-            oyenteSeleccion?.OnItemSelected(this, v, position, id);
         }
 
         public partial class ItemClickEventArgs : EventArgs
@@ -201,17 +159,6 @@ namespace Android.Widget
             public int Position { get; }
             public long Id { get; }
         }
-        public partial class NothingSelectedEventArgs : EventArgs
-        {
-            public NothingSelectedEventArgs(AdapterView parent) { Parent = parent; }
-            public AdapterView Parent { get; }
-        }
-        public partial interface IOnItemClickListener { void OnItemClick(AdapterView parent, View view, int position, long id); }
-        public partial interface IOnItemSelectedListener
-        {
-            void OnItemSelected(AdapterView parent, View view, int position, long id);
-            void OnNothingSelected(AdapterView parent);
-        }
     }
 
     public abstract partial class AdapterView<T> : AdapterView where T : class, IAdapter
@@ -236,29 +183,14 @@ namespace Android.Widget
         public AbsListView(Context context) : base(context) { }
         public AbsListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public ChoiceMode ChoiceMode { get; set; }
-        public bool FastScrollEnabled { get; set; }
-        public bool TextFilterEnabled { get; set; }
-        public bool ScrollingCacheEnabled { get; set; }
-        public bool SmoothScrollbarEnabled { get; set; }
-        public int CheckedItemPosition => ChoiceMode == ChoiceMode.Single && marcadas.Count > 0 ? marcadas.First() : InvalidPosition;
-        public int CheckedItemCount => marcadas.Count;
-        public SparseBooleanArray CheckedItemPositions => new SparseBooleanArray(marcadas);
         public bool IsItemChecked(int position) => marcadas.Contains(position);
         public void SetItemChecked(int position, bool value)
         {
             if (value && ChoiceMode == ChoiceMode.Single) marcadas.Clear();
             if (value) marcadas.Add(position); else marcadas.Remove(position);
         }
-        public void ClearChoices() => marcadas.Clear();
         public void SmoothScrollToPosition(int position) { }
-        public void SetSelectionFromTop(int position, int y) { }
-        public event EventHandler<ScrollEventArgs> Scroll;
-        public event EventHandler<ScrollStateChangedEventArgs> ScrollStateChanged;
         public override void SetSelection(int position) { }
-        public void InvalidateViews() { }
-
-        public partial class ScrollEventArgs : EventArgs { public int FirstVisibleItem { get; } public int VisibleItemCount { get; } public int TotalItemCount { get; } }
-        public partial class ScrollStateChangedEventArgs : EventArgs { }
     }
 
     public partial class ListView : AbsListView
@@ -266,36 +198,19 @@ namespace Android.Widget
         readonly List<View> cabeceras = new List<View>();
         public ListView(Context context) : base(context) { }
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
-        public Android.Graphics.Drawables.Drawable Divider { get; set; }
-        public int DividerHeight { get; set; }
-        public bool ItemsCanFocus { get; set; }
-        public int HeaderViewsCount => cabeceras.Count;
-        public void AddHeaderView(View v) => cabeceras.Add(v);
-        public void AddHeaderView(View v, Java.Lang.Object data, bool isSelectable) => cabeceras.Add(v);
-        public bool RemoveHeaderView(View v) => cabeceras.Remove(v);
-        public void AddFooterView(View v) { }
         public IReadOnlyList<View> Cabeceras => cabeceras;
     }
 
     public partial class GridView : AbsListView
     {
-        public GridView(Context context) : base(context) { }
         public GridView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public int NumColumns { get; private set; } = 1;
         public void SetNumColumns(int numColumns) => NumColumns = numColumns;
-        public void SetColumnWidth(int w) { }
-        public void SetHorizontalSpacing(int s) { }
-        public void SetVerticalSpacing(int s) { }
-        public void SetStretchMode(StretchMode m) { }
     }
-
-    public enum StretchMode { NoStretch = 0, StretchSpacing = 1, StretchColumnWidth = 2, StretchSpacingUniform = 3 }
 
     public abstract partial class AbsSpinner : AdapterView<ISpinnerAdapter>
     {
         int avisada = InvalidPosition;
-        public AbsSpinner(Context context) : base(context) { }
         public AbsSpinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         protected override void AdaptadorCambiado()
@@ -313,7 +228,6 @@ namespace Android.Widget
             SelectedItemPosition = position;
             Revisar();
         }
-        public void SetSelection(int position, bool animate) => SetSelection(position);
 
         /// <summary>After layout (the next UI message) the listener hears of a changed selection.</summary>
         void Revisar() => Phone.Post(() =>
@@ -326,34 +240,14 @@ namespace Android.Widget
 
     public partial class Spinner : AbsSpinner
     {
-        public Spinner(Context context) : base(context) { }
         public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Spinner(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
         public string Prompt { get; set; }
-        public void SetPromptId(int resId) => Prompt = Phone.CadenaDe(resId);
-        public int DropDownWidth { get; set; }
-    }
-
-    public partial class SparseBooleanArray : Java.Lang.Object
-    {
-        readonly SortedDictionary<int, bool> valores = new SortedDictionary<int, bool>();
-        public SparseBooleanArray() { }
-        internal SparseBooleanArray(IEnumerable<int> marcadas) { foreach (int k in marcadas) valores[k] = true; }
-        public int Size() => valores.Count;
-        public int KeyAt(int index) => valores.Keys.ElementAt(index);
-        public bool ValueAt(int index) => valores.Values.ElementAt(index);
-        public bool Get(int key) => valores.TryGetValue(key, out bool v) && v;
-        public void Put(int key, bool value) => valores[key] = value;
     }
 
     public partial interface IExpandableListAdapter
     {
         int GroupCount { get; }
         int GetChildrenCount(int groupPosition);
-        Java.Lang.Object GetGroup(int groupPosition);
-        Java.Lang.Object GetChild(int groupPosition, int childPosition);
-        long GetGroupId(int groupPosition);
-        long GetChildId(int groupPosition, int childPosition);
         View GetGroupView(int groupPosition, bool isExpanded, View convertView, ViewGroup parent);
         View GetChildView(int groupPosition, int childPosition, bool isLastChild, View convertView, ViewGroup parent);
     }
@@ -371,7 +265,6 @@ namespace Android.Widget
         public abstract bool HasStableIds { get; }
         public abstract bool IsChildSelectable(int groupPosition, int childPosition);
         public virtual void NotifyDataSetChanged() { }
-        public virtual void NotifyDataSetInvalidated() { }
     }
 
     public partial class ExpandableListView : ListView
@@ -380,49 +273,31 @@ namespace Android.Widget
         readonly HashSet<int> abiertos = new HashSet<int>();
         public ExpandableListView(Context context) : base(context) { }
         public ExpandableListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public event EventHandler<GroupClickEventArgs> GroupClick;
-        public event EventHandler<ChildClickEventArgs> ChildClick;
         public event EventHandler<GroupExpandEventArgs> GroupExpand;
-        public event EventHandler<GroupCollapseEventArgs> GroupCollapse;
         public void SetAdapter(IExpandableListAdapter a) { adaptador = a; abiertos.Clear(); }
         public IExpandableListAdapter ExpandableListAdapter => adaptador;
         public bool ExpandGroup(int g) { bool n = abiertos.Add(g); if (n) GroupExpand?.Invoke(this, new GroupExpandEventArgs(g)); return n; }
-        public bool CollapseGroup(int g) { bool n = abiertos.Remove(g); if (n) GroupCollapse?.Invoke(this, new GroupCollapseEventArgs(g)); return n; }
+        public bool CollapseGroup(int g) { bool n = abiertos.Remove(g); return n; }
         public bool IsGroupExpanded(int g) => abiertos.Contains(g);
-        public void SetGroupIndicator(Android.Graphics.Drawables.Drawable d) { }
-        public void SetChildIndicator(Android.Graphics.Drawables.Drawable d) { }
 
         /// <summary>The device taps group g (child -1) or child c of group g.</summary>
         public void Tocar(int g, int c)
         {
             if (c < 0)
             {
-                var e = new GroupClickEventArgs(this, null, g, adaptador.GetGroupId(g));
-                GroupClick?.Invoke(this, e);
-                if (!e.Handled) { if (IsGroupExpanded(g)) CollapseGroup(g); else ExpandGroup(g); }
+                if (IsGroupExpanded(g)) CollapseGroup(g); else ExpandGroup(g);
             }
             else
             {
-                // A child row that takes its own taps gets them, as on the phone; else the list's ChildClick.
+                // A child row that takes its own taps gets them, as on the phone.
                 View fila = adaptador.GetChildView(g, c, c == adaptador.GetChildrenCount(g) - 1, null, this);
                 if (fila != null && fila.HasOnClickListeners) fila.Tocar();
-                else ChildClick?.Invoke(this, new ChildClickEventArgs(this, fila, g, c, adaptador.GetChildId(g, c)));
             }
         }
 
-        public partial class GroupClickEventArgs : EventArgs
-        {
-            public GroupClickEventArgs(ExpandableListView parent, View clickedView, int groupPosition, long id) { Parent = parent; ClickedView = clickedView; GroupPosition = groupPosition; Id = id; }
-            public bool Handled { get; set; }
-            public ExpandableListView Parent { get; }
-            public View ClickedView { get; }
-            public int GroupPosition { get; }
-            public long Id { get; }
-        }
         public partial class ChildClickEventArgs : EventArgs
         {
             public ChildClickEventArgs(ExpandableListView parent, View clickedView, int groupPosition, int childPosition, long id) { Parent = parent; ClickedView = clickedView; GroupPosition = groupPosition; ChildPosition = childPosition; Id = id; }
-            public bool Handled { get; set; }
             public ExpandableListView Parent { get; }
             public View ClickedView { get; }
             public int GroupPosition { get; }
@@ -430,6 +305,5 @@ namespace Android.Widget
             public long Id { get; }
         }
         public partial class GroupExpandEventArgs : EventArgs { public GroupExpandEventArgs(int g) { GroupPosition = g; } public int GroupPosition { get; } }
-        public partial class GroupCollapseEventArgs : EventArgs { public GroupCollapseEventArgs(int g) { GroupPosition = g; } public int GroupPosition { get; } }
     }
 }

@@ -15,37 +15,26 @@ using Android.Widget;
 
 namespace Android.App
 {
-    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+    public enum Result { Canceled = 0, Ok = -1 }
 
     [AttributeUsage(AttributeTargets.Class)]
     public partial class ActivityAttribute : Attribute
     {
         public bool MainLauncher { get; set; }
         public string Label { get; set; }
-        public string Theme { get; set; }
-        public string Icon { get; set; }
-        public string Name { get; set; }
-        public bool NoHistory { get; set; }
         public bool ClearTaskOnLaunch { get; set; }
-        public bool Exported { get; set; }
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
-        public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
-        public Android.Content.PM.LaunchMode LaunchMode { get; set; }
         public Android.Views.SoftInput WindowSoftInputMode { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public partial class ApplicationAttribute : Attribute
     {
-        public string Label { get; set; }
-        public string Theme { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public partial class ServiceAttribute : Attribute
     {
-        public string Name { get; set; }
-        public bool Exported { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -54,8 +43,6 @@ namespace Android.App
         public IntentFilterAttribute(string[] actions) { Actions = actions; }
         /// <summary>The actions the component answers (the manifest's intent filter).</summary>
         public string[] Actions { get; }
-        public string[] Categories { get; set; }
-        public string DataScheme { get; set; }
     }
 
     public partial class Application : ContextWrapper
@@ -63,7 +50,6 @@ namespace Android.App
         public Application() { }
         public Application(IntPtr javaReference, JniHandleOwnership transfer) { }
         public virtual void OnCreate() { }
-        public virtual void OnLowMemory() { }
     }
 
     public partial class Activity : ContextThemeWrapper
@@ -74,14 +60,11 @@ namespace Android.App
         internal Intent DatosResultado;
         internal View Contenido;
         internal Menu MenuOpciones;
-        internal bool Destruida;
 
         public Activity() { }
-        public Activity(IntPtr javaReference, JniHandleOwnership transfer) { }
 
         public virtual Intent Intent { get; set; }
         public bool IsFinishing { get; private set; }
-        public bool IsDestroyed => Destruida;
         public virtual string Title { get; set; }
         public Java.Lang.Class Class => new Java.Lang.Class(GetType());
         public LayoutInflater LayoutInflater => new LayoutInflater(this);
@@ -90,8 +73,6 @@ namespace Android.App
         public ActionBar ActionBar { get; } = new ActionBar();
         public Android.Content.PM.ScreenOrientation RequestedOrientation { get; set; }
         public override Context BaseContext => this;
-        public Application Application => Android.App.Application.Context as Application;
-        public FragmentManager FragmentManager { get; } = new FragmentManager();
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual void OnCreate(Bundle savedInstanceState, PersistableBundle persistentState) => OnCreate(savedInstanceState);
@@ -103,7 +84,6 @@ namespace Android.App
         protected virtual void OnDestroy() { }
         protected virtual void OnNewIntent(Intent intent) { }
         protected virtual void OnSaveInstanceState(Bundle outState) { }
-        protected virtual void OnRestoreInstanceState(Bundle savedInstanceState) { }
         protected virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data) { }
         public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
         public virtual void OnLowMemory() { }
@@ -115,14 +95,11 @@ namespace Android.App
         public virtual bool OnMenuItemSelected(int featureId, IMenuItem item) => OnOptionsItemSelected(item);
         public virtual void OnCreateContextMenu(IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo) { }
         public virtual bool OnContextItemSelected(IMenuItem item) => false;
-        public virtual bool OnKeyDown([GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
         protected virtual Dialog OnCreateDialog(int id) => null;
 
         public void RegisterForContextMenu(View view) { view.MenuContextual = this; }
-        public void UnregisterForContextMenu(View view) { view.MenuContextual = null; }
         public void OpenContextMenu(View view) => Phone.AbrirMenuContextual(this, view);
         public void ShowDialog(int id) => OnCreateDialog(id)?.Show();
-        public void InvalidateOptionsMenu() => Phone.Post(() => { if (!Destruida) CrearMenu(); });
         internal void CrearMenu()
         {
             var m = new Menu(this);
@@ -135,16 +112,12 @@ namespace Android.App
         public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
         public View CurrentFocus => null;
 
-        public void SetTitle(int resId) => Title = GetString(resId);
         public void SetResult([GeneratedEnum] Result resultCode) { Resultado = resultCode; DatosResultado = null; }
         public void SetResult([GeneratedEnum] Result resultCode, Intent data) { Resultado = resultCode; DatosResultado = data; }
         public override void StartActivity(Intent intent) => Phone.Iniciar(intent, -1, this);
-        public void StartActivity(Type type) => StartActivity(new Intent(this, type));
         public virtual void StartActivityForResult(Intent intent, int requestCode) => Phone.Iniciar(intent, requestCode, this);
-        public void StartActivityForResult(Type type, int requestCode) => StartActivityForResult(new Intent(this, type), requestCode);
         public virtual void Finish() { IsFinishing = true; Phone.Terminar(this); }
         public void FinishAffinity() { foreach (var a in Phone.Pila.ToList()) a.Finish(); }
-        public void MoveTaskToBack(bool nonRoot) { }
         public void OverridePendingTransition(int enterAnim, int exitAnim) { }
         public string LocalClassName => GetType().Name;
         /// <summary>Destroys and creates this activity again with the same intent, in place.</summary>
@@ -158,7 +131,7 @@ namespace Android.App
         internal void Pausar() { OnPause(); }
         internal void Detener() { OnStop(); }
         internal void Reiniciar() { OnRestart(); }
-        internal void Destruir() { Destruida = true; OnDestroy(); }
+        internal void Destruir() { OnDestroy(); }
         internal void Resultado_(int req, Result r, Intent d) { OnActivityResult(req, r, d); }
         internal void NuevoIntent(Intent i) { Intent = i; OnNewIntent(i); }
         internal bool OpcionMenu(IMenuItem item) => OnMenuItemSelected(0, item);
@@ -170,22 +143,18 @@ namespace Android.App
     public partial class ActionBar : Java.Lang.Object
     {
         public string Title { get; set; }
-        public string Subtitle { get; set; }
         public void SetDisplayHomeAsUpEnabled(bool v) { }
         public void SetDisplayShowHomeEnabled(bool v) { }
         public void SetDisplayShowTitleEnabled(bool v) { }
         public void SetHomeButtonEnabled(bool v) { }
-        public void SetIcon(int resId) { }
         public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) { }
         public void SetDisplayShowCustomEnabled(bool v) { }
         public bool IsShowing { get; private set; } = true;
-        public void Hide() => IsShowing = false;
         public void Show() => IsShowing = true;
 
         /// <summary>The bar's own view (a toolbar) with the app's custom view in it.</summary>
         internal Android.Widget.Toolbar Barra;
         public View CustomView { get; private set; }
-        public void SetCustomView(View view) => SetCustomView(view, null);
         public void SetCustomView(View view, LayoutParams layoutParams)
         {
             Barra ??= new Android.Widget.Toolbar(view.Context);
@@ -193,16 +162,12 @@ namespace Android.App
             Barra.AddView(view);
             CustomView = view;
         }
-        public void SetCustomView(int resId) { }
 
         public new partial class LayoutParams : ViewGroup.MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(int width, int height, Android.Views.GravityFlags gravity) : base(width, height) { }
         }
     }
-
-    public partial class FragmentManager : Java.Lang.Object { }
 
     public partial class Dialog : Java.Lang.Object, IDialogInterface
     {
@@ -221,8 +186,6 @@ namespace Android.App
         public LayoutInflater LayoutInflater => new LayoutInflater(Context);
         public event EventHandler DismissEvent;
         public event EventHandler CancelEvent;
-        public event EventHandler ShowEvent;
-        public event EventHandler<DialogKeyEventArgs> KeyPress;
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
@@ -239,7 +202,6 @@ namespace Android.App
         public void SetCanceledOnTouchOutside(bool cancel) { }
         public bool RequestWindowFeature(int featureId) => true;
         public void SetFeatureDrawable(int featureId, Android.Graphics.Drawables.Drawable d) { }
-        public void SetFeatureDrawableResource(int featureId, int resId) { }
 
         bool creado;
         public virtual void Show()
@@ -248,7 +210,6 @@ namespace Android.App
             if (IsShowing) return;
             OnStart();
             Phone.Dialogos.Add(this);
-            ShowEvent?.Invoke(this, EventArgs.Empty);
         }
         public virtual void Dismiss()
         {
@@ -268,14 +229,7 @@ namespace Android.App
         public virtual void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => oyenteCancelar = listener;
     }
 
-    public partial class DialogKeyEventArgs : EventArgs
-    {
-        public bool Handled { get; set; }
-        public Keycode KeyCode { get; set; }
-        public KeyEvent Event { get; set; }
-    }
-
-    public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
+    public enum DialogButtonType { Positive = -1, Negative = -2 }
 
     public partial class AlertDialog : Dialog
     {
@@ -288,14 +242,10 @@ namespace Android.App
         internal readonly SortedDictionary<int, Button> Botones = new SortedDictionary<int, Button>();
 
         protected AlertDialog(Context context) : base(context) { }
-        protected AlertDialog(Context context, int themeResId) : base(context, themeResId) { }
 
         public void SetMessage(string message) => Mensaje = message;
         public void SetView(View view) => Contenido = view;
         public void SetIcon(int resId) { }
-        public void SetIcon(Android.Graphics.Drawables.Drawable icon) { }
-        public Button GetButton(int whichButton) => Botones.TryGetValue(whichButton, out var b) ? b : null;
-        public ListView ListView => null;
 
         public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler)
         {
@@ -305,7 +255,6 @@ namespace Android.App
         }
         public void SetButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton((int)DialogButtonType.Positive, text, handler);
         public void SetButton2(string text, EventHandler<DialogClickEventArgs> handler) => SetButton((int)DialogButtonType.Negative, text, handler);
-        public void SetButton3(string text, EventHandler<DialogClickEventArgs> handler) => SetButton((int)DialogButtonType.Neutral, text, handler);
 
         /// <summary>The device taps list item n of the dialog.</summary>
         internal void ElegirItem(int n)
@@ -326,32 +275,17 @@ namespace Android.App
             readonly Context contexto;
             readonly List<Action<AlertDialog>> pasos = new List<Action<AlertDialog>>();
             public Builder(Context context) { contexto = context; }
-            public Builder(Context context, int themeResId) { contexto = context; }
 
-            public Context Context => contexto;
             Builder Paso(Action<AlertDialog> a) { pasos.Add(a); return this; }
             public Builder SetTitle(string title) => Paso(d => d.Titulo = title);
-            public Builder SetTitle(int resId) => Paso(d => d.Titulo = contexto.GetString(resId));
             public Builder SetMessage(string message) => Paso(d => d.Mensaje = message);
             public Builder SetMessage(Java.Lang.ICharSequence message) => Paso(d => d.Mensaje = message?.ToString());
-            public Builder SetMessage(int resId) => Paso(d => d.Mensaje = contexto.GetString(resId));
             public Builder SetIcon(int resId) => this;
-            public Builder SetIcon(Android.Graphics.Drawables.Drawable icon) => this;
             public Builder SetCancelable(bool c) => Paso(d => d.Cancelable = c);
             public Builder SetView(View view) => Paso(d => d.Contenido = view);
             public Builder SetView(int layoutResId) => Paso(d => d.SetContentView(layoutResId));
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> h) => Paso(d => d.SetButton(-1, text, h));
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> h) => Paso(d => d.SetButton(-2, text, h));
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> h) => Paso(d => d.SetButton(-3, text, h));
-            public Builder SetPositiveButton(int resId, EventHandler<DialogClickEventArgs> h) => Paso(d => d.SetButton(-1, contexto.GetString(resId), h));
-            public Builder SetNegativeButton(int resId, EventHandler<DialogClickEventArgs> h) => Paso(d => d.SetButton(-2, contexto.GetString(resId), h));
-            public Builder SetPositiveButton(string text, IDialogInterfaceOnClickListener l) => SetPositiveButton(text, (s, e) => l?.OnClick((IDialogInterface)s, e.Which));
-            public Builder SetNegativeButton(string text, IDialogInterfaceOnClickListener l) => SetNegativeButton(text, (s, e) => l?.OnClick((IDialogInterface)s, e.Which));
-            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> h) => Paso(d => { d.Items = items; d.AlElegir = h; });
-            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> h) => Paso(d => { d.Items = items; d.Elegido = checkedItem; d.AlElegir = h; });
-            public Builder SetMultiChoiceItems(string[] items, bool[] checkedItems, EventHandler<DialogMultiChoiceClickEventArgs> h) => Paso(d => { d.Items = items; d.Marcados = checkedItems ?? new bool[items.Length]; d.AlMarcar = h; });
-            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener l) => Paso(d => d.SetOnDismissListener(l));
-            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener l) => Paso(d => d.SetOnCancelListener(l));
 
             public AlertDialog Create()
             {
@@ -370,17 +304,15 @@ namespace Android.App
         public bool IsChecked { get; }
     }
 
-    public enum ProgressDialogStyle { Spinner = 0, Horizontal = 1 }
+    public enum ProgressDialogStyle { Horizontal = 1 }
 
     public partial class ProgressDialog : AlertDialog
     {
         public ProgressDialog(Context context) : base(context) { }
-        public ProgressDialog(Context context, int theme) : base(context, theme) { }
         public int Max { get; set; } = 100;
         public int Progress { get; set; }
         public bool Indeterminate { get; set; }
         public void SetProgressStyle(ProgressDialogStyle style) { }
-        public void IncrementProgressBy(int diff) => Progress += diff;
         public static ProgressDialog Show(Context context, string title, string message) => Show(context, title, message, false, false);
         public static ProgressDialog Show(Context context, string title, string message, bool indeterminate) => Show(context, title, message, indeterminate, false);
         public static ProgressDialog Show(Context context, string title, string message, bool indeterminate, bool cancelable)
@@ -399,7 +331,6 @@ namespace Android.Views
 {
     public partial class ContextThemeWrapper : ContextWrapper
     {
-        public virtual void SetTheme(int resId) { }
     }
 }
 
@@ -507,7 +438,6 @@ namespace Android.StandIn
         {
             if (item.HasSubMenu) { SubMenuAbierto = item.SubMenu as Menu; return true; }
             SubMenuAbierto = null;
-            if (item is MenuItem mi && mi.AlPulsar != null) { mi.AlPulsar(item); return true; }
             if (item is MenuItem m2 && m2.Contextual) return Actual?.OpcionContextual(item) ?? false;
             return Actual?.OpcionMenu(item) ?? false;
         }

@@ -8,13 +8,10 @@ using Android.StandIn;
 
 namespace Android.Runtime
 {
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+    public enum JniHandleOwnership { DoNotTransfer = 0 }
 
     [AttributeUsage(AttributeTargets.All)]
     public partial class GeneratedEnumAttribute : Attribute { }
-
-    [AttributeUsage(AttributeTargets.All)]
-    public partial class RegisterAttribute : Attribute { public RegisterAttribute(string name) { } }
 }
 
 namespace Java.Lang
@@ -34,12 +31,8 @@ namespace Android.Content
         public const string LocationService = "location";
         public const string WindowService = "window";
         public const string LayoutInflaterService = "layout_inflater";
-        public const string NotificationService = "notification";
         public const string PowerService = "power";
         public const string TelephonyService = "phone";
-        public const string WifiService = "wifi";
-        public const string VibratorService = "vibrator";
-        public const string AlarmService = "alarm";
 
         public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.System;
 
@@ -60,14 +53,14 @@ namespace Android.Content
     {
     }
 
-    public enum FileCreationMode { Private = 0, WorldReadable = 1, WorldWriteable = 2, Append = 32768 }
+    public enum FileCreationMode { Private = 0 }
 
     [Flags]
     public enum ActivityFlags
     {
         NoHistory = 0x40000000, SingleTop = 0x20000000, NewTask = 0x10000000, MultipleTask = 0x08000000,
         ClearTop = 0x04000000, BroughtToFront = 0x00400000, ReorderToFront = 0x00020000,
-        ClearWhenTaskReset = 0x00080000, ClearTask = 0x00008000, GrantReadUriPermission = 1,
+        ClearWhenTaskReset = 0x00080000, ClearTask = 0x00008000,
     }
 
     public partial class Intent : Java.Lang.Object
@@ -80,11 +73,7 @@ namespace Android.Content
         public ActivityFlags Flags { get; set; }
         readonly Dictionary<string, object> extras = new Dictionary<string, object>();
 
-        public const string ActionView = "android.intent.action.VIEW", ActionMain = "android.intent.action.MAIN",
-            ActionSend = "android.intent.action.SEND", ActionDial = "android.intent.action.DIAL", ActionCall = "android.intent.action.CALL",
-            ActionGetContent = "android.intent.action.GET_CONTENT", CategoryLauncher = "android.intent.category.LAUNCHER",
-            CategoryHome = "android.intent.category.HOME", ExtraText = "android.intent.extra.TEXT", ExtraSubject = "android.intent.extra.SUBJECT",
-            ExtraEmail = "android.intent.extra.EMAIL", ExtraStream = "android.intent.extra.STREAM";
+        public const string ActionView = "android.intent.action.VIEW", ActionGetContent = "android.intent.action.GET_CONTENT";
         public Intent() { }
         public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
         public Intent(string action) { Action = action; }
@@ -107,39 +96,20 @@ namespace Android.Content
         public Intent PutExtra(string k, bool v) => Poner(k, v);
         public Intent PutExtra(string k, int v) => Poner(k, v);
         public Intent PutExtra(string k, long v) => Poner(k, v);
-        public Intent PutExtra(string k, double v) => Poner(k, v);
-        public Intent PutExtra(string k, float v) => Poner(k, v);
-        public Intent PutExtra(string k, short v) => Poner(k, v);
-        public Intent PutExtra(string k, byte[] v) => Poner(k, v);
-        public Intent PutExtra(string k, string[] v) => Poner(k, v);
         public Intent PutExtra(string k, int[] v) => Poner(k, v);
-        public Intent PutExtra(string k, long[] v) => Poner(k, v);
-        public Intent PutExtra(string k, Android.OS.Bundle v) => Poner(k, v);
         public Intent PutExtra(string k, Android.Net.Uri v) => Poner(k, v);
-        public Intent PutExtras(Android.OS.Bundle b) { foreach (var kv in b.Valores) extras[kv.Key] = kv.Value; return this; }
         public Intent PutStringArrayListExtra(string k, IList<string> v) => Poner(k, v?.ToList());
-        public Intent PutIntegerArrayListExtra(string k, IList<int> v) => Poner(k, v?.ToList());
 
         T Leer<T>(string k, T def) => extras.TryGetValue(k, out var v) && v is T t ? t : def;
-        public bool HasExtra(string k) => extras.ContainsKey(k);
         public string GetStringExtra(string k) => extras.TryGetValue(k, out var v) ? v?.ToString() : null;
         public bool GetBooleanExtra(string k, bool def) => Leer(k, def);
         public int GetIntExtra(string k, int def) => Leer(k, def);
-        public long GetLongExtra(string k, long def) => extras.TryGetValue(k, out var v) && (v is long || v is int) ? Convert.ToInt64(v) : def;
-        public double GetDoubleExtra(string k, double def) => Leer(k, def);
-        public float GetFloatExtra(string k, float def) => Leer(k, def);
-        public string[] GetStringArrayExtra(string k) => Leer<string[]>(k, null);
         public int[] GetIntArrayExtra(string k) => Leer<int[]>(k, null);
-        public byte[] GetByteArrayExtra(string k) => Leer<byte[]>(k, null);
         public IList<string> GetStringArrayListExtra(string k) => Leer<List<string>>(k, null);
-        public IList<int> GetIntegerArrayListExtra(string k) => Leer<List<int>>(k, null);
-        public Android.OS.Bundle GetBundleExtra(string k) => Leer<Android.OS.Bundle>(k, null);
     }
 
     public partial interface IDialogInterface
     {
-        void Dismiss();
-        void Cancel();
     }
 
     public partial interface IDialogInterfaceOnClickListener { void OnClick(IDialogInterface dialog, int which); }
@@ -154,24 +124,14 @@ namespace Android.Content
 
     public partial interface ISharedPreferences
     {
-        string GetString(string key, string defValue);
-        int GetInt(string key, int defValue);
-        bool GetBoolean(string key, bool defValue);
         long GetLong(string key, long defValue);
-        bool Contains(string key);
         ISharedPreferencesEditor Edit();
     }
 
     public partial interface ISharedPreferencesEditor
     {
-        ISharedPreferencesEditor PutString(string key, string value);
-        ISharedPreferencesEditor PutInt(string key, int value);
-        ISharedPreferencesEditor PutBoolean(string key, bool value);
         ISharedPreferencesEditor PutLong(string key, long value);
-        ISharedPreferencesEditor Remove(string key);
-        ISharedPreferencesEditor Clear();
         bool Commit();
-        void Apply();
     }
 
     /// <summary>Preferences kept in a file per name under the app's data folder.</summary>
@@ -202,19 +162,9 @@ namespace Android.Content
                 }
         }
 
-        public string GetString(string k, string d) => valores.TryGetValue(k, out var v) ? v : d;
-        public int GetInt(string k, int d) => valores.TryGetValue(k, out var v) ? int.Parse(v) : d;
-        public bool GetBoolean(string k, bool d) => valores.TryGetValue(k, out var v) ? bool.Parse(v) : d;
         public long GetLong(string k, long d) => valores.TryGetValue(k, out var v) ? long.Parse(v) : d;
-        public bool Contains(string k) => valores.ContainsKey(k);
         public ISharedPreferencesEditor Edit() => this;
-        public ISharedPreferencesEditor PutString(string k, string v) { if (v == null) valores.Remove(k); else valores[k] = v; return this; }
-        public ISharedPreferencesEditor PutInt(string k, int v) { valores[k] = v.ToString(); return this; }
-        public ISharedPreferencesEditor PutBoolean(string k, bool v) { valores[k] = v.ToString(); return this; }
         public ISharedPreferencesEditor PutLong(string k, long v) { valores[k] = v.ToString(); return this; }
-        public ISharedPreferencesEditor Remove(string k) { valores.Remove(k); return this; }
-        public ISharedPreferencesEditor Clear() { valores.Clear(); return this; }
-        public void Apply() => Commit();
         public bool Commit()
         {
             System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(archivo));
@@ -229,26 +179,16 @@ namespace Android.OS
     public partial class Bundle : Java.Lang.Object
     {
         internal readonly Dictionary<string, object> Valores = new Dictionary<string, object>();
-        public Bundle() { }
         internal Bundle(Dictionary<string, object> v) { Valores = new Dictionary<string, object>(v); }
 
         T Leer<T>(string k, T def) => Valores.TryGetValue(k, out var v) && v is T t ? t : def;
         public bool ContainsKey(string k) => Valores.ContainsKey(k);
-        public ICollection<string> KeySet() => Valores.Keys;
         public void PutString(string k, string v) => Valores[k] = v;
         public void PutInt(string k, int v) => Valores[k] = v;
-        public void PutLong(string k, long v) => Valores[k] = v;
-        public void PutBoolean(string k, bool v) => Valores[k] = v;
         public void PutIntArray(string k, int[] v) => Valores[k] = v;
-        public void PutStringArray(string k, string[] v) => Valores[k] = v;
         public string GetString(string k) => Valores.TryGetValue(k, out var v) ? v?.ToString() : null;
         public string GetString(string k, string def) => GetString(k) ?? def;
         public int GetInt(string k) => Leer(k, 0);
-        public int GetInt(string k, int def) => Leer(k, def);
-        public long GetLong(string k) => Leer(k, 0L);
-        public bool GetBoolean(string k) => Leer(k, false);
-        public bool GetBoolean(string k, bool def) => Leer(k, def);
         public int[] GetIntArray(string k) => Leer<int[]>(k, null);
-        public string[] GetStringArray(string k) => Leer<string[]>(k, null);
     }
 }

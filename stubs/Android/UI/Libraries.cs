@@ -24,8 +24,8 @@ namespace Android.Widget
 
 namespace Plugin.Media.Abstractions
 {
-    public enum PhotoSize { Small = 0, Medium = 1, Large = 2, Full = 3, Custom = 4, MaxWidthHeight = 5 }
-    public enum CameraDevice { Rear = 0, Front = 1 }
+    public enum PhotoSize { Medium = 1, MaxWidthHeight = 5 }
+    public enum CameraDevice { Rear = 0 }
 
     public partial class StoreCameraMediaOptions
     {
@@ -42,7 +42,6 @@ namespace Plugin.Media.Abstractions
     {
         public MediaFile(string path) { Path = path; }
         public string Path { get; }
-        public string AlbumPath => Path;
         public System.IO.Stream GetStream() => System.IO.File.OpenRead(Path);
         public void Dispose() { }
     }
@@ -55,14 +54,12 @@ namespace Plugin.Media.Abstractions
 
 namespace Xamarin.Essentials
 {
-    public enum PermissionStatus { Unknown = 0, Denied = 1, Disabled = 2, Granted = 3, Restricted = 4 }
+    public enum PermissionStatus { Granted = 3 }
 
     public static partial class Permissions
     {
         public abstract partial class BasePermission { }
         public partial class Camera : BasePermission { }
-        public partial class StorageWrite : BasePermission { }
-        public partial class LocationWhenInUse : BasePermission { }
 
         /// <summary>The permissions the manifest asks for are granted on this device.</summary>
         public static Task<PermissionStatus> CheckStatusAsync<T>() where T : BasePermission, new() => Task.FromResult(PermissionStatus.Granted);
@@ -111,7 +108,6 @@ namespace Android.Webkit
         public bool LoadsImagesAutomatically { get; set; }
         public bool JavaScriptEnabled { get; set; }
         public bool BuiltInZoomControls { get; set; }
-        public bool DisplayZoomControls { get; set; }
         public bool UseWideViewPort { get; set; }
         public bool LoadWithOverviewMode { get; set; }
         public void SetSupportMultipleWindows(bool support) { }
@@ -125,16 +121,13 @@ namespace Android.Webkit
     {
         public string Url { get; set; }
         public string UserAgent { get; set; }
-        public string ContentDisposition { get; set; }
         public string Mimetype { get; set; }
-        public long ContentLength { get; set; }
     }
 
     /// <summary>A web page on the device: it keeps the URL it was told to load (nothing is fetched)
     /// or the page it was given, whose text (without its markup) the device shows.</summary>
     public partial class WebView : AbsoluteLayout
     {
-        public WebView(Context context) : base(context) { }
         public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public WebSettings Settings { get; } = new WebSettings();
         public string Url { get; private set; }
@@ -161,10 +154,7 @@ namespace Android.Webkit
             var lineas = t.Split('\n').Select(l => System.Text.RegularExpressions.Regex.Replace(l, "\\s+", " ").Trim()).Where(l => l.Length > 0);
             return string.Join("\n", lineas);
         }
-        public bool CanGoBack() => false;
-        public void GoBack() { }
         public void Reload() { }
-        public void StopLoading() { }
     }
 
     public partial class CookieManager : Java.Lang.Object
@@ -178,14 +168,10 @@ namespace Android.App
 {
     public partial class ActivityGroup : Activity
     {
-        public LocalActivityManager LocalActivityManager { get; } = new LocalActivityManager();
     }
-
-    public partial class LocalActivityManager : Java.Lang.Object { }
 
     public partial class TabActivity : ActivityGroup
     {
-        public Android.Widget.TabHost TabHost => FindViewById<Android.Widget.TabHost>(global::Android.Resource.Id.TabHost);
     }
 
     public partial class DownloadManager : Java.Lang.Object
@@ -203,36 +189,18 @@ namespace Android.App
             public Request SetTitle(string title) => this;
             public void AllowScanningByMediaScanner() { }
             public Request SetDestinationInExternalPublicDir(string dirType, string subPath) => this;
-            public Request SetNotificationVisibility(DownloadVisibility visibility) => this;
         }
     }
-
-    public enum DownloadVisibility { Visible = 0, VisibleNotifyCompleted = 1, Hidden = 2 }
 }
 
 namespace Android.Widget
 {
     public partial class TabHost : FrameLayout
     {
-        public TabHost(Context context) : base(context) { }
         public TabHost(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public partial class TabSpec : Java.Lang.Object
         {
-            public TabSpec SetIndicator(string label) => this;
-            public TabSpec SetContent(Intent intent) => this;
-            public TabSpec SetContent(int viewId) => this;
-        }
-    }
-}
-
-namespace Android
-{
-    public partial class Resource
-    {
-        public partial class Id
-        {
-            public const int TabHost = 16908306;
         }
     }
 }

@@ -23,10 +23,6 @@ namespace Android.Views
     public partial class ViewTreeObserver : Java.Lang.Object
     {
         public event EventHandler GlobalLayout;
-        public event EventHandler<PreDrawEventArgs> PreDraw;
-        public bool IsAlive => true;
-
-        public partial class PreDrawEventArgs : EventArgs { public bool Handled { get; set; } = true; }
     }
 
     public partial interface IViewParent { IViewParent Parent { get; } }
@@ -39,13 +35,11 @@ namespace Android.Views
     public partial interface IContextMenu
     {
         IContextMenu SetHeaderIcon(int iconRes);
-        IContextMenu SetHeaderIcon(Android.Graphics.Drawables.Drawable icon);
     }
 
     public partial class Menu
     {
         public IContextMenu SetHeaderIcon(int iconRes) => this;
-        public IContextMenu SetHeaderIcon(Android.Graphics.Drawables.Drawable icon) => this;
     }
 
     public partial class WindowManagerLayoutParams
@@ -54,9 +48,9 @@ namespace Android.Views
     }
 
     [Flags]
-    public enum KeyEventFlags { WokeHere = 1, SoftKeyboard = 2, KeepTouchMode = 4, FromSystem = 8, EditorAction = 16 }
+    public enum KeyEventFlags { SoftKeyboard = 2, KeepTouchMode = 4 }
     [Flags]
-    public enum MetaKeyStates { None = 0 }
+    public enum MetaKeyStates { }
 
     public partial class KeyEvent
     {
@@ -64,7 +58,7 @@ namespace Android.Views
             : this(action, code) { }
     }
 
-    public enum ScrollbarStyles { InsideOverlay = 0, InsideInset = 16777216, OutsideOverlay = 33554432, OutsideInset = 50331648 }
+    public enum ScrollbarStyles { OutsideOverlay = 33554432 }
 }
 
 namespace Android.Webkit
@@ -81,10 +75,6 @@ namespace Android.Graphics
 {
     public partial class Paint : Java.Lang.Object
     {
-        public Paint() { }
-        public Paint(PaintFlags flags) { Flags = flags; }
-        public PaintFlags Flags { get; set; }
-        public Color Color { get; set; }
     }
 
     public partial class ColorFilter : Java.Lang.Object { }
@@ -144,7 +134,7 @@ namespace Android.Widget
 
     public partial class TableLayout
     {
-        public new partial class LayoutParams
+        public new partial class LayoutParams : LinearLayout.LayoutParams
         {
             public LayoutParams(int width, int height, float weight) : base(width, height, weight) { }
         }
@@ -160,8 +150,6 @@ namespace Android.Widget
             grupoElegido = groupPosition; hijoElegido = childPosition;
             return true;
         }
-        public static long GetPackedPositionForChild(int groupPosition, int childPosition) => ((long)groupPosition << 32) | (uint)childPosition;
-        public static long GetPackedPositionForGroup(int groupPosition) => ((long)groupPosition << 32) | 0xFFFFFFFFL;
 
         /// <summary>The row of a packed position among the visible rows (groups and their open children).</summary>
         public int GetFlatListPosition(long packedPosition)
@@ -191,7 +179,6 @@ namespace Android.Text.Method
     {
         public string Aceptados { get; private set; }
         public static DigitsKeyListener GetInstance(string accepted) => new DigitsKeyListener { Aceptados = accepted };
-        public static DigitsKeyListener GetInstance(bool sign, bool @decimal) => new DigitsKeyListener { Aceptados = "0123456789" + (sign ? "-" : "") + (@decimal ? "." : "") };
     }
 }
 
@@ -263,22 +250,16 @@ namespace Android.App
         public Android.Content.Res.Resources.Theme Theme { get; } = new Android.Content.Res.Resources.Theme();
     }
 
-    public partial class Dialog
-    {
-        public void TakeKeyEvents(bool get) { }
-    }
-
     [Flags]
-    public enum ActionBarDisplayOptions { UseLogo = 1, ShowHome = 2, HomeAsUp = 4, ShowTitle = 8, ShowCustom = 16 }
+    public enum ActionBarDisplayOptions { ShowCustom = 16 }
 
     public partial class ActionBar
     {
         public void SetDisplayUseLogoEnabled(bool v) { }
         public void SetDisplayOptions(ActionBarDisplayOptions options, ActionBarDisplayOptions mask) { }
-        public ActionBarDisplayOptions DisplayOptions { get; set; }
     }
 
-    public enum StopForegroundFlags { Remove = 1, Detach = 2 }
+    public enum StopForegroundFlags { Remove = 1 }
 
     public partial class Service
     {
@@ -333,7 +314,6 @@ namespace Java.Lang.Reflect
     public partial class Field : Java.Lang.Object
     {
         public bool Accessible { get; set; }
-        public void SetInt(Java.Lang.Object obj, int value) { }
         public void Set(Java.Lang.Object obj, Java.Lang.Object value) { }
     }
 }
@@ -368,12 +348,11 @@ namespace Com.Github.Barteksc.Pdfviewer
 {
     public partial class PDFView
     {
-        public Configurator FromBytes(byte[] bytes) => new Configurator(this);
+        public Configurator FromBytes(byte[] bytes) => new Configurator();
 
         public partial class Configurator : Java.Lang.Object
         {
-            readonly PDFView vista;
-            internal Configurator(PDFView v) { vista = v; }
+            internal Configurator() { }
             public Configurator DefaultPage(int page) => this;
             public Configurator EnableAnnotationRendering(bool enable) => this;
             public Configurator Spacing(int spacing) => this;

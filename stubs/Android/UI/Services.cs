@@ -14,8 +14,6 @@ namespace Android.Content
     [AttributeUsage(AttributeTargets.Class)]
     public partial class BroadcastReceiverAttribute : Attribute
     {
-        public bool Enabled { get; set; }
-        public bool Exported { get; set; }
     }
 
     public abstract partial class BroadcastReceiver : Java.Lang.Object
@@ -25,9 +23,7 @@ namespace Android.Content
 
     public partial class IntentFilter : Java.Lang.Object
     {
-        public IntentFilter() { }
         public IntentFilter(string action) { Acciones.Add(action); }
-        public void AddAction(string action) => Acciones.Add(action);
         internal readonly List<string> Acciones = new List<string>();
     }
 
@@ -35,18 +31,15 @@ namespace Android.Content
     {
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) { Phone.Receptores.Add((receiver, filter, this)); return null; }
         public virtual void UnregisterReceiver(BroadcastReceiver receiver) => Phone.Receptores.RemoveAll(r => r.Item1 == receiver);
-        public virtual ComponentName StartService(Intent service) => null;
         public virtual bool StopService(Intent service) => true;
     }
-
-    public partial class ComponentName : Java.Lang.Object { }
 }
 
 namespace Android.App
 {
-    public enum StartCommandResult { StickyCompatibility = 0, Sticky = 1, NotSticky = 2, RedeliverIntent = 3 }
+    public enum StartCommandResult { Sticky = 1 }
     [Flags]
-    public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
+    public enum StartCommandFlags { }
 
     public abstract partial class Service : ContextWrapper
     {
@@ -71,7 +64,6 @@ namespace Android.App
         }
         readonly EventHandler<DateSetEventArgs> alFijar;
         public Android.Widget.DatePicker DatePicker { get; }
-        public void UpdateDate(int year, int month, int dayOfMonth) => DatePicker.UpdateDate(year, month, dayOfMonth);
 
         public partial class DateSetEventArgs : EventArgs
         {
@@ -91,7 +83,7 @@ namespace Android.App
 
 namespace Android.Views
 {
-    public enum SurfaceOrientation { Rotation0 = 0, Rotation90 = 1, Rotation180 = 2, Rotation270 = 3 }
+    public enum SurfaceOrientation { Rotation0 = 0, Rotation90 = 1 }
 
     public partial interface IWindowManager { Display DefaultDisplay { get; } }
 
@@ -105,38 +97,27 @@ namespace Android.Views
     {
         public SurfaceOrientation Rotation => SurfaceOrientation.Rotation0;
         public int Width => 1200;
-        public int Height => 1920;
         public void GetMetrics(Android.Util.DisplayMetrics outMetrics) { }
-        public void GetSize(Android.Graphics.Point outSize) { outSize.X = Width; outSize.Y = Height; }
     }
 }
 
 namespace Android.Graphics
 {
-    public partial class Point : Java.Lang.Object
-    {
-        public Point() { }
-        public Point(int x, int y) { X = x; Y = y; }
-        public int X { get; set; }
-        public int Y { get; set; }
-    }
 }
 
 namespace Android.OS
 {
     [Flags]
-    public enum WakeLockFlags { Partial = 1, ScreenDim = 6, ScreenBright = 10, Full = 26, AcquireCausesWakeup = 268435456 }
+    public enum WakeLockFlags { ScreenDim = 6 }
 
     public partial class PowerManager : Java.Lang.Object
     {
         public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock();
-        public bool IsScreenOn => true;
 
         public partial class WakeLock : Java.Lang.Object
         {
             public bool IsHeld { get; private set; }
             public void Acquire() => IsHeld = true;
-            public void Acquire(long timeout) => IsHeld = true;
             public void Release() => IsHeld = false;
         }
     }
@@ -146,20 +127,16 @@ namespace Java.Lang
 {
     public partial class Throwable : System.Exception
     {
-        public Throwable() { }
         public Throwable(string message) : base(message) { }
-        public string LocalizedMessage => Message;
     }
 
     public partial class Exception : Throwable
     {
-        public Exception() { }
         public Exception(string message) : base(message) { }
     }
 
     public partial class SecurityException : Exception
     {
-        public SecurityException() { }
         public SecurityException(string message) : base(message) { }
     }
 
@@ -169,8 +146,6 @@ namespace Java.Lang
         public static Thread CurrentThread() => actual;
         public IUncaughtExceptionHandler UncaughtExceptionHandler { get; set; }
         public partial interface IUncaughtExceptionHandler { void UncaughtException(Thread t, Throwable e); }
-        public static IUncaughtExceptionHandler DefaultUncaughtExceptionHandler { get; set; }
-        public static void Sleep(long millis) => System.Threading.Thread.Sleep((int)millis);
     }
 }
 

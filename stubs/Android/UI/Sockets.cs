@@ -12,12 +12,11 @@ using System.Net;
 
 namespace System.Net.Sockets
 {
-    public enum SocketType { Stream = 1, Dgram = 2 }
-    public enum ProtocolType { Tcp = 6, Udp = 17 }
+    public enum SocketType { Stream = 1 }
+    public enum ProtocolType { Tcp = 6 }
     public partial class SocketAsyncEventArgs : EventArgs, IDisposable
     {
         public EndPoint RemoteEndPoint { get; set; }
-        public SocketError SocketError { get; set; }
         public void Dispose() { }
     }
 
@@ -31,7 +30,6 @@ namespace System.Net.Sockets
         public int ReceiveTimeout { get => cliente.ReceiveTimeout; set => cliente.ReceiveTimeout = value; }
         public int SendBufferSize { get => cliente.SendBufferSize; set => cliente.SendBufferSize = value; }
         public bool Blocking { get; set; } = true;
-        public bool Connected => cliente.Connected;
 
         /// <summary>Where a connection to host:port goes on this machine.</summary>
         static (string, int) Destino(int puerto)
@@ -56,8 +54,6 @@ namespace System.Net.Sockets
                 throw new SocketException(w.NativeErrorCode);
             }
         }
-
-        public void Connect(EndPoint remoteEP) => Connect(remoteEP.ToString(), (remoteEP as IPEndPoint)?.Port ?? 0);
 
         public bool ConnectAsync(SocketAsyncEventArgs e)
         {

@@ -26,7 +26,6 @@ namespace FlatUI
 
     public partial class FlatButton : Android.Widget.Button
     {
-        public FlatButton(Context context) : base(context) { }
         public FlatButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public FlatTheme Theme { get; set; }
     }
@@ -37,8 +36,6 @@ namespace Plugin.FirebaseCrashlytics
     public partial interface IFirebaseCrashlytics
     {
         void RecordException(Exception exception);
-        void Log(string message);
-        void SetUserId(string userId);
     }
 
     /// <summary>The crash-reporting service: here it writes to the device's log.</summary>
@@ -49,8 +46,6 @@ namespace Plugin.FirebaseCrashlytics
         sealed class Registro : IFirebaseCrashlytics
         {
             public void RecordException(Exception exception) => Phone.Registrar("crashlytics: " + exception);
-            public void Log(string message) => Phone.Registrar("crashlytics: " + message);
-            public void SetUserId(string userId) { }
         }
     }
 }
@@ -83,7 +78,6 @@ namespace AndroidX.Core.App
     public partial class ActivityCompat : AndroidX.Core.Content.ContextCompat
     {
         public static void FinishAffinity(Android.App.Activity activity) => activity.FinishAffinity();
-        public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode) { }
     }
 }
 
@@ -92,15 +86,12 @@ namespace AndroidX.Core.Content
     public partial class ContextCompat : Java.Lang.Object
     {
         /// <summary>Every permission the manifest asks for is granted on this device.</summary>
-        public static Android.Content.PM.Permission CheckSelfPermission(Context context, string permission) => Android.Content.PM.Permission.Granted;
-        public static Android.Graphics.Color GetColor(Context context, int id) => context.Resources.GetColor(id);
-        public static Android.Graphics.Drawables.Drawable GetDrawable(Context context, int id) => context.Resources.GetDrawable(id);
     }
 }
 
 namespace Android.Locations
 {
-    public enum Availability { OutOfService = 0, TemporarilyUnavailable = 1, Available = 2 }
+    public enum Availability { }
 
     public partial interface ILocationListener
     {
@@ -120,13 +111,11 @@ namespace Android.Locations
         public long Time { get; set; }
     }
 
-    public enum Accuracy { NoRequirement = 0, Fine = 1, Coarse = 2 }
-    public enum Power { NoRequirement = 0, Low = 1, Medium = 2, High = 3 }
+    public enum Accuracy { Coarse = 2 }
 
     public partial class Criteria : Java.Lang.Object
     {
         public Accuracy Accuracy { get; set; }
-        public Power PowerRequirement { get; set; }
     }
 
     /// <summary>The device's location service: the GPS and network providers report the position

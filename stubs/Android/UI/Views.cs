@@ -17,11 +17,9 @@ namespace Android.Views
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
     [Flags]
-    public enum SoftInput { StateUnspecified = 0, StateUnchanged = 1, StateHidden = 2, StateAlwaysHidden = 3, StateVisible = 4, StateAlwaysVisible = 5, AdjustResize = 16, AdjustPan = 32, AdjustNothing = 48 }
+    public enum SoftInput { StateHidden = 2, AdjustPan = 32 }
 
-    public enum WindowFeatures { NoTitle = 1, Progress = 2, LeftIcon = 3, RightIcon = 4, IndeterminateProgress = 5, ActionBar = 8 }
-
-    public partial interface IViewParent { }
+    public enum WindowFeatures { NoTitle = 1, LeftIcon = 3 }
 
     public partial class View : Java.Lang.Object
     {
@@ -29,13 +27,9 @@ namespace Android.Views
         public string IdNombre => Id == 0 ? null : Phone.NombreId(Id) ?? Id.ToString();
         internal string AlPulsarMetodo;
         internal Android.App.Activity MenuContextual;
-        IOnClickListener oyenteClick;
-        IOnLongClickListener oyenteLargo;
 
         public View(Context context) { Context = context; }
         public View(Context context, IAttributeSet attrs) : this(context) { }
-        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context) { }
-        protected View(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) { }
 
         public Context Context { get; }
         public virtual int Id { get; set; }
@@ -49,19 +43,10 @@ namespace Android.Views
         public bool LongClickable { get; set; }
         public virtual bool Selected { get; set; }
         public bool Activated { get; set; }
-        public bool Pressed { get; set; }
-        public bool IsShown => Visibility == ViewStates.Visible && (Parent as View)?.IsShown != false;
         public bool HasFocus { get; private set; }
         public float Alpha { get; set; } = 1;
-        public float ScaleX { get; set; } = 1;
-        public float ScaleY { get; set; } = 1;
-        public float Rotation { get; set; }
-        public float TranslationX { get; set; }
         public float TranslationY { get; set; }
-        public int Width => 0;
         public int Height => 0;
-        public int MeasuredWidth => 0;
-        public int MeasuredHeight => 0;
         public int PaddingLeft { get; private set; }
         public int PaddingTop { get; private set; }
         public int PaddingRight { get; private set; }
@@ -88,12 +73,6 @@ namespace Android.Views
             return a.Handled;
         }
 
-        public void SetOnClickListener(IOnClickListener l) => oyenteClick = l;
-        public void SetOnLongClickListener(IOnLongClickListener l) => oyenteLargo = l;
-        public void SetOnTouchListener(IOnTouchListener l) { }
-        public void SetOnFocusChangeListener(IOnFocusChangeListener l) { }
-        public void SetOnKeyListener(IOnKeyListener l) { }
-
         /// <summary>A tap: the click listeners run; the click handler the layout names
         /// (android:onClick) is looked up on the context as the platform does.</summary>
         public virtual bool PerformClick()
@@ -106,7 +85,6 @@ namespace Android.Views
                 m.Invoke(Context, new object[] { this });
                 atendido = true;
             }
-            if (oyenteClick != null) { oyenteClick.OnClick(this); atendido = true; }
             if (Click != null) { Click(this, EventArgs.Empty); atendido = true; }
             return atendido;
         }
@@ -134,7 +112,6 @@ namespace Android.Views
         public bool PerformLongClick()
         {
             var e = new LongClickEventArgs(true);
-            if (oyenteLargo != null) return oyenteLargo.OnLongClick(this);
             if (LongClick != null) { LongClick(this, e); return e.Handled; }
             if (MenuContextual != null) { Phone.AbrirMenuContextual(MenuContextual, this); return true; }
             return false;
@@ -142,7 +119,6 @@ namespace Android.Views
 
         public virtual View FindViewById(int id) => id != 0 && Id == id ? this : null;
         public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
-        public View FindViewWithTag(Java.Lang.Object tag) => Tag == tag ? this : null;
 
         public bool RequestFocus() { HasFocus = true; FocusChange?.Invoke(this, new FocusChangeEventArgs(true)); return true; }
         public void ClearFocus() { if (HasFocus) { HasFocus = false; FocusChange?.Invoke(this, new FocusChangeEventArgs(false)); } }
@@ -151,20 +127,9 @@ namespace Android.Views
         public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) => Background = d;
         public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
         public void SetMinimumHeight(int h) { }
-        public void SetMinimumWidth(int w) { }
         public void Invalidate() { }
-        public void RequestLayout() { }
         public void RefreshDrawableState() { }
-        public void BringToFront() { }
         public bool Post(Action action) { Phone.Post(action); return true; }
-        public bool PostDelayed(Action action, long delayMillis) { Phone.PostDelayed(action, delayMillis); return true; }
-        public void ClearAnimation() { }
-
-        public partial interface IOnClickListener { void OnClick(View v); }
-        public partial interface IOnLongClickListener { bool OnLongClick(View v); }
-        public partial interface IOnTouchListener { bool OnTouch(View v, MotionEvent e); }
-        public partial interface IOnFocusChangeListener { void OnFocusChange(View v, bool hasFocus); }
-        public partial interface IOnKeyListener { bool OnKey(View v, Keycode keyCode, KeyEvent e); }
 
         public partial class LongClickEventArgs : EventArgs
         {
@@ -191,9 +156,9 @@ namespace Android.Views
         }
     }
 
-    public enum TextAlignment { Inherit = 0, Gravity = 1, TextStart = 2, TextEnd = 3, Center = 4, ViewStart = 5, ViewEnd = 6 }
+    public enum TextAlignment { Center = 4 }
 
-    public enum LayerType { None = 0, Software = 1, Hardware = 2 }
+    public enum LayerType { Software = 1, Hardware = 2 }
 
     public partial class ViewGroup : View, IViewParent
     {
@@ -201,7 +166,6 @@ namespace Android.Views
 
         public ViewGroup(Context context) : base(context) { }
         public ViewGroup(Context context, IAttributeSet attrs) : base(context) { }
-        public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context) { }
 
         public int ChildCount => hijos.Count;
         public View GetChildAt(int index) => index >= 0 && index < hijos.Count ? hijos[index] : null;
@@ -213,15 +177,9 @@ namespace Android.Views
             if (index < 0 || index > hijos.Count) hijos.Add(child); else hijos.Insert(index, child);
             child.Parent = this;
         }
-        public virtual void AddView(View child, LayoutParams p) { child.LayoutParameters = p; AddView(child, -1); }
-        public virtual void AddView(View child, int index, LayoutParams p) { child.LayoutParameters = p; AddView(child, index); }
-        public virtual void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
         public virtual void RemoveView(View view) { if (hijos.Remove(view)) view.Parent = null; }
-        public virtual void RemoveViewAt(int index) => RemoveView(GetChildAt(index));
         public virtual void RemoveAllViews() { foreach (var h in hijos) h.Parent = null; hijos.Clear(); }
-        public void RemoveAllViewsInLayout() => RemoveAllViews();
         public bool RecomputeViewAttributes(View child) => true;
-        public bool RecomputeViewAttributes(Android.Views.View child, int _) => true;
 
         public override View FindViewById(int id)
         {
@@ -235,9 +193,8 @@ namespace Android.Views
 
         public partial class LayoutParams : Java.Lang.Object
         {
-            public const int MatchParent = -1, FillParent = -1, WrapContent = -2;
+            public const int MatchParent = -1, WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
-            public LayoutParams(LayoutParams source) { Width = source.Width; Height = source.Height; }
             public int Width { get; set; }
             public int Height { get; set; }
         }
@@ -245,12 +202,8 @@ namespace Android.Views
         public partial class MarginLayoutParams : LayoutParams
         {
             public MarginLayoutParams(int width, int height) : base(width, height) { }
-            public MarginLayoutParams(LayoutParams source) : base(source) { }
             public int LeftMargin { get; set; }
             public int TopMargin { get; set; }
-            public int RightMargin { get; set; }
-            public int BottomMargin { get; set; }
-            public void SetMargins(int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
         }
     }
 
@@ -265,7 +218,6 @@ namespace Android.Views
         readonly Context contexto;
         public LayoutInflater(Context context) { contexto = context; }
         public static LayoutInflater From(Context context) => new LayoutInflater(context);
-        public Context Context => contexto;
 
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
@@ -316,7 +268,7 @@ namespace Android.Views
 
         View Elemento(XElement e)
         {
-            var attrs = new AttributeSet(e);
+            var attrs = new AttributeSet();
             Type t = TipoDeVista(e.Name.LocalName == "view" ? (string)e.Attribute("class") : e.Name.LocalName);
             View v = Crear(t, attrs);
             v.Id = Phone.IdDe((string)e.Attribute(android + "id"));
@@ -372,74 +324,42 @@ namespace Android.Views
         }
     }
 
-    /// <summary>The attributes of a layout element, as custom views receive them.</summary>
+    /// <summary>What a custom view's (Context, IAttributeSet) constructor receives for its layout element.</summary>
     partial class AttributeSet : Java.Lang.Object, IAttributeSet
     {
-        readonly XElement elemento;
-        public AttributeSet(XElement e) { elemento = e; }
-        public int AttributeCount => elemento.Attributes().Count();
-        public string GetAttributeValue(string ns, string name) => (string)elemento.Attribute(XName.Get(name, ns ?? ""));
     }
 
     public partial interface IMenu
     {
         IMenuItem Add(string title);
         IMenuItem Add(int groupId, int itemId, int order, string title);
-        IMenuItem Add(int groupId, int itemId, int order, int titleRes);
-        ISubMenu AddSubMenu(string title);
         ISubMenu AddSubMenu(int groupId, int itemId, int order, string title);
-        IMenuItem FindItem(int id);
         IMenuItem GetItem(int index);
-        int Size();
-        void Clear();
-        void RemoveItem(int id);
-        bool HasVisibleItems { get; }
-        void SetGroupVisible(int group, bool visible);
     }
 
     public partial interface ISubMenu : IMenu
     {
         IMenuItem Item { get; }
-        ISubMenu SetHeaderTitle(string title);
-        ISubMenu SetIcon(int iconRes);
     }
 
     public partial interface IContextMenu : IMenu
     {
         IContextMenu SetHeaderTitle(string title);
-        IContextMenu SetHeaderTitle(int titleRes);
     }
 
     public partial interface IContextMenuContextMenuInfo { }
 
-    [Flags]
-    public enum ShowAsAction { Never = 0, IfRoom = 1, Always = 2, WithText = 4, CollapseActionView = 8 }
-
     public partial interface IMenuItem
     {
         int ItemId { get; }
-        int GroupId { get; }
         string TitleFormatted { get; }
-        bool IsVisible { get; }
-        bool IsEnabled { get; }
-        bool IsChecked { get; }
         bool HasSubMenu { get; }
         ISubMenu SubMenu { get; }
-        IContextMenuContextMenuInfo MenuInfo { get; }
-        IMenuItem SetTitle(string title);
-        IMenuItem SetTitle(int titleRes);
         IMenuItem SetIcon(int iconRes);
         IMenuItem SetIcon(Android.Graphics.Drawables.Drawable icon);
         IMenuItem SetVisible(bool visible);
         IMenuItem SetEnabled(bool enabled);
-        IMenuItem SetChecked(bool isChecked);
-        IMenuItem SetCheckable(bool checkable);
-        IMenuItem SetShowAsAction(ShowAsAction actionEnum);
-        IMenuItem SetOnMenuItemClickListener(IMenuItemOnMenuItemClickListener l);
-        Android.Graphics.Drawables.Drawable Icon { get; }
     }
-
-    public partial interface IMenuItemOnMenuItemClickListener { bool OnMenuItemClick(IMenuItem item); }
 
     /// <summary>An options, context or sub menu on the device.</summary>
     public partial class Menu : Java.Lang.Object, IContextMenu, ISubMenu
@@ -452,14 +372,12 @@ namespace Android.Views
 
         public IMenuItem Item { get; internal set; }
         public IMenuItem Add(string title) => Add(0, 0, 0, title);
-        public IMenuItem Add(int groupId, int itemId, int order, int titleRes) => Add(groupId, itemId, order, contexto.GetString(titleRes));
         public IMenuItem Add(int groupId, int itemId, int order, string title)
         {
             var i = new MenuItem { ItemId = itemId, GroupId = groupId, TitleFormatted = title, Contextual = Contextual };
             Items.Add(i);
             return i;
         }
-        public ISubMenu AddSubMenu(string title) => AddSubMenu(0, 0, 0, title);
         public ISubMenu AddSubMenu(int groupId, int itemId, int order, string title)
         {
             var i = (MenuItem)Add(groupId, itemId, order, title);
@@ -467,26 +385,10 @@ namespace Android.Views
             i.SubMenu = s;
             return s;
         }
-        public IMenuItem FindItem(int id)
-        {
-            foreach (var i in Items)
-            {
-                if (i.ItemId == id) return i;
-                var s = i.SubMenu?.FindItem(id);
-                if (s != null) return s;
-            }
-            return null;
-        }
         public IMenuItem GetItem(int index) => Items[index];
         public int Size() => Items.Count;
-        public void Clear() => Items.Clear();
-        public void RemoveItem(int id) => Items.RemoveAll(i => i.ItemId == id);
         public bool HasVisibleItems => Items.Any(i => i.IsVisible);
-        public void SetGroupVisible(int group, bool visible) { foreach (var i in Items.Where(i => i.GroupId == group)) i.IsVisible = visible; }
         public IContextMenu SetHeaderTitle(string title) { Cabecera = title; return this; }
-        public IContextMenu SetHeaderTitle(int titleRes) { Cabecera = contexto.GetString(titleRes); return this; }
-        ISubMenu ISubMenu.SetHeaderTitle(string title) { Cabecera = title; return this; }
-        public ISubMenu SetIcon(int iconRes) => this;
 
         /// <summary>The visible items (with their submenus' items), for the device.</summary>
         public IEnumerable<MenuItem> Visibles => Items.Where(i => i.IsVisible);
@@ -495,36 +397,26 @@ namespace Android.Views
     public partial class MenuItem : Java.Lang.Object, IMenuItem
     {
         internal bool Contextual;
-        internal Func<IMenuItem, bool> AlPulsar;
         public int ItemId { get; internal set; }
         public int GroupId { get; internal set; }
         public string TitleFormatted { get; internal set; }
         public bool IsVisible { get; internal set; } = true;
         public bool IsEnabled { get; internal set; } = true;
-        public bool IsChecked { get; internal set; }
         public bool HasSubMenu => SubMenu != null;
         public ISubMenu SubMenu { get; internal set; }
-        public IContextMenuContextMenuInfo MenuInfo => null;
         public Android.Graphics.Drawables.Drawable Icon { get; private set; }
         public string IdNombre => ItemId == 0 ? null : Phone.NombreId(ItemId);
-        public IMenuItem SetTitle(string title) { TitleFormatted = title; return this; }
-        public IMenuItem SetTitle(int titleRes) { TitleFormatted = Phone.CadenaDe(titleRes); return this; }
         public IMenuItem SetIcon(int iconRes) { Icon = new Android.Graphics.Drawables.Drawable(iconRes); return this; }
         public IMenuItem SetIcon(Android.Graphics.Drawables.Drawable icon) { Icon = icon; return this; }
         public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
         public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
-        public IMenuItem SetChecked(bool isChecked) { IsChecked = isChecked; return this; }
-        public IMenuItem SetCheckable(bool checkable) => this;
-        public IMenuItem SetShowAsAction(ShowAsAction actionEnum) => this;
-        public IMenuItem SetOnMenuItemClickListener(IMenuItemOnMenuItemClickListener l) { AlPulsar = l == null ? null : l.OnMenuItemClick; return this; }
         public override string ToString() => TitleFormatted;
     }
 
     /// <summary>Fills a menu from the app's menu XML (Resources/menu/*.xml).</summary>
     public partial class MenuInflater : Java.Lang.Object
     {
-        readonly Context contexto;
-        public MenuInflater(Context context) { contexto = context; }
+        public MenuInflater(Context context) { }
         static readonly XNamespace android = "http://schemas.android.com/apk/res/android";
 
         public void Inflate(int menuRes, IMenu menu)
@@ -557,18 +449,8 @@ namespace Android.Views
     {
         public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
         public View DecorView => Phone.Dialogos.FirstOrDefault(d => d.Window == this)?.Contenido ?? Phone.Pila.FirstOrDefault(a => a.Window == this)?.Contenido;
-        public void SetSoftInputMode(SoftInput mode) { }
-        public void AddFlags(WindowManagerFlags flags) { }
-        public void ClearFlags(WindowManagerFlags flags) { }
         public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { }
         public void SetLayout(int width, int height) { }
-        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) { }
-        public void SetBackgroundDrawableResource(int resId) { }
-        public void SetGravity(GravityFlags gravity) { }
-        public void SetTitle(string title) { }
-        public void SetStatusBarColor(Android.Graphics.Color color) { }
-        public bool RequestFeature(WindowFeatures featureId) => true;
-        public void SetFeatureDrawableResource(int featureId, int resId) { }
     }
 
     public partial class WindowManagerLayoutParams : ViewGroup.LayoutParams
@@ -582,14 +464,14 @@ namespace Android.Views
     }
 
     [Flags]
-    public enum WindowManagerFlags { KeepScreenOn = 128, Fullscreen = 1024, DimBehind = 2, NotTouchModal = 32, Secure = 8192 }
+    public enum WindowManagerFlags { Fullscreen = 1024, DimBehind = 2 }
 
     [Flags]
-    public enum GravityFlags { NoGravity = 0, Top = 48, Bottom = 80, Left = 3, Right = 5, CenterVertical = 16, CenterHorizontal = 1, Center = 17, FillHorizontal = 7, FillVertical = 112, Fill = 119, Start = 8388611, End = 8388613 }
+    public enum GravityFlags { Top = 48, Left = 3, CenterVertical = 16, Center = 17 }
 
-    public enum Keycode { Unknown = 0, Back = 4, Enter = 66, Del = 67, Menu = 82, Search = 84 }
+    public enum Keycode { Enter = 66 }
 
-    public enum KeyEventActions { Down = 0, Up = 1, Multiple = 2 }
+    public enum KeyEventActions { Down = 0, Up = 1 }
 
     public partial class KeyEvent : Java.Lang.Object
     {
@@ -598,7 +480,7 @@ namespace Android.Views
         public Keycode KeyCode { get; }
     }
 
-    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, Outside = 4 }
+    public enum MotionEventActions { Down = 0, Up = 1 }
 
     public partial class MotionEvent : Java.Lang.Object
     {
@@ -611,7 +493,5 @@ namespace Android.Util
 {
     public partial interface IAttributeSet
     {
-        int AttributeCount { get; }
-        string GetAttributeValue(string ns, string name);
     }
 }

@@ -23,8 +23,6 @@ namespace Java.IO
             _flujo.Write(buffer, 0, buffer.Length);
             _flujo.Flush();
         }
-
-        public void Close() => _flujo.Dispose();
     }
 }
 

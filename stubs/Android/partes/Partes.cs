@@ -12,9 +12,7 @@ namespace Android.Views
 
         public partial class HoverEventArgs : EventArgs
         {
-            public HoverEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; }
             public bool Handled { get; set; }
-            public MotionEvent Event { get; }
         }
     }
 }

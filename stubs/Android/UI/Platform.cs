@@ -147,8 +147,6 @@ namespace Android.Util
     public enum DisplayMetricsDensity { High = 240 }
 
     public enum ComplexUnitType { Dip = 1, Sp = 2 }
-
-    /// <summary>The platform's log: lines go to the device's log file (stderr if none).</summary>
 }
 
 namespace Android.Graphics
@@ -361,8 +359,6 @@ namespace Android.StandIn
                 foreach (var kv in d) if (kv.Value == id) return kv.Key;
             return null;
         }
-
-        /// <summary>A value of values/*.xml (e.g. a colour) by its element and name.</summary>
     }
 }
 

@@ -85,7 +85,6 @@ namespace AndroidX.Core.Content
 {
     public partial class ContextCompat : Java.Lang.Object
     {
-        /// <summary>Every permission the manifest asks for is granted on this device.</summary>
     }
 }
 

@@ -1,4 +1,4 @@
-// Stands in for Android.Views: View (state, events, listeners), ViewGroup, LayoutInflater
+// Stands in for Android.Views: View (state and events), ViewGroup, LayoutInflater
 // (builds views from the app's layout XML, ids through the app's Resource class), the options
 // and context menus with MenuInflater (from the app's menu XML), Window and the enums the
 // screens pass. Nothing is drawn: a view keeps its state and raises its events.

@@ -130,10 +130,6 @@ namespace Android.Content.Res
     }
 }
 
-namespace Java.Util
-{
-}
-
 namespace Android.Util
 {
     public partial class DisplayMetrics : Java.Lang.Object

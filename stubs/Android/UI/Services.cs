@@ -101,10 +101,6 @@ namespace Android.Views
     }
 }
 
-namespace Android.Graphics
-{
-}
-
 namespace Android.OS
 {
     [Flags]

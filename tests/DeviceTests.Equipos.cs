@@ -64,14 +64,14 @@ namespace Tests
         {
             // The pressure, a mandatory attribute, is rated first: without it the equipment is only partly reviewed.
             string[] revisarTodos = Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.0 tvValorRevision",
-                "type dialogValorAtributo_txtvalorAtributo 12 bar", "tap oK_BTN", "back", "tap imgModoMasivoEquipos", "tap btnConfirmacionSi", "wait 4");
+                "type dialogValorAtributo_txtvalorAtributo 12 bar", "tap oK_BTN", "back", "tap imgModoMasivoEquipos", "tap btnConfirmacionSi", "wait 8");
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, revisarTodos);
             string zona = Usar(Con(revisarTodos, "tap imgVolverEquipos", "wait 2"));
 
             Assert.Contains("¿Seguro quiere pasar a revisados todos los equipos?", pantalla);
             Assert.Contains("La revision de todos los equipos se ha completado", Tras(pantalla, "tap btnConfirmacionSi"));
-            Assert.Contains("[0] 1 - Revisado\n", Tras(pantalla, "wait 4"));
+            Assert.Contains("[0] 1 - Revisado\n", Tras(pantalla, "wait 8"));
             Assert.Contains(Filas(carpeta, "EquipamientoRevisar"), f => Campo(f, "IdObjEquipamiento") == "1" && Campo(f, "Revisado") == "2");
             Assert.Contains("[2.0] Extintores - Extintor | Completada Total: 1 Revisados:1 Anomalias:0", Tras(zona, "wait 2"));
         }

@@ -11,13 +11,14 @@ namespace Tests
         {
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
-                "tap lstDetalleRevisionEquipo 3.1 tvValorRevision", "pick dialogValorAtributo_spinnerValoresAtributo 1", "tap lstDetalleRevisionEquipo 3.0 tvValorRevision",
-                "type dialogValorAtributo_txtvalorAtributo 12 bar", "tap oK_BTN", "back", "tap imgVolverEquipos", "wait 3", "tap btnDescargarRevision", "tap btnSi", "wait 1"));
+                "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 12 bar", "tap oK_BTN",
+                "tap lstDetalleRevisionEquipo 3.1 tvValorRevision", "pick dialogValorAtributo_spinnerValoresAtributo 1", "back", "tap imgVolverEquipos", "wait 3", "tap btnDescargarRevision", "tap btnSi", "wait 1"));
 
             Assert.Contains("[3.1] EST - Estado general | Defectuoso", Tras(pantalla, "pick dialogValorAtributo_spinnerValoresAtributo 1"));
             Assert.Contains("PRES - Presion del manometro | 12 bar", Tras(pantalla, "tap oK_BTN"));
             Assert.Contains("1 - Revisado parcial", Tras(pantalla, "back"));
             Assert.Contains("[2.0] Extintores - Extintor | Sin Comenzar Total: 1 Revisados:0 Anomalias:0", Paso(pantalla, "pick lstDetalleRevision 2"));
+            // The defect, rated after the pressure, is the zone's anomaly.
             Assert.Contains("[2.0] Extintores - Extintor | En Proceso Total: 1 Revisados:0 Anomalias:1", Paso(pantalla, "wait 3"));
             // The sync on leaving is over: the revision downloads after it.
             Assert.Contains("La descarga de la revision se ha completado", Tras(pantalla, "tap btnSi"));

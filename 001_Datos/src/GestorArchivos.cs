@@ -3293,7 +3293,10 @@ public sealed class GestorArchivos
     }
 
     /// <summary>Closes the revision file in use (as CloseZonaRevision; pDescargarMemoria also drops its data from memory).</summary>
-    public static void Close(bool pDescargarMemoria = true) => CloseZonaRevision(pDescargarMemoria);
+    public static void Close(bool pDescargarMemoria = true)
+    {
+        CloseZonaRevision(pDescargarMemoria);
+    }
 
     /// <summary>Whether revision data files are kept indexed; then a finished revision leaves a local file of its own.</summary>
     public static bool ConIndexados_Dat;
@@ -3301,8 +3304,15 @@ public sealed class GestorArchivos
     /// <summary>Ids of the revision files the open revision screen works on (GuardarVariablesDePath keeps them,
     /// LimpiarRutasSeleccionActual empties them).</summary>
     public static List<string> RutasSeleccionActual = new List<string>();
-    public static void GuardarVariablesDePath(System.Collections.IEnumerable pZonas) => RutasSeleccionActual = dicArchivosRevision?.Keys.ToList() ?? new List<string>();
-    public static void LimpiarRutasSeleccionActual() => RutasSeleccionActual.Clear();
+    public static void GuardarVariablesDePath(System.Collections.IEnumerable pZonas)
+    {
+        RutasSeleccionActual = dicArchivosRevision?.Keys.ToList() ?? new List<string>();
+    }
+
+    public static void LimpiarRutasSeleccionActual()
+    {
+        RutasSeleccionActual.Clear();
+    }
 
     /// <summary>Writes the open revision's file and returns a copy of its data as the finished revision's dataset.</summary>
     public static dsSincronizacion CrearArchivoLocalDatFinalizado(object pZona)

@@ -47,7 +47,10 @@ public class ConfTipoEq:  Base<ConfTipoEq>, IGetMappedProp, IDisplayName
 	}
 
 	/// <summary>The configuration's id (IdObjeto), as the equipment-type tables name it.</summary>
-	public int conftipoeqid => this._idObjeto;
+	public int conftipoeqid
+	{
+		get { return this._idObjeto; }
+	}
 
 	public int IdObjTipoEquipamiento
 	{
@@ -130,7 +133,10 @@ public class ConfTipoEq:  Base<ConfTipoEq>, IGetMappedProp, IDisplayName
 	/// <summary>The value shown for the attribute on screen (set by the screen that lists it).</summary>
 	public string Valor { get; set; }
 	/// <summary>The attribute's label: its alias, else its name.</summary>
-	public string Descripcion => Alias;
+	public string Descripcion
+	{
+		get { return Alias; }
+	}
 	public int Longitud
 	{
 		get

@@ -26,7 +26,10 @@ public class GrupoTecnico : Base<GrupoTecnico>, IGetMappedProp, IDisplayName
 
     /// <summary>The group's code and its name (the description) as the corrective form shows them.</summary>
     public string Codigo { get; set; }
-    public string Nombre => Descripcion;
+    public string Nombre
+    {
+        get { return Descripcion; }
+    }
 
       private byte _activo = 1;
     public byte Activo

@@ -1512,7 +1512,10 @@ public class Revision : Base<Revision>, IGetMappedProp, IDisplayName
 
         }
         /// <summary>A value typed by hand, as a predefined value that carries that text.</summary>
-        public static explicit operator ValorPredefinidoAtrib(string pValor) => new ValorPredefinidoAtrib { Valor = pValor };
+        public static explicit operator ValorPredefinidoAtrib(string pValor)
+        {
+            return new ValorPredefinidoAtrib { Valor = pValor };
+        }
 
         public string Valor
         {
@@ -1916,8 +1919,15 @@ public class Revision : Base<Revision>, IGetMappedProp, IDisplayName
 
         /// <summary>The technician's code (idtrab) and name (NombreApellido), as the corrective
         /// form reads them; Alta ("S") and FDateBaja say whether and until when the technician is active.</summary>
-        public string Codigo => idtrab;
-        public string Nombre => NombreApellido;
+        public string Codigo
+        {
+            get { return idtrab; }
+        }
+
+        public string Nombre
+        {
+            get { return NombreApellido; }
+        }
         public string Alta { get; set; }
         public DateTime FDateBaja { get; set; }
 

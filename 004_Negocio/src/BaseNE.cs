@@ -111,7 +111,10 @@ namespace BaseNegocio
             Cache.ClearCache(GetTable());
         }
 
-        public T GetByID(int pID) => GetByID(pID.ToString());
+        public T GetByID(int pID)
+        {
+            return GetByID(pID.ToString());
+        }
 
         /// <summary>Saves a row of the table changed in place (its state says how): the general data file is written.</summary>
         public bool Save(EntidadBase.EstadoEntidadBase pEstado, DataRow pFila)

@@ -89,6 +89,9 @@ namespace Negocio
             }
         }
     
-        public bool Exists(string pId) => GetByID(pId) != null;
+        public bool Exists(string pId)
+        {
+            return GetByID(pId) != null;
+        }
 }
 }

@@ -68,7 +68,10 @@ namespace Negocio
         /// is empty.
         /// </summary>
         /// <summary>Saves the settings record.</summary>
-        public bool Save(ConfigApp pConfig) => Guardar(ref pConfig, false);
+        public bool Save(ConfigApp pConfig)
+        {
+            return Guardar(ref pConfig, false);
+        }
 
         /// <summary>A product's content type (table TipoContenido), null when the store has none.</summary>
         public TipoContenido GetTipoContenidoProducto(int pIdTipoContenido)

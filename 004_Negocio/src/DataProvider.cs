@@ -97,8 +97,15 @@ public class DataProvider
     /// <summary>The message the last UpdateSincroClienteServidor brought back.</summary>
     public static string Mensaje { get; set; } = "";
     /// <summary>The equipment types and equipment groups (conjuntos) of the local store.</summary>
-    public static List<TipoEquipamiento> ListaTipoEquipamiento => new Negocio.TipoEquipamientoNE().GetAll();
-    public static List<GrupoEquipamiento> ListaGruposEquipamiento => new Negocio.GrupoEquipamientoNE().GetAll();
+    public static List<TipoEquipamiento> ListaTipoEquipamiento
+    {
+        get { return new Negocio.TipoEquipamientoNE().GetAll(); }
+    }
+
+    public static List<GrupoEquipamiento> ListaGruposEquipamiento
+    {
+        get { return new Negocio.GrupoEquipamientoNE().GetAll(); }
+    }
     /// <summary>The equipment row of the revision being edited, while a screen edits it; else null.</summary>
     public static DataRow EditandoRevisionEquipo { get; set; }
     public static string ErrorSincro
@@ -125,7 +132,10 @@ public class DataProvider
     }
 
     /// <summary>Empties the local store: its files (but the configuration) are deleted.</summary>
-    public static void LimpiarBBDDLocal() => GestorArchivos.EliminarArchivos();
+    public static void LimpiarBBDDLocal()
+    {
+        GestorArchivos.EliminarArchivos();
+    }
 
     /// <summary>Whether the jobs were downloaded after the last upload; cleared before the jobs are loaded again.</summary>
     public static bool TrabajosDescargados;
@@ -429,11 +439,20 @@ public class DataProvider
         set { SyncroServiceCliente.Desconectado = value; }
     }
     /// <summary>Days from now back to the last sync with the server (0 or less).</summary>
-    public static int GetDiasFechaHoraServidor() => (dUltimaSincro.Date - DateTime.Now.Date).Days;
+    public static int GetDiasFechaHoraServidor()
+    {
+        return (dUltimaSincro.Date - DateTime.Now.Date).Days;
+    }
     /// <summary>Closes the revision file in use (pDescargarMemoria: and drops its data from memory).</summary>
-    public static void Dispose2(bool pDescargarMemoria, Android.App.Activity pActivity) => GestorArchivos.CloseZonaRevision(pDescargarMemoria);
+    public static void Dispose2(bool pDescargarMemoria, Android.App.Activity pActivity)
+    {
+        GestorArchivos.CloseZonaRevision(pDescargarMemoria);
+    }
     /// <summary>Writes the local data file if its changes are not saved yet.</summary>
-    public static void ConfirmarGuardadoLocal() => Commit();
+    public static void ConfirmarGuardadoLocal()
+    {
+        Commit();
+    }
     public static void SetDesconectado(bool desconectado)
     {
         SyncroServiceCliente.Desconectado = desconectado;

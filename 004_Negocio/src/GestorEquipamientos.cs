@@ -10,7 +10,10 @@ namespace Negocio
         private static DataSet oCache;
 
         /// <summary>Drops the kept set, so the next read sees the changes just saved.</summary>
-        public static void InvalidarCacheEquipamiento() => oCache = null;
+        public static void InvalidarCacheEquipamiento()
+        {
+            oCache = null;
+        }
 
         /// <summary>
         /// A copy of the revision's Equipamiento table with the attributes configured for the types

@@ -966,13 +966,21 @@ namespace Negocio
         public static NAVISION_Conf_SincroNE NAVISION_Conf_SincroNE = new NAVISION_Conf_SincroNE();
 
         /// <summary>Whether the server answers within 3 seconds.</summary>
-        public static bool HayConexionInternetRapida() => Sincronizacion.SyncroServiceCliente.Conectar(false, 3000);
+        public static bool HayConexionInternetRapida()
+        {
+            return Sincronizacion.SyncroServiceCliente.Conectar(false, 3000);
+        }
 
         /// <summary>Releases the memory of the data sets no longer referenced (none is kept for KPIs here).</summary>
-        public static void LiberarMemoriaDataSetKPI() => GC.Collect();
+        public static void LiberarMemoriaDataSetKPI()
+        {
+            GC.Collect();
+        }
 
         /// <summary>Deletes the revision's local files (every zone), so its next sync downloads it anew.</summary>
         public static void TerminarBorradoCompletamenteRevision(Android.App.Activity pActivity, DateTime pFechaPrevista, int pIdCentro, string pCodigoRevision, int pRemoteId, bool pForzar)
-            => GestorArchivos.EliminarArchivosRevision(pIdCentro, pCodigoRevision);
+        {
+            GestorArchivos.EliminarArchivosRevision(pIdCentro, pCodigoRevision);
+        }
     }
 }

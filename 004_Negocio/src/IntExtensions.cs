@@ -5,6 +5,9 @@ namespace Negocio
     public static class IntExtensions
     {
         /// <summary>The value as an int; null or DBNull give 0.</summary>
-        public static int ToInt32(object pValor) => pValor == null || pValor is DBNull ? 0 : Convert.ToInt32(pValor);
+        public static int ToInt32(object pValor)
+        {
+            return pValor == null || pValor is DBNull ? 0 : Convert.ToInt32(pValor);
+        }
     }
 }

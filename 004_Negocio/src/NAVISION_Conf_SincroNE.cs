@@ -9,6 +9,8 @@ namespace Negocio
     {
         /// <summary>Fills the list with the last sync's errors (DataProvider.ErrorSincro), one per line.</summary>
         public void ObtenerLstAccioneErrorSincronizacion(NAVISION_Conf_Sincro pConf)
-            => pConf.lst_tipos_acciones_error = (DataProvider.ErrorSincro ?? "").Split('\n', StringSplitOptions.RemoveEmptyEntries).ToList();
+        {
+            pConf.lst_tipos_acciones_error = (DataProvider.ErrorSincro ?? "").Split('\n', StringSplitOptions.RemoveEmptyEntries).ToList();
+        }
     }
 }

@@ -14,10 +14,16 @@ namespace Negocio
     /// </summary>
     public class RecogidaEntregaNE<T> : BaseNE<T>
     {
-        DataTable Tabla(string pSufijo = "") => GetDataTable().DataSet.Tables[GetTable() + pSufijo];
+        DataTable Tabla(string pSufijo = "")
+        {
+            return GetDataTable().DataSet.Tables[GetTable() + pSufijo];
+        }
 
-        IEnumerable<DataRow> Enlaces(int pId, bool pPropio) => Tabla(pPropio ? "EquipamientoPropio" : "Equipamiento").AsEnumerable()
-            .Where(r => r.RowState != DataRowState.Deleted && r.RowState != DataRowState.Detached && r.Field<int>("IdObj" + GetTable()) == pId);
+        IEnumerable<DataRow> Enlaces(int pId, bool pPropio)
+        {
+            return Tabla(pPropio ? "EquipamientoPropio" : "Equipamiento").AsEnumerable()
+                .Where(r => r.RowState != DataRowState.Deleted && r.RowState != DataRowState.Detached && r.Field<int>("IdObj" + GetTable()) == pId);
+        }
 
         /// <summary>The job's equipment rows (EquipamientoGeneral); only the collected ones with pCompletos.</summary>
         List<DataRow> Equipos(int pId, bool pPropio, bool pCompletos)
@@ -30,7 +36,10 @@ namespace Negocio
                     select e).Distinct().ToList();
         }
 
-        string Estado => "IdObjEstado" + GetTable();
+        string Estado
+        {
+            get { return "IdObjEstado" + GetTable(); }
+        }
 
         public DataRow GetByCodigo(string pCodigo)
         {
@@ -89,9 +98,15 @@ namespace Negocio
         }
 
         /// <summary>The client's own equipment listed on the job.</summary>
-        public int GetCantidadEquipamientosPropios(int pId) => Enlaces(pId, true).Count();
+        public int GetCantidadEquipamientosPropios(int pId)
+        {
+            return Enlaces(pId, true).Count();
+        }
 
-        static byte Completado(DataRow pEnlace) => pEnlace["completado"] == DBNull.Value ? (byte)0 : Convert.ToByte(pEnlace["completado"]);
+        static byte Completado(DataRow pEnlace)
+        {
+            return pEnlace["completado"] == DBNull.Value ? (byte)0 : Convert.ToByte(pEnlace["completado"]);
+        }
 
         byte Completado(int pId, int pIdEquipo, bool pPropio)
         {
@@ -100,16 +115,50 @@ namespace Negocio
         }
 
         /// <summary>The job row by its id, or null.</summary>
-        protected DataRow GetFicha(int pId) => Tabla().Rows.Find(pId);
+        protected DataRow GetFicha(int pId)
+        {
+            return Tabla().Rows.Find(pId);
+        }
 
-        public List<DataRow> GetEquipamientos(int pId) => Equipos(pId, false, false);
-        public List<DataRow> GetEquipamientosPropios(int pId) => Equipos(pId, true, false);
-        public List<DataRow> GetEquipamientosCompletos(int pId) => Equipos(pId, false, true);
-        public List<DataRow> GetEquipamientosPropiosCompletos(int pId) => Equipos(pId, true, true);
-        public byte GetCompletado(int pId, int pIdEquipo) => Completado(pId, pIdEquipo, false);
-        public byte GetCompletadoPropio(int pId, int pIdEquipo) => Completado(pId, pIdEquipo, true);
-        public Task<byte> GetCompletadoAsync(int pId, int pIdEquipo) => Task.Run(() => GetCompletado(pId, pIdEquipo));
-        public Task<byte> GetCompletadoPropioAsync(int pId, int pIdEquipo) => Task.Run(() => GetCompletadoPropio(pId, pIdEquipo));
+        public List<DataRow> GetEquipamientos(int pId)
+        {
+            return Equipos(pId, false, false);
+        }
+
+        public List<DataRow> GetEquipamientosPropios(int pId)
+        {
+            return Equipos(pId, true, false);
+        }
+
+        public List<DataRow> GetEquipamientosCompletos(int pId)
+        {
+            return Equipos(pId, false, true);
+        }
+
+        public List<DataRow> GetEquipamientosPropiosCompletos(int pId)
+        {
+            return Equipos(pId, true, true);
+        }
+
+        public byte GetCompletado(int pId, int pIdEquipo)
+        {
+            return Completado(pId, pIdEquipo, false);
+        }
+
+        public byte GetCompletadoPropio(int pId, int pIdEquipo)
+        {
+            return Completado(pId, pIdEquipo, true);
+        }
+
+        public Task<byte> GetCompletadoAsync(int pId, int pIdEquipo)
+        {
+            return Task.Run(() => GetCompletado(pId, pIdEquipo));
+        }
+
+        public Task<byte> GetCompletadoPropioAsync(int pId, int pIdEquipo)
+        {
+            return Task.Run(() => GetCompletadoPropio(pId, pIdEquipo));
+        }
 
         /// <summary>Marks the equipment of the job as collected or delivered (pCompletado 1) or not (0).</summary>
         public void ActualizarCompletado(int pId, int pIdEquipo, byte pCompletado)
@@ -121,8 +170,15 @@ namespace Negocio
             }
         }
 
-        public bool QuitarEquipo(int pId, int pIdEquipo) => Quitar(pId, pIdEquipo, false);
-        public bool QuitarEquipoPropio(int pId, int pIdEquipo) => Quitar(pId, pIdEquipo, true);
+        public bool QuitarEquipo(int pId, int pIdEquipo)
+        {
+            return Quitar(pId, pIdEquipo, false);
+        }
+
+        public bool QuitarEquipoPropio(int pId, int pIdEquipo)
+        {
+            return Quitar(pId, pIdEquipo, true);
+        }
 
         /// <summary>
         /// Deletes the link of the equipment to the job, as AccionCorrectivaNE.QuitarEquipo does:
@@ -142,10 +198,16 @@ namespace Negocio
         }
 
         /// <summary>The job has begun: its real start date is set, once.</summary>
-        public void Comenzar(int pId) => EstablecerFecha(pId, "fechaRealInicio");
+        public void Comenzar(int pId)
+        {
+            EstablecerFecha(pId, "fechaRealInicio");
+        }
 
         /// <summary>The job has ended: its real end date is set, once.</summary>
-        public void EstablecerFechaFinReal(int pId) => EstablecerFecha(pId, "fechaRealFin");
+        public void EstablecerFechaFinReal(int pId)
+        {
+            EstablecerFecha(pId, "fechaRealFin");
+        }
 
         void EstablecerFecha(int pId, string pCampo)
         {

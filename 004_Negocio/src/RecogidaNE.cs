@@ -142,9 +142,13 @@ namespace Negocio {
             }
         }
 
-        public DataRow GetRecogida(int pIdRecogida) => GetFicha(pIdRecogida);
+        public DataRow GetRecogida(int pIdRecogida) {
+            return GetFicha(pIdRecogida);
+        }
 
-        public void ComenzarRecogida(int pIdRecogida) => Comenzar(pIdRecogida);
+        public void ComenzarRecogida(int pIdRecogida) {
+            Comenzar(pIdRecogida);
+        }
 
         /// <summary>The pickups made for this revision code, equipment type and centre, latest first.</summary>
         private IEnumerable<DataRow> RecogidasRevision(string pCodigoRevision, int idTipoEquipamiento, int idCentro) {
@@ -169,7 +173,9 @@ namespace Negocio {
         }
 
         /// <summary>Whether the equipment is marked as collected on the pickup.</summary>
-        public bool EstaEquipoEnRecogidaCompletado(int pIdRecogida, int pIdEquipo) => GetCompletado(pIdRecogida, pIdEquipo) == 1;
+        public bool EstaEquipoEnRecogidaCompletado(int pIdRecogida, int pIdEquipo) {
+            return GetCompletado(pIdRecogida, pIdEquipo) == 1;
+        }
 
         /// <summary>Whether the equipment is collected on the latest pickup of the revision that has it.</summary>
         public bool EstaEquipoEnRecogidaRevisionCompletado(string pCodigoRevision, int pIdEquipo, int idTipoEquipamiento, int idCentro) {
@@ -182,11 +188,13 @@ namespace Negocio {
             return RecogidasRevision(pCodigoRevision, idTipoEquipamiento, idCentro).FirstOrDefault();
         }
 
-        public System.Threading.Tasks.Task<DataRow> GetByCodigoRevisionUltimaAsync(string pCodigoRevision, int idTipoEquipamiento, int idCentro)
-            => System.Threading.Tasks.Task.Run(() => GetByCodigoRevisionUltima(pCodigoRevision, idTipoEquipamiento, idCentro));
+        public System.Threading.Tasks.Task<DataRow> GetByCodigoRevisionUltimaAsync(string pCodigoRevision, int idTipoEquipamiento, int idCentro) {
+            return System.Threading.Tasks.Task.Run(() => GetByCodigoRevisionUltima(pCodigoRevision, idTipoEquipamiento, idCentro));
+        }
 
-        public System.Threading.Tasks.Task<DataRow> GetByCodigoRevisionAsync(string pCodigoRevision, int idTipoEquipamiento, int idCentro)
-            => System.Threading.Tasks.Task.Run(() => GetByCodigoRevision(pCodigoRevision, idTipoEquipamiento, idCentro));
+        public System.Threading.Tasks.Task<DataRow> GetByCodigoRevisionAsync(string pCodigoRevision, int idTipoEquipamiento, int idCentro) {
+            return System.Threading.Tasks.Task.Run(() => GetByCodigoRevision(pCodigoRevision, idTipoEquipamiento, idCentro));
+        }
 
         /// <summary>Whether every equipment of the pickup is marked as collected.</summary>
         public bool EquiposTodosRecogidos(int pIdRecogida) {

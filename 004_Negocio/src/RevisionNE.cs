@@ -461,12 +461,18 @@ namespace Negocio
         }
 
         /// <summary>The text of an error the revision screens show (1: closed by the master too long ago; #NUM# is the days).</summary>
-        public static Mensaje MensajesError(int pIdMensaje) => new Mensaje
+        public static Mensaje MensajesError(int pIdMensaje)
         {
-            Texto = pIdMensaje == 1 ? "La revision fue cerrada por el maestro (#NUM# dias) y ya no puede reabrirse." : "Error " + pIdMensaje
-        };
+            return new Mensaje
+            {
+                Texto = pIdMensaje == 1 ? "La revision fue cerrada por el maestro (#NUM# dias) y ya no puede reabrirse." : "Error " + pIdMensaje
+            };
+        }
 
         /// <summary>Has the server generate the revision's delivery note; returns what the server gives for it.</summary>
-        public string GenerarAlbaranRevision(string pCodigoRevision) => Sincronizacion.SyncroServiceCliente.GenerarAlbaran(pCodigoRevision, 0);
+        public string GenerarAlbaranRevision(string pCodigoRevision)
+        {
+            return Sincronizacion.SyncroServiceCliente.GenerarAlbaran(pCodigoRevision, 0);
+        }
     }
 }

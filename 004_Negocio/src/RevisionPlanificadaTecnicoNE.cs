@@ -74,7 +74,9 @@ namespace Negocio
         /// is still returned without them.
         /// </summary>
         public System.Threading.Tasks.Task<RevisionPlanificadaTecnico> GetByCodigoAsync(string strCodigo, bool estructura_completa = true)
-            => System.Threading.Tasks.Task.Run(() => GetByCodigo(strCodigo, estructura_completa));
+        {
+            return System.Threading.Tasks.Task.Run(() => GetByCodigo(strCodigo, estructura_completa));
+        }
 
         public RevisionPlanificadaTecnico GetByCodigo(string strCodigo, bool estructura_completa = true)
         {

@@ -18,7 +18,10 @@ namespace Datos
     public static class Consola
     {
         /// <summary>Whether the row's table has the column.</summary>
-        public static bool ExistColumnInDataRow(System.Data.DataRow pFila, string pColumna) => pFila.Table.Columns.Contains(pColumna);
+        public static bool ExistColumnInDataRow(System.Data.DataRow pFila, string pColumna)
+        {
+            return pFila.Table.Columns.Contains(pColumna);
+        }
         
         public static bool Enabled
         {

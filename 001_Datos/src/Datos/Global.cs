@@ -103,12 +103,16 @@ namespace Datos
             return sSummary;
         }
 
+        /// <summary>As GenerarIDSincroModificacion(pFila); the flag the screens pass changes nothing in it.</summary>
+        public static void GenerarIDSincroModificacion(DataRow pFila, bool pMarca)
+        {
+            GenerarIDSincroModificacion(pFila);
+        }
+
   /// <summary>
   /// Generar numero unico para identificacion de registro en caso de que se modifique un item de un registro existente
   /// </summary>
   /// <param name="pFila"></param>
-  /// <summary>As GenerarIDSincroModificacion(pFila); the flag the screens pass changes nothing in it.</summary>
-  public static void GenerarIDSincroModificacion(DataRow pFila, bool pMarca) => GenerarIDSincroModificacion(pFila);
   public static void                        GenerarIDSincroModificacion(DataRow pFila)
         {
             try

@@ -59,7 +59,10 @@ namespace Entidades
 		}
 
 		/// <summary>The centre's id, where the screens ask for the institute's.</summary>
-		public int GetIdObjInstituto() => IdObjeto;
+		public int GetIdObjInstituto()
+		{
+			return IdObjeto;
+		}
 
 		public string IdObjCliente
 		{
@@ -97,9 +100,15 @@ namespace Entidades
 			set { this._descripcion = value;}		
 		}
 		/// <summary>Description and code with one space between them, e.g. "Hotel Mirador C12".</summary>
-		public string DescripcionCodigo => this._descripcion + " " + this._codigo;
+		public string DescripcionCodigo
+		{
+			get { return this._descripcion + " " + this._codigo; }
+		}
 		/// <summary>The centre's name (its description), and its CAE flag ("N" when it has none).</summary>
-		public string Nombre => Descripcion;
+		public string Nombre
+		{
+			get { return Descripcion; }
+		}
 		public string CAE { get; set; }
 		public string Observacion
 		{

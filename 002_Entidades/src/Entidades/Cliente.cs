@@ -300,7 +300,10 @@ namespace Entidades
         }
     }
     /// <summary>The client's name: its company name.</summary>
-    public string Nombre => RazonSocial;
+    public string Nombre
+    {
+        get { return RazonSocial; }
+    }
     public string nbcomercial
     {
         get
@@ -919,8 +922,15 @@ namespace Entidades
         }
     }
     /// <summary>The client's tax id (its CIF) and its town (its localidad).</summary>
-    public string Nif => CIF;
-    public string Poblacion => Localidad;
+    public string Nif
+    {
+        get { return CIF; }
+    }
+
+    public string Poblacion
+    {
+        get { return Localidad; }
+    }
     public string fax
     {
         get {

@@ -81,7 +81,10 @@ namespace Entidades
         private string _descripcion;
 
         /// <summary>The zone's name (its description) and the technician it is assigned to.</summary>
-        public string Nombre => Descripcion;
+        public string Nombre
+        {
+            get { return Descripcion; }
+        }
         public Tecnico Tecnico { get; set; }
 
         public string Descripcion

@@ -510,9 +510,15 @@ namespace Entidades
         /// <summary>
         /// The linked-document type of a planned revision, as Trabajo.IdTipoEntidad gives it.
         /// </summary>
-        public int IdTipoEntidad => (int)TipoItemPlanificador.RevisionPlanificadaTecnico;
+        public int IdTipoEntidad
+        {
+            get { return (int)TipoItemPlanificador.RevisionPlanificadaTecnico; }
+        }
         /// <summary>The document type its stock movements and lots carry (its IdTipoEntidad).</summary>
-        public int IdObjEntidad => IdTipoEntidad;
+        public int IdObjEntidad
+        {
+            get { return IdTipoEntidad; }
+        }
         public string Periodicidades
         {
             get
@@ -573,7 +579,10 @@ namespace Entidades
         }
 
         /// <summary>The plan's external reference (ReferenciaExterna).</summary>
-        public string ext_id => ReferenciaExterna;
+        public string ext_id
+        {
+            get { return ReferenciaExterna; }
+        }
 
         public string ObservacionesTecnicas
         {

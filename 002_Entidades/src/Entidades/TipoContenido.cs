@@ -21,6 +21,9 @@ namespace Entidades
       return "";
     }
 
-    string IDisplayName.DisplayName(string strPropiedad) => strPropiedad;
+    string IDisplayName.DisplayName(string strPropiedad)
+    {
+      return strPropiedad;
+    }
   }
 }

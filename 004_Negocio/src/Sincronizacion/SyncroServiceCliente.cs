@@ -36,7 +36,11 @@ namespace Sincronizacion
             get { return bDesconectado; }
             set { bDesconectado = value; }
         }
-        public static bool Conectado { get => !bDesconectado; set => bDesconectado = !value; }
+        public static bool Conectado
+        {
+            get { return !bDesconectado; }
+            set { bDesconectado = !value; }
+        }
 
         static object LOCKVerificarCambios = new object();
         static object LOCKSincro = new object();

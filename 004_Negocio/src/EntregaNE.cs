@@ -6,39 +6,29 @@ using BaseNegocio;
 using Entidades;
 using static GestorArchivos;
 
-namespace Negocio
-{
+namespace Negocio {
     /// <summary>
     /// Deliveries of equipment (Entrega), in the general data file; shaped as TallerNE.
     /// </summary>
-    public class EntregaNE : RecogidaEntregaNE<Entrega>
-    {
+    public class EntregaNE : RecogidaEntregaNE<Entrega> {
         private DataTable dtEntrega;
 
-        public EntregaNE()
-        {
-            try
-            {
-                if (ArchivoDat.Ds != null)
-                {
+        public EntregaNE() {
+            try {
+                if (ArchivoDat.Ds != null) {
                     dtEntrega = GetDataTable();
                 }
                 Iniciar();
-            }
-            catch (Exception) { }
+            } catch (Exception) { }
         }
 
         /// <summary>Whether any delivery table has changes not yet sent; false with no data loaded.</summary>
-        public static bool HayCambiosEntregas()
-        {
-            try
-            {
+        public static bool HayCambiosEntregas() {
+            try {
                 return ArchivoDat.Ds != null && (ArchivoDat.Ds.Tables["Entrega"].GetChanges() != null ||
                     ArchivoDat.Ds.Tables["EntregaEquipamiento"].GetChanges() != null ||
                     ArchivoDat.Ds.Tables["EntregaEquipamientoPropio"].GetChanges() != null);
-            }
-            catch (Exception)
-            {
+            } catch (Exception) {
                 return false;
             }
         }
@@ -47,8 +37,7 @@ namespace Negocio
         /// The workshop job made for the same revision, centre and equipment type as the delivery,
         /// as "Taller: code", or "" when there is none.
         /// </summary>
-        public string GetTaller(int pIdEntrega)
-        {
+        public string GetTaller(int pIdEntrega) {
             DataRow drEntrega = dtEntrega.Rows.Find(pIdEntrega);
             if (drEntrega == null || drEntrega["codigorevision"] == DBNull.Value || !ArchivoDat.Ds.Tables.Contains("Taller")) return "";
             DataRow drTaller = ArchivoDat.Ds.Tables["Taller"].AsEnumerable().FirstOrDefault(r => r.RowState != DataRowState.Deleted
@@ -58,22 +47,24 @@ namespace Negocio
             return drTaller == null ? "" : "Taller: " + drTaller.Field<string>("Codigo");
         }
 
-        public DataRow GetEntrega(int pIdEntrega) => GetFicha(pIdEntrega);
+        public DataRow GetEntrega(int pIdEntrega) {
+            return GetFicha(pIdEntrega);
+        }
 
-        public void ComenzarEntrega(int pIdEntrega) => Comenzar(pIdEntrega);
+        public void ComenzarEntrega(int pIdEntrega) {
+            Comenzar(pIdEntrega);
+        }
 
         /// <summary>
         /// Next code of the centre's delivery series, PREFIJO/yy/00001/E (ACC without a series),
         /// numbered per series and year, as RecogidaNE numbers pickups.
         /// </summary>
-        public string GenerarCodigoSiguiente(ref DataRow drEntrega, int idCentro, DateTime pFechaRegistro)
-        {
+        public string GenerarCodigoSiguiente(ref DataRow drEntrega, int idCentro, DateTime pFechaRegistro) {
             if (!ArchivoDat.Ds.Tables.Contains("Serie"))
                 return "";
             Centro oCentro = new CentroNE().GetByID(idCentro.ToString());
             string sPrefijo = "ACC";
-            if (oCentro.idObjSerie_Entrega != 0)
-            {
+            if (oCentro.idObjSerie_Entrega != 0) {
                 drEntrega.SetField("IdObjSerie", oCentro.idObjSerie_Entrega);
                 DataRow drSerie = ArchivoDat.Ds.Tables["Serie"].Rows.Find(oCentro.idObjSerie_Entrega);
                 if (drSerie != null)

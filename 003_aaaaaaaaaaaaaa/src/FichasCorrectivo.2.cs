@@ -880,29 +880,31 @@ namespace aaaaaaaaaaaaaa
         /// </summary>
         private void ComboNuevoSeleccionado(object sender, SelectItemComboEventArgs e)
         {
-            switch (e.Parameter)
+            if (e.Parameter is Centro)
             {
-                case Centro oCentroElegido:
-                    oCentro = oCentroElegido;
-                    oCliente = oClienteNE.GetByID(oCentro.IdObjCliente);
-                    oZona = null;
-                    oListZona = oZonaNE.GetAll("IdObjCentro=" + oCentro.IdObjeto, "Descripcion ASC", 0);
-                    CargarComboLista<Zona>("Zona", oView.FindViewById<Spinner>(Resource.Id.txtZona), oListZona, "Descripcion");
-                    break;
-                case Zona oZonaElegida:
-                    oZona = oZonaElegida;
-                    oListTipoEquipamiento = oTipoEquipamientoNE.GetTiposEquiposCentroZona(oCentro.IdObjeto, oZona.IdObjeto);
-                    CargarComboLista<TipoEquipamiento>("Tipo de Equipamiento", cmbTipoEquipamiento, oListTipoEquipamiento, "Descripcion");
-                    break;
-                case TipoEquipamiento oTipoElegido:
-                    oTipoEquipamiento = oTipoElegido;
-                    break;
-                case Severidad oSeveridadElegida:
-                    oSeveridad = oSeveridadElegida;
-                    break;
-                case TipoFallo oTipoFalloElegido:
-                    oTipoFallo = oTipoFalloElegido;
-                    break;
+                oCentro = (Centro)e.Parameter;
+                oCliente = oClienteNE.GetByID(oCentro.IdObjCliente);
+                oZona = null;
+                oListZona = oZonaNE.GetAll("IdObjCentro=" + oCentro.IdObjeto, "Descripcion ASC", 0);
+                CargarComboLista<Zona>("Zona", oView.FindViewById<Spinner>(Resource.Id.txtZona), oListZona, "Descripcion");
+            }
+            else if (e.Parameter is Zona)
+            {
+                oZona = (Zona)e.Parameter;
+                oListTipoEquipamiento = oTipoEquipamientoNE.GetTiposEquiposCentroZona(oCentro.IdObjeto, oZona.IdObjeto);
+                CargarComboLista<TipoEquipamiento>("Tipo de Equipamiento", cmbTipoEquipamiento, oListTipoEquipamiento, "Descripcion");
+            }
+            else if (e.Parameter is TipoEquipamiento)
+            {
+                oTipoEquipamiento = (TipoEquipamiento)e.Parameter;
+            }
+            else if (e.Parameter is Severidad)
+            {
+                oSeveridad = (Severidad)e.Parameter;
+            }
+            else if (e.Parameter is TipoFallo)
+            {
+                oTipoFallo = (TipoFallo)e.Parameter;
             }
         }
 

@@ -89,7 +89,10 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>The attributes of the form (the caller's Filtro).</summary>
-        protected virtual string GetFiltro() => Intent.GetStringExtra("Filtro") ?? "";
+        protected virtual string GetFiltro()
+        {
+            return Intent.GetStringExtra("Filtro") ?? "";
+        }
 
         /// <summary>The equipment the form starts from: the one duplicated (Duplicar 1), else none.</summary>
         protected virtual DataRow GetEquipoOrigen()

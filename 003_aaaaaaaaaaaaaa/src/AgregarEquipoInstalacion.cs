@@ -15,7 +15,10 @@ namespace aaaaaaaaaaaaaa
     /// </summary>
     public class AgregarEquipoInstalacion<T> : AgregarEquipo<T>
     {
-        private DataTable dtEquipamientoGeneral => GestorArchivos.ArchivoDat.Ds.Tables["EquipamientoGeneral"];
+        private DataTable dtEquipamientoGeneral
+        {
+            get { return GestorArchivos.ArchivoDat.Ds.Tables["EquipamientoGeneral"]; }
+        }
 
         /// <summary>The equipment edited (IdEquipo), else none.</summary>
         protected override DataRow GetEquipoOrigen()

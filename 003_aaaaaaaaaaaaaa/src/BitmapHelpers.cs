@@ -12,6 +12,9 @@ namespace aaaaaaaaaaaaaa
                 return Bitmap.CreateScaledBitmap(BitmapFactory.DecodeStream(archivo), pAncho, pAlto, true);
         }
 
-        public static void RecycleBitmap(ImageView pImagen) => UIHelper.RecycleBitmap(pImagen);
+        public static void RecycleBitmap(ImageView pImagen)
+        {
+            UIHelper.RecycleBitmap(pImagen);
+        }
     }
 }

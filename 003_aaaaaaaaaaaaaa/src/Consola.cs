@@ -14,7 +14,10 @@ namespace aaaaaaaaaaaaaa
         static Context _context;
 
         /// <summary>The display density, read by the screens to scale text.</summary>
-        public static float Density => Application.Context.Resources.DisplayMetrics.Density;
+        public static float Density
+        {
+            get { return Application.Context.Resources.DisplayMetrics.Density; }
+        }
 
         public static void SetContext(Context pContext)
         {
@@ -22,7 +25,10 @@ namespace aaaaaaaaaaaaaa
             Negocio.Consola.SetContext(pContext);
         }
 
-        public static void WriteLine(string pMensaje) => Datos.Consola.WriteLine(pMensaje);
+        public static void WriteLine(string pMensaje)
+        {
+            Datos.Consola.WriteLine(pMensaje);
+        }
 
         public static void MostrarError(string pMensaje, string pMetodo = "", string pTitulo = "", string psOrigen = "")
         {

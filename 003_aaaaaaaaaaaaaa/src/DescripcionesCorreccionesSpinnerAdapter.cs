@@ -21,15 +21,30 @@ namespace aaaaaaaaaaaaaa
             _desplegable = pDesplegable;
         }
 
-        public override int Count => _correcciones.Length;
+        public override int Count
+        {
+            get { return _correcciones.Length; }
+        }
 
-        public override Java.Lang.Object GetItem(int position) => null;
+        public override Java.Lang.Object GetItem(int position)
+        {
+            return null;
+        }
 
-        public override long GetItemId(int position) => position + 1;
+        public override long GetItemId(int position)
+        {
+            return position + 1;
+        }
 
-        public override View GetView(int position, View convertView, ViewGroup parent) => Fila(_correcciones[position], convertView);
+        public override View GetView(int position, View convertView, ViewGroup parent)
+        {
+            return Fila(_correcciones[position], convertView);
+        }
 
-        public override View GetDropDownView(int position, View convertView, ViewGroup parent) => Fila(_desplegable[position], convertView);
+        public override View GetDropDownView(int position, View convertView, ViewGroup parent)
+        {
+            return Fila(_desplegable[position], convertView);
+        }
 
         View Fila(Entidades.Correccion pCorreccion, View convertView)
         {

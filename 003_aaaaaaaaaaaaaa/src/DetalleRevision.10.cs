@@ -41,7 +41,10 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>With nothing to inspect, goes on to the signature and closing of the revision.</summary>
-        void PasarAutomaticamenteAFirmaYCerrado() => PreCerrarRevision();
+        void PasarAutomaticamenteAFirmaYCerrado()
+        {
+            PreCerrarRevision();
+        }
 
         /// <summary>
         /// Duplica las comillas simples de un valor para poder incluirlo en un filtro

@@ -89,7 +89,10 @@ namespace aaaaaaaaaaaaaa
         int total_equipos_aux;
         int operacion_al_finalizar;
         ConfigNE oConfigNE = new ConfigNE();
-        ConfigApp oConfigApp => oConfig;
+        ConfigApp oConfigApp
+        {
+            get { return oConfig; }
+        }
         IMenu oMenuConfig;
         NAVISION_MasterMind_Config oMasterMindConfig;
         ImageView imgSincronizarRevision;
@@ -129,7 +132,10 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>Marks the system variables as changed now.</summary>
-        void ResetLastModified() => oVarConfSis.LastModified = DateTime.Now;
+        void ResetLastModified()
+        {
+            oVarConfSis.LastModified = DateTime.Now;
+        }
 
         /// <summary>Runs the full sync of the revision (ProcesarSincronizacion) in the background, ending with pOperacion.</summary>
         void ContinuarSincronizandoDeFormaParalela(TelratorDialog pDialogo, bool pForzar, bool pFlag, int pOperacion)
@@ -141,7 +147,10 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>Cancels the screen's pending work before its data is released.</summary>
-        void ToDispose() => CancelarTareaPrevia();
+        void ToDispose()
+        {
+            CancelarTareaPrevia();
+        }
 
         /// <summary>Data sets no longer used, released once none of them is the open revision's.</summary>
         static readonly Queue<DataSet> colaDataSetsEliminar = new Queue<DataSet>();
@@ -167,10 +176,16 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>Puts the progress bar back at the step given.</summary>
-        void UpdateProgressEventVuelveAHacerNPasos(NAVISION.StepProgressloseEventArgs e) => RunOnUiThread(() => { if (_progressDialog != null) _progressDialog.Progress = e.Pasos; });
+        void UpdateProgressEventVuelveAHacerNPasos(NAVISION.StepProgressloseEventArgs e)
+        {
+            RunOnUiThread(() => { if (_progressDialog != null) _progressDialog.Progress = e.Pasos; });
+        }
 
         /// <summary>On the last step, shows its message (if any) on the progress bar.</summary>
-        void UpdateProgressEventAvisoUltimo(NAVISION.StepProgressloseEventArgs e) => RunOnUiThread(() => { if (_progressDialog != null && e.Ultimo && e.Mensaje != "") _progressDialog.SetMessage(e.Mensaje); });
+        void UpdateProgressEventAvisoUltimo(NAVISION.StepProgressloseEventArgs e)
+        {
+            RunOnUiThread(() => { if (_progressDialog != null && e.Ultimo && e.Mensaje != "") _progressDialog.SetMessage(e.Mensaje); });
+        }
 
         /// <summary>Cancels the previous task of this screen and gives tokenTask a new source.</summary>
         public CancellationTokenSource IniciarTarea()

@@ -31,11 +31,17 @@ namespace aaaaaaaaaaaaaa
 	public partial class DetalleRevision : Activity
 	{
 		/// <summary>The revision's collapsible list (its zones and their systems).</summary>
-		ExpandableListView lstDetalleRevisionColapsable => lstDetalleRevision;
+		ExpandableListView lstDetalleRevisionColapsable
+		{
+			get { return lstDetalleRevision; }
+		}
 
 		/// <summary>The pre-close button is the finish image (its long press pre-closes); the button that finishes a
 		/// pre-closed revision is looked up in OnCreate.</summary>
-		View btnPreCerrar => imgFinalizarRevision;
+		View btnPreCerrar
+		{
+			get { return imgFinalizarRevision; }
+		}
 		View btnFinalizarPrecerrada;
 
 		/// <summary>Reads the revision's SAP order anew; with one (and the integration config present) reopening is
@@ -50,10 +56,15 @@ namespace aaaaaaaaaaaaaa
 		/// <summary>The names of the revision's zones that were synced, as shown to the technician.</summary>
 		string chkTextoZonas = "";
 		static string ObtenerZonasSincronizadas(List<string> pZonas, string pTexto, bool pAcumular)
-			=> (pAcumular && pTexto != "" ? pTexto + ", " : "") + string.Join(", ", pZonas);
+		{
+			return (pAcumular && pTexto != "" ? pTexto + ", " : "") + string.Join(", ", pZonas);
+		}
 
 		/// <summary>Deletes the revision's local files (every zone), so it is downloaded anew.</summary>
-		void BorrarRevisionBDLocal(string pCodigoRevision, bool pTodasLasZonas) => GestorArchivos.EliminarArchivosRevision(oRevision.IdObjCentro, pCodigoRevision);
+		void BorrarRevisionBDLocal(string pCodigoRevision, bool pTodasLasZonas)
+		{
+			GestorArchivos.EliminarArchivosRevision(oRevision.IdObjCentro, pCodigoRevision);
+		}
 
 		/// <summary>Empties the zone and predefined-value caches, so the sync's data is read afresh.</summary>
 		void BorrarCacheDiccionariosAsincronizar()

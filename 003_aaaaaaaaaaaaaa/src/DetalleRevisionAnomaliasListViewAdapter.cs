@@ -60,14 +60,45 @@ namespace aaaaaaaaaaaaaa
             return false;
         }
 
-        public override int GroupCount => _lstGroupID.Count;
-        public override bool HasStableIds => false;
-        public override Java.Lang.Object GetGroup(int groupPosition) => _dictGroup[_lstGroupID[groupPosition]];
-        public override long GetGroupId(int groupPosition) => groupPosition;
-        public override int GetChildrenCount(int groupPosition) => _dictGroup[_lstGroupID[groupPosition]].ListDetalle?.Count ?? 0;
-        public override Java.Lang.Object GetChild(int groupPosition, int childPosition) => _dictGroup[_lstGroupID[groupPosition]].ListDetalle[childPosition];
-        public override long GetChildId(int groupPosition, int childPosition) => childPosition;
-        public override bool IsChildSelectable(int groupPosition, int childPosition) => true;
+        public override int GroupCount
+        {
+            get { return _lstGroupID.Count; }
+        }
+
+        public override bool HasStableIds
+        {
+            get { return false; }
+        }
+
+        public override Java.Lang.Object GetGroup(int groupPosition)
+        {
+            return _dictGroup[_lstGroupID[groupPosition]];
+        }
+
+        public override long GetGroupId(int groupPosition)
+        {
+            return groupPosition;
+        }
+
+        public override int GetChildrenCount(int groupPosition)
+        {
+            return _dictGroup[_lstGroupID[groupPosition]].ListDetalle?.Count ?? 0;
+        }
+
+        public override Java.Lang.Object GetChild(int groupPosition, int childPosition)
+        {
+            return _dictGroup[_lstGroupID[groupPosition]].ListDetalle[childPosition];
+        }
+
+        public override long GetChildId(int groupPosition, int childPosition)
+        {
+            return childPosition;
+        }
+
+        public override bool IsChildSelectable(int groupPosition, int childPosition)
+        {
+            return true;
+        }
 
         /// <summary>Group 0 shows the revision (code and centre); a zone group its name and its anomalies' count.</summary>
         public override View GetGroupView(int groupPosition, bool isExpanded, View convertView, ViewGroup parent)

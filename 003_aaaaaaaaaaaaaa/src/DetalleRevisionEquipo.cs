@@ -63,25 +63,48 @@ namespace aaaaaaaaaaaaaa
         public TextView _oTextViewTemp;
         public DataTable _dtAtributoRevisionTecnico;
         /// <summary>The planned revision (extra CodigoRevision), its centre, and the revision's data.</summary>
-        public RevisionPlanificadaTecnico _oRevisionPlan => new RevisionPlanificadaTecnicoNE().GetByCodigo(Intent.GetStringExtra("CodigoRevision") ?? "", true);
-        public Centro _oBaseDatosInstituto => _oRevisionPlan.Centro;
-        public DataSet _oBaseDatos => DataService.DataSourceRevision;
-        public Revision _oResultadoRevisionActivo => oAdapter._oResultadoRevisionActivo;
+        public RevisionPlanificadaTecnico _oRevisionPlan
+        {
+            get { return new RevisionPlanificadaTecnicoNE().GetByCodigo(Intent.GetStringExtra("CodigoRevision") ?? "", true); }
+        }
+
+        public Centro _oBaseDatosInstituto
+        {
+            get { return _oRevisionPlan.Centro; }
+        }
+
+        public DataSet _oBaseDatos
+        {
+            get { return DataService.DataSourceRevision; }
+        }
+
+        public Revision _oResultadoRevisionActivo
+        {
+            get { return oAdapter._oResultadoRevisionActivo; }
+        }
 
         public void inicializarEditorCaracteristicaEquipamiento(ConfTipoEq pCampo, Activity pActividad, int pPosicion, Equipamiento pEquipo)
-            => oAdapter.editarValorEquipamiento(oAdapter.GetEditorAtributoNoRevisable(pCampo.IdObjeto), pCampo);
+        {
+            oAdapter.editarValorEquipamiento(oAdapter.GetEditorAtributoNoRevisable(pCampo.IdObjeto), pCampo);
+        }
 
         public void inicializarEditorResultadoAtributoRevision(AtributoRevision pAtributo, Activity pActividad, int pPosicion, ValorPredefinidoAtrib pValor, int pIdGrupo)
-            => oAdapter.EditarResultadoAtributoRevision(pAtributo, pPosicion);
+        {
+            oAdapter.EditarResultadoAtributoRevision(pAtributo, pPosicion);
+        }
 
         /// <summary>The result icon of an attribute: the editor of its result, from the value shown
         /// in the field the icon holds (_oTextViewTemp).</summary>
         public void inicializarEditorResultadoAtributoRevisionProposal(AtributoRevision pAtributo, Activity pActividad, int pPosicion, string pValor, string pComentario, Equipamiento pEquipo, int pIdAtributoRevision, DataTable pAtributosTecnico)
-            => oAdapter.EditarResultadoAtributoRevision(pAtributo, pPosicion, _oTextViewTemp);
+        {
+            oAdapter.EditarResultadoAtributoRevision(pAtributo, pPosicion, _oTextViewTemp);
+        }
 
         /// <summary>Offers the note of the previous revision for the result (as its copy icon does).</summary>
         public void ProposeObservacionAnteriorResultadoRevision(int pIdResultadoRevision)
-            => oAdapter.imgComentarioCopiarRevAnterior_Click(new ImageView(this) { Tag = pIdResultadoRevision }, EventArgs.Empty);
+        {
+            oAdapter.imgComentarioCopiarRevAnterior_Click(new ImageView(this) { Tag = pIdResultadoRevision }, EventArgs.Empty);
+        }
 
         /// <summary>Lets the technician change the review, or shows it read-only.</summary>
         public void HacerEditable(bool pEditable)

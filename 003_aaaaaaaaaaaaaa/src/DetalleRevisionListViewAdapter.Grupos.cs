@@ -30,13 +30,17 @@ namespace aaaaaaaaaaaaaa
         public bool Editable { get; set; } = true;
         public int ZonaFiltro { get; set; }
         public int Conjuntofiltro { get; set; }
-        public List<Zona> Zonas { get => oListZonas; set => oListZonas = value; }
+        public List<Zona> Zonas
+        {
+            get { return oListZonas; }
+            set { oListZonas = value; }
+        }
 
         /// <summary>Equipment type of the corrective job (its family); its description names the systems in corrective mode.</summary>
         public int IdObjFamilia
         {
-            get => oTipoEquipamientoTrabajo?.IdObjeto ?? 0;
-            set => oTipoEquipamientoTrabajo = value == 0 ? null : oTipoEquipamientoNE.GetByID(value.ToString());
+            get { return oTipoEquipamientoTrabajo?.IdObjeto ?? 0; }
+            set { oTipoEquipamientoTrabajo = value == 0 ? null : oTipoEquipamientoNE.GetByID(value.ToString()); }
         }
 
         readonly Activity _activity;
@@ -90,14 +94,45 @@ namespace aaaaaaaaaaaaaa
             _lstGroupID = _dictGroup.Keys.ToList();
         }
 
-        public override int GroupCount => _lstGroupID.Count;
-        public override bool HasStableIds => false;
-        public override Java.Lang.Object GetGroup(int groupPosition) => _dictGroup[_lstGroupID[groupPosition]];
-        public override long GetGroupId(int groupPosition) => groupPosition;
-        public override int GetChildrenCount(int groupPosition) => _dictGroup[_lstGroupID[groupPosition]].ListDetalle?.Count ?? 0;
-        public override Java.Lang.Object GetChild(int groupPosition, int childPosition) => _dictGroup[_lstGroupID[groupPosition]].ListDetalle[childPosition];
-        public override long GetChildId(int groupPosition, int childPosition) => childPosition;
-        public override bool IsChildSelectable(int groupPosition, int childPosition) => true;
+        public override int GroupCount
+        {
+            get { return _lstGroupID.Count; }
+        }
+
+        public override bool HasStableIds
+        {
+            get { return false; }
+        }
+
+        public override Java.Lang.Object GetGroup(int groupPosition)
+        {
+            return _dictGroup[_lstGroupID[groupPosition]];
+        }
+
+        public override long GetGroupId(int groupPosition)
+        {
+            return groupPosition;
+        }
+
+        public override int GetChildrenCount(int groupPosition)
+        {
+            return _dictGroup[_lstGroupID[groupPosition]].ListDetalle?.Count ?? 0;
+        }
+
+        public override Java.Lang.Object GetChild(int groupPosition, int childPosition)
+        {
+            return _dictGroup[_lstGroupID[groupPosition]].ListDetalle[childPosition];
+        }
+
+        public override long GetChildId(int groupPosition, int childPosition)
+        {
+            return childPosition;
+        }
+
+        public override bool IsChildSelectable(int groupPosition, int childPosition)
+        {
+            return true;
+        }
 
         /// <summary>Group 0 shows the revision (code and centre); a zone group its name and its systems' count.</summary>
         public override View GetGroupView(int groupPosition, bool isExpanded, View convertView, ViewGroup parent)
@@ -158,7 +193,10 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>Highest group key in use (0 when only the header is there).</summary>
-        int GetMaxIndiceGrupoZona() => _dictGroup.Count == 0 ? 0 : _dictGroup.Keys.Max();
+        int GetMaxIndiceGrupoZona()
+        {
+            return _dictGroup.Count == 0 ? 0 : _dictGroup.Keys.Max();
+        }
 
         /// <summary>Redraws the group row of the zone just refreshed with its new count of systems.</summary>
         void ActualizarGrupoZona(int idZona, int intCantidad)
@@ -182,7 +220,10 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>Refreshes the zone's systems and its group row (pRefrescar: also redraws the list).</summary>
-        public void ActualizarIconoZona(int idZona, bool pRefrescar = true) => ActualizarLista(_revisionplanificada, ZonaFiltro, Conjuntofiltro, pRefrescar, idZona);
+        public void ActualizarIconoZona(int idZona, bool pRefrescar = true)
+        {
+            ActualizarLista(_revisionplanificada, ZonaFiltro, Conjuntofiltro, pRefrescar, idZona);
+        }
 
         /// <summary>Downloads the revision file of one zone when the device has none yet (DataProvider.DescargarRevision,
         /// under the token the caller set as DataProvider.CurrentToken); pSeDescarga tells whether it had to be downloaded.</summary>
@@ -228,7 +269,10 @@ namespace aaaaaaaaaaaaaa
 
         /// <summary>After a zone's download: its systems and states are read again (the list is redrawn by the caller);
         /// the three flags the callers pass change nothing in that.</summary>
-        public void FinDescargarRevision(ZonaDetalleRevision pZonaDetalle, bool pFlag1, bool pFlag2, bool pFlag3) => ActualizarLista(_revisionplanificada, ZonaFiltro, Conjuntofiltro, false, pZonaDetalle.IdObjZona);
+        public void FinDescargarRevision(ZonaDetalleRevision pZonaDetalle, bool pFlag1, bool pFlag2, bool pFlag3)
+        {
+            ActualizarLista(_revisionplanificada, ZonaFiltro, Conjuntofiltro, false, pZonaDetalle.IdObjZona);
+        }
 
         /// <summary>Sends the zones' changes to the server in one go (DataProvider.UpdateSincroClienteServidorMultiple);
         /// pMensajeError gets the server's answer for the zones it did not take.</summary>

@@ -16,7 +16,10 @@ namespace aaaaaaaaaaaaaa
             set { oConfig = value; }
         }
 
-        public Dictionary<int, int> EstadosRevisiones => dicEstadoRevision;
+        public Dictionary<int, int> EstadosRevisiones
+        {
+            get { return dicEstadoRevision; }
+        }
 
         /// <summary>Shows these jobs, after the ones shown when pAgregar.</summary>
         public void AddAll(List<Trabajo> pLista, bool pAgregar)
@@ -27,7 +30,10 @@ namespace aaaaaaaaaaaaaa
             Clear();
         }
 
-        public void notifyDataSetChanged() => NotifyDataSetChanged();
+        public void notifyDataSetChanged()
+        {
+            NotifyDataSetChanged();
+        }
 
         public void ActualizarLista(List<Trabajo> pLista)
         {

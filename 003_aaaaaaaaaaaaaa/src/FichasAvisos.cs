@@ -51,9 +51,15 @@ namespace aaaaaaaaaaaaaa
             oView.FindViewById(Resource.Id.btnCerrarAviso).Click += BtnCerrarAviso_Click;
         }
 
-        public void CargarFichaActividades() => CargarActividadesMensajes(AvisoNE.TipoAviso.ActividadInterna);
+        public void CargarFichaActividades()
+        {
+            CargarActividadesMensajes(AvisoNE.TipoAviso.ActividadInterna);
+        }
 
-        public void CargarFichaMensajes() => CargarActividadesMensajes(AvisoNE.TipoAviso.Mensaje);
+        public void CargarFichaMensajes()
+        {
+            CargarActividadesMensajes(AvisoNE.TipoAviso.Mensaje);
+        }
 
         /// <summary>
         /// Its documents: a row opens its caption to be edited (the document keeps its image) or

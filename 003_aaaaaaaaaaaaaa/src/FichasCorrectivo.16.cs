@@ -1247,7 +1247,10 @@ namespace aaaaaaaaaaaaaa
             // No action is defined for the end of the client's risk check.
         }
 
-        private void TxtDescripcionProblema_TextChanged(object sender, Android.Text.TextChangedEventArgs e) => CambiaCampo(sender, e);
+        private void TxtDescripcionProblema_TextChanged(object sender, Android.Text.TextChangedEventArgs e)
+        {
+            CambiaCampo(sender, e);
+        }
 
         private void AsignarVisibilidadColumnasTabla(bool pVisible)
         {

@@ -465,6 +465,9 @@ namespace aaaaaaaaaaaaaa
         #endregion
 
         /// <summary>The camera capture CapturarImagen runs on its thread.</summary>
-        private void gih() => GuardarFotoActual();
+        private void gih()
+        {
+            GuardarFotoActual();
+        }
     }
 }

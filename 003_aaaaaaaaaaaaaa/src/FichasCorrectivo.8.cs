@@ -442,7 +442,9 @@ namespace aaaaaaaaaaaaaa{
 		        }).Start();
 
 		        // The list of the order's forecast materials, built on that thread.
-		        void DoTaskFirm() => CargarMaterialesListado(oColumnas, oListMateriales, oColumnasAlias, oAccionCorrectiva);
+		        void DoTaskFirm() {
+		        	CargarMaterialesListado(oColumnas, oListMateriales, oColumnasAlias, oAccionCorrectiva);
+		        }
 
 
 

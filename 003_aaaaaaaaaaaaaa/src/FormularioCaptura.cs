@@ -12,9 +12,13 @@ namespace aaaaaaaaaaaaaa
     public static class FormularioCaptura
     {
         public static void LaunchActionCapturarFoto(Activity pActividad, AtributoRevision pAtributo, Equipamiento pEquipo, string pTitulo, string pAccion, string pCampo, RevisionPlanificadaTecnico pRevisionPlan, int pIdGrupo)
-            => ((DetalleRevisionEquipo)pActividad).oAdapter.imgFotos_Click(new ImageView(pActividad) { Tag = pAtributo }, EventArgs.Empty);
+        {
+            ((DetalleRevisionEquipo)pActividad).oAdapter.imgFotos_Click(new ImageView(pActividad) { Tag = pAtributo }, EventArgs.Empty);
+        }
 
         public static void LaunchActionCapturarValorResultadoEditText(Activity pActividad, int pIdResultadoRevision, string pCampo, string pTitulo, int pIdResultadoRevisionActivo, AtributoRevision pAtributo, int pIdGrupo)
-            => ((DetalleRevisionEquipo)pActividad).oAdapter.imgComentario_Click(new ImageView(pActividad) { Tag = pIdResultadoRevision }, EventArgs.Empty);
+        {
+            ((DetalleRevisionEquipo)pActividad).oAdapter.imgComentario_Click(new ImageView(pActividad) { Tag = pIdResultadoRevision }, EventArgs.Empty);
+        }
     }
 }

@@ -8,6 +8,8 @@ namespace aaaaaaaaaaaaaa
     {
         /// <summary>A list of pItems showing the columns pColumnas under the headers pColumnasAlias.</summary>
         public static GeneralListViewAdapter<T> GetListViewAdapter<T>(Context pContext, List<string> pColumnas, List<string> pColumnasAlias, T[] pItems)
-            => new GeneralListViewAdapter<T>(pContext, null, pColumnas, "", "", "", new List<T>(pItems), false, pColumnasAlias);
+        {
+            return new GeneralListViewAdapter<T>(pContext, null, pColumnas, "", "", "", new List<T>(pItems), false, pColumnasAlias);
+        }
     }
 }

@@ -96,9 +96,20 @@ namespace aaaaaaaaaaaaaa
             oChecks.Clear();
         }
 
-        public override int Count => oItems.Count;
-        public override T this[int position] => oItems[position];
-        public override long GetItemId(int position) => GetId(oItems[position]);
+        public override int Count
+        {
+            get { return oItems.Count; }
+        }
+
+        public override T this[int position]
+        {
+            get { return oItems[position]; }
+        }
+
+        public override long GetItemId(int position)
+        {
+            return GetId(oItems[position]);
+        }
 
         public List<T> GetItems()
         {

@@ -30,41 +30,69 @@ namespace aaaaaaaaaaaaaa
         static readonly SemaphoreSlim _tareaSincronizacion = new SemaphoreSlim(1, 1);
 
         /// <summary>Cancels the screens' background tasks (Dispose).</summary>
-        public static CancellationToken tokenTask => _tareas.Token;
+        public static CancellationToken tokenTask
+        {
+            get { return _tareas.Token; }
+        }
 
         public static bool SincroTimer_Activado
         {
-            get => Negocio.Global.SincroTimer_Activado;
-            set => Negocio.Global.SincroTimer_Activado = value;
+            get { return Negocio.Global.SincroTimer_Activado; }
+            set { Negocio.Global.SincroTimer_Activado = value; }
         }
 
         public static bool SincroTimer_Proceso
         {
-            get => Negocio.Global.SincroTimer_Proceso;
-            set => Negocio.Global.SincroTimer_Proceso = value;
+            get { return Negocio.Global.SincroTimer_Proceso; }
+            set { Negocio.Global.SincroTimer_Proceso = value; }
         }
 
         /// <summary>Traces a process of the screens (one at a time) with the sync client's monitor.</summary>
         public static class PerformanceMonitor
         {
             static Firebase.Perf.Metrics.Trace _traza;
-            public static void StartTrackingProcess(string pNombre) => _traza = Sincronizacion.SyncroServiceCliente.oPerformanceMonitor.StartTrackingProcess(pNombre);
-            public static void StopTrackingProcess() { _traza?.Stop(); _traza = null; }
+            public static void StartTrackingProcess(string pNombre)
+            {
+                _traza = Sincronizacion.SyncroServiceCliente.oPerformanceMonitor.StartTrackingProcess(pNombre);
+            }
+
+            public static void StopTrackingProcess()
+            {
+                _traza?.Stop();
+                _traza = null;
+            }
         }
 
-        public static void StopClock(string pTituloMedicion, bool pContinuarMidiendo = true) => Negocio.Global.StopClock(pTituloMedicion, pContinuarMidiendo);
+        public static void StopClock(string pTituloMedicion, bool pContinuarMidiendo = true)
+        {
+            Negocio.Global.StopClock(pTituloMedicion, pContinuarMidiendo);
+        }
 
-        public static void GuardarCambiosLocalesGeneralDirecto(bool confirmar_archivo = false, bool guardadosincronizando = false) => Negocio.Global.GuardarCambiosLocalesGeneralDirecto(confirmar_archivo);
+        public static void GuardarCambiosLocalesGeneralDirecto(bool confirmar_archivo = false, bool guardadosincronizando = false)
+        {
+            Negocio.Global.GuardarCambiosLocalesGeneralDirecto(confirmar_archivo);
+        }
 
-        public static string getDeviceID(Activity pActivity) => Negocio.Global.getDeviceID(pActivity);
+        public static string getDeviceID(Activity pActivity)
+        {
+            return Negocio.Global.getDeviceID(pActivity);
+        }
 
         public static bool GuardarRevision(string pCodigoRevision, int pIdObjZona, ref DateTimeOffset? pFechaUltimaSincronizacion, ref bool pRequiereSincronizarZona, ref string mensaje, ref string pMensajeprivoLor, ref double pPorc, bool pReenviarDatos = false, bool desde_timer = false)
-            => Negocio.Global.GuardarRevision(pCodigoRevision, pIdObjZona, pFechaUltimaSincronizacion, ref pRequiereSincronizarZona, ref mensaje, ref pMensajeprivoLor, ref pPorc, pReenviarDatos, desde_timer);
+        {
+            return Negocio.Global.GuardarRevision(pCodigoRevision, pIdObjZona, pFechaUltimaSincronizacion, ref pRequiereSincronizarZona, ref mensaje, ref pMensajeprivoLor, ref pPorc, pReenviarDatos, desde_timer);
+        }
 
         /// <summary>Keeps the screen in its current orientation while a dialog or task runs.</summary>
-        public static void FijarRotacion(Activity pActivity) => pActivity.RequestedOrientation = ScreenOrientation.Locked;
+        public static void FijarRotacion(Activity pActivity)
+        {
+            pActivity.RequestedOrientation = ScreenOrientation.Locked;
+        }
 
-        public static void QuitarFijacionRotacion(Activity pActivity) => pActivity.RequestedOrientation = ScreenOrientation.Unspecified;
+        public static void QuitarFijacionRotacion(Activity pActivity)
+        {
+            pActivity.RequestedOrientation = ScreenOrientation.Unspecified;
+        }
 
         /// <summary>An icon dims while pressed; the touch goes on to its click.</summary>
         public static void TouchIcon(object sender, View.TouchEventArgs e)
@@ -73,10 +101,16 @@ namespace aaaaaaaaaaaaaa
             e.Handled = false;
         }
 
-        public static void TouchIconHighLight(object sender, View.TouchEventArgs e) => TouchIcon(sender, e);
+        public static void TouchIconHighLight(object sender, View.TouchEventArgs e)
+        {
+            TouchIcon(sender, e);
+        }
 
         /// <summary>Waits until no other sync runs; FinalizarTareaSincronizacion ends this one.</summary>
-        public static Task<bool> EsperarTareaSincronizacion() => _tareaSincronizacion.WaitAsync(Timeout.Infinite);
+        public static Task<bool> EsperarTareaSincronizacion()
+        {
+            return _tareaSincronizacion.WaitAsync(Timeout.Infinite);
+        }
 
         public static void FinalizarTareaSincronizacion()
         {
@@ -91,10 +125,16 @@ namespace aaaaaaaaaaaaaa
             _tareas = new CancellationTokenSource();
         }
 
-        public static bool PreguntarSeguimiento() => DataProvider.PreguntarSeguimiento;
+        public static bool PreguntarSeguimiento()
+        {
+            return DataProvider.PreguntarSeguimiento;
+        }
 
         /// <summary>The app's service, started with the screens and stopped when leaving the app.</summary>
-        public static Intent GetItentService(Context pContext) => new Intent(pContext, typeof(OnClearFromRecentService));
+        public static Intent GetItentService(Context pContext)
+        {
+            return new Intent(pContext, typeof(OnClearFromRecentService));
+        }
 
         /// <summary>Reloads the technician's data from the saved login when the process lost it;
         /// false when there is no saved login or the data can't be opened.</summary>
@@ -110,11 +150,14 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>True when the logged technician is marked inactive.</summary>
-        public static Task<bool> VerificarSiOperarioInactivo(Activity pActivity) => Task.Run(() =>
+        public static Task<bool> VerificarSiOperarioInactivo(Activity pActivity)
         {
-            Tecnico oTecnico = new TecnicoNE().GetByID(DataProvider.IdObjTecnico.ToString());
-            return oTecnico != null && oTecnico.Activo == 0;
-        });
+            return Task.Run(() =>
+            {
+                Tecnico oTecnico = new TecnicoNE().GetByID(DataProvider.IdObjTecnico.ToString());
+                return oTecnico != null && oTecnico.Activo == 0;
+            });
+        }
 
         /// <summary>Asks whether to leave the app; yes saves the local changes and closes it.</summary>
         public static void PreguntarSalirApp(Activity pActivity, string pMensaje)
@@ -143,10 +186,16 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>Letters, digits, spaces and the usual punctuation of a text field.</summary>
-        public static bool IsValidChar(char c) => char.IsLetterOrDigit(c) || char.IsWhiteSpace(c) || ".,;:-_()/@#ºª%+*¿?¡!'\"".IndexOf(c) >= 0;
+        public static bool IsValidChar(char c)
+        {
+            return char.IsLetterOrDigit(c) || char.IsWhiteSpace(c) || ".,;:-_()/@#ºª%+*¿?¡!'\"".IndexOf(c) >= 0;
+        }
 
         /// <summary>Checks the connection and shows it on the screen's menu icon.</summary>
-        public static bool IsOnline(Activity pActivity, IMenu pMenu) => UIHelper.isConnectedWifi(pMenu, pActivity);
+        public static bool IsOnline(Activity pActivity, IMenu pMenu)
+        {
+            return UIHelper.isConnectedWifi(pMenu, pActivity);
+        }
 
         /// <summary>Fills a spinner with the pCampo property of each item, after a first entry pTitulo.</summary>
         public static void CargarComboListaItems<T>(string pTitulo, Spinner pCombo, List<T> pLista, string pCampo)
@@ -180,7 +229,10 @@ namespace aaaaaaaaaaaaaa
             pFiltroArea = FiltroIds(pAreas.Select(a => a.IdObjeto));
         }
 
-        static string FiltroIds<T>(IEnumerable<T> pIds) => pIds.Any() ? "IdObjeto IN (" + string.Join(",", pIds.Distinct().Select(i => i is string ? "'" + i.ToString().Replace("'", "''") + "'" : i.ToString())) + ")" : "";
+        static string FiltroIds<T>(IEnumerable<T> pIds)
+        {
+            return pIds.Any() ? "IdObjeto IN (" + string.Join(",", pIds.Distinct().Select(i => i is string ? "'" + i.ToString().Replace("'", "''") + "'" : i.ToString())) + ")" : "";
+        }
 
         /// <summary>Raised on the UI thread when the sync LlamadaSincronizacion ran has ended, with its message.</summary>
         public static event Action<string> FinLlamadaSincronizacion;

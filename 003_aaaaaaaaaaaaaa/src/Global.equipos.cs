@@ -22,7 +22,10 @@ namespace aaaaaaaaaaaaaa
             public Equipamiento Equipamiento { get; set; }
         }
 
-        public static ConfigApp oConfig => new ConfigNE().Get();
+        public static ConfigApp oConfig
+        {
+            get { return new ConfigNE().Get(); }
+        }
 
         /// <summary>
         /// A barcode reader types the code into a dialog like a keyboard. The code is searched in
@@ -75,17 +78,29 @@ namespace aaaaaaaaaaaaaa
             return System.IO.File.Exists(ruta) ? System.IO.File.ReadAllBytes(ruta) : null;
         }
 
-        public static void EliminarArchivosDirectorio(Java.IO.File pDirectorio) => Negocio.Global.EliminarArchivosDirectorio(pDirectorio);
+        public static void EliminarArchivosDirectorio(Java.IO.File pDirectorio)
+        {
+            Negocio.Global.EliminarArchivosDirectorio(pDirectorio);
+        }
 
         /// <summary>The equipment-type tables of the store.</summary>
-        public static TablesManager GetTablesManager() => new TablesManager();
+        public static TablesManager GetTablesManager()
+        {
+            return new TablesManager();
+        }
 
         /// <summary>The name of the detail view last shown (SetActiveView).</summary>
         public static string ActiveView { get; private set; }
 
-        public static void SetActiveView(string pVista) => ActiveView = pVista;
+        public static void SetActiveView(string pVista)
+        {
+            ActiveView = pVista;
+        }
 
         /// <summary>Starts the data layer's timing clock (Negocio.Global.StartClock); the flag doesn't change that here.</summary>
-        public static void StartClock(bool pFlag) => Negocio.Global.StartClock("");
+        public static void StartClock(bool pFlag)
+        {
+            Negocio.Global.StartClock("");
+        }
     }
 }

@@ -14,12 +14,21 @@ namespace aaaaaaaaaaaaaa
         /// <summary>Which end of a date range a date picker is choosing.</summary>
         public enum enum_TipoFecha { Desde = 1, Hasta = 2 }
 
-        public static void OcultarProgressBar() => UIHelper.FinalizarProgressBar();
+        public static void OcultarProgressBar()
+        {
+            UIHelper.FinalizarProgressBar();
+        }
 
-        public static void MostrarMensaje(string pMensaje, string pTitulo) => Consola.MostrarMensaje(pMensaje, pTitulo);
+        public static void MostrarMensaje(string pMensaje, string pTitulo)
+        {
+            Consola.MostrarMensaje(pMensaje, pTitulo);
+        }
 
         /// <summary>The text between single quotes, for a filter: 12 gives '12'.</summary>
-        public static string PonerComillaSimple(this string pTexto) => "'" + pTexto + "'";
+        public static string PonerComillaSimple(this string pTexto)
+        {
+            return "'" + pTexto + "'";
+        }
 
         /// <summary>
         /// Shows the centre's notes to edit them, with the equipment types of the job (and of the

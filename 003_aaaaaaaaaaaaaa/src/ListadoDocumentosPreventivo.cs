@@ -28,9 +28,21 @@ namespace aaaaaaaaaaaaaa
             readonly Activity _activity;
             readonly List<Entidades.DocumentoVinculado> _docs;
             public AdaptadorDocumentos(Activity activity, List<Entidades.DocumentoVinculado> docs) { _activity = activity; _docs = docs; }
-            public override int Count => _docs.Count;
-            public override Entidades.DocumentoVinculado this[int position] => _docs[position];
-            public override long GetItemId(int position) => position;
+            public override int Count
+            {
+                get { return _docs.Count; }
+            }
+
+            public override Entidades.DocumentoVinculado this[int position]
+            {
+                get { return _docs[position]; }
+            }
+
+            public override long GetItemId(int position)
+            {
+                return position;
+            }
+
             public override View GetView(int position, View convertView, ViewGroup parent)
             {
                 View vista = convertView ?? _activity.LayoutInflater.Inflate(Android.Resource.Layout.SimpleListItem2, null);

@@ -48,7 +48,10 @@ namespace aaaaaaaaaaaaaa
         private int IdTipoListado, IdSubTipoListado, IdRevision, IdRevisionEquipo, IdResultadoRevision, IdEquipo, IdObjEquipamiento, IdEntidad, IdObjCorreccion;
         private bool bEditable = true, _seleccion_multiple, editando_material, bNuevaPrevision, ver_boton_recoger, bRiesgoAsumido, bNoTieneError, bBloquearOperacion;
         private string sMensajeRiesgo = "";
-        private Android.Content.Context applicationContext => Application.Context;
+        private Android.Content.Context applicationContext
+        {
+            get { return Application.Context; }
+        }
 
         /// <summary>
         /// This method wires the confirm and cancel buttons of an already built dialog. Nothing

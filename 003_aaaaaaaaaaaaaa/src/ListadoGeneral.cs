@@ -138,7 +138,10 @@ namespace aaaaaaaaaaaaaa
             oAdapter.SetSelectedItem(e.Position);
         }
 
-        private void FinalizarProgressBar() => UIHelper.FinalizarProgressBar();
+        private void FinalizarProgressBar()
+        {
+            UIHelper.FinalizarProgressBar();
+        }
 
         private void SeleccionarItemCombo<TItem>(Spinner pCombo, string pId, List<TItem> pLista, string pCampoComparacion = "IdObjeto")
         {
@@ -212,10 +215,16 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>Leaving the listing saves it (Cerrar).</summary>
-        public override void OnBackPressed() => Cerrar(this, EventArgs.Empty);
+        public override void OnBackPressed()
+        {
+            Cerrar(this, EventArgs.Empty);
+        }
 
         /// <summary>The product spinner of the material dialog.</summary>
-        private Spinner spProducto => dialogAgregarMaterial.FindViewById<Spinner>(Resource.Id.spProducto);
+        private Spinner spProducto
+        {
+            get { return dialogAgregarMaterial.FindViewById<Spinner>(Resource.Id.spProducto); }
+        }
 
         /// <summary>Lays out the material dialog and its product spinner; a material line
         /// (pMaterial an IMaterial) shows its product, quantity, brand, model and remarks.</summary>

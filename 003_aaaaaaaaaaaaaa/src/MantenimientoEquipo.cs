@@ -34,7 +34,10 @@ namespace aaaaaaaaaaaaaa
             return "IdObjTipoEquipamiento=" + (oPadre != null && oPadre.SistemaHeredable == 1 ? oPadre.IdObjeto : oEquipo.TipoEquipamiento.IdObjeto);
         }
 
-        protected override DataRow GetEquipoOrigen() => oEquipo.GetDataRow();
+        protected override DataRow GetEquipoOrigen()
+        {
+            return oEquipo.GetDataRow();
+        }
 
         protected override int Guardar()
         {

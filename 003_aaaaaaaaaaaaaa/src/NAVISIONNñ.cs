@@ -7,8 +7,14 @@ namespace aaaaaaaaaaaaaa
     /// kept in the app's preferences.</summary>
     public class NAVISIONNñ
     {
-        static ISharedPreferences Preferencias => Application.Context.GetSharedPreferences("NAVISIONNñ", FileCreationMode.Private);
+        static ISharedPreferences Preferencias
+        {
+            get { return Application.Context.GetSharedPreferences("NAVISIONNñ", FileCreationMode.Private); }
+        }
         public long CodServidorUltimoSincro { get; set; } = Preferencias.GetLong("CodServidorUltimoSincro", 0);
-        public void GrabarDatosEntrada() => Preferencias.Edit().PutLong("CodServidorUltimoSincro", CodServidorUltimoSincro).Commit();
+        public void GrabarDatosEntrada()
+        {
+            Preferencias.Edit().PutLong("CodServidorUltimoSincro", CodServidorUltimoSincro).Commit();
+        }
     }
 }

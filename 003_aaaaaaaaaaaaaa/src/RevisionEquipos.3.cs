@@ -60,7 +60,10 @@ namespace aaaaaaaaaaaaaa
 		}
 
 		/// <summary>A progress dialog without steps that the user can hide.</summary>
-		public void CrearProgressBar(string pTitulo, string pMensaje) => CrearProgressBar(pTitulo, pMensaje, 0, false, true);
+		public void CrearProgressBar(string pTitulo, string pMensaje)
+		{
+			CrearProgressBar(pTitulo, pMensaje, 0, false, true);
+		}
 
 		public void AvanzarProgressBar()
 		{

@@ -884,18 +884,33 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>The search icon: the search of the screen's controls.</summary>
-        private void clickBuscarEquipo() => this.oControles.BuscarEquipoClick(this, EventArgs.Empty);
+        private void clickBuscarEquipo()
+        {
+            this.oControles.BuscarEquipoClick(this, EventArgs.Empty);
+        }
 
         /// <summary>The apply-value icon: the attribute value applied to all the equipment.</summary>
-        private void clickAplicarAtributo() => this.oControles.AplicarValorAtributoClick(this, EventArgs.Empty);
+        private void clickAplicarAtributo()
+        {
+            this.oControles.AplicarValorAtributoClick(this, EventArgs.Empty);
+        }
 
         /// <summary>The equipment list of the zone: its adapter, then the list on the UI thread.</summary>
-        private void CargarDataProviderRevision() => this.oControles.CargarAdapter();
+        private void CargarDataProviderRevision()
+        {
+            this.oControles.CargarAdapter();
+        }
 
-        private void Refrescar() => this.RunOnUiThread(() => this.oAdapter?.NotifyDataSetChanged());
+        private void Refrescar()
+        {
+            this.RunOnUiThread(() => this.oAdapter?.NotifyDataSetChanged());
+        }
 
         /// <summary>Called by the equipment loader when the revision's data changed.</summary>
-        private void RefreshGrid() => this.ActualizarLista();
+        private void RefreshGrid()
+        {
+            this.ActualizarLista();
+        }
 
         /// <summary>Starts a new background task of this screen: tokenTask is its cancellation.</summary>
         private void IniciarTarea()

@@ -20,10 +20,16 @@ namespace aaaaaaaaaaaaaa
     public partial class RevisionEquipos : Activity
     {
         /// <summary>The equipment list of the screen.</summary>
-        private View Listado => this.lstEquipos;
+        private View Listado
+        {
+            get { return this.lstEquipos; }
+        }
 
         /// <summary>The row of the selected equipment.</summary>
-        private DataRow drEquipo => RevisionEquipos.oEquipamientoSelected?.GetDataRow();
+        private DataRow drEquipo
+        {
+            get { return RevisionEquipos.oEquipamientoSelected?.GetDataRow(); }
+        }
 
         private DataRow drRevisionEquipo;
         private bool EsNuevoDistinto;
@@ -42,9 +48,20 @@ namespace aaaaaaaaaaaaaa
 
         /// <summary>The detail of each kind of revision: the app has one detail view, the equipment
         /// list, which is read again.</summary>
-        private void CargarDetalleRevisionHuella(Context pContext) => ClearCacheListViewEquipos();
-        private void CargarDetalleRevisionDefinitiva(Context pContext) => ClearCacheListViewEquipos();
-        private void CargarDetalleRevisionGeneral(Context pContext) => ClearCacheListViewEquipos();
+        private void CargarDetalleRevisionHuella(Context pContext)
+        {
+            ClearCacheListViewEquipos();
+        }
+
+        private void CargarDetalleRevisionDefinitiva(Context pContext)
+        {
+            ClearCacheListViewEquipos();
+        }
+
+        private void CargarDetalleRevisionGeneral(Context pContext)
+        {
+            ClearCacheListViewEquipos();
+        }
 
         public override void OnBackPressed()
         {

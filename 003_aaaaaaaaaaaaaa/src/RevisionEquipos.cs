@@ -772,7 +772,10 @@ namespace aaaaaaaaaaaaaa
         /// Saves revision changes locally, and when required, waits for the sync with the server
         /// before finishing the screen.
         /// </summary>
-        private void CerrarProgressBar() => FinalizarProgressBar();
+        private void CerrarProgressBar()
+        {
+            FinalizarProgressBar();
+        }
 
         /// <summary>The save on leaving failed: the progress bar closes and the screen stays open,
         /// with the zone still to sync.</summary>

@@ -83,11 +83,20 @@ namespace aaaaaaaaaaaaaa
                 pZona: _zona?.IdObjeto ?? 0, pConjunto: _grupo?.IdObjeto ?? 0, pCodigoRevision: _codigoRevision) ?? new List<Equipamiento>();
         }
 
-        public override int Count => _equipos.Count;
+        public override int Count
+        {
+            get { return _equipos.Count; }
+        }
 
-        public override Java.Lang.Object GetItem(int position) => _equipos[position];
+        public override Java.Lang.Object GetItem(int position)
+        {
+            return _equipos[position];
+        }
 
-        public override long GetItemId(int position) => _equipos[position].IdObjeto;
+        public override long GetItemId(int position)
+        {
+            return _equipos[position].IdObjeto;
+        }
 
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
@@ -115,19 +124,40 @@ namespace aaaaaaaaaaaaaa
             return _dicRevisado[pEquipo.IdObjeto];
         }
 
-        public List<Equipamiento> GetEquipamientos() => _equipos;
+        public List<Equipamiento> GetEquipamientos()
+        {
+            return _equipos;
+        }
 
-        public List<Equipamiento> GetData() => _equipos;
+        public List<Equipamiento> GetData()
+        {
+            return _equipos;
+        }
 
-        public Dictionary<int, int> GetDicRevisiones() => _dicRevisiones;
+        public Dictionary<int, int> GetDicRevisiones()
+        {
+            return _dicRevisiones;
+        }
 
-        public Dictionary<int, byte> GetDicRevisadoEquipos() => _dicRevisado;
+        public Dictionary<int, byte> GetDicRevisadoEquipos()
+        {
+            return _dicRevisado;
+        }
 
-        public int GetIdRevisionEquipamiento(Equipamiento pEquipo) => pEquipo != null && _dicRevisiones.ContainsKey(pEquipo.IdObjeto) ? _dicRevisiones[pEquipo.IdObjeto] : 0;
+        public int GetIdRevisionEquipamiento(Equipamiento pEquipo)
+        {
+            return pEquipo != null && _dicRevisiones.ContainsKey(pEquipo.IdObjeto) ? _dicRevisiones[pEquipo.IdObjeto] : 0;
+        }
 
-        public int GetSeletectId() => _seleccionado >= 0 && _seleccionado < _equipos.Count ? _equipos[_seleccionado].IdObjeto : 0;
+        public int GetSeletectId()
+        {
+            return _seleccionado >= 0 && _seleccionado < _equipos.Count ? _equipos[_seleccionado].IdObjeto : 0;
+        }
 
-        public bool HuboCambios() => _huboCambios;
+        public bool HuboCambios()
+        {
+            return _huboCambios;
+        }
 
         public void SetSelectedItem(int pPosicion, bool pMostrar = false, bool pNotificar = false)
         {
@@ -138,16 +168,31 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>The attributes of the equipment type that are not reviewed (its data).</summary>
-        public List<ConfTipoEq> GetAtributosNoRevisables() => oConfTipoEqNE.GetAtributosNoRevisables(_idTipoEquipamientoHijo != 0 ? _idTipoEquipamientoHijo : _idTipoEquipamientoSistema);
+        public List<ConfTipoEq> GetAtributosNoRevisables()
+        {
+            return oConfTipoEqNE.GetAtributosNoRevisables(_idTipoEquipamientoHijo != 0 ? _idTipoEquipamientoHijo : _idTipoEquipamientoSistema);
+        }
 
         /// <summary>The data attributes an equipment can be searched by.</summary>
-        public List<ConfTipoEq> GetAtributosNoRevisablesBusqueda() => GetAtributosNoRevisables().Where(a => !string.IsNullOrEmpty(a.NombreAtributo)).ToList();
+        public List<ConfTipoEq> GetAtributosNoRevisablesBusqueda()
+        {
+            return GetAtributosNoRevisables().Where(a => !string.IsNullOrEmpty(a.NombreAtributo)).ToList();
+        }
 
-        public List<DataRow> GetAtributosRevision() => _atributosRevision;
+        public List<DataRow> GetAtributosRevision()
+        {
+            return _atributosRevision;
+        }
 
-        public List<DataRow> GetAtributosRevisionRevision(int pIdRevision, int pIdTipoEquipamiento) => oAtributoRevisionNE.GetAllByRevisionDataRow(pIdRevision, pIdTipoEquipamiento, "Orden Asc");
+        public List<DataRow> GetAtributosRevisionRevision(int pIdRevision, int pIdTipoEquipamiento)
+        {
+            return oAtributoRevisionNE.GetAllByRevisionDataRow(pIdRevision, pIdTipoEquipamiento, "Orden Asc");
+        }
 
-        public Dictionary<int, ValorPredefinidoAtrib> GetDicValoresPredefinidosDefecto() => _valoresDefecto;
+        public Dictionary<int, ValorPredefinidoAtrib> GetDicValoresPredefinidosDefecto()
+        {
+            return _valoresDefecto;
+        }
 
         /// <summary>Loads the review attributes of pEquipo and the default value of each.</summary>
         public void UpdateDiccionariosAtributosYValores(Equipamiento pEquipo)

@@ -231,9 +231,20 @@ namespace aaaaaaaaaaaaaa
         Android.Widget.Button btnSincronizar;
 
         /// <summary>Asks the device for the permissions the screen works with (camera, location, storage).</summary>
-        private void DialogActivarPermisos() => RequestPermissions(new[] { "android.permission.CAMERA", "android.permission.ACCESS_FINE_LOCATION", "android.permission.WRITE_EXTERNAL_STORAGE" }, REQUEST_CAMERA);
-        public void CrearProgressBar(string pTitulo, string pMensaje, int pMax, bool pMostrarAvance = true, bool pCancelable = true) => UIHelper.CrearProgressBar(pTitulo, pMensaje, pMax, pMostrarAvance, pCancelable);
-        public void FinalizarProgressBar() => UIHelper.FinalizarProgressBar();
+        private void DialogActivarPermisos()
+        {
+            RequestPermissions(new[] { "android.permission.CAMERA", "android.permission.ACCESS_FINE_LOCATION", "android.permission.WRITE_EXTERNAL_STORAGE" }, REQUEST_CAMERA);
+        }
+
+        public void CrearProgressBar(string pTitulo, string pMensaje, int pMax, bool pMostrarAvance = true, bool pCancelable = true)
+        {
+            UIHelper.CrearProgressBar(pTitulo, pMensaje, pMax, pMostrarAvance, pCancelable);
+        }
+
+        public void FinalizarProgressBar()
+        {
+            UIHelper.FinalizarProgressBar();
+        }
 
         /// <summary>Cancels the previous task of this screen and gives tokenTask a new source.</summary>
         public CancellationTokenSource IniciarTarea()

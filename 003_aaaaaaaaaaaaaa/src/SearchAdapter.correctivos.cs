@@ -34,10 +34,25 @@ namespace aaaaaaaaaaaaaa
             readonly List<Delegate> _lista;
             public Suscriptores(IEnumerable<Delegate> pLista = null) { _lista = (pLista ?? new Delegate[0]).ToList(); }
 
-            static Suscriptores Mas(Suscriptores s, Delegate d) => d == null ? s : new Suscriptores((s?._lista ?? new List<Delegate>()).Append(d));
-            public static Suscriptores operator +(Suscriptores s, SelectItemEventHandler d) => Mas(s, d);
-            public static Suscriptores operator +(Suscriptores s, Action<object> d) => Mas(s, d);
-            public static Suscriptores operator +(Suscriptores s, EventHandler d) => Mas(s, d);
+            static Suscriptores Mas(Suscriptores s, Delegate d)
+            {
+                return d == null ? s : new Suscriptores((s?._lista ?? new List<Delegate>()).Append(d));
+            }
+
+            public static Suscriptores operator +(Suscriptores s, SelectItemEventHandler d)
+            {
+                return Mas(s, d);
+            }
+
+            public static Suscriptores operator +(Suscriptores s, Action<object> d)
+            {
+                return Mas(s, d);
+            }
+
+            public static Suscriptores operator +(Suscriptores s, EventHandler d)
+            {
+                return Mas(s, d);
+            }
 
             internal void Invocar(SearchAdapter pAdapter, DataRow pFila)
             {

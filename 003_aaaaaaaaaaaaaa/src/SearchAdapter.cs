@@ -58,7 +58,7 @@ namespace aaaaaaaaaaaaaa
         /// dropped, as the search runs on the local table.</summary>
         public string Field
         {
-            get => string.Join(" + ", _campos);
+            get { return string.Join(" + ", _campos); }
             set
             {
                 _campos = value.Split('+').Select(c => c.Trim()).Select(c => c.Substring(c.IndexOf('.') + 1)).ToArray();

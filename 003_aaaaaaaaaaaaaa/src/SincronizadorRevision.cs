@@ -13,6 +13,8 @@ namespace aaaaaaaaaaaaaa
         }
 
         public static Task<bool> SincronizarAsincrono(bool pSeCierraRevision, bool pSoloCamposModificados, bool p3, bool p4)
-            => Task.Run(() => Sincronizar(0, pSeCierraRevision, pSoloCamposModificados, 0, p3, 0, p4));
+        {
+            return Task.Run(() => Sincronizar(0, pSeCierraRevision, pSoloCamposModificados, 0, p3, 0, p4));
+        }
     }
 }

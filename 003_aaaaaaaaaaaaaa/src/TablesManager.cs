@@ -4,6 +4,9 @@ namespace aaaaaaaaaaaaaa
     /// next read comes from the data again.</summary>
     public partial class TablesManager
     {
-        public static void ClearDataSource() => Data.Cache.ClearCache();
+        public static void ClearDataSource()
+        {
+            Data.Cache.ClearCache();
+        }
     }
 }

@@ -11,10 +11,25 @@ namespace aaaaaaaaaaaaaa
     /// the store's tables of those names, none when the store has no such table.</summary>
     public partial class TablesManager
     {
-        public List<FabricanteTipoEquipo> TblFabricanteTipoEquipo => Tabla<FabricanteTipoEquipo>("FabricanteTipoEquipo");
-        public List<FabricanteTipoEquipoAT> TblFabricanteTipoEquipoAT => Tabla<FabricanteTipoEquipoAT>("FabricanteTipoEquipoAT");
-        public List<Entidades.ConfTipoEq> TblConfTipoEq => new ConfTipoEqNE().GetAll();
-        public List<ConfTipoEquipoTipoEquipo> TblConfTipoEquipoTipoEquipo => Tabla<ConfTipoEquipoTipoEquipo>("ConfTipoEquipoTipoEquipo");
+        public List<FabricanteTipoEquipo> TblFabricanteTipoEquipo
+        {
+            get { return Tabla<FabricanteTipoEquipo>("FabricanteTipoEquipo"); }
+        }
+
+        public List<FabricanteTipoEquipoAT> TblFabricanteTipoEquipoAT
+        {
+            get { return Tabla<FabricanteTipoEquipoAT>("FabricanteTipoEquipoAT"); }
+        }
+
+        public List<Entidades.ConfTipoEq> TblConfTipoEq
+        {
+            get { return new ConfTipoEqNE().GetAll(); }
+        }
+
+        public List<ConfTipoEquipoTipoEquipo> TblConfTipoEquipoTipoEquipo
+        {
+            get { return Tabla<ConfTipoEquipoTipoEquipo>("ConfTipoEquipoTipoEquipo"); }
+        }
 
         /// <summary>Each row as a T whose properties take the columns of the same name.</summary>
         static List<T> Tabla<T>(string pTabla) where T : new()

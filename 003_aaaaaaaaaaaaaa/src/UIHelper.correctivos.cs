@@ -4,6 +4,9 @@ namespace aaaaaaaaaaaaaa
     public static partial class UIHelper
     {
         /// <summary>A message box with its title.</summary>
-        public static void MostrarMensaje(string pTitulo, string pMensaje) => Consola.MostrarMensaje(pMensaje, pTitulo);
+        public static void MostrarMensaje(string pTitulo, string pMensaje)
+        {
+            Consola.MostrarMensaje(pMensaje, pTitulo);
+        }
     }
 }

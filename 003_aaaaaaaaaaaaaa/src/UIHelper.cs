@@ -1223,7 +1223,10 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>One step of the progress bar.</summary>
-        public static void TickProgressBar() => AvanzarProgressBar();
+        public static void TickProgressBar()
+        {
+            AvanzarProgressBar();
+        }
 
         public static void FinalizarProgressBar()
         {

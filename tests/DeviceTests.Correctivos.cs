@@ -69,11 +69,15 @@ namespace Tests
         public void ElTecnicoDaDeBajaUnEquipoConSuMotivo_ElServidorLoTiene()
         {
             string carpeta = NuevaCarpeta();
-            string pantalla = UsarEn(carpeta, Con(Con(AbrirCorrectivo, "tap btnUno", "tap lstListado 0", "tap btBajaEquipo", "tap bt_dialogFDPibe_aceptar",
-                "type txtTextoDialogo Extintor caducado", "tap btnAceptar", "tap lstListado 0", "tap btBajaEquipo", "hold lstListado 0", "back"), CerrarYSincronizar));
+            string pantalla = UsarEn(carpeta, Con(Con(AbrirCorrectivo, "tap btnUno", "hold lstListado 0", "back", "tap lstListado 0", "tap btBajaEquipo", "tap bt_dialogFDPibe_aceptar",
+                "type txtTextoDialogo Extintor caducado", "tap btnAceptar", "tap lstListado 0", "tap btBajaEquipo", "hold lstListado 0"), CerrarYSincronizar));
+            Assert.StartsWith("> hold lstListado 0\n== AgregarEquipoInstalacion \"Editar Equipo - Extintor\"", pantalla.Substring(pantalla.IndexOf("> hold lstListado 0\n", StringComparison.Ordinal)));
             Assert.Contains("[0] Solucionado | Baja | EXT-0001", Tras(pantalla, "tap btnAceptar"));
             Assert.Contains("toast: Telrator: El equipo seleccionado ya se encuentra dado de baja", Paso(pantalla, "tap btBajaEquipo"));
-            Assert.Contains("== AgregarEquipoInstalacion \"Agregar Equipo - Extintor\"", Paso(pantalla, "hold lstListado 0"));
+            // Decommissioned, the long press is refused as btModificarEquipo is.
+            string baja = Paso(pantalla, "hold lstListado 0");
+            Assert.Contains("toast: No se puede modificar el equipo porque fue dado de baja en el inventario", baja);
+            Assert.DoesNotContain("== AgregarEquipoInstalacion", baja);
             string servidor = Servidor(carpeta);
             Assert.Contains("<motivo_baja>Extintor caducado</motivo_baja>", servidor);
             Assert.Contains("<activo>0</activo>", Fila(servidor, "Equipamiento", "<codigo>EXT-0001</codigo>"));
@@ -197,7 +201,8 @@ namespace Tests
         public void SinLaFirmaDelTecnicoNoSeCierra_YUnCorrectivoCerradoQuedaSoloLectura()
         {
             string pantalla = Usar(Con(AbrirCorrectivo, "tap btnSeis", "tap btnGuardarCierreCorrectivo",
-                "sign pnFirmaTecnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierreCorrectivo", "wait 3", "tap btnCuatro", "tap btnSeis", "tap btnDos"));
+                "sign pnFirmaTecnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierreCorrectivo", "wait 3", "tap btnCuatro", "tap btnSeis", "tap btnDos",
+                "tap btnUno", "hold lstListado 0"));
             Assert.Contains("toast: La firma del técnico no puede estar vacia", pantalla.Substring(pantalla.IndexOf("> tap btnGuardarCierreCorrectivo", StringComparison.Ordinal)));
             string cerrado = Tras(pantalla, "tap btnSeis");
             Assert.Contains("iv_agregar", Tras(pantalla, "tap btnCuatro"));
@@ -207,6 +212,9 @@ namespace Tests
             string datos = Tras(pantalla, "tap btnDos");
             Assert.Contains("txtDescripcionProblema   EditText \"Extintor descargado en planta baja\" (disabled)", datos);
             Assert.Contains("btnConfiguracionCorrectivos Button \"Guardar\" (disabled)", datos);
+            // The equipment's long press opens no form.
+            Assert.StartsWith("> hold lstListado 0\n== MainTabsCorrectivos", Paso(pantalla, "hold lstListado 0"));
+            Assert.Contains("[0] Solucionado | Vinculado | EXT-0001", Paso(pantalla, "hold lstListado 0"));
         }
 
         [Fact]

@@ -527,15 +527,18 @@ namespace aaaaaaaaaaaaaa
         private void OnIconoEquipoClick(object sender, EventArgs e) => FotoEquipo_Click(sender, e);
 
         /// <summary>
-        /// A long press selects the equipment and opens its form, as the equipment list of a
-        /// revision does in corrective and installation mode.
+        /// On an editable order a long press selects the equipment and modifies it as
+        /// btModificarEquipo does, which refuses an equipment decommissioned in the inventory.
         /// </summary>
         private void OnEquipoItemLongClick(object sender, AdapterView.ItemLongClickEventArgs e)
         {
             try
             {
-                oEquiposAdapter.SetSelectedItem(e.Position, false);
-                AbrirPantallaAgregarEquipo(null, oEquiposAdapter.getSelectedId(), oTipoEquipamiento);
+                if (bEditable)
+                {
+                    oEquiposAdapter.SetSelectedItem(e.Position, false);
+                    clickModificarEquipo(sender, e);
+                }
             }
             catch (Exception ex)
             {

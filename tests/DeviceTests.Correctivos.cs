@@ -299,11 +299,11 @@ namespace Tests
             string pantalla = UsarEn(carpeta, Con(Entrar, "tap btnMenuAccionesCorrectivas",
                 "tap ImgAdd", "pick txtCentro 1", "pick txtZona 3", "pick cmbTipoEquipamiento 1", "pick txtNivelUrgencia 1", "pick txtCorrectivo 1",
                 "type txtDescripcionProblema Pulsador de alarma roto", "tap btnConfiguracionCorrectivos", "wait 3",
-                "tap btnCerrarMainTab", "tap imgBuscarFiltros", "tap btnAplicarFiltro", "tap ImgActualizarIcono", "wait 3", "tap lstCorrectivo 1 imgBtnEntrarCorrectivoFLC", "tap btnModalNo"));
+                "tap btnCerrarMainTab", "tap ImgActualizarIcono", "wait 3", "tap lstCorrectivo 1 imgBtnEntrarCorrectivoFLC", "tap btnModalNo"));
             Assert.Contains("toast: Seleccione un centro", Tras(pantalla, "tap ImgAdd"));
             Assert.Contains("toast: Los datos se han guardado correctamente", Tras(pantalla, "tap btnConfiguracionCorrectivos"));
-            // Saved with no planned date, it is listed as an undated order.
-            string lista = Paso(pantalla, "tap btnAplicarFiltro");
+            // Saved with no planned date, it is listed as an undated order as soon as its screen closes.
+            string lista = Paso(pantalla, "tap btnCerrarMainTab");
             Assert.Contains("lstCorrectivo            ListView, 2 rows", lista);
             Assert.Contains("| Pulsador de alarma roto |", lista);
             Assert.Contains("txtDescripcionProblema   EditText \"Pulsador de alarma roto\"", Tras(pantalla, "tap btnModalNo"));

@@ -101,6 +101,15 @@ namespace aaaaaaaaaaaaaa
                 CargarVistaContenido(btnDos, oLayoutBoton[btnDos]);
         }
 
+        /// <summary>Tells the list the order was opened from (request 1000) that it was opened new:
+        /// "actualizar" with "nuevo" loads the list again.</summary>
+        public override void Finish()
+        {
+            if (Intent.GetIntExtra("intIDContenido", 0) == 0)
+                SetResult(Result.Ok, new Intent("actualizar").PutExtra("nuevo", true).PutExtra("ID", intIDContenido));
+            base.Finish();
+        }
+
         private void Pestana(Button pBoton, string pTitulo, int pPagina)
         {
             pBoton.Text = pTitulo;

@@ -105,7 +105,7 @@ namespace Tests
             "tap imgAgregarMaterial", "type dialg_cantidad 1", "type dia_mat_pr_observaciones Cambio de manometro", "tap dial_act_tec_save" };
 
         [Fact]
-        public void ElTecnicoPreveYAnotaUnMaterial_ElServidorLoTiene_YTrasReiniciarLoVeYAnotaOtro()
+        public void ElTecnicoPreveYAnotaUnMaterial_TrasReiniciarAnotaOtroYLoQuita_ElServidorTieneSoloElPrimero()
         {
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, Con(AbrirCorrectivo, Con(UnMaterial, CerrarYSincronizar)));
@@ -120,23 +120,20 @@ namespace Tests
             Assert.Contains("<cantidad>2</cantidad>", Fila(servidor, "MaterialPrevisionEntidad", "<idObjAccionCorrectiva>1</idObjAccionCorrectiva>"));
 
             // The app again: the tab lists the order's forecasts (the planned revision's, whose listing has the same
-            // entity id 1, first); the forecast's page shows its line and takes another.
-            string otra = UsarEn(carpeta, Con(AbrirCorrectivo, "tap btnTres", "tap listMateriales 1 btnEditarFila",
-                "tap imgAgregarMaterial", "type dialg_cantidad 3", "type dia_mat_pr_observaciones Segundo manometro", "tap dial_act_tec_save"));
+            // entity id 1, first); the forecast's page shows its line and takes another, which is removed before
+            // the sync and never reaches the server.
+            string otra = UsarEn(carpeta, Con(Con(AbrirCorrectivo, "tap btnTres", "tap listMateriales 1 btnEditarFila",
+                "tap imgAgregarMaterial", "type dialg_cantidad 3", "type dia_mat_pr_observaciones Segundo manometro", "tap dial_act_tec_save",
+                "tap listMateriales 1", "tap imgDelMaterial", "tap btn_confirmacion_aceptar"), CerrarYSincronizar));
             Assert.Contains("[1] ART-001 | Manometro para extintor | 2 | 1", Paso(otra, "tap btnTres"));
             Assert.Contains("[0] ART-001 Manometro para extintor | Cambio de manometro | 1", Paso(otra, "tap listMateriales 1 btnEditarFila"));
             Assert.Contains("[1] ART-001 Manometro para extintor | Segundo manometro | 3", Paso(otra, "tap dial_act_tec_save"));
-        }
-
-        [Fact]
-        public void ElTecnicoQuitaUnMaterial_ElServidorNoLoRecibe()
-        {
-            string carpeta = NuevaCarpeta();
-            string pantalla = UsarEn(carpeta, Con(AbrirCorrectivo, Con(UnMaterial, Con(new[] { "tap listMateriales 0", "tap imgDelMaterial", "tap btn_confirmacion_aceptar" }, CerrarYSincronizar))));
-            Assert.Contains("¿Seguro quiere quitar el material seleccionado?", Tras(pantalla, "tap imgDelMaterial"));
-            Assert.Contains("listMateriales           ListView, 0 rows", Paso(pantalla, "tap btn_confirmacion_aceptar"));
+            Assert.Contains("¿Seguro quiere quitar el material seleccionado?", Tras(otra, "tap imgDelMaterial"));
+            string quitado = Paso(otra, "tap btn_confirmacion_aceptar");
+            Assert.Contains("listMateriales           ListView, 1 rows", quitado);
+            Assert.DoesNotContain("Segundo manometro", quitado);
             Assert.Single(Filas(carpeta, "MaterialPrevisionEntidad"));
-            Assert.Empty(Filas(carpeta, "AccionCorrectivaMaterial"));
+            Assert.Equal("Cambio de manometro", Campo(Assert.Single(Filas(carpeta, "AccionCorrectivaMaterial")), "Observaciones"));
         }
 
         [Fact]

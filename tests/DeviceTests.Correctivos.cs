@@ -69,11 +69,15 @@ namespace Tests
         public void ElTecnicoDaDeBajaUnEquipoConSuMotivo_ElServidorLoTiene()
         {
             string carpeta = NuevaCarpeta();
-            string pantalla = UsarEn(carpeta, Con(Con(AbrirCorrectivo, "tap btnUno", "tap lstListado 0", "tap btBajaEquipo", "tap bt_dialogFDPibe_aceptar",
-                "type txtTextoDialogo Extintor caducado", "tap btnAceptar", "tap lstListado 0", "tap btBajaEquipo", "hold lstListado 0", "back"), CerrarYSincronizar));
+            string pantalla = UsarEn(carpeta, Con(Con(AbrirCorrectivo, "tap btnUno", "hold lstListado 0", "back", "tap lstListado 0", "tap btBajaEquipo", "tap bt_dialogFDPibe_aceptar",
+                "type txtTextoDialogo Extintor caducado", "tap btnAceptar", "tap lstListado 0", "tap btBajaEquipo", "hold lstListado 0"), CerrarYSincronizar));
+            Assert.StartsWith("> hold lstListado 0\n== AgregarEquipoInstalacion \"Editar Equipo - Extintor\"", pantalla.Substring(pantalla.IndexOf("> hold lstListado 0\n", StringComparison.Ordinal)));
             Assert.Contains("[0] Solucionado | Baja | EXT-0001", Tras(pantalla, "tap btnAceptar"));
             Assert.Contains("toast: Telrator: El equipo seleccionado ya se encuentra dado de baja", Paso(pantalla, "tap btBajaEquipo"));
-            Assert.Contains("== AgregarEquipoInstalacion \"Agregar Equipo - Extintor\"", Paso(pantalla, "hold lstListado 0"));
+            // Decommissioned, the long press is refused as btModificarEquipo is.
+            string baja = Paso(pantalla, "hold lstListado 0");
+            Assert.Contains("toast: No se puede modificar el equipo porque fue dado de baja en el inventario", baja);
+            Assert.DoesNotContain("== AgregarEquipoInstalacion", baja);
             string servidor = Servidor(carpeta);
             Assert.Contains("<motivo_baja>Extintor caducado</motivo_baja>", servidor);
             Assert.Contains("<activo>0</activo>", Fila(servidor, "Equipamiento", "<codigo>EXT-0001</codigo>"));
@@ -101,7 +105,7 @@ namespace Tests
             "tap imgAgregarMaterial", "type dialg_cantidad 1", "type dia_mat_pr_observaciones Cambio de manometro", "tap dial_act_tec_save" };
 
         [Fact]
-        public void ElTecnicoPreveYAnotaUnMaterial_ElServidorLoTiene_YTrasReiniciarLoVeYAnotaOtro()
+        public void ElTecnicoPreveYAnotaUnMaterial_TrasReiniciarAnotaOtroYLoQuita_ElServidorTieneSoloElPrimero()
         {
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, Con(AbrirCorrectivo, Con(UnMaterial, CerrarYSincronizar)));
@@ -116,23 +120,20 @@ namespace Tests
             Assert.Contains("<cantidad>2</cantidad>", Fila(servidor, "MaterialPrevisionEntidad", "<idObjAccionCorrectiva>1</idObjAccionCorrectiva>"));
 
             // The app again: the tab lists the order's forecasts (the planned revision's, whose listing has the same
-            // entity id 1, first); the forecast's page shows its line and takes another.
-            string otra = UsarEn(carpeta, Con(AbrirCorrectivo, "tap btnTres", "tap listMateriales 1 btnEditarFila",
-                "tap imgAgregarMaterial", "type dialg_cantidad 3", "type dia_mat_pr_observaciones Segundo manometro", "tap dial_act_tec_save"));
+            // entity id 1, first); the forecast's page shows its line and takes another, which is removed before
+            // the sync and never reaches the server.
+            string otra = UsarEn(carpeta, Con(Con(AbrirCorrectivo, "tap btnTres", "tap listMateriales 1 btnEditarFila",
+                "tap imgAgregarMaterial", "type dialg_cantidad 3", "type dia_mat_pr_observaciones Segundo manometro", "tap dial_act_tec_save",
+                "tap listMateriales 1", "tap imgDelMaterial", "tap btn_confirmacion_aceptar"), CerrarYSincronizar));
             Assert.Contains("[1] ART-001 | Manometro para extintor | 2 | 1", Paso(otra, "tap btnTres"));
             Assert.Contains("[0] ART-001 Manometro para extintor | Cambio de manometro | 1", Paso(otra, "tap listMateriales 1 btnEditarFila"));
             Assert.Contains("[1] ART-001 Manometro para extintor | Segundo manometro | 3", Paso(otra, "tap dial_act_tec_save"));
-        }
-
-        [Fact]
-        public void ElTecnicoQuitaUnMaterial_ElServidorNoLoRecibe()
-        {
-            string carpeta = NuevaCarpeta();
-            string pantalla = UsarEn(carpeta, Con(AbrirCorrectivo, Con(UnMaterial, Con(new[] { "tap listMateriales 0", "tap imgDelMaterial", "tap btn_confirmacion_aceptar" }, CerrarYSincronizar))));
-            Assert.Contains("¿Seguro quiere quitar el material seleccionado?", Tras(pantalla, "tap imgDelMaterial"));
-            Assert.Contains("listMateriales           ListView, 0 rows", Paso(pantalla, "tap btn_confirmacion_aceptar"));
+            Assert.Contains("¿Seguro quiere quitar el material seleccionado?", Tras(otra, "tap imgDelMaterial"));
+            string quitado = Paso(otra, "tap btn_confirmacion_aceptar");
+            Assert.Contains("listMateriales           ListView, 1 rows", quitado);
+            Assert.DoesNotContain("Segundo manometro", quitado);
             Assert.Single(Filas(carpeta, "MaterialPrevisionEntidad"));
-            Assert.Empty(Filas(carpeta, "AccionCorrectivaMaterial"));
+            Assert.Equal("Cambio de manometro", Campo(Assert.Single(Filas(carpeta, "AccionCorrectivaMaterial")), "Observaciones"));
         }
 
         [Fact]
@@ -197,7 +198,8 @@ namespace Tests
         public void SinLaFirmaDelTecnicoNoSeCierra_YUnCorrectivoCerradoQuedaSoloLectura()
         {
             string pantalla = Usar(Con(AbrirCorrectivo, "tap btnSeis", "tap btnGuardarCierreCorrectivo",
-                "sign pnFirmaTecnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierreCorrectivo", "wait 3", "tap btnCuatro", "tap btnSeis", "tap btnDos"));
+                "sign pnFirmaTecnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierreCorrectivo", "wait 3", "tap btnCuatro", "tap btnSeis", "tap btnDos",
+                "tap btnUno", "hold lstListado 0"));
             Assert.Contains("toast: La firma del técnico no puede estar vacia", pantalla.Substring(pantalla.IndexOf("> tap btnGuardarCierreCorrectivo", StringComparison.Ordinal)));
             string cerrado = Tras(pantalla, "tap btnSeis");
             Assert.Contains("iv_agregar", Tras(pantalla, "tap btnCuatro"));
@@ -207,6 +209,9 @@ namespace Tests
             string datos = Tras(pantalla, "tap btnDos");
             Assert.Contains("txtDescripcionProblema   EditText \"Extintor descargado en planta baja\" (disabled)", datos);
             Assert.Contains("btnConfiguracionCorrectivos Button \"Guardar\" (disabled)", datos);
+            // The equipment's long press opens no form.
+            Assert.StartsWith("> hold lstListado 0\n== MainTabsCorrectivos", Paso(pantalla, "hold lstListado 0"));
+            Assert.Contains("[0] Solucionado | Vinculado | EXT-0001", Paso(pantalla, "hold lstListado 0"));
         }
 
         [Fact]
@@ -291,11 +296,11 @@ namespace Tests
             string pantalla = UsarEn(carpeta, Con(Entrar, "tap btnMenuAccionesCorrectivas",
                 "tap ImgAdd", "pick txtCentro 1", "pick txtZona 3", "pick cmbTipoEquipamiento 1", "pick txtNivelUrgencia 1", "pick txtCorrectivo 1",
                 "type txtDescripcionProblema Pulsador de alarma roto", "tap btnConfiguracionCorrectivos", "wait 3",
-                "tap btnCerrarMainTab", "tap imgBuscarFiltros", "tap btnAplicarFiltro", "tap ImgActualizarIcono", "wait 3", "tap lstCorrectivo 1 imgBtnEntrarCorrectivoFLC", "tap btnModalNo"));
+                "tap btnCerrarMainTab", "tap ImgActualizarIcono", "wait 3", "tap lstCorrectivo 1 imgBtnEntrarCorrectivoFLC", "tap btnModalNo"));
             Assert.Contains("toast: Seleccione un centro", Tras(pantalla, "tap ImgAdd"));
             Assert.Contains("toast: Los datos se han guardado correctamente", Tras(pantalla, "tap btnConfiguracionCorrectivos"));
-            // Saved with no planned date, it is listed as an undated order.
-            string lista = Paso(pantalla, "tap btnAplicarFiltro");
+            // Saved with no planned date, it is listed as an undated order as soon as its screen closes.
+            string lista = Paso(pantalla, "tap btnCerrarMainTab");
             Assert.Contains("lstCorrectivo            ListView, 2 rows", lista);
             Assert.Contains("| Pulsador de alarma roto |", lista);
             Assert.Contains("txtDescripcionProblema   EditText \"Pulsador de alarma roto\"", Tras(pantalla, "tap btnModalNo"));

@@ -37,7 +37,7 @@ namespace Android.Content.PM
         public static void Instalar(string packageName, string versionName, int versionCode)
         {
             lock (oInstalados)
-                oInstalados[packageName] = new PackageInfo { PackageName = packageName, VersionName = versionName, VersionCode = versionCode };
+                oInstalados[packageName] = new PackageInfo { VersionName = versionName, VersionCode = versionCode };
         }
 
         public PackageInfo GetPackageInfo(string packageName, int flags)
@@ -59,7 +59,6 @@ namespace Android.Content.PM
 
     public partial class PackageInfo : Java.Lang.Object
     {
-        public string PackageName { get; set; }
         public string VersionName { get; set; }
         public int VersionCode { get; set; }
     }
@@ -145,20 +144,17 @@ namespace Java.Util
 namespace Android.Graphics
 {
     /// <summary>
-    /// An encoded image with its size. The stand-in keeps the encoded bytes: decoding reads the
-    /// size from a JPEG or PNG header, scaling only sets the new size and compressing writes the
-    /// image it holds.
+    /// An encoded image. The stand-in keeps the encoded bytes: decoding takes a JPEG or PNG image
+    /// (other bytes give null), scaling keeps the image as it is and compressing writes the image
+    /// it holds.
     /// </summary>
     public partial class Bitmap : Java.Lang.Object
     {
         internal byte[] Datos;
 
-        public int Width { get; internal set; }
-        public int Height { get; internal set; }
-
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
         {
-            return new Bitmap { Datos = src.Datos, Width = dstWidth, Height = dstHeight };
+            return new Bitmap { Datos = src.Datos };
         }
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
@@ -181,21 +177,16 @@ namespace Android.Graphics
         {
             byte[] d = new byte[length];
             Array.Copy(data, offset, d, 0, length);
-            int ancho, alto;
-            if (!Tamano(d, out ancho, out alto))
+            if (!EsImagen(d))
                 return null;
-            return new Bitmap { Datos = d, Width = ancho, Height = alto };
+            return new Bitmap { Datos = d };
         }
 
-        static bool Tamano(byte[] d, out int ancho, out int alto)
+        /// <summary>Whether the bytes are a PNG image, or a JPEG image with its frame header.</summary>
+        static bool EsImagen(byte[] d)
         {
-            ancho = alto = 0;
             if (d.Length > 24 && d[0] == 0x89 && d[1] == 0x50 && d[2] == 0x4E && d[3] == 0x47)
-            {
-                ancho = (d[16] << 24) | (d[17] << 16) | (d[18] << 8) | d[19];
-                alto = (d[20] << 24) | (d[21] << 16) | (d[22] << 8) | d[23];
                 return true;
-            }
             if (d.Length > 4 && d[0] == 0xFF && d[1] == 0xD8)
             {
                 int i = 2;
@@ -204,11 +195,7 @@ namespace Android.Graphics
                     byte marca = d[i + 1];
                     int largo = (d[i + 2] << 8) | d[i + 3];
                     if (marca >= 0xC0 && marca <= 0xCF && marca != 0xC4 && marca != 0xC8 && marca != 0xCC)
-                    {
-                        alto = (d[i + 5] << 8) | d[i + 6];
-                        ancho = (d[i + 7] << 8) | d[i + 8];
                         return true;
-                    }
                     i += 2 + largo;
                 }
             }

@@ -136,26 +136,22 @@ namespace Android.Widget
 
         public partial class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
-            public AdapterView Parent { get; }
+            public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { View = view; Position = position; Id = id; }
             public View View { get; }
             public int Position { get; }
             public long Id { get; }
         }
         public partial class ItemLongClickEventArgs : EventArgs
         {
-            public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id) { Handled = handled; Parent = parent; View = view; Position = position; Id = id; }
+            public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id) { Handled = handled; View = view; Position = position; }
             public bool Handled { get; set; }
-            public AdapterView Parent { get; }
             public View View { get; }
             public int Position { get; }
-            public long Id { get; }
         }
         public partial class ItemSelectedEventArgs : EventArgs
         {
-            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
+            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; Position = position; Id = id; }
             public AdapterView Parent { get; }
-            public View View { get; }
             public int Position { get; }
             public long Id { get; }
         }
@@ -204,8 +200,7 @@ namespace Android.Widget
     public partial class GridView : AbsListView
     {
         public GridView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public int NumColumns { get; private set; } = 1;
-        public void SetNumColumns(int numColumns) => NumColumns = numColumns;
+        public void SetNumColumns(int numColumns) { }
     }
 
     public abstract partial class AbsSpinner : AdapterView<ISpinnerAdapter>
@@ -297,12 +292,7 @@ namespace Android.Widget
 
         public partial class ChildClickEventArgs : EventArgs
         {
-            public ChildClickEventArgs(ExpandableListView parent, View clickedView, int groupPosition, int childPosition, long id) { Parent = parent; ClickedView = clickedView; GroupPosition = groupPosition; ChildPosition = childPosition; Id = id; }
-            public ExpandableListView Parent { get; }
-            public View ClickedView { get; }
-            public int GroupPosition { get; }
-            public int ChildPosition { get; }
-            public long Id { get; }
+            public ChildClickEventArgs(ExpandableListView parent, View clickedView, int groupPosition, int childPosition, long id) { }
         }
         public partial class GroupExpandEventArgs : EventArgs { public GroupExpandEventArgs(int g) { GroupPosition = g; } public int GroupPosition { get; } }
     }

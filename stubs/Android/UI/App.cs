@@ -154,13 +154,11 @@ namespace Android.App
 
         /// <summary>The bar's own view (a toolbar) with the app's custom view in it.</summary>
         internal Android.Widget.Toolbar Barra;
-        public View CustomView { get; private set; }
         public void SetCustomView(View view, LayoutParams layoutParams)
         {
             Barra ??= new Android.Widget.Toolbar(view.Context);
             Barra.RemoveAllViews();
             Barra.AddView(view);
-            CustomView = view;
         }
 
         public new partial class LayoutParams : ViewGroup.MarginLayoutParams
@@ -299,9 +297,7 @@ namespace Android.App
 
     public partial class DialogMultiChoiceClickEventArgs : EventArgs
     {
-        public DialogMultiChoiceClickEventArgs(int which, bool isChecked) { Which = which; IsChecked = isChecked; }
-        public int Which { get; }
-        public bool IsChecked { get; }
+        public DialogMultiChoiceClickEventArgs(int which, bool isChecked) { }
     }
 
     public enum ProgressDialogStyle { Horizontal = 1 }

@@ -212,7 +212,7 @@ namespace Android.Hardware
     public partial class Camera : Java.Lang.Object
     {
         public static Camera Open() => throw new Java.Lang.Exception("Fail to connect to camera service");
-        public partial interface IPictureCallback { void OnPictureTaken(byte[] data, Camera camera); }
-        public partial interface IShutterCallback { void OnShutter(); }
+        public partial interface IPictureCallback { }
+        public partial interface IShutterCallback { }
     }
 }

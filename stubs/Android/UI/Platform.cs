@@ -119,7 +119,7 @@ namespace Android.Content.Res
             if (s == null) throw new NotFoundException("String resource ID #0x" + id.ToString("x"));
             return s;
         }
-        public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.Drawable(id);
+        public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.Drawable();
         public int GetIdentifier(string name, string defType, string defPackage) => Phone.IdDe("@" + defType + "/" + name);
 
         public partial class Theme : Java.Lang.Object
@@ -199,8 +199,6 @@ namespace Android.Graphics.Drawables
     public partial class Drawable : Java.Lang.Object
     {
         public Drawable() { }
-        public Drawable(int resId) { Recurso = resId; }
-        public int Recurso { get; }
         public ICallback Callback { get; set; }
         public partial interface ICallback { }
     }
@@ -228,13 +226,12 @@ namespace Android.Net
     /// <summary>The device is on Wi-Fi; the link itself is the loopback (see Phone.Red).</summary>
     public partial class ConnectivityManager : Java.Lang.Object
     {
-        public NetworkInfo GetNetworkInfo(ConnectivityType type) => type == ConnectivityType.Wifi ? new NetworkInfo(type, Phone.WifiConectado) : type == ConnectivityType.Mobile ? new NetworkInfo(type, false) : null;
+        public NetworkInfo GetNetworkInfo(ConnectivityType type) => type == ConnectivityType.Wifi ? new NetworkInfo(Phone.WifiConectado) : type == ConnectivityType.Mobile ? new NetworkInfo(false) : null;
     }
 
     public partial class NetworkInfo : Java.Lang.Object
     {
-        internal NetworkInfo(ConnectivityType t, bool c) { Type = t; IsConnected = c; }
-        public ConnectivityType Type { get; }
+        internal NetworkInfo(bool c) { IsConnected = c; }
         public bool IsConnected { get; }
         public bool IsRoaming => false;
     }
@@ -382,7 +379,6 @@ namespace Android.Graphics
 {
     public partial class Bitmap
     {
-        public bool IsRecycled { get; private set; }
-        public void Recycle() => IsRecycled = true;
+        public void Recycle() { }
     }
 }

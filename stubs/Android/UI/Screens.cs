@@ -142,12 +142,10 @@ namespace Android.Widget
 
     public partial class ExpandableListView
     {
-        int grupoElegido = -1, hijoElegido = -1;
-        public void SetSelectedGroup(int groupPosition) { grupoElegido = groupPosition; hijoElegido = -1; }
+        public void SetSelectedGroup(int groupPosition) { }
         public bool SetSelectedChild(int groupPosition, int childPosition, bool shouldExpandGroup)
         {
             if (shouldExpandGroup) ExpandGroup(groupPosition);
-            grupoElegido = groupPosition; hijoElegido = childPosition;
             return true;
         }
 
@@ -168,8 +166,7 @@ namespace Android.Text
 {
     public partial class InputFilterLengthFilter : Java.Lang.Object, IInputFilter
     {
-        public InputFilterLengthFilter(int max) { Max = max; }
-        public int Max { get; }
+        public InputFilterLengthFilter(int max) { }
     }
 }
 
@@ -177,8 +174,7 @@ namespace Android.Text.Method
 {
     public partial class DigitsKeyListener : Java.Lang.Object, IKeyListener
     {
-        public string Aceptados { get; private set; }
-        public static DigitsKeyListener GetInstance(string accepted) => new DigitsKeyListener { Aceptados = accepted };
+        public static DigitsKeyListener GetInstance(string accepted) => new DigitsKeyListener();
     }
 }
 

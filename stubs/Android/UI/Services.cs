@@ -141,7 +141,7 @@ namespace Java.Lang
         static readonly Thread actual = new Thread();
         public static Thread CurrentThread() => actual;
         public IUncaughtExceptionHandler UncaughtExceptionHandler { get; set; }
-        public partial interface IUncaughtExceptionHandler { void UncaughtException(Thread t, Throwable e); }
+        public partial interface IUncaughtExceptionHandler { }
     }
 }
 

@@ -95,19 +95,13 @@ namespace Android.Locations
     public partial interface ILocationListener
     {
         void OnLocationChanged(Location location);
-        void OnProviderDisabled(string provider);
-        void OnProviderEnabled(string provider);
-        void OnStatusChanged(string provider, Availability status, Android.OS.Bundle extras);
     }
 
     public partial class Location : Java.Lang.Object
     {
-        public Location(string provider) { Provider = provider; }
-        public string Provider { get; }
+        public Location(string provider) { }
         public double Latitude { get; set; }
         public double Longitude { get; set; }
-        public float Accuracy { get; set; }
-        public long Time { get; set; }
     }
 
     public enum Accuracy { Coarse = 2 }
@@ -141,18 +135,13 @@ namespace Android.StandIn
     public static partial class Phone
     {
         static double? latitud, longitud;
-        static long instante;
         internal static readonly List<(string, Android.Locations.ILocationListener)> OyentesUbicacion = new List<(string, Android.Locations.ILocationListener)>();
 
         /// <summary>The provider's fix of the device's position, or null while it has none.</summary>
         internal static Android.Locations.Location Fijo(string proveedor)
         {
             if (latitud == null) return null;
-            return new Android.Locations.Location(proveedor)
-            {
-                Latitude = latitud.Value, Longitude = longitud.Value, Time = instante,
-                Accuracy = proveedor == Android.Locations.LocationManager.NetworkProvider ? 30 : 5,
-            };
+            return new Android.Locations.Location(proveedor) { Latitude = latitud.Value, Longitude = longitud.Value };
         }
 
         /// <summary>The device is at this position (the command "gps"): the providers report it and
@@ -161,7 +150,6 @@ namespace Android.StandIn
         {
             latitud = lat;
             longitud = lon;
-            instante = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             List<(string, Android.Locations.ILocationListener)> oyentes;
             lock (OyentesUbicacion) oyentes = new List<(string, Android.Locations.ILocationListener)>(OyentesUbicacion);
             foreach (var (proveedor, oyente) in oyentes)

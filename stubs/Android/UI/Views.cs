@@ -47,10 +47,6 @@ namespace Android.Views
         public float Alpha { get; set; } = 1;
         public float TranslationY { get; set; }
         public int Height => 0;
-        public int PaddingLeft { get; private set; }
-        public int PaddingTop { get; private set; }
-        public int PaddingRight { get; private set; }
-        public int PaddingBottom { get; private set; }
         public Android.Graphics.Drawables.Drawable Background { get; set; }
         public virtual ViewGroup.LayoutParams LayoutParameters { get; set; }
         public Android.Content.Res.Resources Resources => Context?.Resources ?? Android.Content.Res.Resources.System;
@@ -125,7 +121,7 @@ namespace Android.Views
         public virtual void SetBackgroundColor(Android.Graphics.Color color) { }
         public virtual void SetBackgroundResource(int resid) { }
         public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) => Background = d;
-        public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
+        public void SetPadding(int left, int top, int right, int bottom) { }
         public void SetMinimumHeight(int h) { }
         public void Invalidate() { }
         public void RefreshDrawableState() { }
@@ -374,7 +370,7 @@ namespace Android.Views
         public IMenuItem Add(string title) => Add(0, 0, 0, title);
         public IMenuItem Add(int groupId, int itemId, int order, string title)
         {
-            var i = new MenuItem { ItemId = itemId, GroupId = groupId, TitleFormatted = title, Contextual = Contextual };
+            var i = new MenuItem { ItemId = itemId, TitleFormatted = title, Contextual = Contextual };
             Items.Add(i);
             return i;
         }
@@ -398,16 +394,14 @@ namespace Android.Views
     {
         internal bool Contextual;
         public int ItemId { get; internal set; }
-        public int GroupId { get; internal set; }
         public string TitleFormatted { get; internal set; }
         public bool IsVisible { get; internal set; } = true;
         public bool IsEnabled { get; internal set; } = true;
         public bool HasSubMenu => SubMenu != null;
         public ISubMenu SubMenu { get; internal set; }
-        public Android.Graphics.Drawables.Drawable Icon { get; private set; }
         public string IdNombre => ItemId == 0 ? null : Phone.NombreId(ItemId);
-        public IMenuItem SetIcon(int iconRes) { Icon = new Android.Graphics.Drawables.Drawable(iconRes); return this; }
-        public IMenuItem SetIcon(Android.Graphics.Drawables.Drawable icon) { Icon = icon; return this; }
+        public IMenuItem SetIcon(int iconRes) => this;
+        public IMenuItem SetIcon(Android.Graphics.Drawables.Drawable icon) => this;
         public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
         public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
         public override string ToString() => TitleFormatted;

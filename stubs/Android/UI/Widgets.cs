@@ -54,12 +54,11 @@ namespace Android.Widget
         }
         public GravityFlags Gravity { get; set; }
         public float TextSize { get; set; } = 14;
-        public Typeface Typeface { get; set; }
         public Android.Text.Method.IKeyListener KeyListener { get; set; }
         public Color CurrentTextColor { get; private set; } = Color.Black;
         public void SetTextColor(Color color) => CurrentTextColor = color;
         public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
-        public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = tf;
+        public void SetTypeface(Typeface tf, TypefaceStyle style) { }
         public void SetSingleLine(bool singleLine) { }
         public void SetMaxLines(int maxLines) { }
         public void SetFilters(IInputFilter[] filters) { }
@@ -77,10 +76,8 @@ namespace Android.Widget
 
         public partial class EditorActionEventArgs : EventArgs
         {
-            public EditorActionEventArgs(bool handled, ImeAction actionId, KeyEvent e) { Handled = handled; ActionId = actionId; Event = e; }
+            public EditorActionEventArgs(bool handled, ImeAction actionId, KeyEvent e) { Handled = handled; }
             public bool Handled { get; set; }
-            public ImeAction ActionId { get; }
-            public KeyEvent Event { get; }
         }
     }
 
@@ -160,7 +157,7 @@ namespace Android.Widget
         /// <summary>The image's resource id or kind, for the device's screen.</summary>
         public string Imagen { get; private set; }
         public Android.Graphics.Drawables.Drawable Drawable { get; private set; }
-        public void SetImageResource(int resId) { Imagen = Phone.NombreRecurso("drawable", resId); Drawable = new Android.Graphics.Drawables.Drawable(resId); }
+        public void SetImageResource(int resId) { Imagen = Phone.NombreRecurso("drawable", resId); Drawable = new Android.Graphics.Drawables.Drawable(); }
         public void SetImageBitmap(Bitmap bm) { Imagen = bm == null ? null : "bitmap"; }
         public void SetImageDrawable(Android.Graphics.Drawables.Drawable d) { Drawable = d; Imagen = d == null ? null : "drawable"; }
         public void SetColorFilter(Color color, PorterDuff.Mode mode) { }
@@ -188,8 +185,7 @@ namespace Android.Widget
 
         public new partial class LayoutParams : MarginLayoutParams
         {
-            public LayoutParams(int width, int height, float weight) : base(width, height) { Weight = weight; }
-            public float Weight { get; set; }
+            public LayoutParams(int width, int height, float weight) : base(width, height) { }
         }
     }
 
@@ -252,15 +248,13 @@ namespace Android.Widget
     {
         public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-        public int CheckedRadioButtonId { get; private set; } = -1;
         public void Check(int id) { if (FindViewById(id) is RadioButton r) r.Checked = true; }
-        public void ClearCheck() { foreach (var r in Hijos.OfType<RadioButton>()) r.Checked = false; CheckedRadioButtonId = -1; }
+        public void ClearCheck() { foreach (var r in Hijos.OfType<RadioButton>()) r.Checked = false; }
 
         internal void Marcado(CompoundButton b)
         {
             if (!b.Checked) return;
             foreach (var r in Hijos.OfType<RadioButton>().Where(r => r != b)) r.Checked = false;
-            CheckedRadioButtonId = b.Id;
             CheckedChange?.Invoke(this, new CheckedChangeEventArgs(b.Id));
         }
 
@@ -277,9 +271,8 @@ namespace Android.Widget
     {
         string texto;
         public Toast(Context context) { }
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(context) { texto = text, Duration = duration };
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(context) { texto = text };
         public static Toast MakeText(Context context, int resId, ToastLength duration) => MakeText(context, Phone.CadenaDe(resId), duration);
-        public ToastLength Duration { get; set; }
         public View View { get; set; }
         public void Show() { string t = texto ?? (View as TextView)?.Text ?? Phone.Textos(View); lock (Phone.Toasts) Phone.Toasts.Add(t); }
     }
@@ -316,11 +309,7 @@ namespace Android.Text
 
     public partial class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(IEnumerable<char> text, int start, int beforeCount, int afterCount) { Text = text; Start = start; BeforeCount = beforeCount; AfterCount = afterCount; }
-        public IEnumerable<char> Text { get; }
-        public int Start { get; }
-        public int BeforeCount { get; }
-        public int AfterCount { get; }
+        public TextChangedEventArgs(IEnumerable<char> text, int start, int beforeCount, int afterCount) { }
     }
 
     public partial interface ISpanned : Java.Lang.ICharSequence { }

@@ -50,9 +50,7 @@ namespace Android.Widget
 {
     public partial class CheckedTextView
     {
-        public Android.Graphics.Drawables.Drawable CheckMarkDrawable { get; private set; }
-
-        public void SetCheckMarkDrawable(Android.Graphics.Drawables.Drawable d) => CheckMarkDrawable = d;
+        public void SetCheckMarkDrawable(Android.Graphics.Drawables.Drawable d) { }
     }
 }
 
@@ -60,9 +58,8 @@ namespace Android.App
 {
     public partial class Activity
     {
-        /// <summary>Whether the screen takes the key events (a barcode reader types like a keyboard).</summary>
-        public bool TomaTeclas { get; private set; }
-
-        public void TakeKeyEvents(bool get) => TomaTeclas = get;
+        /// <summary>The screen asks for the key events (a barcode reader types like a keyboard); the
+        /// device's keys reach its fields either way.</summary>
+        public void TakeKeyEvents(bool get) { }
     }
 }

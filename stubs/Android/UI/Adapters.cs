@@ -260,6 +260,8 @@ namespace Android.Widget
         public abstract bool HasStableIds { get; }
         public abstract bool IsChildSelectable(int groupPosition, int childPosition);
         public virtual void NotifyDataSetChanged() { }
+        /// <summary>Every row of an expandable list can be selected.</summary>
+        public virtual bool AreAllItemsEnabled() => true;
     }
 
     public partial class ExpandableListView : ListView

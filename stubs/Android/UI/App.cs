@@ -71,6 +71,10 @@ namespace Android.App
         public MenuInflater MenuInflater => new MenuInflater(this);
         public Window Window { get; } = new Window();
         public ActionBar ActionBar { get; } = new ActionBar();
+        public Android.Views.IWindowManager WindowManager { get; } = new Android.Views.WindowManager();
+        public Android.Content.Res.Resources.Theme Theme { get; } = new Android.Content.Res.Resources.Theme();
+        /// <summary>The activity this one is embedded in: the device embeds none.</summary>
+        public Activity Parent => null;
         public Android.Content.PM.ScreenOrientation RequestedOrientation { get; set; }
         public override Context BaseContext => this;
 
@@ -124,6 +128,9 @@ namespace Android.App
         public virtual void Recreate() => Phone.Recrear(this);
         public void RunOnUiThread(Action action) { if (Phone.EnHiloUI) action(); else Phone.Post(action); }
         public void RequestPermissions(string[] permissions, int requestCode) { }
+        /// <summary>The screen asks for the key events (a barcode reader types like a keyboard); the
+        /// device's keys reach its fields either way.</summary>
+        public void TakeKeyEvents(bool get) { }
 
         internal void Crear(Bundle b) { OnCreate(b); }
         internal void Iniciar() { OnStart(); }
@@ -169,6 +176,8 @@ namespace Android.App
 
     public partial class Dialog : Java.Lang.Object, IDialogInterface
     {
+        /// <summary>The dialog kind the material form opens its dialog with (the plain kind).</summary>
+        public const int Alert = 1;
         internal View Contenido;
         internal string Titulo;
         internal bool Cancelable = true;

@@ -1,8 +1,8 @@
-// Stands in for the remaining libraries and platform views the later screens call, members
-// they call only (SignaturePad's pad is in SignaturePad.cs): Plugin.Media's options and photo
-// file (its camera is in Aplicaciones.cs), Xamarin.Essentials' permissions (granted, as the manifest asks), the MuPDF and
-// AndroidPdfViewer viewers, Android.Webkit's WebView (keeps its URL or the text of the page it was given), TabActivity, and the
-// download manager.
+// Stands in for the libraries and platform views the app's screens call, members they call only
+// (SignaturePad's pad is in SignaturePad.cs): Plugin.Media's options and photo file (its camera is
+// in Aplicaciones.cs), Xamarin.Essentials' permissions (granted, as the manifest asks), the MuPDF and
+// AndroidPdfViewer viewers, Android.Webkit's WebView (keeps its URL or the text of the page it was
+// given), TabActivity, the download manager, and Android.Hardware's camera (it cannot be opened).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -121,6 +121,8 @@ namespace Android.Content.Res
         }
         public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.Drawable();
         public int GetIdentifier(string name, string defType, string defPackage) => Phone.IdDe("@" + defType + "/" + name);
+        /// <summary>The name the app's layout XML gives an id.</summary>
+        public string GetResourceEntryName(int resid) => Phone.NombreId(resid);
 
         public partial class Theme : Java.Lang.Object
         {
@@ -307,7 +309,12 @@ namespace Android
 
         public partial class Drawable
         {
-            public const int IcDialogAlert = 17301543, IcDialogInfo = 17301659;
+            public const int IcDialogAlert = 17301543, IcDialogInfo = 17301659, IcMenuCompose = 17301577, IcMenuAgenda = 17301556;
+        }
+
+        public partial class Attribute
+        {
+            public const int CheckMark = 16843016, StateEnabled = 16842910, StateChecked = 16842912, StatePressed = 16842919;
         }
     }
 }

@@ -1,8 +1,9 @@
-// Stands in for the platform members the later screens call (lists, forms, pickers, the PDF and
-// web viewers, the camera intent), added to the platform types as partial declarations:
-// view observers and listener checks, more colours, input filters and key listeners, context
-// menu headers, expandable-list positions, the process (KillProcess closes the app on the
-// device), media-store and package-manager queries (the other apps are in Aplicaciones.cs), files.
+// Stands in for the platform members the app's lists, forms and pickers call, as partial parts of
+// their types: the view tree's observer, context menu headers, key events, named colours and
+// bitmap decoding, text colours, input filters and key listeners, expandable-list selection and
+// positions, the app's files and cache folders, the chooser, media-store and package-manager
+// queries (the other apps are in Aplicaciones.cs), the process (KillProcess closes the app on the
+// device), foreground services, Java.Lang's class lookup, the push token and the PDF viewer's loading.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,12 +14,6 @@ using Android.Widget;
 
 namespace Android.Views
 {
-    public partial class View
-    {
-        public bool HasOnClickListeners => AlPulsarMetodo != null || Click != null;
-        public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
-    }
-
     /// <summary>Layout passes: the device has none to report (nothing is laid out).</summary>
     public partial class ViewTreeObserver : Java.Lang.Object
     {
@@ -125,11 +120,6 @@ namespace Android.Widget
             if (e.Action == KeyEventActions.Down && e.KeyCode == Keycode.Enter) return AccionTeclado(ImeAction.Done);
             return false;
         }
-    }
-
-    public partial class CheckedTextView
-    {
-        public Android.Content.Res.ColorStateList CheckMarkTintList { get; set; }
     }
 
     public partial class TableLayout
@@ -241,11 +231,6 @@ namespace Android.OS
 
 namespace Android.App
 {
-    public partial class Activity
-    {
-        public Android.Content.Res.Resources.Theme Theme { get; } = new Android.Content.Res.Resources.Theme();
-    }
-
     [Flags]
     public enum ActionBarDisplayOptions { ShowCustom = 16 }
 
@@ -314,22 +299,6 @@ namespace Java.Lang.Reflect
     }
 }
 
-namespace Java.IO
-{
-    public partial class File
-    {
-        public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-        public static File CreateTempFile(string prefix, string suffix, File directory)
-        {
-            string dir = directory?.Path ?? System.IO.Path.Combine(Android.OS.Environment.DataDir, "cache");
-            System.IO.Directory.CreateDirectory(dir);
-            string p = System.IO.Path.Combine(dir, prefix + Guid.NewGuid().ToString("N").Substring(0, 8) + (suffix ?? ".tmp"));
-            System.IO.File.WriteAllBytes(p, new byte[0]);
-            return new File(p);
-        }
-    }
-}
-
 namespace Firebase.Iid
 {
     /// <summary>The push token: this device's (Android.StandIn.Phone.TokenMensajeria).</summary>
@@ -353,17 +322,6 @@ namespace Com.Github.Barteksc.Pdfviewer
             public Configurator EnableAnnotationRendering(bool enable) => this;
             public Configurator Spacing(int spacing) => this;
             public void Load() { }
-        }
-    }
-}
-
-namespace Android
-{
-    public partial class Resource
-    {
-        public partial class Drawable
-        {
-            public const int IcMenuCompose = 17301577, IcMenuAgenda = 17301556;
         }
     }
 }

@@ -74,11 +74,6 @@ namespace Android.App
             public DateTime Date => new DateTime(Year, MonthOfYear + 1, DayOfMonth);
         }
     }
-
-    public partial class Activity
-    {
-        public Android.Views.IWindowManager WindowManager { get; } = new Android.Views.WindowManager();
-    }
 }
 
 namespace Android.Views

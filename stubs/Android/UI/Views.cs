@@ -53,12 +53,18 @@ namespace Android.Views
         public Android.OS.IBinder WindowToken => null;
         public TextAlignment TextAlignment { get; set; }
         public View RootView => Parent is View p ? p.RootView : this;
+        /// <summary>The text that describes the view (an icon's badge count, for instance).</summary>
+        public string ContentDescription { get; set; }
+        public bool HasOnClickListeners => AlPulsarMetodo != null || Click != null;
+        public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
 
         public event EventHandler Click;
         public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<TouchEventArgs> Touch;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
         public event EventHandler<KeyEventArgs> KeyPress;
+        /// <summary>A pointer resting over the view: the device has no pointer, so none is raised.</summary>
+        public event EventHandler<HoverEventArgs> Hover;
 
         /// <summary>A key event reaches the view's key listeners first, as on a phone; returns whether they took it.</summary>
         protected bool OirTecla(KeyEvent e)
@@ -149,6 +155,10 @@ namespace Android.Views
             public bool Handled { get; set; }
             public Keycode KeyCode { get; }
             public KeyEvent Event { get; }
+        }
+        public partial class HoverEventArgs : EventArgs
+        {
+            public bool Handled { get; set; }
         }
     }
 

@@ -147,7 +147,9 @@ namespace Android.Widget
         public CheckedTextView(Context context) : base(context) { }
         public CheckedTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public bool Checked { get; set; }
+        public Android.Content.Res.ColorStateList CheckMarkTintList { get; set; }
         public void Toggle() => Checked = !Checked;
+        public void SetCheckMarkDrawable(Android.Graphics.Drawables.Drawable d) { }
     }
 
     public partial class ImageView : View

@@ -119,8 +119,10 @@ namespace Android.Content.Res
             if (s == null) throw new NotFoundException("String resource ID #0x" + id.ToString("x"));
             return s;
         }
-        public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.Drawable(id);
+        public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.Drawable();
         public int GetIdentifier(string name, string defType, string defPackage) => Phone.IdDe("@" + defType + "/" + name);
+        /// <summary>The name the app's layout XML gives an id.</summary>
+        public string GetResourceEntryName(int resid) => Phone.NombreId(resid);
 
         public partial class Theme : Java.Lang.Object
         {
@@ -199,8 +201,6 @@ namespace Android.Graphics.Drawables
     public partial class Drawable : Java.Lang.Object
     {
         public Drawable() { }
-        public Drawable(int resId) { Recurso = resId; }
-        public int Recurso { get; }
         public ICallback Callback { get; set; }
         public partial interface ICallback { }
     }
@@ -228,13 +228,12 @@ namespace Android.Net
     /// <summary>The device is on Wi-Fi; the link itself is the loopback (see Phone.Red).</summary>
     public partial class ConnectivityManager : Java.Lang.Object
     {
-        public NetworkInfo GetNetworkInfo(ConnectivityType type) => type == ConnectivityType.Wifi ? new NetworkInfo(type, Phone.WifiConectado) : type == ConnectivityType.Mobile ? new NetworkInfo(type, false) : null;
+        public NetworkInfo GetNetworkInfo(ConnectivityType type) => type == ConnectivityType.Wifi ? new NetworkInfo(Phone.WifiConectado) : type == ConnectivityType.Mobile ? new NetworkInfo(false) : null;
     }
 
     public partial class NetworkInfo : Java.Lang.Object
     {
-        internal NetworkInfo(ConnectivityType t, bool c) { Type = t; IsConnected = c; }
-        public ConnectivityType Type { get; }
+        internal NetworkInfo(bool c) { IsConnected = c; }
         public bool IsConnected { get; }
         public bool IsRoaming => false;
     }
@@ -310,7 +309,12 @@ namespace Android
 
         public partial class Drawable
         {
-            public const int IcDialogAlert = 17301543, IcDialogInfo = 17301659;
+            public const int IcDialogAlert = 17301543, IcDialogInfo = 17301659, IcMenuCompose = 17301577, IcMenuAgenda = 17301556;
+        }
+
+        public partial class Attribute
+        {
+            public const int CheckMark = 16843016, StateEnabled = 16842910, StateChecked = 16842912, StatePressed = 16842919;
         }
     }
 }
@@ -382,7 +386,6 @@ namespace Android.Graphics
 {
     public partial class Bitmap
     {
-        public bool IsRecycled { get; private set; }
-        public void Recycle() => IsRecycled = true;
+        public void Recycle() { }
     }
 }

@@ -74,11 +74,6 @@ namespace Android.App
             public DateTime Date => new DateTime(Year, MonthOfYear + 1, DayOfMonth);
         }
     }
-
-    public partial class Activity
-    {
-        public Android.Views.IWindowManager WindowManager { get; } = new Android.Views.WindowManager();
-    }
 }
 
 namespace Android.Views
@@ -141,7 +136,7 @@ namespace Java.Lang
         static readonly Thread actual = new Thread();
         public static Thread CurrentThread() => actual;
         public IUncaughtExceptionHandler UncaughtExceptionHandler { get; set; }
-        public partial interface IUncaughtExceptionHandler { void UncaughtException(Thread t, Throwable e); }
+        public partial interface IUncaughtExceptionHandler { }
     }
 }
 

@@ -39,16 +39,27 @@ namespace aaaaaaaaaaaaaa
 
                 ((ImageView)oActivity.FindViewById(Resource.Id.save_icon_header)).Click += delegate
                 {
-                    // The header save depends on which layout is showing: the general form layouts
-                    // save the main record, and the equipment list saves equipment.
-                    switch (IDLayout)
+                    // The header save depends on the tab in front: the data page saves the main
+                    // record, the equipment pages save equipment, and the closing page saves its
+                    // notes as its own button does.
+                    switch (MainTabsRecogidasEntregas.intCurrentLayout)
                     {
                         case Resource.Layout.recogida_entrega_activity:
                         case Resource.Layout.recepcion_devolucion_activity:
+                        case Resource.Layout.RecogidaDetalles:
+                        case Resource.Layout.EntregaDetalles:
                             GuardarFichaGeneral(true);
                             break;
                         case Resource.Layout.lista_equipamientos_activity:
+                        case Resource.Layout.RecogidaEquipamiento:
+                        case Resource.Layout.RecogidaEquipamientoPropio:
+                        case Resource.Layout.EntregaEquipamiento:
+                        case Resource.Layout.EntregaEquipamientoPropio:
                             GuardarFichaEquipos(null);
+                            break;
+                        case Resource.Layout.FotoRecogidaEntrega:
+                            if (imgGuardarObservaciones.Enabled)
+                                ImgGuardarObservaciones_Click(null, null);
                             break;
                     }
                 };

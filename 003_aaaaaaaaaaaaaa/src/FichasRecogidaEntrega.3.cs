@@ -107,7 +107,7 @@ namespace aaaaaaaaaaaaaa
             SelectItemComboEvent += comboCentro_Click;
         }
 
-        /// <summary>Clears what the last pickup or delivery left in the shared (static) state, before a new one opens.</summary>
+        /// <summary>Clears what the last pickup or delivery left in the shared (static) state, before a card opens.</summary>
         public static void Limpiar()
         {
             oCliente = null;

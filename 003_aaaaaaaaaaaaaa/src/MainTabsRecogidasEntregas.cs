@@ -68,6 +68,7 @@ namespace aaaaaaaaaaaaaa
 
             if (CurrentButton == null)
             {
+                FichasRecogidaEntrega.Limpiar();
                 int intLayoutPorDefecto = Intent.GetIntExtra("intIdLayoutPorDefecto", 0);
                 CargarVistaContenido(oLayoutBoton.Keys.FirstOrDefault(b => oLayoutBoton[b] == intLayoutPorDefecto) ?? btnUno);
             }
@@ -81,8 +82,8 @@ namespace aaaaaaaaaaaaaa
             base.Finish();
         }
 
-        /// <summary>The form of the job: one per job, made on its first tab and kept for the others. Its
-        /// layout is this activity's, which the header save icon saves the general page for.</summary>
+        /// <summary>The form of the job: one per job, made on its first tab and kept for the others. The
+        /// header save icon saves the page of the tab in front (intCurrentLayout).</summary>
         private FichasRecogidaEntrega Ficha(View pView)
         {
             FichasRecogidaEntrega oFicha;

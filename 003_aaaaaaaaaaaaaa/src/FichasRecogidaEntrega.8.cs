@@ -105,11 +105,13 @@ namespace aaaaaaaaaaaaaa
                                     // Only pickups carry an expected delivery date to clear.
                                     oRow.SetField<DateTime>("FechaEntregaPrevista", DateTime.MinValue);
                                 }
-                                // Dropping the captured signature points keeps the form from
-                                // showing or saving old signatures after the Firma columns have
-                                // been set to null.
+                                // Dropping the captured signature points and images keeps the
+                                // form from showing or saving old signatures after the Firma
+                                // columns have been set to null.
                                 oPointsCliente = null;
                                 oPointsTecnico = null;
+                                firma_cliente = null;
+                                firma_tecnico = null;
                                 // The local save runs before the server save, so the reopened
                                 // state is kept on the device even if sending it fails.
                                 Global.GuardarCambiosLocalesGeneralDirecto();

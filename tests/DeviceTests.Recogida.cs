@@ -21,14 +21,18 @@ namespace Tests
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, Con(AbrirRecogida,
                 "type txtObservacion Retirados 2 extintores del garaje", "tap save_icon_header", "tap btnCerrarMainTab",
-                "tap imgActualizarIcono", "wait 4", "tap lstRecogidasEntregas 0 imgEntrarRecogidaEntrega"));
+                "tap imgActualizarIcono", "wait 4", "tap lstRecogidasEntregas 0 imgEntrarRecogidaEntrega",
+                "tap btnDos", "tap btnAgregarEquipo", "tap lstListado 0 Seleccionar", "tap Aceptar", "tap Si", "tap save_icon_header", "wait 3"));
 
             Assert.Contains("Los datos se han guardado correctamente", pantalla);
-            string ficha = pantalla.Substring(pantalla.LastIndexOf("== MainTabsRecogidasEntregas", StringComparison.Ordinal));
+            string ficha = Paso(pantalla, "tap lstRecogidasEntregas 0 imgEntrarRecogidaEntrega");
             Assert.Contains("txtCodigo                TextView \"RE26-00001\"", ficha);
             Assert.Contains("txtObservacion           EditText \"Retirados 2 extintores del garaje\"", ficha);
             Assert.DoesNotContain("Sincronizando...", ficha);
             Assert.Contains("Retirados 2 extintores del garaje", Servidor(carpeta));
+            // The header icon on the Equipos tab saves and sends the equipment just added (EXT-0003).
+            Assert.DoesNotContain("app error", pantalla);
+            Assert.Contains(Filas(carpeta, "RecogidaEquipamiento"), f => Campo(f, "IdObjRecogida") == "1" && Campo(f, "IdObjEquipamiento") == "4");
         }
 
         [Fact]
@@ -135,7 +139,9 @@ namespace Tests
                 "sign Firma de Cliente", "sign", "tap imgAcoptarFirma", "back",
                 "type txtObservacionTecnico Sin incidencias", "tap imgGuardarObservaciones", "tap btnaceptar",
                 "type etDniCliente 12345678Z", "type etNombreApellido Ana Lopez", "type etObservTecnico Retirado el extintor",
-                "tap output_equipamientos", "tap btnGuardarCierre", "wait 3"));
+                "tap output_equipamientos", "tap btnGuardarCierre", "wait 3",
+                "tap btnCerrarMainTab", "back", "tap list 4 entrar", "tap btnCancelarFechas",
+                "tap btnCuatro", "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierre", "wait 3"));
 
             Assert.Contains("toast: Las observaciones de la recogida se ha guardado correctamente", pantalla);
             Assert.Contains("txtTexto2                TextView \"Total:0 Recogidos:0 Entregados:0\"", Tras(pantalla, "tap output_equipamientos"));
@@ -147,6 +153,12 @@ namespace Tests
             Assert.Equal("Retirado el extintor", Campo(recogida, "observaciontecnico"));
             Assert.StartsWith("iVBOR", Campo(recogida, "firma"));
             Assert.StartsWith("iVBOR", Campo(recogida, "firmacliente"));
+            // The next card of the run, the delivery, is signed by the technician alone and closes.
+            Assert.Contains("toast: El cierre de la entrega se ha guardado correctamente", pantalla);
+            XElement entrega = Filas(carpeta, "Entrega").Single(f => Campo(f, "codigo") == "EN26-00001");
+            Assert.Equal("1", Campo(entrega, "cerrada"));
+            Assert.StartsWith("iVBOR", Campo(entrega, "firma"));
+            Assert.Equal("", Campo(entrega, "firmacliente"));
         }
 
         [Fact]
@@ -155,12 +167,23 @@ namespace Tests
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, Con(AbrirRecogida,
                 "tap btnCuatro", "type etDniCliente 12345678Z", "tap btnGuardarCierre", "wait 1",
-                "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierre", "wait 3",
-                "tap btnUno", "tap btnReAbrir", "tap btnAceptarConfirmacion", "wait 3"));
+                "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "back",
+                "sign Firma de Cliente", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierre", "wait 3",
+                "tap btnUno", "tap btnReAbrir", "tap btnAceptarConfirmacion", "wait 3",
+                "tap btnCuatro", "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierre", "wait 3"));
 
             Assert.Contains("toast: La firma del técnico no puede estar vacia", pantalla);
             Assert.DoesNotContain("se ha guardado correctamente", Paso(pantalla, "wait 1"));
             Assert.Contains("toast: El cierre de la recogida se ha guardado correctamente", pantalla);
+            // Closed again after the reopen with the technician's signature alone: the client's from before is not stored.
+            Assert.Contains("toast: El cierre de la recogida se ha guardado correctamente", Tras(pantalla, "tap btnAceptarConfirmacion"));
+            XElement recerrada = Filas(carpeta, "Recogida").Single(f => Campo(f, "codigo") == "RE26-00001");
+            Assert.Equal("1", Campo(recerrada, "cerrada"));
+            Assert.StartsWith("iVBOR", Campo(recerrada, "firma"));
+            Assert.Equal("", Campo(recerrada, "firmacliente"));
+
+            // Reopened again in a new session: what the server holds is the reopen's.
+            pantalla = UsarEn(carpeta, Con(AbrirRecogida, "tap btnUno", "tap btnReAbrir", "tap btnAceptarConfirmacion", "wait 3"));
             Assert.Contains("Estado: Finalizado por el técnico", Paso(pantalla, "tap btnUno"));
             Assert.Contains("toast: La recogida se re abrio correctamente", Paso(pantalla, "tap btnAceptarConfirmacion"));
             XElement recogida = Filas(carpeta, "Recogida").Single(f => Campo(f, "codigo") == "RE26-00001");

@@ -520,11 +520,20 @@ namespace aaaaaaaaaaaaaa
         #endregion
 
         /// <summary>Opens the equipment form on the equipment tapped (_idequipo).</summary>
-        private void AbrirFichaEquipo() => oActivity.RunOnUiThread(() => AgregarEquipo(_idequipo));
+        private void AbrirFichaEquipo()
+        {
+            oActivity.RunOnUiThread(() => AgregarEquipo(_idequipo));
+        }
 
-        private void OnEliminarEquipo(object sender, EventArgs e) => clickQuitarEquipo(sender, e);
+        private void OnEliminarEquipo(object sender, EventArgs e)
+        {
+            clickQuitarEquipo(sender, e);
+        }
 
-        private void OnIconoEquipoClick(object sender, EventArgs e) => FotoEquipo_Click(sender, e);
+        private void OnIconoEquipoClick(object sender, EventArgs e)
+        {
+            FotoEquipo_Click(sender, e);
+        }
 
         /// <summary>
         /// On an editable order a long press selects the equipment and modifies it as

@@ -709,7 +709,10 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>Opens the detail of the equipment of the row (its anomalies).</summary>
-        void EditarEquipo(object sender, EventArgs e) => SeleccionarAnomaliasEquipo((int)((ListadoEventArgs)e).Parameter);
+        void EditarEquipo(object sender, EventArgs e)
+        {
+            SeleccionarAnomaliasEquipo((int)((ListadoEventArgs)e).Parameter);
+        }
 
         /// <summary>Selects the equipment of the row, then takes it out of the job as btnQuitarEquipo does
         /// (its warehouse and workshop checks, then the confirmation).</summary>
@@ -726,11 +729,20 @@ namespace aaaaaaaaaaaaaa
             clickQuitarEquipo(sender, e);
         }
 
-        void IconoEquipoClick(object sender, EventArgs e) => SeleccionarAnomaliasEquipo((int)((ListadoEventArgs)e).Parameter);
+        void IconoEquipoClick(object sender, EventArgs e)
+        {
+            SeleccionarAnomaliasEquipo((int)((ListadoEventArgs)e).Parameter);
+        }
 
-        void EstablecerValorEquipo(object sender, EventArgs e) => bHayCambiosFichaEquipos = true;
+        void EstablecerValorEquipo(object sender, EventArgs e)
+        {
+            bHayCambiosFichaEquipos = true;
+        }
 
-        void LstEquipos_ItemClick(object sender, AdapterView.ItemClickEventArgs e) => oEquiposAdapter.SetSelectedItem(e.Position);
+        void LstEquipos_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
+        {
+            oEquiposAdapter.SetSelectedItem(e.Position);
+        }
 
         void LstEquipos_ItemLongClick(object sender, AdapterView.ItemLongClickEventArgs e)
         {

@@ -15,7 +15,10 @@ namespace aaaaaaaaaaaaaa
 {
 	public partial class FichasRecogidaEntrega
 	{
-	    FichasRecogidaEntrega ivi => this;
+	    FichasRecogidaEntrega ivi
+	    {
+	        get { return this; }
+	    }
 	    TextView etObservTecnico, etObservCliente, dtNombreApellido, dtDniCliente, txtFechaCierre;
 	    FlatUI.FlatButton btnGuardarCierre, btn_limpiar_firma, btn_limpiar_firma_cliente;
 	    Button imgGuardarObservaciones;

@@ -632,6 +632,9 @@ namespace aaaaaaaaaaaaaa
 		}
 
         /// <summary>The closing page of the pickup or delivery (ViewFichaRecogidaEntrega).</summary>
-        public void CargarFichaCierreRecogidaEntrega(View OldView) => ViewFichaRecogidaEntrega(OldView);
+        public void CargarFichaCierreRecogidaEntrega(View OldView)
+        {
+            ViewFichaRecogidaEntrega(OldView);
+        }
 	}
 }

@@ -16,10 +16,19 @@ namespace aaaaaaaaaaaaaa
     {
         bool bGuardandoRegistro = false;
         DataRow drRecogidaEntrega = null;
-        DataTable dtRecogidaEntrega => tipoTrabajo == 1 ? oRecogidaNE.GetDataTable() : oEntregaNE.GetDataTable();
+        DataTable dtRecogidaEntrega
+        {
+            get { return tipoTrabajo == 1 ? oRecogidaNE.GetDataTable() : oEntregaNE.GetDataTable(); }
+        }
         // The dates the form shows (loaded or picked) are the ones saved.
-        DateTime fecha_prevista => fecha_prevista_aux;
-        DateTime fecha_prevista_fin => fecha_prevista_fin_aux;
+        DateTime fecha_prevista
+        {
+            get { return fecha_prevista_aux; }
+        }
+        DateTime fecha_prevista_fin
+        {
+            get { return fecha_prevista_fin_aux; }
+        }
         ConfigNE oConfigNE = new ConfigNE();
         PlanificacionTrabajoTecnicoNE oPlanificacionTrabajoTecnicoNE = new PlanificacionTrabajoTecnicoNE();
         string codigo_recogida_entrega = "";

@@ -709,10 +709,16 @@ namespace aaaaaaaaaaaaaa
     }
 
         /// <summary>The data page of the pickup or delivery: the general form (Instanciar).</summary>
-        public void CargarFichaDatosRecogidaEntrega(View OldView) => Instanciar(OldView);
+        public void CargarFichaDatosRecogidaEntrega(View OldView)
+        {
+            Instanciar(OldView);
+        }
 
         /// <summary>Saves the general form of the pickup or delivery.</summary>
-        public void GuardarEvento(object sender, EventArgs ev) => GuardarFichaGeneral(true);
+        public void GuardarEvento(object sender, EventArgs ev)
+        {
+            GuardarFichaGeneral(true);
+        }
 
         /// <summary>
         /// Reopens a closed pickup or delivery as RegenerarRecogida does: after its confirmation the

@@ -1740,6 +1740,24 @@ public sealed class GestorArchivos
                                     }
                                     valueDiff = ComprobarNulos(valueDiff, false);
 
+                                    // An Added row of the changes file that the data set no longer
+                                    // holds (removed before it was uploaded) is taken out of it.
+                                    foreach (DataTable tabla in _archivocambios.Ds.Tables)
+                                    {
+                                        if (_archivodat.Ds.Tables.Contains(tabla.TableName))
+                                        {
+                                            DataTable dtActualizar = _archivodat.Ds.Tables[tabla.TableName];
+                                            var modifyRow = tabla.AsEnumerable2().Where(x => x.RowState == DataRowState.Added).ToArray();
+                                            foreach (var row in modifyRow)
+                                            {
+                                                if (!dtActualizar.Rows.Contains(row["IdObjeto"]))
+                                                {
+                                                    tabla.Rows.Remove(row);
+                                                }
+                                            }
+                                        }
+                                    }
+
                                     try
                                     {
 

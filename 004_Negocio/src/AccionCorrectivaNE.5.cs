@@ -507,10 +507,10 @@ namespace Negocio
                     DataRow dataRowOT = GetAccionCorrectiva(pIdObjAccionCorrectiva);
                     int idObjeto = dataRow.Field<int>("IdObjeto");
 
-                    // A new sync id is set, then AcceptChanges, then Delete, so the row reaches
-                    // the Deleted state carrying the fresh id; also a link not uploaded yet
-                    // (Added): the changes file already holds it, and only a deleted row takes it
-                    // out of there before the next upload.
+                    // A new sync id is set, then AcceptChanges, then Delete. This ensures an
+                    // existing row reaches the Deleted state carrying the fresh id. An Added row
+                    // is just detached.
+                    if (dataRow.RowState != DataRowState.Added)
                     {
                         if (dtAccionCorrectivaEquipamientos.Columns.Contains("id_sincro"))
                         {
@@ -606,9 +606,9 @@ namespace Negocio
                     if (dataRow != null)
                     {
                         int idObjeto = dataRow.Field<int>("IdObjeto");
-                        // The row gets a new sync id and is accepted, so Delete marks it Deleted
-                        // with that id; also a material not uploaded yet (Added): the changes file
-                        // already holds it, and only a deleted row takes it out of there.
+                        // An existing row gets a new sync id and is accepted, so Delete marks it
+                        // Deleted with that id. An Added row is detached with no sync trace.
+                        if (dataRow.RowState != DataRowState.Added)
                         {
                             if (dtAccionCorrectivaMaterial.Columns.Contains("id_sincro"))
                             {
@@ -830,8 +830,7 @@ namespace Negocio
 
                     /* Detalle tiempos de trabajo */
 
-                    // Also an entry not uploaded yet (Added): the changes file already holds it, and
-                    // only a deleted row takes it out of there before the next upload.
+                    if (dataRow.RowState != DataRowState.Added)
                     {
                         if (dtAccionCorrectivaTiempo.Columns.Contains("id_sincro"))
                         {

@@ -592,8 +592,8 @@ namespace Negocio
         }
 
         /// <summary>
-        /// Deletes a photo row. The row is kept as Deleted so the deletion can be sent; also a photo
-        /// not uploaded yet (Added), whose insert the changes file already holds.
+        /// Deletes a photo row. An unsynced row (Added) disappears from the table. A synced row is
+        /// kept as Deleted so the deletion can be sent.
         /// </summary>
         public void QuitarImagen(int pIdAccionCorrectivaImagen)
         {
@@ -603,10 +603,11 @@ namespace Negocio
                 DataRow dRowAccionCorrectivaImagen = dtAccionCorrectivaImagen.Rows.Find(pIdAccionCorrectivaImagen);
                 if (dRowAccionCorrectivaImagen != null)
                 {
+                    if (dRowAccionCorrectivaImagen.RowState != DataRowState.Added)
                     {
                         if (dtAccionCorrectivaImagen.Columns.Contains("id_sincro"))
                         {
-                            // The row gets a new sync id, and AcceptChanges makes it the
+                            // A synced row gets a new sync id, and AcceptChanges makes it the
                             // original version before the row is deleted.
                             dRowAccionCorrectivaImagen["id_sincro"] = Guid.NewGuid();
                         }

@@ -18,8 +18,7 @@ namespace aaaaaaaaaaaaaa
 
         public static DateTimeOffset? GetFechaUltimaSincronizacionZonaRevision() => Negocio.Global.GetFechaUltimaSincronizacionZonaRevision();
 
-        /// <summary>Runs after a list's layout pass; the device lays nothing out (GlobalLayout is never
-        /// raised there), so there is no scroll position to restore.</summary>
+        /// <summary>Runs after a list's layout pass. Restores no scroll position.</summary>
         public static void OnGlobalLayoutWithPosition(object sender, EventArgs e) { }
 
         /// <summary>A pointer over an icon: it goes on to the icon, like a touch (TouchIcon).</summary>

@@ -10,18 +10,30 @@ namespace aaaaaaaaaaaaaa
     /// </summary>
     public static partial class Global
     {
-        public static string GenerarIDSincroAlta(DataRow pFila) => Negocio.Global.GenerarIDSincroAlta(pFila);
+        public static string GenerarIDSincroAlta(DataRow pFila)
+        {
+            return Negocio.Global.GenerarIDSincroAlta(pFila);
+        }
 
         /// <summary>A modified row gets a new sync id on its first change since the last sync; the
         /// other arguments the screens pass change nothing in that.</summary>
-        public static string GenerarIDSincroModificacion(DataRow pFila, bool pMarca = false, string pTexto = "") => Negocio.Global.GenerarIDSincroModificacion(pFila);
+        public static string GenerarIDSincroModificacion(DataRow pFila, bool pMarca = false, string pTexto = "")
+        {
+            return Negocio.Global.GenerarIDSincroModificacion(pFila);
+        }
 
-        public static DateTimeOffset? GetFechaUltimaSincronizacionZonaRevision() => Negocio.Global.GetFechaUltimaSincronizacionZonaRevision();
+        public static DateTimeOffset? GetFechaUltimaSincronizacionZonaRevision()
+        {
+            return Negocio.Global.GetFechaUltimaSincronizacionZonaRevision();
+        }
 
         /// <summary>Runs after a list's layout pass. Restores no scroll position.</summary>
         public static void OnGlobalLayoutWithPosition(object sender, EventArgs e) { }
 
         /// <summary>A pointer over an icon: it goes on to the icon, like a touch (TouchIcon).</summary>
-        public static void HoverIcon(object sender, View.HoverEventArgs e) => e.Handled = false;
+        public static void HoverIcon(object sender, View.HoverEventArgs e)
+        {
+            e.Handled = false;
+        }
     }
 }

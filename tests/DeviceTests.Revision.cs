@@ -29,6 +29,8 @@ namespace Tests
             Assert.Contains("<idObjEquipamiento>1</idObjEquipamiento>", fila);
             Assert.Contains("<aprobado>1</aprobado>", fila);
             Assert.Contains("<aprobado>0</aprobado>", Fila(servidor, "ResultadoRevision", "<valorrevision>Defectuoso</valorrevision>"));
+            // The server keeps the defect as an anomaly: it is listed after the next login.
+            Assert.Contains("Extintor - EST - Estado general: Defectuoso | Equipos: 1", UsarEn(carpeta, Con(AbrirRevision, "tap btnAnomalias", "pick lsListaDetalleRevision 1")));
         }
     }
 }

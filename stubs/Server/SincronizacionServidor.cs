@@ -2,7 +2,8 @@
 // sends back. New rows get server ids (and documents their codes); the answer repeats each of
 // them with IdCliente = the client's id and IdServer = the new one, which is how the app finds
 // and renumbers its rows, and the returns DataSet carries the codes (DataService.ActualizarRetornos).
-// The planned revisions follow the pre-close that reaches their Revision rows.
+// The planned revisions follow the pre-close that reaches their Revision rows, and the anomalies
+// the approval of the results that reach it.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -101,6 +102,7 @@ namespace Negocio.WebReference
                         && mapa.TryGetValue((c.ColumnName.Substring(5).TrimStart('_').ToLower(), AlmacenServidor.Clave(rs[c])), out object id))
                         rs[c] = Convert.ChangeType(id, c.DataType);
             PreCierres(tocadas);
+            Anomalias(tocadas);
             Previsiones();
             return eco;
         }
@@ -175,6 +177,63 @@ namespace Negocio.WebReference
                         }
                 }
             }
+        }
+
+        /// <summary>
+        /// The anomalies of the ResultadoRevision rows changed, which the app records on the device
+        /// and never sends (ZonaDetalleAnomalia, ResultadoRevisionAnomalia): a result not approved
+        /// (aprobado 0) has a row in each, keyed by the result's id; an approved one has none.
+        /// </summary>
+        static void Anomalias(List<DataRow> tocadas)
+        {
+            DataSet ds = AlmacenServidor.Ds;
+            foreach (DataRow r in tocadas.Where(x => x.RowState != DataRowState.Deleted && x.Table.TableName == "ResultadoRevision" && x["aprobado"] != DBNull.Value))
+            {
+                bool aprobado = Convert.ToInt32(r["aprobado"]) != 0;
+                Dictionary<string, object> valores = aprobado ? null : Anomalia(r);
+                foreach (DataTable t in new[] { ds.Tables["ZonaDetalleAnomalia"], ds.Tables["ResultadoRevisionAnomalia"] })
+                {
+                    DataRow a = t.Rows.Find(r["IdObjeto"]);
+                    if (aprobado ? a == null : a != null || valores == null)
+                        continue;
+                    if (aprobado)
+                        a.Delete();
+                    else
+                    {
+                        a = t.NewRow();
+                        foreach (var v in valores.Where(v => t.Columns.Contains(v.Key)))
+                            a[v.Key] = v.Value == DBNull.Value ? v.Value : Convert.ChangeType(v.Value, t.Columns[v.Key].DataType);
+                        t.Rows.Add(a);
+                    }
+                    AlmacenServidor.MarcarCambio(t.TableName, r["IdObjeto"], aprobado);
+                }
+            }
+        }
+
+        /// <summary>A result's anomaly as ZonaDetalleAnomaliaNE.AgregarAnomalia fills it (the system is
+        /// the equipment type's parent, or the type); null when the store lacks its equipment,
+        /// attribute, revision or zone.</summary>
+        static Dictionary<string, object> Anomalia(DataRow r)
+        {
+            DataSet ds = AlmacenServidor.Ds;
+            DataRow equipo = ds.Tables["Equipamiento"].Rows.Find(r["idObjEquipamiento"]), atributo = ds.Tables["AtributoRevision"].Rows.Find(r["idObjAtributoRevision"]);
+            DataRow revision = ds.Tables["Revision"].Rows.Find(r["idObjRevision"]), tipo = equipo == null ? null : ds.Tables["TipoEquipamiento"].Rows.Find(equipo["IdObjTipoEquipamiento"]);
+            DataRow zona = equipo == null ? null : ds.Tables["Zona"].Rows.Find(equipo["IdObjZona_Centro"]);
+            if (atributo == null || revision == null || tipo == null || zona == null)
+                return null;
+            DataRow sistema = ds.Tables["TipoEquipamiento"].Rows.Find(tipo["IdObjTipoEquipamiento_Padre"]) ?? tipo;
+            DataRow plan = ds.Tables["RevisionPlanificadaTecnico"].AsEnumerable().FirstOrDefault(p => p.RowState != DataRowState.Deleted && p["codigo"] as string == revision["codigo"] as string);
+            DataRow periodicidad = plan == null ? null : ds.Tables["Periodicidad"].Rows.Find(plan["IdObjPeriodicidad"]);
+            return new Dictionary<string, object> {
+                { "IdObjeto", r["IdObjeto"] }, { "IdCliente", r["IdObjeto"] }, { "IdServer", r["IdObjeto"] }, { "IdObjResultadoRevision", r["IdObjeto"] },
+                { "IdObjEquipamiento", equipo["IdObjeto"] }, { "IdObjAtributoRevision", atributo["IdObjeto"] }, { "IdObjRevision", revision["IdObjeto"] },
+                { "CodigoRevision", revision["codigo"] }, { "CodigoCorrectivo", "" }, { "Atributo", atributo["codigo"] + " - " + atributo["descripcion"] },
+                { "ValorRevision", r["valorrevision"] as string ?? "" }, { "Resuelta", 0 }, { "resuelto", 0 },
+                { "IdObjZona", zona["IdObjeto"] }, { "EsZona", 1 }, { "Zona", zona["descripcion"] }, { "IdObjCentro", zona["idobjcentro"] },
+                { "Sistema", sistema["descripcion"] }, { "TipoEquipamientoHijo", tipo["descripcion"] }, { "IdObjTipoEquipamientoHijo", tipo["IdObjeto"] },
+                { "IdObjTipoEquipamientoSistema", Convert.ToString(sistema["sistemaheredable"]) == "1" ? sistema["IdObjeto"] : tipo["IdObjeto"] },
+                { "Periodicidad", periodicidad?["descripcion"] ?? "" }, { "IdObjPeriodicidad", plan?["IdObjPeriodicidad"] ?? 0 },
+                { "IdObjGrupoEquipamiento", equipo["IdObjGrupoEquipamiento"] } };
         }
 
         /// <summary>The store's table for a table of changes: made from it when the store has none,

@@ -24,6 +24,17 @@ namespace Tests
         }
 
         [Fact]
+        public void UnTiempoGeneralLlegaAlServidorConUnaSolaCabecera_YSeListaTrasEntrarDeNuevo()
+        {
+            string carpeta = NuevaCarpeta();
+            UsarEn(carpeta, Con(Entrar, "tap btnMenuTrabajoPorHoras", "tap btnNuevoTiempo", "tap optDuracion", "type txtDuracionTiempoTrabajo 60",
+                "pick cmbTipoTrabajo 1", "pick cmbOtroTipoTrabajo1 1", "tap btnContinuar"));
+
+            Assert.Contains("| Juan Perez | 01:00 | Entrada Manual", UsarEn(carpeta, Con(Entrar, "tap btnMenuTrabajoPorHoras")));
+            Assert.Single(Filas(carpeta, "RegistroTiempoTrabajo"));
+        }
+
+        [Fact]
         public void TrasSincronizarElFiltroDejaLosTrabajosDelEstadoElegido_TodasLosDevuelveEnOrdenDeFecha_YUnaPulsacionLargaAbreUno()
         {
             string pantalla = Usar(Con(Entrar, "tap imgActualizarTodoIcono", "wait 3",

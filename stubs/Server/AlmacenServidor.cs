@@ -2,8 +2,9 @@
 // starting data (ServidorDatos.xml, beside this assembly); every change is written to the store
 // folder named by the setting TECNICOS_SERVER_DIR (by default a folder in this machine's temp
 // folder), which later runs load instead. Tables are named as the app's entities, key IdObjeto.
-// Besides the app's tables it keeps ServidorCambio (when each row was last changed or deleted)
-// and ServidorDispositivo (each device's token and last sync); the data file adds its sales orders
+// Besides the app's tables it keeps ServidorCambio (when each row was last changed or deleted),
+// ServidorDispositivo (each device's token and last sync) and ServidorPaquete (the server ids each
+// package of changes gave its new rows without id_sincro); the data file adds its sales orders
 // (ServidorPedido, ServidorPedidoLinea), which the app only asks about.
 using System;
 using System.Collections.Generic;
@@ -16,7 +17,7 @@ namespace Negocio.WebReference
     internal static class AlmacenServidor
     {
         public const string ARCHIVO = "ServidorDatos.xml";
-        const string CAMBIOS = "ServidorCambio", DISPOSITIVOS = "ServidorDispositivo";
+        const string CAMBIOS = "ServidorCambio", DISPOSITIVOS = "ServidorDispositivo", PAQUETES = "ServidorPaquete";
         public static readonly object LOCK = new object();
         static DataSet _ds;
         static string _carpeta;
@@ -70,9 +71,17 @@ namespace Negocio.WebReference
                 d.Columns.Add("Token", typeof(string));
                 d.Columns.Add("FechaUltimaSincronizacion", typeof(DateTime)).DateTimeMode = DataSetDateTime.Utc;
             }
+            if (!ds.Tables.Contains(PAQUETES))
+            {
+                DataTable p = ds.Tables.Add(PAQUETES);
+                foreach (string c in new[] { "Paquete", "Tabla", "IdCliente", "IdObjeto" })
+                    p.Columns.Add(c, typeof(string));
+            }
             foreach (DataTable t in ds.Tables)
             {
-                if (t.TableName == CAMBIOS)
+                if (t.TableName == PAQUETES)
+                    t.PrimaryKey = new[] { t.Columns["Paquete"], t.Columns["Tabla"], t.Columns["IdCliente"] };
+                else if (t.TableName == CAMBIOS)
                     t.PrimaryKey = new[] { t.Columns["Tabla"], t.Columns["IdObjeto"] };
                 else if (t.TableName == DISPOSITIVOS)
                     t.PrimaryKey = new[] { t.Columns["IdDispositivo"] };
@@ -146,6 +155,18 @@ namespace Negocio.WebReference
             DataRow c = t.Rows.Find(new object[] { tabla, Clave(id) }) ?? t.Rows.Add(tabla, Clave(id));
             c["Fecha"] = DateTime.UtcNow;
             c["Eliminado"] = eliminado;
+        }
+
+        /// <summary>The server id a package gave a client's new row of a table (null when it gave none);
+        /// with idServer, records it.</summary>
+        public static string IdPaquete(string paquete, string tabla, string idCliente, object idServer = null)
+        {
+            if (string.IsNullOrEmpty(paquete))
+                return null;
+            DataTable t = Ds.Tables[PAQUETES];
+            if (idServer != null)
+                t.Rows.Add(paquete, tabla, idCliente, Clave(idServer));
+            return t.Rows.Find(new object[] { paquete, tabla, idCliente })?["IdObjeto"] as string;
         }
 
         /// <summary>Ids of the rows of a table deleted after a date.</summary>

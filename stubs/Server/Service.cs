@@ -72,6 +72,8 @@ namespace Negocio.WebReference
 
         static DateTime Fecha(string o) => DateTimeOffset.TryParse(o, out DateTimeOffset d) ? d.UtcDateTime : DateTime.MinValue;
         static string FechaO(DateTime utc) => new DateTimeOffset(utc).ToString("o");
+        /// <summary>The package's id: a package sent again (the app keeps it until a sync confirms it) comes with the same one.</summary>
+        static string Paquete(string gui) => gui?.Split(new[] { "##" }, StringSplitOptions.None)[0].Trim();
         static string Dispositivo(string gui) => gui == null ? "" : (gui.Split(new[] { "##" }, StringSplitOptions.None).Skip(1).FirstOrDefault() ?? "");
 
         /// <summary>The technician's general tables: all but the zone ones, and the equipment (sent as EquipamientoGeneral).</summary>
@@ -133,7 +135,7 @@ namespace Negocio.WebReference
                     return null;
                 dsRevision = new DataSet("Retornos");
                 var nuevas = new List<DataRow>();
-                DataSet eco = SincronizacionServidor.Aplicar(DeA(bytes), dsRevision, nuevas);
+                DataSet eco = SincronizacionServidor.Aplicar(DeA(bytes), dsRevision, nuevas, Paquete(gui));
                 DateTime ahora = DateTime.UtcNow;
                 DataSet datos;
                 if (!string.IsNullOrEmpty(codigoRevision) || idZona != 0)
@@ -182,9 +184,9 @@ namespace Negocio.WebReference
         }
 
         /// <summary>
-        /// Applies the client's changes [A] and answers [A] with the tables asked for: each one's
-        /// rows changed since its date (every row without a date), with TablaSincronizar and
-        /// RegistroEliminado (rows deleted since).
+        /// Applies the client's changes [A] and answers [A] with the echo of its new rows and the
+        /// tables asked for: each one's rows changed since its date (every row without a date), with
+        /// TablaSincronizar and RegistroEliminado (rows deleted since).
         /// </summary>
         public byte[] SincronizarAndroidBinarioTablas3(byte[] bytes, TableSyncro[] tablas, string usuario, string password, DateTime fechaDesde, DateTime fechaHasta, bool completa, ref string mensaje, bool validarUsuario, ref DataSet dsRevision, string gui, ref string mensajeprivoLor)
         {
@@ -195,7 +197,7 @@ namespace Negocio.WebReference
                     return null;
                 dsRevision = new DataSet("Retornos");
                 var nuevas = new List<DataRow>();
-                SincronizacionServidor.Aplicar(DeA(bytes), dsRevision, nuevas);
+                DataSet eco = SincronizacionServidor.Aplicar(DeA(bytes), dsRevision, nuevas, Paquete(gui));
                 var fechas = new Dictionary<string, DateTime>();
                 foreach (TableSyncro t in tablas ?? new TableSyncro[0])
                     if (AlmacenServidor.Ds.Tables.Contains(SincronizacionServidor.NombreServidor(t.NombreTabla)))
@@ -206,6 +208,7 @@ namespace Negocio.WebReference
                 DataSet datos = SincronizacionServidor.Leer(pedidas, t => fechas[t.TableName], SincronizacionServidor.DelTecnico((int)tecnico["IdObjTecnico"]), nuevas);
                 if (tablas != null && tablas.Any(t => t.NombreTabla == "RegistroEliminado"))
                     datos.Tables.Add(SincronizacionServidor.Eliminados(pedidas, t => fechas[t.TableName]));
+                Unir(datos, eco);
                 if (tablas != null && tablas.Any(t => t.NombreTabla == "EquipamientoGeneral"))
                     ComoGeneral(datos);
                 AlmacenServidor.Guardar();

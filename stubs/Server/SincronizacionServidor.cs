@@ -23,10 +23,11 @@ namespace Negocio.WebReference
             { "GastoActividad", "GA" }, { "ParteDiarioAsistencia", "PD" }, { "Aviso", "AV" }, { "Revision", "" } };
 
         /// <summary>
-        /// Applies inserts, updates and deletes. Returns the echo of the new rows; fills retornos
-        /// (when given) with one table per new document; adds the new store rows to nuevas.
+        /// Applies inserts, updates and deletes of a package (paquete: its id). Returns the echo of the
+        /// new rows; fills retornos (when given) with one table per new document; adds the new store
+        /// rows to nuevas.
         /// </summary>
-        public static DataSet Aplicar(DataSet cambios, DataSet retornos, List<DataRow> nuevas)
+        public static DataSet Aplicar(DataSet cambios, DataSet retornos, List<DataRow> nuevas, string paquete)
         {
             DataSet eco = new DataSet("Servidor");
             var mapa = new Dictionary<(string, string), object>();
@@ -63,9 +64,11 @@ namespace Negocio.WebReference
                         AlmacenServidor.MarcarCambio(ts.TableName, idCliente, false);
                         continue;
                     }
-                    // A row the server does not have yet; a package sent again keeps its first id.
+                    // A row the server does not have yet; a package sent again keeps its first id
+                    // (found by the row's id_sincro or, for a row without one, by the package's id).
                     string sincro = tc.Columns.Contains("id_sincro") && ts.Columns.Contains("id_sincro") ? r["id_sincro"] as string : null;
-                    rs = string.IsNullOrEmpty(sincro) ? null : ts.AsEnumerable().FirstOrDefault(x => x.RowState != DataRowState.Deleted && x["id_sincro"] as string == sincro);
+                    string paqueteFila = string.IsNullOrEmpty(sincro) ? paquete : null, previo = AlmacenServidor.IdPaquete(paqueteFila, ts.TableName, idCliente);
+                    rs = previo != null ? ts.Rows.Find(previo) : string.IsNullOrEmpty(sincro) ? null : ts.AsEnumerable().FirstOrDefault(x => x.RowState != DataRowState.Deleted && x["id_sincro"] as string == sincro);
                     if (rs == null)
                     {
                         rs = ts.NewRow();
@@ -78,6 +81,7 @@ namespace Negocio.WebReference
                         tocadas.Add(rs);
                         nuevas?.Add(rs);
                         AlmacenServidor.MarcarCambio(ts.TableName, nuevo, false);
+                        AlmacenServidor.IdPaquete(paqueteFila, ts.TableName, idCliente, nuevo);
                         Retorno(ts, rs, nuevo, retornos);
                     }
                     object idServer = rs["IdObjeto"];

@@ -37,10 +37,12 @@ namespace Device
                     s.AppendLine("  menu: " + string.Join(" | ", a.MenuOpciones.Visibles.Select(Opcion)));
             }
             // The dialogs over this activity, then those left open over the activities below it
-            // (the finger reaches them too).
-            foreach (Dialog d in Phone.Dialogos.Where(Phone.SobreActual))
+            // (the finger reaches them too), as they stand while the app's tasks open and close dialogs.
+            Dialog[] dialogos;
+            lock (Phone.Dialogos) dialogos = Phone.Dialogos.ToArray();
+            foreach (Dialog d in dialogos.Where(Phone.SobreActual))
                 Dialogo(s, d, null);
-            foreach (Dialog d in Phone.Dialogos.Where(d => !Phone.SobreActual(d)))
+            foreach (Dialog d in dialogos.Where(d => !Phone.SobreActual(d)))
                 Dialogo(s, d, d.Context.GetType().Name);
             if (Phone.SubMenuAbierto != null)
             {

@@ -209,11 +209,11 @@ namespace Android.App
             if (!creado) { creado = true; OnCreate(null); }
             if (IsShowing) return;
             OnStart();
-            Phone.Dialogos.Add(this);
+            lock (Phone.Dialogos) Phone.Dialogos.Add(this);
         }
         public virtual void Dismiss()
         {
-            if (!Phone.Dialogos.Remove(this)) return;
+            lock (Phone.Dialogos) if (!Phone.Dialogos.Remove(this)) return;
             OnStop();
             DismissEvent?.Invoke(this, EventArgs.Empty);
             oyenteCierre?.OnDismiss(this);
@@ -224,7 +224,7 @@ namespace Android.App
             oyenteCancelar?.OnCancel(this);
             Dismiss();
         }
-        public virtual void Hide() => Phone.Dialogos.Remove(this);
+        public virtual void Hide() { lock (Phone.Dialogos) Phone.Dialogos.Remove(this); }
         public virtual void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => oyenteCierre = listener;
         public virtual void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => oyenteCancelar = listener;
     }

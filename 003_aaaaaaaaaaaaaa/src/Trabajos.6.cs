@@ -283,15 +283,16 @@ namespace aaaaaaaaaaaaaa
         private bool actconrev;
 
         /// <summary>A push asked for the jobs: the given load (GetTrabajos) runs until it ends or
-        /// the push's token cancels it; then the server sync runs as the other overload's
-        /// (FirebaseSync), unless one is running, and its end reloads the jobs (FinLlamadaSincronizacion).</summary>
+        /// the push's token cancels it; then, unless a sync is running, the other overload syncs
+        /// everything (its progress dialog, the inspection service, the server, FinSincronizar), and
+        /// the server sync's end reloads the jobs (FinLlamadaSincronizacion).</summary>
         public async void SincronizarTodo(Task pCarga, System.Threading.CancellationTokenSource pSource, System.Threading.CancellationToken pToken, bool todo, bool pSincroAutomatica)
         {
             try
             {
                 await pCarga.WaitAsync(pToken);
                 if (!Querys.bSincronizando)
-                    await FirebaseSync("", "Iniciando sincronización con el servidor ...");
+                    SincronizarTodo("", 1d, oEstadosRevisionAnterior, "", true, pSincroAutomatica);
             }
             catch (OperationCanceledException)
             {

@@ -11,27 +11,18 @@ namespace Tests
     public class DeviceTestsTrabajos
     {
         [Fact]
-        public void UnTiempoImputadoSinConexion_LlegaAlServidorEnLaSiguienteEntradaConConexion()
-        {
-            string carpeta = NuevaCarpeta();
-            UsarEn(carpeta, Entrar);
-            UsarEn(carpeta, Con(Con(new[] { "wifi off" }, AbrirRevision), "tap btnRegistroTiempos", "tap btnNuevoTiempo", "tap optDuracion",
-                "type txtDuracionTiempoTrabajo 45", "pick cmbTipoTrabajo 1", "tap btnContinuar", "back"));
-            Assert.DoesNotContain("<duracion>45</duracion>", Servidor(carpeta));
-
-            UsarEn(carpeta, Entrar);
-            Assert.Contains("<duracion>45</duracion>", Servidor(carpeta));
-        }
-
-        [Fact]
-        public void UnTiempoGeneralLlegaAlServidorConUnaSolaCabecera_YSeListaTrasEntrarDeNuevo()
+        public void UnTiempoGeneralYOtroImputadoSinConexion_LleganAlServidorEnLaSiguienteEntradaConConexion_YElGeneralSeLista()
         {
             string carpeta = NuevaCarpeta();
             UsarEn(carpeta, Con(Entrar, "tap btnMenuTrabajoPorHoras", "tap btnNuevoTiempo", "tap optDuracion", "type txtDuracionTiempoTrabajo 60",
                 "pick cmbTipoTrabajo 1", "pick cmbOtroTipoTrabajo1 1", "tap btnContinuar"));
+            UsarEn(carpeta, Con(Con(new[] { "wifi off" }, AbrirRevision), "tap btnRegistroTiempos", "tap btnNuevoTiempo", "tap optDuracion",
+                "type txtDuracionTiempoTrabajo 45", "pick cmbTipoTrabajo 1", "tap btnContinuar", "back"));
+            Assert.DoesNotContain("<duracion>45</duracion>", Servidor(carpeta));
 
             Assert.Contains("| Juan Perez | 01:00 | Entrada Manual", UsarEn(carpeta, Con(Entrar, "tap btnMenuTrabajoPorHoras")));
-            Assert.Single(Filas(carpeta, "RegistroTiempoTrabajo"));
+            Assert.Contains("<duracion>45</duracion>", Servidor(carpeta));
+            Assert.Single(Filas(carpeta, "RegistroTiempoTrabajo"), f => Campo(f, "CodigoDocumentoVinculado") == "");
         }
 
         [Fact]

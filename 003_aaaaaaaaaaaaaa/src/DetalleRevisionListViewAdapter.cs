@@ -757,7 +757,11 @@ namespace aaaaaaaaaaaaaa
 
                         // The argument order places totals into resRevCambioTotal and checked
                         // counts into resTotalCambioTotal. The saved value is therefore the
-                        // checked count.
+                        // checked count. Each zone is counted on its own file, opened first; a
+                        // zone the device has no file of has nothing revised on it.
+                        if (!oRevisionNE.ExisteRevision(oRevision.IdObjCentro, oRevision.FechaPrevista.ToUniversalTime(), oRevision.IdObjPeriodicidad, zz.IdObjeto, oRevision.Codigo))
+                            continue;
+                        Global.CargarDataSetRevision(oRevision, zz);
                         GetCantEquipos(zz.IdObjeto, 0, ref totalResZona, ref revisadosResZona);
                         resRevCambioTotal += totalResZona;
                         resTotalCambioTotal += revisadosResZona;

@@ -55,13 +55,18 @@ namespace aaaaaaaaaaaaaa
             DataProvider.SincronizarParcial(ref pMensaje, ref mensajePrivolor, DataProvider.GetUser(), DataProvider.GetPass(), tablas);
         }
 
-        /// <summary>Counts the revision's equipment over its zones (total and revised, as each zone's revisions count them) and saves the counts on the revision.</summary>
+        /// <summary>Counts the revision's equipment over its zones (total and revised, as each zone's revisions count them,
+        /// each zone on its own file, opened first; a zone the device has no file of counts none) and saves the counts on the revision.</summary>
         public static void ActualizarContadorEquipos(RevisionPlanificadaTecnico pRevision, List<Zona> pZonas)
         {
             Negocio.ResultadoRevisionNE oResultadoRevisionNE = new Negocio.ResultadoRevisionNE();
             Negocio.RevisionNE oRevisionNE = new Negocio.RevisionNE();
             int total = 0, revisados = 0;
             foreach (Zona oZona in pZonas)
+            {
+                if (!oRevisionNE.ExisteRevision(pRevision.IdObjCentro, pRevision.FechaPrevista.ToUniversalTime(), pRevision.IdObjPeriodicidad, oZona.IdObjeto, pRevision.Codigo))
+                    continue;
+                CargarDataSetRevision(pRevision, oZona);
                 foreach (KeyValuePair<int, int> par in oRevisionNE.GetIdRevisionesPorCodigoRevision(pRevision.Codigo, oZona.IdObjeto))
                 {
                     int totalRevision = 0, revisadosRevision = 0, anomalias = 0;
@@ -69,6 +74,7 @@ namespace aaaaaaaaaaaaaa
                     total += totalRevision;
                     revisados += revisadosRevision;
                 }
+            }
             pRevision.TotalEquipos = total;
             pRevision.TotalEquiposRevisados = revisados;
             new Negocio.RevisionPlanificadaTecnicoNE().Guardar(ref pRevision, false, false);

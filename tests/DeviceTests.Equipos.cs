@@ -67,13 +67,17 @@ namespace Tests
                 "type dialogValorAtributo_txtvalorAtributo 12 bar", "tap oK_BTN", "back", "tap imgModoMasivoEquipos", "tap btnConfirmacionSi", "wait 8");
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, revisarTodos);
-            string zona = Usar(Con(revisarTodos, "tap imgVolverEquipos", "wait 2"));
+            // Then Garaje's equipment too: the Revisiones list counts the reviewed equipment of both zones.
+            string zona = Usar(Con(revisarTodos, "tap imgVolverEquipos", "wait 2", "pick lstDetalleRevision 1", "pick lstDetalleRevision 1.0", "wait 1",
+                "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 10 bar",
+                "tap oK_BTN", "back", "tap imgModoMasivoEquipos", "tap btnConfirmacionSi", "wait 8", "tap imgVolverEquipos", "wait 2", "back", "tap btnRevisiones"));
 
             Assert.Contains("¿Seguro quiere pasar a revisados todos los equipos?", pantalla);
             Assert.Contains("La revision de todos los equipos se ha completado", Tras(pantalla, "tap btnConfirmacionSi"));
             Assert.Contains("[0] 1 - Revisado\n", Tras(pantalla, "wait 8"));
             Assert.Contains(Filas(carpeta, "EquipamientoRevisar"), f => Campo(f, "IdObjEquipamiento") == "1" && Campo(f, "Revisado") == "2");
             Assert.Contains("[2.0] Extintores - Extintor | Completada Total: 1 Revisados:1 Anomalias:0", Tras(zona, "wait 2"));
+            Assert.Contains("| Planta baja,Garaje | 2 | 2  {imgEntrarRevision}", Tras(zona, "tap btnRevisiones"));
         }
 
         [Fact]
@@ -116,7 +120,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AlSalirConAtrasSeConservaLaValoracionSinEnviarla_LaSincronizacionDeLaRevisionLaEnvia_YLaSalidaSiguienteConImgVolverEquiposSincronizaYOtroAtrasNoCierraLaApp()
+        public void AtrasGuardaLaValoracion_LaSincronizacionLaEnvia()
         {
             string[] valorar = Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
                 "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 12 bar", "tap oK_BTN", "back", "back", "wait 3");

@@ -35,8 +35,13 @@ namespace aaaaaaaaaaaaaa
                     if (resultCode == Result.Ok)
                         MostrarDialogoTextoFirmar();
                     break;
-                // A code scanned for the equipment search (0) or to add equipment (8200): the equipment is looked
-                // for in the revision's zones as the search dialog does.
+                // A set code scanned ("Conjunto de equipos": the scan is started with no search field): the revision
+                // is filtered by that set.
+                case 0 when resultCode == Result.Ok && data?.Action == "com.google.zxing.client.android.SCAN" && strAtributoBusqueda == "":
+                    FiltrarPorConjunto(data.GetStringExtra("SCAN_RESULT").Trim());
+                    break;
+                // A code scanned for the equipment search (0: with the field searched, or "$GlobalSearch$") or to add
+                // equipment (8200): the equipment is looked for in the revision's zones as the search dialog does.
                 case 0 when resultCode == Result.Ok && data?.Action == "com.google.zxing.client.android.SCAN":
                 case 8200 when resultCode == Result.Ok && data?.Action == "com.google.zxing.client.android.SCAN":
                     BuscarEquipoEnZonas(null, oTipoEquipamientoSeleccionado, strAtributoBusqueda, data.GetStringExtra("SCAN_RESULT").Trim(), requestCode == 8200 || bBusquedaGlobal, true);
@@ -45,6 +50,25 @@ namespace aaaaaaaaaaaaaa
                 default:
                     CargarListaDetalleRevision();
                     break;
+            }
+        }
+
+        /// <summary>Filters the revision by the centre's equipment set of that code, as the set code typed in
+        /// "Conjunto de equipos" does; a code of no set is said.</summary>
+        private void FiltrarPorConjunto(string pCodigo)
+        {
+            GrupoEquipamiento oGrupoEquipamiento = oGrupoEquipamientoNE.GetByCodigo(pCodigo, oRevision.IdObjCentro);
+            if (oGrupoEquipamiento != null)
+            {
+                intZona = 0;
+                intConjunto = oGrupoEquipamiento.IdObjeto;
+                oAdapter.Conjuntofiltro = intConjunto;
+                oAdapter.ZonaFiltro = 0;
+                oAdapter.ActualizarLista(oRevision, intZona, intConjunto, true);
+            }
+            else
+            {
+                Consola.MostrarMensaje("El código de conjunto no se encuentra", "TELRATOR", 0, true, false, false, false);
             }
         }
 

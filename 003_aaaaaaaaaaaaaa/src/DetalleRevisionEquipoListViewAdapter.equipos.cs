@@ -50,25 +50,29 @@ namespace aaaaaaaaaaaaaa
         /// <summary>
         /// Opens the dialog of the attribute's result: its predefined values (a change is saved at
         /// once, CargarComboDialogValoresPredefinidos) or, when it has none, a text saved with OK.
-        /// The value field is pValor, else the one its value tap registered at pPosicion.
+        /// The value field is pValor, else the one its value tap registered at pPosicion. A review
+        /// that is not editable (a closed or pre-closed revision) opens none.
         /// </summary>
         internal void EditarResultadoAtributoRevision(AtributoRevision pAtributo, int pPosicion, TextView pValor = null)
         {
-            idAtributoRevision = pAtributo.IdObjeto;
-            idResultadoRevision = (int)pAtributo.Aux;
-            TextView txtValor = pValor ?? oDicTextViewValorEndidoRapidoRevision[pAtributo.IdObjeto][pPosicion];
-            List<ValorPredefinidoAtrib> oLista = getValoresAtributoRevision(pAtributo.IdObjeto);
-            Dialog dialog = new TelratorDialog(_activity, 1);
-            dialog.SetTitle(pAtributo.Descripcion);
-            dialog.SetContentView(Resource.Layout.dialogValorAtributo);
-            Spinner spValores = dialog.FindViewById<Spinner>(Resource.Id.dialogValorAtributo_spinnerValoresAtributo);
-            EditText edValor = dialog.FindViewById<EditText>(Resource.Id.dialogValorAtributo_txtvalorAtributo);
-            edValor.Text = txtValor.Text;
-            (oLista.Count > 0 ? (View)edValor : spValores).Visibility = ViewStates.Gone;
-            CargarComboDialogValoresPredefinidos(spValores, oLista, txtValor, dialog);
-            dialog.FindViewById<Button>(Resource.Id.oK_BTN).Click += (sender, e) => GuardarAtributoRevision(oLista, dialog, idAtributoRevision, idResultadoRevision, txtValor);
-            dialog.FindViewById<Button>(Resource.Id.nO_BTN).Click += (sender, e) => dialog.Dismiss();
-            dialog.Show();
+            if (bEditable)
+            {
+                idAtributoRevision = pAtributo.IdObjeto;
+                idResultadoRevision = (int)pAtributo.Aux;
+                TextView txtValor = pValor ?? oDicTextViewValorEndidoRapidoRevision[pAtributo.IdObjeto][pPosicion];
+                List<ValorPredefinidoAtrib> oLista = getValoresAtributoRevision(pAtributo.IdObjeto);
+                Dialog dialog = new TelratorDialog(_activity, 1);
+                dialog.SetTitle(pAtributo.Descripcion);
+                dialog.SetContentView(Resource.Layout.dialogValorAtributo);
+                Spinner spValores = dialog.FindViewById<Spinner>(Resource.Id.dialogValorAtributo_spinnerValoresAtributo);
+                EditText edValor = dialog.FindViewById<EditText>(Resource.Id.dialogValorAtributo_txtvalorAtributo);
+                edValor.Text = txtValor.Text;
+                (oLista.Count > 0 ? (View)edValor : spValores).Visibility = ViewStates.Gone;
+                CargarComboDialogValoresPredefinidos(spValores, oLista, txtValor, dialog);
+                dialog.FindViewById<Button>(Resource.Id.oK_BTN).Click += (sender, e) => GuardarAtributoRevision(oLista, dialog, idAtributoRevision, idResultadoRevision, txtValor);
+                dialog.FindViewById<Button>(Resource.Id.nO_BTN).Click += (sender, e) => dialog.Dismiss();
+                dialog.Show();
+            }
         }
     }
 }

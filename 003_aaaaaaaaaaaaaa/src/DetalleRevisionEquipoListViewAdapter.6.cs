@@ -23,12 +23,18 @@ namespace aaaaaaaaaaaaaa
 {
     partial class DetalleRevisionEquipoListViewAdapter : BaseExpandableListAdapter
     {
-        private Android.Content.Res.Resources res => _activity.Resources;
+        private Android.Content.Res.Resources res
+        {
+            get { return _activity.Resources; }
+        }
         private ImageView imgComentario;
         private List<GrupoEquipamiento> oListConjuntos;
 
         /// <summary>The group of the equipment under review.</summary>
-        private GrupoEquipo oGrupo => _dictGroup[_lstGroupID[0]];
+        private GrupoEquipo oGrupo
+        {
+            get { return _dictGroup[_lstGroupID[0]]; }
+        }
 
         /// <summary>
         /// Takes a rear-camera photo as the equipment list does (at most 2000 px a side, quality

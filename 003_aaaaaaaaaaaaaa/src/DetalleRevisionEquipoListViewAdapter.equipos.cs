@@ -13,14 +13,20 @@ namespace aaaaaaaaaaaaaa
     internal partial class DetalleRevisionEquipoListViewAdapter
     {
         /// <summary>The screen showing the list, which opens the editors of its rows.</summary>
-        private DetalleRevisionEquipo _actividadActual => _activity as DetalleRevisionEquipo;
+        private DetalleRevisionEquipo _actividadActual
+        {
+            get { return _activity as DetalleRevisionEquipo; }
+        }
 
         /// <summary>The value fields of the rows, by attribute id and position in the row.</summary>
         private Dictionary<int, Dictionary<int, object>> oDicTextViewValorEndidoRapido = new Dictionary<int, Dictionary<int, object>>();
         private Dictionary<int, Dictionary<int, TextView>> oDicTextViewValorEndidoRapidoRevision = new Dictionary<int, Dictionary<int, TextView>>();
 
         /// <summary>The revision whose results the list shows.</summary>
-        internal Revision _oResultadoRevisionActivo => _dictGroup[0].Revision;
+        internal Revision _oResultadoRevisionActivo
+        {
+            get { return _dictGroup[0].Revision; }
+        }
 
         private string sAccion;
         private string sCampo;
@@ -30,10 +36,16 @@ namespace aaaaaaaaaaaaaa
         public DataSet DataSource { get; set; }
 
         /// <summary>The equipment's row in the revision.</summary>
-        private DataRow oRow => GestorArchivos.ArchivoDatRevision.Ds.Tables["Equipamiento"].Rows.Find(idEquipo);
+        private DataRow oRow
+        {
+            get { return GestorArchivos.ArchivoDatRevision.Ds.Tables["Equipamiento"].Rows.Find(idEquipo); }
+        }
 
         /// <summary>The characteristic chosen by default.</summary>
-        private long id => ActividadDetalleRevisionEquipoListView.CaracteristicaSeleccionadaPorDefecto;
+        private long id
+        {
+            get { return ActividadDetalleRevisionEquipoListView.CaracteristicaSeleccionadaPorDefecto; }
+        }
 
         /// <summary>The correction check of a result: adds or removes its corrections.</summary>
         private void ModificarChequeoCorreccion(View pVista)

@@ -15,15 +15,24 @@ namespace aaaaaaaaaaaaaa
     {
         /// <summary>Fills the spinner as the four-argument form does; the two flags and the row resource
         /// only style the rows on a phone.</summary>
-        public static void CargarComboListaItems<T>(string pTitulo, Spinner pCombo, List<T> pLista, string pCampo, bool pFlag1, bool pFlag2, int pRecurso) => CargarComboListaItems(pTitulo, pCombo, pLista, pCampo);
+        public static void CargarComboListaItems<T>(string pTitulo, Spinner pCombo, List<T> pLista, string pCampo, bool pFlag1, bool pFlag2, int pRecurso)
+        {
+            CargarComboListaItems(pTitulo, pCombo, pLista, pCampo);
+        }
 
         /// <summary>Scanner apps the barcode intent (com.google.zxing.client.android.SCAN) is sent to, in turn:
         /// first any app that answers the action, then the ZXing app itself.</summary>
         public static string PaqueteBarcode2 = null;
         public static string PaqueteBarcode = "com.google.zxing.client.android";
 
-        public static Resources GetAppResources() => Android.App.Application.Context.Resources;
-        public static Android.Content.Context GetAppContext() => Android.App.Application.Context;
+        public static Resources GetAppResources()
+        {
+            return Android.App.Application.Context.Resources;
+        }
+        public static Android.Content.Context GetAppContext()
+        {
+            return Android.App.Application.Context;
+        }
 
         /// <summary>Kinds of TelratorDialog the revision screens open (one of a kind at a time).</summary>
         public enum TipoDialogo { INFORMACION = 15 }
@@ -35,10 +44,17 @@ namespace aaaaaaaaaaaaaa
         /// <summary>Class of the documents linked to a revision that the server is asked for (Pedido: its sales orders).</summary>
         public enum TipoDocumento { Pedido = 1 }
 
-        public static bool _guardando_local { get => Negocio.Global._guardando_local; set => Negocio.Global._guardando_local = value; }
+        public static bool _guardando_local
+        {
+            get { return Negocio.Global._guardando_local; }
+            set { Negocio.Global._guardando_local = value; }
+        }
 
         /// <summary>Opens the revision's data file for the zone; the flag some screens pass changes nothing in that.</summary>
-        public static bool CargarDataSetRevision(RevisionPlanificadaTecnico pRevision, Zona pZona, bool pFlag = true) => Negocio.Global.CargarDataSetRevision(pRevision, pZona);
+        public static bool CargarDataSetRevision(RevisionPlanificadaTecnico pRevision, Zona pZona, bool pFlag = true)
+        {
+            return Negocio.Global.CargarDataSetRevision(pRevision, pZona);
+        }
 
         /// <summary>Starts saving the local changes (Negocio saves them in the background) and says it has.</summary>
         public static bool GuardarCambiosLocales()

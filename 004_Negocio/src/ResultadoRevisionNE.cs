@@ -73,7 +73,10 @@ namespace Negocio
         }
 
         /// <summary>The result with its row (GetValor and SetValor work on it), or null.</summary>
-        public ResultadoRevision GetByID2(int pIdResultadoRevision) => GetAll2("IdObjeto=" + pIdResultadoRevision).FirstOrDefault();
+        public ResultadoRevision GetByID2(int pIdResultadoRevision)
+        {
+            return GetAll2("IdObjeto=" + pIdResultadoRevision).FirstOrDefault();
+        }
 
         /// <summary>
         /// The result of the attribute for the equipment in the revision: its id, its value

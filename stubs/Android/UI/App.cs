@@ -1,7 +1,7 @@
-// Stands in for Android.App: the activity with its lifecycle, results and options menu, the
-// application, the manifest attributes, dialogs (Dialog, AlertDialog and its Builder,
-// ProgressDialog), and the phone's part in them: starting and finishing activities on the back
-// stack (Android.StandIn.Phone) the way the system does, after the current UI message.
+// Stands in for Android.App: the activity with its lifecycle, results and options menu (the
+// phone, Android.StandIn.Phone, starts and finishes it on its back stack), the action bar, the
+// application, the manifest attributes, and dialogs (Dialog, AlertDialog and its Builder,
+// ProgressDialog).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -336,125 +336,5 @@ namespace Android.Views
 {
     public partial class ContextThemeWrapper : ContextWrapper
     {
-    }
-}
-
-namespace Android.StandIn
-{
-    public static partial class Phone
-    {
-        /// <summary>Starts the activity an intent names, as the system does: after the current
-        /// UI message, on top of the back stack, handling the stack flags the app uses.</summary>
-        public static void Iniciar(Intent i, int peticion, Activity desde)
-        {
-            Post(() =>
-            {
-                Type t = i.Componente;
-                if (t == null)
-                {
-                    if (OtraApp(i, peticion, desde)) return;
-                    Toasts.Add("(no app on this device handles " + (i.Action ?? "the intent") + ")");
-                    if (desde != null && peticion >= 0) desde.Resultado_(peticion, Result.Canceled, null);
-                    return;
-                }
-                Activity previa = Actual;
-                if ((i.Flags & ActivityFlags.ClearTask) != 0)
-                    foreach (var a in Pila.ToList()) Quitar(a);
-                else if ((i.Flags & ActivityFlags.ClearTop) != 0)
-                {
-                    int k = Pila.FindLastIndex(a => a.GetType() == t);
-                    if (k >= 0)
-                    {
-                        foreach (var a in Pila.Skip(k + 1).Reverse().ToList()) Quitar(a);
-                        if ((i.Flags & ActivityFlags.SingleTop) != 0) { Pila[k].NuevoIntent(i); Pila[k].Reiniciar(); Pila[k].Iniciar(); Pila[k].Reanudar(); return; }
-                        Quitar(Pila[k]);
-                    }
-                }
-                var nueva = (Activity)Activator.CreateInstance(t);
-                nueva.Intent = i;
-                nueva.Llamante = desde;
-                nueva.CodigoPeticion = peticion;
-                if (previa != null && Pila.Contains(previa)) previa.Pausar();
-                Pila.Add(nueva);
-                nueva.Crear(null);
-                if (!nueva.IsFinishing) { nueva.Iniciar(); nueva.Reanudar(); }
-                if (previa != null && Pila.Contains(previa)) previa.Detener();
-            });
-        }
-
-        static void Quitar(Activity a)
-        {
-            if (!Pila.Remove(a)) return;
-            foreach (var d in Dialogos.Where(d => d.Context == a).ToList()) Dialogos.Remove(d);
-            a.Pausar(); a.Detener(); a.Destruir();
-        }
-
-        public static void Recrear(Activity a)
-        {
-            Post(() =>
-            {
-                int k = Pila.IndexOf(a);
-                if (k < 0) return;
-                var nueva = (Activity)Activator.CreateInstance(a.GetType());
-                nueva.Intent = a.Intent; nueva.Llamante = a.Llamante; nueva.CodigoPeticion = a.CodigoPeticion;
-                Quitar(a);
-                Pila.Insert(k, nueva);
-                nueva.Crear(null);
-                if (!nueva.IsFinishing) { nueva.Iniciar(); nueva.Reanudar(); }
-            });
-        }
-
-        /// <summary>A dialog over the current activity, or over no activity (not one left open over an
-        /// activity below it).</summary>
-        internal static bool SobreActual(Dialog d) => !(d.Context is Activity a) || a == Actual;
-
-        /// <summary>Finishes an activity after the current UI message; the one below comes back
-        /// and gets the result if it asked for one.</summary>
-        public static void Terminar(Activity a)
-        {
-            Post(() =>
-            {
-                if (!Pila.Contains(a)) return;
-                bool arriba = a == Actual;
-                Quitar(a);
-                if (a.Llamante != null && a.CodigoPeticion >= 0 && Pila.Contains(a.Llamante))
-                    a.Llamante.Resultado_(a.CodigoPeticion, a.Resultado, a.DatosResultado);
-                if (arriba && Actual != null) { var p = Actual; p.Reiniciar(); p.Iniciar(); p.Reanudar(); }
-            });
-        }
-
-        /// <summary>The dialogs the finger reaches, the top one first: those over the current
-        /// activity (or over no activity), then those left open over the activities below it.</summary>
-        public static List<Dialog> DialogosEnOrden()
-        {
-            var l = Dialogos.AsEnumerable().Reverse().ToList();
-            return l.Where(SobreActual).Concat(l.Where(d => !SobreActual(d))).ToList();
-        }
-
-        /// <summary>The back key: closes the top dialog over the current activity, else the activity handles it.</summary>
-        public static void Atras()
-        {
-            var d = Dialogos.LastOrDefault(SobreActual);
-            if (d != null) d.OnBackPressed();
-            else Actual?.Atras();
-        }
-
-        public static bool ElegirMenu(IMenuItem item)
-        {
-            if (item.HasSubMenu) { SubMenuAbierto = item.SubMenu as Menu; return true; }
-            SubMenuAbierto = null;
-            if (item is MenuItem m2 && m2.Contextual) return Actual?.OpcionContextual(item) ?? false;
-            return Actual?.OpcionMenu(item) ?? false;
-        }
-
-        /// <summary>A context menu or submenu the device shows until an item of it is tapped.</summary>
-        public static Menu SubMenuAbierto;
-
-        public static void AbrirMenuContextual(Activity a, View v)
-        {
-            var m = new Menu(a) { Contextual = true };
-            a.MenuContextual_(m, v);
-            if (m.Size() > 0) SubMenuAbierto = m;
-        }
     }
 }

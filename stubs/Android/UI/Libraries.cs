@@ -208,7 +208,7 @@ namespace Android.Widget
 namespace Android.Hardware
 {
     /// <summary>The camera for direct use: the device's camera is reached only through its camera
-    /// app (Aplicaciones.cs), so Open fails as when another app holds the camera.</summary>
+    /// app (Android.StandIn.Phone), so Open fails as when another app holds the camera.</summary>
     public partial class Camera : Java.Lang.Object
     {
         public static Camera Open() => throw new Java.Lang.Exception("Fail to connect to camera service");

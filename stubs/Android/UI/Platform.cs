@@ -319,49 +319,6 @@ namespace Android
     }
 }
 
-namespace Android.StandIn
-{
-    public static partial class Phone
-    {
-        /// <summary>Wi-Fi is on unless the device turns it off (the command "wifi off").</summary>
-        public static bool WifiConectado = true;
-
-        static readonly object registro = new object();
-        /// <summary>The device's log file (Android.Util.Log, stand-in notes); null: standard error.</summary>
-        public static string LogArchivo;
-        public static void Registrar(string linea)
-        {
-            lock (registro)
-            {
-                if (LogArchivo != null) System.IO.File.AppendAllText(LogArchivo, DateTime.Now.ToString("HH:mm:ss.fff ") + linea + "\n");
-                else Console.Error.WriteLine(linea);
-            }
-        }
-
-        public static Java.Lang.Object Servicio(string nombre, Context c)
-        {
-            switch (nombre)
-            {
-                case Context.ConnectivityService: return new Android.Net.ConnectivityManager();
-                case Context.LayoutInflaterService: return LayoutInflater.From(c);
-                case Context.PowerService: return new Android.OS.PowerManager();
-                case Context.WindowService: return new Android.Views.WindowManager();
-                case Context.LocationService: return new Android.Locations.LocationManager();
-                case Context.InputMethodService: return new Android.Views.InputMethods.InputMethodManager();
-                default: return null;
-            }
-        }
-
-        public static string NombreRecurso(string clase, int id)
-        {
-            CargarRecursos();
-            if (recursos.TryGetValue(clase, out var d))
-                foreach (var kv in d) if (kv.Value == id) return kv.Key;
-            return null;
-        }
-    }
-}
-
 namespace Android.Views.InputMethods
 {
     [Flags]

@@ -325,16 +325,3 @@ namespace Com.Github.Barteksc.Pdfviewer
         }
     }
 }
-
-namespace Android.StandIn
-{
-    public static partial class Phone
-    {
-        /// <summary>The app's process is killed: its activities and dialogs go without callbacks.</summary>
-        public static void Matar()
-        {
-            Pila.Clear();
-            Dialogos.Clear();
-        }
-    }
-}

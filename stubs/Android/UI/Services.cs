@@ -1,8 +1,8 @@
 // Stands in for the platform's background pieces and pickers the app declares or calls:
 // broadcast receivers (registered receivers hear the device's connectivity changes), services
 // and their manifest attributes, the power manager's wake locks, the date picker dialog,
-// Java.Lang's Thread/Throwable/Exception, the window manager's display, and Firebase Messaging
-// (the device's push service: the app's token when it starts, the messages the command "push" sends).
+// Java.Lang's Thread/Throwable/Exception, the window manager's display, and Firebase Messaging's
+// message and messaging service (the phone's push service calls the app's service with them).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -170,80 +170,5 @@ namespace Firebase.Messaging
         public virtual void OnMessageSent(string msgId) { }
         public virtual void OnSendError(string msgId, Java.Lang.Exception exception) { }
         public virtual void OnNewToken(string token) { }
-    }
-}
-
-namespace Android.StandIn
-{
-    public static partial class Phone
-    {
-        public static readonly List<(BroadcastReceiver, IntentFilter, Context)> Receptores = new List<(BroadcastReceiver, IntentFilter, Context)>();
-
-        /// <summary>Delivers a broadcast to the receivers registered for its action.</summary>
-        public static void Difundir(Intent i)
-        {
-            foreach (var r in Receptores.Where(r => r.Item2.Acciones.Contains(i.Action)).ToList())
-                Post(() => r.Item1.OnReceive(r.Item3, i));
-        }
-
-        public static void CambiarWifi(bool conectado)
-        {
-            WifiConectado = conectado;
-            Difundir(new Intent("android.net.conn.CONNECTIVITY_CHANGE"));
-        }
-    }
-}
-
-namespace Android.StandIn
-{
-    public static partial class Phone
-    {
-        const string EventoMensaje = "com.google.firebase.MESSAGING_EVENT", EventoToken = "com.google.firebase.INSTANCE_ID_EVENT";
-
-        /// <summary>This device's registration token with the push service (one per device and app).</summary>
-        public static string TokenMensajeria
-        {
-            get
-            {
-                string id = Android.Provider.Settings.Secure.GetString(null, Android.Provider.Settings.Secure.AndroidId) + "/" + Android.App.Application.Context?.PackageName;
-                using (var sha = System.Security.Cryptography.SHA256.Create())
-                    return Convert.ToBase64String(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(id))).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            }
-        }
-
-        /// <summary>The app's service that answers a Firebase event (by the intent filter the app declares on it).</summary>
-        static Type ServicioPara(string evento) => AppAssembly?.GetTypes().FirstOrDefault(t => typeof(Firebase.Messaging.FirebaseMessagingService).IsAssignableFrom(t) && !t.IsAbstract
-            && t.GetCustomAttributes(typeof(Android.App.IntentFilterAttribute), false).Cast<Android.App.IntentFilterAttribute>().Any(f => f.Actions != null && f.Actions.Contains(evento)));
-
-        /// <summary>Runs one call of the push service on a service of the app: created, called on a
-        /// worker thread (the UI keeps running meanwhile), destroyed. An exception it lets through is thrown here.</summary>
-        static bool Servicio(Type t, Action<Firebase.Messaging.FirebaseMessagingService> llamada)
-        {
-            if (t == null) return false;
-            var s = (Firebase.Messaging.FirebaseMessagingService)Activator.CreateInstance(t, true);
-            Exception error = null;
-            var hilo = new System.Threading.Thread(() =>
-            {
-                try { s.OnCreate(); llamada(s); s.OnDestroy(); }
-                catch (Exception e) { error = e; }
-            }) { IsBackground = true };
-            hilo.Start();
-            Bombear(() => !hilo.IsAlive);
-            if (error != null) throw new System.Reflection.TargetInvocationException(error);
-            return true;
-        }
-
-        /// <summary>The push service gives the app its token, once when the app starts.</summary>
-        public static void TokenNuevo() => Servicio(ServicioPara(EventoToken) ?? ServicioPara(EventoMensaje), s => s.OnNewToken(TokenMensajeria));
-
-        /// <summary>A push message reaches the app's messaging service: a notification with its
-        /// title and body when either is given (else data only), and the data keys.</summary>
-        public static bool Push(string titulo, string cuerpo, IDictionary<string, string> datos)
-        {
-            var n = string.IsNullOrEmpty(titulo) && string.IsNullOrEmpty(cuerpo) ? null
-                : new Firebase.Messaging.RemoteMessage.Notification { Title = string.IsNullOrEmpty(titulo) ? null : titulo, Body = string.IsNullOrEmpty(cuerpo) ? null : cuerpo };
-            var m = new Firebase.Messaging.RemoteMessage(datos, n);
-            return Servicio(ServicioPara(EventoMensaje), s => s.OnMessageReceived(m));
-        }
     }
 }

@@ -129,34 +129,3 @@ namespace Android.Locations
         }
     }
 }
-
-namespace Android.StandIn
-{
-    public static partial class Phone
-    {
-        static double? latitud, longitud;
-        internal static readonly List<(string, Android.Locations.ILocationListener)> OyentesUbicacion = new List<(string, Android.Locations.ILocationListener)>();
-
-        /// <summary>The provider's fix of the device's position, or null while it has none.</summary>
-        internal static Android.Locations.Location Fijo(string proveedor)
-        {
-            if (latitud == null) return null;
-            return new Android.Locations.Location(proveedor) { Latitude = latitud.Value, Longitude = longitud.Value };
-        }
-
-        /// <summary>The device is at this position (the command "gps"): the providers report it and
-        /// the registered listeners hear of it.</summary>
-        public static void Ubicar(double lat, double lon)
-        {
-            latitud = lat;
-            longitud = lon;
-            List<(string, Android.Locations.ILocationListener)> oyentes;
-            lock (OyentesUbicacion) oyentes = new List<(string, Android.Locations.ILocationListener)>(OyentesUbicacion);
-            foreach (var (proveedor, oyente) in oyentes)
-            {
-                var l = Fijo(proveedor);
-                Post(() => oyente.OnLocationChanged(l));
-            }
-        }
-    }
-}

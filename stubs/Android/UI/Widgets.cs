@@ -354,23 +354,3 @@ namespace Java.Lang
         char CharAt(int index);
     }
 }
-
-namespace Android.StandIn
-{
-    public static partial class Phone
-    {
-        /// <summary>The visible texts of a view and its children, joined.</summary>
-        public static string Textos(View v)
-        {
-            var l = new List<string>();
-            void Juntar(View x)
-            {
-                if (x == null || x.Visibility != ViewStates.Visible) return;
-                if (x is Android.Widget.TextView t && t.Text.Trim().Length > 0) l.Add(System.Text.RegularExpressions.Regex.Replace(t.Text.Trim(), "\\s*\\n\\s*", " "));
-                if (x is ViewGroup g) foreach (var h in g.Hijos) Juntar(h);
-            }
-            Juntar(v);
-            return string.Join(" | ", l);
-        }
-    }
-}

@@ -6,6 +6,7 @@ namespace Android.OS
     public partial class Environment
     {
         public static string DirectoryPictures = "Pictures";
+        public static string DirectoryDownloads = "Download";
 
         internal static string DataDir
         {

@@ -1,28 +1,25 @@
-// Stands in for the parts of the Android platform the business layer (004) asks about the device:
-// the installed package's version (Context.PackageManager), the secure settings' Android id
-// (Android.Provider.Settings.Secure), the build (Android.OS.Build), the telephony service
-// (Android.Telephony.TelephonyManager), Java.Util.UUID, and Android.Graphics.Bitmap for the
-// captures it shrinks before sending. The device here is this machine: it has no phone, its
-// Android id is derived from the machine name, and the device stand-in installs the app's package
-// with the version of its manifest.
+// Stands in for the parts of the Android platform the app asks about the device: the package
+// manager (the installed package's version, the apps that answer an intent), the content resolver
+// (a file's stream), the secure settings' Android id (Android.Provider.Settings.Secure), the build
+// (Android.OS.Build and its SDK version), the telephony service (Android.Telephony.TelephonyManager),
+// Java.Util.UUID, and Android.Graphics' Bitmap and BitmapFactory (the captures the business layer
+// shrinks before sending). The device here is this machine: it has no phone, its Android id is
+// derived from the machine name, and the device stand-in installs the app's package with the
+// version of its manifest.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using Android.StandIn;
 
 namespace Android.Content
 {
-    public partial class Context
-    {
-        public virtual Android.Content.PM.PackageManager PackageManager => Android.Content.PM.PackageManager.Instancia;
-
-        public virtual ContentResolver ContentResolver => ContentResolver.Instancia;
-    }
-
     public partial class ContentResolver : Java.Lang.Object
     {
         internal static readonly ContentResolver Instancia = new ContentResolver();
+
+        public System.IO.Stream OpenInputStream(Android.Net.Uri uri) => System.IO.File.OpenRead(uri.Path);
     }
 }
 
@@ -55,6 +52,10 @@ namespace Android.Content.PM
         {
             public NameNotFoundException(string name) : base(name) { }
         }
+
+        /// <summary>The device's other apps (camera, gallery, barcode scanner) answer the intents they take.</summary>
+        public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) =>
+            Phone.HayAppPara(intent) ? new List<ResolveInfo> { new ResolveInfo() } : new List<ResolveInfo>();
     }
 
     public partial class PackageInfo : Java.Lang.Object
@@ -95,11 +96,15 @@ namespace Android.Provider
                 }
             }
         }
+
+        public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
     }
 }
 
 namespace Android.OS
 {
+    public enum BuildVersionCodes { Q = 29 }
+
     public partial class Build
     {
         /// <summary>What Android answers to apps without the phone-state permission.</summary>
@@ -107,6 +112,12 @@ namespace Android.OS
 
         /// <summary>The build of the system the device runs.</summary>
         public static readonly string Id = System.Environment.OSVersion.Version.ToString();
+
+        /// <summary>The device runs Android 10 (API 29).</summary>
+        public partial class VERSION
+        {
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
+        }
     }
 }
 
@@ -168,6 +179,8 @@ namespace Android.Graphics
             public static readonly CompressFormat Jpeg = new CompressFormat();
             public static readonly CompressFormat Png = new CompressFormat();
         }
+
+        public void Recycle() { }
     }
 
     public static partial class BitmapFactory
@@ -200,6 +213,16 @@ namespace Android.Graphics
                 }
             }
             return false;
+        }
+
+        /// <summary>The app's images are blank placeholders here: an empty bitmap.</summary>
+        public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id) => new Bitmap { Datos = new byte[0] };
+        public static Bitmap DecodeStream(System.IO.Stream stream)
+        {
+            var ms = new System.IO.MemoryStream();
+            stream.CopyTo(ms);
+            byte[] d = ms.ToArray();
+            return DecodeByteArray(d, 0, d.Length);
         }
     }
 }

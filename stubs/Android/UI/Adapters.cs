@@ -297,5 +297,23 @@ namespace Android.Widget
             public ChildClickEventArgs(ExpandableListView parent, View clickedView, int groupPosition, int childPosition, long id) { }
         }
         public partial class GroupExpandEventArgs : EventArgs { public GroupExpandEventArgs(int g) { GroupPosition = g; } public int GroupPosition { get; } }
+
+        public void SetSelectedGroup(int groupPosition) { }
+        public bool SetSelectedChild(int groupPosition, int childPosition, bool shouldExpandGroup)
+        {
+            if (shouldExpandGroup) ExpandGroup(groupPosition);
+            return true;
+        }
+
+        /// <summary>The row of a packed position among the visible rows (groups and their open children).</summary>
+        public int GetFlatListPosition(long packedPosition)
+        {
+            int g = (int)(packedPosition >> 32), c = (int)(packedPosition & 0xFFFFFFFF);
+            var a = ExpandableListAdapter;
+            if (a == null) return -1;
+            int fila = 0;
+            for (int i = 0; i < g && i < a.GroupCount; i++) fila += 1 + (IsGroupExpanded(i) ? a.GetChildrenCount(i) : 0);
+            return c == -1 ? fila : fila + 1 + c;
+        }
     }
 }

@@ -47,16 +47,6 @@ namespace Android.StandIn
     }
 }
 
-namespace Android.Content
-{
-    public partial class Intent
-    {
-        /// <summary>An extra as it was put (a Uri, a bitmap...).</summary>
-        internal object Extra(string k) => Leer<object>(k, null);
-        internal Intent PonerExtra(string k, Java.Lang.Object v) => Poner(k, v);
-    }
-}
-
 namespace Plugin.Media
 {
     public static partial class CrossMedia

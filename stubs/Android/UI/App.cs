@@ -50,6 +50,8 @@ namespace Android.App
         public Application() { }
         public Application(IntPtr javaReference, JniHandleOwnership transfer) { }
         public virtual void OnCreate() { }
+
+        public static Android.Content.Context Context { get; set; } = new Android.Content.Context();
     }
 
     public partial class Activity : ContextThemeWrapper
@@ -172,6 +174,9 @@ namespace Android.App
         {
             public LayoutParams(int width, int height) : base(width, height) { }
         }
+
+        public void SetDisplayUseLogoEnabled(bool v) { }
+        public void SetDisplayOptions(ActionBarDisplayOptions options, ActionBarDisplayOptions mask) { }
     }
 
     public partial class Dialog : Java.Lang.Object, IDialogInterface
@@ -302,6 +307,9 @@ namespace Android.App
             }
             public AlertDialog Show() { var d = Create(); d.Show(); return d; }
         }
+
+        public void SetButton(string text, IDialogInterfaceOnClickListener listener) => SetButton((int)DialogButtonType.Positive, text, (s, e) => listener?.OnClick(this, e.Which));
+        public void SetButton2(string text, IDialogInterfaceOnClickListener listener) => SetButton((int)DialogButtonType.Negative, text, (s, e) => listener?.OnClick(this, e.Which));
     }
 
     public partial class DialogMultiChoiceClickEventArgs : EventArgs

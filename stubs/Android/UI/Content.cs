@@ -1,6 +1,8 @@
-// Stands in for Android.Content (Context, ContextWrapper, Intent and its flags, Bundle with
+// Stands in for Android.Content (Context: the app's package, its resources, files and cache
+// folders, system services and receivers; ContextWrapper, Intent and its flags, Bundle with
 // extras, the dialog interface and its click args, shared preferences) and Android.Runtime's
-// bridge attributes, as the app's screens call them. Extras are kept as plain .NET values.
+// bridge attributes. Extras are kept as plain .NET values. The device stand-in sets the package
+// name from the app's manifest when it starts the app.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,17 +16,9 @@ namespace Android.Runtime
     public partial class GeneratedEnumAttribute : Attribute { }
 }
 
-namespace Java.Lang
-{
-    public partial class Object
-    {
-        protected virtual void Dispose(bool disposing) { }
-    }
-}
-
 namespace Android.Content
 {
-    public partial class Context
+    public partial class Context : Java.Lang.Object
     {
         public const string ConnectivityService = "connectivity";
         public const string InputMethodService = "input_method";
@@ -47,6 +41,25 @@ namespace Android.Content
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.De(name);
 
         public virtual void SendBroadcast(Intent intent) { }
+
+        public Context ApplicationContext
+        {
+            get { return Android.App.Application.Context; }
+        }
+
+        public string PackageName { get; set; }
+
+        public virtual Android.Content.PM.PackageManager PackageManager => Android.Content.PM.PackageManager.Instancia;
+
+        public virtual ContentResolver ContentResolver => ContentResolver.Instancia;
+
+        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) { Phone.Receptores.Add((receiver, filter, this)); return null; }
+        public virtual void UnregisterReceiver(BroadcastReceiver receiver) => Phone.Receptores.RemoveAll(r => r.Item1 == receiver);
+        public virtual bool StopService(Intent service) => true;
+
+        public const string DownloadService = "download";
+        public virtual Java.IO.File FilesDir => new Java.IO.File(System.IO.Path.Combine(Android.OS.Environment.DataDir, "files"));
+        public virtual Java.IO.File CacheDir => new Java.IO.File(System.IO.Path.Combine(Android.OS.Environment.DataDir, "cache"));
     }
 
     public partial class ContextWrapper : Context
@@ -79,6 +92,7 @@ namespace Android.Content
         public Intent(string action) { Action = action; }
         public Intent(Context context, System.Type type) { Componente = type; }
         public Intent(Intent o) { Componente = o.Componente; Action = o.Action; Flags = o.Flags; foreach (var kv in o.extras) extras[kv.Key] = kv.Value; }
+        public Intent(Context context, Java.Lang.Class type) : this(context, type.Tipo) { }
 
         public Android.OS.Bundle Extras => extras.Count == 0 ? null : new Android.OS.Bundle(extras);
 
@@ -106,6 +120,14 @@ namespace Android.Content
         public int GetIntExtra(string k, int def) => Leer(k, def);
         public int[] GetIntArrayExtra(string k) => Leer<int[]>(k, null);
         public IList<string> GetStringArrayListExtra(string k) => Leer<List<string>>(k, null);
+
+        public const string ActionMediaScannerScanFile = "android.intent.action.MEDIA_SCANNER_SCAN_FILE";
+        public static Intent CreateChooser(Intent target, string title) => new Intent("android.intent.action.CHOOSER") { Elegido = target };
+        internal Intent Elegido;
+
+        /// <summary>An extra as it was put (a Uri, a bitmap...).</summary>
+        internal object Extra(string k) => Leer<object>(k, null);
+        internal Intent PonerExtra(string k, Java.Lang.Object v) => Poner(k, v);
     }
 
     public partial interface IDialogInterface

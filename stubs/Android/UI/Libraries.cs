@@ -13,15 +13,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 
-namespace Android.Widget
-{
-    public partial class ImageView
-    {
-        public void SetAdjustViewBounds(bool adjustViewBounds) { }
-        public void SetAlpha(int alpha) => Alpha = alpha / 255f;
-    }
-}
-
 namespace Plugin.Media.Abstractions
 {
     public enum PhotoSize { Medium = 1, MaxWidthHeight = 5 }
@@ -86,6 +77,17 @@ namespace Com.Github.Barteksc.Pdfviewer
     {
         public PDFView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public void Recycle() { }
+
+        public Configurator FromBytes(byte[] bytes) => new Configurator();
+
+        public partial class Configurator : Java.Lang.Object
+        {
+            internal Configurator() { }
+            public Configurator DefaultPage(int page) => this;
+            public Configurator EnableAnnotationRendering(bool enable) => this;
+            public Configurator Spacing(int spacing) => this;
+            public void Load() { }
+        }
     }
 }
 
@@ -155,6 +157,10 @@ namespace Android.Webkit
             return string.Join("\n", lineas);
         }
         public void Reload() { }
+
+        public ScrollbarStyles ScrollBarStyle { get; set; }
+        public bool ScrollbarFadingEnabled { get; set; }
+        public void SetLayerType(LayerType layerType, Android.Graphics.Paint paint) { }
     }
 
     public partial class CookieManager : Java.Lang.Object

@@ -1,8 +1,8 @@
-// Stands in for the smaller platform pieces the screens call: Java.Lang boxes (Integer,
-// Boolean, String, Class) and the Java.Lang.Object wrapping of plain values, Android.Graphics
+// Stands in for the smaller platform pieces the screens call: Java.Lang's boxes (Integer,
+// Boolean, String, the box of any other plain value) and Class (a .NET type), Android.Graphics
 // colours/typefaces/drawables, Android.Content.Res (the app's strings, colours, configuration),
 // Android.Resource (the platform's own list-item layouts and ids), Android.Net.Uri, the
-// connectivity service and Handler/Looper on the device's UI queue.
+// connectivity service, the input method manager and Handler/Looper on the device's UI queue.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,23 +13,6 @@ using Android.Widget;
 
 namespace Java.Lang
 {
-    public partial class Object
-    {
-        /// <summary>A plain value handed to the platform (an item, a tag) as a Java object: an int
-        /// becomes a java.lang.Integer, as the bridge boxes it on Android.</summary>
-        public static Object Envolver(object valor) => valor == null ? null : valor as Object ?? (valor is int i ? new Integer(i) : new Caja(valor));
-        /// <summary>The plain value behind a Java object.</summary>
-        public static object Desenvolver(Object o) => o is Caja c ? c.Contenido : o is Integer i ? (object)i.IntValue() : o;
-
-        public static implicit operator Object(string v) => Envolver(v);
-        public static implicit operator Object(int v) => Envolver(v);
-        public static explicit operator string(Object o) => o?.ToString();
-        public static explicit operator int(Object o) => Convert.ToInt32(Desenvolver(o));
-
-        public virtual Class Class => new Class(GetType());
-        public T JavaCast<T>() where T : class => this as T ?? Desenvolver(this) as T;
-    }
-
     partial class Caja : Object
     {
         public readonly object Contenido;
@@ -45,6 +28,9 @@ namespace Java.Lang
         public Type Tipo { get; }
         public string SimpleName => Tipo.Name;
         public string Name => Tipo.FullName;
+
+        public Class Superclass => Tipo.BaseType == null ? null : new Class(Tipo.BaseType);
+        public Reflect.Field GetDeclaredField(string name) => throw new NoSuchFieldException(name);
     }
 
     public partial class Integer : Object
@@ -77,14 +63,6 @@ namespace Java.Lang
     }
 }
 
-namespace Android.Content
-{
-    public partial class Intent
-    {
-        public Intent(Context context, Java.Lang.Class type) : this(context, type.Tipo) { }
-    }
-}
-
 namespace Android.Content.PM
 {
     [Flags]
@@ -105,6 +83,10 @@ namespace Android.Content.Res
     public partial class ColorStateList : Java.Lang.Object
     {
         public static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList();
+
+        public ColorStateList() { }
+        public ColorStateList(int[][] states, int[] colors) { DefaultColor = colors.Length > 0 ? colors[colors.Length - 1] : 0; }
+        public int DefaultColor { get; private set; }
     }
 
     /// <summary>The app's resources: strings from Resources/values, colours, drawables by id.</summary>
@@ -170,6 +152,17 @@ namespace Android.Graphics
         public static Color LightGray => new Color(204, 204, 204);
         public static Color DarkGray => new Color(68, 68, 68);
         public static Color Transparent => new Color(0);
+        public static Color DarkGreen => new Color(0, 100, 0);
+        public static Color RoyalBlue => new Color(65, 105, 225);
+        public static Color Aqua => new Color(0, 255, 255);
+        public static Color AntiqueWhite => new Color(250, 235, 215);
+        public static Color Gold => new Color(255, 215, 0);
+        public static Color Salmon => new Color(250, 128, 114);
+        public static Color ForestGreen => new Color(34, 139, 34);
+        public static Color IndianRed => new Color(205, 92, 92);
+        public static Color DarkOrange => new Color(255, 140, 0);
+        public static Color Cornsilk => new Color(255, 248, 220);
+        public static Color LightBlue => new Color(173, 216, 230);
         public override string ToString() => "#" + ((uint)argb).ToString("X8");
     }
 
@@ -245,17 +238,6 @@ namespace Android.OS
 
     public partial class PersistableBundle : Java.Lang.Object { }
 
-    public enum BuildVersionCodes { Q = 29 }
-
-    public partial class Build
-    {
-        /// <summary>The device runs Android 10 (API 29).</summary>
-        public partial class VERSION
-        {
-            public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
-        }
-    }
-
     public partial class Looper : Java.Lang.Object
     {
         public static Looper MainLooper { get; } = new Looper();
@@ -329,20 +311,4 @@ namespace Android.Views.InputMethods
         public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) => true;
     }
 
-}
-
-namespace Android.Provider
-{
-    public partial class Settings
-    {
-        public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
-    }
-}
-
-namespace Android.Graphics
-{
-    public partial class Bitmap
-    {
-        public void Recycle() { }
-    }
 }

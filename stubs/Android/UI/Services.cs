@@ -26,13 +26,6 @@ namespace Android.Content
         public IntentFilter(string action) { Acciones.Add(action); }
         internal readonly List<string> Acciones = new List<string>();
     }
-
-    public partial class Context
-    {
-        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) { Phone.Receptores.Add((receiver, filter, this)); return null; }
-        public virtual void UnregisterReceiver(BroadcastReceiver receiver) => Phone.Receptores.RemoveAll(r => r.Item1 == receiver);
-        public virtual bool StopService(Intent service) => true;
-    }
 }
 
 namespace Android.App
@@ -49,9 +42,13 @@ namespace Android.App
         public virtual void OnDestroy() { }
         public virtual void OnTaskRemoved(Intent rootIntent) { }
         public void StopSelf() { }
+
+        public void StartForeground(int id, Notification notification) { }
+        public void StopForeground(bool removeNotification) { }
+        public void StopForeground(StopForegroundFlags flags) { }
     }
 
-    public partial class DatePickerDialog : AlertDialog
+    public partial class DatePickerDialog : AlertDialog, IDialogInterfaceOnClickListener
     {
         public DatePickerDialog(Context context, EventHandler<DateSetEventArgs> callBack, int year, int monthOfYear, int dayOfMonth) : base(context)
         {
@@ -72,6 +69,11 @@ namespace Android.App
             public int MonthOfYear { get; }
             public int DayOfMonth { get; }
             public DateTime Date => new DateTime(Year, MonthOfYear + 1, DayOfMonth);
+        }
+
+        public void OnClick(IDialogInterface dialog, int which)
+        {
+            if (which == (int)DialogButtonType.Positive) alFijar?.Invoke(this, new DateSetEventArgs(DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth));
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stands in for Android.Views: View (state and events), ViewGroup, LayoutInflater
 // (builds views from the app's layout XML, ids through the app's Resource class), the options
-// and context menus with MenuInflater (from the app's menu XML), Window and the enums the
+// and context menus with MenuInflater (from the app's menu XML), Window (its views are those of
+// the dialog or activity on the phone that owns it), key and motion events, and the enums the
 // screens pass. Nothing is drawn: a view keeps its state and raises its events.
 using System;
 using System.Collections.Generic;
@@ -211,6 +212,8 @@ namespace Android.Views
             public int LeftMargin { get; set; }
             public int TopMargin { get; set; }
         }
+
+        public void RemoveViews(int start, int count) { foreach (var v in Hijos.Skip(start).Take(count).ToList()) RemoveView(v); }
     }
 
     public partial class InflateException : Exception
@@ -351,6 +354,7 @@ namespace Android.Views
     public partial interface IContextMenu : IMenu
     {
         IContextMenu SetHeaderTitle(string title);
+        IContextMenu SetHeaderIcon(int iconRes);
     }
 
     public partial interface IContextMenuContextMenuInfo { }
@@ -398,6 +402,8 @@ namespace Android.Views
 
         /// <summary>The visible items (with their submenus' items), for the device.</summary>
         public IEnumerable<MenuItem> Visibles => Items.Where(i => i.IsVisible);
+
+        public IContextMenu SetHeaderIcon(int iconRes) => this;
     }
 
     public partial class MenuItem : Java.Lang.Object, IMenuItem
@@ -455,6 +461,15 @@ namespace Android.Views
         public View DecorView => Phone.Dialogos.FirstOrDefault(d => d.Window == this)?.Contenido ?? Phone.Pila.FirstOrDefault(a => a.Window == this)?.Contenido;
         public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { }
         public void SetLayout(int width, int height) { }
+
+        public IWindowManager WindowManager => new WindowManager();
+
+        public T FindViewById<T>(int id) where T : View
+        {
+            var dialogo = Phone.Dialogos.FirstOrDefault(d => d.Window == this);
+            if (dialogo != null) return dialogo.FindViewById<T>(id);
+            return Phone.Pila.FirstOrDefault(a => a.Window == this)?.FindViewById<T>(id);
+        }
     }
 
     public partial class WindowManagerLayoutParams : ViewGroup.LayoutParams
@@ -465,6 +480,7 @@ namespace Android.Views
         public float DimAmount { get; set; }
         public int X { get; set; }
         public int Y { get; set; }
+        public WindowManagerFlags Flags { get; set; }
     }
 
     [Flags]
@@ -480,6 +496,8 @@ namespace Android.Views
     public partial class KeyEvent : Java.Lang.Object
     {
         public KeyEvent(KeyEventActions action, Keycode code) { Action = action; KeyCode = code; }
+        public KeyEvent(long downTime, long eventTime, KeyEventActions action, Keycode code, int repeat, MetaKeyStates metaState, int deviceId, int scancode, KeyEventFlags flags)
+            : this(action, code) { }
         public KeyEventActions Action { get; }
         public Keycode KeyCode { get; }
     }

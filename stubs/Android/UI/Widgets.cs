@@ -1,7 +1,7 @@
-// Stands in for Android.Widget (text fields, buttons, checks, layouts, lists, spinners, grids,
-// toasts) and Android.Text's text-change events: each widget keeps its state and raises its
-// events when the app changes it or the device delivers input; lists and spinners get their
-// rows from the adapter (Adapters.cs).
+// Stands in for Android.Widget's views (text fields, buttons, checks, images, progress bars,
+// layouts, the toolbar, radio groups, date and time pickers) and toasts, and Android.Text (input
+// types, text-change events, HTML text, input filters and key listeners): each widget keeps its
+// state and raises its events when the app changes it or the device delivers input.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -78,6 +78,15 @@ namespace Android.Widget
         {
             public EditorActionEventArgs(bool handled, ImeAction actionId, KeyEvent e) { Handled = handled; }
             public bool Handled { get; set; }
+        }
+
+        public Android.Content.Res.ColorStateList TextColors => Android.Content.Res.ColorStateList.ValueOf(CurrentTextColor);
+        public void SetCompoundDrawables(Android.Graphics.Drawables.Drawable left, Android.Graphics.Drawables.Drawable top, Android.Graphics.Drawables.Drawable right, Android.Graphics.Drawables.Drawable bottom) { }
+        public bool DispatchKeyEvent(KeyEvent e)
+        {
+            if (OirTecla(e)) return true;
+            if (e.Action == KeyEventActions.Down && e.KeyCode == Keycode.Enter) return AccionTeclado(ImeAction.Done);
+            return false;
         }
     }
 
@@ -163,6 +172,9 @@ namespace Android.Widget
         public void SetImageBitmap(Bitmap bm) { Imagen = bm == null ? null : "bitmap"; }
         public void SetImageDrawable(Android.Graphics.Drawables.Drawable d) { Drawable = d; Imagen = d == null ? null : "drawable"; }
         public void SetColorFilter(Color color, PorterDuff.Mode mode) { }
+        public void SetColorFilter(Android.Graphics.ColorFilter cf) { }
+        public void SetAdjustViewBounds(bool adjustViewBounds) { }
+        public void SetAlpha(int alpha) => Alpha = alpha / 255f;
     }
 
     public partial class ImageButton : ImageView
@@ -221,6 +233,11 @@ namespace Android.Widget
     public partial class TableLayout : LinearLayout
     {
         public TableLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public new partial class LayoutParams : LinearLayout.LayoutParams
+        {
+            public LayoutParams(int width, int height, float weight) : base(width, height, weight) { }
+        }
     }
 
     public partial class TableRow : LinearLayout

@@ -1,11 +1,11 @@
 // Stands in for the parts of the Android platform the app asks about the device: the package
 // manager (the installed package's version, the apps that answer an intent), the content resolver
-// (a file's stream), the secure settings' Android id (Android.Provider.Settings.Secure), the build
-// (Android.OS.Build and its SDK version), the telephony service (Android.Telephony.TelephonyManager),
-// Java.Util.UUID, and Android.Graphics' Bitmap and BitmapFactory (the captures the business layer
-// shrinks before sending). The device here is this machine: it has no phone, its Android id is
-// derived from the machine name, and the device stand-in installs the app's package with the
-// version of its manifest.
+// (a file's stream), Android.Provider (the secure settings' Android id, the settings' and media
+// store's action names), the build (Android.OS.Build and its SDK version), the telephony service
+// (Android.Telephony.TelephonyManager), Java.Util.UUID, and Android.Graphics' Bitmap and
+// BitmapFactory (the captures the business layer shrinks before sending). The device here is this
+// machine: it has no phone, its Android id is derived from the machine name, and the device
+// stand-in installs the app's package with the version of its manifest.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +25,11 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
+    [Flags]
+    public enum PackageInfoFlags { Activities = 1, MatchDefaultOnly = 65536 }
+
+    public partial class ResolveInfo : Java.Lang.Object { }
+
     public partial class PackageManager : Java.Lang.Object
     {
         internal static readonly PackageManager Instancia = new PackageManager();
@@ -98,6 +103,12 @@ namespace Android.Provider
         }
 
         public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
+    }
+
+    public static partial class MediaStore
+    {
+        public const string ActionImageCapture = "android.media.action.IMAGE_CAPTURE";
+        public const string ExtraOutput = "output";
     }
 }
 

@@ -149,6 +149,9 @@ namespace Android.App
         internal void Atras() => OnBackPressed();
     }
 
+    [Flags]
+    public enum ActionBarDisplayOptions { ShowCustom = 16 }
+
     public partial class ActionBar : Java.Lang.Object
     {
         public string Title { get; set; }

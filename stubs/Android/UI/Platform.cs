@@ -1,8 +1,9 @@
 // Stands in for the smaller platform pieces the screens call: Java.Lang's boxes (Integer,
-// Boolean, String, the box of any other plain value) and Class (a .NET type), Android.Graphics
-// colours/typefaces/drawables, Android.Content.Res (the app's strings, colours, configuration),
-// Android.Resource (the platform's own list-item layouts and ids), Android.Net.Uri, the
-// connectivity service, the input method manager and Handler/Looper on the device's UI queue.
+// Boolean, String, the box of any other plain value) and Class (a .NET type; asking it for a field
+// finds none), Android.Graphics colours/typefaces/drawables/paints, Android.Content.Res (the app's
+// strings, colours, configuration), Android.Resource (the platform's own list-item layouts and
+// ids), Android.Net.Uri, the connectivity service, the input method manager and Handler/Looper on
+// the device's UI queue.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,6 +34,11 @@ namespace Java.Lang
         public Reflect.Field GetDeclaredField(string name) => throw new NoSuchFieldException(name);
     }
 
+    public partial class NoSuchFieldException : Exception
+    {
+        public NoSuchFieldException(string name) : base(name) { }
+    }
+
     public partial class Integer : Object
     {
         readonly int valor;
@@ -60,6 +66,15 @@ namespace Java.Lang
         public int Length() => valor.Length;
         public char CharAt(int i) => valor[i];
         public override string ToString() => valor;
+    }
+}
+
+namespace Java.Lang.Reflect
+{
+    public partial class Field : Java.Lang.Object
+    {
+        public bool Accessible { get; set; }
+        public void Set(Java.Lang.Object obj, Java.Lang.Object value) { }
     }
 }
 
@@ -177,6 +192,12 @@ namespace Android.Graphics
     {
         public enum Mode { Multiply = 13 }
     }
+
+    public partial class Paint : Java.Lang.Object
+    {
+    }
+
+    public partial class ColorFilter : Java.Lang.Object { }
 }
 
 namespace Android.Content.Res

@@ -1,8 +1,9 @@
 // Stands in for the platform's background pieces and pickers the app declares or calls:
-// broadcast receivers (registered receivers hear the device's connectivity changes), services
-// and their manifest attributes, the power manager's wake locks, the date picker dialog,
-// Java.Lang's Thread/Throwable/Exception, the window manager's display, and Firebase Messaging's
-// message and messaging service (the phone's push service calls the app's service with them).
+// broadcast receivers (registered receivers hear the device's connectivity changes) and their
+// manifest attribute, services (in the foreground with a notification), the power manager's wake
+// locks, the date picker dialog, Java.Lang's Thread/Throwable/Exception, the window manager's
+// display, Firebase Messaging's message and messaging service (the phone's push service calls the
+// app's service with them) and Firebase.Iid's push token.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,6 +35,8 @@ namespace Android.App
     [Flags]
     public enum StartCommandFlags { }
 
+    public enum StopForegroundFlags { Remove = 1 }
+
     public abstract partial class Service : ContextWrapper
     {
         public abstract Android.OS.IBinder OnBind(Intent intent);
@@ -47,6 +50,8 @@ namespace Android.App
         public void StopForeground(bool removeNotification) { }
         public void StopForeground(StopForegroundFlags flags) { }
     }
+
+    public partial class Notification : Java.Lang.Object { }
 
     public partial class DatePickerDialog : AlertDialog, IDialogInterfaceOnClickListener
     {
@@ -172,5 +177,15 @@ namespace Firebase.Messaging
         public virtual void OnMessageSent(string msgId) { }
         public virtual void OnSendError(string msgId, Java.Lang.Exception exception) { }
         public virtual void OnNewToken(string token) { }
+    }
+}
+
+namespace Firebase.Iid
+{
+    /// <summary>The push token: this device's (Android.StandIn.Phone.TokenMensajeria).</summary>
+    public partial class FirebaseInstanceId : Java.Lang.Object
+    {
+        public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
+        public string Token => Phone.TokenMensajeria;
     }
 }

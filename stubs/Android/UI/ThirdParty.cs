@@ -1,7 +1,7 @@
 // Stands in for the Android-only libraries the screens call, members they call only:
 // FlatUI (FlatButton, the theme calls: nothing is drawn, the theme is kept), Plugin.FirebaseCrashlytics
 // (the crash-reporting service: RecordException writes the exception to the device's log),
-// AndroidX.Core's ActivityCompat, Android.Runtime.AndroidEnvironment's unhandled-exception hook,
+// AndroidX.Core's ActivityCompat and ContextCompat, Android.Runtime.AndroidEnvironment's unhandled-exception hook,
 // and Android.Locations (the device's position, given by the command "gps").
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,9 @@
 // Stands in for Android.Views: View (state and events), ViewGroup, LayoutInflater
 // (builds views from the app's layout XML, ids through the app's Resource class), the options
 // and context menus with MenuInflater (from the app's menu XML), Window (its views are those of
-// the dialog or activity on the phone that owns it), key and motion events, and the enums the
-// screens pass. Nothing is drawn: a view keeps its state and raises its events.
+// the dialog or activity on the phone that owns it), key and motion events, the view tree's
+// observer, and the enums the screens pass. Nothing is drawn or laid out: a view keeps its state
+// and raises its events.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -163,9 +164,19 @@ namespace Android.Views
         }
     }
 
+    /// <summary>Layout passes: the device has none to report (nothing is laid out).</summary>
+    public partial class ViewTreeObserver : Java.Lang.Object
+    {
+        public event EventHandler GlobalLayout;
+    }
+
     public enum TextAlignment { Center = 4 }
 
     public enum LayerType { Software = 1, Hardware = 2 }
+
+    public enum ScrollbarStyles { OutsideOverlay = 33554432 }
+
+    public partial interface IViewParent { IViewParent Parent { get; } }
 
     public partial class ViewGroup : View, IViewParent
     {
@@ -492,6 +503,11 @@ namespace Android.Views
     public enum Keycode { Enter = 66 }
 
     public enum KeyEventActions { Down = 0, Up = 1 }
+
+    [Flags]
+    public enum KeyEventFlags { SoftKeyboard = 2, KeepTouchMode = 4 }
+    [Flags]
+    public enum MetaKeyStates { }
 
     public partial class KeyEvent : Java.Lang.Object
     {

@@ -335,6 +335,11 @@ namespace Android.Text
 
     public partial interface IInputFilter { }
 
+    public partial class InputFilterLengthFilter : Java.Lang.Object, IInputFilter
+    {
+        public InputFilterLengthFilter(int max) { }
+    }
+
     partial class Spanned : Java.Lang.Object, ISpanned
     {
         readonly string texto;
@@ -361,6 +366,11 @@ namespace Android.Text
 namespace Android.Text.Method
 {
     public partial interface IKeyListener { }
+
+    public partial class DigitsKeyListener : Java.Lang.Object, IKeyListener
+    {
+        public static DigitsKeyListener GetInstance(string accepted) => new DigitsKeyListener();
+    }
 }
 
 namespace Java.Lang

@@ -1,8 +1,9 @@
-// Stands in for the smaller platform pieces the screens call: Java.Lang boxes (Integer,
-// Boolean, String, Class) and the Java.Lang.Object wrapping of plain values, Android.Graphics
-// colours/typefaces/drawables, Android.Content.Res (the app's strings, colours, configuration),
-// Android.Resource (the platform's own list-item layouts and ids), Android.Net.Uri, the
-// connectivity service and Handler/Looper on the device's UI queue.
+// Stands in for the smaller platform pieces the screens call: Java.Lang's boxes (Integer,
+// Boolean, String, the box of any other plain value) and Class (a .NET type; asking it for a field
+// finds none), Android.Graphics colours/typefaces/drawables/paints, Android.Content.Res (the app's
+// strings, colours, configuration), Android.Resource (the platform's own list-item layouts and
+// ids), Android.Net.Uri, the connectivity service, the input method manager and Handler/Looper on
+// the device's UI queue.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,23 +14,6 @@ using Android.Widget;
 
 namespace Java.Lang
 {
-    public partial class Object
-    {
-        /// <summary>A plain value handed to the platform (an item, a tag) as a Java object: an int
-        /// becomes a java.lang.Integer, as the bridge boxes it on Android.</summary>
-        public static Object Envolver(object valor) => valor == null ? null : valor as Object ?? (valor is int i ? new Integer(i) : new Caja(valor));
-        /// <summary>The plain value behind a Java object.</summary>
-        public static object Desenvolver(Object o) => o is Caja c ? c.Contenido : o is Integer i ? (object)i.IntValue() : o;
-
-        public static implicit operator Object(string v) => Envolver(v);
-        public static implicit operator Object(int v) => Envolver(v);
-        public static explicit operator string(Object o) => o?.ToString();
-        public static explicit operator int(Object o) => Convert.ToInt32(Desenvolver(o));
-
-        public virtual Class Class => new Class(GetType());
-        public T JavaCast<T>() where T : class => this as T ?? Desenvolver(this) as T;
-    }
-
     partial class Caja : Object
     {
         public readonly object Contenido;
@@ -45,6 +29,14 @@ namespace Java.Lang
         public Type Tipo { get; }
         public string SimpleName => Tipo.Name;
         public string Name => Tipo.FullName;
+
+        public Class Superclass => Tipo.BaseType == null ? null : new Class(Tipo.BaseType);
+        public Reflect.Field GetDeclaredField(string name) => throw new NoSuchFieldException(name);
+    }
+
+    public partial class NoSuchFieldException : Exception
+    {
+        public NoSuchFieldException(string name) : base(name) { }
     }
 
     public partial class Integer : Object
@@ -77,11 +69,12 @@ namespace Java.Lang
     }
 }
 
-namespace Android.Content
+namespace Java.Lang.Reflect
 {
-    public partial class Intent
+    public partial class Field : Java.Lang.Object
     {
-        public Intent(Context context, Java.Lang.Class type) : this(context, type.Tipo) { }
+        public bool Accessible { get; set; }
+        public void Set(Java.Lang.Object obj, Java.Lang.Object value) { }
     }
 }
 
@@ -105,6 +98,10 @@ namespace Android.Content.Res
     public partial class ColorStateList : Java.Lang.Object
     {
         public static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList();
+
+        public ColorStateList() { }
+        public ColorStateList(int[][] states, int[] colors) { DefaultColor = colors.Length > 0 ? colors[colors.Length - 1] : 0; }
+        public int DefaultColor { get; private set; }
     }
 
     /// <summary>The app's resources: strings from Resources/values, colours, drawables by id.</summary>
@@ -170,6 +167,17 @@ namespace Android.Graphics
         public static Color LightGray => new Color(204, 204, 204);
         public static Color DarkGray => new Color(68, 68, 68);
         public static Color Transparent => new Color(0);
+        public static Color DarkGreen => new Color(0, 100, 0);
+        public static Color RoyalBlue => new Color(65, 105, 225);
+        public static Color Aqua => new Color(0, 255, 255);
+        public static Color AntiqueWhite => new Color(250, 235, 215);
+        public static Color Gold => new Color(255, 215, 0);
+        public static Color Salmon => new Color(250, 128, 114);
+        public static Color ForestGreen => new Color(34, 139, 34);
+        public static Color IndianRed => new Color(205, 92, 92);
+        public static Color DarkOrange => new Color(255, 140, 0);
+        public static Color Cornsilk => new Color(255, 248, 220);
+        public static Color LightBlue => new Color(173, 216, 230);
         public override string ToString() => "#" + ((uint)argb).ToString("X8");
     }
 
@@ -184,6 +192,12 @@ namespace Android.Graphics
     {
         public enum Mode { Multiply = 13 }
     }
+
+    public partial class Paint : Java.Lang.Object
+    {
+    }
+
+    public partial class ColorFilter : Java.Lang.Object { }
 }
 
 namespace Android.Content.Res
@@ -244,17 +258,6 @@ namespace Android.OS
     public partial interface IBinder { }
 
     public partial class PersistableBundle : Java.Lang.Object { }
-
-    public enum BuildVersionCodes { Q = 29 }
-
-    public partial class Build
-    {
-        /// <summary>The device runs Android 10 (API 29).</summary>
-        public partial class VERSION
-        {
-            public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
-        }
-    }
 
     public partial class Looper : Java.Lang.Object
     {
@@ -319,49 +322,6 @@ namespace Android
     }
 }
 
-namespace Android.StandIn
-{
-    public static partial class Phone
-    {
-        /// <summary>Wi-Fi is on unless the device turns it off (the command "wifi off").</summary>
-        public static bool WifiConectado = true;
-
-        static readonly object registro = new object();
-        /// <summary>The device's log file (Android.Util.Log, stand-in notes); null: standard error.</summary>
-        public static string LogArchivo;
-        public static void Registrar(string linea)
-        {
-            lock (registro)
-            {
-                if (LogArchivo != null) System.IO.File.AppendAllText(LogArchivo, DateTime.Now.ToString("HH:mm:ss.fff ") + linea + "\n");
-                else Console.Error.WriteLine(linea);
-            }
-        }
-
-        public static Java.Lang.Object Servicio(string nombre, Context c)
-        {
-            switch (nombre)
-            {
-                case Context.ConnectivityService: return new Android.Net.ConnectivityManager();
-                case Context.LayoutInflaterService: return LayoutInflater.From(c);
-                case Context.PowerService: return new Android.OS.PowerManager();
-                case Context.WindowService: return new Android.Views.WindowManager();
-                case Context.LocationService: return new Android.Locations.LocationManager();
-                case Context.InputMethodService: return new Android.Views.InputMethods.InputMethodManager();
-                default: return null;
-            }
-        }
-
-        public static string NombreRecurso(string clase, int id)
-        {
-            CargarRecursos();
-            if (recursos.TryGetValue(clase, out var d))
-                foreach (var kv in d) if (kv.Value == id) return kv.Key;
-            return null;
-        }
-    }
-}
-
 namespace Android.Views.InputMethods
 {
     [Flags]
@@ -372,20 +332,4 @@ namespace Android.Views.InputMethods
         public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) => true;
     }
 
-}
-
-namespace Android.Provider
-{
-    public partial class Settings
-    {
-        public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
-    }
-}
-
-namespace Android.Graphics
-{
-    public partial class Bitmap
-    {
-        public void Recycle() { }
-    }
 }

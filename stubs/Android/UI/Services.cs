@@ -1,8 +1,9 @@
 // Stands in for the platform's background pieces and pickers the app declares or calls:
-// broadcast receivers (registered receivers hear the device's connectivity changes), services
-// and their manifest attributes, the power manager's wake locks, the date picker dialog,
-// Java.Lang's Thread/Throwable/Exception, the window manager's display, and Firebase Messaging
-// (the device's push service: the app's token when it starts, the messages the command "push" sends).
+// broadcast receivers (registered receivers hear the device's connectivity changes) and their
+// manifest attribute, services (in the foreground with a notification), the power manager's wake
+// locks, the date picker dialog, Java.Lang's Thread/Throwable/Exception, the window manager's
+// display, Firebase Messaging's message and messaging service (the phone's push service calls the
+// app's service with them) and Firebase.Iid's push token.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,13 +27,6 @@ namespace Android.Content
         public IntentFilter(string action) { Acciones.Add(action); }
         internal readonly List<string> Acciones = new List<string>();
     }
-
-    public partial class Context
-    {
-        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) { Phone.Receptores.Add((receiver, filter, this)); return null; }
-        public virtual void UnregisterReceiver(BroadcastReceiver receiver) => Phone.Receptores.RemoveAll(r => r.Item1 == receiver);
-        public virtual bool StopService(Intent service) => true;
-    }
 }
 
 namespace Android.App
@@ -40,6 +34,8 @@ namespace Android.App
     public enum StartCommandResult { Sticky = 1 }
     [Flags]
     public enum StartCommandFlags { }
+
+    public enum StopForegroundFlags { Remove = 1 }
 
     public abstract partial class Service : ContextWrapper
     {
@@ -49,9 +45,15 @@ namespace Android.App
         public virtual void OnDestroy() { }
         public virtual void OnTaskRemoved(Intent rootIntent) { }
         public void StopSelf() { }
+
+        public void StartForeground(int id, Notification notification) { }
+        public void StopForeground(bool removeNotification) { }
+        public void StopForeground(StopForegroundFlags flags) { }
     }
 
-    public partial class DatePickerDialog : AlertDialog
+    public partial class Notification : Java.Lang.Object { }
+
+    public partial class DatePickerDialog : AlertDialog, IDialogInterfaceOnClickListener
     {
         public DatePickerDialog(Context context, EventHandler<DateSetEventArgs> callBack, int year, int monthOfYear, int dayOfMonth) : base(context)
         {
@@ -72,6 +74,11 @@ namespace Android.App
             public int MonthOfYear { get; }
             public int DayOfMonth { get; }
             public DateTime Date => new DateTime(Year, MonthOfYear + 1, DayOfMonth);
+        }
+
+        public void OnClick(IDialogInterface dialog, int which)
+        {
+            if (which == (int)DialogButtonType.Positive) alFijar?.Invoke(this, new DateSetEventArgs(DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth));
         }
     }
 }
@@ -173,77 +180,12 @@ namespace Firebase.Messaging
     }
 }
 
-namespace Android.StandIn
+namespace Firebase.Iid
 {
-    public static partial class Phone
+    /// <summary>The push token: this device's (Android.StandIn.Phone.TokenMensajeria).</summary>
+    public partial class FirebaseInstanceId : Java.Lang.Object
     {
-        public static readonly List<(BroadcastReceiver, IntentFilter, Context)> Receptores = new List<(BroadcastReceiver, IntentFilter, Context)>();
-
-        /// <summary>Delivers a broadcast to the receivers registered for its action.</summary>
-        public static void Difundir(Intent i)
-        {
-            foreach (var r in Receptores.Where(r => r.Item2.Acciones.Contains(i.Action)).ToList())
-                Post(() => r.Item1.OnReceive(r.Item3, i));
-        }
-
-        public static void CambiarWifi(bool conectado)
-        {
-            WifiConectado = conectado;
-            Difundir(new Intent("android.net.conn.CONNECTIVITY_CHANGE"));
-        }
-    }
-}
-
-namespace Android.StandIn
-{
-    public static partial class Phone
-    {
-        const string EventoMensaje = "com.google.firebase.MESSAGING_EVENT", EventoToken = "com.google.firebase.INSTANCE_ID_EVENT";
-
-        /// <summary>This device's registration token with the push service (one per device and app).</summary>
-        public static string TokenMensajeria
-        {
-            get
-            {
-                string id = Android.Provider.Settings.Secure.GetString(null, Android.Provider.Settings.Secure.AndroidId) + "/" + Android.App.Application.Context?.PackageName;
-                using (var sha = System.Security.Cryptography.SHA256.Create())
-                    return Convert.ToBase64String(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(id))).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            }
-        }
-
-        /// <summary>The app's service that answers a Firebase event (by the intent filter the app declares on it).</summary>
-        static Type ServicioPara(string evento) => AppAssembly?.GetTypes().FirstOrDefault(t => typeof(Firebase.Messaging.FirebaseMessagingService).IsAssignableFrom(t) && !t.IsAbstract
-            && t.GetCustomAttributes(typeof(Android.App.IntentFilterAttribute), false).Cast<Android.App.IntentFilterAttribute>().Any(f => f.Actions != null && f.Actions.Contains(evento)));
-
-        /// <summary>Runs one call of the push service on a service of the app: created, called on a
-        /// worker thread (the UI keeps running meanwhile), destroyed. An exception it lets through is thrown here.</summary>
-        static bool Servicio(Type t, Action<Firebase.Messaging.FirebaseMessagingService> llamada)
-        {
-            if (t == null) return false;
-            var s = (Firebase.Messaging.FirebaseMessagingService)Activator.CreateInstance(t, true);
-            Exception error = null;
-            var hilo = new System.Threading.Thread(() =>
-            {
-                try { s.OnCreate(); llamada(s); s.OnDestroy(); }
-                catch (Exception e) { error = e; }
-            }) { IsBackground = true };
-            hilo.Start();
-            Bombear(() => !hilo.IsAlive);
-            if (error != null) throw new System.Reflection.TargetInvocationException(error);
-            return true;
-        }
-
-        /// <summary>The push service gives the app its token, once when the app starts.</summary>
-        public static void TokenNuevo() => Servicio(ServicioPara(EventoToken) ?? ServicioPara(EventoMensaje), s => s.OnNewToken(TokenMensajeria));
-
-        /// <summary>A push message reaches the app's messaging service: a notification with its
-        /// title and body when either is given (else data only), and the data keys.</summary>
-        public static bool Push(string titulo, string cuerpo, IDictionary<string, string> datos)
-        {
-            var n = string.IsNullOrEmpty(titulo) && string.IsNullOrEmpty(cuerpo) ? null
-                : new Firebase.Messaging.RemoteMessage.Notification { Title = string.IsNullOrEmpty(titulo) ? null : titulo, Body = string.IsNullOrEmpty(cuerpo) ? null : cuerpo };
-            var m = new Firebase.Messaging.RemoteMessage(datos, n);
-            return Servicio(ServicioPara(EventoMensaje), s => s.OnMessageReceived(m));
-        }
+        public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
+        public string Token => Phone.TokenMensajeria;
     }
 }

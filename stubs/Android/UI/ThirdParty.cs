@@ -1,7 +1,7 @@
 // Stands in for the Android-only libraries the screens call, members they call only:
 // FlatUI (FlatButton, the theme calls: nothing is drawn, the theme is kept), Plugin.FirebaseCrashlytics
 // (the crash-reporting service: RecordException writes the exception to the device's log),
-// AndroidX.Core's ActivityCompat, Android.Runtime.AndroidEnvironment's unhandled-exception hook,
+// AndroidX.Core's ActivityCompat and ContextCompat, Android.Runtime.AndroidEnvironment's unhandled-exception hook,
 // and Android.Locations (the device's position, given by the command "gps").
 using System;
 using System.Collections.Generic;
@@ -126,37 +126,6 @@ namespace Android.Locations
         {
             lock (Phone.OyentesUbicacion) Phone.OyentesUbicacion.Add((provider, listener));
             if (Phone.Fijo(provider) is Location l) Phone.Post(() => listener.OnLocationChanged(l));
-        }
-    }
-}
-
-namespace Android.StandIn
-{
-    public static partial class Phone
-    {
-        static double? latitud, longitud;
-        internal static readonly List<(string, Android.Locations.ILocationListener)> OyentesUbicacion = new List<(string, Android.Locations.ILocationListener)>();
-
-        /// <summary>The provider's fix of the device's position, or null while it has none.</summary>
-        internal static Android.Locations.Location Fijo(string proveedor)
-        {
-            if (latitud == null) return null;
-            return new Android.Locations.Location(proveedor) { Latitude = latitud.Value, Longitude = longitud.Value };
-        }
-
-        /// <summary>The device is at this position (the command "gps"): the providers report it and
-        /// the registered listeners hear of it.</summary>
-        public static void Ubicar(double lat, double lon)
-        {
-            latitud = lat;
-            longitud = lon;
-            List<(string, Android.Locations.ILocationListener)> oyentes;
-            lock (OyentesUbicacion) oyentes = new List<(string, Android.Locations.ILocationListener)>(OyentesUbicacion);
-            foreach (var (proveedor, oyente) in oyentes)
-            {
-                var l = Fijo(proveedor);
-                Post(() => oyente.OnLocationChanged(l));
-            }
         }
     }
 }

@@ -1,7 +1,7 @@
-// Stands in for Android.Widget (text fields, buttons, checks, layouts, lists, spinners, grids,
-// toasts) and Android.Text's text-change events: each widget keeps its state and raises its
-// events when the app changes it or the device delivers input; lists and spinners get their
-// rows from the adapter (Adapters.cs).
+// Stands in for Android.Widget's views (text fields, buttons, checks, images, progress bars,
+// layouts, the toolbar, radio groups, date and time pickers) and toasts, and Android.Text (input
+// types, text-change events, HTML text, input filters and key listeners): each widget keeps its
+// state and raises its events when the app changes it or the device delivers input.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -78,6 +78,15 @@ namespace Android.Widget
         {
             public EditorActionEventArgs(bool handled, ImeAction actionId, KeyEvent e) { Handled = handled; }
             public bool Handled { get; set; }
+        }
+
+        public Android.Content.Res.ColorStateList TextColors => Android.Content.Res.ColorStateList.ValueOf(CurrentTextColor);
+        public void SetCompoundDrawables(Android.Graphics.Drawables.Drawable left, Android.Graphics.Drawables.Drawable top, Android.Graphics.Drawables.Drawable right, Android.Graphics.Drawables.Drawable bottom) { }
+        public bool DispatchKeyEvent(KeyEvent e)
+        {
+            if (OirTecla(e)) return true;
+            if (e.Action == KeyEventActions.Down && e.KeyCode == Keycode.Enter) return AccionTeclado(ImeAction.Done);
+            return false;
         }
     }
 
@@ -163,6 +172,9 @@ namespace Android.Widget
         public void SetImageBitmap(Bitmap bm) { Imagen = bm == null ? null : "bitmap"; }
         public void SetImageDrawable(Android.Graphics.Drawables.Drawable d) { Drawable = d; Imagen = d == null ? null : "drawable"; }
         public void SetColorFilter(Color color, PorterDuff.Mode mode) { }
+        public void SetColorFilter(Android.Graphics.ColorFilter cf) { }
+        public void SetAdjustViewBounds(bool adjustViewBounds) { }
+        public void SetAlpha(int alpha) => Alpha = alpha / 255f;
     }
 
     public partial class ImageButton : ImageView
@@ -221,6 +233,11 @@ namespace Android.Widget
     public partial class TableLayout : LinearLayout
     {
         public TableLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public new partial class LayoutParams : LinearLayout.LayoutParams
+        {
+            public LayoutParams(int width, int height, float weight) : base(width, height, weight) { }
+        }
     }
 
     public partial class TableRow : LinearLayout
@@ -318,6 +335,11 @@ namespace Android.Text
 
     public partial interface IInputFilter { }
 
+    public partial class InputFilterLengthFilter : Java.Lang.Object, IInputFilter
+    {
+        public InputFilterLengthFilter(int max) { }
+    }
+
     partial class Spanned : Java.Lang.Object, ISpanned
     {
         readonly string texto;
@@ -344,6 +366,11 @@ namespace Android.Text
 namespace Android.Text.Method
 {
     public partial interface IKeyListener { }
+
+    public partial class DigitsKeyListener : Java.Lang.Object, IKeyListener
+    {
+        public static DigitsKeyListener GetInstance(string accepted) => new DigitsKeyListener();
+    }
 }
 
 namespace Java.Lang
@@ -352,25 +379,5 @@ namespace Java.Lang
     {
         int Length();
         char CharAt(int index);
-    }
-}
-
-namespace Android.StandIn
-{
-    public static partial class Phone
-    {
-        /// <summary>The visible texts of a view and its children, joined.</summary>
-        public static string Textos(View v)
-        {
-            var l = new List<string>();
-            void Juntar(View x)
-            {
-                if (x == null || x.Visibility != ViewStates.Visible) return;
-                if (x is Android.Widget.TextView t && t.Text.Trim().Length > 0) l.Add(System.Text.RegularExpressions.Regex.Replace(t.Text.Trim(), "\\s*\\n\\s*", " "));
-                if (x is ViewGroup g) foreach (var h in g.Hijos) Juntar(h);
-            }
-            Juntar(v);
-            return string.Join(" | ", l);
-        }
     }
 }

@@ -901,39 +901,7 @@ public sealed class GestorArchivos
 
                                 if (_archivocambiosrevision != null)
                                 {
-                                    foreach (DataTable tabla in _archivocambiosrevision.Ds.Tables)
-                                    {
-
-
-                                        if (tabla.Rows.Count > 0)
-                                        {
-                                            bool poseeRowsActualizados = tabla.AsEnumerable2().Where(x => x.RowState == DataRowState.Added).Select(r => r).Any();
-                                            if (poseeRowsActualizados)
-                                            {
-                                                if (_archivodatrevision.Ds.Tables.Contains(tabla.TableName))
-                                                {
-                                                    DataTable dtActualizar = _archivodatrevision.Ds.Tables[tabla.TableName];
-
-                                                    var modifyRow = tabla.AsEnumerable2().Where(x => x.RowState == DataRowState.Added).ToArray();
-                                                    foreach (var row in modifyRow)
-                                                    {
-                                                        var IdObjeto = row["IdObjeto"];
-                                                        if (IdObjeto != System.DBNull.Value)
-                                                        {
-                                                            if (!dtActualizar.Rows.Contains(IdObjeto))
-                                                            {
-
-                                                                DataRow r = tabla.Rows.Find(IdObjeto);
-                                                                tabla.Rows.Remove(r);
-
-                                                            }
-
-                                                        }
-                                                    }
-                                                }
-                                            }
-                                        }
-                                    }
+                                    QuitarAltasEliminadas(_archivocambiosrevision.Ds, _archivodatrevision.Ds);
                                 }
 
                                 foreach (DataTable table in valueDiff2.Tables)
@@ -1152,6 +1120,47 @@ public sealed class GestorArchivos
             _archivocambios.Guardado = false;
             Consola.WriteLine("Error al guardar el archivo de cambios de revision: " + ex.Message);
             throw ex;
+        }
+    }
+
+    /// <summary>
+    /// Takes out of a changes file the Added rows its data set no longer holds (removed before
+    /// they were uploaded).
+    /// </summary>
+    private static void QuitarAltasEliminadas(DataSet pCambios, DataSet pDatos)
+    {
+        foreach (DataTable tabla in pCambios.Tables)
+        {
+
+
+            if (tabla.Rows.Count > 0)
+            {
+                bool poseeRowsActualizados = tabla.AsEnumerable2().Where(x => x.RowState == DataRowState.Added).Select(r => r).Any();
+                if (poseeRowsActualizados)
+                {
+                    if (pDatos.Tables.Contains(tabla.TableName))
+                    {
+                        DataTable dtActualizar = pDatos.Tables[tabla.TableName];
+
+                        var modifyRow = tabla.AsEnumerable2().Where(x => x.RowState == DataRowState.Added).ToArray();
+                        foreach (var row in modifyRow)
+                        {
+                            var IdObjeto = row["IdObjeto"];
+                            if (IdObjeto != System.DBNull.Value)
+                            {
+                                if (!dtActualizar.Rows.Contains(IdObjeto))
+                                {
+
+                                    DataRow r = tabla.Rows.Find(IdObjeto);
+                                    tabla.Rows.Remove(r);
+
+                                }
+
+                            }
+                        }
+                    }
+                }
+            }
         }
     }
 
@@ -1740,23 +1749,8 @@ public sealed class GestorArchivos
                                     }
                                     valueDiff = ComprobarNulos(valueDiff, false);
 
-                                    // An Added row of the changes file that the data set no longer
-                                    // holds (removed before it was uploaded) is taken out of it.
-                                    foreach (DataTable tabla in _archivocambios.Ds.Tables)
-                                    {
-                                        if (_archivodat.Ds.Tables.Contains(tabla.TableName))
-                                        {
-                                            DataTable dtActualizar = _archivodat.Ds.Tables[tabla.TableName];
-                                            var modifyRow = tabla.AsEnumerable2().Where(x => x.RowState == DataRowState.Added).ToArray();
-                                            foreach (var row in modifyRow)
-                                            {
-                                                if (!dtActualizar.Rows.Contains(row["IdObjeto"]))
-                                                {
-                                                    tabla.Rows.Remove(row);
-                                                }
-                                            }
-                                        }
-                                    }
+                                    // An Added row removed before it was uploaded leaves the changes file.
+                                    QuitarAltasEliminadas(_archivocambios.Ds, _archivodat.Ds);
 
                                     try
                                     {

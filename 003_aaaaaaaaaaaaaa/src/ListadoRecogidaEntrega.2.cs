@@ -339,8 +339,8 @@ namespace aaaaaaaaaaaaaa
 
 
         /// <summary>
-        /// Opens the tabbed detail view for a pickup, with tipoTrabajo 1. A null pickup sends id 0,
-        /// which starts a new record.
+        /// Opens the tabbed detail view for a pickup, with tipoTrabajo 1. A null pickup clears
+        /// FichasRecogidaEntrega and sends id 0, which starts a new record.
         /// </summary>
         public static void EntrarRecogida(Entidades.Recogida pRecogida, Activity pActivity, bool pLeerCodigoEquipo = false, int Result = 1000)
         {
@@ -357,6 +357,7 @@ namespace aaaaaaaaaaaaaa
 
                 if (pRecogida == null)
                 {
+                    FichasRecogidaEntrega.Limpiar();
                     oTabs.PutExtra("intIDContenido", 0) ;
                 }
                 else
@@ -436,6 +437,7 @@ namespace aaaaaaaaaaaaaa
 
                 if (pEntrega == null)
                 {
+                    FichasRecogidaEntrega.Limpiar();
                     oTabs.PutExtra("intIDContenido", 0);
                 }
                 else

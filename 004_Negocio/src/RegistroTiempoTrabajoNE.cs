@@ -227,7 +227,7 @@ namespace Negocio
                 {
                     // This matches the first header with this document code and type. One header
                     // per job is expected.
-                    pRetorno = dtRegistroTiempoTrabajo.AsEnumerable().Where(rt => string.Equals(rt.Field<string>("codigoDocumentoVinculado"), codigo_trabajo) && rt.Field<int>("idObjTipoDocumentoVinculado").Equals(tipo_trabajo)).FirstOrDefault();
+                    pRetorno = dtRegistroTiempoTrabajo.AsEnumerable().Where(rt => rt.Field<string>("codigoDocumentoVinculado") == codigo_trabajo && rt.Field<int>("idObjTipoDocumentoVinculado").Equals(tipo_trabajo)).FirstOrDefault();
                 }
                 else
                 {

@@ -19,7 +19,8 @@ namespace aaaaaaaaaaaaaa
         {
             _activity.RunOnUiThread(() =>
             {
-                if (resultCode == Result.Ok && _activity is Trabajos oTrabajos)
+                Trabajos oTrabajos = _activity as Trabajos;
+                if (resultCode == Result.Ok && oTrabajos != null)
                     oTrabajos.RefrescarListado();
                 finalizado = true;
             });

@@ -47,7 +47,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     if (drEquipo.Table.Columns.Contains(oAtributo.NombreAtributo) && drEquipo[oAtributo.NombreAtributo] != DBNull.Value)
                     {
-                        oValores[oAtributo.IdObjeto] = drEquipo[oAtributo.NombreAtributo] is DateTime dFecha ? dFecha.ToShortDateString2() : drEquipo[oAtributo.NombreAtributo].ToString();
+                        oValores[oAtributo.IdObjeto] = drEquipo[oAtributo.NombreAtributo] is DateTime ? ((DateTime)drEquipo[oAtributo.NombreAtributo]).ToShortDateString2() : drEquipo[oAtributo.NombreAtributo].ToString();
                     }
                 }
             }

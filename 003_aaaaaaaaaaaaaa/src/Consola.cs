@@ -73,7 +73,8 @@ namespace aaaaaaaaaaaaaa
         static void Mostrar(Action<Context> pMostrar)
         {
             Context c = _context ?? Application.Context;
-            if (c is Activity a)
+            Activity a = c as Activity;
+            if (a != null)
                 a.RunOnUiThread(() => pMostrar(c));
             else
                 pMostrar(c);

@@ -35,16 +35,21 @@ namespace aaaaaaaaaaaaaa
                     if (resultCode == Result.Ok)
                         MostrarDialogoTextoFirmar();
                     break;
-                // A set code scanned ("Conjunto de equipos": the scan is started with no search field): the revision
-                // is filtered by that set.
-                case 0 when resultCode == Result.Ok && data?.Action == "com.google.zxing.client.android.SCAN" && strAtributoBusqueda == "":
-                    FiltrarPorConjunto(data.GetStringExtra("SCAN_RESULT").Trim());
-                    break;
-                // A code scanned for the equipment search (0: with the field searched, or "$GlobalSearch$") or to add
-                // equipment (8200): the equipment is looked for in the revision's zones as the search dialog does.
-                case 0 when resultCode == Result.Ok && data?.Action == "com.google.zxing.client.android.SCAN":
-                case 8200 when resultCode == Result.Ok && data?.Action == "com.google.zxing.client.android.SCAN":
-                    BuscarEquipoEnZonas(null, oTipoEquipamientoSeleccionado, strAtributoBusqueda, data.GetStringExtra("SCAN_RESULT").Trim(), requestCode == 8200 || bBusquedaGlobal, true);
+                // A code scanned. From "Conjunto de equipos" (0, the scan started with no search field) the revision is
+                // filtered by that set; for the equipment search (0: with the field searched, or "$GlobalSearch$") or to
+                // add equipment (8200) the equipment is looked for in the revision's zones as the search dialog does.
+                // Anything else back on 0 or 8200 reads the zones' states again, as the default does.
+                case 0:
+                case 8200:
+                    if (resultCode == Result.Ok && data?.Action == "com.google.zxing.client.android.SCAN")
+                    {
+                        if (requestCode == 0 && strAtributoBusqueda == "")
+                            FiltrarPorConjunto(data.GetStringExtra("SCAN_RESULT").Trim());
+                        else
+                            BuscarEquipoEnZonas(null, oTipoEquipamientoSeleccionado, strAtributoBusqueda, data.GetStringExtra("SCAN_RESULT").Trim(), requestCode == 8200 || bBusquedaGlobal, true);
+                    }
+                    else
+                        CargarListaDetalleRevision();
                     break;
                 // Back from the equipment (ratings) or the anomalies: the zones' states are read again.
                 default:

@@ -195,7 +195,8 @@ namespace aaaaaaaaaaaaaa
             }
 
             // A list of texts without columns shows each text.
-            if (oColumnas.Count == 0 && oItem is string strTexto)
+            string strTexto = oItem as string;
+            if (oColumnas.Count == 0 && strTexto != null)
                 oFila.AddView(new TextView(oContext) { Text = strTexto, TextSize = FontSize });
 
             foreach (string strColumna in oColumnas)
@@ -265,7 +266,8 @@ namespace aaaaaaaaaaaaaa
             if (strCampo.Contains('+'))
                 return string.Join(" ", strCampo.Split('+').Select(c => Convert.ToString(GetValor(oItem, c.Trim(), pId))));
             strCampo = strCampo.TrimStart('<', '^');
-            if (oItem is DataRow dr)
+            DataRow dr = oItem as DataRow;
+            if (dr != null)
                 return dr.Table.Columns.Contains(strCampo) ? dr[strCampo] : null;
             var prop = typeof(T).GetProperties().FirstOrDefault(p => string.Equals(p.Name, strCampo, StringComparison.OrdinalIgnoreCase));
             if (prop != null)

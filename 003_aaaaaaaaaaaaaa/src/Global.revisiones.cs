@@ -132,7 +132,8 @@ namespace aaaaaaaaaaaaaa
         /// written into it and saved. Returns whether the revision's dates can be edited (the dialog opened).</summary>
         public static bool EditarFechaInicioFechaFin(Activity pActivity, DateTime pInicio, DateTime pFin, ref object pObjeto)
         {
-            if (!(pObjeto is RevisionPlanificadaTecnico oRevision))
+            RevisionPlanificadaTecnico oRevision = pObjeto as RevisionPlanificadaTecnico;
+            if (oRevision == null)
                 return false;
             TextView txtFecha = new TextView(pActivity);
             TelratorFechaDialog dialogInicio = new TelratorFechaDialog(pActivity, ref pInicio, txtFecha, pInicio);

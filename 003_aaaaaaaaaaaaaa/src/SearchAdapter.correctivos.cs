@@ -58,8 +58,10 @@ namespace aaaaaaaaaaaaaa
             {
                 foreach (Delegate d in _lista)
                 {
-                    if (d is SelectItemEventHandler oHandler) oHandler(pAdapter, new SelectItemEventArgs(pFila));
-                    else if (d is Action<object> oAccion) oAccion(new BuscarObjeto { Id = pFila["IdObjeto"].ToString(), Descripcion = string.Join(" ", pAdapter._campos.Select(c => pFila[c].ToString())) });
+                    SelectItemEventHandler oHandler = d as SelectItemEventHandler;
+                    Action<object> oAccion = d as Action<object>;
+                    if (oHandler != null) oHandler(pAdapter, new SelectItemEventArgs(pFila));
+                    else if (oAccion != null) oAccion(new BuscarObjeto { Id = pFila["IdObjeto"].ToString(), Descripcion = string.Join(" ", pAdapter._campos.Select(c => pFila[c].ToString())) });
                     else ((EventHandler)d)(pAdapter._texto, EventArgs.Empty);
                 }
             }

@@ -39,14 +39,23 @@ namespace aaaaaaaaaaaaaa
             List<Trabajo> oLista = ObtenerTrabajos("", oConfig);
             if (oConfig != null && oConfig.RequierePlanificacionTrabajoTecnico != 0)
                 return new PlanificacionTrabajoTecnicoNE().FiltrarTrabajosPlan(oLista, pIdCentro > 0 ? new[] { pIdCentro } : null, pEstadoFiltro, pFechaDesde, pFechaHasta);
-            return oLista.Where(r => r.Fecha.Date >= pFechaDesde.Date && r.Fecha.Date <= pFechaHasta.Date && pEstadoFiltro switch
+            IEnumerable<Trabajo> dr = oLista.Where(r => r.Fecha.Date >= pFechaDesde.Date && r.Fecha.Date <= pFechaHasta.Date);
+            switch (pEstadoFiltro)
             {
-                2 => r.Cerrado == 0 && r.PreCerrado == 0,
-                3 => r.EstadoAvance == 1 && r.PreCerrado == 0,
-                4 => r.PreCerrado == 1,
-                5 => r.Cerrado == 1,
-                _ => true,
-            }).ToList();
+                case 2:
+                    dr = dr.Where(r => r.Cerrado == 0 && r.PreCerrado == 0);
+                    break;
+                case 3:
+                    dr = dr.Where(r => r.EstadoAvance == 1 && r.PreCerrado == 0);
+                    break;
+                case 4:
+                    dr = dr.Where(r => r.PreCerrado == 1);
+                    break;
+                case 5:
+                    dr = dr.Where(r => r.Cerrado == 1);
+                    break;
+            }
+            return dr.ToList();
         }
     }
 }

@@ -68,7 +68,8 @@ namespace aaaaaaaaaaaaaa
 
         private static SignaturePadView BuscarPad(View v)
         {
-            if (v is SignaturePadView pad)
+            var pad = v as SignaturePadView;
+            if (pad != null)
                 return pad;
             var grupo = v as ViewGroup;
             for (int i = 0; grupo != null && i < grupo.ChildCount; i++)

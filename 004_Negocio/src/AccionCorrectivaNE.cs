@@ -588,7 +588,7 @@ namespace Negocio
             System.Data.DataTable dtAcciones = pNE.GetDataTable();
             if (dtAcciones != null)
                 foreach (System.Data.DataRow dr in dtAcciones.Select("IdObjCliente IN (" + pIdCliente + ", " + pIdClienteAux + ")"))
-                    dt.Rows.Add(dr["IdObjeto"], dr["Codigo"], dr["FechaNotificacion"] is DateTime f ? f.ToShortDateString() : "");
+                    dt.Rows.Add(dr["IdObjeto"], dr["Codigo"], dr["FechaNotificacion"] is DateTime ? ((DateTime)dr["FechaNotificacion"]).ToShortDateString() : "");
             return dt;
         }
     }

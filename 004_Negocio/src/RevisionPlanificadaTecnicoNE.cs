@@ -1283,7 +1283,7 @@ namespace Negocio
             DataTable dtRevisiones = pNE.GetDataTable();
             if (dtRevisiones != null)
                 foreach (DataRow dr in dtRevisiones.Select(strFiltro))
-                    dt.Rows.Add(dr["Codigo"], dr["FechaPrevista"] is DateTime f ? f.ToShortDateString() : "", dtRevisiones.Columns.Contains("RPTBloqueada") ? dr["RPTBloqueada"] : "N");
+                    dt.Rows.Add(dr["Codigo"], dr["FechaPrevista"] is DateTime ? ((DateTime)dr["FechaPrevista"]).ToShortDateString() : "", dtRevisiones.Columns.Contains("RPTBloqueada") ? dr["RPTBloqueada"] : "N");
             return dt;
         }
     }

@@ -59,7 +59,8 @@ namespace Device
                         string[] q = resto.Split(' ', 2);
                         View v = Buscar(q[0]) ?? throw new ComandoInvalido("no view '" + q[0] + "' on the screen");
                         if (v is DatePicker || v is TimePicker) return Fijar(v, q.Length > 1 ? q[1].Trim() : "");
-                        if (!(v is TextView t)) throw new ComandoInvalido(q[0] + " is not a text field");
+                        TextView t = v as TextView;
+                        if (t == null) throw new ComandoInvalido(q[0] + " is not a text field");
                         if (!v.Enabled) return "(" + q[0] + " is disabled)";
                         v.RequestFocus();
                         t.Text = q.Length > 1 ? q[1] : "";
@@ -67,7 +68,8 @@ namespace Device
                     }
                 case "enter":
                     {
-                        if (!(Buscar(resto) is TextView t)) throw new ComandoInvalido("no text field '" + resto + "' on the screen");
+                        TextView t = Buscar(resto) as TextView;
+                        if (t == null) throw new ComandoInvalido("no text field '" + resto + "' on the screen");
                         // The field's key listeners hear Enter first; what they leave is the keyboard's action.
                         t.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, Keycode.Enter));
                         t.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, Keycode.Enter));
@@ -105,7 +107,8 @@ namespace Device
             IEnumerable<View> Vistas(Dialog d)
             {
                 if (d.Contenido != null) yield return d.Contenido;
-                if (d is AlertDialog ad) foreach (var b in ad.Botones.Values) yield return b;
+                AlertDialog ad = d as AlertDialog;
+                if (ad != null) foreach (var b in ad.Botones.Values) yield return b;
             }
             foreach (var v in dialogos.Where(Phone.SobreActual).SelectMany(Vistas)) yield return v;
             if (!dialogos.Any(Phone.SobreActual))
@@ -120,9 +123,11 @@ namespace Device
         {
             if (v == null || v.Visibility != ViewStates.Visible) yield break;
             yield return v;
-            if (v is ViewGroup g && !(v is AdapterView) && !(v is SignaturePad.SignaturePadView))
+            ViewGroup g = v as ViewGroup;
+            ListView lv = v as ListView;
+            if (g != null && !(v is AdapterView) && !(v is SignaturePad.SignaturePadView))
                 foreach (var h in g.Hijos) foreach (var x in Visibles(h)) yield return x;
-            if (v is ListView lv) foreach (var h in lv.Cabeceras) foreach (var x in Visibles(h)) yield return x;
+            if (lv != null) foreach (var h in lv.Cabeceras) foreach (var x in Visibles(h)) yield return x;
         }
 
         /// <summary>A visible view by id name, else by its exact text, else by a text containing it,
@@ -131,8 +136,8 @@ namespace Device
         {
             var todas = Raices().SelectMany(Visibles).ToList();
             return todas.FirstOrDefault(v => string.Equals(v.IdNombre, clave, StringComparison.OrdinalIgnoreCase))
-                ?? todas.FirstOrDefault(v => Rotulo(v) is string t && string.Equals(t.Trim(), clave, StringComparison.OrdinalIgnoreCase))
-                ?? todas.FirstOrDefault(v => Rotulo(v) is string t && t.Length > 0 && t.Contains(clave, StringComparison.OrdinalIgnoreCase))
+                ?? todas.FirstOrDefault(v => { string t = Rotulo(v); return t != null && string.Equals(t.Trim(), clave, StringComparison.OrdinalIgnoreCase); })
+                ?? todas.FirstOrDefault(v => { string t = Rotulo(v); return t != null && t.Length > 0 && t.Contains(clave, StringComparison.OrdinalIgnoreCase); })
                 ?? todas.FirstOrDefault(v => string.Equals(v.GetType().Name, clave, StringComparison.OrdinalIgnoreCase));
         }
 
@@ -161,7 +166,8 @@ namespace Device
         {
             var cultura = System.Globalization.CultureInfo.InvariantCulture;
             if (!v.Enabled) return "(" + (v.IdNombre ?? v.GetType().Name) + " is disabled)";
-            if (v is DatePicker dp)
+            DatePicker dp = v as DatePicker;
+            if (dp != null)
             {
                 if (!DateTime.TryParseExact(valor, new[] { "d/M/yyyy", "yyyy-MM-dd" }, cultura, System.Globalization.DateTimeStyles.None, out DateTime f))
                     throw new ComandoInvalido("a date such as 16/12/2026");
@@ -177,7 +183,7 @@ namespace Device
         }
 
         /// <summary>The text a view shows: a text view's, a signature pad's caption.</summary>
-        static string Rotulo(View v) => v is TextView t ? t.Text : v is SignaturePad.SignaturePadView p ? p.Caption.Text : null;
+        static string Rotulo(View v) => v is TextView ? ((TextView)v).Text : v is SignaturePad.SignaturePadView ? ((SignaturePad.SignaturePadView)v).Caption.Text : null;
 
         /// <summary>sign [id|text]: the finger signs on a pad (that view, the pad its caption names, or
         /// the first in it; with no id, the first pad the finger reaches, a dialog's before the screen's).
@@ -214,7 +220,9 @@ namespace Device
             }
             // tap <list> <n> [id|text]: a row of a list, or a view inside that row (g.c: a child row of an expandable list).
             string[] q = clave.Split(' ', 3);
-            if (q.Length == 3 && q[1].Contains('.') && Buscar(q[0]) is ExpandableListView el && el.ExpandableListAdapter is IExpandableListAdapter ea)
+            ExpandableListView el = q.Length == 3 && q[1].Contains('.') ? Buscar(q[0]) as ExpandableListView : null;
+            IExpandableListAdapter ea = el?.ExpandableListAdapter;
+            if (ea != null)
             {
                 string[] gc = q[1].Split('.');
                 int g = Fila(gc[0], ea.GroupCount), c = Fila(gc[1], ea.GetChildrenCount(g));
@@ -222,7 +230,8 @@ namespace Device
                     ?? throw new ComandoInvalido("no view '" + q[2] + "' in row " + q[1]);
                 return !hijo.Enabled ? "(" + q[2] + " is disabled)" : hijo.Tocar() ? null : "(nothing happens)";
             }
-            if (q.Length >= 2 && int.TryParse(q[1], out _) && Buscar(q[0]) is AdapterView lista)
+            AdapterView lista = q.Length >= 2 && int.TryParse(q[1], out _) ? Buscar(q[0]) as AdapterView : null;
+            if (lista != null)
             {
                 int n = Fila(q[1], lista.Count);
                 View fila = lista.Fila(n);
@@ -230,7 +239,7 @@ namespace Device
                     return fila.HasOnClickListeners ? (fila.Tocar() ? null : "(nothing happens)")
                         : lista.PerformItemClick(fila, n, lista.GetItemIdAtPosition(n)) ? null : "(nothing happens)";
                 View dentro = Visibles(fila).FirstOrDefault(x => string.Equals(x.IdNombre, q[2], StringComparison.OrdinalIgnoreCase))
-                    ?? Visibles(fila).FirstOrDefault(x => x is TextView t && string.Equals(t.Text.Trim(), q[2], StringComparison.OrdinalIgnoreCase))
+                    ?? Visibles(fila).FirstOrDefault(x => x is TextView && string.Equals(((TextView)x).Text.Trim(), q[2], StringComparison.OrdinalIgnoreCase))
                     ?? throw new ComandoInvalido("no view '" + q[2] + "' in row " + n);
                 if (!dentro.Enabled) return "(" + q[2] + " is disabled)";
                 return dentro.Tocar() ? null : "(nothing happens)";
@@ -245,7 +254,8 @@ namespace Device
         {
             string[] q = resto.Split(' ');
             View v = Buscar(q[0]) ?? throw new ComandoInvalido("no view '" + q[0] + "' on the screen");
-            if (v is AdapterView av && q.Length > 1) return av.PerformItemLongClick(Fila(q[1], av.Count)) ? null : "(nothing happens)";
+            AdapterView av = v as AdapterView;
+            if (av != null && q.Length > 1) return av.PerformItemLongClick(Fila(q[1], av.Count)) ? null : "(nothing happens)";
             return v.PerformLongClick() ? null : "(nothing happens)";
         }
 
@@ -261,34 +271,41 @@ namespace Device
             if (q.Length < 2) throw new ComandoInvalido("pick <id> <n>");
             if (q[0] == "dialog")
             {
-                if (!(DialogoArriba is AlertDialog ad) || ad.Items == null) throw new ComandoInvalido("no dialog list on the screen");
+                AlertDialog ad = DialogoArriba as AlertDialog;
+                if (ad == null || ad.Items == null) throw new ComandoInvalido("no dialog list on the screen");
                 ad.ElegirItem(Fila(q[1], ad.Items.Length));
                 return null;
             }
             View v = Buscar(q[0]) ?? throw new ComandoInvalido("no view '" + q[0] + "' on the screen");
             if (!v.Enabled) return "(" + q[0] + " is disabled)";
-            switch (v)
+            ExpandableListView ex = v as ExpandableListView;
+            AbsSpinner sp = v as AbsSpinner;
+            AdapterView av = v as AdapterView;
+            AutoCompleteTextView ac = v as AutoCompleteTextView;
+            if (ex != null)
             {
-                case ExpandableListView ex:
-                    {
-                        string[] gc = q[1].Split('.');
-                        ex.Tocar(int.Parse(gc[0]), gc.Length > 1 ? int.Parse(gc[1]) : -1);
-                        return null;
-                    }
-                case AbsSpinner sp:
-                    sp.SetSelection(Fila(q[1], sp.Count));
-                    return null;
-                case AdapterView av:
-                    {
-                        int i = Fila(q[1], av.Count);
-                        if (av is AbsListView al && al.ChoiceMode != ChoiceMode.None) al.SetItemChecked(i, !(al.ChoiceMode == ChoiceMode.Multiple && al.IsItemChecked(i)));
-                        return av.PerformItemClick(av.Fila(i), i, av.GetItemIdAtPosition(i)) ? null : "(nothing happens)";
-                    }
-                case AutoCompleteTextView ac:
-                    ac.ElegirSugerencia(Fila(q[1], ac.Adapter?.Count ?? 0));
-                    return null;
-                default: throw new ComandoInvalido(q[0] + " is not a list");
+                string[] gc = q[1].Split('.');
+                ex.Tocar(int.Parse(gc[0]), gc.Length > 1 ? int.Parse(gc[1]) : -1);
+                return null;
             }
+            if (sp != null)
+            {
+                sp.SetSelection(Fila(q[1], sp.Count));
+                return null;
+            }
+            if (av != null)
+            {
+                int i = Fila(q[1], av.Count);
+                AbsListView al = av as AbsListView;
+                if (al != null && al.ChoiceMode != ChoiceMode.None) al.SetItemChecked(i, !(al.ChoiceMode == ChoiceMode.Multiple && al.IsItemChecked(i)));
+                return av.PerformItemClick(av.Fila(i), i, av.GetItemIdAtPosition(i)) ? null : "(nothing happens)";
+            }
+            if (ac != null)
+            {
+                ac.ElegirSugerencia(Fila(q[1], ac.Adapter?.Count ?? 0));
+                return null;
+            }
+            throw new ComandoInvalido(q[0] + " is not a list");
         }
 
         static bool Coincide(MenuItem i, string clave) =>

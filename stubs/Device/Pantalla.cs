@@ -83,29 +83,33 @@ namespace Device
         public static void Vistas(StringBuilder s, View v, string sangria)
         {
             if (v == null || v.Visibility != ViewStates.Visible) return;
-            if (v is AdapterView av) { Lista(s, av, sangria); return; }
+            AdapterView av = v as AdapterView;
+            if (av != null) { Lista(s, av, sangria); return; }
             if (v is DatePicker || v is TimePicker)
             {
                 // A picker: the date or time its wheels show.
-                string valor = v is DatePicker dp ? dp.DateTime.ToString("dd'/'MM'/'yyyy") : ((TimePicker)v).Hour.ToString("00") + ":" + ((TimePicker)v).Minute.ToString("00");
+                string valor = v is DatePicker ? ((DatePicker)v).DateTime.ToString("dd'/'MM'/'yyyy") : ((TimePicker)v).Hour.ToString("00") + ":" + ((TimePicker)v).Minute.ToString("00");
                 s.AppendLine(sangria + (v.IdNombre ?? "").PadRight(24) + " " + v.GetType().Name + " " + valor + (v.Enabled ? "" : " (disabled)"));
                 return;
             }
-            if (v is SignaturePad.SignaturePadView pad)
+            var pad = v as SignaturePad.SignaturePadView;
+            if (pad != null)
             {
                 // A signature pad: its caption and whether anything is drawn on it.
                 s.AppendLine(sangria + (v.IdNombre ?? "").PadRight(24) + " SignaturePadView" + (pad.Caption.Text.Length > 0 ? " \"" + pad.Caption.Text + "\"" : "")
                     + (pad.IsBlank ? " (blank)" : " (signed: " + pad.Trazos.Count + " strokes)") + (pad.Enabled && pad.EnabledPad ? "" : " (disabled)"));
                 return;
             }
-            if (v is Android.Webkit.WebView w)
+            var w = v as Android.Webkit.WebView;
+            if (w != null)
             {
                 // A page: the text it was given, line by line, or the URL it loads.
                 s.AppendLine(sangria + (v.IdNombre ?? "").PadRight(24) + " WebView" + (w.Texto != null ? "" : w.Url != null ? " (url " + w.Url + ")" : " (blank)"));
                 if (w.Texto != null) foreach (string l in w.Texto.Split('\n')) s.AppendLine(sangria + "  | " + l);
                 return;
             }
-            if (v is ViewGroup g)
+            var g = v as ViewGroup;
+            if (g != null)
             {
                 foreach (var h in g.Hijos) Vistas(s, h, sangria);
                 return;
@@ -113,7 +117,8 @@ namespace Device
             string desc = Describir(v);
             if (desc != null) s.AppendLine(sangria + desc);
             // The suggestions an auto-complete field drops down ("pick <id> <n>" takes one).
-            if (v is AutoCompleteTextView ac && ac.Adapter != null)
+            var ac = v as AutoCompleteTextView;
+            if (ac != null && ac.Adapter != null)
                 for (int i = 0; i < ac.Adapter.Count && i < MaxFilas; i++) s.AppendLine(sangria + "  [" + i + "] " + ac.Adapter.GetItem(i));
         }
 
@@ -122,20 +127,24 @@ namespace Device
             string texto = Texto(v);
             if (v.IdNombre == null && string.IsNullOrEmpty(texto)) return null;
             var d = new StringBuilder();
+            TextView t = v as TextView;
+            ICheckable c = v as ICheckable;
+            ImageView i = v as ImageView;
             d.Append(v.IdNombre != null ? v.IdNombre.PadRight(24) + " " : "".PadRight(25));
             d.Append(v.GetType().Name);
             if (!string.IsNullOrEmpty(texto)) d.Append(" \"" + texto.Replace("\n", "\\n") + "\"");
-            else if (v is TextView t && !string.IsNullOrEmpty(t.Hint)) d.Append(" (hint \"" + t.Hint + "\")");
-            if (v is ICheckable c) d.Append(c.Checked ? " [x]" : " [ ]");
-            if (v is ImageView i && i.Imagen != null) d.Append(" (" + i.Imagen + ")");
-            if (v is TextView e && e.Error != null) d.Append(" (error: " + e.Error + ")");
+            else if (t != null && !string.IsNullOrEmpty(t.Hint)) d.Append(" (hint \"" + t.Hint + "\")");
+            if (c != null) d.Append(c.Checked ? " [x]" : " [ ]");
+            if (i != null && i.Imagen != null) d.Append(" (" + i.Imagen + ")");
+            if (t != null && t.Error != null) d.Append(" (error: " + t.Error + ")");
             if (!v.Enabled) d.Append(" (disabled)");
             return d.ToString();
         }
 
         public static string Texto(View v)
         {
-            if (v is TextView t) return t.Oculto ? new string('*', t.Text.Length) : t.Text;
+            TextView t = v as TextView;
+            if (t != null) return t.Oculto ? new string('*', t.Text.Length) : t.Text;
             return null;
         }
 
@@ -147,7 +156,8 @@ namespace Device
             {
                 if (v == null || v.Visibility != ViewStates.Visible) return;
                 if (v.IdNombre != null && v.HasOnClickListeners) ids.Add(v.IdNombre);
-                if (v is ViewGroup g && !(v is AdapterView)) foreach (var h in g.Hijos) Juntar(h);
+                var g = v as ViewGroup;
+                if (g != null && !(v is AdapterView)) foreach (var h in g.Hijos) Juntar(h);
             }
             Juntar(fila);
             return ids.Count == 0 ? "" : "  {" + string.Join(" ", ids.Distinct()) + "}";
@@ -168,13 +178,15 @@ namespace Device
         static void Filas(StringBuilder s, AdapterView av, string sangria)
         {
             string nombre = av.IdNombre ?? "";
-            if (av is Spinner sp)
+            Spinner sp = av as Spinner;
+            if (sp != null)
             {
                 string elegido = sp.SelectedItemPosition >= 0 && sp.SelectedItemPosition < sp.Count ? Phone.Textos(sp.Fila(sp.SelectedItemPosition)) : "";
                 s.AppendLine(sangria + nombre.PadRight(24) + " Spinner \"" + elegido + "\" (" + (sp.SelectedItemPosition + 1) + "/" + sp.Count + ")" + (sp.Enabled ? "" : " (disabled)"));
                 return;
             }
-            if (av is ExpandableListView ex && ex.ExpandableListAdapter != null)
+            ExpandableListView ex = av as ExpandableListView;
+            if (ex != null && ex.ExpandableListAdapter != null)
             {
                 var ea = ex.ExpandableListAdapter;
                 s.AppendLine(sangria + nombre.PadRight(24) + " ExpandableListView, " + ea.GroupCount + " groups");
@@ -190,10 +202,12 @@ namespace Device
             }
             int n = av.Count;
             s.AppendLine(sangria + nombre.PadRight(24) + " " + av.GetType().Name + ", " + n + " rows" + (av.Enabled ? "" : " (disabled)"));
-            if (av is ListView lv) foreach (var h in lv.Cabeceras) Vistas(s, h, sangria + "  ");
+            ListView lv = av as ListView;
+            AbsListView al = av as AbsListView;
+            if (lv != null) foreach (var h in lv.Cabeceras) Vistas(s, h, sangria + "  ");
             for (int i = 0; i < n && i < MaxFilas; i++)
             {
-                string marca = av is AbsListView al && al.ChoiceMode != ChoiceMode.None ? (al.IsItemChecked(i) ? "[x] " : "[ ] ") : "";
+                string marca = al != null && al.ChoiceMode != ChoiceMode.None ? (al.IsItemChecked(i) ? "[x] " : "[ ] ") : "";
                 View fila = av.Fila(i);
                 s.AppendLine(sangria + "  [" + i + "] " + marca + Phone.Textos(fila) + Tocables(fila));
             }

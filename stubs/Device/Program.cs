@@ -81,9 +81,10 @@ namespace Device
             Phone.IniciarHiloUI();
 
             Type tipoApp = app.GetTypes().FirstOrDefault(t => typeof(Application).IsAssignableFrom(t) && !t.IsAbstract);
+            ConstructorInfo constructor = tipoApp?.GetConstructor(new[] { typeof(IntPtr), typeof(Android.Runtime.JniHandleOwnership) });
             Application aplicacion = tipoApp == null ? new Application()
-                : (Application)(tipoApp.GetConstructor(new[] { typeof(IntPtr), typeof(Android.Runtime.JniHandleOwnership) }) is ConstructorInfo c
-                    ? c.Invoke(new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer })
+                : (Application)(constructor != null
+                    ? constructor.Invoke(new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer })
                     : Activator.CreateInstance(tipoApp));
             var manifiesto = Manifiesto();
             aplicacion.PackageName = (string)manifiesto?.Root.Attribute("package");
@@ -128,7 +129,7 @@ namespace Device
 
         /// <summary>The app's own code threw (on a phone: a crash report); of a reflected call, what the
         /// app's code inside it threw. Returns it as the screen reports it ("Type: message").</summary>
-        internal static string Fallo(Exception ex) => Phone.Caida(ex is TargetInvocationException t ? t.InnerException : ex);
+        internal static string Fallo(Exception ex) => Phone.Caida(ex is TargetInvocationException ? ex.InnerException : ex);
 
         async void Atender()
         {

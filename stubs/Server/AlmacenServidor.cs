@@ -105,9 +105,9 @@ namespace Negocio.WebReference
                 foreach (DataColumn c in t.Columns)
                     if (c.DataType == typeof(DateTime) || c.DataType == typeof(string))
                         foreach (DataRow r in t.Rows)
-                            if (r[c] is DateTime f && f.Year > 1900)
-                                r[c] = f + desfase;
-                            else if (r[c] is string s && DateTime.TryParseExact(s, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime d) && d.Year > 1900)
+                            if (r[c] is DateTime && ((DateTime)r[c]).Year > 1900)
+                                r[c] = (DateTime)r[c] + desfase;
+                            else if (r[c] is string && DateTime.TryParseExact((string)r[c], "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime d) && d.Year > 1900)
                                 r[c] = (d + desfase).ToString("dd'/'MM'/'yyyy");
         }
 

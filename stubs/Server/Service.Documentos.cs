@@ -278,8 +278,8 @@ namespace Negocio.WebReference
             foreach (string c in new[] { "fecharegistro", "fechaRevision", "fechaPrevista", "fecha" })
                 if (r.Table.Columns.Contains(c) && r[c] != DBNull.Value)
                 {
-                    if (r[c] is DateTime f)
-                        return f;
+                    if (r[c] is DateTime)
+                        return (DateTime)r[c];
                     if (DateTime.TryParse(r[c].ToString(), new CultureInfo("es-ES"), DateTimeStyles.None, out DateTime g))
                         return g;
                 }

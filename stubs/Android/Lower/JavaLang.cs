@@ -19,9 +19,9 @@ namespace Java.Lang
 
         /// <summary>A plain value handed to the platform (an item, a tag) as a Java object: an int
         /// becomes a java.lang.Integer, as the bridge boxes it on Android.</summary>
-        public static Object Envolver(object valor) => valor == null ? null : valor as Object ?? (valor is int i ? new Integer(i) : new Caja(valor));
+        public static Object Envolver(object valor) => valor == null ? null : valor as Object ?? (valor is int ? new Integer((int)valor) : new Caja(valor));
         /// <summary>The plain value behind a Java object.</summary>
-        public static object Desenvolver(Object o) => o is Caja c ? c.Contenido : o is Integer i ? (object)i.IntValue() : o;
+        public static object Desenvolver(Object o) => o is Caja ? ((Caja)o).Contenido : o is Integer ? (object)((Integer)o).IntValue() : o;
 
         public static implicit operator Object(string v) => Envolver(v);
         public static implicit operator Object(int v) => Envolver(v);

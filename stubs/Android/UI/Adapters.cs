@@ -165,7 +165,7 @@ namespace Android.Widget
         public virtual T Adapter
         {
             get => adaptador;
-            set { adaptador = value; AdaptadorCambiado(); if (value is BaseAdapter b) b.Cambio += AdaptadorCambiado; }
+            set { adaptador = value; AdaptadorCambiado(); BaseAdapter b = value as BaseAdapter; if (b != null) b.Cambio += AdaptadorCambiado; }
         }
         internal override IAdapter AdapterBase => adaptador;
         protected virtual void AdaptadorCambiado() { }

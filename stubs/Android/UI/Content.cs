@@ -114,7 +114,7 @@ namespace Android.Content
         public Intent PutExtra(string k, Android.Net.Uri v) => Poner(k, v);
         public Intent PutStringArrayListExtra(string k, IList<string> v) => Poner(k, v?.ToList());
 
-        T Leer<T>(string k, T def) => extras.TryGetValue(k, out var v) && v is T t ? t : def;
+        T Leer<T>(string k, T def) => extras.TryGetValue(k, out var v) && v is T ? (T)v : def;
         public string GetStringExtra(string k) => extras.TryGetValue(k, out var v) ? v?.ToString() : null;
         public bool GetBooleanExtra(string k, bool def) => Leer(k, def);
         public int GetIntExtra(string k, int def) => Leer(k, def);
@@ -203,7 +203,7 @@ namespace Android.OS
         internal readonly Dictionary<string, object> Valores = new Dictionary<string, object>();
         internal Bundle(Dictionary<string, object> v) { Valores = new Dictionary<string, object>(v); }
 
-        T Leer<T>(string k, T def) => Valores.TryGetValue(k, out var v) && v is T t ? t : def;
+        T Leer<T>(string k, T def) => Valores.TryGetValue(k, out var v) && v is T ? (T)v : def;
         public bool ContainsKey(string k) => Valores.ContainsKey(k);
         public void PutString(string k, string v) => Valores[k] = v;
         public void PutInt(string k, int v) => Valores[k] = v;

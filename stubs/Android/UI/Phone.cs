@@ -294,8 +294,10 @@ namespace Android.StandIn
             void Juntar(View x)
             {
                 if (x == null || x.Visibility != ViewStates.Visible) return;
-                if (x is Android.Widget.TextView t && t.Text.Trim().Length > 0) l.Add(System.Text.RegularExpressions.Regex.Replace(t.Text.Trim(), "\\s*\\n\\s*", " "));
-                if (x is ViewGroup g) foreach (var h in g.Hijos) Juntar(h);
+                var t = x as Android.Widget.TextView;
+                var g = x as ViewGroup;
+                if (t != null && t.Text.Trim().Length > 0) l.Add(System.Text.RegularExpressions.Regex.Replace(t.Text.Trim(), "\\s*\\n\\s*", " "));
+                if (g != null) foreach (var h in g.Hijos) Juntar(h);
             }
             Juntar(v);
             return string.Join(" | ", l);
@@ -366,7 +368,7 @@ namespace Android.StandIn
 
         /// <summary>A dialog over the current activity, or over no activity (not one left open over an
         /// activity below it).</summary>
-        internal static bool SobreActual(Dialog d) => !(d.Context is Activity a) || a == Actual;
+        internal static bool SobreActual(Dialog d) => !(d.Context is Activity) || d.Context == Actual;
 
         /// <summary>Finishes an activity after the current UI message; the one below comes back
         /// and gets the result if it asked for one.</summary>
@@ -403,7 +405,8 @@ namespace Android.StandIn
         {
             if (item.HasSubMenu) { SubMenuAbierto = item.SubMenu as Menu; return true; }
             SubMenuAbierto = null;
-            if (item is MenuItem m2 && m2.Contextual) return Actual?.OpcionContextual(item) ?? false;
+            MenuItem m2 = item as MenuItem;
+            if (m2 != null && m2.Contextual) return Actual?.OpcionContextual(item) ?? false;
             return Actual?.OpcionMenu(item) ?? false;
         }
 
@@ -503,7 +506,8 @@ namespace Android.StandIn
         /// the code waits for the next scan. Returns whether a scan took it now.</summary>
         public static bool Escanear(string codigo)
         {
-            if (Actual is Escaner e) { e.Leer(codigo); return true; }
+            Escaner e = Actual as Escaner;
+            if (e != null) { e.Leer(codigo); return true; }
             CodigoGuardado = codigo;
             return false;
         }

@@ -19,7 +19,7 @@ namespace Java.Lang
         public readonly object Contenido;
         public Caja(object v) { Contenido = v; }
         public override string ToString() => Contenido?.ToString();
-        public override bool Equals(object o) => o is Caja c ? Equals(Contenido, c.Contenido) : Equals(Contenido, o);
+        public override bool Equals(object o) => o is Caja ? Equals(Contenido, ((Caja)o).Contenido) : Equals(Contenido, o);
         public override int GetHashCode() => Contenido?.GetHashCode() ?? 0;
     }
 
@@ -46,7 +46,7 @@ namespace Java.Lang
         public int IntValue() => valor;
         public static implicit operator int(Integer i) => i.valor;
         public override string ToString() => valor.ToString();
-        public override bool Equals(object o) => o is Integer i ? i.valor == valor : o is int n && n == valor;
+        public override bool Equals(object o) => o is Integer ? ((Integer)o).valor == valor : o is int && (int)o == valor;
         public override int GetHashCode() => valor;
     }
 

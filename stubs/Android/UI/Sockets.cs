@@ -49,9 +49,9 @@ namespace System.Net.Sockets
                 if (!cliente.ConnectAsync(h, p).Wait(Math.Max(SendTimeout, 1500)))
                     throw new SocketException((int)SocketError.TimedOut);
             }
-            catch (AggregateException ex) when (ex.InnerException is ComponentModel.Win32Exception w)
+            catch (AggregateException ex) when (ex.InnerException is ComponentModel.Win32Exception)
             {
-                throw new SocketException(w.NativeErrorCode);
+                throw new SocketException(((ComponentModel.Win32Exception)ex.InnerException).NativeErrorCode);
             }
         }
 

@@ -125,7 +125,8 @@ namespace Android.Locations
         public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
         {
             lock (Phone.OyentesUbicacion) Phone.OyentesUbicacion.Add((provider, listener));
-            if (Phone.Fijo(provider) is Location l) Phone.Post(() => listener.OnLocationChanged(l));
+            Location l = Phone.Fijo(provider);
+            if (l != null) Phone.Post(() => listener.OnLocationChanged(l));
         }
     }
 }

@@ -54,7 +54,7 @@ namespace Android.Views
         public Android.Content.Res.Resources Resources => Context?.Resources ?? Android.Content.Res.Resources.System;
         public Android.OS.IBinder WindowToken => null;
         public TextAlignment TextAlignment { get; set; }
-        public View RootView => Parent is View p ? p.RootView : this;
+        public View RootView => (Parent as View)?.RootView ?? this;
         /// <summary>The text that describes the view (an icon's badge count, for instance).</summary>
         public string ContentDescription { get; set; }
         public bool HasOnClickListeners => AlPulsarMetodo != null || Click != null;
@@ -191,7 +191,8 @@ namespace Android.Views
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, int index)
         {
-            if (child.Parent is ViewGroup p) p.hijos.Remove(child);
+            ViewGroup p = child.Parent as ViewGroup;
+            if (p != null) p.hijos.Remove(child);
             if (index < 0 || index > hijos.Count) hijos.Add(child); else hijos.Insert(index, child);
             child.Parent = this;
         }
@@ -297,7 +298,10 @@ namespace Android.Views
             string vis = (string)e.Attribute(android + "visibility");
             if (vis != null) v.Visibility = Visibilidad(vis);
             if ((string)e.Attribute(android + "enabled") == "false") v.Enabled = false;
-            if (v is TextView tv)
+            TextView tv = v as TextView;
+            ICheckable c = v as ICheckable;
+            ViewGroup g = v as ViewGroup;
+            if (tv != null)
             {
                 string txt = Phone.Texto((string)e.Attribute(android + "text"));
                 if (txt != null) tv.Text = txt;
@@ -307,8 +311,8 @@ namespace Android.Views
                 if (tipo != null && tipo.Contains("Password", StringComparison.OrdinalIgnoreCase)) tv.Oculto = true;
                 if ((string)e.Attribute(android + "password") == "true") tv.Oculto = true;
             }
-            if (v is ICheckable c && (string)e.Attribute(android + "checked") == "true") c.Checked = true;
-            if (v is ViewGroup g && !(v is AdapterView))
+            if (c != null && (string)e.Attribute(android + "checked") == "true") c.Checked = true;
+            if (g != null && !(v is AdapterView))
                 foreach (var h in e.Elements()) Agregar(g, h);
             return v;
         }

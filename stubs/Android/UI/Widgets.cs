@@ -267,7 +267,7 @@ namespace Android.Widget
     {
         public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-        public void Check(int id) { if (FindViewById(id) is RadioButton r) r.Checked = true; }
+        public void Check(int id) { RadioButton r = FindViewById(id) as RadioButton; if (r != null) r.Checked = true; }
         public void ClearCheck() { foreach (var r in Hijos.OfType<RadioButton>()) r.Checked = false; }
 
         internal void Marcado(CompoundButton b)

@@ -19,6 +19,10 @@ namespace Tests
         public void ElTecnicoAnotaLaRecogida_LaGuardaConElIconoDeCabeceraYSincroniza()
         {
             string carpeta = NuevaCarpeta();
+            // The data tab shown three times, one tap of the header icon saves the note once and sends it.
+            UsarEn(carpeta, Con(AbrirRecogida, "tap btnDos", "tap btnUno", "tap btnDos", "tap btnUno",
+                "type txtObservacion Pendiente de retirar", "tap save_icon_header", "wait 3"));
+            Assert.Contains("Pendiente de retirar", Servidor(carpeta));
             string pantalla = UsarEn(carpeta, Con(AbrirRecogida,
                 "type txtObservacion Retirados 2 extintores del garaje", "tap save_icon_header", "tap btnCerrarMainTab",
                 "tap imgActualizarIcono", "wait 4", "tap lstRecogidasEntregas 0 imgEntrarRecogidaEntrega",
@@ -177,6 +181,8 @@ namespace Tests
             Assert.Contains("toast: El cierre de la recogida se ha guardado correctamente", pantalla);
             // Closed again after the reopen with the technician's signature alone: the client's from before is not stored.
             Assert.Contains("toast: El cierre de la recogida se ha guardado correctamente", Tras(pantalla, "tap btnAceptarConfirmacion"));
+            // The close tab after the reopen shows blank pads, no old signature over them.
+            Assert.DoesNotContain("(bitmap)", Paso(pantalla, "tap btnCuatro"));
             XElement recerrada = Filas(carpeta, "Recogida").Single(f => Campo(f, "codigo") == "RE26-00001");
             Assert.Equal("1", Campo(recerrada, "cerrada"));
             Assert.StartsWith("iVBOR", Campo(recerrada, "firma"));

@@ -362,6 +362,11 @@ namespace aaaaaaaaaaaaaa
 
 					mSignature.Visibility = ViewStates.Visible;
 					mSignatureCliente.Visibility = ViewStates.Visible;
+					// A preview over a pad is emptied when no signature bytes are held, as after a reopen.
+					if (firma_tecnico == null)
+						((ImageView)oView.FindViewById(Resource.Id.ImgVistasFirma)).SetImageBitmap(null);
+					if (firma_cliente == null)
+						((ImageView)oView.FindViewById(Resource.Id.ImgVistasFirmaCliente)).SetImageBitmap(null);
 
 					// Locked sheet: stored signature images replace the pads, and the notes and
 					// client fields are overwritten with the saved values.

@@ -105,8 +105,8 @@ namespace aaaaaaaaaaaaaa
                                     // Only pickups carry an expected delivery date to clear.
                                     oRow.SetField<DateTime>("FechaEntregaPrevista", DateTime.MinValue);
                                 }
-                                // Dropping the captured signature points and images keeps the
-                                // form from showing or saving old signatures after the Firma
+                                // Dropping the captured signature points and image bytes keeps
+                                // the form from showing or saving old signatures after the Firma
                                 // columns have been set to null.
                                 oPointsCliente = null;
                                 oPointsTecnico = null;

@@ -37,32 +37,8 @@ namespace aaaaaaaaaaaaaa
             {
                 cargando = true;
 
-                ((ImageView)oActivity.FindViewById(Resource.Id.save_icon_header)).Click += delegate
-                {
-                    // The header save depends on the tab in front: the data page saves the main
-                    // record, the equipment pages save equipment, and the closing page saves its
-                    // notes as its own button does.
-                    switch (MainTabsRecogidasEntregas.intCurrentLayout)
-                    {
-                        case Resource.Layout.recogida_entrega_activity:
-                        case Resource.Layout.recepcion_devolucion_activity:
-                        case Resource.Layout.RecogidaDetalles:
-                        case Resource.Layout.EntregaDetalles:
-                            GuardarFichaGeneral(true);
-                            break;
-                        case Resource.Layout.lista_equipamientos_activity:
-                        case Resource.Layout.RecogidaEquipamiento:
-                        case Resource.Layout.RecogidaEquipamientoPropio:
-                        case Resource.Layout.EntregaEquipamiento:
-                        case Resource.Layout.EntregaEquipamientoPropio:
-                            GuardarFichaEquipos(null);
-                            break;
-                        case Resource.Layout.FotoRecogidaEntrega:
-                            if (imgGuardarObservaciones.Enabled)
-                                ImgGuardarObservaciones_Click(null, null);
-                            break;
-                    }
-                };
+                ((ImageView)oActivity.FindViewById(Resource.Id.save_icon_header)).Click -= GuardarCabeceraEvento;
+                ((ImageView)oActivity.FindViewById(Resource.Id.save_icon_header)).Click += GuardarCabeceraEvento;
 
                 var guardar = (FlatButton)oView.FindViewById(Resource.Id.bt_guardar);
                 guardar.Theme = FlatUI.FlatUI.GetTheme(Global.Theme);
@@ -718,6 +694,34 @@ namespace aaaaaaaaaaaaaa
         public void GuardarEvento(object sender, EventArgs ev)
         {
             GuardarFichaGeneral(true);
+        }
+
+        /// <summary>Handles the header save icon (save_icon_header).</summary>
+        public void GuardarCabeceraEvento(object sender, EventArgs ev)
+        {
+            // The header save depends on the tab in front: the data page saves the main
+            // record, the equipment pages save equipment, and the closing page saves its
+            // notes as its own button does.
+            switch (MainTabsRecogidasEntregas.intCurrentLayout)
+            {
+                case Resource.Layout.recogida_entrega_activity:
+                case Resource.Layout.recepcion_devolucion_activity:
+                case Resource.Layout.RecogidaDetalles:
+                case Resource.Layout.EntregaDetalles:
+                    GuardarFichaGeneral(true);
+                    break;
+                case Resource.Layout.lista_equipamientos_activity:
+                case Resource.Layout.RecogidaEquipamiento:
+                case Resource.Layout.RecogidaEquipamientoPropio:
+                case Resource.Layout.EntregaEquipamiento:
+                case Resource.Layout.EntregaEquipamientoPropio:
+                    GuardarFichaEquipos(null);
+                    break;
+                case Resource.Layout.FotoRecogidaEntrega:
+                    if (imgGuardarObservaciones.Enabled)
+                        ImgGuardarObservaciones_Click(null, null);
+                    break;
+            }
         }
 
         /// <summary>

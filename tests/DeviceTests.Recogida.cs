@@ -138,12 +138,14 @@ namespace Tests
         public void ElTecnicoCierraLaRecogidaConLasDosFirmas_ElServidorRecibeElCierre()
         {
             string carpeta = NuevaCarpeta();
+            // Both signed, the close tab is left and shown again: the signatures stay and the close takes them.
             string pantalla = UsarEn(carpeta, Con(AbrirRecogida,
                 "tap btnCuatro", "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "back",
                 "sign Firma de Cliente", "sign", "tap imgAcoptarFirma", "back",
                 "type txtObservacionTecnico Sin incidencias", "tap imgGuardarObservaciones", "tap btnaceptar",
+                "tap output_equipamientos", "tap btnUno", "tap btnCuatro",
                 "type etDniCliente 12345678Z", "type etNombreApellido Ana Lopez", "type etObservTecnico Retirado el extintor",
-                "tap output_equipamientos", "tap btnGuardarCierre", "wait 3",
+                "tap btnGuardarCierre", "wait 3",
                 "tap btnCerrarMainTab", "back", "tap list 4 entrar", "tap btnCancelarFechas",
                 "tap btnCuatro", "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierre", "wait 3"));
 

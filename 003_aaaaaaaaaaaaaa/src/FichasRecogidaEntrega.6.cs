@@ -420,7 +420,8 @@ namespace aaaaaaaaaaaaaa
 					}
 					else
 					{
-						// Editable sheet with no previous view: fields and pads are cleared first,
+						// Editable sheet with no previous view: fields are cleared first, and each pad
+						// unless its signature's points are held (its touch opens no dialog then),
 						// then notes are filled from the record only when the column is not null.
 						// DNI and name are never loaded from the record here.
 						if (oldView == null)
@@ -429,8 +430,10 @@ namespace aaaaaaaaaaaaaa
 							etObservCliente.Text = "";
 							dtDniCliente.Text = "";
 							dtNombreApellido.Text = "";
-							mSignature.Clear();
-							mSignatureCliente.Clear();
+							if (oPointsTecnico == null)
+								mSignature.Clear();
+							if (oPointsCliente == null)
+								mSignatureCliente.Clear();
 						}
 
 						mSignature.EnabledPad = true;

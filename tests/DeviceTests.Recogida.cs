@@ -19,6 +19,10 @@ namespace Tests
         public void ElTecnicoAnotaLaRecogida_LaGuardaConElIconoDeCabeceraYSincroniza()
         {
             string carpeta = NuevaCarpeta();
+            // The data tab shown three times, one tap of the header icon saves the note once and sends it.
+            UsarEn(carpeta, Con(AbrirRecogida, "tap btnDos", "tap btnUno", "tap btnDos", "tap btnUno",
+                "type txtObservacion Pendiente de retirar", "tap save_icon_header", "wait 3"));
+            Assert.Contains("Pendiente de retirar", Servidor(carpeta));
             string pantalla = UsarEn(carpeta, Con(AbrirRecogida,
                 "type txtObservacion Retirados 2 extintores del garaje", "tap save_icon_header", "tap btnCerrarMainTab",
                 "tap imgActualizarIcono", "wait 4", "tap lstRecogidasEntregas 0 imgEntrarRecogidaEntrega",
@@ -134,12 +138,14 @@ namespace Tests
         public void ElTecnicoCierraLaRecogidaConLasDosFirmas_ElServidorRecibeElCierre()
         {
             string carpeta = NuevaCarpeta();
+            // Both signed, the close tab is left and shown again: the signatures stay and the close takes them.
             string pantalla = UsarEn(carpeta, Con(AbrirRecogida,
                 "tap btnCuatro", "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "back",
                 "sign Firma de Cliente", "sign", "tap imgAcoptarFirma", "back",
                 "type txtObservacionTecnico Sin incidencias", "tap imgGuardarObservaciones", "tap btnaceptar",
+                "tap output_equipamientos", "tap btnUno", "tap btnCuatro",
                 "type etDniCliente 12345678Z", "type etNombreApellido Ana Lopez", "type etObservTecnico Retirado el extintor",
-                "tap output_equipamientos", "tap btnGuardarCierre", "wait 3",
+                "tap btnGuardarCierre", "wait 3",
                 "tap btnCerrarMainTab", "back", "tap list 4 entrar", "tap btnCancelarFechas",
                 "tap btnCuatro", "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierre", "wait 3"));
 
@@ -177,6 +183,8 @@ namespace Tests
             Assert.Contains("toast: El cierre de la recogida se ha guardado correctamente", pantalla);
             // Closed again after the reopen with the technician's signature alone: the client's from before is not stored.
             Assert.Contains("toast: El cierre de la recogida se ha guardado correctamente", Tras(pantalla, "tap btnAceptarConfirmacion"));
+            // The close tab after the reopen shows blank pads, no old signature over them.
+            Assert.DoesNotContain("(bitmap)", Paso(pantalla, "tap btnCuatro"));
             XElement recerrada = Filas(carpeta, "Recogida").Single(f => Campo(f, "codigo") == "RE26-00001");
             Assert.Equal("1", Campo(recerrada, "cerrada"));
             Assert.StartsWith("iVBOR", Campo(recerrada, "firma"));

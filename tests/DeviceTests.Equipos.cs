@@ -68,7 +68,8 @@ namespace Tests
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, revisarTodos);
             // Then Garaje's equipment too: the Revisiones list counts the reviewed equipment of both zones.
-            string zona = Usar(Con(revisarTodos, "tap imgVolverEquipos", "wait 2", "pick lstDetalleRevision 1", "pick lstDetalleRevision 1.0", "wait 1",
+            string zonas = NuevaCarpeta();
+            string zona = UsarEn(zonas, Con(revisarTodos, "tap imgVolverEquipos", "wait 2", "pick lstDetalleRevision 1", "pick lstDetalleRevision 1.0", "wait 1",
                 "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 10 bar",
                 "tap oK_BTN", "back", "tap imgModoMasivoEquipos", "tap btnConfirmacionSi", "wait 8", "tap imgVolverEquipos", "wait 2", "back", "tap btnRevisiones"));
 
@@ -78,6 +79,11 @@ namespace Tests
             Assert.Contains(Filas(carpeta, "EquipamientoRevisar"), f => Campo(f, "IdObjEquipamiento") == "1" && Campo(f, "Revisado") == "2");
             Assert.Contains("[2.0] Extintores - Extintor | Completada Total: 1 Revisados:1 Anomalias:0", Tras(zona, "wait 2"));
             Assert.Contains("| Planta baja,Garaje | 2 | 2  {imgEntrarRevision}", Tras(zona, "tap btnRevisiones"));
+            // Another device on that server reads the same, in the list and in the zones of the downloaded revision.
+            Directory.Delete(Path.Combine(zonas, "telefono"), true);
+            string otro = UsarEn(zonas, Con(AbrirRevision, "tap btnDescargarRevision", "tap btnSi", "wait 2", "pick lstDetalleRevision 2", "back", "tap btnRevisiones"));
+            Assert.Contains("[2.0] Extintores - Extintor | Completada Total: 1 Revisados:1 Anomalias:0", Tras(otro, "pick lstDetalleRevision 2"));
+            Assert.Contains("| Planta baja,Garaje | 2 | 2  {imgEntrarRevision}", Tras(otro, "tap btnRevisiones"));
         }
 
         [Fact]
@@ -103,15 +109,18 @@ namespace Tests
         }
 
         [Fact]
-        public void ElTecnicoFotografiaComentaYCalificaAtributosDelExtintor_ElServidorRecibeFotoYComentario()
+        public void ElTecnicoVeElConjuntoDelExtintorLoFotografiaComentaYCalificaSusAtributos_ElServidorRecibeFotoYComentario()
         {
             string carpeta = NuevaCarpeta();
-            string pantalla = UsarEn(carpeta, Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
+            string pantalla = UsarEn(carpeta, Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 1", "pick lstDetalleRevisionEquipo 3",
                 "tap lstDetalleRevisionEquipo 3.0 imgFotoRevision", "type edValor Manometro rayado", "tap btAceptar",
                 "tap lstDetalleRevisionEquipo 3.0 imgComentario", "type edValor Aguja floja", "tap btAceptar",
                 "tap lstDetalleRevisionEquipo 3.1 imgResultadoAtributo", "pick dialogValorAtributo_spinnerValoresAtributo 1",
                 "back", "tap imgVolverEquipos", "wait 3"));
 
+            // The group "Conjunto" shows the extinguisher's set, CONJ-01.
+            Assert.Contains("[1.0] Extintores de planta baja", Paso(pantalla, "pick lstDetalleRevisionEquipo 1"));
+            Assert.DoesNotContain("! app error", pantalla);
             Assert.Contains("[3.0] PRES - Presion del manometro | 1", Tras(pantalla, "tap btAceptar"));
             Assert.Contains("[3.1] EST - Estado general | Defectuoso", Tras(pantalla, "pick dialogValorAtributo_spinnerValoresAtributo 1"));
             string servidor = Servidor(carpeta);

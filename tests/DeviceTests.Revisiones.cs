@@ -37,12 +37,14 @@ namespace Tests
             string carpeta = NuevaCarpeta();
             string salida = UsarEn(carpeta, Con(AbrirRevision, Con(Precerrar, "tap list 1 entrar", "wait 1", "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1",
                 "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 9 bar", "tap oK_BTN",
-                "back", "tap imgVolverEquipos", "wait 3", "hold imgReAbrir", "wait 2", "back", "tap list 1 entrar", "wait 1")));
+                "tap lstDetalleRevisionEquipo 3.0 chkbRevisado", "back", "tap imgVolverEquipos", "wait 3", "hold imgReAbrir", "wait 2", "back", "tap list 1 entrar", "wait 1")));
 
             Assert.Contains("btnQuitarFirmaCliente", Paso(salida, "tap imgAcoptarFirma"));
             Assert.StartsWith("== Trabajos", Tras(salida, "tap btnEnviarFirmas").Split('\n', 2)[1]);
-            // The signed revision's ratings can't be changed: its value opens no editor, and nothing is sent.
+            // The signed revision's ratings and corrections can't be changed: its value opens no editor, its result's
+            // check no list of corrections, and nothing is sent.
             Assert.DoesNotContain("dialogValorAtributo", Paso(salida, "tap lstDetalleRevisionEquipo 3.0 tvValorRevision"));
+            Assert.DoesNotContain("ListadoResultadoRevisionCorreccion", Paso(salida, "tap lstDetalleRevisionEquipo 3.0 chkbRevisado"));
             Assert.DoesNotContain(Filas(carpeta, "ResultadoRevision"), f => Campo(f, "valorrevision") == "9 bar");
             Assert.Contains("imgFinalizarRevision     ImageView (disabled)", Tras(salida, "hold imgReAbrir"));
             Assert.Contains("La revisión volverá a ser una revisión pendiente", Tras(salida, "hold imgReAbrir"));
@@ -149,18 +151,23 @@ namespace Tests
             string carpeta = NuevaCarpeta(), fecha = DateTime.Today.AddDays(3).ToString("dd/MM/yyyy");
             string salida = UsarEn(carpeta, Con(AbrirRevision, "tap imgRevisionesAnteriores", "back",
                 "tap btnMostrarConjunto", "tap Conjunto de equipos", "tap rbScanner", "tap btnDialogTipoBusquedaAceptar", "scan CONJ-01",
-                "tap btnMostrarConjunto", "tap Conjunto de equipos", "tap rbFiltroConjunto", "tap btnDialogTipoBusquedaAceptar", "pick cmDetalleRevision 1", "tap btnAceptarDetalleRevision", "tap btnMostrarConjunto", "tap Zona", "pick cmDetalleRevision 2",
-                "tap btnAceptarDetalleRevision", "tap btnAnomalias", "back", "tap btnDocumentos", "back", "tap btnNuevoPresupuesto", "back",
+                "tap btnMostrarConjunto", "tap Zona", "pick cmDetalleRevision 1", "tap btnAceptarDetalleRevision",
+                "tap btnMostrarConjunto", "tap Conjunto de equipos", "tap rbFiltroConjunto", "tap btnDialogTipoBusquedaAceptar", "tap btnAceptarDetalleRevision",
+                "tap btnMostrarConjunto", "tap Conjunto de equipos", "tap rbFiltroConjunto", "tap btnDialogTipoBusquedaAceptar", "pick cmDetalleRevision 1", "tap btnAceptarDetalleRevision", "tap btnAnomalias", "back", "tap btnDocumentos", "back", "tap btnNuevoPresupuesto", "back",
                 "tap btnEditarFecha", "type edValorFecha " + fecha, "tap btnAceptaFecha", "type edValorFecha " + fecha, "tap btnAceptaFecha", "tap btnEditarFecha", "tap btnCancelaFecha",
                 "tap btnObservacionCentro", "type txtObservacionCentro Llave en conserjeria", "tap Aceptar", "back", "tap imgActualizarTodoIcono", "wait 3"));
 
             Assert.Contains("[0] REV-0000 | Edificio Las Palmeras | Trimestral", Tras(salida, "tap imgRevisionesAnteriores"));
             Assert.Contains("-- menu \"Filtrar por\" --", Tras(salida, "tap btnMostrarConjunto"));
-            // The centre's equipment set CONJ-01 (Planta baja's extinguisher), scanned: only its zone is listed; the set list offers it.
+            // The centre's equipment set CONJ-01 (Planta baja's extinguisher), scanned: only its zone is listed. The zone
+            // filter lists Garaje; in the set list the empty row is no set (the filter stays), CONJ-01's row lists Planta baja.
             Assert.Matches(@"lstDetalleRevision +ExpandableListView, 2 groups\n.*\n +\[1\] > Planta baja", Paso(salida, "scan CONJ-01"));
             Assert.Contains("-- dialog \"Buscar equipo por conjunto\" --", Paso(salida, "tap btnDialogTipoBusquedaAceptar"));
             Assert.Contains("cmDetalleRevision        Spinner \"Extintores de planta baja\"", Paso(salida, "pick cmDetalleRevision 1"));
-            Assert.Matches(@"lstDetalleRevision +ExpandableListView, 2 groups\n.*\n +\[1\] > Planta baja", Tras(salida, "tap btnAceptarDetalleRevision"));
+            string[] filtradas = salida.Split("\n> ").Where(p => p.StartsWith("tap btnAceptarDetalleRevision")).ToArray();
+            Assert.Matches(@"lstDetalleRevision +ExpandableListView, 2 groups\n.*\n +\[1\] > Garaje", filtradas[0]);
+            Assert.Matches(@"lstDetalleRevision +ExpandableListView, 2 groups\n.*\n +\[1\] > Garaje(.|\n)*toast: TELRATOR: Seleccione un conjuunto", filtradas[1]);
+            Assert.Matches(@"lstDetalleRevision +ExpandableListView, 2 groups\n.*\n +\[1\] > Planta baja", filtradas[2]);
             Assert.Contains("== DetalleAnomaliasRevision", Tras(salida, "tap btnAnomalias"));
             Assert.Contains("[0] Pedido PV26-00001", Tras(salida, "tap btnDocumentos"));
             Assert.Contains("WebView (url http://localhost/ven_presupuesto_cab?cliente=1001", Tras(salida, "tap btnNuevoPresupuesto"));

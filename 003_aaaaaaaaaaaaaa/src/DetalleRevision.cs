@@ -850,11 +850,11 @@ namespace aaaaaaaaaaaaaa
                                     {
                                         try
                                         {
-                                            // A negative id means nothing is selected. Otherwise
-                                            // the spinner item id is used as the index into
-                                            // oListaConjuntos.
-                                            if (e2.Id >= 0)
-                                                oGrupoEquipamiento = oListaConjuntos[(int)e2.Id];
+                                            // Id 0 is the empty row: no set is selected.
+                                            // Otherwise the spinner item id, less that row, is
+                                            // the index into oListaConjuntos.
+                                            if (e2.Id > 0)
+                                                oGrupoEquipamiento = oListaConjuntos[(int)e2.Id - 1];
                                             else
                                                 oGrupoEquipamiento = null;
                                         }

@@ -47,11 +47,15 @@ namespace aaaaaaaaaaaaaa
             get { return ActividadDetalleRevisionEquipoListView.CaracteristicaSeleccionadaPorDefecto; }
         }
 
-        /// <summary>The correction check of a result: adds or removes its corrections.</summary>
+        /// <summary>The correction check of a result: adds or removes its corrections. A review
+        /// that is not editable (a closed or pre-closed revision) takes none.</summary>
         private void ModificarChequeoCorreccion(View pVista)
         {
-            AtributoRevision oAtributo = (AtributoRevision)pVista.Tag;
-            AgregarQuitarCorrecciones((int)oAtributo.Aux, oAtributo);
+            if (bEditable)
+            {
+                AtributoRevision oAtributo = (AtributoRevision)pVista.Tag;
+                AgregarQuitarCorrecciones((int)oAtributo.Aux, oAtributo);
+            }
         }
 
         void lgGrupoCaracteristica_ChildClick(object sender, ExpandableListView.ChildClickEventArgs e)

@@ -197,12 +197,29 @@ namespace aaaaaaaaaaaaaa
             return UIHelper.isConnectedWifi(pMenu, pActivity);
         }
 
-        /// <summary>Fills a spinner with the pCampo property of each item, after a first entry pTitulo.</summary>
+        /// <summary>Fills a spinner with the pCampo property of each item, after a first entry pTitulo; each
+        /// row after the first holds its item (GetItemAtPosition).</summary>
         public static void CargarComboListaItems<T>(string pTitulo, Spinner pCombo, List<T> pLista, string pCampo)
         {
             List<string> items = new List<string> { pTitulo };
             items.AddRange(pLista.Select(o => Convert.ToString(typeof(T).GetProperty(pCampo).GetValue(o))));
-            pCombo.Adapter = new ArrayAdapter<string>(pCombo.Context, Android.Resource.Layout.SimpleSpinnerItem, items);
+            pCombo.Adapter = new AdaptadorItems<T>(pCombo.Context, items, pLista);
+        }
+
+        /// <summary>A spinner's rows: the texts shown and, behind each row after the first, the item it shows.</summary>
+        private class AdaptadorItems<T> : ArrayAdapter<string>
+        {
+            private readonly List<T> oLista;
+
+            public AdaptadorItems(Context pContexto, List<string> pTextos, List<T> pLista) : base(pContexto, Android.Resource.Layout.SimpleSpinnerItem, pTextos)
+            {
+                oLista = pLista;
+            }
+
+            public override Java.Lang.Object GetItem(int position)
+            {
+                return position == 0 ? base.GetItem(position) : (Java.Lang.Object)(object)oLista[position - 1];
+            }
         }
 
         /// <summary>Syncs the given tables now (the caller waits for no other sync first).</summary>

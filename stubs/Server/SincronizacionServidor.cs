@@ -2,8 +2,9 @@
 // sends back. New rows get server ids (and documents their codes); the answer repeats each of
 // them with IdCliente = the client's id and IdServer = the new one, which is how the app finds
 // and renumbers its rows, and the returns DataSet carries the codes (DataService.ActualizarRetornos).
-// The planned revisions follow the pre-close that reaches their Revision rows, and the anomalies
-// the approval of the results that reach it.
+// The planned revisions follow the pre-close that reaches their Revision rows, the anomalies
+// the approval of the results that reach it, and the zone rows and planned revisions the equipment
+// marked reviewed.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -107,6 +108,7 @@ namespace Negocio.WebReference
                         rs[c] = Convert.ChangeType(id, c.DataType);
             PreCierres(tocadas);
             Anomalias(tocadas);
+            Contadores(tocadas);
             Previsiones();
             return eco;
         }
@@ -211,6 +213,46 @@ namespace Negocio.WebReference
                     }
                     AlmacenServidor.MarcarCambio(t.TableName, r["IdObjeto"], aprobado);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The counters of the revisions whose EquipamientoRevisar rows changed, which the app keeps on
+        /// the device and never sends (ZonaDetalleRevision, RevisionesPlanificadasTecnico): each zone
+        /// row's "Total: n Revisados:n Anomalias:n" and state, as the app's zone list gives them, over
+        /// the revision's equipment (its EquipamientoRevisar rows) of the row's zone and type (the set's
+        /// pair: of its set too), and the planned revision's reviewed equipment (Revisado 2).
+        /// </summary>
+        static void Contadores(List<DataRow> tocadas)
+        {
+            DataSet ds = AlmacenServidor.Ds;
+            DataTable revisiones = ds.Tables["Revision"], revisar = ds.Tables["EquipamientoRevisar"];
+            long N(object o) => o == null || o == DBNull.Value ? 0 : Convert.ToInt64(o);
+            var codigos = tocadas.Where(r => r.RowState != DataRowState.Deleted && r.Table == revisar)
+                .Select(r => revisiones.Rows.Find(r["IdObjRevision"])?["codigo"] as string).Where(c => c != null).Distinct().ToList();
+            foreach (string codigo in codigos)
+            {
+                var deCodigo = revisiones.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && r["codigo"] as string == codigo).Select(r => N(r["IdObjeto"])).ToList();
+                var filas = revisar.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && deCodigo.Contains(N(r["IdObjRevision"]))).ToList();
+                foreach (DataRow z in ds.Tables["ZonaDetalleRevision"].AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && r["codigorevision"] as string == codigo).ToList())
+                    foreach (string sufijo in N(z["idobjgrupoequipamiento"]) == 0 ? new[] { "" } : new[] { "", "conjunto" })
+                    {
+                        var suyas = filas.Where(r => ds.Tables["Equipamiento"].Rows.Find(r["IdObjEquipamiento"]) is DataRow e && N(e["IdObjZona_Centro"]) == N(z["idobjzona"])
+                            && N(e["IdObjTipoEquipamiento"]) == N(z["idobjtipoequipamientohijo"]) && (sufijo == "" || N(e["IdObjGrupoEquipamiento"]) == N(z["idobjgrupoequipamiento"]))).ToList();
+                        int total = suyas.Select(r => N(r["IdObjEquipamiento"])).Distinct().Count();
+                        int revisados = suyas.Where(r => N(r["Revisado"]) == 2).Select(r => N(r["IdObjEquipamiento"])).Distinct().Count();
+                        long anomalias = suyas.Sum(r => N(r["Anomalias"]));
+                        z["estadoitem" + sufijo] = "Total: " + total + " Revisados:" + revisados + " Anomalias:" + anomalias;
+                        z["tipoestadoitem" + sufijo] = revisados == 0 ? (anomalias == 0 ? "Sin Comenzar" : "En Proceso") : revisados == total ? "Completada" : "En Proceso";
+                        AlmacenServidor.MarcarCambio("ZonaDetalleRevision", z["IdObjeto"], false);
+                    }
+                int revisadosCodigo = filas.Where(r => N(r["Revisado"]) == 2).Select(r => N(r["IdObjEquipamiento"])).Distinct().Count();
+                foreach (string tabla in new[] { "RevisionesPlanificadasTecnico", "RevisionPlanificadaTecnico" })
+                    foreach (DataRow p in ds.Tables[tabla].AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && r["codigo"] as string == codigo))
+                    {
+                        p["totalequiposrevisados"] = revisadosCodigo;
+                        AlmacenServidor.MarcarCambio(tabla, p["IdObjeto"], false);
+                    }
             }
         }
 

@@ -287,7 +287,7 @@ namespace Android.StandIn
 
         // ---- the texts a view shows ----
 
-        /// <summary>The visible texts of a view and its children, joined.</summary>
+        /// <summary>The visible texts of a view and its children (a spinner's: its chosen row), joined.</summary>
         public static string Textos(View v)
         {
             var l = new List<string>();
@@ -295,6 +295,7 @@ namespace Android.StandIn
             {
                 if (x == null || x.Visibility != ViewStates.Visible) return;
                 if (x is Android.Widget.TextView t && t.Text.Trim().Length > 0) l.Add(System.Text.RegularExpressions.Regex.Replace(t.Text.Trim(), "\\s*\\n\\s*", " "));
+                if (x is Android.Widget.AbsSpinner sp && sp.SelectedItemPosition >= 0 && sp.SelectedItemPosition < sp.Count) Juntar(sp.Fila(sp.SelectedItemPosition));
                 if (x is ViewGroup g) foreach (var h in g.Hijos) Juntar(h);
             }
             Juntar(v);

@@ -290,15 +290,19 @@ namespace Tests
         }
 
         [Fact]
-        public void ElTecnicoCreaUnCorrectivo_ElServidorLoTiene_YLoVuelveAAbrir()
+        public void ElTecnicoCreaUnCorrectivoYLeEligeUnEquipo_ElServidorLosTiene_YLoVuelveAAbrir()
         {
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, Con(Entrar, "tap btnMenuAccionesCorrectivas",
                 "tap ImgAdd", "pick txtCentro 1", "pick txtZona 3", "pick cmbTipoEquipamiento 1", "pick txtNivelUrgencia 1", "pick txtCorrectivo 1",
                 "type txtDescripcionProblema Pulsador de alarma roto", "tap btnConfiguracionCorrectivos", "wait 3",
-                "tap btnCerrarMainTab", "tap ImgActualizarIcono", "wait 3", "tap lstCorrectivo 1 imgBtnEntrarCorrectivoFLC", "tap btnModalNo"));
+                "tap btnUno", "tap btSeleccionarEquipo", "tap lstListado 0 chkListado", "tap btnAceptar",
+                "tap btnCerrarMainTab", "tap ImgActualizarIcono", "wait 3", "tap lstCorrectivo 1 imgBtnEntrarCorrectivoFLC", "tap btnModalNo", "tap btnUno"));
             Assert.Contains("toast: Seleccione un centro", Tras(pantalla, "tap ImgAdd"));
             Assert.Contains("toast: Los datos se han guardado correctamente", Tras(pantalla, "tap btnConfiguracionCorrectivos"));
+            // The centre's revision REV-0001 lists the equipment with its open anomalies.
+            Assert.Contains("[0] EXT-0001 | Extintor polvo ABC 6 kg | PS-2231", Paso(pantalla, "tap btSeleccionarEquipo"));
+            Assert.Contains("| Vinculado | EXT-0001 |", Paso(pantalla, "tap btnUno"));
             // Saved with no planned date, it is listed as an undated order as soon as its screen closes.
             string lista = Paso(pantalla, "tap btnCerrarMainTab");
             Assert.Contains("lstCorrectivo            ListView, 2 rows", lista);
@@ -308,6 +312,8 @@ namespace Tests
             Assert.Contains("<IdObjCentro>1</IdObjCentro>", fila);
             Assert.Contains("<IdObjZona_Centro>1</IdObjZona_Centro>", fila);
             Assert.Contains("<IdObjEstadoCorrectivo>1</IdObjEstadoCorrectivo>", fila);
+            string id = Campo(Filas(carpeta, "AccionCorrectiva").Single(f => Campo(f, "descripcion") == "Pulsador de alarma roto"), "IdObjeto");
+            Assert.Contains(Filas(carpeta, "AccionCorrectivaEquipamiento"), f => Campo(f, "IdObjAccionCorrectiva") == id && Campo(f, "IdObjEquipamiento") == "1");
         }
     }
 }

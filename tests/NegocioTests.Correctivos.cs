@@ -39,6 +39,14 @@ namespace Tests
             Assert.DoesNotContain("Material anotado por error", Servidor());
             Assert.DoesNotContain("Foto hecha por error", Servidor());
             Assert.DoesNotContain("<IdObjEquipamiento>31</IdObjEquipamiento>", Servidor());
+
+            // A material removed when it is the only change since the last save.
+            ne.AgregarMaterial(1, "ART-002", 1, pObservaciones: "Material quitado solo");
+            Global.GuardarCambiosLocalesGeneralDirecto(false);
+            ne.QuitarMaterial(ne.GetAccionMateriales(1).Single().Field<int>("IdObjeto"));
+            Global.GuardarCambiosLocalesGeneralDirecto(false);
+            Sincronizar();
+            Assert.DoesNotContain("Material quitado solo", Servidor());
         }
 
         [Fact]

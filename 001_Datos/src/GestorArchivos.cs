@@ -1125,10 +1125,11 @@ public sealed class GestorArchivos
 
     /// <summary>
     /// Takes out of a changes file the Added rows its data set no longer holds (removed before
-    /// they were uploaded).
+    /// they were uploaded); true when it took any out.
     /// </summary>
-    private static void QuitarAltasEliminadas(DataSet pCambios, DataSet pDatos)
+    private static bool QuitarAltasEliminadas(DataSet pCambios, DataSet pDatos)
     {
+        bool quitadas = false;
         foreach (DataTable tabla in pCambios.Tables)
         {
 
@@ -1153,6 +1154,7 @@ public sealed class GestorArchivos
 
                                     DataRow r = tabla.Rows.Find(IdObjeto);
                                     tabla.Rows.Remove(r);
+                                    quitadas = true;
 
                                 }
 
@@ -1162,6 +1164,7 @@ public sealed class GestorArchivos
                 }
             }
         }
+        return quitadas;
     }
 
     public static DataSet ComprobarNulos(DataSet pDataSetOrigen, bool pUsarParalell = true)
@@ -1740,6 +1743,8 @@ public sealed class GestorArchivos
 
 
                                 DataSet valueDiff = _archivodat.GetChanges();
+                                // An Added row removed before it was uploaded leaves the changes file.
+                                bool quitadas = QuitarAltasEliminadas(_archivocambios.Ds, _archivodat.Ds);
 
                                 if (valueDiff != null)
                                 {
@@ -1748,9 +1753,6 @@ public sealed class GestorArchivos
                                         Data.DataService.CheckErrorsDataSet(ref valueDiff);
                                     }
                                     valueDiff = ComprobarNulos(valueDiff, false);
-
-                                    // An Added row removed before it was uploaded leaves the changes file.
-                                    QuitarAltasEliminadas(_archivocambios.Ds, _archivodat.Ds);
 
                                     try
                                     {
@@ -1851,7 +1853,7 @@ public sealed class GestorArchivos
                                 }
                                 else
                                 {
-                                    conError = true;
+                                    conError = !quitadas;
                                 }
                             }
                             else

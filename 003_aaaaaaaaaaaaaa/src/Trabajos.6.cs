@@ -285,7 +285,8 @@ namespace aaaaaaaaaaaaaa
         /// <summary>A push asked for the jobs: the given load (GetTrabajos) runs until it ends or
         /// the push's token cancels it; then, unless a sync is running, the other overload syncs
         /// everything (its progress dialog, the inspection service, the server, FinSincronizar), and
-        /// the server sync's end reloads the jobs (FinLlamadaSincronizacion).</summary>
+        /// the server sync's end reloads the jobs (FinLlamadaSincronizacion). The server is synced
+        /// whatever todo says, since the jobs a push announces come only from the server.</summary>
         public async void SincronizarTodo(Task pCarga, System.Threading.CancellationTokenSource pSource, System.Threading.CancellationToken pToken, bool todo, bool pSincroAutomatica)
         {
             try

@@ -67,8 +67,8 @@ namespace BaseNegocio
         }
 
         /// <summary>
-        /// ABMDataSet builds the rows in parallel and re-sorts them by mstrOrderField, so that
-        /// field is taken from the first column of the requested order.
+        /// mstrOrderField is taken from the first column of the requested order; ABMDataSet
+        /// returns the entities in the order of the selected rows.
         /// </summary>
         public new virtual Task<List<T>> GetAllAsync(string pFiltro = "", string pOrden = "", int intTop = 0)
         {

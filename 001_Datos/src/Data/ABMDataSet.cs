@@ -52,15 +52,15 @@ namespace Data {
 							dt = DataService.DataSourceRevision.Tables[this.mstrTableName];
 							existeArchivo = false;
 						}
-						// BeginLoadData is paired with EndLoadData only in the catch block; on the
-						// success path the table is left in load mode.
+						// BeginLoadData is paired with EndLoadData once the row is added, and in the
+						// catch block on failure.
 						dt.BeginLoadData();
 						fieldInfoList = type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance);
 
 						row = dt.NewRow();
 						row.BeginEdit();
 						for (int i = 0; i <= fieldInfoList.Length - 1; i++) {
-							if ((fieldInfoList[i].Name.Substring(1, fieldInfoList[i].Name.Length - 1) != this.mstrKeyField.ToLower()) | !DataService.UsarClavesAutogeneradas) {
+							if ((fieldInfoList[i].Name.Substring(1, fieldInfoList[i].Name.Length - 1).ToLower() != this.mstrKeyField.ToLower()) | !DataService.UsarClavesAutogeneradas) {
 								// Column names are field names with every underscore removed, so
 								// "_id_sincro" would map to column "idsincro".
 								col = dt.Columns[fieldInfoList[i].Name.Replace("_", "")];
@@ -95,6 +95,7 @@ namespace Data {
 						// AutoIncrement value is only meaningful once the row belongs to the
 						// table.
 						dt.Rows.Add(row);
+						dt.EndLoadData();
 
 						// Si no es AutoIncrement hago Forzado del ID forzandolo acá
 						if (!dt.Columns["IdObjeto"].AutoIncrement) {
@@ -400,9 +401,9 @@ namespace Data {
 		}
 
 		/// <summary>
-		/// Clears every row of the table and always saves through SaveDataSourceChanges, whichever
-		/// data set the table came from. Clear leaves no Deleted rows behind to synchronise, and
-		/// the cache is not cleared.
+		/// Clears every row of the table and saves through the method matching the data set the
+		/// table came from. Clear leaves no Deleted rows behind to synchronise, and the cached
+		/// list for the table is dropped.
 		/// </summary>
 		public bool DeleteAll() {
 
@@ -410,14 +411,21 @@ namespace Data {
 				try {
 					if (DataService.DataSource != null) {
 						DataTable dt;
+						bool existeArchivo = false;
 						if (DataService.DataSource.Tables.Contains(this.mstrTableName) && !EsTablaPreventivos(this.mstrTableName)) {
 							dt = DataService.DataSource.Tables[this.mstrTableName];
+							existeArchivo = true;
 						} else {
 							dt = DataService.DataSourceRevision.Tables[this.mstrTableName];
 						}
 						if (dt != null) {
 							dt.Clear();
-							DataService.SaveDataSourceChanges();
+							if (!existeArchivo) {
+								DataService.SaveDataSourceChanges();
+							} else {
+								DataService.SaveDataSourceChangesGeneral();
+							}
+							Cache.ClearCache(dt.TableName);
 							return true;
 						} else {
 							throw new Exception("No se ha encontrado la tabla " + this.mstrTableName);
@@ -454,8 +462,8 @@ namespace Data {
 		}
 
 		/// <summary>
-		/// Returns the next ascending key as max + 1, or 1 on an empty table; the cast requires the
-		/// key column to hold Int64 values. It returns 0 when the table or key name is empty.
+		/// Returns the next ascending key as max + 1, or 1 on an empty table; the key value is
+		/// converted to Int64. It returns 0 when the table or key name is empty.
 		/// </summary>
 		public long NewID() {
 			long IdAutoIncremento = 0;
@@ -473,7 +481,7 @@ namespace Data {
 						if (dt != null) {
 							if (dt.Rows.Count > 0) {
 								dt.DefaultView.Sort = this.mstrKeyField + " DESC";
-								IdAutoIncremento = ((long)dt.DefaultView[0][this.mstrKeyField] + 1);
+								IdAutoIncremento = (Convert.ToInt64(dt.DefaultView[0][this.mstrKeyField]) + 1);
 							} else {
 								IdAutoIncremento = 1;
 							}
@@ -660,9 +668,14 @@ namespace Data {
 									oFila = pFila;
 								}
 							} else {
-								// A field lookup with no matching row throws
-								// IndexOutOfRangeException from the [0] index.
-								oFila = oDataTable.Select(pCampo + "='" + pId.Trim() + "'")[0];
+								// A field lookup with no matching row yields no entity.
+								DataRow[] filasCampo = oDataTable.Select(pCampo + "='" + pId.Trim().Replace("'", "''") + "'");
+								if (filasCampo.Length > 0) {
+									oFila = filasCampo[0];
+								} else {
+									oFila = null;
+									pEntidad = default(T);
+								}
 							}
 						} else {
 							oFila = oDataTable.Rows[0];
@@ -801,7 +814,13 @@ namespace Data {
 								}
 
 							} else {
-								dr = dt.Select(pCampo + "='" + pId.Trim() + "'")[0];
+								DataRow[] filasCampo = dt.Select(pCampo + "='" + pId.Trim().Replace("'", "''") + "'");
+								if (filasCampo.Length > 0) {
+									dr = filasCampo[0];
+								} else {
+									dr = null;
+									pEntidad = default(T);
+								}
 							}
 						} else {
 							dr = dt.Rows[0];
@@ -930,8 +949,8 @@ namespace Data {
 
 		/// <summary>
 		/// Builds entities from filtered rows, preferring the cached list. The cache is filled only
-		/// by an unfiltered call, so later filtered calls intersect the cached list with the
-		/// selected ids; the order then follows the cache, not strOrden.
+		/// by an unfiltered call with no top, so later filtered calls intersect the cached list with
+		/// the selected ids; the order then follows the cache, not strOrden.
 		/// </summary>
 		public List<T> GetAll(string strFiltros = "", string strOrden = "", int intTop = 0) {
 			try {
@@ -991,9 +1010,9 @@ namespace Data {
 										oListObjetos.Add(entidad);
 									}
 									if (Cache.Diccionario == null) Cache.Diccionario = new Dictionary<string, List<IBase>>();
-									// Only unfiltered results are cached, so a filtered subset is
-									// never stored as the whole table.
-									if (Cache.Tipos.Contains(dt.TableName) && strFiltros == "") {
+									// Only unfiltered, untruncated results are cached, so a filtered
+									// or top-N subset is never stored as the whole table.
+									if (Cache.Tipos.Contains(dt.TableName) && strFiltros == "" && intTop <= 0) {
 										if (!Cache.Diccionario.ContainsKey(dt.TableName)) {
 											Cache.Diccionario.Add(dt.TableName, oListObjetos.Cast<IBase>().ToList());
 										}
@@ -1024,9 +1043,8 @@ namespace Data {
 		}
 
 		/// <summary>
-		/// Rows are built in parallel and added under a lock, so the list order is arbitrary; it is
-		/// re-sorted by mstrOrderField only when strOrden contains a sort, and any sort failure
-		/// keeps the arbitrary order.
+		/// Rows are built in parallel and added under a lock, so the list order is arbitrary; when
+		/// strOrden is given, the list is put back in the order of the selected rows.
 		/// </summary>
 		public async Task<List<T>> GetAllAsync(string strFiltros = "", string strOrden = "", int intTop = 0) {
 			try {
@@ -1062,7 +1080,8 @@ namespace Data {
 											return oListObjetos;
 										}
 									}
-									Parallel.ForEach(arrayFilas.AsEnumerable().AsParallel().AsOrdered(), oFila => {
+									T[] entidadesOrdenadas = new T[arrayFilas.Length];
+									Parallel.ForEach(arrayFilas.AsEnumerable().AsParallel().AsOrdered(), (oFila, estadoBucle, indice) => {
 										T entidad;
 										entidad = default(T);
 
@@ -1077,25 +1096,19 @@ namespace Data {
 										}
 
 										oPropertyEstado(entidad, eEstado.Existente);
+										entidadesOrdenadas[indice] = entidad;
 										lock (oListObjetos) {
 											oListObjetos.Add(entidad);
 										}
 									});
 
-									if (strOrden != "" && dt.Columns.Contains(this.mstrOrderField)) {
-										try {
-											// Any order text containing "ASC" sorts ascending;
-											// everything else sorts descending.
-											if (strOrden.Contains("ASC")) {
-												oListObjetos = oListObjetos.AsQueryable().OrderBy(this.mstrOrderField).ToList();
-											} else {
-												oListObjetos = oListObjetos.AsQueryable().OrderByDescending(this.mstrOrderField).ToList();
-											}
-										} catch (Exception) {
-										}
+									if (strOrden != "") {
+										// The rows were selected in the requested order, so each
+										// entity keeps the position of its row.
+										oListObjetos = entidadesOrdenadas.ToList();
 									}
 									if (Cache.Diccionario == null) Cache.Diccionario = new Dictionary<string, List<IBase>>();
-									if (Cache.Tipos.Contains(dt.TableName) && strFiltros == "") {
+									if (Cache.Tipos.Contains(dt.TableName) && strFiltros == "" && intTop <= 0) {
 										if (!Cache.Diccionario.ContainsKey(dt.TableName)) {
 											Cache.Diccionario.Add(dt.TableName, oListObjetos.Cast<IBase>().ToList());
 										}

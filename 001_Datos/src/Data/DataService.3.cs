@@ -42,13 +42,13 @@ namespace Data
                                             if (pFilaLocal["Codigo"] != DBNull.Value)
                                             {
                                                 string codigo_anterior = (string)pFilaLocal["Codigo"];
-                                                // The new code is always read from the first row of
-                                                // the return table, not from the row matched above.
+                                                // The new code is read from the return row matched
+                                                // above.
                                                 // codigo_anterior keeps the old value for the
                                                 // relinking below.
-                                                if (!codigo_anterior.Equals(tabla.Rows[0]["Codigo"]))
+                                                if (!codigo_anterior.Equals(pFilaRetorno["Codigo"]))
                                                 {
-                                                    pFilaLocal["Codigo"] = tabla.Rows[0]["Codigo"];
+                                                    pFilaLocal["Codigo"] = pFilaRetorno["Codigo"];
                                                     try
                                                     {
                                                         // Numero is copied only when the server returns it.
@@ -56,7 +56,7 @@ namespace Data
                                                         // change above still stands.
                                                         if (tabla.Columns.Contains("Numero"))
                                                         {
-                                                            pFilaLocal["Numero"] = tabla.Rows[0]["Numero"];
+                                                            pFilaLocal["Numero"] = pFilaRetorno["Numero"];
                                                         }
                                                     }
                                                     catch (Exception)
@@ -68,7 +68,7 @@ namespace Data
                                                     // This is true whenever the code was replaced above,
                                                     // because codigo_anterior still holds the value from
                                                     // before the overwrite.
-                                                    if (!codigo_anterior.Equals(tabla.Rows[0]["Codigo"]))//Cuando toca actualizar codigo
+                                                    if (!codigo_anterior.Equals(pFilaRetorno["Codigo"]))//Cuando toca actualizar codigo
                                                     {
                                                         var ts = GestorArchivos.ArchivoDat.Ds.Tables["ServicioTrabajo"];
                                                         DataRow parteActual = null;
@@ -90,7 +90,7 @@ namespace Data
                                                             {
                                                                 if (parteActual.RowState == DataRowState.Added)
                                                                 {
-                                                                    parteActual.SetField2<string>("codigo", (string)tabla.Rows[0]["Codigo"]);
+                                                                    parteActual.SetField2<string>("codigo", (string)pFilaRetorno["Codigo"]);
                                                                 }
                                                             }
                                                         }
@@ -98,44 +98,37 @@ namespace Data
                                                 }
                                                 // These relinks run even when the code did not
                                                 // change. In that case they write back the same
-                                                // value. In each table only the first row by
-                                                // IdObjeto that points to the old code is updated,
-                                                // so any further rows still hold the old code.
+                                                // value. In each table every row that points to
+                                                // the old code is updated.
                                                 DataTable ptt = GestorArchivos.ArchivoDat.Ds.Tables["PlanificacionTrabajoTecnico"];
-                                                DataRow ptParte = ptt.AsEnumerable2().Where(st => st.Field2<string>("CodigoDocumentoVinculado").Equals(codigo_anterior)).OrderBy(st => st.Field2<int>("IdObjeto")).FirstOrDefault();
-                                                if (ptParte != null)
+                                                foreach (DataRow ptParte in ptt.AsEnumerable2().Where(st => st.Field2<string>("CodigoDocumentoVinculado").Equals(codigo_anterior)).OrderBy(st => st.Field2<int>("IdObjeto")).ToList())
                                                 {
-                                                    ptParte.SetField2<string>("CodigoDocumentoVinculado", (string)tabla.Rows[0]["Codigo"]);
+                                                    ptParte.SetField2<string>("CodigoDocumentoVinculado", (string)pFilaRetorno["Codigo"]);
                                                 }
                                                 DataTable rtt = GestorArchivos.ArchivoDat.Ds.Tables["RegistroTiempoTrabajo"];
-                                                DataRow rttParte = rtt.AsEnumerable2().Where(st => st.Field2<string>("CodigoDocumentoVinculado").Equals(codigo_anterior)).OrderBy(st => st.Field2<int>("IdObjeto")).FirstOrDefault();
-                                                if (rttParte != null)
+                                                foreach (DataRow rttParte in rtt.AsEnumerable2().Where(st => st.Field2<string>("CodigoDocumentoVinculado").Equals(codigo_anterior)).OrderBy(st => st.Field2<int>("IdObjeto")).ToList())
                                                 {
-                                                    rttParte.SetField2<string>("CodigoDocumentoVinculado", (string)tabla.Rows[0]["Codigo"]);
+                                                    rttParte.SetField2<string>("CodigoDocumentoVinculado", (string)pFilaRetorno["Codigo"]);
                                                 }
                                                 DataTable gasTab = GestorArchivos.ArchivoDat.Ds.Tables["GastoActividad"];
-                                                DataRow gasFil = gasTab.AsEnumerable2().Where(st => st.Field2<string>("CodigoDocumentoVinculado").Equals(codigo_anterior)).OrderBy(st => st.Field2<int>("IdObjeto")).FirstOrDefault();
-                                                if (gasFil != null)
+                                                foreach (DataRow gasFil in gasTab.AsEnumerable2().Where(st => st.Field2<string>("CodigoDocumentoVinculado").Equals(codigo_anterior)).OrderBy(st => st.Field2<int>("IdObjeto")).ToList())
                                                 {
-                                                    gasFil.SetField2<string>("CodigoDocumentoVinculado", (string)tabla.Rows[0]["Codigo"]);
+                                                    gasFil.SetField2<string>("CodigoDocumentoVinculado", (string)pFilaRetorno["Codigo"]);
                                                 }
                                                 DataTable pasTab = GestorArchivos.ArchivoDat.Ds.Tables["ParteDiarioAsistencia"];
-                                                DataRow pasFil = pasTab.AsEnumerable2().Where(st => st.Field2<string>("CodigoDocumentoVinculado").Equals(codigo_anterior)).OrderBy(st => st.Field2<int>("IdObjeto")).FirstOrDefault();
-                                                if (pasFil != null)
+                                                foreach (DataRow pasFil in pasTab.AsEnumerable2().Where(st => st.Field2<string>("CodigoDocumentoVinculado").Equals(codigo_anterior)).OrderBy(st => st.Field2<int>("IdObjeto")).ToList())
                                                 {
-                                                    pasFil.SetField2<string>("CodigoDocumentoVinculado", (string)tabla.Rows[0]["Codigo"]);
+                                                    pasFil.SetField2<string>("CodigoDocumentoVinculado", (string)pFilaRetorno["Codigo"]);
                                                 }
                                                 DataTable atTab = GestorArchivos.ArchivoDat.Ds.Tables["ActividadTecnico"];
-                                                DataRow atFil = atTab.AsEnumerable2().Where(st => st.Field2<string>("CodigoAccionVinculada").Equals(codigo_anterior)).OrderBy(st => st.Field2<int>("IdObjeto")).FirstOrDefault();
-                                                if (atFil != null)
+                                                foreach (DataRow atFil in atTab.AsEnumerable2().Where(st => st.Field2<string>("CodigoAccionVinculada").Equals(codigo_anterior)).OrderBy(st => st.Field2<int>("IdObjeto")).ToList())
                                                 {
-                                                    atFil.SetField2<string>("CodigoAccionVinculada", (string)tabla.Rows[0]["Codigo"]);
+                                                    atFil.SetField2<string>("CodigoAccionVinculada", (string)pFilaRetorno["Codigo"]);
                                                 }
                                                 DataTable atTTrabTab = GestorArchivos.ArchivoDat.Ds.Tables["ActividadTecnicoTrabajando"];
-                                                DataRow atTTrabFil = atTTrabTab.AsEnumerable2().Where(st => st.Field2<string>("CodigoAccionVinculada").Equals(codigo_anterior)).OrderBy(st => st.Field2<int>("IdObjeto")).FirstOrDefault();
-                                                if (atTTrabFil != null)
+                                                foreach (DataRow atTTrabFil in atTTrabTab.AsEnumerable2().Where(st => st.Field2<string>("CodigoAccionVinculada").Equals(codigo_anterior)).OrderBy(st => st.Field2<int>("IdObjeto")).ToList())
                                                 {
-                                                    atTTrabFil.SetField2<string>("CodigoAccionVinculada", (string)tabla.Rows[0]["Codigo"]);
+                                                    atTTrabFil.SetField2<string>("CodigoAccionVinculada", (string)pFilaRetorno["Codigo"]);
                                                 }
                                             }
                                             break;

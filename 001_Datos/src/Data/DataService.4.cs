@@ -54,7 +54,7 @@ namespace Data {
                                             if (RegistrosTiempoTrabajoDetalleFiltra[0].RowState == DataRowState.Unchanged)
                                                 estadoActual = true;
                                             RegistrosTiempoTrabajoDetalleFiltra[0]["IdObjOrigenDato"] = idServidor;
-                                            if (estadoActual == false) RegistrosTiempoTrabajoDetalleFiltra[0].AcceptChanges();
+                                            if (estadoActual) RegistrosTiempoTrabajoDetalleFiltra[0].AcceptChanges();
                                             Datos.Consola.WriteLine("SE ACTUALIZO EL IdObjOrigenDato RegistroTiempoTrabajoDetalle " + idCliente.ToString() + " por el " + idServidor.ToString());
                                         }
                                     }
@@ -76,7 +76,7 @@ namespace Data {
                                             if (RegistrosTiempoTrabajoDetalleFiltra[0].RowState == DataRowState.Unchanged)
                                                 estadoActual = true;
                                             RegistrosTiempoTrabajoDetalleFiltra[0]["IdObjOrigenDato"] = idServidor;
-                                            if (estadoActual == false) RegistrosTiempoTrabajoDetalleFiltra[0].AcceptChanges();
+                                            if (estadoActual) RegistrosTiempoTrabajoDetalleFiltra[0].AcceptChanges();
                                             Datos.Consola.WriteLine("SE ACTUALIZO EL IdObjOrigenDato RegistroTiempoTrabajoDetalle " + idCliente.ToString() + " por el " + idServidor.ToString());
                                         }
                                     }
@@ -98,7 +98,7 @@ namespace Data {
                                             if (RegistrosTiempoTrabajoDetalleFiltra[0].RowState == DataRowState.Unchanged)
                                                 estadoActual = true;
                                             RegistrosTiempoTrabajoDetalleFiltra[0]["IdObjOrigenDato"] = idServidor;
-                                            if (estadoActual == false) RegistrosTiempoTrabajoDetalleFiltra[0].AcceptChanges();
+                                            if (estadoActual) RegistrosTiempoTrabajoDetalleFiltra[0].AcceptChanges();
                                             Datos.Consola.WriteLine("SE ACTUALIZO EL IdObjOrigenDato RegistroTiempoTrabajoDetalle " + idCliente.ToString() + " por el " + idServidor.ToString());
                                         }
                                     }
@@ -780,7 +780,9 @@ namespace Data {
                                             if (idCliente != idServidor) {
                                                 var RRFiltra = ERets.Select("IdObjeto=" + idCliente.ToString());
                                                 foreach (var RR in RRFiltra) {
-                                                    RR["IdObjEquipamiento"] = idServidor;
+                                                    RR["IdObjeto"] = idServidor;
+                                                    RR["IdCliente"] = idServidor;
+                                                    RR["IdServer"] = idServidor;
                                                 }
                                             }
                                         }

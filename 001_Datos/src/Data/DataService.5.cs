@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq; 
 
 namespace Data
@@ -135,8 +136,8 @@ public sealed partial class DataService
                                     // 1. Referencias en StockMovil
                                     Dictionary<string, string> articulosEnStockConDescripcion = stockTable.AsEnumerable()
                                                     .Where(x => x["CodigoArticulo"] != System.DBNull.Value && x["DescripcionArticulo"] != System.DBNull.Value)
-                                                    .Select(s => s)
-                                                    .ToDictionary(mc => mc.Field<string>("CodigoArticulo").ToString(), mc => mc.Field<string>("DescripcionArticulo").ToString(), StringComparer.OrdinalIgnoreCase);
+                                                    .GroupBy(mc => mc.Field<string>("CodigoArticulo").ToString(), StringComparer.OrdinalIgnoreCase)
+                                                    .ToDictionary(g => g.Key, g => g.First().Field<string>("DescripcionArticulo").ToString(), StringComparer.OrdinalIgnoreCase);
 
                                     // 2. Referencias existentes en Producto
                                     HashSet<string> referenciasEnProducto = new HashSet<string>(
@@ -221,7 +222,7 @@ public sealed partial class DataService
                                     // An Expression column gives every row the same constant date.
                                     // Columns.Remove throws if the column is absent, which the
                                     // catch below absorbs.
-                                    stockTable.Columns.Add("FechaUltimoCambio", typeof(DateTime)).Expression = "'" + dtCambio.Value.ToString() + "'";
+                                    stockTable.Columns.Add("FechaUltimoCambio", typeof(DateTime)).Expression = "#" + dtCambio.Value.ToString(CultureInfo.InvariantCulture) + "#";
                                 }
                             }
 

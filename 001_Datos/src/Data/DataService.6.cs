@@ -435,10 +435,10 @@ namespace Data
 
 
 
-														// Producto is never merged here. This branch only
-														// creates missing products from StockMovil, so the
-														// received Producto rows are thrown away.
+														// The received Producto rows are merged first, then
+														// missing products are created from StockMovil.
 														case "Producto":
+															ArchivoDat.Ds.Tables["Producto"].Merge(dtAMezclar);
 															try
 															{
 																if (strNombreTabla == "Producto")
@@ -450,14 +450,11 @@ namespace Data
 																		var dtProducto = ArchivoDat.Ds.Tables["Producto"];
 
 																		// Maps each article code to its description. It
-																		// takes the first StockMovil row of each (article,
-																		// unit) group. If one article has two units,
-																		// ToDictionary gets a duplicate key and throws. The
-																		// exception is caught below and no products are
-																		// created.
-																		var dicDescripcionesArticulos = (from stockMovil in dtStockMovil.AsEnumerable()
-																										 group new { stockMovil } by new { key1 = stockMovil.Field<string>("CodigoArticulo"), CodigoUnidadMedida = stockMovil.Field<string>("CodigoUnidadMedidaStock") } into g
-																										 select g.First().stockMovil).ToDictionary(row => row.Field<string>("CodigoArticulo"), row => row.Field<string>("DescripcionArticulo"), StringComparer.OrdinalIgnoreCase);
+																		// takes the first StockMovil row of each article,
+																		// comparing codes without case, whatever its unit.
+																		var dicDescripcionesArticulos = dtStockMovil.AsEnumerable()
+																										 .GroupBy(stockMovil => stockMovil.Field<string>("CodigoArticulo"), StringComparer.OrdinalIgnoreCase)
+																										 .ToDictionary(g => g.Key, g => g.First().Field<string>("DescripcionArticulo"), StringComparer.OrdinalIgnoreCase);
 
 																		var dtCodigosArticulos = dtProducto.AsEnumerable().Select(row => row.Field<string>("referencia"));
 
@@ -671,9 +668,9 @@ namespace Data
 															{
 																var dtProducto = ArchivoDat.Ds.Tables["Producto"];
 
-																var dicDescripcionesArticulos = (from stockMovil in dtStockMovil.AsEnumerable()
-																								 group new { stockMovil } by new { key1 = stockMovil.Field<string>("CodigoArticulo"), CodigoUnidadMedida = stockMovil.Field<string>("CodigoUnidadMedidaStock") } into g
-																								 select g.First().stockMovil).ToDictionary(row => row.Field<string>("CodigoArticulo"), row => row.Field<string>("DescripcionArticulo"), StringComparer.OrdinalIgnoreCase);
+																var dicDescripcionesArticulos = dtStockMovil.AsEnumerable()
+																								 .GroupBy(stockMovil => stockMovil.Field<string>("CodigoArticulo"), StringComparer.OrdinalIgnoreCase)
+																								 .ToDictionary(g => g.Key, g => g.First().Field<string>("DescripcionArticulo"), StringComparer.OrdinalIgnoreCase);
 
 																// On this path the list is only filled when Producto
 																// did not run. The value is not used afterwards.
@@ -987,9 +984,9 @@ namespace Data
 														var dtStockMovil = ArchivoDat.Ds.Tables["StockMovil"];
 														var dtProducto = ArchivoDat.Ds.Tables["Producto"];
 
-														var dicDescripcionesArticulos = (from stockMovil in dtStockMovil.AsEnumerable()
-																						 group new { stockMovil } by new { key1 = stockMovil.Field<string>("CodigoArticulo"), CodigoUnidadMedida = stockMovil.Field<string>("CodigoUnidadMedidaStock") } into g
-																						 select g.First().stockMovil).ToDictionary(row => row.Field<string>("CodigoArticulo"), row => row.Field<string>("DescripcionArticulo"), StringComparer.OrdinalIgnoreCase);
+														var dicDescripcionesArticulos = dtStockMovil.AsEnumerable()
+																						 .GroupBy(stockMovil => stockMovil.Field<string>("CodigoArticulo"), StringComparer.OrdinalIgnoreCase)
+																						 .ToDictionary(g => g.Key, g => g.First().Field<string>("DescripcionArticulo"), StringComparer.OrdinalIgnoreCase);
 														var dtCodigosArticulos = dtProducto.AsEnumerable().Select(row => row.Field<string>("referencia"));
 
 														var joinEnPridedorProps =
@@ -1094,8 +1091,8 @@ namespace Data
 
 
 												break;
-											// Unlike the other merged tables, this one is not
-											// added when it is missing locally.
+											// Like the other merged tables, this one is added
+											// when it is missing locally.
 											case "ResultadoRevisionAnomalia":
 												if (ArchivoDat.Ds.Tables.Contains("ResultadoRevisionAnomalia"))
 												{
@@ -1113,6 +1110,11 @@ namespace Data
 														ArchivoDat.Ds.Tables.Add(DataSetHelper.Clone(dt));
 													}
 
+												}
+
+												else
+												{
+													ArchivoDat.Ds.Tables.Add(DataSetHelper.Clone(dt));
 												}
 
 												break;
@@ -1191,9 +1193,9 @@ namespace Data
 															{
 																var dtProducto = ArchivoDat.Ds.Tables["Producto"];
 
-																var dicDescripcionesArticulos = (from stockMovil in dtStockMovil.AsEnumerable()
-																								 group new { stockMovil } by new { key1 = stockMovil.Field<string>("CodigoArticulo"), CodigoUnidadMedida = stockMovil.Field<string>("CodigoUnidadMedidaStock") } into g
-																								 select g.First().stockMovil).ToDictionary(row => row.Field<string>("CodigoArticulo"), row => row.Field<string>("DescripcionArticulo"), StringComparer.OrdinalIgnoreCase);
+																var dicDescripcionesArticulos = dtStockMovil.AsEnumerable()
+																								 .GroupBy(stockMovil => stockMovil.Field<string>("CodigoArticulo"), StringComparer.OrdinalIgnoreCase)
+																								 .ToDictionary(g => g.Key, g => g.First().Field<string>("DescripcionArticulo"), StringComparer.OrdinalIgnoreCase);
 
 																if (listaCodigosArticulosAgregados == null)
 																	listaCodigosArticulosAgregados = dtProducto.AsEnumerable().Select(row => row.Field<string>("referencia")).ToList();

@@ -273,9 +273,9 @@ namespace Data
                     }
                     else
                     {
-                        // This branch runs when the save left the changes DataSet null. It only
-                        // returns the GetChanges result when that result is null, so every path
-                        // here ends in null.
+                        // This branch runs when the save left the changes DataSet null. It
+                        // returns the pending changes of the revision data file, or null when
+                        // there are none.
                         SaveDataSourceChangesRevision(ref mensaje, 0, true);
                         if (GestorArchivos.ArchivoCambiosRevision != null)
                         {
@@ -283,7 +283,7 @@ namespace Data
                             { 
                                 DataSet oResultado = GestorArchivos.ArchivoDatRevision.Ds;
                                 DataSet oResultadoBack = oResultado.GetChanges();
-                                if(oResultadoBack == null)
+                                if(oResultadoBack != null)
                                 {
                                     if (oListFilas.Count > 0)
                                         return oResultadoBack;
@@ -458,9 +458,8 @@ namespace Data
                             if (r["IdObjEstadoCorrectivo"] != DBNull.Value && (r["firma"] != DBNull.Value || (r["firmacliente"] != DBNull.Value)))
                             {
                                 int IdObjetoCorrectivo = (int)r["IdObjEstadoCorrectivo"];
-                                // cerrada is not checked for DBNull first, so a null value throws
-                                // InvalidCastException and the whole method returns null.
-                                byte cerrada = (byte)r["cerrada"];
+                                // A null cerrada value is treated as not closed.
+                                byte cerrada = r["cerrada"] != DBNull.Value ? (byte)r["cerrada"] : (byte)0;
                                 if (IdObjetoCorrectivo == 3 && cerrada == 1)
                                 {
                                     GenerarIDSincroModificacion(r);
@@ -1120,10 +1119,8 @@ namespace Data
                             if (ocolDrsDuplicados.Length > 1)
                             {
                                 Console.WriteLine("Se intenta quitar id duplicado de equipo: " + dr.Field<int>("IdObjeto").ToString());
-                                // Rows are always removed from the general file's table of the
-                                // same name, even when pTable belongs to the revision DataSet. A
-                                // row from another DataSet makes Remove throw.
-                                GestorArchivos.ArchivoDat.Ds.Tables[dr.Table.TableName].Rows.Remove(dr);
+                                // The row is removed from the table it belongs to.
+                                dr.Table.Rows.Remove(dr);
                                 Console.WriteLine("Se elimino la fila con error en tabla EquipamientoGeneral");
                             }
                             else

@@ -219,9 +219,9 @@ namespace Data
                                                                     // already had, no columns are rewritten. The else
                                                                     // branch only accepts the row and updates
                                                                     // dependents.
-                                                                    if (pIdAnterior != (int)oFilaCliente["IdServer"]) 
+                                                                    if (oDataRowArray2.Length == 0 || pIdAnterior == (int)oFilaCliente["IdServer"]) 
                                                                     { 
-                                                                        if (oDataRowArray2.Length == 0) 
+                                                                        if (pIdAnterior != (int)oFilaCliente["IdServer"]) 
                                                                         { 
                                                                             // IdObjeto, IdServer and IdCliente all receive the
                                                                             // server ID. For example, a row created locally as

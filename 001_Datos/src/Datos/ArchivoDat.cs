@@ -332,17 +332,16 @@ namespace Datos
                                 }
                                 else
                                 {
-                                    // The delete is accepted before the lookup, which detaches the
-                                    // row. The Original-version reads that follow rely on the row
-                                    // still answering them.
-                                    rows[i].AcceptChanges();
-
                                     // The key of a deleted row is read from its Original version,
                                     // because the Current version of a deleted row cannot be read.
-                                    if (tablaConf.Rows.Contains((int)rows[i]["IdObjeto", DataRowVersion.Original]))
+                                    // It is read before the delete is accepted, which detaches the row.
+                                    int idOriginal = (int)rows[i]["IdObjeto", DataRowVersion.Original];
+                                    rows[i].AcceptChanges();
+
+                                    if (tablaConf.Rows.Contains(idOriginal))
                                     {
-                                        DataRow drConf = tablaConf.Rows.Find((int)rows[i]["IdObjeto", DataRowVersion.Original]);
-                                        int idObjeto = (int)rows[i]["IdObjeto", DataRowVersion.Original];
+                                        DataRow drConf = tablaConf.Rows.Find(idOriginal);
+                                        int idObjeto = idOriginal;
                                         if (idObjeto > 0)
                                         {
                                             if (tablaConf.TableName == "EquipamientoGeneral")

@@ -58,12 +58,12 @@ public sealed class GestorArchivos
 
     public static void ResetValues()
     {
-        BinarySerializer _oSerializacion = new BinarySerializer();
-        ArchivoDat _archivodat = new ArchivoDat();
-        ArchivoDatRevision _archivodatrevision = new ArchivoDatRevision();
-        ArchivoBandera _archivobandera = new ArchivoBandera();
-        ArchivoCambiosPendientes _archivocambiosrevisionpendientes = new ArchivoCambiosPendientes();
-        ArchivoCambiosPendientes _archivocambiospendientes = new ArchivoCambiosPendientes();
+        oSerializacion = new BinarySerializer();
+        _archivodat = new ArchivoDat();
+        _archivodatrevision = new ArchivoDatRevision();
+        _archivobandera = new ArchivoBandera();
+        _archivocambiosrevisionpendientes = new ArchivoCambiosPendientes();
+        _archivocambiospendientes = new ArchivoCambiosPendientes();
         _idarchivorevision = "";
         _idarchivorevision_new = "";
         _archivocambios = new ArchivoCambios();
@@ -574,7 +574,7 @@ public sealed class GestorArchivos
                         {
                             if (pCambios.Tables[drFilaQuitar.Table.TableName].Rows.Contains((int)drFilaQuitar["IdObjeto"]))
                             {
-                                pCambios.Tables[drFilaQuitar.Table.TableName].Rows.Remove(drFilaQuitar);
+                                pCambios.Tables[drFilaQuitar.Table.TableName].Rows.Remove(pCambios.Tables[drFilaQuitar.Table.TableName].Rows.Find((int)drFilaQuitar["IdObjeto"]));
 
                                 Consola.WriteLine("Se quito el registro de revision previamente modificado");
                             }
@@ -1971,7 +1971,7 @@ public sealed class GestorArchivos
 
     public static bool ExisteArchivoBandera()
     {
-        if (System.IO.File.Exists(strRutaArchivos + "DataFlag.dat"))
+        if (System.IO.File.Exists(strRutaArchivos + "DataFlag" + _idtecnico + ".dat"))
         {
             return true;
         }
@@ -2642,6 +2642,10 @@ public sealed class GestorArchivos
                                 archivoPrincipalDat = new FileStream(strRutaArchivos + archivocambiosbackup, FileMode.Open, FileAccess.ReadWrite);
                                 memoryTributary = LeerArchivo(archivoPrincipalDat);
                                 _archivocambiosrevision = (ArchivoCambiosRevision)oSerializacion.Deserializar(memoryTributary, true);
+                                if (_archivocambiosrevision.DS_bytes != null)
+                                {
+                                    _archivocambiosrevision.Ds = AdoNetHelper.DeserializeDataSet(_archivocambiosrevision.DS_bytes);
+                                }
                                 _archivocambiosrevision.Ds.RemotingFormat = SerializationFormat.Binary;
                                 _archivocambiosrevision.Ds.EnforceConstraints = true;
                             }
@@ -3285,7 +3289,7 @@ public sealed class GestorArchivos
             if (File.Exists(strRutaArchivos + "Data" + _idarchivorevision + ".dat"))
             {
                 File.Delete(strRutaArchivos + "Data" + _idarchivorevision + ".dat");
-                _archivocambios.Ds = null;
+                _archivodatrevision.Ds = null;
             }
         }
         catch (Exception ex)
@@ -3773,6 +3777,7 @@ public sealed class GestorArchivos
                         oConfig.Rows[0]["sincro_salir_revision"] = sincro_salir_revision;
                         oConfig.Rows[0]["sincro_auto_login"] = sincro_auto_login;
                         oConfig.Rows[0]["seguimiento_automatico"] = seguimiento_automatico;
+                        oConfig.Rows[0]["preguntar_seguimiento"] = preguntar_seguimiento;
                         oConfig.Rows[0]["mostrar_recogidas_vinculadas_revision"] = mostrar_recogidas_vinculada_revision;
                     }
                     oConfig.WriteXmlSchema(strRutaArchivos + "/configesquema.xml");
@@ -4432,8 +4437,9 @@ public sealed class GestorArchivos
                 {
                     lock (dicArchivosRevision)
                     {
-                        dicArchivosRevision.Remove(_idarchivorevision);
-                        dicArchivosRevision.Add(_idarchivorevision, oArchivoDatRevision.Ds);
+                        string claveRevision = idarchivo == "" ? _idarchivorevision : idarchivo;
+                        dicArchivosRevision.Remove(claveRevision);
+                        dicArchivosRevision.Add(claveRevision, oArchivoDatRevision.Ds);
                     }
 
                 }

@@ -215,7 +215,7 @@ namespace Serializacion
         }
         public System.IO.Stream Comprimir(System.IO.Stream pStream)
         {
-            byte[] data = ((MemoryTributary)pStream).ToArray();
+            byte[] data = ConvertirStreamABinario(pStream, false);
             MemoryTributary objms = new MemoryTributary();
             System.IO.Compression.GZipStream objgzip = new System.IO.Compression.GZipStream(objms, System.IO.Compression.CompressionMode.Compress, true);
 
@@ -249,7 +249,7 @@ namespace Serializacion
         public MemoryTributary Descomprimir(System.IO.Stream pStream)
         {
             MemoryTributary input = new MemoryTributary();
-            byte[] data = ((MemoryTributary)pStream).ToArray();
+            byte[] data = ConvertirStreamABinario(pStream, false);
             input.Write(data, 0, data.Length);
             input.Position = 0;
             System.IO.Compression.GZipStream objgzip = new System.IO.Compression.GZipStream(input, System.IO.Compression.CompressionMode.Decompress, true);
@@ -274,7 +274,7 @@ namespace Serializacion
         public async Task<MemoryTributary> DescomprimirAsync(System.IO.Stream pStream)
         {
             MemoryTributary input = new MemoryTributary();
-            byte[] data = ((MemoryTributary)pStream).ToArray();
+            byte[] data = ConvertirStreamABinario(pStream, false);
             input.Write(data, 0, data.Length);
             input.Position = 0;
             System.IO.Compression.GZipStream objgzip = new System.IO.Compression.GZipStream(input, System.IO.Compression.CompressionMode.Decompress, true);

@@ -126,7 +126,14 @@ namespace System.Data
 			, DataColumn column
 			, T value
 		){
-			row[column] = value;
+			if(value != null)
+			{
+				row[column] = value;
+			}
+			else
+			{
+				row[column] = DBNull.Value;
+			}
 		}
 
 		#endregion Typed Field Mutators

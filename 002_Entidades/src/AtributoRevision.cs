@@ -164,7 +164,7 @@ public class AtributoRevision : Base<AtributoRevision>, IGetMappedProp, IDisplay
 	string IGetMappedProp.GetMappedProp(string pFieldName)
 	{
 		string mappedField = "";
-		// Normative and TipoEquipamiento references, and "idobjtipoequipamiento", have no case
+		// Normative and TipoEquipamiento references have no case
 		// here. Those columns return "" and are not bound.
 		switch (pFieldName.Trim().Replace("_","").ToLower())
 		{
@@ -185,6 +185,9 @@ public class AtributoRevision : Base<AtributoRevision>, IGetMappedProp, IDisplay
 				break;
             case "idobjnormativa":
 				mappedField = "IdObjNormativa";
+				break;
+            case "idobjtipoequipamiento":
+				mappedField = "IdObjTipoEquipamiento";
 				break;
             case "atributot":
 				mappedField = "AtributoT";

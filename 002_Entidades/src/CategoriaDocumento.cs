@@ -66,9 +66,9 @@ public class CategoriaDocumento : Base<CategoriaDocumento>,  IGetMappedProp, IDi
 	string IGetMappedProp.GetMappedProp(string pFieldName)
 	{
 		string mappedField = "";
-		// Only underscores are removed, with no ToLower, so only lowercase names match. "Codigo"
-		// returns "" while "codigo" returns Codigo.
-		switch (pFieldName.Trim().Replace("_",""))
+		// Underscores are removed and the name is lowercased, so "Codigo" and "codigo" both
+		// return Codigo.
+		switch (pFieldName.Trim().Replace("_","").ToLowerInvariant())
 		{                                               
 			case "idobjeto":
 				mappedField = "IdObjeto";

@@ -358,6 +358,6 @@ public class ConfTipoEq:  Base<ConfTipoEq>, IGetMappedProp, IDisplayName
 		this._pAlias = pAlias;
 		this._orden = orden;
 		this._verenregistroaverias = verenregistroaverias;
-		this._idobjeto = IdObjeto;
+		this._idObjeto = IdObjeto;
 	}
 }

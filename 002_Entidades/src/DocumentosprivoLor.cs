@@ -80,13 +80,13 @@ public class DocumentosprivoLor:  Base<DocumentosprivoLor>, IGetMappedProp, IDis
 	}
 
 	/// <summary>
-	/// Only underscores are removed, not letter case, so only lowercase input such as
-	/// "codigo_documento_privolor" matches. IdObjeto has no mapping.
+	/// Underscores are removed and letter case is ignored, so input such as
+	/// "codigo_documento_privolor" or "Codigo_Documento_PrivoLor" matches. IdObjeto has no mapping.
 	/// </summary>
 	string IGetMappedProp.GetMappedProp(string pFieldName)
 	{
 		string strFinded = "";
-		switch (pFieldName.Trim().Replace("_",""))
+		switch (pFieldName.Trim().Replace("_","").ToLowerInvariant())
 		{
 			case "codigodocumentoprivolor":
 				strFinded = "CodigoDocumentoprivoLor";

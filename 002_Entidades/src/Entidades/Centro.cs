@@ -485,7 +485,7 @@ namespace Entidades
 			// Only the listed fields are set here. Cliente, Tecnico, the serie identifiers, the
 			// coordinates and the later fields keep their defaults.
 			this._idObjCliente = idObjCliente;
-			this._idObjGrupoTecnico = this.IdObjGrupoTecnico;
+			int.TryParse(idObjTecnico, out this._idObjGrupoTecnico);
 			this._codigo = codigo;
 			this._descripcion = descripcion;
 			this._observacion = observacion;

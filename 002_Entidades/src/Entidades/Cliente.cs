@@ -36,7 +36,7 @@ namespace Entidades
                     _strPropiedad = "Localidad";
                     break;
                 case "telefono":
-                    _strPropiedad = "Telefono";
+                    _strPropiedad = "telefono";
                     break;
                 case "provincia":
                     _strPropiedad = "Provincia";

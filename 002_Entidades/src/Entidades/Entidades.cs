@@ -481,11 +481,11 @@ namespace Entidades
                     strProp = "IdObjPeriodicidad";
                     break;
 
-                case "fechaPrevista":
+                case "fechaprevista":
                     strProp = "FechaPrevista";
                     break;
 
-                case "fechaPrevista2":
+                case "fechaprevista2":
                     strProp = "FechaPrevista2";
                     break;
 
@@ -1079,7 +1079,7 @@ namespace Entidades
                     strProp = "IdObjPeriodicidad";
                     break;
 
-                case "fechaPrevista":
+                case "fechaprevista":
                     strProp = "FechaPrevista";
                     break;
                                 

@@ -7,10 +7,13 @@ namespace Entidades
 	{
 		public static T Cast<T>(this global::Java.Lang.Object obj) where T : class
 		{
-			// This looks up a public property named "Instance" by reflection. It gives null when
-			// there is no such property or when the value is not a T.
+			// This looks up a public property or field named "Instance" by reflection. It gives null when
+			// there is no such member or when the value is not a T.
 			var propInfo = obj.GetType().GetProperty("Instance");
-			return propInfo == null ? null : propInfo.GetValue(obj, null) as T;
+			if (propInfo != null)
+				return propInfo.GetValue(obj, null) as T;
+			var fieldInfo = obj.GetType().GetField("Instance");
+			return fieldInfo == null ? null : fieldInfo.GetValue(obj) as T;
 		}
 	}
 

@@ -74,9 +74,8 @@ namespace Entidades
         string IGetMappedProp.GetMappedProp(string pFieldName)
         {
             string ret = "";
-            // Not lowercased: only lowercase column names match, so "IDOBJETO" or "PorDefecto" map
-            // to an empty string.
-            switch (pFieldName.Trim().Replace("_", ""))
+            // Lowercased so column names match whatever their case.
+            switch (pFieldName.Trim().Replace("_", "").ToLower())
             {
                 case "idobjeto":
                     ret = "IdObjeto";

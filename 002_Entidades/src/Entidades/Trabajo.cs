@@ -422,9 +422,8 @@ namespace Entidades
                                 estado = (int)dRow["IdObjEstadoAviso"];
                                 break;
                         }
-                        // Only ever sets 1; a row whose state moves away from 4 keeps returning
-                        // the earlier cached 1 or a value given to the setter.
-                        if (estado == 4) _Cerrado = 1;
+                        // Recomputed on every read, so the flag follows the row's current state.
+                        _Cerrado = (byte)(estado == 4 ? 1 : 0);
                         break;
                 }
                 return _Cerrado;
@@ -465,8 +464,8 @@ namespace Entidades
                                 estado = (int)dRow["IdObjEstadoAviso"];
                                 break;
                         }
-                        // As with Cerrado, this never resets to 0, so a cached 1 persists.
-                        if (estado == 3) _PreCerrado = 1;
+                        // Recomputed on every read, so the flag follows the row's current state.
+                        _PreCerrado = (byte)(estado == 3 ? 1 : 0);
                         break;
                 }
                 return _PreCerrado;
@@ -475,8 +474,7 @@ namespace Entidades
         }
 
         /// <summary>
-        /// For DataRow items this returns the IdObjCentro column, so it equals IdObjCentro rather
-        /// than a state id.
+        /// For DataRow items this returns the state id column of the row's table.
         /// </summary>
         public int Estado
         {
@@ -497,16 +495,16 @@ namespace Entidades
                             switch (dRow.Table.TableName)
                             {
                                 case "AccionCorrectiva":
-                                    _Estado = (int)dRow["IdObjCentro"];
+                                    _Estado = (int)dRow["IdObjEstadoCorrectivo"];
                                     break;
                                 case "Recogida":
-                                    _Estado = (int)dRow["IdObjCentro"];
+                                    _Estado = (int)dRow["IdObjEstadoRecogida"];
                                     break;
                                 case "Entrega":
-                                    _Estado = (int)dRow["IdObjCentro"];
+                                    _Estado = (int)dRow["IdObjEstadoEntrega"];
                                     break;
                                 case "Aviso":
-                                    _Estado = (int)dRow["IdObjCentro"];
+                                    _Estado = (int)dRow["IdObjEstadoAviso"];
                                     break;
                             }
                         }

@@ -220,15 +220,15 @@ public class Equipamiento : Base<Equipamiento>, IGetMappedProp, IDisplayName
 									case "String":
 										strValor = _datarow.Field<string>(strNombreColumna);
 										break;
-									// Int16 and Int64 columns are read through Field<Int32>.
+									// Int16 and Int64 columns are read through Field of their own type.
 									case "Int16":
-										strValor = _datarow.Field<Int32>(strNombreColumna);
+										strValor = _datarow.Field<Int16>(strNombreColumna);
 										break;
 									case "Int32":
 										strValor = _datarow.Field<Int32>(strNombreColumna);
 										break;
 									case "Int64":
-										strValor = _datarow.Field<Int32>(strNombreColumna);
+										strValor = _datarow.Field<Int64>(strNombreColumna);
 										break;
 									case "Double":
 										strValor = _datarow.Field<Double>(strNombreColumna);

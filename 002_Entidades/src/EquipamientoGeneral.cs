@@ -15,8 +15,8 @@ public class EquipamientoGeneral : Base<EquipamientoGeneral>, IGetMappedProp, ID
 {
     public EquipamientoGeneral(bool pCrearFila = false, int idZona = 0)
     {
-        // The row is created but never added to the table or registered, so later NewId calls will
-        // not see it.
+        // The row is created but never added to the table or registered; NewId also remembers the
+        // local ids it has already issued.
         if (pCrearFila && _datarow == null && GestorArchivos.ArchivoDat.Ds.Tables.Contains("EquipamientoGeneral"))
         {
             _datarow = GestorArchivos.ArchivoDat.Ds.Tables["EquipamientoGeneral"].NewRow();
@@ -82,6 +82,10 @@ public class EquipamientoGeneral : Base<EquipamientoGeneral>, IGetMappedProp, ID
                 calculatedNewId = (newid - 1);
             }
 
+            if (_ultimoIdLocal < 0 && _ultimoIdLocal <= calculatedNewId)
+                calculatedNewId = _ultimoIdLocal - 1;
+            _ultimoIdLocal = calculatedNewId;
+
             return calculatedNewId;
         }
         catch (Exception ex) { throw ex; }
@@ -108,6 +112,8 @@ public class EquipamientoGeneral : Base<EquipamientoGeneral>, IGetMappedProp, ID
       catch (Exception ex) { throw ex;}
     }
     
+    private static int _ultimoIdLocal = 0;
+
     private DataRow _datarow;
 
     public void BeginEdit()

@@ -152,10 +152,11 @@ this._IdObjeto = IdObjeto;}
            case "idobjcentro":
           result = "IdObjCentro";          
           break;
-        // Maps to "IdObjTecnico", a name no property here carries; the group id is exposed as
+        // Maps to the group id, which is exposed as
         // IdObjGrupoTecnico.
         case "idobjtecnico":
-          result = "IdObjTecnico";
+        case "idobjgrupotecnico":
+          result = "IdObjGrupoTecnico";
           break;
         case "idobjtipoequipamiento":
           result = "IdObjTipoEquipamiento";
@@ -178,9 +179,9 @@ this._IdObjeto = IdObjeto;}
            case "fechainiciovigencia":
           result = "FechaInicioVigencia";          
           break;
-        // The target "MesIcioCalculo" differs from the property name MesIncioCalculo.
+        // The target is the property MesIncioCalculo.
         case "mesinciocalculo":
-          result = "MesIcioCalculo";
+          result = "MesIncioCalculo";
           break;
           case "idobjzona":
           result = "IdObjZona";

@@ -368,6 +368,6 @@ public class ResultadoRevision : Base<ResultadoRevision>, IGetMappedProp, IDispl
 		this._valorrevisionanterior = ValorRevisionAnterior;
 		this._tipoaveria = TipoAveria;
 		this._solucion = Solucion;
-		this._idobjeto = IdObjeto;
+		this._IdObjeto = IdObjeto;
 	}
 }

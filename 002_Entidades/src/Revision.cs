@@ -1802,7 +1802,7 @@ public class Revision : Base<Revision>, IGetMappedProp, IDisplayName
             _descripcion = descripcion;
             _observacion = observacion;
             _codigo = codigo;
-            _idobjeto = IdObjeto;   }
+            _IdObjeto = IdObjeto;   }
     }
 
     /// <summary>

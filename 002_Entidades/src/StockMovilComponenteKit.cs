@@ -49,11 +49,10 @@ public class StockMovilComponenteKit : Base<StockMovilComponenteKit>, IGetMapped
 	string IGetMappedProp.GetMappedProp(string pFieldName)
 	{
 		string mappedField = "";
-		// Case-sensitive, and only "descripcion" is mapped. It points to Descripcion, which this
-		// class does not declare, and "idobjeto" is not mapped at all.
-		string propiedad = pFieldName.Trim().Replace("_","");
-		if (propiedad == "descripcion"){
-			mappedField = "Descripcion";
+		// Case-insensitive; only "idobjeto" is mapped, to the IdObjeto property.
+		string propiedad = pFieldName.Trim().Replace("_","").ToLowerInvariant();
+		if (propiedad == "idobjeto"){
+			mappedField = "IdObjeto";
 		}
 		return mappedField;
 	}

@@ -3,10 +3,9 @@ using System;
 namespace Entidades;
 
 /// <summary>
-/// Configuration entity that holds only an identifier. The Base type argument is SAP_Config, not
-/// ZALLENEX_Config.
+/// Configuration entity that holds only an identifier. The Base type argument is ZALLENEX_Config.
 /// </summary>
-public class ZALLENEX_Config: Base<SAP_Config>, IGetMappedProp, IDisplayName
+public class ZALLENEX_Config: Base<ZALLENEX_Config>, IGetMappedProp, IDisplayName
 {
     #region Campos de la clase
     private int _idObjeto;

@@ -58,13 +58,17 @@ namespace aaaaaaaaaaaaaa
 
 				_imageView.SetImageBitmap(bitmap);
 
-				// Save is enabled only once a photo decodes; cancelling the camera leaves it
-				// disabled.
+				// Save is enabled only while the last capture's photo decodes; cancelling the
+				// camera disables it.
 				if (bitmap != null)
 				{
 					Button buttonGuardar = FindViewById<Button>(Resource.Id.btnGuardarImagen);
 					(buttonGuardar as View).Enabled = true;
 					buttonGuardar.SetBackgroundDrawable(Resources.GetDrawable(Resource.Drawable.Btn_green_seleccionada));
+				}
+				else
+				{
+					FindViewById<Button>(Resource.Id.btnGuardarImagen).Enabled = false;
 				}
 			}
 		}
@@ -230,6 +234,11 @@ namespace aaaaaaaaaaaaaa
 							RunOnUiThread(() =>
 							{
 								FinalizarProgressBar();
+								if (task.IsFaulted)
+								{
+									Consola.MostrarMensaje(task.Exception.GetBaseException().Message, "Telrator", (int)ToastLength.Short, true, false, false, false);
+									return;
+								}
 								dialogTexto.Dismiss();
 								Finish();
 							});
@@ -274,6 +283,11 @@ namespace aaaaaaaaaaaaaa
 						RunOnUiThread(() =>
 						{
 							FinalizarProgressBar();
+							if (task.IsFaulted)
+							{
+								Consola.MostrarMensaje(task.Exception.GetBaseException().Message, "Telrator", (int)ToastLength.Short, true, false, false, false);
+								return;
+							}
 							dialogTexto.Dismiss();
 							Finish();
 						});

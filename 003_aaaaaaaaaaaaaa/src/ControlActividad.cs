@@ -1502,12 +1502,12 @@ namespace aaaaaaaaaaaaaa
 
 
                             // Registration is skipped when code, link type and notes all equal the
-                            // last row. Here intActividadActual is set from the stored link-type
-                            // value.
+                            // last row. Here intActividadActual is set from the stored activity
+                            // type.
                             if ((strAccionVinculadaAux == pCodigoAccionVinculada) && (idTipoAccionVinculadaAux == idTipoAccionVinculada) && (strObservacionesAux == pObservaciones))
                             {
                                 registrar_actividad = false;
-                                intActividadActual = idTipoAccionVinculadaAux;
+                                intActividadActual = Convert.ToInt32(GPSNE.dUltimaFila["IdObjTipoActividad"]);
                             }
                         }
                     }
@@ -1710,9 +1710,9 @@ namespace aaaaaaaaaaaaaa
                                             if (drEntrega != null)
                                             {
                                                 idCentro = drEntrega.Field<int>("IdObjCentro");
-                                                // idTipoEquipamiento is still 0 on this branch when
-                                                // GetByID is called, because the delivery row's
-                                                // equipment type is never read.
+                                                // The delivery row's equipment type is read before
+                                                // GetByID is called.
+                                                idTipoEquipamiento = drEntrega.Field<int>("IdObjTipoEquipamiento");
                                                 tipoEquipamiento = oTipoEquipamientoNE.GetByID(idTipoEquipamiento.ToString(), true);
                                                 if (tipoEquipamiento.IdObjTipoEquipamiento_Padre != 0)
                                                 {
@@ -2213,7 +2213,7 @@ namespace aaaaaaaaaaaaaa
                                             break;
                                     }
 
-                                    int IdObjEstadoCorrectivo = oCorrectivo.Field<int>("IdObjEstadoCorrectivo");                                    
+                                    int IdObjEstadoCorrectivo = oCorrectivo.Field<int?>("IdObjEstadoCorrectivo") ?? 0;
                                     if (IdObjEstadoCorrectivo == 3 || IdObjEstadoCorrectivo == 4)
                                     {
                                         trabajo_cerrado = true;
@@ -2387,7 +2387,7 @@ namespace aaaaaaaaaaaaaa
                                             break;
                                     }
 
-                                    int IdObjEstadoCorrectivo = oCorrectivo.Field<int>("IdObjEstadoCorrectivo");
+                                    int IdObjEstadoCorrectivo = oCorrectivo.Field<int?>("IdObjEstadoCorrectivo") ?? 0;
                                     if (IdObjEstadoCorrectivo == 3 || IdObjEstadoCorrectivo == 4)
                                     {
                                         trabajo_cerrado = true;

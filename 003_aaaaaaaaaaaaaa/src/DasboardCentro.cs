@@ -86,12 +86,9 @@ namespace aaaaaaaaaaaaaa
 
         protected override void OnDestroy()
         {
-            // base.OnDestroy is reached only when the activity is finishing. When the system
-            // destroys it for any other reason, the base call does not run.
-            if (IsFinishing)
-            {
-                base.OnDestroy();
-            }
+            Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser -= AndroidEnvironment_UnhandledExceptionRaiser;
+            // base.OnDestroy runs whether or not the activity is finishing.
+            base.OnDestroy();
 
             try
             {
@@ -358,6 +355,7 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
+                strMensaje = "";
                 if (!new RevisionNE().ExisteRevision(idCentro, strFecha.ToDateTime(), idPeriodicidad, idZona))
                 {
                     // The nullable starts out null. If the zone was never synced it stays null,
@@ -385,8 +383,8 @@ namespace aaaaaaaaaaaaaa
             }
             catch (Exception ex)
             {
-                // On an exception strMensaje keeps whatever value it held before.
-                // FinDescargarRevision then acts on that stale value.
+                // On an exception strMensaje stays empty, so FinDescargarRevision only
+                // closes the progress dialog.
                 Consola.MostrarError(ex.Message, ex.TargetSite.Name.ToString(), "");
             }
         }
@@ -458,6 +456,11 @@ namespace aaaaaaaaaaaaaa
                     builder.SetMessage(strMensaje);
                     builder.SetTitle("Error");
                     builder.Show();
+                }
+                else if (d != null)
+                {
+                    d.Dismiss();
+                    d = null;
                 }
             }
             catch (Exception)

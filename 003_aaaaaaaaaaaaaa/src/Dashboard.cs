@@ -81,12 +81,9 @@ namespace aaaaaaaaaaaaaa
 
         protected override void OnDestroy()
         {
-            // The base OnDestroy is called only when finishing; a forced full collection follows
+            // The base OnDestroy is called on every destroy; a forced full collection follows
             // on every destroy to release memory from the grid and lists.
-            if (IsFinishing)
-            {
-                base.OnDestroy();
-            }
+            base.OnDestroy();
 
             try
             {

@@ -89,10 +89,10 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
+                AndroidEnvironment.UnhandledExceptionRaiser -= CrashHandler;
                 UIHelper.UnbindDrawables(Window.DecorView);
 
-                if (IsFinishing)
-                    base.OnDestroy();
+                base.OnDestroy();
 
                 System.GC.Collect(System.GC.MaxGeneration, System.GCCollectionMode.Forced);
                 System.GC.GetTotalMemory(true);
@@ -819,6 +819,8 @@ namespace aaaaaaaaaaaaaa
             catch (Exception exp)
             {
                 Consola.WriteLine("Error al guardar " + exp.ToString());
+                guardando = false;
+                SincroTimerGPS.Activado = true;
                 // Errors are logged and then passed on to the caller.
                 throw exp;
             }

@@ -57,6 +57,21 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>
+        /// Lee la cantidad de revisados del texto de estado, o 0 si no aparece
+        /// </summary>
+        private static int LeerRevisados(string estadoItem)
+        {
+            int ini = estadoItem.IndexOf("Revisados:");
+            if (ini < 0)
+                return 0;
+            ini += "Revisados:".Length;
+            int fin = estadoItem.IndexOf("Anomalias", ini);
+            string valor = fin < 0 ? estadoItem.Substring(ini) : estadoItem.Substring(ini, fin - ini);
+            int revisados;
+            return int.TryParse(valor.Trim(), out revisados) ? revisados : 0;
+        }
+
+        /// <summary>
         /// Consulta a base de datos para mostrar los detalles de los tipos de equipamientos a revisar en todas las zonas por las que tenga que pasar 
         /// en la revision que se ha seleccionado
         /// </summary>
@@ -436,12 +451,12 @@ namespace aaaaaaaaaaaaaa
                                             //Sumo el total de equipos del sistema
                                             if (valor != "")
                                             {
-                                                // Adds to revisada whatever revisadascentro still
-                                                // holds from the previous row, because nothing
-                                                // recomputes it in this branch.
+                                                // The revised count is read from the same status
+                                                // text as the total.
+                                                int revisadosItem = LeerRevisados(oZonaDetalle2.EstadoItem);
                                                 total += Convert.ToInt32(valor.Trim());
                                                 //Sumo el total revisados de equipos del sistema
-                                                revisada += revisadascentro;
+                                                revisada += revisadosItem;
                                             }
 
                                         }
@@ -455,7 +470,7 @@ namespace aaaaaaaaaaaaaa
                                 else
                                 {
 
-                                    totalcentro = oAccionCorrectivaNE.GetCantEquipamientosTipoEquipamiento(drAccionCorrectiva.Field<int>("IdObjeto"), oZonaDetalle2.IdObjTipoEquipamientoSistema, oZonaDetalle2.IdObjZona, (iEsHeredable > 0));
+                                    totalcentro = drAccionCorrectiva != null ? oAccionCorrectivaNE.GetCantEquipamientosTipoEquipamiento(drAccionCorrectiva.Field<int>("IdObjeto"), oZonaDetalle2.IdObjTipoEquipamientoSistema, oZonaDetalle2.IdObjZona, (iEsHeredable > 0)) : 0;
                                     oZonaDetalle2.EstadoItem = totalcentro.ToString();
                                     total += totalcentro;
                                 }
@@ -521,9 +536,10 @@ namespace aaaaaaaaaaaaaa
                                         //Sumo el total de equipos del sistema
                                         if (valor != "")
                                         {
+                                            int revisadosItem = LeerRevisados(oZonaDetalle2.EstadoItem);
                                             total += Convert.ToInt32(valor.Trim());
                                             //Sumo el total revisados de equipos del sistema
-                                            revisada += revisadascentro;
+                                            revisada += revisadosItem;
                                         }
 
                                     }
@@ -536,7 +552,7 @@ namespace aaaaaaaaaaaaaa
                             }
                             else
                             {
-                                totalcentro = oAccionCorrectivaNE.GetCantEquipamientosTipoEquipamiento(drAccionCorrectiva.Field<int>("IdObjeto"), oZonaDetalle2.IdObjTipoEquipamientoHijo, oZonaDetalle2.IdObjZona, (iEsHeredable > 0));
+                                totalcentro = drAccionCorrectiva != null ? oAccionCorrectivaNE.GetCantEquipamientosTipoEquipamiento(drAccionCorrectiva.Field<int>("IdObjeto"), oZonaDetalle2.IdObjTipoEquipamientoHijo, oZonaDetalle2.IdObjZona, (iEsHeredable > 0)) : 0;
                                 oZonaDetalle2.EstadoItem = totalcentro.ToString();
                                 total += totalcentro;
                                 revisada += revisadascentro;

@@ -137,12 +137,12 @@ namespace aaaaaaaaaaaaaa
                         // Once the revision is reported closed, per-zone errors are no longer
                         // appended. If the zone error is itself "revision_cerrada", it replaces
                         // the whole message so that the closed state wins.
-                        if (item.MensajeServidor != "" && mensaje_error != "revision_cerrada")
+                        if (item.MensajeServidor != "" && item.MensajeServidor != "OK" && mensaje_error != "revision_cerrada")
                         {
-                            if (mensaje_error_zona != "revision_cerrada")
-                                mensaje_error = mensaje_error + " \n\n * " + mensaje_error_zona + " Zona: - " + item.DescripcionZona;
+                            if (item.MensajeServidor != "revision_cerrada")
+                                mensaje_error = mensaje_error + " \n\n * " + item.MensajeServidor + " Zona: - " + item.DescripcionZona;
                             else
-                                mensaje_error = mensaje_error_zona;
+                                mensaje_error = item.MensajeServidor;
                         }
 
                         // Only zones the server accepted, left untouched, or reported as closed
@@ -171,8 +171,7 @@ namespace aaaaaaaaaaaaaa
                     bool completado_bloque = false;
 
                     // A single batched call downloads the server changes for every queued zone.
-                    // The result replaces mensaje_error_zona, so the value used in the loop above
-                    // was the one left from the previous run.
+                    // The result replaces mensaje_error_zona.
                     mensaje_error_zona = oRevisionHistoricoNE.GetDatosResultadoRevisionAnteriorMultiple(oRevision.IdObjCentro, oRevision.FechaPrevista.ToUniversalTime(), lIdPeriodicidadesLlamadas,
                         lIdZonasLlamadas, lFechaUltimaSincronizacion, ref completado_bloque, oRevision.Codigo, str_frame_modulo
                         , true, pForzarDescargaCompleta);
@@ -365,8 +364,8 @@ namespace aaaaaaaaaaaaaa
                         // downloaded, not the copy held before the sync.
                         oRevision = oRevisionPlanificadaNE.GetByCodigo(oRevision.Codigo, true);
                         // Forces Cerrado back to 0 in the general repository and saves it
-                        // directly. Any value other than 0 is reset.
-                        if (oRevision.Cerrado != 0)
+                        // directly, unless the server reported the revision as closed.
+                        if (oRevision.Cerrado != 0 && mensaje_error.Trim() != "revision_cerrada")
                         {
                             oRevision.Cerrado = 0;
                             oRevisionPlanificadaNE.Guardar(ref oRevision, false, false);
@@ -411,9 +410,9 @@ namespace aaaaaaaaaaaaaa
                         }
                         catch (Exception exn) { Datos.Consola.WriteLine("No se pudo actualizar el estado de revision: " + exn.Message); }
 
-                        // A locked (bBloqueada) view stays read-only whatever the pre-closed state
-                        // is.
-                        if (!bBloqueada)
+                        // A locked (bBloqueada) view, or a revision the server reported as closed,
+                        // stays read-only whatever the pre-closed state is.
+                        if (!bBloqueada && mensaje_error.Trim() != "revision_cerrada")
                         {
                             if (oRevision.PreCerrado == 1)
                                 bEditable = false;

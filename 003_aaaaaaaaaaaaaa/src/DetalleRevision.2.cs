@@ -656,7 +656,7 @@ namespace aaaaaaaaaaaaaa
                         // mensaje_error takes the error branch in the continuation.
                         mensaje_error = oEx.Message;
                     }
-                }).ContinueWith(task =>
+                }).Unwrap().ContinueWith(task =>
                 {
                     RunOnUiThread(() =>
                     {                       

@@ -283,8 +283,8 @@ namespace aaaaaaaaaaaaaa
                                 try
                                 {
                                     // The GPS timer is paused for the length of the download. It
-                                    // is switched back on after the download returns without
-                                    // throwing.
+                                    // is switched back on after the download, also when it
+                                    // throws.
                                     SincroTimerGPS.Activado = false;
 
                                     //Creamos la lista con ficheros .dat
@@ -344,6 +344,7 @@ namespace aaaaaaaaaaaaaa
                                 catch (Exception ex)
                                 {
                                     mensaje_error = ex.Message;
+                                    SincroTimerGPS.Activado = true;
                                 }
                             }, tokenTask).ContinueWith((task) =>
                             {
@@ -902,8 +903,12 @@ namespace aaaaaaaaaaaaaa
 
                             FlatUI.FlatButton btnGuardar = (FlatUI.FlatButton)dialogAgregarZona.FindViewById(Resource.Id.btnGuardar);
                             btnGuardar.Theme = FlatUI.FlatUI.GetTheme(Global.Theme);
+                            bool bGenerandoAlbaran = false;
                             btnGuardar.Click += delegate
                             {
+                                if (bGenerandoAlbaran)
+                                    return;
+                                bGenerandoAlbaran = true;
                                 // Note generation is a network call, so it runs off the UI thread.
                                 // Dialogs and messages are touched only through RunOnUiThread.
                                 new Thread(new ThreadStart(delegate
@@ -941,6 +946,7 @@ namespace aaaaaaaaaaaaaa
                                     {
                                         RunOnUiThread(() =>
                                         {
+                                            bGenerandoAlbaran = false;
                                             Consola.MostrarMensaje(ex.Message);
                                         });
                                     }

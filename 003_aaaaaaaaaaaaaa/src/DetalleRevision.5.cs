@@ -209,6 +209,7 @@ namespace aaaaaaaaaaaaaa
                     oAdapter.Editable = bEditable;
                     oAdapter.IdObjFamilia = IdObjFamilia;
                     lstDetalleRevision = FindViewById<ExpandableListView>(Resource.Id.lstDetalleRevision);
+                    lstDetalleRevision.ViewTreeObserver.GlobalLayout -= Global.OnGlobalLayoutWithPosition;
                     lstDetalleRevision.ViewTreeObserver.GlobalLayout += Global.OnGlobalLayoutWithPosition;
                     // Only when the adapter reports changes is the data reloaded, keeping the
                     // current zone; the result decides whether closing the screen is blocked.
@@ -226,12 +227,10 @@ namespace aaaaaaaaaaaaaa
                     }
 
                     lstDetalleRevision.SetAdapter(oAdapter);
-                    // Each call adds another handler, so repeated loads make one long press fire
-                    // LongClick several times.
-                    lstDetalleRevision.ItemLongClick += (object sender, AdapterView.ItemLongClickEventArgs e) =>
-                    {
-                        LongClick(e);
-                    };
+                    // The handler is removed before being added, so repeated loads keep a single
+                    // LongClick per long press.
+                    lstDetalleRevision.ItemLongClick -= LstDetalleRevision_ItemLongClick;
+                    lstDetalleRevision.ItemLongClick += LstDetalleRevision_ItemLongClick;
                     lstDetalleRevision.GroupExpand += (object sender, ExpandableListView.GroupExpandEventArgs e) =>
                     {
                         try

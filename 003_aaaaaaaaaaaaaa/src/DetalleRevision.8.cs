@@ -446,12 +446,12 @@ namespace aaaaaaaaaaaaaa
                             // Once mensaje_error equals "revision_cerrada", nothing more is
                             // appended. That keeps the exact value that the checks further down
                             // compare against.
-                            if ((oDatosZona.MensajeServidor != "") && (mensaje_error != "revision_cerrada"))
+                            if ((oDatosZona.MensajeServidor != "") && (oDatosZona.MensajeServidor != "OK") && (mensaje_error != "revision_cerrada"))
                             {
-                                if (mensaje_error_zona != "revision_cerrada")
-                                    mensaje_error += " \n\n * " + mensaje_error_zona + " Zona: - " + oDatosZona.DescripcionZona;
+                                if (oDatosZona.MensajeServidor != "revision_cerrada")
+                                    mensaje_error += " \n\n * " + oDatosZona.MensajeServidor + " Zona: - " + oDatosZona.DescripcionZona;
                                 else
-                                    mensaje_error = mensaje_error_zona;
+                                    mensaje_error = oDatosZona.MensajeServidor;
                             }
                             // Only zones with an empty, OK or revision_cerrada reply are queued
                             // for re-download. A zone whose reply holds any other text is left out

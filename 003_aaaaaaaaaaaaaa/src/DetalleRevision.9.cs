@@ -100,9 +100,9 @@ namespace aaaaaaaaaaaaaa
                 if (mensaje_error.Trim() == "" || mensaje_error.Trim() == "revision_cerrada")
                 {
                     oRevision = oRevisionPlanificadaNE.GetByCodigo(oRevision.Codigo, true);
-                    // After a successful sync the local copy is always saved as not closed, so
-                    // Cerrado ends as 0 here whatever the server had.
-                    if (oRevision.Cerrado != 0)
+                    // After a successful sync the local copy is saved as not closed, so
+                    // Cerrado ends as 0 here unless the server reported the visit closed.
+                    if (oRevision.Cerrado != 0 && mensaje_error.Trim() != "revision_cerrada")
                     {
                         oRevision.Cerrado = 0;
                         ((BaseNE<RevisionPlanificadaTecnico>)oRevisionPlanificadaNE).Guardar(ref oRevision, false, false);
@@ -146,9 +146,9 @@ namespace aaaaaaaaaaaaaa
                         Datos.Consola.WriteLine("No se pudo actualizar el estado de revision: " + ex.Message);
                     }
 
-                    // A blocked visit stays read-only whatever PreCerrado says; otherwise the
-                    // screen is editable exactly when PreCerrado is not 1.
-                    if (!bBloqueada)
+                    // A blocked or server-closed visit stays read-only whatever PreCerrado says;
+                    // otherwise the screen is editable exactly when PreCerrado is not 1.
+                    if (!bBloqueada && mensaje_error.Trim() != "revision_cerrada")
                     {
                         if (oRevision.PreCerrado == 1)
                         {
@@ -267,9 +267,9 @@ namespace aaaaaaaaaaaaaa
                         }
                         GestorArchivos.CloseZonaRevision(true);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        mensaje_error = ex.Message;
                     }
 
                     try
@@ -371,9 +371,8 @@ namespace aaaaaaaaaaaaaa
                         {
                             try
                             {
-                                // The GPS timer is paused around the server call. If
-                                // GenerarAlbaran throws it stays off, because the re-enable line
-                                // is skipped.
+                                // The GPS timer is paused around the server call and switched
+                                // back on after it, also when GenerarAlbaran throws.
                                 SincroTimerGPS.Activado = false;
                                 strUrl = Sincronizacion.SyncroServiceCliente.GenerarAlbaran(codigo_revision, 0);
                                 SincroTimerGPS.Activado = true;
@@ -381,6 +380,7 @@ namespace aaaaaaaaaaaaaa
                             catch (Exception ex)
                             {
                                 mensaje_error2 = ex.Message;
+                                SincroTimerGPS.Activado = true;
                             }
                         }).ContinueWith(task2 =>
                         {
@@ -488,6 +488,7 @@ namespace aaaaaaaaaaaaaa
             }
             catch (Exception ex)
             {
+                SincroTimerGPS.Activado = true;
                 Consola.WriteLine(ex.ToString());
             }
             finally
@@ -553,8 +554,8 @@ namespace aaaaaaaaaaaaaa
                             {
                                 if (!Sincronizacion.SyncroServiceCliente.TieneLineasPedidoVenta(oSynciPedidos.IdObjprivoLor))
                                 {
-                                    // As above, the GPS timer stays off if GenerarAlbaran throws
-                                    // between these two lines.
+                                    // As above, the GPS timer is paused around the server call;
+                                    // the catch below switches it back on if GenerarAlbaran throws.
                                     SincroTimerGPS.Activado = false;
                                     strUrl = Sincronizacion.SyncroServiceCliente.GenerarAlbaran(codigo_revision, oSynciPedidos.IdObjprivoLor);
                                     SincroTimerGPS.Activado = true;
@@ -614,6 +615,7 @@ namespace aaaaaaaaaaaaaa
                     }
                     catch (Exception ex)
                     {
+                        SincroTimerGPS.Activado = true;
                         Consola.WriteLine(ex.ToString());
                     }
                 };

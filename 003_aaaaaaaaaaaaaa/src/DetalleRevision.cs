@@ -49,6 +49,10 @@ namespace aaaaaaaaaaaaaa
                 {
                     mensaje_error = ex.Message;
                 }
+                finally
+                {
+                    SincroTimerGPS.Activado = true;
+                }
             }, tokenTask).ContinueWith(task =>
             {
                 // ContinueWith runs on a pool thread, so the dialog and the activity start are
@@ -290,6 +294,8 @@ namespace aaaaaaaaaaaaaa
             catch (Exception ex)
             {
                 Consola.WriteLine("Error al guardar " + ex.ToString());
+                guardando = false;
+                SincroTimerGPS.Activado = true;
                 throw ex;                
             }
         }

@@ -394,7 +394,7 @@ namespace aaaaaaaaaaaaaa
                         {
                             try
                             {
-                                if (spComboValores.SelectedItem.ToString().Length <= oConfTipoEqSeleccionado.Longitud)
+                                if (oConfTipoEqSeleccionado.Longitud <= 0 || spComboValores.SelectedItem.ToString().Length <= oConfTipoEqSeleccionado.Longitud)
                                 {
                                     tvItemSel.Text = spComboValores.SelectedItem.ToString();
                                 }
@@ -465,13 +465,14 @@ namespace aaaaaaaaaaaaaa
                                         description = description.Replace("'", "''");
                                         if (description != "")
                                         {
-                                            if ((oConfValoresNE.GetCount("valor='" + description.Trim() + "'") == 0))
+                                            if ((oConfValoresNE.GetCount("IdObjConfTipoEq = " + oConfTipoEqSeleccionado.IdObjeto + " and valor='" + description.Trim() + "'") == 0))
                                             {
-                                                if (description.Length <= Longitud)
+                                                if (Longitud <= 0 || description.Length <= Longitud)
                                                 {
                                                     oConfValoresNE.Guardar(ref oConfValor, true, true);
 
                                                     Global.GuardarCambiosLocalesGeneralDirecto(false);
+                                                    GuardarAtributoNoRevisable(txtItemSelTexto.Text, oAtributoNoRevisable);
                              
                                                     dialog2.Dismiss();
                                                     dialog.Dismiss();

@@ -442,10 +442,11 @@ namespace aaaaaaaaaaaaaa
                                             if (e.Position != posicionInicial)
                                             {
                                                 // The chosen description is written into the cached
-                                                // item and passed on as the group value.
-                                                // GuardarAtributoNoRevisable then converts it with
-                                                // Convert.ToInt32.
-                                                string pValor = _dictGroup[1].ListNoRevisable[0].Valor = e.Parent.GetItemAtPosition(e.Position).ToString();
+                                                // item, and the chosen group's id is passed on as the
+                                                // group value, which GuardarAtributoNoRevisable
+                                                // converts with Convert.ToInt32.
+                                                _dictGroup[1].ListNoRevisable[0].Valor = e.Parent.GetItemAtPosition(e.Position).ToString();
+                                                string pValor = listgrupo.ElementAt(e.Position).IdObjeto.ToString();
                                                 ConfTipoEq oConfigTipoEq = null;
                                                 GuardarAtributoNoRevisable(pValor, oConfigTipoEq);
 

@@ -137,7 +137,7 @@ namespace aaaaaaaaaaaaaa
                         {
                             // The starting comparison value is the predefined value flagged with
                             // Defecto 1.
-                            txtObservacion = lstValoresAtributoRevision.Where(va => va.Defecto.Equals((byte)1)).FirstOrDefault().Valor;
+                            txtObservacion = lstValoresAtributoRevision.Where(va => va.Defecto.Equals((byte)1)).FirstOrDefault()?.Valor;
                             var intIdRes = oResultado.IdObjeto;
                             string valordef = "";
                             byte bagnodef = 0;
@@ -209,7 +209,7 @@ namespace aaaaaaaaaaaaaa
                             //CAS-04762-Z0S1R2-Tipo avería NULL se asigna a valor por defecto de foto, pero al tomarla cambia
                             var query = dtResultadoRevision.AsEnumerable()
                             .Where(dataRow => dataRow.RowState != DataRowState.Deleted && dataRow.RowState != DataRowState.Detached)
-                            .Where(x => x["tipoaveria"] == "NULL" && x["ValorRevision"] == DBNull.Value)
+                            .Where(x => "NULL".Equals(x["tipoaveria"]) && x["ValorRevision"] == DBNull.Value)
                             .Where(re => re.Field<int>("IdObjEquipamiento").Equals(idEquipo))
                             .Where(re => re.Field<int>("IdObjRevision").Equals(idRevision));
 
@@ -229,7 +229,7 @@ namespace aaaaaaaaaaaaaa
                                 //Rescatar toda la revisión parcial para modificar tipo avería a vacío,ya que inicialmente todos los atributos tendrán asignado en este campo valor NULL
                                 var rows2 = dtResultadoRevision.AsEnumerable()
                                 .Where(dataRow => dataRow.RowState != DataRowState.Deleted && dataRow.RowState != DataRowState.Detached)
-                                .Where(x => x["ValorRevision"] != DBNull.Value || x["tipoaveria"] == "NULL")
+                                .Where(x => x["ValorRevision"] != DBNull.Value || "NULL".Equals(x["tipoaveria"]))
                                 .Where(re => re.Field<int>("IdObjEquipamiento").Equals(idEquipo))
                                 .Where(re => re.Field<int>("IdObjRevision").Equals(idRevision))
                                 .Where(re => !(re.Field<int>("IdObjAtributoRevision") == idAtributo));

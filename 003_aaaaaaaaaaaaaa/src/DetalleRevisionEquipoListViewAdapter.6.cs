@@ -288,7 +288,7 @@ namespace aaaaaaaaaaaaaa
                 if (file != null)
                 {
                     // Rotation stays locked while the dialog and the save run, and is released
-                    // only after a successful save.
+                    // only after a successful save or an error thrown by the save.
                     Global.FijarRotacion(_activity);
 
                     Android.App.Dialog dialogTexto = new TelratorDialog(_activity, 1);
@@ -363,9 +363,14 @@ namespace aaaaaaaaaaaaaa
                                 _activity.RunOnUiThread((Action)(() =>
                                 {
                                     bitmapData = null;
+                                    if (task.IsFaulted)
+                                    {
+                                        Global.QuitarFijacionRotacion(_activity);
+                                        Consola.MostrarError(task.Exception.GetBaseException().Message, "Prepro_imgFotos_Click", "");
+                                    }
                                     if (oCaptura != null)
                                     {
-                                        // If the save fails, rotation stays locked, because this
+                                        // If the save returns no capture, rotation stays locked, because this
                                         // release is only reached when oCaptura is not null.
                                         Global.QuitarFijacionRotacion(_activity);
 
@@ -504,6 +509,12 @@ namespace aaaaaaaaaaaaaa
                                 _activity.RunOnUiThread((Action)(() =>
                                 {
                                     UIHelper.FinalizarProgressBar();
+                                    if (mensaje_guardar != "")
+                                    {
+                                        Global.QuitarFijacionRotacion(_activity);
+                                        Consola.MostrarError(mensaje_guardar, "btnRecoger_Click", "");
+                                        return;
+                                    }
                                     int estadoRecogida = drRecogida.Field<Int32>("IdObjEstadoRecogida");
                                     Android.App.Dialog dialogConfirmacion = new TelratorDialog(_activity, 1);
                                     dialogConfirmacion.SetTitle("Telrator");

@@ -21,6 +21,7 @@ using Plugin.Media;
 using AndroidX.Core.Content;
 using Android.Net;
 using Android.Views.InputMethods;
+using System.Globalization;
 
 namespace aaaaaaaaaaaaaa
 {
@@ -408,6 +409,22 @@ namespace aaaaaaaaaaaaaa
                         }
                         intIdObjValorPredefinidoAnterior = iterador.IdObjAtributoRevision;
                     }
+                    if (!oDicListValoresPredefinidos.ContainsKey(intIdObjValorPredefinidoAnterior))
+                    {
+                        foreach (ValorPredefinidoAtrib oDefecto in oLista)
+                        {
+                            if (oDefecto.Defecto == 1)
+                            {
+                                if (oDicAtributosRevision[intIdObjValorPredefinidoAnterior].TipoValores == 1)
+                                {
+                                    oDefecto.Valor = "";
+                                }
+                                oDicValoresPredefinidosDefecto.Add(intIdObjValorPredefinidoAnterior, oDefecto);
+                                break;
+                            }
+                        }
+                        oDicListValoresPredefinidos.Add(intIdObjValorPredefinidoAnterior, oLista);
+                    }
                 }
             }
             catch (System.Exception exc)
@@ -598,7 +615,7 @@ namespace aaaaaaaaaaaaaa
                             double doubleValor = 0;
 
                             //Si es número
-                            if (double.TryParse(strPasaMin, out doublePasaMin) && double.TryParse(strPasaMax, out doublePasaMax) && double.TryParse(strValor, out doubleValor))
+                            if (double.TryParse(strPasaMin.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out doublePasaMin) && double.TryParse(strPasaMax.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out doublePasaMax) && double.TryParse(strValor.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleValor))
                             {
                                 if (doubleValor < doublePasaMin || doubleValor > doublePasaMax)
                                 {

@@ -91,10 +91,9 @@ namespace aaaaaaaaaaaaaa
                 //Ahora comprobamos si existen equipos sin zona, y si es así, añadimos a la lista un objeto no zona;
                 int intExisteEquiposZona = 0;
 
-                // Checks whether equipment without a zone (EsZona=0) exists. Unlike the other
-                // queries this one puts the revision object itself into the filter, not its
-                // Codigo.
-                intExisteEquiposZona = oZonaDetalleRevisionNE.GetCount("CodigoRevision='" + oRevision + "' AND IdObjGrupoEquipamiento = " + intConjunto + " AND EsZona=0 AND FechaPrevista='" + oRevision.FechaPrevista.ToUniversalTime().ToShortDateString2() + "' AND IdObjCentro=" + oRevision.Centro.IdObjeto);
+                // Checks whether equipment without a zone (EsZona=0) exists. Like the other
+                // queries this one filters by the revision's Codigo.
+                intExisteEquiposZona = oZonaDetalleRevisionNE.GetCount("CodigoRevision='" + oRevision.Codigo + "' AND IdObjGrupoEquipamiento = " + intConjunto + " AND EsZona=0 AND FechaPrevista='" + oRevision.FechaPrevista.ToUniversalTime().ToShortDateString2() + "' AND IdObjCentro=" + oRevision.Centro.IdObjeto);
 
                 // Equipment without a zone is shown under a placeholder zone with id 0, named
                 // after the centre. Tag 0 makes the detail query below search with EsZona=0.
@@ -656,7 +655,7 @@ namespace aaaaaaaaaaaaaa
                             // An unfiltered single-zone refresh replaces only the detail list of
                             // the existing group and expands it. Other groups keep their previous
                             // contents.
-                            if (!filtrado_por_zona && intConjunto == 0)
+                            if (!filtrado_por_zona && intConjunto == 0 && idZonaActualizar != 0)
                             {
                                 foreach (KeyValuePair<int, GrupoZona> keyValuePair in _dictGroup)
                                 {

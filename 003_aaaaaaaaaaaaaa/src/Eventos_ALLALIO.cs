@@ -128,7 +128,7 @@ namespace aaaaaaaaaaaaaa
         public void ChangeState(int state)
         {
             StateEventArgs chEvt = new StateEventArgs(state);
-            StateEvent(null, chEvt);
+            StateEvent?.Invoke(null, chEvt);
         }
     }
 
@@ -170,6 +170,8 @@ namespace aaaaaaaaaaaaaa
                 _timer_espera.Elapsed += _timer_espera_elapsed; ;
             }
             _activado = true;
+            _timer.Enabled = true;
+            _timer_espera.Enabled = true;
         }
 
         public static bool Proceso
@@ -209,6 +211,7 @@ namespace aaaaaaaaaaaaaa
                     _proceso = false;
                     intTiempoEspera = 0;
                 }
+                System.Threading.Thread.Sleep(100);
             }
         }
 

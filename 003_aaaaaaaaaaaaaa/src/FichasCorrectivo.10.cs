@@ -348,8 +348,10 @@ namespace aaaaaaaaaaaaaa
         public async void clickAgregarImagen(object sender, EventArgs ev)
         {
             PermissionStatus sCamara = await Permissions.CheckStatusAsync<Permissions.Camera>();
-            // The user gets a notice when the camera status is not Granted. The request and the
-            // capture run only when the status check passes.
+            if (sCamara != PermissionStatus.Granted)
+                sCamara = await Permissions.RequestAsync<Permissions.Camera>();
+            // The permission is requested when it isn't granted yet. The user gets a notice when
+            // the camera status is still not Granted, and the capture runs only when it is.
             if (sCamara != PermissionStatus.Granted)
             {
                 Global.showNotification(Global.getStringResource(Resource.String.textonoautorizadopermisocamara), Global.getStringResource(Resource.String.app_name), false, true);
@@ -543,6 +545,7 @@ namespace aaaaaaaaaaaaaa
                     }
                     else 
                     { 
+                        oListProductos = oListProductos.AsEnumerable().OrderBy(p => p.Referencia).ToList();
                         oLista = oListProductos.AsEnumerable().OrderBy(p => p.Referencia).Select(p => p.Referencia).ToList();
                     }
 
@@ -560,33 +563,36 @@ namespace aaaaaaaaaaaaaa
                     spProducto.Prompt = "Seleccione Material";
                     spProducto.ItemSelected += (sender, e) =>
                     {
+                        // Position 0 is the blank entry, so product positions are one lower.
+                        if (e.Id == 0) return;
+                        int iProducto = (int)e.Id - 1;
                         if (strCampoBusquedaProducto == "a.referencia")
                         {
                             // The search field shows the other attribute of the chosen product:
                             // its description when searching by reference, and its reference when
                             // searching by description.
-                            dialogAgregarMaterial.FindViewById<EditText>(Resource.Id.edBuscarProducto).Text = oListProductos[(int)e.Id].Descripcion;
+                            dialogAgregarMaterial.FindViewById<EditText>(Resource.Id.edBuscarProducto).Text = oListProductos[iProducto].Descripcion;
                         }
                         else if (strCampoBusquedaProducto == "a.descripcion")
                         {
-                            dialogAgregarMaterial.FindViewById<EditText>(Resource.Id.edBuscarProducto).Text = oListProductos[(int)e.Id].Referencia;
+                            dialogAgregarMaterial.FindViewById<EditText>(Resource.Id.edBuscarProducto).Text = oListProductos[iProducto].Referencia;
                         }
 
                         var edContenido = (EditText)dialogAgregarMaterial.FindViewById(Resource.Id.edContenido);
                         // The quantity field starts with the product's Cantidad value.
-                        edContenido.Text = oListProductos[(int)e.Id].Cantidad.ToString();
+                        edContenido.Text = oListProductos[iProducto].Cantidad.ToString();
 
                         var oConfig = oConfigNE.Get();
                         if (oConfig.PedirTamanoMaterial == 1)
                         {
-                            TipoContenido oContenido = oConfigNE.GetTipoContenidoProducto(oListProductos[(int)e.Id].IdObjTipoContenido);
+                            TipoContenido oContenido = oConfigNE.GetTipoContenidoProducto(oListProductos[iProducto].IdObjTipoContenido);
                             if (oContenido != null)
                             {
                                 // When sizes are requested, the unit label is the content type's
                                 // name up to the first space, so "kg bolsa" shows "kg". A name
-                                // without a space makes Substring throw, because IndexOf returns
-                                // -1.
-                                dialogAgregarMaterial.FindViewById<TextView>(Resource.Id.lblUnidad).Text = oContenido.Nombre.Substring(0, oContenido.Nombre.IndexOf(" "));
+                                // without a space is shown whole.
+                                int iEspacio = oContenido.Nombre.IndexOf(" ");
+                                dialogAgregarMaterial.FindViewById<TextView>(Resource.Id.lblUnidad).Text = iEspacio >= 0 ? oContenido.Nombre.Substring(0, iEspacio) : oContenido.Nombre;
                             }
                         }
                         else

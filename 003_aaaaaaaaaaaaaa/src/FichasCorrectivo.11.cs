@@ -510,17 +510,18 @@ fichasCorrectivoEquiposListadoEquiposPdValor);
                         else
                         {
                             // When online, the server zone mapping keeps only the types linked to
-                            // the current oZona. The join on ids reorders oListTipoEquipamiento to
+                            // oZona when it is a zone of this centre, or to any zone of the centre
+                            // otherwise. The join on ids reorders oListTipoEquipamiento to
                             // follow the orden ordering of idsTipoEquipamiento.
                             dtTipoEquipamientoZonaServer = Sincronizacion.SyncroServiceCliente.GetTipoEquipamientoZonaDataTable(oCentro.IdObjeto);
                             oListTipoEquipamiento = oTipoEquipamientoNE.GetAll("esGeneral=0 AND esVisibleAppAndroid=1", "Descripcion ASC", 0);
                             DataTable dtTipoEquipamiento = (DataTable)oTipoEquipamientoNE.GetDataTable();
                             
                             var dt = dtTipoEquipamiento.AsEnumerable().Join(dtTipoEquipamientoZonaServer.AsEnumerable(), c => c.Field<int>("IdObjeto"), cp => cp.Field<int>("IdObjTipoEquipamiento"), (column, products) => new { column, products });
-                            // This reads oZona, which is the zone chosen earlier, not a zone of
-                            // the centre just selected. If oZona is null, the exception ends the
-                            // task and the continuation still runs.
-                            var idsTipoEquipamiento = dt.Where(columntable => columntable.column.Field<int>("esGeneral") == 0 && columntable.column.Field<bool>("esVisibleAppAndroid") == true && columntable.products.Field<int>("IdObjZona") == oZona.IdObjeto && (columntable.column.Field<int>("IdObjTipoEquipamiento_Padre") == 0 || columntable.column.Field<int>("IdObjTipoEquipamiento_Padre") == null)).Select(columntable => columntable.column).OrderBy(s => s.Field<int>("orden")).Select(s => s.Field<int>("IdObjeto")).ToList();
+                            // The zone filter applies only when oZona is one of the zones of the
+                            // centre just selected.
+                            Zona zonaCentro = oZona != null ? oListZona.FirstOrDefault(z => z.IdObjeto == oZona.IdObjeto) : null;
+                            var idsTipoEquipamiento = dt.Where(columntable => columntable.column.Field<int>("esGeneral") == 0 && columntable.column.Field<bool>("esVisibleAppAndroid") == true && (zonaCentro == null || columntable.products.Field<int>("IdObjZona") == zonaCentro.IdObjeto) && (columntable.column.Field<int>("IdObjTipoEquipamiento_Padre") == 0 || columntable.column.Field<int>("IdObjTipoEquipamiento_Padre") == null)).Select(columntable => columntable.column).OrderBy(s => s.Field<int>("orden")).Select(s => s.Field<int>("IdObjeto")).ToList();
                             oListTipoEquipamiento = idsTipoEquipamiento.Join(oListTipoEquipamiento, id => id, t => t.IdObjeto, (id, t) => t).ToList();
                         }                        
                     }, tokenTask).ContinueWith((task) =>

@@ -89,8 +89,11 @@ namespace aaaaaaaaaaaaaa
             string SubSistema = ((Android.Widget.TextView)((Android.Widget.RelativeLayout)oldView).FindViewById(Resource.Id.txtSubSistema)).Text;
             // SubSistema is read back from txtSubSistema after it was cleared above, so it is
             // expected to be refilled with text of the form "id | name" before this line. Only the
-            // part before the first "|" is parsed. If there is no "|", IndexOf returns -1 and
-            // Substring throws.
+            // part before the first "|" is parsed. If there is no "|", the chain stops here and
+            // the later fields stay blank.
+            if (SubSistema.IndexOf("|") < 0) {
+                return;
+            }
             int FichaPadre = Convert.ToInt32(SubSistema.Substring(0, SubSistema.IndexOf("|")).Trim());
             var resultEquipo = await classScrollHizCorrectivo.fn_GetEquipo( FichaMaestra,  FichaPadre,  0);
             if (resultEquipo.Count <= 0) {
@@ -99,7 +102,11 @@ namespace aaaaaaaaaaaaaa
             clsEquipo oEquipo = (clsEquipo)classScrollHizCorrectivo.LlenarComboEquipo(View, posicionLayout, 0, result: resultEquipo);
             string Equipo = ((Android.Widget.TextView)((Android.Widget.RelativeLayout)oldView).FindViewById(Resource.Id.txtEquipo)).Text;
             // This uses the same "id | name" rule as the subsystem field, read after
-            // LlenarComboEquipo has run. For "15 | Pump" IdEquipo is 15.
+            // LlenarComboEquipo has run. For "15 | Pump" IdEquipo is 15; without a "|" the chain
+            // stops here.
+            if (Equipo.IndexOf("|") < 0) {
+                return;
+            }
             int IdEquipo = Convert.ToInt32(Equipo.Substring(0, Equipo.IndexOf("|")).Trim());
             int ID_FICHA_ENVIAR = FichaEnviar;
             var result1 = await clsFichasCorrectivo.fn_GetElementoFalla( ID_FICHA_ENVIAR,  Anio,  Semana, TipoFalla,  ClaseFalla,  IdSeveridad,  Transaccion ,  IdEquipo);

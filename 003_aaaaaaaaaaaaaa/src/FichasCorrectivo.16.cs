@@ -208,7 +208,7 @@ namespace aaaaaaaaaaaaaa
                     if (oAccionCorrectiva["CodigoRevision"] == null || oAccionCorrectiva["CodigoRevision"] == DBNull.Value)
                     {
                         codigoRevision = 0;
-                    }else if(oAccionCorrectiva["CodigoRevision"] == "")
+                    }else if((oAccionCorrectiva["CodigoRevision"] as string) == "")
                     {
                         codigoRevision = 0;
                     }
@@ -780,7 +780,7 @@ namespace aaaaaaaaaaaaaa
                                 cmbZona.Enabled = (cerrada == 1 || bBloqueado || !TecnicoNE.PuedeCrearTrabajo()) ? false : true;
                                 cmbTipoEquipamiento.Enabled = (cerrada == 0 && !bBloqueado && TecnicoNE.PuedeCrearTrabajo()) ? true : false;
                             }
-                            else if (oAccionCorrectiva["CodigoRevision"] == "")
+                            else if ((oAccionCorrectiva["CodigoRevision"] as string) == "")
                             {
 
                                 cmbZona.Enabled = (cerrada == 1 || bBloqueado || !TecnicoNE.PuedeCrearTrabajo()) ? false : true;

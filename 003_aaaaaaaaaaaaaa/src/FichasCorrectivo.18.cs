@@ -381,10 +381,9 @@ namespace aaaaaaaaaaaaaa
 
                                                 if (txt_cantidad.Text != "")
                                                 {
-                                                    // The conversion uses the device culture, so whether
-                                                    // "," or "." is the separator depends on locale;
+                                                    // Both "," and "." are read as the decimal separator;
                                                     // text it cannot parse throws and goes to the catch.
-                                                    double dCantidad = Convert.ToDouble(txt_cantidad.Text);
+                                                    double dCantidad = Convert.ToDouble(txt_cantidad.Text.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 
                                                     string sObser = editorOrservaciones.Text;
 
@@ -445,12 +444,15 @@ namespace aaaaaaaaaaaaaa
                                     }
                                     catch (Exception ex)
                                     {
-                                        // Only errors whose message contains "stock" are shown to
-                                        // the user; other errors close the dialog without a
-                                        // message.
+                                        // Errors whose message contains "stock" are shown as they
+                                        // are; other errors are shown as a failed save.
                                         if(ex.Message.Contains("stock"))
                                         {
                                             Consola.MostrarMensaje($"{ex.Message}", "", 0, true, false, false, false);
+                                        }
+                                        else
+                                        {
+                                            Consola.MostrarMensaje($"No se ha podido guardar el material: {ex.Message}", "", 0, true, false, false, false);
                                         }
                                     }
                                     finally

@@ -334,6 +334,7 @@ namespace aaaaaaaaaaaaaa
             public FichasCorrectivo ficha;
             public Spinner spProducto;
             public ConfigNE oConfigNE;
+            public DataRow drStockTrazabilidad;
 
             internal void ProductoSeleccionado(object sender, AdapterView.ItemSelectedEventArgs e)
             {
@@ -369,17 +370,17 @@ namespace aaaaaaaaaaaaaa
                                 lblTrazabilidad.Visibility = ViewStates.Visible;
                                 if (trazabilidad == 2)
                                     lblTrazabilidad.Text = "Nº de Serie";
-                                // The click handler is attached once per field, so it keeps the
-                                // drStock of the first product that needed it even if a later
-                                // traceable product is chosen.
+                                // The click handler is attached once per field and reads the
+                                // stock row of the product chosen most recently.
+                                drStockTrazabilidad = drStock;
                                 if (!txtTrazabilidad.HasOnClickListeners)
                                 {
                                     txtTrazabilidad.Click += (s, a) =>
                                     {
                                         try
                                         {
-                                            if (drStock != null)
-                                                ConsultaStock.VerNroSerieLotes(ficha.oActivity, drStock.Field<int>("IdObjeto"), true, true, ficha.dialogAgregarMaterial, false, 0, 100);
+                                            if (drStockTrazabilidad != null)
+                                                ConsultaStock.VerNroSerieLotes(ficha.oActivity, drStockTrazabilidad.Field<int>("IdObjeto"), true, true, ficha.dialogAgregarMaterial, false, 0, 100);
                                         }
                                         catch (Exception)
                                         {

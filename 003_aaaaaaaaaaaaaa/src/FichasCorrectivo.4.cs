@@ -413,15 +413,29 @@ namespace aaaaaaaaaaaaaa
                     {
                         UIHelper.CrearProgressBar("Telrator", "Descargando equipos, por favor espere...", 0, false, false, "Ocultar", false);
 
-                        // DescargarEquipos runs on a background task and then runs again in the
-                        // continuation. Neither step calls AgregarEquipos, so this path does not
-                        // open the picker.
+                        // DescargarEquipos runs on a background task; when it completes, the
+                        // continuation closes the progress bar on the UI thread and, unless the
+                        // download threw, opens the picker.
                         Task.Factory.StartNew<string>(() => this.DescargarEquipos(idZona, idCentro), tokenTask)
                             .ContinueWith(x =>
                             {
                                 this.IniciarTarea();
 
-                                this.DescargarEquipos(idZona, idCentro);
+                                oActivity.RunOnUiThread(() =>
+                                {
+                                    UIHelper.FinalizarProgressBar();
+                                    if (!x.IsFaulted)
+                                    {
+                                        try
+                                        {
+                                            AgregarEquipos(oAccionCorrectiva);
+                                        }
+                                        catch (Exception e)
+                                        {
+                                            Consola.MostrarError(e.Message, e.TargetSite.Name.ToString(), "");
+                                        }
+                                    }
+                                });
 
                             }, tokenTask);
                     }

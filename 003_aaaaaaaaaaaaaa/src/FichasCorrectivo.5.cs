@@ -89,8 +89,8 @@ namespace aaaaaaaaaaaaaa
                     }
 
                     // si no tiene grupo de equipamiento, ponemos 0
-                    if (colsTablaDepartamento.Contains("IdObjGrupoEquipamiento") ||
-                        (drNuevoEquipamiento["IdObjGrupoEquipamiento"] == null))
+                    if (colsTablaDepartamento.Contains("IdObjGrupoEquipamiento") &&
+                        (drNuevoEquipamiento["IdObjGrupoEquipamiento"] != null))
                     {
                         // Only a DBNull group id is replaced with 0; an existing group id is kept
                         // as it is.

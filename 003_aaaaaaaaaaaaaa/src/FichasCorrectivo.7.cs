@@ -208,13 +208,14 @@ namespace aaaaaaaaaaaaaa
                                 var itemCentro = (Centro)item;
                                 // The flag is reset on every site selection, including a
                                 // re-selection of the same site. It ends up true only when the
-                                // newly chosen site has RequierePresupuesto == 1.
+                                // chosen site has RequierePresupuesto == 1. The block and budget
+                                // notice is shown only for a site other than the current one.
                                 requierePresupuesto = false;
-                                if (oCentro != null)
                                 {
-                                    if (itemCentro.IdObjeto == oCentro.IdObjeto)
+                                    if (oCentro != null && itemCentro.IdObjeto == oCentro.IdObjeto)
                                     {
                                         continuar = false;
+                                        requierePresupuesto = itemCentro.RequierePresupuesto == 1;
 
                                     }
                                     else
@@ -752,7 +753,7 @@ namespace aaaaaaaaaaaaaa
                         if (txtUnidades.Text != "")
                         {
                             TextView txtUnidadesPrevistas = (TextView)oView.FindViewById<TextView>(Resource.Id.txtUnidadesPrevistas);
-                            double unidades = Convert.ToDouble(txtUnidades.Text);
+                            double unidades = Convert.ToDouble(txtUnidades.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
                             double UnidadesPrevistas = 0;
 
                             // UnidadesPrevistas comes back filled by reference, and the field is

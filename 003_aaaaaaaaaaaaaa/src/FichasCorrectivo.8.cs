@@ -264,6 +264,7 @@ namespace aaaaaaaaaaaaaa{
 						    SeleccionarItemCombo<Producto>(spClientes, sItemSeleccionado, oListProductos, "Referencia");
 						    dialogBuscar.Dismiss();
 						    dialogBuscar = null;
+						    Global.QuitarFijacionRotacion(oActivity);
 
 					    }
 					    catch (Exception exception){
@@ -279,6 +280,7 @@ namespace aaaaaaaaaaaaaa{
 
 				    dialogBuscar.Dismiss();
 				    dialogBuscar = null;
+				    Global.QuitarFijacionRotacion(oActivity);
 
 			    };
 
@@ -643,7 +645,7 @@ namespace aaaaaaaaaaaaaa{
 
 									        // Text that cannot be parsed throws here, and the
 									        // catch below shows its message.
-									        double cantidad = Convert.ToDouble(txt_cantidad.Text);
+									        double cantidad = Convert.ToDouble(txt_cantidad.Text.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 									        var observaciones = editorOrservaciones.Text;
 									        var lote = "";
 									        var reserve = "";

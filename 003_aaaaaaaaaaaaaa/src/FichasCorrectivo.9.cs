@@ -117,18 +117,18 @@ namespace aaaaaaaaaaaaaa
                                 intent.PutExtra("EsBusqueda", false);
                                 intent.PutStringArrayListExtra("Columnas", columnas);
                                 intent.PutStringArrayListExtra("ColumnasAlias", columnasalias);
-                                // GetAccionCorrectiva can give back null, and Field would then
-                                // throw. Here the exception is swallowed by the surrounding
-                                // lambda, so the screen does not open.
+                                // GetAccionCorrectiva can give back null. In that case the
+                                // screen does not open.
                                 var oAC = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
-                                intent.PutExtra("CodigoTrabajo", oAC.Field<string>("Codigo"));
+                                intent.PutExtra("CodigoTrabajo", oAC?.Field<string>("Codigo"));
                                 intent.PutExtra("IdArticulo", this.IdObjProductoPrevision);
 
                                 intent.AddFlags(ActivityFlags.SingleTop);
                                 intent.AddFlags(ActivityFlags.BroughtToFront);
                                 intent.AddFlags(ActivityFlags.ClearTop);
 
-                                ((Activity)this.oActivity).StartActivityForResult(intent, 5001);
+                                if (oAC != null)
+                                    ((Activity)this.oActivity).StartActivityForResult(intent, 5001);
                             }
                         });
                     }, tokenTask);
@@ -507,12 +507,12 @@ namespace aaaaaaaaaaaaaa
                                         Boolean bVal = true;
                                         if(txt_horas.Text.Trim() != "")
                                         {
-                                            dHoras = System.Convert.ToDouble(txt_horas.Text);
+                                            dHoras = System.Convert.ToDouble(txt_horas.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
                                         }
                                         Double dHoras2 = 0;
                                         if (txt_horas_extra.Text.Trim() != "")
                                         {
-                                            dHoras2 = System.Convert.ToDouble(txt_horas_extra.Text);
+                                            dHoras2 = System.Convert.ToDouble(txt_horas_extra.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
                                         }
                                         DateTime dInicio = DateTime.Now.ToDMY();
                                         // An empty date, or one of the default dates, falls back

@@ -196,15 +196,15 @@ namespace aaaaaaaaaaaaaa
                                     {
                                         TextView oTxtHoras = (TextView)this.dialogAgregarAccion.FindViewById(Resource.Id.txtAccionIncidenciaHoras);
                                         TextView oTxtObservaciones = (TextView)this.dialogAgregarAccion.FindViewById(Resource.Id.txtHistorialDatosAsociadosObservacionesInternas);
-                                        // Dots are replaced with commas before parsing, so "1.5"
-                                        // reads as one and a half hours only under a culture whose
-                                        // decimal mark is a comma; empty or non-numeric text
-                                        // throws and the dialog stays open.
-                                        double dblHoraTotales = double.Parse(oTxtHoras.Text.Replace(".", ","));
+                                        // Commas are replaced with dots and parsed with the
+                                        // invariant culture, so "1.5" and "1,5" both read as one
+                                        // and a half hours on any device; empty or non-numeric
+                                        // text throws and the dialog stays open.
+                                        double dblHoraTotales = double.Parse(oTxtHoras.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
                                         Button oBoton = (Button)sender;
                                         // The button is disabled before saving to block double
-                                        // taps and enabled again only after a successful save;
-                                        // when the save returns false it stays disabled.
+                                        // taps and enabled again after a successful save or an
+                                        // error; when the save returns false it stays disabled.
                                         oBoton.Enabled = false;
 
                                         // Skips the save while an earlier add is still in
@@ -230,7 +230,8 @@ namespace aaaaaaaaaaaaaa
                                 }
                                 catch (Exception exc)
                                 {
-
+                                    ((Button)sender).Enabled = true;
+                                    Consola.MostrarError(exc.Message, exc.TargetSite != null ? exc.TargetSite.Name : "", "");
                                 }
                             };
 
@@ -829,8 +830,8 @@ namespace aaaaaaaaaaaaaa
             }
             catch (Exception ex)
             {
-                // The flag is cleared so the user can try again; the button stays disabled, as the
-                // caller only enables it on success.
+                // The flag is cleared so the user can try again; the caller enables the button
+                // again when it reports the error.
                 this.bAgregandoAccion = false;
                 throw ex;
             }

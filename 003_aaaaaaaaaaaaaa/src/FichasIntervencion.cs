@@ -311,12 +311,12 @@ namespace aaaaaaaaaaaaaa
                                         TextView txtObservacionesGasto = (TextView)dialogAgregarGasto.FindViewById(Resource.Id.txtObservacionesIntervencion);
                                         Spinner spDlgGastos = (Spinner)dialogAgregarGasto.FindViewById(Resource.Id.spDlgGastos);
 
-                                        // Periods become commas before parsing, so the amount is
-                                        // read with a comma decimal separator; "12.5" parses as
-                                        // 12,5 only under a culture that uses commas. An
+                                        // Commas become periods before parsing with the invariant
+                                        // culture, so "12.5" and "12,5" read the same under any
+                                        // device culture. An
                                         // unparsable amount throws and the empty catch leaves the
                                         // dialog open.
-                                        double dblImporteGasto = double.Parse(txtImporteGasto.Text.Replace(".", ","));
+                                        double dblImporteGasto = double.Parse(txtImporteGasto.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
                                         // idTipoGasto is set by the spinner's ItemSelected
                                         // handler, so it holds the last selected type; zero makes
                                         // the save return false and the dialog stays open.

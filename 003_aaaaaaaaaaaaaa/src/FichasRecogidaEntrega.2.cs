@@ -403,7 +403,7 @@ namespace aaaaaaaaaaaaaa
 												{
 													GData = "pExtra:" + pExtra + "&";
 												}
-												GData = "pIdCentro:" + pCentro;
+												GData += "pIdCentro:" + pCentro;
 
 												DataProvider NuevoBloqueDatosDescarga = new DataProvider(this.oActivity);
 												if(NuevoBloqueDatosDescarga.InformaPost("MetodoGetSincFiltroEquipoMasivo", GData, true, false))

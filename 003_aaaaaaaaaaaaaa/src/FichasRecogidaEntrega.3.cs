@@ -450,7 +450,7 @@ namespace aaaaaaaaaaaaaa
                                 {
                                     // The title shows how many rows passed the filter, not the
                                     // total loaded.
-                                    txtTitulo.SetText("Equipos no propios(" + oListFiltradaResult.Count() + ")", TextView.BufferType.Normal);
+                                    txtTitulo.SetText("Equipos propios(" + oListFiltradaResult.Count() + ")", TextView.BufferType.Normal);
                                 }
 
                                 ListView oListGeneral;
@@ -941,7 +941,7 @@ namespace aaaaaaaaaaaaaa
                                 }
                                 else
                                 {
-                                    modificado = false;
+                                    modificado = true;
                                 }
                             }
 

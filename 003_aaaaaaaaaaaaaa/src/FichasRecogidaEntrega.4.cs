@@ -82,7 +82,6 @@ namespace aaaaaaaaaaaaaa
 
                         case "Centro":
 
-                            oCentro = (Centro)e.Parameter;
                             Centro oCnt = (Centro)e.Parameter;
 
                             if (oCnt != null)

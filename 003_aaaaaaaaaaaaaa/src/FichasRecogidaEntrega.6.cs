@@ -439,9 +439,9 @@ namespace aaaaaaaaaaaaaa
 						mSignature.EnabledPad = true;
 						mSignatureCliente.EnabledPad = true;
 
-						if (drRecogidaEntrega["observacioncliente"] != DBNull.Value)
+						if (oldView == null && drRecogidaEntrega["observacioncliente"] != DBNull.Value)
 							etObservCliente.Text = (string)drRecogidaEntrega["observacioncliente"];
-						if (drRecogidaEntrega["observaciontecnico"] != DBNull.Value)
+						if (oldView == null && drRecogidaEntrega["observaciontecnico"] != DBNull.Value)
 							etObservTecnico.Text = (string)drRecogidaEntrega["observaciontecnico"];
 
 						dtDniCliente.Enabled = true;

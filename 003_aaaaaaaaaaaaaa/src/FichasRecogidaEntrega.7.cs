@@ -183,7 +183,7 @@ namespace aaaaaaaaaaaaaa
                                             // check. The message is kept in sMensajeRiesgo so the
                                             // UI continuation can show it to the user.
                                             bNoTieneError = privoLor.Global.VerificarRiesgosCliente(oCentro, "recogida", oActivity, out bBloquearOperacion, out sMensaje);
-                                            bRiesgoAsumido = true;
+                                            bRiesgoAsumido = bBloquearOperacion || string.IsNullOrEmpty(sMensaje);
                                             sMensajeRiesgo = sMensaje;
                                         }
                                     }
@@ -320,7 +320,7 @@ namespace aaaaaaaaaaaaaa
 
                                     }
 
-                                    new RegistroTiempoTrabajoNE().GuardarCabeceraRegistroTiempos(codigo_recogida_entrega, 105, idCentro);
+                                    new RegistroTiempoTrabajoNE().GuardarCabeceraRegistroTiempos(codigo_recogida_entrega, FichasRecogidaEntrega.tipoTrabajo == 1 ? 105 : 107, idCentro);
 
 
                                     FichasRecogidaEntrega.bSeModificoGeneral = false;
@@ -356,11 +356,14 @@ namespace aaaaaaaaaaaaaa
                     catch (Exception ex)
                     {
                         // The exception text is kept in mensaje_guardar for the continuation,
-                        // which checks it for ERROR_APP_PROCESS.
+                        // which checks it for ERROR_APP_PROCESS, and in sMensajeRiesgo, which it
+                        // shows as the error.
                         mensaje_guardar = ex.Message;
+                        bNoTieneError = false;
+                        sMensajeRiesgo = ex.Message;
                     }
                 }
-            }).ContinueWith(task =>
+            }).Unwrap().ContinueWith(task =>
             {
                 // Toasts, dialogs and view changes must run on the UI thread, because the
                 // continuation runs on a pool thread.
@@ -531,7 +534,6 @@ namespace aaaaaaaaaaaaaa
 
                     drRecogidaEntrega.SetField<string>("observaciontecnico", observaciontecnico);
                     drRecogidaEntrega.SetField<string>("observacioncliente", observacioncliente);
-                    drRecogidaEntrega.SetField<byte>("cerrada", 3);
 
                     bool mantener_estado = false;
                     if (drRecogidaEntrega["cerrada"] != DBNull.Value )

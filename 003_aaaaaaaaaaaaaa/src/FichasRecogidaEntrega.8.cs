@@ -136,7 +136,11 @@ namespace aaaaaaaaaaaaaa
                                 // Reloads the form from the saved record so the UI shows the reset
                                 // fields.
                                 CargarFichaDatosRecogidaEntrega(null);
-                                if (tipoTrabajo == 1)
+                                if (!string.IsNullOrEmpty(mensaje_guardar))
+                                {
+                                    Toast.MakeText(oActivity, mensaje_guardar, ToastLength.Long).Show();
+                                }
+                                else if (tipoTrabajo == 1)
                                 {
                                     Toast.MakeText(oActivity, "La recogida se re abrio correctamente", ToastLength.Short).Show();
                                 }

@@ -208,11 +208,14 @@ namespace aaaaaaaaaaaaaa
                 RevisionPlanificadaTecnico oRevisionPlanificadaTecnico = (RevisionPlanificadaTecnico)oRevisionPlanificadaTecnicoNE.GetByID(IDPrincipal.ToString());
                 oListMateriales = oRevisionPlanificadaTecnicoNE.GetMaterialesRevision(IDIntervencion, oRevisionPlanificadaTecnico.IdRevision);
                 // A null result becomes an empty list so the adapter can size its arrays. The
-                // count then keeps its previous static value.
+                // count is then reset to zero.
                 if (oListMateriales != null)
                     intCantidadMateriales = oListMateriales.Count;
                 else
+                {
                     oListMateriales = new List<MaterialAsistencia>();
+                    intCantidadMateriales = 0;
+                }
                 grdMaterialesRevision = (GridView)oView.FindViewById<GridView>(Resource.Id.gridViewMateriales);
                 grdMaterialesRevision.SetNumColumns(1);
          
@@ -683,11 +686,7 @@ namespace aaaaaaaaaaaaaa
 
         protected override void OnDestroy()
         {
-            // base.OnDestroy runs only when the activity is finishing.
-            if (IsFinishing)
-            {
-                base.OnDestroy();
-            }
+            base.OnDestroy();
             try
             {
                 // Forces a full collection when the popup is torn down.
@@ -744,11 +743,11 @@ namespace aaaaaaaaaaaaaa
                 btnOtro = (Button)FindViewById(Resource.Id.PopUpComboAgregar_buttonAgregar);
                 btnOtro.Click += (object sender, EventArgs e) =>
                 {
-                    TelratorDialog oDialog = new TelratorDialog(this.Parent, 1);
+                    TelratorDialog oDialog = new TelratorDialog(this, 1);
                     oDialog.SetTitle("Ingrese nuevo valor");
                     oDialog.SetCancelable(true);
                     oDialog.SetContentView(Resource.Layout.popup_nuevo);
-                    ShowDialog(0);
+                    oDialog.Show();
                     if (IsFinishing)
                     {
                         base.OnDestroy();
@@ -776,12 +775,11 @@ namespace aaaaaaaaaaaaaa
                 Spinner spin = FindViewById<Spinner>(Resource.Id.PopUpComboAgregar_cmbTipo);
 
                 ArrayAdapter adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem);
-                foreach (ValorPredefinidoAtrib oElem in pListaValores)
+                foreach (ValorPredefinidoAtrib oElem in pListaValores.OrderBy(v => v.IdObjeto))
                 {
-                    // Each value is inserted at the index given by its IdObjeto, so the spinner
-                    // order follows the ids. Insert throws if that index is larger than the
-                    // adapter's current count.
-                    adapter.Insert(oElem.Valor, oElem.IdObjeto);
+                    // Values are appended in IdObjeto order, so the spinner order follows the
+                    // ids.
+                    adapter.Add(oElem.Valor);
                 }
 
                 adapter.SetDropDownViewResource(Android.Resource.Layout.SimpleDropDownItem1Line);

@@ -59,6 +59,7 @@ namespace Android.Widget
         public override Java.Lang.Object GetItem(int position) => Java.Lang.Object.Envolver(Elementos[position]);
         public override long GetItemId(int position) => position;
         public void SetDropDownViewResource(int resource) => recursoDesplegable = resource;
+        public void Add(Java.Lang.Object item) { Elementos.Add(Java.Lang.Object.Desenvolver(item)); NotifyDataSetChanged(); }
         public void Insert(Java.Lang.Object item, int index) { Elementos.Insert(index, Java.Lang.Object.Desenvolver(item)); NotifyDataSetChanged(); }
         public void Clear() { Elementos.Clear(); NotifyDataSetChanged(); }
 

@@ -304,9 +304,9 @@ namespace aaaaaaaaaaaaaa
                                             dFechaHasta = oCorrectivo.Field<DateTime>("FechaPrevista");
                                         }
 
-                                        if (oCorrectivo.Field<DateTime>("FechaPrevistaFin") < oAccionCorrectiva.Date)
+                                        if (oCorrectivo.Field<DateTime>("FechaPrevista") < dFechaDesde.Date)
                                         {
-                                            dFechaDesde = oCorrectivo.Field<DateTime>("FechaPrevistaFin");
+                                            dFechaDesde = oCorrectivo.Field<DateTime>("FechaPrevista");
                                         }
                                     }
 
@@ -1783,7 +1783,7 @@ namespace aaaaaaaaaaaaaa
                     else
                     {
                         {
-                            results = ListaCorrectivosNuevaFuente;
+                            results = ListaCorrectivosNuevaFuente.ToList();
                         }
                     }
 

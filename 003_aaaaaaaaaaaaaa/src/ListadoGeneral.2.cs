@@ -217,7 +217,7 @@ namespace aaaaaaaaaaaaaa
                                 // The quantity is parsed with the current culture, so a value that
                                 // is not a number throws and lands in the catch below, which shows
                                 // the exception message.
-                                double cantidad = Convert.ToDouble(txt_cantidad.Text);
+                                double cantidad = Convert.ToDouble(txt_cantidad.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
                                 string idMaterial = pMaterialRevision.IdObjProducto;
                                 double cantidadAnterior = pMaterialRevision.Cantidad;
                                 // cantidadSuma is the change in stock this edit causes, not the
@@ -386,6 +386,11 @@ namespace aaaaaaaaaaaaaa
                                                                                                                     cantidadSuma);
 
 
+                                    if (retorno == "" && idMaterial != IdObjProducto)
+                                    {
+                                        retorno = oMaterialPrevisionEntidadNE.ActualizarUnidadesConsumidas(idMaterial, oRevisionPlanificada.Codigo, -1 * cantidadAnterior);
+                                    }
+
                                     if (retorno != "")
                                     {
                                         Consola.MostrarMensaje(retorno);
@@ -441,11 +446,11 @@ namespace aaaaaaaaaaaaaa
                                             MovimientosStockNE oMovimientoStockNE = new MovimientosStockNE();
 
                                             // When the product was changed, the old product first
-                                            // gets a movement of the opposite sign to the new one,
-                                            // putting units back into its stock.
+                                            // gets a movement of its previous quantity, putting
+                                            // those units back into its stock.
                                             if (idMaterial != IdObjProducto) //si el material nuevo es diferente al que habia modificar el stock primero del que había
                                             {
-                                                oMovimientoStockNE.AgregarMovimiento(idMaterial, -1 * cantidadSuma, IdRevisionEquipo, oRevisionPlanificada.Codigo, (int)oRevisionPlanificada.IdObjEntidad, pMaterialRevision.IdObjeto, id_movimiento_sincroLocal, cantidad, lotes_seleccionados, cantidades_seleccionadas, true, false, idMaterialPrevisionEntidad, oRevisionPlanificada.IdObjCentro, idAlmacen); //devolvemos el stock del material que habia
+                                                oMovimientoStockNE.AgregarMovimiento(idMaterial, cantidadAnterior, IdRevisionEquipo, oRevisionPlanificada.Codigo, (int)oRevisionPlanificada.IdObjEntidad, pMaterialRevision.IdObjeto, id_movimiento_sincroLocal, cantidad, lotes_seleccionados, cantidades_seleccionadas, true, false, idMaterialPrevisionEntidad, oRevisionPlanificada.IdObjCentro, idAlmacen); //devolvemos el stock del material que habia
                                             }
 
 
@@ -597,7 +602,7 @@ namespace aaaaaaaaaaaaaa
 
                     // Consumed units go down by the whole deleted quantity. For example, deleting
                     // 4 units gives -4.
-                    string retorno = oMaterialPrevisionEntidadNE.ActualizarUnidadesConsumidas(IdObjProducto,
+                    string retorno = oMaterialPrevisionEntidadNE.ActualizarUnidadesConsumidas(idMaterial,
                                                                                 oRevisionPlanificada.Codigo,
                                                                                 -1 * cantidad);
 
@@ -630,7 +635,7 @@ namespace aaaaaaaaaaaaaa
                             var res = "";
                             // An error here stops the flow after the line has already been deleted
                             // and saved, so no stock movement is recorded.
-                            new StockMovilNE().ActualizarComponentesKitPedidoVenta(IdObjProducto, oRevisionPlanificada.Codigo, (int)oRevisionPlanificada.IdObjEntidad, ref idAlmacen, ref res);
+                            new StockMovilNE().ActualizarComponentesKitPedidoVenta(idMaterial, oRevisionPlanificada.Codigo, (int)oRevisionPlanificada.IdObjEntidad, ref idAlmacen, ref res);
                             if (!string.IsNullOrEmpty(res))
                             {
                                 Consola.MostrarMensaje(res);
@@ -671,8 +676,8 @@ namespace aaaaaaaaaaaaaa
 
                     MaterialPrevisionEntidadListadoNE oMaterialPrevisionEntidadListadoNE = new MaterialPrevisionEntidadListadoNE();
 
-                    double uds_consumidas = oMaterialPrevisionEntidadListadoNE.GetUnidadesConsumidas(IdObjProducto, oRevisionPlanificada.Codigo);
-                    double uds_previstas = oMaterialPrevisionEntidadListadoNE.GetUnidadesPrevistas(IdObjProducto, oRevisionPlanificada.Codigo);
+                    double uds_consumidas = oMaterialPrevisionEntidadListadoNE.GetUnidadesConsumidas(idMaterial, oRevisionPlanificada.Codigo);
+                    double uds_previstas = oMaterialPrevisionEntidadListadoNE.GetUnidadesPrevistas(idMaterial, oRevisionPlanificada.Codigo);
 
                     // The forecast can be deleted only while nothing of it has been consumed.
                     FindViewById<TextView>(Resource.Id.buttonEliminarMaterialPrevisto).Enabled = uds_consumidas == 0;
@@ -681,7 +686,7 @@ namespace aaaaaaaaaaaaaa
                     // so it is removed.
                     if (uds_consumidas == 0 && uds_previstas == 0)
                     {
-                        oMaterialPrevisionEntidadListadoNE.EliminarPrevisionListado(IdObjProducto, oRevisionPlanificada.Codigo);
+                        oMaterialPrevisionEntidadListadoNE.EliminarPrevisionListado(idMaterial, oRevisionPlanificada.Codigo);
                         GuardarCambiosLocalesGeneralDirecto(false);
                     }
                     FindViewById<ImageView>(Resource.Id.buttonAgregarMaterialRevision).Enabled = (uds_consumidas == 0);
@@ -918,7 +923,7 @@ namespace aaaaaaaaaaaaaa
                                 if (((TextView)dialogAgregarMaterial.FindViewById(Resource.Id.txt_cantidad)).Text != "")
                                 {
                                     Negocio.MaterialPrevisionEntidadListadoNE oMaterialPrevisionEntidadListadoNE = new Negocio.MaterialPrevisionEntidadListadoNE();
-                                    double cantidad = Convert.ToDouble(((TextView)dialogAgregarMaterial.FindViewById(Resource.Id.txt_cantidad)).Text);
+                                    double cantidad = Convert.ToDouble(((TextView)dialogAgregarMaterial.FindViewById(Resource.Id.txt_cantidad)).Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
                                     // The product is looked up by id here, and a product that is
                                     // not found throws and is ignored by the empty catch.
                                     Producto oProducto = new Negocio.ProductoNE().GetByID(IdObjProducto);

@@ -65,7 +65,7 @@ namespace aaaaaaaaaaaaaa
                     {
                         if (txt_cantidad.Text != "")
                         {
-                            double cantidad = System.Convert.ToDouble(txt_cantidad.Text);
+                            double cantidad = System.Convert.ToDouble(txt_cantidad.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
                             bool tieneStock = true;
                             bool controlStock = false;
                             bool tieneStockComponentes = true;
@@ -118,7 +118,8 @@ namespace aaaaaaaaaaaaaa
                             // stock, whatever the kit's own stock is. Outside the stock-sync
                             // branch, tieneStock and tieneStockComponentes stay true, so a non-kit
                             // always passes.
-                            if ((tieneStock && !esKit) || (esKit && tieneStockComponentes) || (!controlStock && !esKit))
+                            if (((tieneStock && !esKit) || (esKit && tieneStockComponentes) || (!controlStock && !esKit))
+                                && !((valor_trazabilidad == 1 || valor_trazabilidad == 2) && fsk.fsg.lotes_seleccionados.Length == 0))
                             {
                                 if (fsk.fsg.oZona != null)
                                     DataProvider.VerificarDataSourceRevision(fsk.fsg.oRevisionPlanificada, fsk.fsg.oZona.IdObjeto);
@@ -224,13 +225,15 @@ namespace aaaaaaaaaaaaaa
                                 MaterialPrevisionEntidadListadoNE oPrevisionConsumosNE = new MaterialPrevisionEntidadListadoNE();
                                 if (fsk.fsg.oConfig.SyncroprivoLor == 1 && TecnicoNE.TieneAlmacen())
                                 {
-                                    // The first block has already let a traceable item with no
-                                    // lots reach this point only through the no-stock-control
-                                    // path. In that case the record stays saved without any
-                                    // deduction, and only a toast is shown.
+                                    // A traceable item with no lots is rejected before the
+                                    // first save, so this branch only guards against it.
                                     if ((valor_trazabilidad == 1 || valor_trazabilidad == 2) && fsk.fsg.lotes_seleccionados.Length == 0)
                                     {
                                         Toast.MakeText(fsk.fsg, "Debe seleccionar uno o mas lotes / números de serie para poder añadir el material", ToastLength.Short).Show();
+                                    }
+                                    else if (oProducto == null)
+                                    {
+                                        Consola.MostrarMensaje("No se ha encontrado el artículo seleccionado", "", 0, true, false, false, false);
                                     }
                                     else
                                     {
@@ -259,9 +262,7 @@ namespace aaaaaaaaaaaaaa
                                         // The movement carries the negated quantity to take stock
                                         // out. For example, 3 units give -3 with 3 as the absolute
                                         // quantity, split across the selected lots and their
-                                        // quantities. oProducto is dereferenced here without the
-                                        // null check used above, so a product code with no product
-                                        // throws into the outer catch.
+                                        // quantities. oProducto was checked for null above.
                                         new MovimientosStockNE().AgregarMovimiento(oProducto.Referencia, -1d * cantidad, fsk.fsg.IdRevisionEquipo,
                                             fsk.fsg.oRevisionPlanificada.Codigo, 100, oMaterial.IdObjeto, sincroId, cantidad,
                                             fsk.fsg.lotes_seleccionados, fsk.fsg.cantidades_seleccionadas, false, false, idMaterialPrevision,
@@ -440,7 +441,7 @@ namespace aaaaaaaaaaaaaa
 
             /// <summary>
             /// Saves the planned units for the selected product. imgGuardar.Tag becomes 0 on entry
-            /// and -1 when input is missing, so the caller can tell whether the save went ahead.
+            /// and -1 when input is missing or the update fails, so the caller can tell whether the save went ahead.
             /// </summary>
             internal void GuardarPrevision(object sender, EventArgs e)
             {
@@ -466,7 +467,7 @@ namespace aaaaaaaaaaaaaa
                             if (txt_cantidad_prevista.Text != "")
                             {
                                 double uds_restantes = 0;
-                                double uds_totales = System.Convert.ToDouble(txt_cantidad_prevista.Text);
+                                double uds_totales = System.Convert.ToDouble(txt_cantidad_prevista.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
                                 // uds_restantes is filled by the call and shown to two decimals.
                                 // For example, 5 planned with 2 consumed would read 3.00.
                                 string mensaje_error = oMaterialPrevisionNE.ActualizarUnidadesPrevistas(listado.IdObjProductoPrevision,
@@ -474,6 +475,10 @@ namespace aaaaaaaaaaaaaa
                                 if (mensaje_error != "")
                                 {
                                     Consola.MostrarMensaje(mensaje_error, "", 0, true, false, false, false);
+
+                                    imgGuardar.Tag = -1;
+
+                                    return;
                                 }
 
                                 if (mensaje_error == "")

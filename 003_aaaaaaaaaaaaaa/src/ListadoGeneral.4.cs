@@ -123,9 +123,8 @@ namespace aaaaaaaaaaaaaa
                                         }
                                         catch (Exception e2)
                                         {
-                                            // The error text is kept in mensaje_guardar, but the
-                                            // continuation still closes the screen, so a failed
-                                            // save ends the same way as a successful one.
+                                            // The error text is kept in mensaje_guardar; the
+                                            // continuation shows it and keeps the screen open.
                                             mensaje_guardar = e2.Message;
                                         }
                                     }
@@ -144,6 +143,11 @@ namespace aaaaaaaaaaaaaa
                                         // Releases the rotation lock so the screen can turn again
                                         // once the progress dialog is gone.
                                         Global.QuitarFijacionRotacion(this);
+                                        if (!string.IsNullOrEmpty(mensaje_guardar))
+                                        {
+                                            Consola.MostrarMensaje(mensaje_guardar);
+                                            return;
+                                        }
                                         Intent intent = new Intent();
                                         intent.SetAction("volver");
                                         SetResult(Result.Ok, intent);
@@ -194,6 +198,8 @@ namespace aaaaaaaaaaaaaa
             }
             catch (Exception ex)
             {
+                Data.DataService.PermitirGuardar = false;
+                Consola.MostrarMensaje(ex.Message);
                 return;
             }
         }
@@ -241,17 +247,17 @@ namespace aaaaaaaaaaaaaa
                         }
 
                         // Guards against adding a second handler each time a product is picked.
-                        // The first handler captures the first drStock, so a later traced product
-                        // still opens the earlier product's lots.
+                        // The handler looks up the stock row of the current product when clicked.
                         if (!btnNroSeriePlus.HasOnClickListeners)
                         {
                             btnNroSeriePlus.Click += delegate
                             {
                                 try
                                 {
-                                    if (drStock != null)
+                                    DataRow drActual = new StockMovilNE().GetStockArticulo(IdObjProducto);
+                                    if (drActual != null)
                                     {
-                                        ConsultaStock.VerNroSerieLotes(this, drStock.Field<int>("IdObjeto"), true, true, dialogAgregarMaterial,false);
+                                        ConsultaStock.VerNroSerieLotes(this, drActual.Field<int>("IdObjeto"), true, true, dialogAgregarMaterial,false);
                                     }
                                 }
                                 catch (Exception ex) { }
@@ -320,9 +326,10 @@ namespace aaaaaaaaaaaaaa
                                 {
                                     try
                                     {
-                                        if (drStock != null)
+                                        DataRow drActual = new StockMovilNE().GetStockArticulo(this.IdObjProducto);
+                                        if (drActual != null)
                                         {
-                                            ConsultaStock.VerNroSerieLotes(this, drStock.Field<int>("IdObjeto"), true, true, dialogAgregarMaterial,false);
+                                            ConsultaStock.VerNroSerieLotes(this, drActual.Field<int>("IdObjeto"), true, true, dialogAgregarMaterial,false);
 
                                         }
                                     }

@@ -762,10 +762,10 @@ namespace aaaaaaaaaaaaaa
 
 
                         dialogTexto.Dismiss();
-                        // A correction that needs no workshop is saved to the revision file here;
-                        // when it does need the workshop, saving waits until the user confirms a
+                        // A correction is saved to the revision file here unless both it and the
+                        // configuration need the workshop; then saving waits until the user confirms a
                         // pickup in the dialog below.
-                        if (oResultadoCorreccion.RequiereTaller == 0 && oListado.oConfig.tieneTaller == 0)
+                        if (!(oResultadoCorreccion.RequiereTaller == 1 && oListado.oConfig.tieneTaller == 1))
                         {
                             string sError = "";
                             Data.DataService.PermitirGuardar = true;

@@ -654,7 +654,7 @@ namespace aaaaaaaaaaaaaa
                 switch (item.ItemId)
                 {
                     // Only centres with a state other than 3 or 4 are gathered here.
-                    // ControlActividad receives the full oListCentros.
+                    // ControlActividad receives only those centres.
                     case Resource.Id.menu_control:
 
                         //Recuperar los equipos del filtro del set de recogidas y crear lista de centros
@@ -693,7 +693,7 @@ namespace aaaaaaaaaaaaaa
 
                         }
 
-                        new ControlActividad(this, item, null, oListCentros, null, oListRecogidasEntregas);
+                        new ControlActividad(this, item, null, oListCentrosAviso, null, oListRecogidasEntregas);
                         break;
 
                     case Resource.Id.menu_salir:

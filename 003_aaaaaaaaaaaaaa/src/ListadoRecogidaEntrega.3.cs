@@ -72,8 +72,8 @@ namespace aaaaaaaaaaaaaa
 				if (rgTipoFiltroFecha != null)
 				{
 					// Checking and then clearing resets the group before the right button is set
-					// below. The ids are compared with 0 and 1 here but with button ids in the
-					// listener, so only the explicit cases decide which date buttons are enabled.
+					// below. The listener maps the checked button id back to 0 or 1 before
+					// storing it, so the same cases decide which date buttons are enabled.
 					rgTipoFiltroFecha.Check(filtroTipoFecha);
 					rgTipoFiltroFecha.ClearCheck();
 					switch (filtroTipoFecha)
@@ -101,9 +101,10 @@ namespace aaaaaaaaaaaaaa
 					rgTipoFiltroFecha.RefreshDrawableState();
 					rgTipoFiltroFecha.CheckedChange += delegate (object s, RadioGroup.CheckedChangeEventArgs args)
 					{
-						if(filtroTipoFecha != args.CheckedId)
+						int tipoMarcado = args.CheckedId == Resource.Id.rbFechaEntregaProgramada ? 0 : (args.CheckedId == Resource.Id.rbFechaPlanificacion ? 1 : filtroTipoFecha);
+						if(filtroTipoFecha != tipoMarcado)
 						{
-							filtroTipoFecha = args.CheckedId;
+							filtroTipoFecha = tipoMarcado;
 							switch(filtroTipoFecha)
 							{
 								case 0:
@@ -192,9 +193,15 @@ namespace aaaaaaaaaaaaaa
 					rgEstado.RefreshDrawableState();
 					rgEstado.CheckedChange += delegate (object s, RadioGroup.CheckedChangeEventArgs args)
 					{
-						if(filtroEstado != args.CheckedId)
+						int estadoMarcado = args.CheckedId == Resource.Id.rbPendientes ? 0
+							: args.CheckedId == Resource.Id.rbRealizadas ? 1
+							: args.CheckedId == Resource.Id.rbEnProceso ? 2
+							: args.CheckedId == Resource.Id.rbPlanificadas ? 3
+							: args.CheckedId == Resource.Id.rbNoRealizadas ? 4
+							: filtroEstado;
+						if(filtroEstado != estadoMarcado)
 						{
-							filtroEstado = args.CheckedId;
+							filtroEstado = estadoMarcado;
 						}
 					};
 				}

@@ -74,9 +74,9 @@ namespace aaaaaaaaaaaaaa
 
                 String fechaHasta = mesd + "/" + diad + "/" + anod;
 
-                // Both strings compared against FechaPrevista are rebuilt here, each with the
-                // 23:59:59 suffix.
-                FechaDesde = fecha_desde.ToShortDateString2() + " 23:59:59";
+                // Both strings compared against FechaPrevista are rebuilt here, from the start
+                // of the first day (00:00:00) to the end of the last (23:59:59).
+                FechaDesde = fecha_desde.ToShortDateString2() + " 00:00:00";
                 fechaHasta = fecha_hasta.ToShortDateString2() + " 23:59:59";
 
                 var centros = new List<int>(); // CENTROS AFECTADOS POR LA CONSULTA

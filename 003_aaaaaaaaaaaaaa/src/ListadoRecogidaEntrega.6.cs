@@ -512,7 +512,10 @@ namespace aaaaaaaaaaaaaa
 															DataProvider.GuardarGeneral(ref bytes, ref err, ref bytes_desc);
 															RunOnUiThread(new Action(delegate ()
 															{
-																DataProvider.LimpiarBBDDLocal();
+																if (string.IsNullOrEmpty(err))
+																	DataProvider.LimpiarBBDDLocal();
+																else
+																	Consola.MostrarMensaje(err, "Atención!!!", 0, true);
 																UIHelper.FinalizarProgressBar();
 															}));
 														}).Start();
@@ -560,7 +563,10 @@ namespace aaaaaaaaaaaaaa
 																DataProvider.GuardarGeneral(ref bytes, ref err, ref bytes_desc);
 																RunOnUiThread(new Action(delegate ()
 																{
-																	DataProvider.LimpiarBBDDLocal();
+																	if (string.IsNullOrEmpty(err))
+																		DataProvider.LimpiarBBDDLocal();
+																	else
+																		Consola.MostrarMensaje(err, "Atención!!!", 0, true);
 																	UIHelper.FinalizarProgressBar();
 																}));
 															}).Start();
@@ -615,7 +621,10 @@ namespace aaaaaaaaaaaaaa
 															DataProvider.GuardarGeneral(ref bytes, ref err, ref bytes_desc);
 															RunOnUiThread(new Action(delegate ()
 															{
-																DataProvider.LimpiarBBDDLocal();
+																if (string.IsNullOrEmpty(err))
+																	DataProvider.LimpiarBBDDLocal();
+																else
+																	Consola.MostrarMensaje(err, "Atención!!!", 0, true);
 																UIHelper.FinalizarProgressBar();
 															}));
 														}).Start();
@@ -664,7 +673,10 @@ namespace aaaaaaaaaaaaaa
 																DataProvider.GuardarGeneral(ref bytes, ref err, ref bytes_desc);
 																RunOnUiThread(new Action(delegate ()
 																{
-																	DataProvider.LimpiarBBDDLocal();
+																	if (string.IsNullOrEmpty(err))
+																		DataProvider.LimpiarBBDDLocal();
+																	else
+																		Consola.MostrarMensaje(err, "Atención!!!", 0, true);
 																	UIHelper.FinalizarProgressBar();
 																}));
 															}).Start();

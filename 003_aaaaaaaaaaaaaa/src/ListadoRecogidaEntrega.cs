@@ -304,10 +304,9 @@ namespace aaaaaaaaaaaaaa
                     }
                     else
                     {
-                        // listaFiltrada then refers to the same list as dataRows. The undated rows
-                        // added below are appended to that list while it is also being iterated,
-                        // and List<T> throws if it is modified during enumeration.
-                        listaFiltrada = dataRows;
+                        // listaFiltrada then holds a copy of dataRows, so the undated rows added
+                        // below do not modify the list that is being iterated.
+                        listaFiltrada = dataRows.ToList();
                     }
                     // Rows with no FechaPrevista bypass the date range. They are added whenever
                     // they match the centre and status filters, or just the centre filter when the
@@ -400,7 +399,7 @@ namespace aaaaaaaaaaaaaa
                     }
 
 
-                    List<DataRow> listaFiltradaDistinct = null;
+                    List<DataRow> listaFiltradaDistinct = new List<DataRow>();
 
                     // Without planning, rows are first sorted by IdObjeto. Rows with status 4 and
                     // deleted rows are then dropped. Dated rows are ordered by date and then by
@@ -462,9 +461,8 @@ namespace aaaaaaaaaaaaaa
                         // has a CodigoDocumentoVinculado equal to its Codigo. Distinct prevents
                         // the same row being listed twice when it has several plan entries.
                         ds = oPlanificarTrabajoTecnicoNE.GetDataTable();
-                        // If the plan table is null, listaFiltradaDistinct stays null and the
-                        // later Count check throws. That exception is logged and rethrown by the
-                        // outer catch.
+                        // If the plan table is null, listaFiltradaDistinct stays empty and no
+                        // jobs are listed.
                         if (ds != null)
                         {
                             var rows2 = from f in ds.AsEnumerable()

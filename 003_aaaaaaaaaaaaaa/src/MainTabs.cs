@@ -61,6 +61,12 @@ namespace aaaaaaaaaaaaaa
             base.OnResume();
         }
 
+        protected override void OnDestroy()
+        {
+            Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser -= AndroidEnvironment_UnhandledExceptionRaiser;
+            base.OnDestroy();
+        }
+
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);

@@ -383,12 +383,13 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                // A "stop_service" action stops the service, but execution still falls through to
-                // StartForeground below, because there is no return here.
+                // A "stop_service" action stops the service and returns before StartForeground
+                // below is reached.
                 if (intent != null && intent.Action != null  && intent.Action.Equals("stop_service"))
                 {
                     StopForeground(true);
                     StopSelf();
+                    return StartCommandResult.NotSticky;
                 }
 
                 Notification notification = Global.showNotification("En ejecución","Telrator", false, false);
@@ -397,7 +398,7 @@ namespace aaaaaaaaaaaaaa
 
                 PowerManager pm = (PowerManager)GetSystemService(Context.PowerService);
                 // A new wake lock is acquired on every start command and stored over any previous
-                // one, so only the most recent lock is released in OnTaskRemoved.
+                // one, so only the most recent lock is released in OnTaskRemoved or OnDestroy.
                 PowerManager.WakeLock wakeLock = pm.NewWakeLock(WakeLockFlags.ScreenDim, "Telrator");
                 wakeLock.Acquire();
                 _wakeLock = wakeLock;
@@ -418,6 +419,10 @@ namespace aaaaaaaaaaaaaa
             try
             {
                 base.OnDestroy();
+                if (_wakeLock != null && _wakeLock.IsHeld)
+                {
+                    _wakeLock.Release();
+                }
                 // API 24 and later take the StopForegroundFlags overload; older versions only have
                 // the boolean one.
                 if ((int)Build.VERSION.SdkInt >= 24)

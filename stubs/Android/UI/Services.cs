@@ -31,7 +31,7 @@ namespace Android.Content
 
 namespace Android.App
 {
-    public enum StartCommandResult { Sticky = 1 }
+    public enum StartCommandResult { Sticky = 1, NotSticky = 2 }
     [Flags]
     public enum StartCommandFlags { }
 

@@ -276,11 +276,11 @@ namespace aaaaaaaaaaaaaa
                         }
                         catch (System.Exception ex)
                         {
-                            GestorArchivos.GuardarNotificacion(pTitle, pBody, pDataJson);
+                            if (pIdNotificacion == 0) GestorArchivos.GuardarNotificacion(pTitle, pBody, pDataJson);
                             Consola.WriteLine("Ocurrio un error al procesar la notificación: " + ex.Message);
                         }
                     });
-                }, tokenTask);
+                });
 
                 return true;
             }
@@ -427,7 +427,8 @@ namespace aaaaaaaaaaaaaa
                         }
                     }
 
-                    dynamicConstructor = dynamicType.GetConstructor(Type.EmptyTypes);
+                    object dynamicTarget = pData.ClassName == "Activity" ? (object)_activity : dynamicType;
+                    dynamicConstructor = pData.ClassName == "Activity" ? null : dynamicType.GetConstructor(Type.EmptyTypes);
                     if (dynamicConstructor != null)
                     {
                         object dynamicClassInstance = dynamicConstructor.Invoke(new object[] { });
@@ -444,11 +445,11 @@ namespace aaaaaaaaaaaaaa
                     {
                         if (oListParams.Any())
                         {
-                            returnedItem = methodInfo.Invoke(dynamicType, oListParams.ToArray());
+                            returnedItem = methodInfo.Invoke(dynamicTarget, oListParams.ToArray());
                         }
                         else
                         {
-                            returnedItem = methodInfo.Invoke(dynamicType, null);
+                            returnedItem = methodInfo.Invoke(dynamicTarget, null);
                         }
                     }
                     return true;
@@ -508,10 +509,14 @@ namespace aaaaaaaaaaaaaa
                 pData.ListSetFields = new List<NotificationDataField>();
 
                 /** Buscar primero las filas a actualizar. */
+                bool primerFiltro = true;
                 foreach (NotificationDataField oFilter in pData.ListFilterFields)
                 {
                     if (pDt.Columns.Contains(oFilter.Field))
-                        lstDataRows = pDt.AsEnumerable().Where(x => x[oFilter.Field] != DBNull.Value).Where(r => r[oFilter.Field].ToString().Equals(oFilter.FieldValue)).ToList();
+                    {
+                        lstDataRows = (primerFiltro ? (IEnumerable<DataRow>)pDt.AsEnumerable() : lstDataRows).Where(x => x[oFilter.Field] != DBNull.Value).Where(r => r[oFilter.Field].ToString().Equals(oFilter.FieldValue)).ToList();
+                        primerFiltro = false;
+                    }
                 }
 
                 bool cambio = false;
@@ -555,7 +560,7 @@ namespace aaaaaaaaaaaaaa
                             foreach (var item in oListDelete_Aux)
                             {
                                 lstDataRows.Remove(item);
-                                item.AcceptChanges();
+                                pDt.Rows.Remove(item);
                             }
                             break;
                         }

@@ -130,10 +130,7 @@ namespace aaaaaaaaaaaaaa
             {
                 UIHelper.UnbindDrawables(Window.DecorView);
 
-                if (IsFinishing)
-                {
-                    base.OnDestroy();
-                }
+                base.OnDestroy();
 
 
                 System.GC.Collect(GC.MaxGeneration, GCCollectionMode.Forced);
@@ -260,7 +257,7 @@ namespace aaaaaaaaaaaaaa
 
                 // On re-creation from saved state the static adapter still holds rows from the
                 // previous instance, so it is cleared here.
-                if (bundle != null)
+                if (bundle != null && oAdapter != null)
                 {
                     oAdapter.Clear();
                 }
@@ -1041,7 +1038,7 @@ namespace aaaaaaaaaaaaaa
                     }
                 };
 
-                if (firma_cliente != null)
+                if (firma_cliente != null && bEditable == true)
                 {
                     btnQuitarFirmaCliente.Visibility = ViewStates.Visible;
                 }
@@ -1268,7 +1265,7 @@ namespace aaaaaaaaaaaaaa
                                                     Global.GuardarCambiosLocalesGeneralDirecto(false);
 
                                                     string tiempoTotalAcumulado = "";
-                                                    oListPartesTecnico = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(pId, ref tiempoTotalAcumulado, oConfig.SyncroprivoLor == 1);
+                                                    oListPartesTecnico = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(IdParteActual, ref tiempoTotalAcumulado, oConfig.SyncroprivoLor == 1);
                                                     oAdapterTecnico.ActualizarListaItems(oListPartesTecnico);
                                                     dialogConfirmacion.Dismiss();
 
@@ -1785,7 +1782,7 @@ namespace aaaaaaaaaaaaaa
                                                 Global.GuardarCambiosLocalesGeneralDirecto(false);
 
                                                 string strHoraInicioFin = "";
-                                                oListPartesTecnicoHorario = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoHorario(pId, ref strHoraInicioFin, oConfig.SyncroprivoLor == 1);
+                                                oListPartesTecnicoHorario = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoHorario(IdParteTecnicoActual, ref strHoraInicioFin, oConfig.SyncroprivoLor == 1);
                                                 oAdapterHorario.ActualizarListaItems(oListPartesTecnicoHorario);
                                                 TextView txt_horainicio = (TextView)diaParteAsistenciaTecnico.FindViewById(Resource.Id.txt_horainicio);
                                                 if (txt_horainicio != null)
@@ -1960,6 +1957,7 @@ namespace aaaaaaaaaaaaaa
                     {
                         dtHoraInicio = DateTime.MinValue;
                         dtHoraFin = DateTime.MinValue;
+                        oTipoHorario = null;
                         idParteHorarioActual = 0;
                         drParteHorarioActual = null;
                         bool bGuardarResult = true;

@@ -345,8 +345,7 @@ namespace aaaaaaaaaaaaaa
 								if (imgIconTaller != null)
 								{
 									// Status values 1 to 4 map to grey, gold, blue and green. Any
-									// other value leaves the icon's visibility and filter as the
-									// recycled view last had them.
+									// other value hides the icon.
 									switch ((int)row["idObjEstadoTaller"])
 									{
 										case 1:
@@ -365,7 +364,18 @@ namespace aaaaaaaaaaaaaa
 											imgIconTaller.Visibility = ViewStates.Visible;
 											imgIconTaller.SetColorFilter(Color.DarkGreen, PorterDuff.Mode.Multiply);
 											break;
+										default:
+											imgIconTaller.Visibility = ViewStates.Gone;
+											break;
 									}
+								}
+							}
+							else
+							{
+								ImageView imgIconTaller = (ImageView)convertView.FindViewById(Resource.Id.imgIconTaller);
+								if (imgIconTaller != null)
+								{
+									imgIconTaller.Visibility = ViewStates.Gone;
 								}
 							}
 						}
@@ -441,11 +451,14 @@ namespace aaaaaaaaaaaaaa
 							try
 							{
 								int cantEquiposCompletosTaller = row.Field<int>("EquiposCompletosTaller");
-								// The warning icon is set visible here but never hidden in this
-								// method, so a recycled row can keep it from an earlier item.
+								// The warning icon is shown only when the counts differ.
 								if (cantEq != cantEquiposCompletosTaller)
 								{
 									holder.imgVerificaTaller.Visibility = ViewStates.Visible;
+								}
+								else
+								{
+									holder.imgVerificaTaller.Visibility = ViewStates.Gone;
 								}
 							}
 							catch (System.Exception) { }

@@ -247,11 +247,11 @@ namespace aaaaaaaaaaaaaa
 					ctpOrden = oConfTipoEqNE.GetAtributoPorDefecto(oTipoEq);
 					// A non-heritable type with no default attribute borrows the default and the
 					// columns from a heritable parent. If the parent is not heritable, ctpOrden
-					// stays null and the "Orden" extra below throws.
+					// stays null and no "Orden" extra is sent below.
 					if (ctpOrden == null)
 					{
 						TipoEquipamiento oTPPadre = oTipoEquipamientoNE.GetByID(oTipoEq.IdObjTipoEquipamiento_Padre.ToString(), true);
-						if (oTPPadre.SistemaHeredable == 1)
+						if (oTPPadre != null && oTPPadre.SistemaHeredable == 1)
 						{
 							ctpOrden = oConfTipoEqNE.GetAtributoPorDefecto(oTPPadre);
 							oListaConfTipoEq = oConfTipoEqNE.GetAll(oTPPadre, true);
@@ -288,7 +288,8 @@ namespace aaaaaaaaaaaaaa
 				else
 					equipos.PutExtra("Filtro", $"IdObjeto IN ({IdsEquipos})");
 
-				equipos.PutExtra("Orden", $"{ctpOrden.NombreAtributo} ASC");
+				if (ctpOrden != null)
+					equipos.PutExtra("Orden", $"{ctpOrden.NombreAtributo} ASC");
 				equipos.PutExtra("Titulo", GetString(Resource.String.string_seleccione_uno_o_mas_equipos));
 				equipos.PutExtra("TituloBarra", GetString(Resource.String.string_generar_recogida_equipos));
 				equipos.PutExtra("IdLayoutBoton", Resource.Mipmap.iconoAgregarBoton);
@@ -392,7 +393,7 @@ namespace aaaaaaaaaaaaaa
 				// An empty revision code makes the picker list all equipment, not just equipment
 				// with anomalies. The row's CodigoRevision is also set to null, so later checks
 				// against DBNull/null see it as absent.
-				if (CodigoRevision != "")
+				if (!string.IsNullOrEmpty(CodigoRevision))
 				{
 					equipos.PutExtra("ConAnomalias", 1);
 					equipos.PutExtra("CodigoRevision", CodigoRevision);

@@ -592,8 +592,9 @@ namespace aaaaaaaaaaaaaa
                     fhg.lstEquipos.Adapter = fhg.adapter;
                     fhg.lstEquipos.ItemClick -= fhg.listView_ItemClick;
                     fhg.lstEquipos.ItemClick += fhg.listView_ItemClick;
-                    // ItemLongClick is added without removing it first, so each call to this
-                    // method adds one more long-click handler to the same ListView.
+                    // ItemLongClick is removed before it is added, so the ListView keeps a
+                    // single long-click handler across calls to this method.
+                    fhg.lstEquipos.ItemLongClick -= fhg.listView_ItemLongClick;
                     fhg.lstEquipos.ItemLongClick += fhg.listView_ItemLongClick;
 
                     fhg.oAdapter.NotifyDataSetChanged();
@@ -691,13 +692,13 @@ namespace aaaaaaaaaaaaaa
                         catch (Exception ex)
                         {
                             // On failure the filter keeps whatever it held, possibly empty, and
-                            // the count below still runs.
+                            // the count below is skipped when it is empty.
                             Datos.Consola.WriteLine("Error en OnResume RevisionEquipos:" + ex.Message);
                         }
 
                         Equipamiento oEquipo = fhg.oEquipamientoNE.GetByID(intIdEquipoSeleccionado.ToString(), true);
 
-                        if (fhg.oAdapter.GetIdRevisionEquipamiento(oEquipo) != 0)
+                        if (fhg.oAdapter.GetIdRevisionEquipamiento(oEquipo) != 0 && strFiltroRevisiones != "")
                         {
                             // Technician observations not tied to any equipment (null or 0) are
                             // counted together with client observations. Both are limited by the

@@ -239,7 +239,7 @@ namespace aaaaaaaaaaaaaa
 						// The count covers only system-level captures in this revision, zone and
 						// system type, excluding those linked to a single equipment item or a
 						// revision attribute, so it matches what the gallery icon stands for.
-						int cantidadImagenes = this.dialogo.foto.contexto.fhg.oCapturaNE.GetCount("CodigoRevision='" + this.dialogo.foto.contexto.fhg.oRevisionPlanificada.Codigo + "' AND IdObjZona=" + this.dialogo.foto.contexto.fhg.oZona.IdObjeto + " AND IdObjTipoEquipamiento = " + this.dialogo.foto.contexto.fhg.oTipoEquipamientoSistema.IdObjeto + "  AND (IdObjEquipamiento=0 or IdObjEquipamiento is null) AND (IdObjAtributoRevision=0 or IdObjAtributoRevision is null)");
+						int cantidadImagenes = this.dialogo.foto.contexto.fhg.oCapturaNE.GetCount("CodigoRevision='" + this.dialogo.foto.contexto.fhg.oRevisionPlanificada.Codigo + "' AND IdObjZona=" + this.dialogo.idZona + " AND IdObjTipoEquipamiento = " + this.dialogo.foto.contexto.fhg.oTipoEquipamientoSistema.IdObjeto + "  AND (IdObjEquipamiento=0 or IdObjEquipamiento is null) AND (IdObjAtributoRevision=0 or IdObjAtributoRevision is null)");
 						// When the count is 0 the icon keeps its current tint and badge.
 						if (cantidadImagenes > 0)
 						{

@@ -33,6 +33,8 @@ namespace aaaaaaaaaaaaaa
     [Activity(Label = "Revision", ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize)]
     public partial class RevisionEquipos : Activity
     {
+        private static EventHandler equipoEncontradoHandler;
+
         /// <summary>
         /// Builds the equipment list screen for one zone of a revision. Intent extras are
         /// IdZonaDetalle, IdRevision, CodigoRevision, CantEquipos, IdConjunto,
@@ -206,9 +208,13 @@ namespace aaaaaaaaaaaaaa
                     this.oRevisionPlanificada = this.oRevisionPlanificadaTecnicoNE.GetByID(this.IdRevision.ToString());
                 }
 
-                // This subscribes to a static event, so the handler is added again on every
-                // OnCreate and keeps this activity instance reachable.
-                Global.EquipoEncontrado += (object sender, EventArgs arg) =>
+                // This subscribes to a static event. The handler of the previous instance is
+                // removed first, so only the latest activity stays subscribed.
+                if (equipoEncontradoHandler != null)
+                {
+                    Global.EquipoEncontrado -= equipoEncontradoHandler;
+                }
+                equipoEncontradoHandler = (object sender, EventArgs arg) =>
                 {
                     try
                     {
@@ -230,6 +236,8 @@ namespace aaaaaaaaaaaaaa
                         Global.QuitarFijacionRotacion(this);
                     }
                 };
+
+                Global.EquipoEncontrado += equipoEncontradoHandler;
 
                 var imgAgregarEquipos = (ImageView)this.FindViewById(Resource.Id.imgViewSeleccionarEquipo);
                 imgAgregarEquipos.Enabled = this.bEditable;

@@ -100,9 +100,10 @@ namespace aaaaaaaaaaaaaa
                     }
                     else
                     {
-                        // oSistemaTipoEquipamientoSeleccionado keeps its last value here. The
+                        // oSistemaTipoEquipamientoSeleccionado is cleared here as well. The
                         // accept button checks only that value and oAlmacen, not oCentro.
                         oCentro = null;
+                        oSistemaTipoEquipamientoSeleccionado = null;
                         spinnerSistemas.Adapter = null;
                         spinnerSistemas.Enabled = false;
                     }

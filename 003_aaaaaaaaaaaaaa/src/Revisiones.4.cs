@@ -383,6 +383,8 @@ namespace aaaaaaaaaaaaaa
         /// Static, so the token sources are shared by every instance of this screen.
         /// </summary>
         static Dictionary<int, CancellationTokenSource> oDicSource = new Dictionary<int, CancellationTokenSource>();
+        static EventHandler<RaiseThrowableEventArgs> manejadorExcepcionesNoControladas = null;
+        static ControlActividad.ActivityChangeEventHandler manejadorCambioActividad = null;
         #region activity_revision_planificada
         protected override async void OnCreate(Bundle savedInstanceState)
         {
@@ -390,7 +392,8 @@ namespace aaaaaaaaaaaaaa
             try
             {
                 //Nuevo detector de excepciones
-                Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser += (sender, args) =>
+                Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser -= manejadorExcepcionesNoControladas;
+                manejadorExcepcionesNoControladas = (sender, args) =>
                 {
                     try
                     {
@@ -401,6 +404,7 @@ namespace aaaaaaaaaaaaaa
                     {
                     }
                 };
+                Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser += manejadorExcepcionesNoControladas;
 
                 SetContentView(Resource.Layout.wActivity_RevisionesTec);
                 var lblNombre = FindViewById<TextView>(Resource.Id.lblNombre);
@@ -766,7 +770,8 @@ namespace aaaaaaaaaaaaaa
                     }
                 };
 
-                ControlActividad.ActivityChangeEvent += (object sender, EventArgs args) =>
+                ControlActividad.ActivityChangeEvent -= manejadorCambioActividad;
+                manejadorCambioActividad = (object sender, EventArgs args) =>
                 {
                     try
                     {
@@ -805,6 +810,7 @@ namespace aaaaaaaaaaaaaa
                     {
                     }
                 };
+                ControlActividad.ActivityChangeEvent += manejadorCambioActividad;
 
 
 

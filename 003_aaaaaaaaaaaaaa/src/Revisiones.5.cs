@@ -290,7 +290,11 @@ namespace aaaaaaaaaaaaaa
 
                                     UIHelper.FinalizarProgressBar();
                                 }
-                                catch { }
+                                catch (System.Exception ex)
+                                {
+                                    UIHelper.FinalizarProgressBar();
+                                    Consola.MostrarError(ex.Message, ex.TargetSite.Name + " en " + ex.Source, "");
+                                }
                                 finally
                                 {
                                     // Release the global sync slot taken by IniciarTarea. Leaving

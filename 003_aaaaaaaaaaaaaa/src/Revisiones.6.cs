@@ -22,6 +22,8 @@ namespace aaaaaaaaaaaaaa
 {
     public partial class Revisiones : Activity, ILocationListener
     {
+        private static ControlActividad.ActivityChangeEventHandler manejadorCambioActividad;
+
         async protected override void OnCreate(Bundle bundle)
         {
             try
@@ -57,13 +59,14 @@ namespace aaaaaaaaaaaaaa
                 imgHome.Touch += Global.TouchIcon;
                 imgHome.Click += this.OnHomeClick;                            
 
-                // Removing null leaves the earlier subscribers attached, so each time OnCreate
-                // runs another handler is added to this static event.
-                ControlActividad.ActivityChangeEvent -= null;
-                ControlActividad.ActivityChangeEvent += new ControlActividad.ActivityChangeEventHandler(delegate (object actividad, EventArgs e)
+                // The handler added by an earlier instance is removed first, so only one handler
+                // stays attached to this static event.
+                ControlActividad.ActivityChangeEvent -= Revisiones.manejadorCambioActividad;
+                Revisiones.manejadorCambioActividad = new ControlActividad.ActivityChangeEventHandler(delegate (object actividad, EventArgs e)
                 {
                     Global.OnActivityChangeEvent(this, ControlActividad.ActividadActual);
                 });
+                ControlActividad.ActivityChangeEvent += Revisiones.manejadorCambioActividad;
 
                 //ACTIVIDAD
                 GPSNE.Init();
@@ -99,9 +102,8 @@ namespace aaaaaaaaaaaaaa
                 // b) mostrar una etiqueta con las fechas que aparecen por pantalla (formato "[2021-07-23 - 2021-09-30]"
                 if (this.oListRevisiones.Count > 0)
                 {
-                    // This reads oConfig without a null check, even though the check above allowed
-                    // it to be null.
-                    if (this.oConfig.RequierePlanificacionTrabajoTecnico == 0)
+                    // With no configuration, scheduling is treated as not required.
+                    if (this.oConfig == null || this.oConfig.RequierePlanificacionTrabajoTecnico == 0)
                     {
                         // The planned-date range comes only from the loaded revisions; the index-0
                         // seed is safe because Count > 0 was checked above. Example: planned dates
@@ -146,10 +148,10 @@ namespace aaaaaaaaaaaaaa
                             //AGENDA 5311
                             DataTable ListMasterMindAgenda = new NAVISION_MasterMind_PlanificacionNE().GetDataTable();
                             //AGENDA 5311
-                            DateTime dFechaMinimaRevisiones = dtPlanificados.AsEnumerable().Where(x => x.Field<int>("IdObjTipoDocumentoVinculado").Equals(100)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Select(f => f.Field<DateTime>("fechahorainicio").Date).Min();
+                            DateTime dFechaMinimaRevisiones = dtPlanificados.AsEnumerable().Where(x => x.Field<int>("IdObjTipoDocumentoVinculado").Equals(100)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Select(f => f.Field<DateTime>("fechahorainicio").Date).DefaultIfEmpty(DateTime.Today).Min();
                             // The maximum uses the end time, fechahorafin, and keeps only its date
                             // part, so a task ending at 10:00 on 30/09 gives 30/09.
-                            DateTime dFechaMaximaRevisiones = dtPlanificados.AsEnumerable().Where(x => x.Field<int>("IdObjTipoDocumentoVinculado").Equals(100)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Select(f => f.Field<DateTime>("fechahorafin").Date).Max();
+                            DateTime dFechaMaximaRevisiones = dtPlanificados.AsEnumerable().Where(x => x.Field<int>("IdObjTipoDocumentoVinculado").Equals(100)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Select(f => f.Field<DateTime>("fechahorafin").Date).DefaultIfEmpty(DateTime.Today).Max();
                             //CRITERIO: incluir intervenciones,
                             // PRIMERO GetAll de revisiones,
                             // SEGUNDO inner join con datatable Planificacion local, por código

@@ -56,7 +56,10 @@ namespace aaaaaaaaaaaaaa
                     // runs.
                     try
                     {
-                        Consola.MostrarMensaje("La reserva de los equipos se registro correctamente", "", 0, true, false, false, false);
+                        if (task.IsFaulted)
+                            Consola.MostrarMensaje("No se pudo registrar la reserva de los equipos: " + task.Exception.GetBaseException().Message, "", 0, true, false, false, false);
+                        else
+                            Consola.MostrarMensaje("La reserva de los equipos se registro correctamente", "", 0, true, false, false, false);
                     }
                     catch (Exception)
                     {

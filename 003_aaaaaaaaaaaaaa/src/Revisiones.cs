@@ -31,23 +31,24 @@ namespace aaaaaaaaaaaaaa
                 GPSNE.Longitud = location.Longitude;
 
                 // The first fix is always registered. After that, a fix is registered only when at
-                // least five minutes have passed since the previous fix: a fix at 10:06 after one
-                // at 10:00 is sent, one at 10:04 is not.
+                // least five minutes have passed since the previous registered fix: a fix at 10:06
+                // after one at 10:00 is sent, one at 10:04 is not.
                 if (dUltimaFechaHoraGPS.HasValue)
                 {
                     TimeSpan dif = (DateTime.Now - (DateTime)dUltimaFechaHoraGPS);
                     if (dif.TotalMinutes >= 5)
                     {
                         GPSNE.RegistrarGPS();
+                        dUltimaFechaHoraGPS = DateTime.Now;
                     }
                 }
                 else
                 {
                     GPSNE.RegistrarGPS();
+                    dUltimaFechaHoraGPS = DateTime.Now;
                 }
-                // The timestamp is updated on every fix, registered or not, so the five-minute gap
-                // is measured against the latest fix received.
-                dUltimaFechaHoraGPS = DateTime.Now;
+                // The timestamp is updated only when a fix is registered, so the five-minute gap
+                // is measured against the last registered fix.
             }
             catch (Exception)
             {
@@ -217,10 +218,7 @@ namespace aaaaaaaaaaaaaa
                 UIHelper.UnbindDrawables(Window.DecorView);
                 Dispose();
                 
-                if (IsFinishing)
-                {
-                    base.OnDestroy();
-                }
+                base.OnDestroy();
 
                 // A full blocking collection is forced after the references are released.
                 GC.Collect(GC.MaxGeneration, GCCollectionMode.Forced);

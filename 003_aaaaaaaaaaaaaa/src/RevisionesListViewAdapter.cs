@@ -537,13 +537,21 @@ namespace aaaaaaaaaaaaaa
                     holder.txtTotalEquipos.Text = oRevisionPlanificada.TotalEquipos.ToString();
                     holder.txtTotalEquiposRevisados.Text = oRevisionPlanificada.TotalEquiposRevisados.ToString();
 
-                    // Visible values of 0 and 2 hide the row. Nothing here sets it back to
-                    // visible, so a recycled view that was hidden stays hidden for the next item.
+                    // Visible values of 0 and 2 hide the row. Other values show it again, so a
+                    // recycled view that was hidden is shown for the next item.
                     // This line also assumes empty_view was found.
                     if (oRevisionPlanificada.Visible == 0 || oRevisionPlanificada.Visible == 2)
                     {
                         empty_view.Visibility = ViewStates.Gone;
                         convertView.Visibility = ViewStates.Gone;
+                    }
+                    else
+                    {
+                        if (empty_view != null)
+                        {
+                            empty_view.Visibility = ViewStates.Visible;
+                        }
+                        convertView.Visibility = ViewStates.Visible;
                     }
 
                     try

@@ -346,42 +346,67 @@ namespace aaaaaaaaaaaaaa
        
 
         /// <summary>
-        /// Does not register the listener: calling it only releases the rotation lock immediately,
+        /// Registers the listener; when the dialog is dismissed the rotation lock is released,
         /// unless the close is forced.
         /// </summary>
         public override void SetOnDismissListener(IDialogInterfaceOnDismissListener dialogInterface)
         {
-
-            try
-            {
-                if (CierreForzado == false)
-                {
-                    Global.QuitarFijacionRotacion(_activity);
-                }
-            }
-            catch (Exception e)
-            {
-            }
+            base.SetOnDismissListener(new EscuchaFijacion(this, dialogInterface, null));
         }
 
         /// <summary>
-        /// Same as SetOnDismissListener: the listener is ignored and the lock is released at call
-        /// time.
+        /// Same as SetOnDismissListener: the listener is registered and the lock is released on
+        /// cancel.
         /// </summary>
         public override void SetOnCancelListener(IDialogInterfaceOnCancelListener dialogInterface)
         {
+            base.SetOnCancelListener(new EscuchaFijacion(this, null, dialogInterface));
+        }
 
-            try
+        private class EscuchaFijacion : Java.Lang.Object, IDialogInterfaceOnDismissListener, IDialogInterfaceOnCancelListener
+        {
+            private readonly TelratorDialog _dialogo;
+            private readonly IDialogInterfaceOnDismissListener _escuchaCierre;
+            private readonly IDialogInterfaceOnCancelListener _escuchaCancelacion;
+
+            public EscuchaFijacion(TelratorDialog pDialogo, IDialogInterfaceOnDismissListener pCierre, IDialogInterfaceOnCancelListener pCancelacion)
             {
-                if (CierreForzado == false)
+                _dialogo = pDialogo;
+                _escuchaCierre = pCierre;
+                _escuchaCancelacion = pCancelacion;
+            }
+
+            private void QuitarFijacion()
+            {
+                try
                 {
-                    Global.QuitarFijacionRotacion(_activity);
+                    if (_dialogo.CierreForzado == false)
+                    {
+                        Global.QuitarFijacionRotacion(_dialogo._activity);
+                    }
+                }
+                catch (Exception e)
+                {
                 }
             }
-            catch (Exception e)
+
+            public void OnDismiss(IDialogInterface dialog)
             {
+                QuitarFijacion();
+                if (_escuchaCierre != null)
+                {
+                    _escuchaCierre.OnDismiss(dialog);
+                }
             }
 
+            public void OnCancel(IDialogInterface dialog)
+            {
+                QuitarFijacion();
+                if (_escuchaCancelacion != null)
+                {
+                    _escuchaCancelacion.OnCancel(dialog);
+                }
+            }
         }
 
        

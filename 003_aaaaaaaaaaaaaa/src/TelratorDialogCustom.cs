@@ -136,6 +136,7 @@ namespace aaaaaaaaaaaaaa
                     oDicDialogs.Clear();
                 }
 
+                CierreForzado = false;
                 oDicDialogs.Add(1, this);
 
 

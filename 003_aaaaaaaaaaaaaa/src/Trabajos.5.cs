@@ -783,6 +783,21 @@ namespace aaaaaaaaaaaaaa
                         oGF.Fecha = dFecha;
                         oListTrabajos = new List<Trabajo>();
 
+                        foreach (DataRow oAviso in listAvi)
+                        {
+                            DateTime dFechaAviso = oAviso["fechaUltimaModificacion"].Equals(DBNull.Value)
+                                ? oAviso.Field<DateTime>("fechaRegistro")
+                                : oAviso.Field<DateTime>("fechaUltimaModificacion");
+
+                            if (dFechaAviso.Date == dFecha)
+                            {
+                                Trabajo oTrabajo = new Trabajo();
+                                oTrabajo.Item = oAviso;
+                                oTrabajo.FechaPlanificador = oTrabajo.Fecha;
+                                oListTrabajos.Add(oTrabajo);
+                            }
+                        }
+
                         List<Entidades.RevisionPlanificadaTecnico> oListRevisionesReg = new List<Entidades.RevisionPlanificadaTecnico>();
                         if (oConfigMasterMind == null)
                         {
@@ -1347,7 +1362,7 @@ namespace aaaaaaaaaaaaaa
         }
 
         // The location listener, as the other job screens have it (Revisiones): each fix goes to
-        // GPSNE, and is registered when five minutes have passed since the previous one.
+        // GPSNE, and is registered when five minutes have passed since the previous registered one.
         private Android.Locations.LocationManager _locationManager;
         private string _locationProvider;
         private DateTime? dUltimaFechaHoraGPS = null;
@@ -1359,8 +1374,10 @@ namespace aaaaaaaaaaaaaa
                 GPSNE.Latitud = location.Latitude;
                 GPSNE.Longitud = location.Longitude;
                 if (!dUltimaFechaHoraGPS.HasValue || (DateTime.Now - (DateTime)dUltimaFechaHoraGPS).TotalMinutes >= 5)
+                {
                     GPSNE.RegistrarGPS();
-                dUltimaFechaHoraGPS = DateTime.Now;
+                    dUltimaFechaHoraGPS = DateTime.Now;
+                }
             }
             catch (Exception)
             {

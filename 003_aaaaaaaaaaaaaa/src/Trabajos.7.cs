@@ -246,9 +246,9 @@ namespace aaaaaaaaaaaaaa
                                         }
                                     }
 
-                                    // The counter goes up by two on each pass, so only the zones
-                                    // at indices 0, 2, 4 and so on are visited.
-                                    for (int i = 0; i < oListZonas.Count; i++, i++)
+                                    // The counter goes up by one on each pass, so every matching
+                                    // zone is visited in order.
+                                    for (int i = 0; i < oListZonas.Count; i++)
                                     {
                                         Zona oZona = oListZonas[i];
                                         if (this.oRevisionNE.ExisteRevision(

@@ -101,8 +101,11 @@ namespace aaaaaaaaaaaaaa
                             }
                             else
                             {
-                                // Here the combo keeps whatever it showed before and stays
-                                // enabled, along with any system already picked.
+                                // Here the combo is emptied and disabled, and any system already
+                                // picked is cleared.
+                                oSistemaTipoEquipamientoSeleccionado = null;
+                                cmbSistemas.Adapter = null;
+                                cmbSistemas.Enabled = false;
                                 Consola.MostrarMensaje("El inventario seleccionado no tiene sistemas o tipos de equipamientos registrados");
                             }
 
@@ -111,7 +114,8 @@ namespace aaaaaaaaaaaaaa
                         {
                             oCentro = null;
                             // Going back to "no site" empties and disables the system combo.
-                            // oSistemaTipoEquipamientoSeleccionado is not reset here.
+                            // oSistemaTipoEquipamientoSeleccionado is reset here as well.
+                            oSistemaTipoEquipamientoSeleccionado = null;
                             cmbSistemas.Adapter = null;
                             cmbSistemas.Enabled = false;
                         }

@@ -13,6 +13,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Linq;
 using System.Net.Mail;
 using Netsockets = System.Net.Sockets;
@@ -54,6 +55,7 @@ namespace aaaaaaaaaaaaaa
         private static SearchAdapter oBuscarAdapterCentro = null;
         private static SearchAdapter oBuscarAdapterArea = null;
         private static TelratorDialogCustom dialogBuscar = null;
+        private static readonly ConditionalWeakTable<Spinner, EventHandler<AdapterView.ItemSelectedEventArgs>> oHandlersComboString = new ConditionalWeakTable<Spinner, EventHandler<AdapterView.ItemSelectedEventArgs>>();
         #region DIALOGOS USUARIOS
 
 
@@ -1376,8 +1378,8 @@ namespace aaaaaaaaaaaaaa
                         if (MOBILE != null)
                         {
                             ExistConexion = true;
-                            // On the mobile branch, only a roaming network counts as connected.
-                            if (MOBILE.IsRoaming)
+                            // On the mobile branch, only a connected mobile network counts as connected.
+                            if (MOBILE.IsConnected)
                             {
                                 if (oMenuOption != null)
                                 {
@@ -1403,10 +1405,9 @@ namespace aaaaaaaaaaaaaa
                             {
                                 oMenuOption.SetIcon(Resource.Drawable.wifi);
                                 DataProvider.SetDesconectado(true);
-                                // With no menu this branch leaves isConected false. With a menu it
-                                // sets true while marking DataProvider disconnected. The
+                                // This branch leaves isConected false, with or without a menu. The
                                 // MobileHipri check below can then override that value.
-                                isConected = true;
+                                isConected = false;
                             }
 
                             try
@@ -1414,7 +1415,7 @@ namespace aaaaaaaaaaaaaa
                                 NetworkInfo MOBILE2 = connectivityManager.GetNetworkInfo(ConnectivityType.MobileHipri);
                                 if (MOBILE2 != null)
                                 {
-                                    if (MOBILE2.IsRoaming)
+                                    if (MOBILE2.IsConnected)
                                     {
                                         if (oMenuOption != null)
                                         {
@@ -1636,12 +1637,18 @@ namespace aaaaaaaaaaaaaa
                 Netsockets.SocketAsyncEventArgs oSocketArgs = new Netsockets.SocketAsyncEventArgs();
                 var ip = ConvertFromIpAddressToInteger("8.8.8.8");
                 oSocketArgs.RemoteEndPoint = new IPEndPoint(ip, 53);
-                // ConnectAsync only starts the connect, and the socket is closed straight after.
-                // This path therefore returns true whenever starting the connect does not throw.
-                oSocket.ConnectAsync(oSocketArgs);
+                // The connect result is awaited before the socket is closed, so only a completed
+                // connect returns true.
+                var tcsConexion = new TaskCompletionSource<bool>();
+                oSocketArgs.Completed += (s, a) => tcsConexion.TrySetResult(a.SocketError == Netsockets.SocketError.Success);
+                if (!oSocket.ConnectAsync(oSocketArgs))
+                {
+                    tcsConexion.TrySetResult(oSocketArgs.SocketError == Netsockets.SocketError.Success);
+                }
+                bool bConectado = await tcsConexion.Task;
                 oSocket.Close();
 
-                return true;
+                return bConectado;
             }
             catch (Netsockets.SocketException ex2)
             {
@@ -1705,9 +1712,9 @@ namespace aaaaaaaaaaaaaa
                 spCombo.Adapter = itemAdapter;
                 spCombo.Prompt = "Seleccione " + pTipoItems;
 
-                // The handler is added on every call. Loading the same Spinner twice therefore
-                // raises SelectItemComboEvent once per load.
-                spCombo.ItemSelected += (sender, e) => {
+                // The handler from an earlier load of the same Spinner is replaced, so
+                // SelectItemComboEvent is raised once per selection.
+                EventHandler<AdapterView.ItemSelectedEventArgs> oHandler = (sender, e) => {
                     try
                     {
 
@@ -1750,6 +1757,13 @@ namespace aaaaaaaaaaaaaa
 
                     }
                 };
+                if (oHandlersComboString.TryGetValue(spCombo, out EventHandler<AdapterView.ItemSelectedEventArgs> oHandlerAnterior))
+                {
+                    spCombo.ItemSelected -= oHandlerAnterior;
+                    oHandlersComboString.Remove(spCombo);
+                }
+                spCombo.ItemSelected += oHandler;
+                oHandlersComboString.Add(spCombo, oHandler);
             }
 
 

@@ -17,6 +17,13 @@ namespace System.Net.Sockets
     public partial class SocketAsyncEventArgs : EventArgs, IDisposable
     {
         public EndPoint RemoteEndPoint { get; set; }
+        public SocketError SocketError { get; set; }
+        public event EventHandler<SocketAsyncEventArgs> Completed;
+        internal void Completar(Socket socket, SocketError error)
+        {
+            SocketError = error;
+            Completed?.Invoke(socket, this);
+        }
         public void Dispose() { }
     }
 
@@ -59,7 +66,7 @@ namespace System.Net.Sockets
         {
             if (!Android.StandIn.Phone.WifiConectado) throw new SocketException((int)SocketError.NetworkUnreachable);
             var (h, p) = Destino((e.RemoteEndPoint as IPEndPoint)?.Port ?? 0);
-            cliente.ConnectAsync(h, p).ContinueWith(t => t.Exception == null);
+            cliente.ConnectAsync(h, p).ContinueWith(t => e.Completar(this, t.Exception == null ? SocketError.Success : SocketError.ConnectionRefused));
             return true;
         }
 

@@ -36,10 +36,7 @@ namespace aaaaaaaaaaaaaa
             try
             {
                 UIHelper.UnbindDrawables(Window.DecorView);
-                if (IsFinishing)
-                {
-                    base.OnDestroy();
-                }
+                base.OnDestroy();
                 System.GC.Collect(System.GC.MaxGeneration, System.GCCollectionMode.Forced);
                 System.GC.GetTotalMemory(true);
             }

@@ -20,9 +20,9 @@ namespace Negocio
 
         public List<DataRow> GetAll()
         {
-            // Includes Deleted and Detached rows, so reading fields of every returned row may
-            // throw.
+            // Skips Deleted rows, so reading fields of every returned row does not throw.
             var query = from a in dtAccionCorrectivaImagen.AsEnumerable()
+                        where a.RowState != DataRowState.Deleted
                         select a;
 
             return query.ToList();

@@ -363,7 +363,6 @@ namespace Negocio
                 {
                     DataRow drResultadoRevisionAccionCorrectiva = (from DataRow dataRow in dtResultadoRevisionAccionCorrectiva.AsEnumerable()
                                                                    where dataRow.RowState != DataRowState.Deleted
-                                                                   where dataRow.RowState != DataRowState.Added
                                                                    where dataRow.Field<int>("IdObjResultadoRevision").Equals(pIdObjResultadoRevision) && dataRow.Field<int>("IdObjAccionCorrectiva").Equals(pIdObjAccionCorrectiva)
                                                                    select dataRow).FirstOrDefault();
                     if (drResultadoRevisionAccionCorrectiva == null)
@@ -396,7 +395,6 @@ namespace Negocio
             {
                 DataRow drResultadoRevisionAccionCorrectiva = (from DataRow dataRow in dtResultadoRevisionAccionCorrectiva.AsEnumerable()
                                                                where dataRow.RowState != DataRowState.Deleted
-                                                               where dataRow.RowState != DataRowState.Added
                                                                where dataRow.Field<int>("IdObjResultadoRevision").Equals(pIdObjResultadoRevision) && dataRow.Field<int>("IdObjAccionCorrectiva").Equals(pIdObjAccionCorrectiva)
                                                                select dataRow).FirstOrDefault();
                 if (drResultadoRevisionAccionCorrectiva != null)

@@ -236,6 +236,12 @@ namespace Negocio
                     {
                         // Only the two stock shortages raise an error here. Any other failing
                         // combination leaves without adding anything.
+                        if (idObjPedidoVentaComponentesKit != 0)
+                        {
+                            StockMovilComponenteKitNE oStockMovilComponenteKitNE = new StockMovilComponenteKitNE();
+                            DataTable dt_componentes = oStockMovilComponenteKitNE.GetDataTable();
+                            dt_componentes.RejectChanges();
+                        }
                         if (!hay_stock_componentes && es_kit)
                         {
                             throw new Exception("No hay stock suficiente para uno o mas componentes del kit del material seleccionado: " + pIdObjProducto + Environment.NewLine + "Componentes sin stock: " + componentes_sin_stock);
@@ -324,9 +330,9 @@ namespace Negocio
                                     DataRow dwAccionCorrectiva = dtAccionCorrectiva.Rows.Find(pIdObjAccionCorrectiva);
 
                                     StockMovilNE oStockMovilNE = new StockMovilNE();
-                                    // The size of the delta is checked, so a reduction is also
-                                    // checked against current stock.
-                                    hay_stock = oStockMovilNE.TieneStock(pIdObjProducto, Math.Abs(cantidad));
+                                    // Only an increase is checked against current stock, since a
+                                    // reduction returns stock.
+                                    hay_stock = cantidad < 0 || oStockMovilNE.TieneStock(pIdObjProducto, cantidad);
                                     control_stock = oStockMovilNE.GetControlStock(pIdObjProducto);
 
                                     string componentes_sin_stock_actualizar = "";
@@ -348,9 +354,9 @@ namespace Negocio
                                     if (oStockMovilNE.TieneKit(pIdObjProducto))
                                     {
                                         es_kit = true;
-                                        // Component stock is checked with the full new quantity,
-                                        // not the delta.
-                                        hay_stock_componentes = oStockMovilNE.TieneStockComponentes(pIdObjProducto, ref  componentes_sin_stock, pCantidad, idObjPedidoVentaComponentesKit);
+                                        // Component stock is checked with the delta, not the
+                                        // full new quantity.
+                                        hay_stock_componentes = cantidad < 0 || oStockMovilNE.TieneStockComponentes(pIdObjProducto, ref  componentes_sin_stock, cantidad, idObjPedidoVentaComponentesKit);
                                     }
                                 }
                                 #endregion (FIN) BLO - TIENE STOCK 
@@ -441,11 +447,10 @@ namespace Negocio
                                         if (tipoOrdenTrabajo == 1)
                                         {
                                             // When the product changed, the original product gets
-                                            // a movement with the opposite sign of the new
-                                            // product's movement.
+                                            // its original quantity back.
                                             if (producto_original != pIdObjProducto)
                                             {
-                                                oMovimientosStockNE.AgregarMovimiento(producto_original, (-1 * cantidad), dwAccionCorrectiva.Field<int>("IdObjeto"), dwAccionCorrectiva.Field<string>("Codigo"), 101, pIdMaterial, idSincro, pCantidad, lotes_seleccionados, cantidades_seleccionadas, true, false, idTablaMaterialPrevision, dwAccionCorrectiva.Field<int>("IdObjCentro"), idObjPedidoVentaComponentesKit);
+                                                oMovimientosStockNE.AgregarMovimiento(producto_original, cantidad_original, dwAccionCorrectiva.Field<int>("IdObjeto"), dwAccionCorrectiva.Field<string>("Codigo"), 101, pIdMaterial, idSincro, pCantidad, lotes_seleccionados, cantidades_seleccionadas, true, false, idTablaMaterialPrevision, dwAccionCorrectiva.Field<int>("IdObjCentro"), idObjPedidoVentaComponentesKit);
                                             }
                                             oMovimientosStockNE.AgregarMovimiento(pIdObjProducto, cantidad, dwAccionCorrectiva.Field<int>("IdObjeto"), dwAccionCorrectiva.Field<string>("Codigo"), 101, pIdMaterial, idSincro, pCantidad, lotes_seleccionados, cantidades_seleccionadas, true, false, idTablaMaterialPrevision, dwAccionCorrectiva.Field<int>("IdObjCentro"),idObjPedidoVentaComponentesKit);
                                         }
@@ -453,7 +458,7 @@ namespace Negocio
                                         {
                                             if (producto_original != pIdObjProducto)
                                             {
-                                                oMovimientosStockNE.AgregarMovimiento(producto_original, (-1 * cantidad), dwAccionCorrectiva.Field<int>("IdObjeto"), dwAccionCorrectiva.Field<string>("Codigo"), 102, pIdMaterial, idSincro, pCantidad, lotes_seleccionados, cantidades_seleccionadas, true, false, idTablaMaterialPrevision, dwAccionCorrectiva.Field<int>("IdObjCentro"), idObjPedidoVentaComponentesKit);
+                                                oMovimientosStockNE.AgregarMovimiento(producto_original, cantidad_original, dwAccionCorrectiva.Field<int>("IdObjeto"), dwAccionCorrectiva.Field<string>("Codigo"), 102, pIdMaterial, idSincro, pCantidad, lotes_seleccionados, cantidades_seleccionadas, true, false, idTablaMaterialPrevision, dwAccionCorrectiva.Field<int>("IdObjCentro"), idObjPedidoVentaComponentesKit);
                                             }
                                             oMovimientosStockNE.AgregarMovimiento(pIdObjProducto, cantidad, dwAccionCorrectiva.Field<int>("IdObjeto"), dwAccionCorrectiva.Field<string>("Codigo"), 102, pIdMaterial, idSincro, pCantidad, lotes_seleccionados, cantidades_seleccionadas, true, false, idTablaMaterialPrevision, dwAccionCorrectiva.Field<int>("IdObjCentro"), idObjPedidoVentaComponentesKit);
                                         }

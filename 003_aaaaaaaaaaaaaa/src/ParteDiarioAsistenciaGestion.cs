@@ -138,18 +138,14 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>
-        /// Views are unbound and a full GC is forced to release bitmaps. base.OnDestroy is called
-        /// only when finishing.
+        /// Views are unbound and a full GC is forced to release bitmaps.
         /// </summary>
         protected override void OnDestroy()
         {
             try
             {
                 UIHelper.UnbindDrawables(this.Window.DecorView);
-                if (IsFinishing)
-                {
-                    base.OnDestroy();
-                }
+                base.OnDestroy();
 
                 System.GC.Collect(System.GC.MaxGeneration, GCCollectionMode.Forced);
                 System.GC.GetTotalMemory(true);
@@ -896,14 +892,14 @@ namespace aaaaaaaaaaaaaa
                                 }
 
                                 string sTiempoTotalTrabajo = "";
-                                ParteDiarioAsistenciaGestion.oListPartesTecnico = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(pId, ref sTiempoTotalTrabajo, ParteDiarioAsistenciaGestion.oConfig.SyncroprivoLor == 1);
+                                ParteDiarioAsistenciaGestion.oListPartesTecnico = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(IdParteActual, ref sTiempoTotalTrabajo, ParteDiarioAsistenciaGestion.oConfig.SyncroprivoLor == 1);
                                 adapterTecnico.Clear();
                                 adapterTecnico.ActualizarListaItems(ParteDiarioAsistenciaGestion.oListPartesTecnico);
                                 adapterTecnico.ActualizarLista();
 
                                 ParteDiarioAsistenciaGestion.oListPartesMateriales.Clear();
 
-                                ParteDiarioAsistenciaGestion.oListPartesMateriales = oParteDiarioAsistenciaNE.GetPartesDiarioMateriales(pId);
+                                ParteDiarioAsistenciaGestion.oListPartesMateriales = oParteDiarioAsistenciaNE.GetPartesDiarioMateriales(IdParteActual);
 
                                 ParteDiarioAsistenciaGestion.oAdapterMateriales.ActualizarListaItems(ParteDiarioAsistenciaGestion.oListPartesMateriales);
                                 ParteDiarioAsistenciaGestion.oAdapterMateriales.ActualizarLista();
@@ -923,7 +919,7 @@ namespace aaaaaaaaaaaaaa
                     }
                 };
 
-                if (firma_cliente != null)
+                if (firma_cliente != null && bEditable)
                 {
                     btnQuitarFirmaCliente.Visibility = ViewStates.Visible;
                 }
@@ -978,14 +974,14 @@ namespace aaaaaaaaaaaaaa
                                     adapterMateriales.MostrarIcono2 = true;
 
                                     string sTiempoTotalTrabajo = "";
-                                    ParteDiarioAsistenciaGestion.oListPartesTecnico = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(pId, ref sTiempoTotalTrabajo, ParteDiarioAsistenciaGestion.oConfig.SyncroprivoLor == 1);
+                                    ParteDiarioAsistenciaGestion.oListPartesTecnico = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(IdParteActual, ref sTiempoTotalTrabajo, ParteDiarioAsistenciaGestion.oConfig.SyncroprivoLor == 1);
                                     adapterTecnico.Clear();
                                     adapterTecnico.ActualizarListaItems(ParteDiarioAsistenciaGestion.oListPartesTecnico);
                                     adapterTecnico.ActualizarLista();
 
                                     ParteDiarioAsistenciaGestion.oListPartesMateriales.Clear();
 
-                                    ParteDiarioAsistenciaGestion.oListPartesMateriales = oParteDiarioAsistenciaNE.GetPartesDiarioMateriales(pId);
+                                    ParteDiarioAsistenciaGestion.oListPartesMateriales = oParteDiarioAsistenciaNE.GetPartesDiarioMateriales(IdParteActual);
 
                                     ParteDiarioAsistenciaGestion.oAdapterMateriales.ActualizarListaItems(ParteDiarioAsistenciaGestion.oListPartesMateriales);
                                     ParteDiarioAsistenciaGestion.oAdapterMateriales.ActualizarLista();
@@ -1155,7 +1151,7 @@ namespace aaaaaaaaaaaaaa
                                                         Global.GuardarCambiosLocalesGeneralDirecto(false);
 
                                                         string sTiempoTotalTrabajo = "";
-                                                        ParteDiarioAsistenciaGestion.oListPartesTecnico = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(pId, ref sTiempoTotalTrabajo, ParteDiarioAsistenciaGestion.oConfig.SyncroprivoLor == 1);
+                                                        ParteDiarioAsistenciaGestion.oListPartesTecnico = oParteDiarioAsistenciaNE.GetPartesTrabajoTecnicoDetalle(IdParteActual, ref sTiempoTotalTrabajo, ParteDiarioAsistenciaGestion.oConfig.SyncroprivoLor == 1);
                                                         oAdapterTecnico.ActualizarListaItems(ParteDiarioAsistenciaGestion.oListPartesTecnico);
 
                                                         dialogConfirmacion.Dismiss();
@@ -1355,7 +1351,7 @@ namespace aaaaaaaaaaaaaa
                                                 {
                                                     Global.GuardarCambiosLocalesGeneralDirecto(false);
 
-                                                    oListPartesMateriales = oParteDiarioAsistenciaNE.GetPartesDiarioMateriales(pId);
+                                                    oListPartesMateriales = oParteDiarioAsistenciaNE.GetPartesDiarioMateriales(IdParteActual);
                                                     oAdapterMateriales.ActualizarListaItems(oListPartesMateriales);
 
                                                     dialogConfirmacion.Dismiss();
@@ -2069,6 +2065,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     dtHoraInicio = DateTime.MinValue;
                     dtHoraFin = DateTime.MinValue;
+                    oTipoHorario = null;
                     idParteHorarioActual = 0;
                     drParteHorarioActual = null;
 
@@ -2932,7 +2929,7 @@ namespace aaaaaaaaaaaaaa
                 }
 
                 if (txtConcepto.Text != "") drParteMaterial.SetField<string>("concepto", txtConcepto.Text);
-                if (txtCantidad.Text != "") drParteMaterial.SetField<double>("cantidad", Convert.ToDouble(txtCantidad.Text));
+                if (txtCantidad.Text != "") drParteMaterial.SetField<double>("cantidad", Convert.ToDouble(txtCantidad.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture));
 
                 drParteMaterial.EndEdit();
 

@@ -64,5 +64,21 @@ namespace Tests
             Assert.Contains("[0] " + DateTime.Today.ToString("dd'/'MM'/'yyyy") + " | (1) Juan Perez | 4:00 | Revision anual | No", pantalla);
             Assert.DoesNotContain("<ParteDiarioAsistencia>", Servidor(carpeta));
         }
+
+        [Fact]
+        public void EnUnParteNuevoSeQuitaUnMaterial_ElOtroSigueEnLaLista()
+        {
+            string pantalla = Usar(Con(AbrirRevision, "tap btnPartesAsistencia",
+                "tap imageViewAdd", "type txt_observaciones_dialogparteasistencia Revision anual",
+                "tap btn_addmaterial_dialogparteasistencia", "type txt_concepto_partematerial_dialogparteasistencia Manguera 25 mm",
+                "type txt_cantidad_partematerial_dialogparteasistencia 2", "tap btn_dialogconfirmacion_aceptar",
+                "tap btn_addmaterial_dialogparteasistencia", "type txt_concepto_partematerial_dialogparteasistencia Racor",
+                "type txt_cantidad_partematerial_dialogparteasistencia 4", "tap btn_dialogconfirmacion_aceptar",
+                "tap listaParteDiarioMateriales 0 btnEliminarFila", "tap btn_dialogconfirmacion_aceptar"));
+
+            string lista = Tras(pantalla, "tap btn_dialogconfirmacion_aceptar");
+            Assert.Contains("listaParteDiarioMateriales ListView, 1 rows", lista);
+            Assert.Contains("[0] Manguera 25 mm | 2", lista);
+        }
     }
 }

@@ -133,6 +133,7 @@ namespace Negocio
                         if (pEntrega != null)
                         {
                             pIdObjetoCentro = pEntrega.Field<int>("IdObjCentro");
+                            pIdObjTipoEquipamiento = pEntrega.Field<int>("IdObjTipoEquipamiento");
                             pTipoEquipamiento = oTipoEquipamientoNE.GetByID(pIdObjTipoEquipamiento.ToString(), true);
                             if (pTipoEquipamiento.IdObjTipoEquipamiento_Padre != 0)
                             {

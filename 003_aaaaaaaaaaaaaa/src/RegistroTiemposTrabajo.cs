@@ -84,11 +84,7 @@ namespace aaaaaaaaaaaaaa
             try
             {
                 UIHelper.UnbindDrawables(Window.DecorView);
-                // base.OnDestroy is called only when finishing.
-                if (IsFinishing)
-                {
-                    base.OnDestroy();
-                }
+                base.OnDestroy();
                 GC.Collect(GC.MaxGeneration, GCCollectionMode.Forced);
                 GC.GetTotalMemory(true);
             }

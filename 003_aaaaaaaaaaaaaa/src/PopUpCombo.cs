@@ -32,12 +32,7 @@ namespace aaaaaaaaaaaaaa
         }
         protected override void OnDestroy()
         {
-            // The base teardown runs only when the activity is finishing; the forced collection
-            // below runs either way.
-            if (this.IsFinishing)
-            {
-                base.OnDestroy();
-            }
+            base.OnDestroy();
             
             try
             {

@@ -50,6 +50,24 @@ namespace Tests
         }
 
         [Fact]
+        public void UnEquipoConAnomaliasVinculadoDosVecesAntesDeSubirloLlevaCadaAnomaliaUnaVez()
+        {
+            Assert.Equal("OK", IniciarSesion("tecnico", "1234"));
+            // The anomaly of extinguisher 3 as received from the server, found in revision REV-0001.
+            DataRow anomalia = GestorArchivos.ArchivoDat.Ds.Tables["ResultadoRevisionAnomalia"].Rows.Find(100);
+            anomalia.SetField("CodigoRevision", "REV-0001");
+            anomalia.AcceptChanges();
+            DataRow equipo = GestorArchivos.ArchivoDat.Ds.Tables["EquipamientoGeneral"].Rows.Find(3);
+            AccionCorrectivaNE ne = new AccionCorrectivaNE();
+
+            ne.AgregarEquipo(1, equipo, "", "REV-0001");
+            ne.AgregarEquipo(1, equipo, "", "REV-0001");
+
+            Assert.Single(GestorArchivos.ArchivoDat.Ds.Tables["ResultadoRevisionAccionCorrectiva"].AsEnumerable()
+                .Where(r => r.RowState != DataRowState.Deleted && r.Field<int>("IdObjResultadoRevision") == 100 && r.Field<int>("IdObjAccionCorrectiva") == 1));
+        }
+
+        [Fact]
         public void UnCorrectivoCerradoYFirmadoSeEnviaComoPrecierre()
         {
             Assert.Equal("OK", IniciarSesion("tecnico", "1234"));

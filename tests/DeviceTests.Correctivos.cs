@@ -134,6 +134,13 @@ namespace Tests
             Assert.DoesNotContain("Segundo manometro", quitado);
             Assert.Single(Filas(carpeta, "MaterialPrevisionEntidad"));
             Assert.Equal("Cambio de manometro", Campo(Assert.Single(Filas(carpeta, "AccionCorrectivaMaterial")), "Observaciones"));
+
+            // Another forecast, of the pin, whose units and used line are typed with a point: they are decimals.
+            string punto = UsarEn(carpeta, Con(AbrirCorrectivo, "tap btnTres", "tap btn_inflater_accion_correctiva_materiales_agregar_material", "tap imgCambiarProducto",
+                "type txtdialg_buscar_articulostock Pasa", "pick txtdialg_buscar_articulostock 0", "type txtUnidades 2.5", "tap btnGuardarPrevision",
+                "tap imgAgregarMaterial", "type dialg_cantidad 0.5", "type dia_mat_pr_observaciones Pasador cambiado", "tap dial_act_tec_save"));
+            Assert.Contains("txtUnidades              EditText \"2,50\"", Paso(punto, "tap btnGuardarPrevision"));
+            Assert.Contains("[0] ART-002 Pasador de seguridad | Pasador cambiado | 0,5", Paso(punto, "tap dial_act_tec_save"));
         }
 
         [Fact]

@@ -567,13 +567,13 @@ namespace aaaaaaaaaaaaaa
                                                     double dHorasNormales = 0;
                                                     if (txt_horas.Text.Trim() != "")
                                                     {
-                                                        dHorasNormales = Convert.ToDouble(txt_horas.Text);
+                                                        dHorasNormales = Convert.ToDouble(txt_horas.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
                                                     }
 
                                                     double dHorasExtra = 0;
                                                     if (txt_horas_extra.Text.Trim() != "")
                                                     {
-                                                        dHorasExtra = Convert.ToDouble(txt_horas_extra.Text);
+                                                        dHorasExtra = Convert.ToDouble(txt_horas_extra.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
                                                     }
 
                                                     // An empty date, or one of the placeholder dates

@@ -169,6 +169,10 @@ namespace Tests
             Assert.Equal("1", Campo(tiempo, "IdObjAccionCorrectiva"));
             Assert.Equal("1.5", Campo(tiempo, "horasnormales"));
             Assert.DoesNotContain(tiempos, f => Campo(f, "descripciontrabajo") == "Prueba");
+
+            // Hours typed with a point are decimals.
+            string punto = UsarEn(carpeta, Con(AbrirCorrectivo, "tap btnCuatro", "tap iv_agregar", "type txt_descripcion Ajuste", "type txt_horas 0.5", "tap btn_confirmacion_aceptar"));
+            Assert.Contains("| Ajuste | 0,5 | 0", Paso(punto, "tap btn_confirmacion_aceptar"));
         }
 
         [Fact]

@@ -731,6 +731,7 @@ namespace aaaaaaaaaaaaaa
 
                     dialogBuscar.Dismiss();
                     dialogBuscar = null;
+                    Global.QuitarFijacionRotacion(oActivity);
                 };
 
                 FlatUI.FlatButton btnNuevoMaterial = (FlatUI.FlatButton)dialogBuscar.FindViewById(Resource.Id.btAceptarFind);
@@ -739,6 +740,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     dialogBuscar.Dismiss();
                     dialogBuscar = null;
+                    Global.QuitarFijacionRotacion(oActivity);
                 };
 
                 dialogBuscar.Show();

@@ -40,6 +40,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ConLaPlanificacionDelTecnico_ElAvisoSeListaEnElDiaDeSuFecha()
+        {
+            string carpeta = NuevaCarpeta();
+            string datos = System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "ServidorDatos.xml"));
+            string config = "<IdObjTecnico>1</IdObjTecnico><mostrarrevisionescerradas>0</mostrarrevisionescerradas>";
+            int i = datos.IndexOf(config, StringComparison.Ordinal);
+            Assert.True(i > 0);
+            int plan = datos.IndexOf("<requierePlanificacionTrabajoTecnico>0<", i, StringComparison.Ordinal);
+            datos = datos.Substring(0, plan) + "<requierePlanificacionTrabajoTecnico>1<" + datos.Substring(plan + "<requierePlanificacionTrabajoTecnico>0<".Length);
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(carpeta, "servidor"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(carpeta, "servidor", "ServidorDatos.xml"), datos);
+
+            string pantalla = UsarEn(carpeta, Entrar);
+            Assert.Matches(@"list +ListView, 1 rows\n +\[0\] Aviso AV26-00001 \|", Tras(pantalla, "tap btnEntrar"));
+        }
+
+        [Fact]
         public void LaParadaPideSuTipo_YLlegaAlServidorConLaPosicionDelDispositivo()
         {
             string carpeta = NuevaCarpeta();

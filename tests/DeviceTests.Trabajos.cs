@@ -76,6 +76,7 @@ namespace Tests
             string pantalla = Usar(Con(Entrar,
                 "push Aviso | Revise el extintor del garaje | json={\"IdObjTecnico\":1,\"Operacion\":3,\"MethodType\":1,\"ShowMsgBox\":true}", "wait 1",
                 "push | | json={\"IdObjTecnico\":1,\"Operacion\":3,\"MethodType\":1}", "wait 1",
+                "push | | json={\"IdObjTecnico\":1,\"Operacion\":2,\"TypeEntity\":\"Aviso\",\"ListFilterFields\":[{\"Field\":\"Codigo\",\"FieldValue\":\"AV26-00001\"}]}", "wait 1",
                 "push Trabajos | Tiene trabajos nuevos | json={\"IdObjTecnico\":1,\"Operacion\":3,\"MethodType\":2,\"Method\":\"AvisarNuevosTrabajos\",\"AskToUser\":true}",
                 "wait 1", "tap btnAceptar", "wait 4"));
             Assert.Contains("toast: Revise el extintor del garaje", pantalla);
@@ -83,6 +84,9 @@ namespace Tests
             Assert.Contains("txtMessage               TextView \"Tiene trabajos nuevos\"", pantalla);
             string tras = Tras(pantalla, "tap btnAceptar");
             Assert.Matches("Iniciando sincronización con el servidor[\\s\\S]*toast: La sincronización de las revisiones ha terminado", tras);
+            // The pushed deletion takes the notice out of the device's jobs.
+            Assert.Contains("list                     ListView, 4 rows", Tras(pantalla, "wait 4"));
+            Assert.DoesNotContain("Aviso AV26-00001", Tras(pantalla, "wait 4"));
         }
     }
 }

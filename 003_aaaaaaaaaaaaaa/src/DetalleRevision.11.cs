@@ -32,6 +32,12 @@ namespace aaaaaaaaaaaaaa
     [Activity(Label = "Telrator", ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize, WindowSoftInputMode = SoftInput.AdjustPan)]
     public partial class DetalleRevision : Activity, IDisposable
     {
+        protected override void OnDestroy()
+        {
+            AndroidEnvironment.UnhandledExceptionRaiser -= ExcepcionNoControlada;
+            base.OnDestroy();
+        }
+
         /// <summary>
         /// Evento que se ejecuta al realizar la creacion de la actividad.
         /// </summary>
@@ -55,8 +61,8 @@ namespace aaaaaaaaaaaaaa
                 catch (Exception) { }
 
 
-                // Adding to this static event on every creation adds one more subscription each
-                // time the activity is created.
+                // This static event is subscribed on every creation and unsubscribed in
+                // OnDestroy.
                 AndroidEnvironment.UnhandledExceptionRaiser += ExcepcionNoControlada;
 
 
@@ -622,12 +628,8 @@ namespace aaaaaaaaaaaaaa
                             lstDetalleRevision = FindViewById<ExpandableListView>(Resource.Id.lstDetalleRevision);
                             lstDetalleRevision.SetAdapter(oAdapter);
 
-                            lstDetalleRevision.ItemLongClick += delegate (object sender, AdapterView.ItemLongClickEventArgs e)
-                            {
-                                LongClick(e);
-
-
-                            };
+                            lstDetalleRevision.ItemLongClick -= LstDetalleRevision_ItemLongClick;
+                            lstDetalleRevision.ItemLongClick += LstDetalleRevision_ItemLongClick;
 
                             // Remove then Add records each expanded group exactly once, because
                             // Dictionary.Add throws on a key that already exists.

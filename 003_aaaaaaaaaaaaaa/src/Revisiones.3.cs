@@ -87,9 +87,8 @@ namespace aaaaaaaaaaaaaa
                             {
                                 // With planner scheduling on, the range comes from this
                                 // technician's planner entries linked to document type 100 rather
-                                // than from the revisions. Min and Max throw when no entry
-                                // matches, and Field<int> throws on a DBNull cell. A null table
-                                // keeps the first-row dates.
+                                // than from the revisions. Field<int> throws on a DBNull cell.
+                                // A null table, or no matching entry, keeps the first-row dates.
                                 DataTable dtPlanificacionTrabajoTecnico = oPlanificarTrabajoTecnicoNE.GetDataTable();
                                 if (dtPlanificacionTrabajoTecnico != null)
                                 {
@@ -97,6 +96,7 @@ namespace aaaaaaaaaaaaaa
                                                                            .Where(x => x.Field<int>("IdObjTipoDocumentoVinculado").Equals(100))
                                                                            .Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico))
                                                                            .Select(f => f.Field<DateTime>("fechahorainicio").Date)
+                                                                           .DefaultIfEmpty(minDate)
                                                                            .Min();
 
                                     // The upper bound uses the end time (fechahorafin), so a job
@@ -105,6 +105,7 @@ namespace aaaaaaaaaaaaaa
                                                                            .Where(x => x.Field<int>("IdObjTipoDocumentoVinculado").Equals(100))
                                                                            .Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico))
                                                                            .Select(f => f.Field<DateTime>("fechahorafin").Date)
+                                                                           .DefaultIfEmpty(maxDate)
                                                                            .Max();
                                 }
 

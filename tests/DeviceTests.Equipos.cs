@@ -91,11 +91,15 @@ namespace Tests
         {
             string pantalla = Usar(Con(Zona, "tap imgSearchEquipment", "tap btnAceptarBusqueda", "type txtValorBusqueda EXT-0007",
                 "tap btnAceptarBusqueda", "type txtValorBusqueda EXT-0001", "tap btnAceptarBusqueda", "back",
-                "tap imgSearchEquipment", "tap rbBusquedaCodigoBarras", "tap btnAceptarBusqueda", "scan EXT-0001"));
+                "tap imgSearchEquipment", "tap rbBusquedaCodigoBarras", "tap btnAceptarBusqueda", "scan EXT-0001",
+                "back", "back", "pick lstDetalleRevision 2.0", "wait 1", "menu Leer código", "type EditText EXT-0001", "tap Buscar", "wait 1", "back"));
 
             Assert.Contains("No se encontro el equipo especificado", Tras(pantalla, "type txtValorBusqueda EXT-0007"));
             Assert.Contains("> tap btnAceptarBusqueda\n== DetalleRevisionEquipo", Tras(pantalla, "type txtValorBusqueda EXT-0001"));
             Assert.StartsWith("== DetalleRevisionEquipo", Tras(pantalla, "scan EXT-0001").Split('\n')[1]);
+            // The code read with the reader on the zone opened again opens the extinguisher once: back is the zone's list.
+            Assert.StartsWith("== DetalleRevisionEquipo", Tras(pantalla, "tap Buscar").Split('\n')[1]);
+            Assert.StartsWith("== RevisionEquipos", Tras(pantalla, "back").Split('\n')[1]);
         }
 
         [Fact]

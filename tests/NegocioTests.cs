@@ -51,6 +51,7 @@ namespace Tests
 
             Assert.Equal(new[] { "F3", "F1" }, ne.GetAll("pordefecto = 0", "cod DESC").Select(t => t.Cod));
             Assert.Equal(new[] { "F4", "F3", "F2", "F1" }, ne.GetAllAsync("", "cod DESC").Result.Select(t => t.Cod));
+            Assert.Equal(new[] { "Caducado", "Fuga", "Golpe", "Presión insuficiente" }, ne.GetAllAsync("", "descripcion asc").Result.Select(t => t.Descripcion));
 
             nuevo = ne.GetById("-1");
             Assert.True(ne.Eliminar(ref nuevo));

@@ -764,14 +764,14 @@ namespace aaaaaaaaaaaaaa
                     Negocio.Global.StopClock("Fin DataProvider.UpdateSincroClienteServido()", true);
                     pFechaUltimaSincronizacion = dtFechaUltimaSincronizacion;
                 }
-                // The guard flag is reset here only on the normal path. If the update throws, it
-                // stays set.
+                // The guard flag is reset here and, if the update throws, in the catch.
                 guardando = false;
                 return bResultadoGuardar;
             }
             catch (Exception ex)
             {
                 Consola.WriteLine("Error al guardar " + ex.ToString());
+                guardando = false;
                 throw ex;
             }
             finally

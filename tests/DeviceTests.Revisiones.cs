@@ -35,10 +35,16 @@ namespace Tests
         public void ElTecnicoYElClienteFirmanElCierre_ElServidorLaTienePrecerradaConSusFirmas_YAlReabrirlaVuelveASerEditable()
         {
             string carpeta = NuevaCarpeta();
-            string salida = UsarEn(carpeta, Con(AbrirRevision, Con(Precerrar, "tap list 1 entrar", "wait 1", "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1",
+            // The pressure is rated first and left unsent (back, not imgVolverEquipos): the pre-close's sync sends it.
+            string[] valorarYPrecerrar = Con(Con(Descargar, "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1", "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3",
+                "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 12 bar", "tap oK_BTN", "back", "back"), Precerrar[Descargar.Length..]);
+            string salida = UsarEn(carpeta, Con(AbrirRevision, Con(valorarYPrecerrar, "tap list 1 entrar", "wait 1", "pick lstDetalleRevision 2", "pick lstDetalleRevision 2.0", "wait 1",
                 "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3", "tap lstDetalleRevisionEquipo 3.0 tvValorRevision", "type dialogValorAtributo_txtvalorAtributo 9 bar", "tap oK_BTN",
                 "tap lstDetalleRevisionEquipo 3.0 chkbRevisado", "back", "tap imgVolverEquipos", "wait 3", "hold imgReAbrir", "wait 2", "back", "tap list 1 entrar", "wait 1")));
 
+            // The zone the server took (OK) is no error of the sync.
+            Assert.DoesNotContain("Zona: - Planta baja", Paso(salida, "tap btnDialogAceptar"));
+            Assert.Contains(Filas(carpeta, "ResultadoRevision"), f => Campo(f, "valorrevision") == "12 bar");
             Assert.Contains("btnQuitarFirmaCliente", Paso(salida, "tap imgAcoptarFirma"));
             Assert.StartsWith("== Trabajos", Tras(salida, "tap btnEnviarFirmas").Split('\n', 2)[1]);
             // The signed revision's ratings and corrections can't be changed: its value opens no editor, its result's

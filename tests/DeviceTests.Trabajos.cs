@@ -40,6 +40,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ConLaPlanificacionDelTecnico_ElAvisoSeListaEnElDiaDeSuFecha()
+        {
+            string carpeta = NuevaCarpeta();
+            string datos = System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "ServidorDatos.xml"));
+            string config = "<IdObjTecnico>1</IdObjTecnico><mostrarrevisionescerradas>0</mostrarrevisionescerradas>";
+            int i = datos.IndexOf(config, StringComparison.Ordinal);
+            Assert.True(i > 0);
+            int plan = datos.IndexOf("<requierePlanificacionTrabajoTecnico>0<", i, StringComparison.Ordinal);
+            datos = datos.Substring(0, plan) + "<requierePlanificacionTrabajoTecnico>1<" + datos.Substring(plan + "<requierePlanificacionTrabajoTecnico>0<".Length);
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(carpeta, "servidor"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(carpeta, "servidor", "ServidorDatos.xml"), datos);
+
+            string pantalla = UsarEn(carpeta, Entrar);
+            Assert.Matches(@"list +ListView, 1 rows\n +\[0\] Aviso AV26-00001 \|", Tras(pantalla, "tap btnEntrar"));
+        }
+
+        [Fact]
         public void LaParadaPideSuTipo_YLlegaAlServidorConLaPosicionDelDispositivo()
         {
             string carpeta = NuevaCarpeta();
@@ -59,6 +76,7 @@ namespace Tests
             string pantalla = Usar(Con(Entrar,
                 "push Aviso | Revise el extintor del garaje | json={\"IdObjTecnico\":1,\"Operacion\":3,\"MethodType\":1,\"ShowMsgBox\":true}", "wait 1",
                 "push | | json={\"IdObjTecnico\":1,\"Operacion\":3,\"MethodType\":1}", "wait 1",
+                "push | | json={\"IdObjTecnico\":1,\"Operacion\":2,\"TypeEntity\":\"Aviso\",\"ListFilterFields\":[{\"Field\":\"Codigo\",\"FieldValue\":\"AV26-00001\"}]}", "wait 1",
                 "push Trabajos | Tiene trabajos nuevos | json={\"IdObjTecnico\":1,\"Operacion\":3,\"MethodType\":2,\"Method\":\"AvisarNuevosTrabajos\",\"AskToUser\":true}",
                 "wait 1", "tap btnAceptar", "wait 4"));
             Assert.Contains("toast: Revise el extintor del garaje", pantalla);
@@ -66,6 +84,9 @@ namespace Tests
             Assert.Contains("txtMessage               TextView \"Tiene trabajos nuevos\"", pantalla);
             string tras = Tras(pantalla, "tap btnAceptar");
             Assert.Matches("Iniciando sincronización con el servidor[\\s\\S]*toast: La sincronización de las revisiones ha terminado", tras);
+            // The pushed deletion takes the notice out of the device's jobs.
+            Assert.Contains("list                     ListView, 4 rows", Tras(pantalla, "wait 4"));
+            Assert.DoesNotContain("Aviso AV26-00001", Tras(pantalla, "wait 4"));
         }
     }
 }

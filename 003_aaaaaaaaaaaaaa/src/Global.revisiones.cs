@@ -56,11 +56,23 @@ namespace aaaaaaaaaaaaaa
             return Negocio.Global.CargarDataSetRevision(pRevision, pZona);
         }
 
-        /// <summary>Starts saving the local changes (Negocio saves them in the background) and says it has.</summary>
+        /// <summary>Saves the revision's local changes once any local save already running has ended, and says whether
+        /// they were saved; a Guardar that follows finds no local save running.</summary>
         public static bool GuardarCambiosLocales()
         {
-            Negocio.Global.GuardarCambiosLocales();
-            return true;
+            string mensaje = "";
+            Negocio.Global.WaitProcess();
+            Data.DataService.PermitirGuardar = true;
+            _guardando_local = true;
+            try
+            {
+                return Data.DataService.SaveDataSourceChangesRevision(ref mensaje);
+            }
+            finally
+            {
+                _guardando_local = false;
+                Data.DataService.PermitirGuardar = false;
+            }
         }
 
         /// <summary>Sends the data file's changed tables to the server (a partial sync of those tables); pMensaje gets the sync's answer.</summary>

@@ -61,18 +61,7 @@ namespace aaaaaaaaaaaaaa
         public static bool GuardarCambiosLocales()
         {
             string mensaje = "";
-            Negocio.Global.WaitProcess();
-            Data.DataService.PermitirGuardar = true;
-            _guardando_local = true;
-            try
-            {
-                return Data.DataService.SaveDataSourceChangesRevision(ref mensaje);
-            }
-            finally
-            {
-                _guardando_local = false;
-                Data.DataService.PermitirGuardar = false;
-            }
+            return Negocio.Global.GuardarCambiosLocalesDirecto(ref mensaje);
         }
 
         /// <summary>Sends the data file's changed tables to the server (a partial sync of those tables); pMensaje gets the sync's answer.</summary>

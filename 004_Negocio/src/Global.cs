@@ -283,6 +283,22 @@ namespace Negocio
         }
 
         /// <summary>
+        /// Saves the open revision's changes once any local save already running has ended, and
+        /// says whether they were saved.
+        /// </summary>
+        public static bool GuardarCambiosLocalesDirecto(ref string mensaje)
+        {
+            Global.WaitProcess();
+
+            Data.DataService.PermitirGuardar = true;
+            Global._guardando_local = true;
+            bool guardado = Data.DataService.SaveDataSourceChangesRevision(ref mensaje);
+            Global._guardando_local = false;
+            Data.DataService.PermitirGuardar = false;
+            return guardado;
+        }
+
+        /// <summary>
         /// Saves the open revision's changes in the background. The UI continuation is empty, so
         /// the caller gets no result or message.
         /// </summary>
@@ -296,13 +312,7 @@ namespace Negocio
                 {
                     try
                     {
-                        Global.WaitProcess();
-
-                        Data.DataService.PermitirGuardar = true;
-                        Global._guardando_local = true;
-                        guardado = Data.DataService.SaveDataSourceChangesRevision(ref mensaje);
-                        Global._guardando_local = false;
-                        Data.DataService.PermitirGuardar = false;
+                        guardado = GuardarCambiosLocalesDirecto(ref mensaje);
                     }
                     catch (Exception ex)
                     {

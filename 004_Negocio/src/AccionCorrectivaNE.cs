@@ -222,6 +222,7 @@ namespace Negocio
                     // "ACC" is the prefix used when the centre has no correctivo series and no
                     // default series is found, or when the centre's series id is not in the table.
                     string serie = "ACC";
+                    int idObjSerie = oCentro.idObjSerie_Correctivo;
                     // Asignar el Id de la Serie de Correctivo del centro
                     if (oCentro.idObjSerie_Correctivo != 0)
                     {
@@ -242,6 +243,7 @@ namespace Negocio
                         {
                             serie = drSeriePorDefecto.Field<string>("Codigo");
                             drAccionCorrectiva.SetField("IdObjSerie", drSeriePorDefecto.Field<int>("IdObjeto"));
+                            idObjSerie = drSeriePorDefecto.Field<int>("IdObjeto");
                         }
 
                     }
@@ -253,12 +255,11 @@ namespace Negocio
                     int iNumero = 0;
                     if (dtAccionCorrectiva.Rows.Count > 0)
                     {
-                        // Rows are matched on the centre's idObjSerie_Correctivo, not on the
-                        // IdObjSerie just written to the row, so when the default series was
-                        // chosen the count covers rows whose IdObjSerie equals that centre value.
+                        // Rows are matched on the series chosen above, either the centre's
+                        // correctivo series or the default series.
                         int iCantidadRegistros = dtAccionCorrectiva.Rows.Cast<DataRow>().Where(e => e["FechaRegistro"] != DBNull.Value)
                                                  .Where(ac => ac.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year)
-                                                  && ac.Field<int>("IdObjSerie").Equals(oCentro.idObjSerie_Correctivo)).Select(ac => ac.Field<int>("Numero")).Count();
+                                                  && ac.Field<int>("IdObjSerie").Equals(idObjSerie)).Select(ac => ac.Field<int>("Numero")).Count();
 
                         // Max() throws on an empty sequence, so the rows are counted first and the
                         // maximum is taken only when at least one matches.
@@ -270,7 +271,7 @@ namespace Negocio
                             // reused.
                             iNumero = dtAccionCorrectiva.Rows.Cast<DataRow>().Where(e => e["FechaRegistro"] != DBNull.Value)
                                                 .Where(ac => ac.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year)
-                                                 && ac.Field<int>("IdObjSerie").Equals(oCentro.idObjSerie_Correctivo)).Select(ac => ac.Field<int>("Numero")).Max();
+                                                 && ac.Field<int>("IdObjSerie").Equals(idObjSerie)).Select(ac => ac.Field<int>("Numero")).Max();
                         }
                         else
                             iNumero = 0;

@@ -93,9 +93,8 @@ namespace Negocio
                 {
                     foreach (string strOperadorAux in _operadores)
                     {
-                        // With "<>" present, the first operator that gives exactly two pieces
-                        // wins. Otherwise the loop goes on and the last operator that gives two
-                        // pieces wins. For example, "[R]TEMP>5" gives left "[R]TEMP", operator ">"
+                        // The first operator that gives exactly two pieces wins, with or without
+                        // "<>" present. For example, "[R]TEMP>5" gives left "[R]TEMP", operator ">"
                         // and value "5".
                         if (strExpresion.IndexOf("<>") != -1)
                         {
@@ -121,6 +120,7 @@ namespace Negocio
                                 strOperador = strOperadorAux.Trim();
                                 strValorRegistrar = arlComparaciones[1].Trim().Replace("<", "").Replace(">", "").Trim();
                                 bExisteOperador = false;
+                                break;
                             }
 
                         }
@@ -651,7 +651,7 @@ namespace Negocio
                         string strValorPredifinido = "";
                         string strOperador = "";
                         string strValorRegistrar = "";
-                        // Unlike the condition parser, this stops at the first operator that gives
+                        // Like the condition parser, this stops at the first operator that gives
                         // two pieces. Text without an operator keeps its whole text as the target,
                         // unless it is ABRIR_REG_AVERIAS.
                         foreach (string strOperadorAux in _operadores)
@@ -719,13 +719,13 @@ namespace Negocio
                                             // stores "12.5" in the current culture's format.
                                             case (int)eTipoValores.ListaValores:
                                                 {
-                                                    double dValor = (Convert.ToDouble(pDicValor[strValorPredifinido]) + Convert.ToDouble(strValorRegistrar));
-                                                    pDicAccion[strValorPredifinido] = dValor.ToString();
+                                                    double dValor = (Convert.ToDouble(pDicValor[strValorPredifinido.Replace("[R]", "")]) + Convert.ToDouble(strValorRegistrar));
+                                                    pDicAccion[strValorPredifinido.Replace("[R]", "")] = dValor.ToString();
                                                     break;
                                                 }
-                                            // Expects "<target> + <digit><A|M>" separated by
-                                            // single spaces. Only the first two characters are
-                                            // read, so "12M" adds 1 year. For example, "[R]FV +
+                                            // Expects "<target> + <digits><A|M>" separated by
+                                            // single spaces. The last character is the unit, so
+                                            // "12M" adds 12 months. For example, "[R]FV +
                                             // 6M" adds 6 months.
                                             case (int)eTipoValores.Fecha:
                                                 {
@@ -750,8 +750,8 @@ namespace Negocio
                                                         string valorauxiliar = expresion[1];
                                                         //EXPRESION A REGISTRARSE
                                                         valor2 = expresion[2];
-                                                        caracterTiempo = valor2.ToCharArray()[0].ToString();
-                                                        strTiempo = valor2.ToCharArray()[1].ToString();
+                                                        caracterTiempo = valor2.Substring(0, valor2.Length - 1);
+                                                        strTiempo = valor2.Substring(valor2.Length - 1);
 
 
 
@@ -815,16 +815,16 @@ namespace Negocio
                                         // current value from pDicValor with double.Parse, using
                                         // the current culture, and write to pDicAccion. Dividing
                                         // by zero gives Infinity or NaN and does not throw.
-                                        dValorOperacion = (double.Parse(pDicValor[strValorPredifinido]) - double.Parse(strValorRegistrar));
-                                        pDicAccion[strValorPredifinido] = dValorOperacion.ToString();
+                                        dValorOperacion = (double.Parse(pDicValor[strValorPredifinido.Replace("[R]", "")]) - double.Parse(strValorRegistrar));
+                                        pDicAccion[strValorPredifinido.Replace("[R]", "")] = dValorOperacion.ToString();
                                         break;
                                     case "*":
-                                        dValorOperacion = (double.Parse(pDicValor[strValorPredifinido]) * double.Parse(strValorRegistrar));
-                                        pDicAccion[strValorPredifinido] = dValorOperacion.ToString();
+                                        dValorOperacion = (double.Parse(pDicValor[strValorPredifinido.Replace("[R]", "")]) * double.Parse(strValorRegistrar));
+                                        pDicAccion[strValorPredifinido.Replace("[R]", "")] = dValorOperacion.ToString();
                                         break;
                                     case "/":
-                                        dValorOperacion = (double.Parse(pDicValor[strValorPredifinido]) / double.Parse(strValorRegistrar));
-                                        pDicAccion[strValorPredifinido] = dValorOperacion.ToString();
+                                        dValorOperacion = (double.Parse(pDicValor[strValorPredifinido.Replace("[R]", "")]) / double.Parse(strValorRegistrar));
+                                        pDicAccion[strValorPredifinido.Replace("[R]", "")] = dValorOperacion.ToString();
                                         break;
                                 }
                             }

@@ -10,7 +10,7 @@ namespace Negocio
         public const string ACCION_ABRIR_REG_AVERIAS="ABRIR_REG_AVERIAS";
         public delegate void EjecutarComandoAccion(string pAccion);
         EjecutarComandoAccion _delegadoacciones;
-        string[] _operadores = new string[] { "=", ">", "<", ">=", "<=","+","-","*","/" };
+        string[] _operadores = new string[] { ">=", "<=", "=", ">", "<", "+","-","*","/" };
         private enum eTipoValores
         {
             ListaValores = 0,
@@ -36,6 +36,11 @@ namespace Negocio
             isNum = Double.TryParse(Convert.ToString(Expression), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out retNum);
             return isNum;
         }
+
+        private double ParseInvariante(string pValor)
+        {
+            return Double.Parse(pValor, System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo);
+        }
         private bool VerificarCondicion(AccionValorPredefinidoAtrib pAccionValorPredefinido, string pValorPredifinido, ref Dictionary<string, string>
             pDicAccion)
         {
@@ -54,7 +59,7 @@ namespace Negocio
                     {
                         foreach (string sOperador in _operadores)
                         {
-                            splitOperador = sCondicion.Split(sOperador.ToCharArray());
+                            splitOperador = sCondicion.Split(new string[] { sOperador }, StringSplitOptions.None);
                             if (splitOperador != null)
                             {
                                 if (splitOperador.Length == 2)
@@ -64,7 +69,7 @@ namespace Negocio
                                     Valor = splitOperador[1].Trim();
                                     break;
                                 }
-                                else
+                                else if (splitOperador.Length > 2)
                                 {
                                     throw new Exception("El formato de la expresion de condicion " +Operador+" no es valida");
                                 }
@@ -86,7 +91,7 @@ namespace Negocio
                                 case ">":
                                     if (IsNumeric(pValReal))
                                     {
-                                        if (Double.Parse(pValReal) > Double.Parse(Valor))
+                                        if (ParseInvariante(pValReal) > ParseInvariante(Valor))
                                         {
                                             ConResul = ConResul + 1;
                                         }
@@ -99,7 +104,7 @@ namespace Negocio
                                 case ">=":
                                     if (IsNumeric(pValReal))
                                     {
-                                        if (Double.Parse(pValReal) >= Double.Parse(Valor))
+                                        if (ParseInvariante(pValReal) >= ParseInvariante(Valor))
                                         {
                                             ConResul = ConResul + 1;
                                         }
@@ -112,7 +117,7 @@ namespace Negocio
                                 case "<=":
                                     if (IsNumeric(pValReal))
                                     {
-                                        if (Double.Parse(pValReal) <= Double.Parse(Valor))
+                                        if (ParseInvariante(pValReal) <= ParseInvariante(Valor))
                                         {
                                             ConResul = ConResul + 1;
                                         }
@@ -125,7 +130,7 @@ namespace Negocio
                                 case "<":
                                     if (IsNumeric(pValReal))
                                     {
-                                        if (Double.Parse(pValReal) < Double.Parse(Valor))
+                                        if (ParseInvariante(pValReal) < ParseInvariante(Valor))
                                         {
                                             ConResul = ConResul + 1;
                                         }
@@ -138,7 +143,7 @@ namespace Negocio
                                 case "=":
                                     if (IsNumeric(pValReal))
                                     {
-                                        if (Double.Parse(pValReal) == Double.Parse(Valor))
+                                        if (ParseInvariante(pValReal) == ParseInvariante(Valor))
                                         {
                                             ConResul = ConResul + 1;
                                         }
@@ -205,7 +210,7 @@ namespace Negocio
                         string Valor = "";
                         foreach (string sOperador in _operadores)
                         {
-                            splitOperador = sExpresion.Split(sOperador.ToCharArray());
+                            splitOperador = sExpresion.Split(new string[] { sOperador }, StringSplitOptions.None);
                             if (splitOperador != null)
                             {
                                 if (splitOperador.Length == 2)
@@ -236,7 +241,8 @@ namespace Negocio
                             }
                             else
                             {
-                                if (IsNumeric(Valor.Trim().Replace("Años","")))
+                                Valor = Valor.Trim().Replace("Años","");
+                                if (IsNumeric(Valor))
                                 {
                                     switch (Operador)
                                     {

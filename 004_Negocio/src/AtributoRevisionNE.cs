@@ -196,6 +196,8 @@ namespace Negocio
                     // For example, ids 3, 7 and 12 give "IdObjeto IN (3, 7, 12)". The ids may
                     // repeat when an attribute has several results in the revision.
                     string ids = string.Join(", ", resultadosRevisionPorRevision);
+                    if (ids == "")
+                        return new List<AtributoRevision>();
                     if (string.IsNullOrEmpty(strFiltro))
                     {
                         strFiltro = "IdObjeto IN (" + ids + ")";
@@ -243,17 +245,17 @@ namespace Negocio
             try
             {
                 DataTable dtResultadoRevision = oResultadoRevisionNE.GetDataTable();
-                // Rows in state Added are excluded as well as Deleted ones. Only results that were
-                // already loaded or accepted count, not results created since the last
-                // AcceptChanges.
+                // Deleted rows are excluded. Results created since the last AcceptChanges count
+                // too, such as those of an equipment just added (AgregarEquipo).
                 string[] ids =(from dataRow in dtResultadoRevision.AsEnumerable()
                                                                               where dataRow.RowState != DataRowState.Deleted
-                                                                              where dataRow.RowState !=DataRowState.Added
                                                                               where dataRow.Field<int>("IdObjEquipamiento").Equals(pIdEquipamiento) && dataRow.Field<int>("IdObjRevision").Equals(pIdRevision)
                                                                               select dataRow.Field<int>("IdObjAtributoRevision").ToString()).ToArray();
                 // The ids are joined without spaces, e.g. 3,7,12 becomes "IdObjeto in (3,7,12)".
-                // When no result matches, the filter stays empty.
+                // When no result matches, an empty list is returned.
                 string strFiltro = string.Join(",", ids);
+                if (ids.Length == 0)
+                    return new List<AtributoRevision>();
                 if (!string.IsNullOrEmpty(strFiltro))
                 {
                     strFiltro = "IdObjeto in (" + strFiltro + ")";
@@ -616,7 +618,7 @@ namespace Negocio
                     // row of the equipment type is given this revision id, overwriting any id it
                     // already had. This changes the in-memory dataset as a side effect of a count,
                     // so later queries for the same revision find those rows.
-                    List<DataRow> listaAtributosTipoRevision = (from atr in dtAtributoTipoRevision.AsEnumerable() where atr.Field<int>("IdObjTipoEquipamiento").Equals(idTipoEquipamiento) select atr).ToList();
+                    List<DataRow> listaAtributosTipoRevision = (from atr in dtAtributoTipoRevision.AsEnumerable() where atr.RowState != DataRowState.Deleted where atr.Field<int>("IdObjTipoEquipamiento").Equals(idTipoEquipamiento) select atr).ToList();
                     foreach (DataRow dr in listaAtributosTipoRevision)
                     {
                         dr.SetField<int>("IdObjRevision", idRevision);
@@ -716,7 +718,7 @@ namespace Negocio
                     // the equipment type is stamped with this revision id, overwriting any earlier
                     // value. This alters the in-memory table during a read, so later calls for the
                     // same revision find the rows directly.
-                    List<DataRow> listaAtributosTipoRevision = (from atr in dtAtributoTipoRevision.AsEnumerable() where atr.Field<int>("IdObjTipoEquipamiento").Equals(idTipoEquipamiento) select atr).ToList();
+                    List<DataRow> listaAtributosTipoRevision = (from atr in dtAtributoTipoRevision.AsEnumerable() where atr.RowState != DataRowState.Deleted where atr.Field<int>("IdObjTipoEquipamiento").Equals(idTipoEquipamiento) select atr).ToList();
                     foreach (DataRow dr in listaAtributosTipoRevision)
                     {
                         dr.SetField<int>("IdObjRevision", idRevision);

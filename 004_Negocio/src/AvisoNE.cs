@@ -99,6 +99,7 @@ namespace Negocio
                         // "ACC" is the prefix kept when neither the centre's series nor a
                         // predefined notice series yields a code.
                         string sCodigoDetectado = "ACC";
+                        int idSerieAsignada = oCentro.idObjSerie_Correctivo;
 
                         //primero chequeo que esta en el centro
                         if (oCentro.idObjSerie_Correctivo != 0)//si tiene definido correctivo
@@ -121,6 +122,7 @@ namespace Negocio
                             {
                                 sCodigoDetectado = filters.FirstOrDefault().Field<string>("Codigo");
                                 drAviso.SetField<int>("IdObjSerie", filters.FirstOrDefault().Field<int>("IdObjeto"));
+                                idSerieAsignada = filters.FirstOrDefault().Field<int>("IdObjeto");
                             }
                         }
 
@@ -129,16 +131,16 @@ namespace Negocio
                         if (dtAviso.Rows.Count > 0)
                         {
                             // Counts notices registered in the same calendar year whose IdObjSerie
-                            // equals the centre's corrective series id. Rows with a null
-                            // FechaRegistro are skipped. The count is needed because Max throws on
-                            // an empty sequence.
-                            int cant = dtAviso.AsEnumerable().Where(e => e["FechaRegistro"] != DBNull.Value).Cast<DataRow>().Where(ac => ac.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && ac.Field<int>("IdObjSerie").Equals(oCentro.idObjSerie_Correctivo)).Select(ac => ac.Field<int>("Numero")).Count();
+                            // equals the series assigned to this notice. Deleted rows and rows with
+                            // a null FechaRegistro are skipped. The count is needed because Max
+                            // throws on an empty sequence.
+                            int cant = dtAviso.AsEnumerable().Where(e => e.RowState != DataRowState.Deleted && e["FechaRegistro"] != DBNull.Value).Cast<DataRow>().Where(ac => ac.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && ac.Field<int>("IdObjSerie").Equals(idSerieAsignada)).Select(ac => ac.Field<int>("Numero")).Count();
                             if (cant > 0)
                             {
                                 // The highest number already used in that year and series. The new
                                 // number is one above it, so gaps left by removed notices are not
                                 // reused.
-                                secuenciaNew = dtAviso.AsEnumerable().Where(e => e["FechaRegistro"] != DBNull.Value).Cast<DataRow>().Where(ac => ac.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && ac.Field<int>("IdObjSerie").Equals(oCentro.idObjSerie_Correctivo)).Select(ac => ac.Field<int>("Numero")).Max();
+                                secuenciaNew = dtAviso.AsEnumerable().Where(e => e.RowState != DataRowState.Deleted && e["FechaRegistro"] != DBNull.Value).Cast<DataRow>().Where(ac => ac.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && ac.Field<int>("IdObjSerie").Equals(idSerieAsignada)).Select(ac => ac.Field<int>("Numero")).Max();
                             }
                             else
                             {

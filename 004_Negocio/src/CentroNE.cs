@@ -194,11 +194,12 @@ namespace Negocio
                 List<Entidades.Centro> listaCentros = null;
 
                 List<Entidades.Centro> oListCentroAux = new List<Entidades.Centro>();
+                Entidades.Centro[] oArrayCentros = new Entidades.Centro[dr.Length];
                 try
                 {
-                    // Rows are mapped concurrently, so the result list order is not the order
-                    // given by pOrden. A row that fails to map is logged and left out.
-                    Parallel.ForEach(dr.AsEnumerable().AsParallel().AsOrdered(), oFila =>
+                    // Rows are mapped concurrently, each into its own slot, so the result list
+                    // keeps the order given by pOrden. A row that fails to map is logged and left out.
+                    Parallel.ForEach(dr, (oFila, estadoBucle, indice) =>
                     {
                         try
                         {
@@ -250,18 +251,15 @@ namespace Negocio
                             {
                                 oCentro.IdObjEmpresa = oFila.Field<Int32>("IdObjEmpresa");
                             }
-                            // List<T> is not thread-safe, so adds from the parallel workers are
-                            // serialised on the list itself.
-                            lock (oListCentroAux)
-                            {
-                                oListCentroAux.Add(oCentro);
-                            }
+                            // Each parallel worker writes only the slot of its own row.
+                            oArrayCentros[indice] = oCentro;
                         }
                         catch (Exception excp)
                         {
                             Consola.WriteLine(excp.Message);
                         }
                     });
+                    oListCentroAux.AddRange(oArrayCentros);
                     listaCentros = oListCentroAux;
                     List<Centro> listFilter = new List<Entidades.Centro>();
                     foreach (Centro centro in listaCentros)
@@ -391,9 +389,9 @@ namespace Negocio
             }
             catch (Exception exc)
             {
-                // This exact message, the null-key text of dictionary lookups, is mapped to the
-                // "ErrorCentro" error; others are rethrown.
-                if (exc.Message == "Value cannot be null.\nParameter name: key")
+                // A null key in a dictionary lookup is mapped to the "ErrorCentro" error; others
+                // are rethrown.
+                if (exc is ArgumentNullException && ((ArgumentNullException)exc).ParamName == "key")
                 {
                     throw new Exception("ErrorCentro");
                 }
@@ -681,6 +679,7 @@ namespace Negocio
                         lstHorarios.Add(drFila);
                         // Rows are accepted so they carry no pending changes.
                         drFila.AcceptChanges();
+                        i++;
                     }
 
                 }

@@ -57,14 +57,14 @@ namespace Negocio
         }
 
         /// <summary>
-        /// The intTop argument is ignored here and zero is always passed, so the synchronous list
-        /// is never limited, unlike the async overload.
+        /// The intTop argument is passed through, so the synchronous list is limited the same way
+        /// as the async overload.
         /// </summary>
         public override List<Cliente> GetAll(string pFiltro, string pOrden, int intTop = 0)
         {
             try
             {
-                List<Cliente> objArray = base.GetAll(pFiltro, pOrden, 0);
+                List<Cliente> objArray = base.GetAll(pFiltro, pOrden, intTop);
                 return objArray;
             }
             catch (Exception ex)

@@ -743,8 +743,10 @@ public class DataProvider
                                             }
                                         }
                                     }
-                                    if (!tecNE.ValidarUsuario(strUser, strPass))
+                                    if (!tecNE.ValidarUsuario(pUsuario, pPass))
                                     {
+                                        strUser = pUsuario;
+                                        strPass = pPass;
                                         strMensaje = "Hubo un problema para acceder al origen local de datos. Reinicie la aplicacion";
                                         Data.DataService.AbrirModoOffLineGeneral();
                                         break;
@@ -1046,8 +1048,10 @@ public class DataProvider
                                                     }
                                                 }
                                             }
-                                            if (!tecNE.ValidarUsuario(strUser, strPass))
+                                            if (!tecNE.ValidarUsuario(pUsuario, pPass))
                                             {
+                                                strUser = pUsuario;
+                                                strPass = pPass;
                                                 Negocio.Global.StopClock("Fin ValidarUsuario", true);
                                                 strMensaje = "Hubo un problema para acceder al origen local de datos. Reinicie la aplicacion";
                                                 Data.DataService.AbrirModoOffLineGeneral();
@@ -2334,7 +2338,10 @@ public class DataProvider
                             {
                                 dsACachear = SyncroServiceCliente.oDiccionarioEnvios[strIDSincro];
                                 DataSet dsEnvios = SyncroServiceCliente.oDiccionarioEnvios[strIDSincro];
-                                ComporobarSincronizacionParcial(dsCambiosServidor, ref dsEnvios);
+                                if (dsCambiosServidor != null)
+                                {
+                                    ComporobarSincronizacionParcial(dsCambiosServidor, ref dsEnvios);
+                                }
                                 if (dsEnvios != null)
                                 {
                                     SyncroServiceCliente.oDiccionarioEnvios.Remove(strIDSincro);
@@ -2397,12 +2404,6 @@ public class DataProvider
                                 {
                                     GestorArchivos.GuardarArchivoCambiosGeneral(0, true);
                                     Negocio.Global.StopClock("Fin GestorArchivos.GuardarArchivoCambiosGeneral", true);
-                                    try
-                                    {
-                                        System.Threading.Monitor.Exit(LOCKSincro);
-                                    }
-                                    catch (Exception ex)
-                                    { }
                                     if (pPorc > 0 && (dsCambiosServidor != null))
                                     {
                                         if (!pSincroCompleta)
@@ -3042,6 +3043,7 @@ public class DataProvider
                                             }
                                             if (dicZonas.ContainsKey(pCodigoRevision))
                                             {
+                                                dicZonas[pCodigoRevision].AddRange(lstZonas0AEnviar.Where(z => !dicZonas[pCodigoRevision].Any(e => e.IdObjeto == z.IdObjeto)).ToList());
                                                 lstZonas0AEnviar = dicZonas[pCodigoRevision];
                                             }
                                             else
@@ -3115,6 +3117,7 @@ public class DataProvider
                                             }
                                             if (dicZonas.ContainsKey(pCodigoRevision))
                                             {
+                                                dicZonas[pCodigoRevision].AddRange(lstZonas0AEnviar.Where(z => !dicZonas[pCodigoRevision].Any(e => e.IdObjeto == z.IdObjeto)).ToList());
                                                 lstZonas0AEnviar = dicZonas[pCodigoRevision];
                                             }
                                             else
@@ -3188,6 +3191,7 @@ public class DataProvider
                                                 }
                                                 if (dicZonas.ContainsKey(pCodigoRevision))
                                                 {
+                                                    dicZonas[pCodigoRevision].AddRange(lstZonas0AEnviar.Where(z => !dicZonas[pCodigoRevision].Any(e => e.IdObjeto == z.IdObjeto)).ToList());
                                                     lstZonas0AEnviar = dicZonas[pCodigoRevision];
                                                 }
                                                 else
@@ -3260,6 +3264,7 @@ public class DataProvider
                                             }
                                             if (dicZonas.ContainsKey(pCodigoRevision))
                                             {
+                                                dicZonas[pCodigoRevision].AddRange(lstZonas0AEnviar.Where(z => !dicZonas[pCodigoRevision].Any(e => e.IdObjeto == z.IdObjeto)).ToList());
                                                 lstZonas0AEnviar = dicZonas[pCodigoRevision];
                                             }
                                             else

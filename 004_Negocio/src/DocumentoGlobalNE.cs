@@ -110,14 +110,13 @@ namespace Negocio
         }
 
         /// <summary>
-        /// The intTop argument is ignored and 0 is always passed, while GetAllAsync does pass
-        /// intTop through.
+        /// The intTop argument is passed through, as GetAllAsync does.
         /// </summary>
         public override List<DocumentoGlobal> GetAll(string pFiltro, string pOrden, int intTop = 0)
         {
             try
             {
-                return base.GetAll(pFiltro, pOrden, 0);
+                return base.GetAll(pFiltro, pOrden, intTop);
             }catch(Exception ex)
             {
                 throw ex;

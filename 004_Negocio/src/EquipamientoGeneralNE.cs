@@ -265,7 +265,7 @@ namespace Negocio
                             // This covers an item whose last movement put it in the requested
                             // warehouse at the same centre the equipment row belongs to, and not
                             // in the workshop.
-                            if (IdObjCentro==idCentroEquipo && IdObjAlmacen==idAlmacen && EnTaller == 0)
+                            else if (IdObjCentro==idCentroEquipo && IdObjAlmacen==idAlmacen && EnTaller == 0)
                             {
                                 Equipamiento.SetDataRow(dr);
                                 listadoEquipamientoGeneral.Add(Equipamiento);

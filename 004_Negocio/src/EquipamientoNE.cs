@@ -1221,13 +1221,13 @@ namespace Negocio
                     {
                         try
                         {
-                            drEquipamiento = dtEquipamiento.Select(strWhere
+                            drEquipamiento = dtEquipamiento.Select("(" + strWhere + ")"
                                                                     + " AND IdObjTipoEquipamiento IN (" + pTipoEquipamientos + ") AND IdObjCentro="
                                                                     + pIdCentro.ToString());
                         }
                         catch (Exception)
                         {
-                            drEquipamiento = dtEquipamiento.Select(strWhere2
+                            drEquipamiento = dtEquipamiento.Select("(" + strWhere2 + ")"
                                                             + " AND IdObjTipoEquipamiento IN (" + pTipoEquipamientos + ") AND IdObjCentro="
                                                             + pIdCentro.ToString());
 
@@ -1237,7 +1237,7 @@ namespace Negocio
                     else
                     {
                         // A value without % goes straight to exact equality.
-                        drEquipamiento = dtEquipamiento.Select(strWhere2
+                        drEquipamiento = dtEquipamiento.Select("(" + strWhere2 + ")"
                                                                 + " AND IdObjTipoEquipamiento IN (" + pTipoEquipamientos + ") AND IdObjCentro="
                                                                 + pIdCentro.ToString());
 
@@ -2296,6 +2296,7 @@ namespace Negocio
                 pDicRevisiones = dic_grupo_revicion_Actualizado;
 
 
+                IEnumerable<DataRow> qSinOrden = q;
                 // The query runs lazily, so the tables are read when the foreach below walks it.
                 if (pOrden == (int)eOrden.Ascendente)
                 {
@@ -2344,7 +2345,7 @@ namespace Negocio
                 catch
                 {
 
-                    foreach (DataRow dtEquipo in q)
+                    foreach (DataRow dtEquipo in qSinOrden)
                     {
                         int idObjEq = dtEquipo.Field<int>("IdObjeto");
                         if (pCrearListaEquipos)

@@ -191,7 +191,7 @@ namespace Negocio
 
         /// <summary>
         /// Writes IdObjSerie, Numero and Codigo into drGasto and also returns the code. Call it
-        /// before the row is added to the table, because Added rows are left out of the numbering.
+        /// before the row is added to the table, so the row is not counted in its own numbering.
         /// </summary>
         public String GenerarCodigoSiguiente(ref System.Data.DataRow drGasto, int idTipoGasto, DateTime pFechaRegistro)
         {
@@ -233,11 +233,11 @@ namespace Negocio
 
                 if ((dtGastoActividad.Rows.Count > 0))
                 {
-                    // Counts only unchanged or modified rows from the same year and series that
-                    // have a date; Added rows are skipped, so gastos created in this session do
-                    // not raise the next number.
+                    // Counts non-deleted rows from the same year and series that have a date;
+                    // Added rows are included, so gastos created in this session raise the next
+                    // number.
                     int anosRegistrados = dtGastoActividad.AsEnumerable()
-                    .Where(e => !e.RowState.Equals(DataRowState.Deleted) && !e.RowState.Equals(DataRowState.Added))
+                    .Where(e => !e.RowState.Equals(DataRowState.Deleted))
                     .Where(e => !e["FechaRegistro"].Equals(DBNull.Value)).Cast<DataRow>()
                     .Where(ac => ac.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && ac.Field<int>("IdObjSerie").Equals(IdSerieTipoGasto))
                     .Select(ac => ac.Field<int>("Numero"))
@@ -249,7 +249,7 @@ namespace Negocio
                         // Max is only reached after the count above is positive, so it never runs
                         // on an empty sequence, which would throw.
                         iNumero = dtGastoActividad.AsEnumerable()
-                           .Where(e => !e.RowState.Equals(DataRowState.Deleted) && !e.RowState.Equals(DataRowState.Added))
+                           .Where(e => !e.RowState.Equals(DataRowState.Deleted))
                            .Where(e => !e["FechaRegistro"].Equals(DBNull.Value)).Cast<DataRow>()
                            .Where(ac => ac.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && ac.Field<int>("IdObjSerie").Equals(IdSerieTipoGasto))
                            .Select(ac => ac.Field<int>("Numero")).Max();

@@ -23,7 +23,7 @@ namespace Negocio
             try
             {
                 Entidades.IntervencionPlanificadaTecnico obj = base.GetByID(strId);
-                if (completo)
+                if (completo && obj != null)
                 {
                     obj.Centro = oCentroNE.GetByID(obj.IdObjCentro.ToString());
                     obj.Incidencias = GetIncidencias(obj.IdObjeto);

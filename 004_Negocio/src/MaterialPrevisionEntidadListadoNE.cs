@@ -446,14 +446,14 @@ namespace Negocio
                     if (lstMaterialPrevisionEntidadListado.Count > 0)
                     {
                         MaterialPrevisionEntidadListado oMaterialPrevisionEntidadPrevision = lstMaterialPrevisionEntidadListado[0];
-                        double totalEquipos = this.GetTotalPrevistoEquiposPreventivo(oMaterialPrevisionEntidadPrevision.CodigoTrabajo, oMaterialPrevisionEntidadPrevision.IdObjProducto);
+                        double totalEquipos = pTipo == (int)GestorArchivos.EstadosAccCorrectiva.TipoTrabajoPreventivo ? this.GetTotalPrevistoEquiposPreventivo(oMaterialPrevisionEntidadPrevision.CodigoTrabajo, oMaterialPrevisionEntidadPrevision.IdObjProducto) : 0;
                         // The listing's forecast is the new general quantity plus the equipment
                         // totals. For example, 5 general plus equipment rows of 2 and 3 gives 10.
                         oMaterialPrevisionEntidadPrevision.UnidadesPrevistas = pCantidad + totalEquipos;
                         bolRes = this.Guardar(ref oMaterialPrevisionEntidadPrevision, false, false);
-                        // The general total is read back after saving, so pTotal reflects what was
-                        // actually stored.
-                        double totalGeneral = this.GetTotalPrevistoGeneralPreventivo(oMaterialPrevisionEntidadPrevision.CodigoTrabajo, oMaterialPrevisionEntidadPrevision.IdObjProducto);
+                        // For preventive work the general total is read back after saving, so pTotal
+                        // reflects what was actually stored; for corrective work it is the quantity saved.
+                        double totalGeneral = pTipo == (int)GestorArchivos.EstadosAccCorrectiva.TipoTrabajoPreventivo ? this.GetTotalPrevistoGeneralPreventivo(oMaterialPrevisionEntidadPrevision.CodigoTrabajo, oMaterialPrevisionEntidadPrevision.IdObjProducto) : pCantidad;
                         if (bolRes)
                         {
                             pTotal = totalGeneral + totalEquipos;
@@ -513,11 +513,10 @@ namespace Negocio
                                 return "No se pudo guardar la prevision para el material seleccionado";
                             }
 
-                            // These totals are looked up by pCodigoTrabajo, which for corrective
-                            // work is the numeric action id and not a revision code. In that case
-                            // both totals match only revision rows that have that code.
-                            double totalEquipos = this.GetTotalPrevistoEquiposPreventivo(pCodigoTrabajo, oMaterialEntidadPrevision.IdObjProducto);
-                            double totalGeneral = this.GetTotalPrevistoGeneralPreventivo(pCodigoTrabajo, oMaterialEntidadPrevision.IdObjProducto);
+                            // These totals are looked up by pCodigoTrabajo only for preventive
+                            // work. For corrective work the total is the quantity just saved.
+                            double totalEquipos = pTipo == (int)GestorArchivos.EstadosAccCorrectiva.TipoTrabajoPreventivo ? this.GetTotalPrevistoEquiposPreventivo(pCodigoTrabajo, oMaterialEntidadPrevision.IdObjProducto) : 0;
+                            double totalGeneral = pTipo == (int)GestorArchivos.EstadosAccCorrectiva.TipoTrabajoPreventivo ? this.GetTotalPrevistoGeneralPreventivo(pCodigoTrabajo, oMaterialEntidadPrevision.IdObjProducto) : pCantidad;
                             if (bolRes)
                             {
                                 pTotal = totalGeneral + totalEquipos;
@@ -532,8 +531,8 @@ namespace Negocio
                             oMaterialEntidadPrevision.UnidadesPrevistas = pCantidad;
 
                             bolRes = this.Guardar(ref oMaterialEntidadPrevision, false, false);
-                            double totalEquipos = this.GetTotalPrevistoEquiposPreventivo(pCodigoTrabajo, oMaterialEntidadPrevision.IdObjProducto);
-                            double totalGeneral = this.GetTotalPrevistoGeneralPreventivo(pCodigoTrabajo, oMaterialEntidadPrevision.IdObjProducto);
+                            double totalEquipos = pTipo == (int)GestorArchivos.EstadosAccCorrectiva.TipoTrabajoPreventivo ? this.GetTotalPrevistoEquiposPreventivo(pCodigoTrabajo, oMaterialEntidadPrevision.IdObjProducto) : 0;
+                            double totalGeneral = pTipo == (int)GestorArchivos.EstadosAccCorrectiva.TipoTrabajoPreventivo ? this.GetTotalPrevistoGeneralPreventivo(pCodigoTrabajo, oMaterialEntidadPrevision.IdObjProducto) : pCantidad;
                             if (bolRes)
                             {
                                 pTotal = totalGeneral + totalEquipos;

@@ -97,7 +97,7 @@ namespace Negocio
                             else
                                 cantidadArt = detalle.Field<double>("CantComponenteKit");
 
-                            AgregarMovimiento(detalle.Field<string>("CodigoArticulo"), cantidadArt * cantidad, IdDocumento, pCodigoDocumento, TipoDocumento, pIdMaterialTelrator, pIdSincroMaterial, pCantidadLineaDocumento, pLotesNs, cantidades, editando, false, idMaterialPrevision,pIdCentro,0,true);
+                            AgregarMovimiento(detalle.Field<string>("CodigoArticulo"), cantidadArt * cantidad, IdDocumento, pCodigoDocumento, TipoDocumento, pIdMaterialTelrator, pIdSincroMaterial, pCantidadLineaDocumento, pLotesNs, cantidades, editando, eliminado, idMaterialPrevision,pIdCentro,0,true);
                         }
 
                     }

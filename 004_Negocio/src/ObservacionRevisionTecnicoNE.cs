@@ -9,7 +9,7 @@ namespace Negocio
         public override List<ObservacionRevisionTecnico> GetAll(string filtro = "", string orden = "", int intTop = 0)
         {
             TecnicoNE oTecnicoNE = new TecnicoNE();
-            List<ObservacionRevisionTecnico> l = base.GetAll(filtro, orden);
+            List<ObservacionRevisionTecnico> l = base.GetAll(filtro, orden, intTop);
             foreach (ObservacionRevisionTecnico rev in l)
             {
                 Tecnico oTecnico = oTecnicoNE.GetByID(rev.IdObjTecnico.ToString());

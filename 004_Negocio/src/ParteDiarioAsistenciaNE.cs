@@ -105,7 +105,7 @@ namespace Negocio
         {                        
             RefreshDataSource();
 
-            List<DataRow> resultado = dtParteDiarioAsistencia.Select()
+            List<DataRow> resultado = dtParteDiarioAsistencia.Select(filtro)
                   .AsEnumerable()
                   .Where(x => x.RowState != DataRowState.Deleted)
                   .Where(x => x.RowState != DataRowState.Detached)

@@ -368,10 +368,10 @@ namespace Negocio
 
                                     if (dtList.Count > 0)
                                     {
-                                        // Only the first row that survived the filter decides the
-                                        // type, so every corrective action in the list is looked
-                                        // up as 101 when that row's tipoOrdenTrabajo is 1, and as
-                                        // 102 otherwise. If nothing survives, the type stays 0 and
+                                        // The first row that survived the filter sets the type
+                                        // here as 101 when its tipoOrdenTrabajo is 1, and as 102
+                                        // otherwise; the loop below picks each corrective action's
+                                        // type from its own row. If nothing survives, the type stays 0 and
                                         // the loop below has no rows to check anyway.
                                         int intTipoOrdenTrabajo = (int)dtList[0]["tipoOrdenTrabajo"];
                                         if (intTipoOrdenTrabajo == 1)
@@ -507,12 +507,15 @@ namespace Negocio
                                 // are ignored), and links to this document's type and code. Any
                                 // one matching slot is enough; rows whose type never got set use 0
                                 // here and match only slots stored with type 0.
+                                int intTipoFila = intTipoEntidad;
+                                if (fila.Table.TableName == "AccionCorrectiva")
+                                    intTipoFila = (int)oFila["tipoOrdenTrabajo"] == 1 ? 101 : 102;
                                 var oPlanificacionTrabajoTecnico = dtPlanificacionTrabajoTecnico.AsEnumerable().Where(p =>
                                 {
                                     if (p.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico))
                                         if (p.Field<DateTime>("fechahorainicio").Date >= pFechaDesde.Date)
                                             if (p.Field<DateTime>("fechahorafin").Date <= pFechaHasta.Date)
-                                                if (p.Field<int>("IdObjTipoDocumentoVinculado").Equals(intTipoEntidad))
+                                                if (p.Field<int>("IdObjTipoDocumentoVinculado").Equals(intTipoFila))
                                                     return p.Field<string>("CodigoDocumentoVinculado").Equals(oFila.Field<string>("codigo"));
                                     return false;
                                 }).FirstOrDefault();

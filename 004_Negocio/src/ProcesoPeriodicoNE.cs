@@ -99,6 +99,10 @@ namespace Negocio
                             return false;
                         }
                     }
+                    else
+                    {
+                        return false;
+                    }
                     return dtFecha < pFechaRevision;
                 }
                 else

@@ -56,9 +56,9 @@ namespace Negocio {
             try {
                 string cadenaProg = "";
                 RevisionNE oRevisionNE = new RevisionNE();
-                // This compares FechaPrevista with the date's default ToString text, not the short
-                // form used in GetTiposEquipamientosProgramacionesCentro.
-                List<Revision> lstRevision = oRevisionNE.GetAll("FechaPrevista='" + pFechaPrevista.ToString() + "'");
+                // This compares FechaPrevista with the same short date form used in
+                // GetTiposEquipamientosProgramacionesCentro.
+                List<Revision> lstRevision = oRevisionNE.GetAll("FechaPrevista='" + pFechaPrevista.ToShortDateString2() + "'");
                 foreach (Revision oRevision in lstRevision) {
                     if (cadenaProg == "") {
                         cadenaProg = "(IdObjeto=" + oRevision.ProgRevisionEq.IdObjeto.ToString();

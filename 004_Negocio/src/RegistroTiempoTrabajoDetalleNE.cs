@@ -21,8 +21,8 @@ namespace Negocio
         /// </summary>
         public RegistroTiempoTrabajoDetalleNE()
         {
-            // Any exception here is swallowed, so a failed start leaves the object built but
-            // possibly uninitialized.
+            // Any exception here is passed on to the caller, so a failed start does not leave
+            // the object built but possibly uninitialized.
             try
             {
                 // The table and configuration are loaded only when the data file's dataset exists;
@@ -34,7 +34,7 @@ namespace Negocio
                 }
                 this.Iniciar();
             }
-            catch (Exception){}
+            catch (Exception){ throw; }
         }
     }
 }

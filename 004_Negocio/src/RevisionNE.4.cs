@@ -233,8 +233,8 @@ namespace Negocio
                             // fallback query for item 0.
                             foreach (int idrevisionAux in query)
                             {
-                                // Deleted rows are not filtered here, unlike in the queries above.
-                                var hayRevisionEquipo = (from drEquipamientoRevisar in dtRevisionesEquipoARevisar.AsEnumerable()
+                                // Deleted and Detached rows are skipped here, as in the queries above.
+                                var hayRevisionEquipo = (from drEquipamientoRevisar in dtRevisionesEquipoARevisar.AsEnumerable().Where(d => d.RowState != DataRowState.Deleted && d.RowState != DataRowState.Detached)
                                                          where drEquipamientoRevisar.Field<int>("IdObjRevision").Equals(idrevisionAux)
                                                          && drEquipamientoRevisar.Field<int>("IdObjEquipamiento").Equals(idEquipo)
                                                          select drEquipamientoRevisar).Any();

@@ -527,16 +527,15 @@ namespace Negocio
                                          && pr.Field<int>("IdObjZona").Equals(pIdZona)
                                          && (pr.Field<DateTime>("fechaPrevista").ToShortDateString2().ToDateTime()).Equals(pFechaPrevista.ToShortDateString2().ToDateTime())
                                          select pr).ToList();
-                bool prog_valida = false;
-                // Several rows can set prog_valida at once, so it is a shared flag; each row's
+                // Each row has its own prog_valida flag; each row's
                 // result is counted through Interlocked.Increment, and only a count above zero is
                 // returned.
                 Parallel.ForEach(lstRows.AsParallel().AsOrdered(), drProg =>
                 {
+                    bool prog_valida = false;
                     // FirstOrDefault yields null when no ZonaDetalleRevision row has this
-                    // equipment type; the Field call then throws, and the catch below turns that
-                    // into true.
-                    int sistema = dtZonaDetalleRevision.AsEnumerable().Where(s => s.Field<int>("IdObjTipoEquipamiento").Equals(drProg.Field<int>("IdObjTipoEquipamiento"))).FirstOrDefault().Field<byte>("Sistema");
+                    // equipment type; that type is then treated as a plain type.
+                    int sistema = dtZonaDetalleRevision.AsEnumerable().Where(s => s.Field<int>("IdObjTipoEquipamiento").Equals(drProg.Field<int>("IdObjTipoEquipamiento"))).FirstOrDefault()?.Field<byte>("Sistema") ?? 0;
                     if (sistema != 1)
                     {
                         // A plain type counts when ZonaDetalleRevision has a row for that same

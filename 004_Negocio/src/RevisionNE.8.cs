@@ -317,11 +317,20 @@ namespace Negocio {
 
                 var dt = GetDataTable();
 
+                // Schedules of the requested centre, zone and equipment type; each revision points
+                // to one of them.
+                var dtProg = ArchivoDatRevision.Ds.Tables["ProgRevisionEq"];
+                var idsProg = new HashSet<int>(dtProg.AsEnumerable()
+                    .Where(p => p.RowState != DataRowState.Deleted && p.Field<int?>("IdObjCentro") == idCEntro && p.Field<int?>("IdObjZona") == idZona
+                        && p.Field<int?>("IdObjTipoEquipamiento") == idTipoEquipamiento)
+                    .Select(p => p.Field<int>("IdObjeto")));
+
 
                 // Deleted rows are skipped because reading fields of a deleted DataRow throws. The
                 // planned date is compared as text, formatted the same way it was stored in
                 // FechaPrevista.
-                missingdate = dt.AsEnumerable().Where(x => x.RowState != DataRowState.Deleted).Where(r => r.Field<string>("FechaPrevista").Equals(pFechaPrevista.ToShortDateString2()))
+                missingdate = dt.AsEnumerable().Where(x => x.RowState != DataRowState.Deleted).Where(r => r.Field<string>("FechaPrevista").Equals(pFechaPrevista.ToShortDateString2())
+                        && r["IdObjProgRevisionEq"] != DBNull.Value && idsProg.Contains(r.Field<int>("IdObjProgRevisionEq")))
                     .Select(r => r.Field<DateTime>("FechaSiguienteRevision")).FirstOrDefault();
 
                 // Returns DateTime.MinValue when no row matches.

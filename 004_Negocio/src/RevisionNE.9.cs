@@ -175,9 +175,9 @@ namespace Negocio
                                 && pr.Field<int>("IdObjSeguimientoInternoEquipo").Equals(0)
                                 select pr;
 
-                    // CopyToDataTable throws when no row matches. That exception is caught below
-                    // and shown as a message, and the table then holds the unfiltered rows.
-                    dtProgramaciones = query.CopyToDataTable();
+                    // CopyToDataTable throws when no row matches, so an empty result keeps only
+                    // the table's columns.
+                    dtProgramaciones = query.Any() ? query.CopyToDataTable() : dtProgramaciones.Clone();
                 }
 
             }
@@ -357,9 +357,8 @@ namespace Negocio
                                 && pr.Field<string>("CodigoRevision").Equals(pCodigoRevision)
                                 && pr.Field<int>("IdObjSeguimientoInternoEquipo").Equals(0)
                                 select pr;
-                    // Throws when nothing matches. That is caught and shown, and the unfiltered
-                    // table is kept.
-                    dtProgramaciones = query.CopyToDataTable();
+                    // When nothing matches, only the table's columns are kept.
+                    dtProgramaciones = query.Any() ? query.CopyToDataTable() : dtProgramaciones.Clone();
                 }
 
             }
@@ -386,7 +385,7 @@ namespace Negocio
                                 && pr.Field<string>("CodigoRevision").Equals(pCodigoRevision)
                                 && pr.Field<int>("IdObjSeguimientoInternoEquipo").Equals(0)
                                 select pr;
-                    dtProgramaciones = query.CopyToDataTable();
+                    dtProgramaciones = query.Any() ? query.CopyToDataTable() : dtProgramaciones.Clone();
                 }
 
             }
@@ -519,9 +518,8 @@ namespace Negocio
                     }
                 }
 
-                // CopyToDataTable throws here when the query is empty. The catch then leaves
-                // dtProgramaciones as it was.
-                dtProgramaciones = queryVerificacionPreventivo.CopyToDataTable();
+                // When the query is empty, only the columns of the detail table are returned.
+                dtProgramaciones = queryVerificacionPreventivo.Any() ? queryVerificacionPreventivo.CopyToDataTable() : dtZonaDetalles.Clone();
 
             }
             catch (Exception ex)
@@ -575,9 +573,8 @@ namespace Negocio
                              && pr.Field<int>("IdObjSeguimientoInternoEquipo").Equals(0)
                              select pr).ToList();
 
-                // When there are no edited rows, this refers to the same list, so the loop below
-                // adds every row a second time and each device gets recalculated twice.
-                queryVerificacionPreventivoDst = queryVerificacionPreventivo;
+                // When there are no edited rows, this stays empty, so the loop below adds nothing.
+                queryVerificacionPreventivoDst = new List<DataRow>();
 
                 if (qry_dt_zona_dst.Any())
                 {
@@ -807,7 +804,7 @@ namespace Negocio
                     }
                 }
 
-                dtProgramaciones = queryVerificacionPreventivo.CopyToDataTable();
+                dtProgramaciones = queryVerificacionPreventivo.Any() ? queryVerificacionPreventivo.CopyToDataTable() : dtZonaDetalles.Clone();
 
             }
             catch (Exception ex)

@@ -298,8 +298,7 @@ namespace Negocio
                 List<int> miRevisiones = new List<int>();
 
                 // Same selection as GetRevisionesCentroTipoEquipamientoSistema, done as a single
-                // join. The zone is always compared here, so a pZona of 0 matches only planning
-                // rows whose zone is 0, not every zone.
+                // join. A pZona of 0 means every zone of the centre.
                 if (oConfig.RequierePlanificacionTrabajoTecnico == 0)
                 {
                     // This is an inner join, so revisions with no matching planning row are
@@ -312,7 +311,7 @@ namespace Negocio
                         {
                             if(a.row.Field<string>("FechaPrevista").Equals(pFechaPrevista.ToShortDateString2()) &&
                                                             a.pr.Field<int>("IdObjCentro").Equals(pCentro) &&
-                                                            a.pr.Field<int>("IdObjZona").Equals(pZona) &&
+                                                            (pZona == 0 || a.pr["IdObjZona"].Equals(pZona)) &&
                                                             idTiposEquipos.Contains(a.pr.Field<int>("IdObjTipoEquipamiento")) &&
                                                             DataProvider.GruposTecnico.Contains(a.row.Field<int>("IdObjGrupoTecnico")))
                             {
@@ -333,7 +332,7 @@ namespace Negocio
                         {
                             if (a.row.Field<string>("FechaPrevista").Equals(pFechaPrevista.ToShortDateString2()) &&
                                                             a.pr.Field<int>("IdObjCentro").Equals(pCentro) &&
-                                                            a.pr.Field<int>("IdObjZona").Equals(pZona) &&
+                                                            (pZona == 0 || a.pr["IdObjZona"].Equals(pZona)) &&
                                                             idTiposEquipos.Contains(a.pr.Field<int>("IdObjTipoEquipamiento")))
                             {
                                 return a.row.Field<string>("codigo").Equals(pCodigoRevision);

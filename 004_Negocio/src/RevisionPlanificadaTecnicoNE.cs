@@ -45,7 +45,7 @@ namespace Negocio
         {
             RevisionPlanificadaTecnico oRpt = base.GetByID(strId);
             oRpt.Centro = oCentroNE.GetByID(oRpt.IdObjCentro.ToString());
-            if (oRpt.Centro != null && oRpt.Centro.IdObjCliente != "")
+            if (oRpt.Centro != null && oRpt.Centro.IdObjCliente != "" && oRpt.Centro.IdObjCliente != null)
             {
                 oRpt.Centro.Cliente = oClienteNE.GetByID(oRpt.Centro.IdObjCliente.ToString());
             }
@@ -262,6 +262,7 @@ namespace Negocio
                         {
                             arrSistemas = (from r in dtAnomalias.AsEnumerable()
                                            where r.Field<string>("CodigoCorrectivo").Equals("")
+                                           where r["resuelta"] != DBNull.Value
                                            where r.Field<byte>("resuelta").Equals(Convert.ToByte(0))
                                            where r.Field<string>("CodigoRevision").Equals(pCodigoRevision)
                                            where r.Field<int>("IdObjTipoEquipamientoHijo").Equals(oTipo.IdObjeto)
@@ -273,6 +274,7 @@ namespace Negocio
                         {
                             arrSistemas = (from r in dtAnomalias.AsEnumerable()
                                            where r.Field<string>("CodigoCorrectivo").Equals("")
+                                           where r["resuelta"] != DBNull.Value
                                            where r.Field<double>("resuelta").Equals(Convert.ToByte(0))
                                            where r.Field<string>("CodigoRevision").Equals(pCodigoRevision)
                                            where r.Field<int>("IdObjTipoEquipamientoHijo").Equals(oTipo.IdObjeto)
@@ -347,6 +349,7 @@ namespace Negocio
                             {
                                 arrSistemas = (from r in dtAnomalias.AsEnumerable()
                                                where r.Field<string>("CodigoCorrectivo").Equals("")
+                                               where r["resuelta"] != DBNull.Value
                                                where r.Field<byte>("resuelta").Equals(Convert.ToByte(0))
                                                where r.Field<string>("CodigoRevision").Equals(pCodigoRevision)
                                                where r.Field<int>("IdObjTipoEquipamientoHijo").Equals(idTipo)
@@ -358,6 +361,7 @@ namespace Negocio
                             {
                                 arrSistemas = (from r in dtAnomalias.AsEnumerable()
                                                where r.Field<string>("CodigoCorrectivo").Equals("")
+                                               where r["resuelta"] != DBNull.Value
                                                where r.Field<double>("resuelta").Equals(0)
                                                where r.Field<string>("CodigoRevision").Equals(pCodigoRevision)
                                                where r.Field<int>("IdObjTipoEquipamientoHijo").Equals(idTipo)
@@ -714,7 +718,7 @@ namespace Negocio
                 // This moves the end bound to 23:59:59 of the same day. A Hasta at midnight
                 // becomes 23:59:59 that day. The comparisons below use .Date, so the range is
                 // inclusive by calendar day and times are ignored.
-                DateTime dtFechaHastaFin = pFechaHasta.AddHours(23);
+                DateTime dtFechaHastaFin = pFechaHasta.Date.AddHours(23);
                 dtFechaHastaFin = dtFechaHastaFin.AddMinutes(59);
                 dtFechaHastaFin = dtFechaHastaFin.AddSeconds(59);
 
@@ -857,7 +861,7 @@ namespace Negocio
 
                 // This moves the end bound to 23:59:59 of the same day. Comparisons use .Date, so
                 // both ends of the range are inclusive whole days.
-                DateTime dtFechaHastaFin = pFechaHasta.AddHours(23);
+                DateTime dtFechaHastaFin = pFechaHasta.Date.AddHours(23);
                 dtFechaHastaFin = dtFechaHastaFin.AddMinutes(59);
                 dtFechaHastaFin = dtFechaHastaFin.AddSeconds(59);
 
@@ -1087,12 +1091,12 @@ namespace Negocio
                 StringBuilder oSbsistema = new StringBuilder();
 
                 string s = "";
-                // Rows are ordered by Sistema, not by DetalleSistema. Rows of one DetalleSistema
-                // that are not adjacent open and close their group more than once.
+                // Rows are ordered by DetalleSistema and then by Sistema, so the rows of one
+                // DetalleSistema are adjacent.
                 DataRow[] lstdrZonasdetallerev =
                 (from rZD in dtZonaDetalle.AsEnumerable()
                  where rZD.Field<string>("CodigoRevision").Equals(oRevisionPlanificada.Codigo)
-                 orderby rZD.Field<string>("Sistema")
+                 orderby rZD.Field<string>("DetalleSistema"), rZD.Field<string>("Sistema")
                  select rZD).ToArray();
 
                 if (lstdrZonasdetallerev != null)

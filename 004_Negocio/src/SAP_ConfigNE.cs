@@ -21,7 +21,7 @@ namespace Negocio
 
         public override List<SAP_Config> GetAll(string pFiltro, string pOrden, int intTop = 0)
         {
-            List<SAP_Config> lLista = base.GetAll(pFiltro, pOrden);
+            List<SAP_Config> lLista = base.GetAll(pFiltro, pOrden, intTop);
             return lLista;
         }
 

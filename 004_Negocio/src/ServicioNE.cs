@@ -123,8 +123,9 @@ namespace Negocio
 
                 ServicioTrabajoNE oServicioTrabajoNE = new ServicioTrabajoNE();
                 DataTable dtServicioTrabajo = oServicioTrabajoNE.GetDataTable();
+                int idTipoTrabajo = pIdTipo == 2 ? (int)eTipoServicio.Recogida : pIdTipo == 3 ? (int)eTipoServicio.Entrega : pIdTipo == 4 ? (int)eTipoServicio.TrabajoTaller : pIdTipo;
                 List<DataRow> rows = (from dst in dtServicioTrabajo.AsEnumerable()
-                                      where dst.Field<int>("IdTipoTrabajo").Equals(pIdTipo) && dst.Field<int>("IdObjServicio").Equals(pIdServicio)
+                                      where dst.Field<int>("IdTipoTrabajo").Equals(idTipoTrabajo) && dst.Field<int>("IdObjServicio").Equals(pIdServicio)
                                       orderby dst.Field<int>("IdObjeto") descending
                                       select dst)
                            .ToList();
@@ -736,6 +737,7 @@ namespace Negocio
 
                         // Used as the prefix when no series can be resolved.
                         string st_abrev = "ACC";
+                        int idSerie = oCentro.idObjSerie_Servicio;
                         // The site's own service series comes first. If its Serie row is missing,
                         // the prefix stays at the default but IdObjSerie is still set.
                         if (oCentro.idObjSerie_Servicio != 0)
@@ -758,13 +760,14 @@ namespace Negocio
                             {
                                 st_abrev = drTempSerie.Field<string>("Codigo");
                                 drRecogida.SetField<int>("IdObjSerie", drTempSerie.Field<int>("IdObjeto"));
+                                idSerie = drTempSerie.Field<int>("IdObjeto");
                             }
                         }
 
                         int NumeroGenerado = 0;
 
                         // The number restarts each calendar year: it is the highest Numero of this
-                        // year and the site's series, plus one. Rows without a registration date
+                        // year and the row's series, plus one. Rows without a registration date
                         // are ignored. The Count check avoids calling Max on an empty sequence,
                         // which would throw.
                         if (dtServicio.Rows.Count > 0)
@@ -773,14 +776,14 @@ namespace Negocio
                             int Cantidad = (from e in dtServicio.AsEnumerable()
                                             where !e["FechaRegistro"].Equals(DBNull.Value)
                                             where e.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year)
-                                            && e.Field<int>("IdObjSerie").Equals(oCentro.idObjSerie_Servicio)
+                                            && e.Field<int>("IdObjSerie").Equals(idSerie)
                                             select e.Field<int>("Numero")).Count();
                             if(Cantidad > 0)
                             {
                                 NumeroGenerado = (from e in dtServicio.AsEnumerable()
                                                   where !e["FechaRegistro"].Equals(DBNull.Value)
                                                   where e.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year)
-                                                  && e.Field<int>("IdObjSerie").Equals(oCentro.idObjSerie_Servicio)
+                                                  && e.Field<int>("IdObjSerie").Equals(idSerie)
                                                   select e.Field<int>("Numero")).Max();
                             }
                             else

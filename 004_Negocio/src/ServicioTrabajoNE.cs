@@ -70,6 +70,7 @@ namespace Negocio
                     // Used when neither the centre's corrective series nor a default series row
                     // gives a code.
                     string serie = "ACC";
+                    int idSerie = oCentro.idObjSerie_Correctivo;
                     if (oCentro.idObjSerie_Correctivo != 0)
                     {
                         drRecogida.SetField("IdObjSerie", oCentro.idObjSerie_Correctivo);
@@ -87,6 +88,7 @@ namespace Negocio
                         {
                             serie = rowSerie.Field<string>("Codigo");
                             drRecogida.SetField("IdObjSerie", rowSerie.Field<int>("IdObjeto"));
+                            idSerie = rowSerie.Field<int>("IdObjeto");
                         }
                     }
 
@@ -94,12 +96,12 @@ namespace Negocio
 
                     if (dtServicioTrabajo.Rows.Count > 0)
                     {
-                        // Only records of the same year and the centre's series count, so
+                        // Only records of the same year and the record's series count, so
                         // numbering restarts at 1 each year.
-                        int registros = (from e in dtServicioTrabajo.AsEnumerable().Where(e => e["FechaRegistro"] != System.DBNull.Value) where e.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && e.Field<int>("IdObjSerie").Equals(oCentro.idObjSerie_Correctivo) select e.Field<int>("Numero")).Count();
+                        int registros = (from e in dtServicioTrabajo.AsEnumerable().Where(e => e["FechaRegistro"] != System.DBNull.Value) where e.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && e.Field<int>("IdObjSerie").Equals(idSerie) select e.Field<int>("Numero")).Count();
                         if (registros > 0)
                         {
-                            numero = (from e in dtServicioTrabajo.AsEnumerable().Where(e => e["FechaRegistro"] != System.DBNull.Value) where e.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && e.Field<int>("IdObjSerie").Equals(oCentro.idObjSerie_Correctivo) select e.Field<int>("Numero")).Max();
+                            numero = (from e in dtServicioTrabajo.AsEnumerable().Where(e => e["FechaRegistro"] != System.DBNull.Value) where e.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && e.Field<int>("IdObjSerie").Equals(idSerie) select e.Field<int>("Numero")).Max();
                         }
                         else
                         {

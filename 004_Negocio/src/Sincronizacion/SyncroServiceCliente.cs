@@ -601,7 +601,7 @@ namespace Sincronizacion
                         {
                             DataTable dtOrdenar = GestorArchivos.ArchivoDatRevision.Ds.Tables[dtEnviado.TableName];
 
-                            foreach (DataRow dr in dtOrdenar.Rows)
+                            foreach (DataRow dr in dtOrdenar.Rows.Cast<DataRow>().ToArray())
                             {
                                 switch (dtEnviado.TableName)
                                 {
@@ -3126,7 +3126,7 @@ namespace Sincronizacion
                                                     {
                                                         DataTable dt = GestorArchivos.ArchivoDat.Ds.Tables["ActividadTecnico"];
                                                         DataRow[] drActividadTecnicoArray = dt.Select("id_sincro='" + (IdSincroOrigen ?? "").Replace("'", "''") + "'");
-                                                        if (drActividadTecnicoArray.Length == 0)
+                                                        if (drActividadTecnicoArray.Length > 0)
                                                         {
                                                             drActividadEliminar.Add(drActividadTecnicoArray[0]);
                                                         }

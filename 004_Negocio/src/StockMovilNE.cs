@@ -228,7 +228,7 @@ namespace Negocio
                     if (componentes.Count == 0)
 
                         componentes = dtComponentesKit.AsEnumerable().Where(s => (s.Field<string>("CodigoArticuloKit").Equals(codigo_articulo) && s.Field<int>("IdAlmacen").Equals(idAlmacenTecnico)
-                                        &&  s.Field<int>("ControlStock").Equals(1))).ToList();
+                                        &&  s.Field<int>("ControlStock").Equals(1) && s.Field<int>("IdPedidoKit").Equals(0))).ToList();
 
                 }
            
@@ -293,11 +293,7 @@ namespace Negocio
                 bool bolStockNegativo = false;
                 List<string> SinStock = new List<string>();
 
-                List<System.Data.DataRow> ListComponentes = dtComponentesKit.AsEnumerable()
-                            .Where(s => (s.Field<string>("CodigoArticuloKit")
-                            .Equals(CodigoArticuloKit) && s.Field<int>("IdAlmacen")
-                            .Equals(idAlmacenTecnico) && s.Field<int>("ControlStock").Equals(1)))
-                            .ToList();
+                List<System.Data.DataRow> ListComponentes = this.GetComponentesKit(CodigoArticuloKit, pIdPedido);
 
                 // An empty component list leaves tieneStock true, so a kit with no
                 // stock-controlled components passes the check.
@@ -309,12 +305,14 @@ namespace Negocio
                         tieneStockComponente = false;
 
                         // The quantity and fallback stock come from the last kit-component row for
-                        // this component code in the warehouse. That row can belong to any kit or
-                        // order, not only the kit being checked.
+                        // this component code in the warehouse, for the kit being checked and the
+                        // same order as the listed component.
                         drComponentesKit = dtComponentesKit.AsEnumerable()
                                             .Where(s => (s.Field<string>("CodigoArticulo")
                                             .Equals(drComponente.Field<string>("CodigoArticulo")) && s.Field<int>("IdAlmacen").
-                                            Equals(idAlmacenTecnico)) && s.Field<int>("ControlStock").Equals(1))
+                                            Equals(idAlmacenTecnico)) && s.Field<int>("ControlStock").Equals(1)
+                                            && s.Field<string>("CodigoArticuloKit").Equals(CodigoArticuloKit)
+                                            && s.Field<int>("IdPedidoKit").Equals(drComponente.Field<int>("IdPedidoKit")))
                                             .LastOrDefault();
 
                         

@@ -102,6 +102,7 @@ namespace Negocio {
 
                     // default autogenerate with ACC
                     var sCodigoPrefijo = "ACC";
+                    var idObjSerie = oCentro.idObjSerie_TrabajoTaller;
 
                     // escenario normal
                     if (oCentro.idObjSerie_TrabajoTaller != 0) {
@@ -121,19 +122,20 @@ namespace Negocio {
                         if (drSerie != null) {
                             sCodigoPrefijo = drSerie.Field<string>("Codigo");
                             drTaller.SetField("IdObjSerie", drSerie.Field<int>("IdObjeto"));
+                            idObjSerie = drSerie.Field<int>("IdObjeto");
                         }
                     }
 
                     var iNuevoNumero = 0;
                     if (dtTaller.Rows.Count > 0) {
                         // The next number is the highest Numero among jobs registered in the same
-                        // year under the centre's job series, plus one; the first job of a year
-                        // gets 1.
-                        var existCant = dtTaller.AsEnumerable().Where(e => e["FechaRegistro"] != DBNull.Value)
-                        .Where(e => e.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && e.Field<int>("IdObjSerie").Equals(oCentro.idObjSerie_TrabajoTaller)).Select(e => e.Field<int>("Numero")).Count();
+                        // year under the series chosen above, plus one; deleted rows are skipped
+                        // and the first job of a year gets 1.
+                        var existCant = dtTaller.AsEnumerable().Where(e => e.RowState != DataRowState.Deleted && e["FechaRegistro"] != DBNull.Value)
+                        .Where(e => e.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && e.Field<int>("IdObjSerie").Equals(idObjSerie)).Select(e => e.Field<int>("Numero")).Count();
                         if(existCant > 0) {
-                            iNuevoNumero = dtTaller.AsEnumerable().Where(e => e["FechaRegistro"] != DBNull.Value)
-                            .Where(e => e.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && e.Field<int>("IdObjSerie").Equals(oCentro.idObjSerie_TrabajoTaller)).Select(e => e.Field<int>("Numero")).Max();
+                            iNuevoNumero = dtTaller.AsEnumerable().Where(e => e.RowState != DataRowState.Deleted && e["FechaRegistro"] != DBNull.Value)
+                            .Where(e => e.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && e.Field<int>("IdObjSerie").Equals(idObjSerie)).Select(e => e.Field<int>("Numero")).Max();
                         } else {
                             iNuevoNumero = 0;
                         }

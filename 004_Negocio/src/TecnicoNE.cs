@@ -74,8 +74,10 @@ namespace Negocio
                 bool tecnicoTieneAlmacen = false;
                 //Tabla tecnico de la negocio
                 DataTable dtTecnico = tecnicoNe.GetDataTable();
-                // This only checks that the column exists in the schema, not that a value is set.
-                if (dtTecnico.Columns.Contains("IdAlmacen"))
+                // This checks that the column exists in the schema and that the current
+                // technician's row has a value set (the table holds every technician).
+                if (dtTecnico.Columns.Contains("IdAlmacen") &&
+                    dtTecnico.AsEnumerable().Any(x => x.Field<int>("IdObjeto").Equals(DataProvider.IdObjTecnico) && !x["IdAlmacen"].Equals(DBNull.Value)))
                 {
                    tecnicoTieneAlmacen = true;
                 }

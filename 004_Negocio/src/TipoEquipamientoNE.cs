@@ -109,8 +109,8 @@ namespace Negocio
                                        (t, e) => new { t = t, e = e })
                                .Where(a => a.e.Field<int>("IdObjZona_Centro").Equals(idZona) &&
                                            a.e.Field<string>("EstadoEquipos").Equals("10") &&
-                                           a.e.Field<byte>("esVisibleAppAndroidPadre").Equals(1) &&
-                                           a.e.Field<byte>("esGeneral").Equals(0))
+                                           a.e.Field<byte?>("esVisibleAppAndroidPadre") == 1 &&
+                                           a.e.Field<byte?>("esGeneral") == 0)
                                           .Select(a => a.t)
                                           .Distinct()
                                           .ToList();
@@ -127,8 +127,8 @@ namespace Negocio
                                       e => e.Field<int>("IdObjTipoEquipamiento"),
                                       (t, e) => new { t = t, e = e })
                                 .Where(a => a.e.Field<int>("IdObjZona_Centro").Equals(idZona) &&
-                                            a.e.Field<byte>("esVisibleAppAndroidPadre").Equals(1) &&
-                                            a.e.Field<byte>("esGeneral").Equals(0))
+                                            a.e.Field<byte?>("esVisibleAppAndroidPadre") == 1 &&
+                                            a.e.Field<byte?>("esGeneral") == 0)
                                         .Select(a => a.t)
                                         .Distinct()
                                         .ToList();
@@ -385,7 +385,7 @@ namespace Negocio
                             // give -4; ids that are all positive give -1.
                             foreach (DataRow dr in dt.Rows)
                             {
-                                int IdGenerado = Convert.ToInt32(dr["IdObjeto"]);
+                                int IdGenerado = Convert.ToInt32(dr.RowState == DataRowState.Deleted ? dr["IdObjeto", DataRowVersion.Original] : dr["IdObjeto"]);
                                 if (IdGenerado < id)
                                 {
                                     id = IdGenerado;

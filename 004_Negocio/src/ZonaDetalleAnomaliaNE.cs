@@ -410,8 +410,7 @@ namespace Negocio
                             sistema.IdObjZona = drRow.Field<int>("IdObjZona");
                             sistema.Sistema = drRow.Field<string>("Sistema");
                             // For a heritable system the group keeps the system type id. Otherwise
-                            // it takes the child equipment type id, and that same id is then
-                            // passed to the equipment counts.
+                            // it takes the child equipment type id.
                             if (sistema.SistemaHeredable)
                             {
                                 sistema.IdObjTipoEquipamientoSistema = drRow.Field<int>("IdObjTipoEquipamientoSistema");
@@ -462,10 +461,10 @@ namespace Negocio
                         if (!lTest.ContainsKey(detalle.Atributo))
                         {
                             detalle.CantEquiposAnomalia = GetCantEquiposAnomalia(detalle.Atributo,
-                                detalle.IdObjZona, detalle.IdObjTipoEquipamientoSistema,
+                                detalle.IdObjZona, drRow.Field<int>("IdObjTipoEquipamientoSistema"),
                                 detalle.CodigoRevision);
                             detalle.CantEquiposEnCorrectivo = GetCantEquiposEnCorrectivo(detalle.Atributo,
-                                detalle.IdObjZona, detalle.IdObjTipoEquipamientoSistema,
+                                detalle.IdObjZona, drRow.Field<int>("IdObjTipoEquipamientoSistema"),
                                 detalle.CodigoRevision);
                             lZonaGrupoDetalle.Add(detalle);
                             lTest.Add(detalle.Atributo, 1);

@@ -286,10 +286,9 @@ namespace Negocio
             try
             {
                 DataTable dtZonaDetalle = GetDataTable();
-                // Unlike the existence checks, this neither filters deleted rows nor guards
-                // against a null table or a null TipoEstadoItem; the comparison is
-                // case-insensitive via ToLower.
-                List<DataRow> filas = dtZonaDetalle.AsEnumerable().Where(dt => 
+                // Unlike the existence checks, this does not guard against a null table or a
+                // null TipoEstadoItem; the comparison is case-insensitive via ToLower.
+                List<DataRow> filas = dtZonaDetalle.AsEnumerable().Where(dataRow => dataRow.RowState != DataRowState.Deleted && dataRow.RowState != DataRowState.Detached).Where(dt => 
                                             dt.Field<String>("TipoEstadoItem").ToLower().Equals("en proceso")  ||
                                             dt.Field<String>("TipoEstadoItem").ToLower().Equals("completada")
                                             ).ToList();
@@ -344,7 +343,7 @@ namespace Negocio
                 // Rows with a null CodigoRevision are dropped first so the Equals comparison runs
                 // only on real codes; any row for the same code and zone, empty or not, prevents a
                 // new one.
-                var filaZonaVacia = dtZonaDetalle.AsEnumerable().Where(dataRow => !dataRow["CodigoRevision"].Equals(DBNull.Value)).Where(dataRow => dataRow["CodigoRevision"].Equals(pCodigoRevision)).Where(zd => 
+                var filaZonaVacia = dtZonaDetalle.AsEnumerable().Where(dataRow => dataRow.RowState != DataRowState.Deleted && dataRow.RowState != DataRowState.Detached).Where(dataRow => !dataRow["CodigoRevision"].Equals(DBNull.Value)).Where(dataRow => dataRow["CodigoRevision"].Equals(pCodigoRevision)).Where(zd => 
                                                                        (zd.Field<Int32>("IdObjZona").Equals(idZona))).Count();
                 if (filaZonaVacia == 0)
                 {
@@ -434,6 +433,7 @@ namespace Negocio
                     }
                     else
                     {
+                        DataService.PermitirGuardar = false;
                         if (!reintentar)
                         {
                           // This message string is the signal callers receive that zone data must

@@ -212,6 +212,7 @@ namespace Negocio
                                 row["Descripcion"] = Item.Descripcion;
                                 row["IdObjCentro"] = Item.IdObjCentro;
                                 row["idobjZona_Padre"] = 0;
+                                row["codigo"] = pCodigoZona.Trim();
                                 dt.Rows.Add(row);
                                 // AcceptChanges followed by SetModified marks the new row as
                                 // Modified rather than Added, which may decide how the change is

@@ -296,16 +296,16 @@ namespace Negocio
             {
                 DataTable dtAtributoRevision = this.GetDataTable();
                 DataTable dtResultadoRevision = oResultadoRevisionNE.GetDataTable();
-                // Added and Deleted rows are excluded, so only results already present in the
-                // stored data select attributes.
+                // Deleted rows are excluded. Results created since the last AcceptChanges count
+                // too, such as those of an equipment just added (AgregarEquipo).
                 string[] ids = (from dataRow in dtResultadoRevision.AsEnumerable()
                                 where dataRow.RowState != DataRowState.Deleted
-                                where dataRow.RowState != DataRowState.Added
                                 where dataRow.Field<int>("IdObjEquipamiento").Equals(pIdEquipamiento) && dataRow.Field<int>("IdObjRevision").Equals(pIdRevision)
                                 select dataRow.Field<int>("IdObjAtributoRevision").ToString()).ToArray();
                 string strFiltro = string.Join(",", ids);
-                // If nothing matches, the filter stays empty, and DataTable.Select with an empty
-                // filter returns every row of the table.
+                // When no result matches, an empty list is returned.
+                if (ids.Length == 0)
+                    return new List<DataRow>();
                 if (!string.IsNullOrEmpty(strFiltro))
                 {
                     strFiltro = "IdObjeto in (" + strFiltro + ")";

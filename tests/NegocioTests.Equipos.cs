@@ -1,4 +1,5 @@
 using System.Data;
+using System.Linq;
 using Datos;
 using Entidades;
 using Negocio;
@@ -65,6 +66,27 @@ namespace Tests
 
             t.Rows.Add(-3, -3, -3, -1001, 2);
             Assert.Equal(-4, new Equipamiento().NewIdRevisar());
+        }
+
+        [Fact]
+        public void UnEquipoSinResultadosNoTieneAtributosARevisar_ElAgregadoTieneLosSuyos()
+        {
+            DataSet ds = new DataSet("Revision");
+            DataTable a = Tabla(ds, "AtributoRevision", ("IdObjTipoEquipamiento", typeof(int)), ("codigo", typeof(string)), ("orden", typeof(int)), ("esVisibleAppAndroid", typeof(byte)));
+            a.Rows.Add(1, 1, 1, 1, "PRES", 1, (byte)1);
+            a.Rows.Add(2, 2, 2, 1, "EST", 2, (byte)1);
+            a.Rows.Add(3, 3, 3, 2, "MANG", 1, (byte)1);
+            DataTable t = Tabla(ds, "ResultadoRevision", ("idObjRevision", typeof(int)), ("idObjAtributoRevision", typeof(int)), ("idObjEquipamiento", typeof(int)));
+            t.Rows.Add(1, 1, 1, 2, 1, 1);
+            t.Rows.Add(2, 2, 2, 2, 2, 1);
+            AbrirRevision(ds);
+            // The equipment -1001 was just added: its results are not saved yet.
+            t.Rows.Add(3, 3, 3, 2, 1, -1001);
+            AtributoRevisionNE ne = new AtributoRevisionNE();
+
+            Assert.Equal(new[] { "PRES", "EST" }, ne.GetAllEquipoRevision(2, 1, "Orden ASC", true).Select(x => x.Codigo));
+            Assert.Equal(new[] { "PRES" }, ne.GetAllEquipoRevision(2, -1001, "Orden ASC", true).Select(x => x.Codigo));
+            Assert.Empty(ne.GetAllEquipoRevision(2, 7, "Orden ASC", true));
         }
     }
 }

@@ -256,8 +256,8 @@ namespace Negocio
                     if (dtAccionCorrectiva.Rows.Count > 0)
                     {
                         // Rows are matched on the series chosen above, either the centre's
-                        // correctivo series or the default series.
-                        int iCantidadRegistros = dtAccionCorrectiva.Rows.Cast<DataRow>().Where(e => e["FechaRegistro"] != DBNull.Value)
+                        // correctivo series or the default series; deleted rows are skipped.
+                        int iCantidadRegistros = dtAccionCorrectiva.Rows.Cast<DataRow>().Where(e => e.RowState != DataRowState.Deleted && e["FechaRegistro"] != DBNull.Value)
                                                  .Where(ac => ac.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year)
                                                   && ac.Field<int>("IdObjSerie").Equals(idObjSerie)).Select(ac => ac.Field<int>("Numero")).Count();
 
@@ -269,7 +269,7 @@ namespace Negocio
                             // The next number is one above the highest Numero used for that year
                             // and series, not the count, so gaps left by removed orders are not
                             // reused.
-                            iNumero = dtAccionCorrectiva.Rows.Cast<DataRow>().Where(e => e["FechaRegistro"] != DBNull.Value)
+                            iNumero = dtAccionCorrectiva.Rows.Cast<DataRow>().Where(e => e.RowState != DataRowState.Deleted && e["FechaRegistro"] != DBNull.Value)
                                                 .Where(ac => ac.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year)
                                                  && ac.Field<int>("IdObjSerie").Equals(idObjSerie)).Select(ac => ac.Field<int>("Numero")).Max();
                         }

@@ -774,14 +774,14 @@ namespace Negocio
                         {
                             //Obtenemos el numero máximo unicamente del año presente y serie
                             int Cantidad = (from e in dtServicio.AsEnumerable()
-                                            where !e["FechaRegistro"].Equals(DBNull.Value)
+                                            where e.RowState != DataRowState.Deleted && !e["FechaRegistro"].Equals(DBNull.Value)
                                             where e.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year)
                                             && e.Field<int>("IdObjSerie").Equals(idSerie)
                                             select e.Field<int>("Numero")).Count();
                             if(Cantidad > 0)
                             {
                                 NumeroGenerado = (from e in dtServicio.AsEnumerable()
-                                                  where !e["FechaRegistro"].Equals(DBNull.Value)
+                                                  where e.RowState != DataRowState.Deleted && !e["FechaRegistro"].Equals(DBNull.Value)
                                                   where e.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year)
                                                   && e.Field<int>("IdObjSerie").Equals(idSerie)
                                                   select e.Field<int>("Numero")).Max();

@@ -98,10 +98,10 @@ namespace Negocio
                     {
                         // Only records of the same year and the record's series count, so
                         // numbering restarts at 1 each year.
-                        int registros = (from e in dtServicioTrabajo.AsEnumerable().Where(e => e["FechaRegistro"] != System.DBNull.Value) where e.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && e.Field<int>("IdObjSerie").Equals(idSerie) select e.Field<int>("Numero")).Count();
+                        int registros = (from e in dtServicioTrabajo.AsEnumerable().Where(e => e.RowState != DataRowState.Deleted && e["FechaRegistro"] != System.DBNull.Value) where e.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && e.Field<int>("IdObjSerie").Equals(idSerie) select e.Field<int>("Numero")).Count();
                         if (registros > 0)
                         {
-                            numero = (from e in dtServicioTrabajo.AsEnumerable().Where(e => e["FechaRegistro"] != System.DBNull.Value) where e.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && e.Field<int>("IdObjSerie").Equals(idSerie) select e.Field<int>("Numero")).Max();
+                            numero = (from e in dtServicioTrabajo.AsEnumerable().Where(e => e.RowState != DataRowState.Deleted && e["FechaRegistro"] != System.DBNull.Value) where e.Field<DateTime>("FechaRegistro").Year.Equals(dFechaRegistro.Year) && e.Field<int>("IdObjSerie").Equals(idSerie) select e.Field<int>("Numero")).Max();
                         }
                         else
                         {

@@ -10,7 +10,8 @@ namespace Tests
     /// <summary>
     /// The rules the corrective pages rest on, through the app's own client against the server stand-in
     /// (with ServerTests' helpers): a work time, material, photo or equipment link removed before it was uploaded is not
-    /// sent, and a closed order (state 3, closed, signed) is what the upload sends as a pre-close.
+    /// sent, and a closed order (state 3, closed, signed) is what the upload sends as a pre-close; and, on a store in a
+    /// temporary folder (as NegocioTests), the code of a new order.
     /// </summary>
     [Collection("Almacen local")]
     public class NegocioTestsCorrectivos
@@ -85,6 +86,28 @@ namespace Tests
             // An order still open is not a pre-close.
             correctivo.SetField("IdObjEstadoCorrectivo", 2);
             Assert.Null(Data.DataService.GetPreCierreGeneral());
+        }
+
+        [Fact]
+        public void UnCorrectivoNuevoDeUnCentroSinSerieDeCorrectivosSigueLaNumeracionDeLaSeriePorDefecto()
+        {
+            DataSet ds = new DataSet("Datos");
+            AlmacenLocal.Tabla(ds, "Centro", ("idObjCliente", typeof(string)), ("idObjSerie_Correctivo", typeof(int)), ("descripcion", typeof(string)))
+                .Rows.Add(10, 10, 10, "", 0, "Hospital");
+            AlmacenLocal.Tabla(ds, "Serie", ("Codigo", typeof(string)), ("tipo", typeof(int)), ("predefinido", typeof(byte)))
+                .Rows.Add(3, 3, 3, "COR", 1, (byte)1);
+            DataTable correctivos = AlmacenLocal.Tabla(ds, "AccionCorrectiva", ("Codigo", typeof(string)), ("Numero", typeof(int)), ("IdObjSerie", typeof(int)), ("FechaRegistro", typeof(DateTime)));
+            string anio = DateTime.Today.ToString("yy");
+            // Orders of this year in the default series; the second is then deleted (a pushed deletion).
+            correctivos.Rows.Add(1, 1, 1, "COR/" + anio + "/00004/T", 4, 3, DateTime.Today);
+            correctivos.Rows.Add(2, 2, 2, "COR/" + anio + "/00002/T", 2, 3, DateTime.Today);
+            AlmacenLocal.AbrirAlmacen("correctivos1", ds);
+            correctivos.Rows.Find(2).Delete();
+
+            DataRow nuevo = correctivos.NewRow();
+            Assert.Equal("COR/" + anio + "/00005/T", new AccionCorrectivaNE().GenerarCodigoSiguiente(ref nuevo, 10, DateTime.Today));
+            Assert.Equal(3, nuevo["IdObjSerie"]);
+            Assert.Equal(5, nuevo["Numero"]);
         }
     }
 }

@@ -165,6 +165,7 @@ namespace Negocio
         public static bool _guardando_local = false;
         public static bool _guardando_local_general = false;
         public static bool _guardando_completo = false;
+        private static readonly object _bloqueoGuardarRevision = new object();
         public static bool SincroTimer_Activado = false;
         public static bool SincroTimer_Proceso = false;
         public static string _version_datos = "";
@@ -211,11 +212,17 @@ namespace Negocio
                 Global.WaitProcessGeneral();
                 Data.DataService.PermitirGuardar = true;
                 Global._guardando_local_general = true;
-                // If this throws, _guardando_local_general and PermitirGuardar stay true, and
-                // every later WaitProcessGeneral spins forever.
-                Data.DataService.SaveDataSourceChangesGeneral();
-                Global._guardando_local_general = false;
-                Data.DataService.PermitirGuardar = false;
+                // _guardando_local_general and PermitirGuardar are cleared even if this throws,
+                // so later WaitProcessGeneral calls do not block.
+                try
+                {
+                    Data.DataService.SaveDataSourceChangesGeneral();
+                }
+                finally
+                {
+                    Global._guardando_local_general = false;
+                    Data.DataService.PermitirGuardar = false;
+                }
                 if (confirmar_archivo)
                 {
                     DataProvider.Commit(true);
@@ -246,9 +253,15 @@ namespace Negocio
                         Global.WaitProcessGeneral();
                         Data.DataService.PermitirGuardar = true;
                         Global._guardando_local_general = true;
-                        guardado = Data.DataService.SaveDataSourceChangesGeneral();
-                        Global._guardando_local_general = false;
-                        Data.DataService.PermitirGuardar = false;
+                        try
+                        {
+                            guardado = Data.DataService.SaveDataSourceChangesGeneral();
+                        }
+                        finally
+                        {
+                            Global._guardando_local_general = false;
+                            Data.DataService.PermitirGuardar = false;
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -274,12 +287,6 @@ namespace Negocio
             catch (Exception ex)
             {
             }
-            finally
-            {
-                // Clears the per-revision flag, not the general one, and does it as soon as the
-                // task is queued rather than when the save ends.
-                _guardando_local = false;
-            }
         }
 
         /// <summary>
@@ -292,10 +299,15 @@ namespace Negocio
 
             Data.DataService.PermitirGuardar = true;
             Global._guardando_local = true;
-            bool guardado = Data.DataService.SaveDataSourceChangesRevision(ref mensaje);
-            Global._guardando_local = false;
-            Data.DataService.PermitirGuardar = false;
-            return guardado;
+            try
+            {
+                return Data.DataService.SaveDataSourceChangesRevision(ref mensaje);
+            }
+            finally
+            {
+                Global._guardando_local = false;
+                Data.DataService.PermitirGuardar = false;
+            }
         }
 
         /// <summary>
@@ -330,12 +342,6 @@ namespace Negocio
             }
             catch (Exception ex)
             {
-            }
-            finally
-            {
-                // Runs before the background save finishes and can clear the flag it set, so
-                // WaitProcess may stop waiting too early.
-                _guardando_local = false;
             }
         }
 
@@ -372,22 +378,38 @@ namespace Negocio
 
                 Global.WaitProcess();
                 bool bRespuesta = false;
-                if (!_guardando_completo && !DataProvider.Sincronizando && !_guardando_local)
+                if (!DataProvider.Sincronizando && !_guardando_local && TomarGuardandoCompleto())
                 {
-                    _guardando_completo = true;
                     bRespuesta = DataProvider.UpdateSincroClienteServidor(pCodigoRevision, pIdObjZona, ref pFechaUltimaSincronizacion, ref pRequiereSincronizarZona, false, ref dPorc, ref pPorcGeneral, ref mensaje, ref pMensajeprivoLor, true);
                     pPorc = dPorc;
+                    _guardando_completo = false;
                 }
-                // Cleared even when this call did not set it, so it can release the guard held by
-                // a concurrent caller.
-                _guardando_completo = false;
 
 
                 return bRespuesta;
             }
             catch (Exception ex)
             {
+                // Only the send above throws, after this call took the guard.
+                _guardando_completo = false;
                 throw ex;
+            }
+        }
+
+        /// <summary>
+        /// Takes the full-save guard when no other send holds it, checking and setting it in one
+        /// step; true when this call took it.
+        /// </summary>
+        static bool TomarGuardandoCompleto()
+        {
+            lock (_bloqueoGuardarRevision)
+            {
+                if (_guardando_completo)
+                {
+                    return false;
+                }
+                _guardando_completo = true;
+                return true;
             }
         }
 
@@ -753,9 +775,8 @@ namespace Negocio
                 bool bRespuesta = false;
                 if (!_guardando_completo && !DataProvider.SincronizandoGeneral)
                 {
-                    if (!DataProvider.Sincronizando && !_guardando_local)
+                    if (!DataProvider.Sincronizando && !_guardando_local && TomarGuardandoCompleto())
                     {
-                        _guardando_completo = true;
                         bRespuesta = DataProvider.UpdateSincroClienteServidor2(pCodigoRevision, pIdObjZona, ref pFechaUltimaSincronizacion, ref pRequiereSincronizarzona, false, ref pMethodPorc, ref pMethodPorcGeneral, ref mensaje, ref pMensajeprivoLor, pReenviarDatos);
                         pPorc = pMethodPorc;
 
@@ -763,13 +784,12 @@ namespace Negocio
                         {
                             DataProvider.Sincronizando = false;
                         }
+                        _guardando_completo = false;
                     }
                 }
 
                 DataProvider.SincronizarAlSalirRevision = _sync;
 
-
-                _guardando_completo = false;
 
                 return bRespuesta;
             }

@@ -50,5 +50,22 @@ namespace Tests
             Assert.Equal(DateTime.Today.AddHours(8), fila["inicio"]);
             Assert.Equal(90d, fila["duracion"]);
         }
+
+        [Fact]
+        public void SinServidorUnaContrasenaQueNoEsLaSuyaNoEntraConLosDatosLocales()
+        {
+            Assert.Equal("OK", ServerTests.IniciarSesion("tecnico", "1234"));
+            Environment.SetEnvironmentVariable("TECNICOS_SERVER_UNREACHABLE", "1");
+            try
+            {
+                // The first call finds the server unreachable; the next login is offline.
+                Assert.ThrowsAny<Exception>(() => ServerTests.IniciarSesion("tecnico", "1234"));
+                Assert.NotEqual("OK", ServerTests.IniciarSesion("tecnico", "9999"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TECNICOS_SERVER_UNREACHABLE", null);
+            }
+        }
     }
 }

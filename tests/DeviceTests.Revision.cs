@@ -32,5 +32,13 @@ namespace Tests
             // The server keeps the defect as an anomaly: it is listed after the next login.
             Assert.Contains("Extintor - EST - Estado general: Defectuoso | Equipos: 1", UsarEn(carpeta, Con(AbrirRevision, "tap btnAnomalias", "pick lsListaDetalleRevision 1")));
         }
+
+        [Fact]
+        public void LaAnomaliaDeLaZonaCuentaSuEquipo_AunqueSuSistemaNoSeaElTipoDelEquipo()
+        {
+            // The server's anomaly of EXT-0001 is kept under the system Extintores, not under the type Extintor.
+            string pantalla = Usar(Con(AbrirRevision, "tap btnAnomalias", "pick lsListaDetalleRevision 1"));
+            Assert.Contains("Extintor - Presion del manometro: 5 bar | Equipos: 1  En correctivo: 0", Tras(pantalla, "pick lsListaDetalleRevision 1"));
+        }
     }
 }

@@ -144,6 +144,17 @@ namespace Tests
         }
 
         [Fact]
+        public void ElTecnicoPreveUnMaterialYLoCambia_VeLasUnidadesPrevistas()
+        {
+            string pantalla = Usar(Con(AbrirCorrectivo, "tap btnTres", "tap btn_inflater_accion_correctiva_materiales_agregar_material", "tap imgCambiarProducto",
+                "type txtdialg_buscar_articulostock Mano", "pick txtdialg_buscar_articulostock 0", "type txtUnidades 2", "tap btnGuardarPrevision",
+                "type txtUnidades 3", "tap btnGuardarPrevision"));
+            // The first forecast of the order shows its 2 units, the change its 3.
+            Assert.Contains("txtUnidadesPrevistas     TextView \"2,00\"", Paso(pantalla, "type txtUnidades 3"));
+            Assert.Contains("txtUnidadesPrevistas     TextView \"3,00\"", Tras(pantalla, "tap btnGuardarPrevision"));
+        }
+
+        [Fact]
         public void ElTecnicoAnotaDosTiemposEnElCorrectivoYQuitaUno_ElServidorRecibeElQueQueda()
         {
             string carpeta = NuevaCarpeta();

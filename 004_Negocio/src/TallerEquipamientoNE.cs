@@ -22,6 +22,7 @@ namespace Negocio
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }

@@ -25,7 +25,7 @@ namespace Negocio
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
    

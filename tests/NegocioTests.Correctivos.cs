@@ -4,6 +4,7 @@ using System.Linq;
 using Negocio;
 using Xunit;
 using static Tests.ServerTests;
+using static Tests.AlmacenLocal;
 
 namespace Tests
 {
@@ -66,6 +67,29 @@ namespace Tests
 
             Assert.Single(GestorArchivos.ArchivoDat.Ds.Tables["ResultadoRevisionAccionCorrectiva"].AsEnumerable()
                 .Where(r => r.RowState != DataRowState.Deleted && r.Field<int>("IdObjResultadoRevision") == 100 && r.Field<int>("IdObjAccionCorrectiva") == 1));
+        }
+
+        [Fact]
+        public void UnKitDeUnPedidoTieneStockAunqueOtroPedidoDelKitLleveOtroComponenteSinStock()
+        {
+            DataSet ds = new DataSet("Datos");
+            Tabla(ds, "Tecnico", ("IdAlmacen", typeof(string))).Rows.Add(1, 1, 1, "1");
+            DataTable stock = Tabla(ds, "StockMovil", ("CodigoArticulo", typeof(string)), ("IdAlmacen", typeof(int)), ("ControlStock", typeof(int)),
+                ("Stock", typeof(double)), ("StockNegativo", typeof(int)), ("EsKit", typeof(int)));
+            stock.Rows.Add(1, 1, 1, "KIT-1", 1, 1, 0d, 0, 1);
+            stock.Rows.Add(2, 2, 2, "COMP-A", 1, 1, 5d, 0, 0);
+            stock.Rows.Add(3, 3, 3, "COMP-B", 1, 1, 0d, 0, 0);
+            DataTable componentes = Tabla(ds, "StockMovilComponenteKit", ("CodigoArticuloKit", typeof(string)), ("CodigoArticulo", typeof(string)),
+                ("IdAlmacen", typeof(int)), ("IdPedidoKit", typeof(int)), ("ControlStock", typeof(int)), ("CantComponenteKit", typeof(double)),
+                ("CantComponenteKitDesglose", typeof(double)), ("Stock", typeof(double)), ("StockNegativo", typeof(int)));
+            // The kit of order 7 takes one COMP-A; that of order 8, one COMP-B.
+            componentes.Rows.Add(1, 1, 1, "KIT-1", "COMP-A", 1, 7, 1, 1d, 1d, 5d, 0);
+            componentes.Rows.Add(2, 2, 2, "KIT-1", "COMP-B", 1, 8, 1, 1d, 1d, 0d, 0);
+            AbrirAlmacen("kits1", ds);
+
+            string sinStock = "";
+            Assert.True(new StockMovilNE().TieneStockComponentes("KIT-1", ref sinStock, 2, 7));
+            Assert.Equal("", sinStock);
         }
 
         [Fact]

@@ -43,7 +43,7 @@ namespace Negocio
         public List<System.Data.DataRow> GetAllDataRows(string filtro)
         {
             List<System.Data.DataRow> ListaContratos;
-            ListaContratos = dtGastoActividad.Select().AsEnumerable().ToList();
+            ListaContratos = dtGastoActividad.Select(filtro).AsEnumerable().ToList();
             return ListaContratos;
         }
 

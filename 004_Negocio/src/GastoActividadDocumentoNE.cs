@@ -36,12 +36,11 @@ namespace Negocio
             return objArray;
         }
         /// <summary>
-        /// The filter argument is ignored; every row of the cached table is returned, including
-        /// deleted-state rows.
+        /// The rows of the cached table that match the filter.
         /// </summary>
         public List<DataRow> GetAllDataRows(String filtro)
         {
-            List<DataRow> objArray = dtGastoActividadDocumento.Select().AsEnumerable().ToList();
+            List<DataRow> objArray = dtGastoActividadDocumento.Select(filtro).AsEnumerable().ToList();
             return objArray;
         }
 

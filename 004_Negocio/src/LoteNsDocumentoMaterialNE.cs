@@ -36,7 +36,7 @@ namespace Negocio
         public List<System.Data.DataRow> GetAllDataRows(string filtro)
         {
             List<System.Data.DataRow> ListaContratos;
-            ListaContratos = dtDocumentoLote.Select().AsEnumerable().ToList();
+            ListaContratos = dtDocumentoLote.Select(filtro).AsEnumerable().ToList();
             return ListaContratos;
         }
 

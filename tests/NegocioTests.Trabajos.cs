@@ -9,7 +9,8 @@ namespace Tests
 {
     /// <summary>
     /// The rules under the job list's jobs: the general store's pending changes (which the login
-    /// sends first) and the work-time rows, on a store in a temporary folder (as NegocioTests).
+    /// sends first), the work-time rows and the expenses' codes, on a store in a temporary folder
+    /// (as NegocioTests).
     /// </summary>
     [Collection("Almacen local")]
     public class NegocioTestsTrabajos
@@ -66,6 +67,32 @@ namespace Tests
             {
                 Environment.SetEnvironmentVariable("TECNICOS_SERVER_UNREACHABLE", null);
             }
+        }
+
+        [Fact]
+        public void DosGastosDeUnTrabajoSinGuardarTomanNumerosSeguidosDeSuSerie()
+        {
+            DataSet ds = new DataSet("Datos");
+            Tabla(ds, "TipoGastoActividad", ("IdObjSerie", typeof(int)), ("descripcion", typeof(string))).Rows.Add(1, 1, 1, 7, "Dietas");
+            Tabla(ds, "Serie", ("Codigo", typeof(string))).Rows.Add(7, 7, 7, "GA");
+            DataTable gastos = Tabla(ds, "GastoActividad", ("Codigo", typeof(string)), ("Numero", typeof(int)), ("IdObjSerie", typeof(int)), ("FechaRegistro", typeof(DateTime)),
+                ("Importe", typeof(double)), ("CodigoDocumentoVinculado", typeof(string)), ("IdObjTipoDocumentoVinculado", typeof(int)));
+            string anio = DateTime.Now.ToString("yy");
+            gastos.Rows.Add(1, 1, 1, "GA/" + anio + "/00004/T", 4, 7, DateTime.Now, 12.5, "REV-0001", 1);
+            AbrirAlmacen("trabajos3", ds);
+
+            // As the gastos screen adds them: the code first, then the row, with no save between.
+            GastoActividadNE ne = new GastoActividadNE();
+            foreach (int id in new[] { -1, -2 })
+            {
+                DataRow gasto = ne.NewRow();
+                gasto.SetField("IdObjeto", id);
+                ne.GenerarCodigoSiguiente(ref gasto, 1, DateTime.Now);
+                gasto.SetField("FechaRegistro", DateTime.Now);
+                ne.AddRow(gasto);
+            }
+            Assert.Equal("GA/" + anio + "/00005/T", gastos.Rows.Find(-1)["Codigo"]);
+            Assert.Equal("GA/" + anio + "/00006/T", gastos.Rows.Find(-2)["Codigo"]);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Linq;
 using Datos;
@@ -11,7 +12,8 @@ namespace Tests
     /// <summary>
     /// The rules the equipment screens rest on, on a revision file in memory: a result the
     /// technician hasn't rated yet has no value (the review's rows read it as a string), and an
-    /// equipment added to the revision gets the next local id of EquipamientoRevisar.
+    /// equipment added to the revision gets the next local id of EquipamientoRevisar; with no zone,
+    /// the equipment list takes the system's revisions of every zone of the centre.
     /// </summary>
     [Collection("Almacen local")]
     public class NegocioTestsEquipos
@@ -87,6 +89,30 @@ namespace Tests
             Assert.Equal(new[] { "PRES", "EST" }, ne.GetAllEquipoRevision(2, 1, "Orden ASC", true).Select(x => x.Codigo));
             Assert.Equal(new[] { "PRES" }, ne.GetAllEquipoRevision(2, -1001, "Orden ASC", true).Select(x => x.Codigo));
             Assert.Empty(ne.GetAllEquipoRevision(2, 7, "Orden ASC", true));
+        }
+
+        [Fact]
+        public void SinZonaLaListaDeEquiposTomaLasRevisionesDelSistemaEnTodasLasZonasDelCentro()
+        {
+            DataSet general = new DataSet("Datos");
+            Tabla(general, "Config", ("RequierePlanificacionTrabajoTecnico", typeof(byte))).Rows.Add(1, 1, 1, (byte)1);
+            DataTable tipos = Tabla(general, "TipoEquipamiento", ("IdObjTipoEquipamiento_Padre", typeof(int)));
+            tipos.Rows.Add(3, 3, 3, null);
+            tipos.Rows.Add(1, 1, 1, 3);
+            DataSet ds = new DataSet("Revision");
+            DataTable prog = Tabla(ds, "ProgRevisionEq", ("IdObjCentro", typeof(int)), ("IdObjZona", typeof(int)), ("IdObjTipoEquipamiento", typeof(int)));
+            prog.Rows.Add(10, 10, 10, 1, 1, 1);
+            prog.Rows.Add(11, 11, 11, 1, 2, 1);
+            DataTable revisiones = Tabla(ds, "Revision", ("IdObjProgRevisionEq", typeof(int)), ("FechaPrevista", typeof(string)), ("codigo", typeof(string)), ("IdObjGrupoTecnico", typeof(int)));
+            DateTime fecha = new DateTime(2026, 12, 16);
+            revisiones.Rows.Add(20, 20, 20, 10, fecha.ToShortDateString2(), "REV-0001", 1);
+            revisiones.Rows.Add(21, 21, 21, 11, fecha.ToShortDateString2(), "REV-0001", 1);
+            AbrirRevision(ds);
+            GestorArchivos.ArchivoDat.Ds = general;
+            new ConfigNE().ClearCache();
+
+            Assert.Equal(new[] { 20, 21 }, new RevisionNE().GetRevisionesCentroTipoEquipamientoSistemaNew(1, 3, fecha, 1, 0, "REV-0001").OrderBy(r => r));
+            Assert.Equal(new[] { 21 }, new RevisionNE().GetRevisionesCentroTipoEquipamientoSistemaNew(1, 3, fecha, 1, 2, "REV-0001"));
         }
     }
 }

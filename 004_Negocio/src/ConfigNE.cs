@@ -55,11 +55,11 @@ namespace Negocio
         }
 
         /// <summary>
-        /// intTop is accepted but not passed on, so config reads are never limited.
+        /// intTop is passed on, so a positive value limits the rows read.
         /// </summary>
         public override List<ConfigApp> GetAll(string pFiltro, string pOrden, int intTop = 0)
         {
-            List<ConfigApp> lista = base.GetAll(pFiltro, pOrden);
+            List<ConfigApp> lista = base.GetAll(pFiltro, pOrden, intTop);
             return lista;
         }
 

@@ -375,8 +375,8 @@ namespace Negocio
         /// <summary>
         /// Override that appends a synthetic "CONJUNTO" entry (IdObjeto -1, IdObjTipoDato 6, not
         /// obligatory) after the stored rows, and only when at least one row matched. It takes
-        /// IdObjTipoEquipamiento from the first row. The intTop argument is not passed on to the
-        /// base query.
+        /// IdObjTipoEquipamiento from the first row. The intTop argument is passed on to the base
+        /// query.
         /// </summary>
         public override List<ConfTipoEq> GetAll(string pFiltro = "", string pOrden = "", int intTop = 0)
         {
@@ -384,7 +384,7 @@ namespace Negocio
             try
             {
                 // Calls base.GetAll directly; calling this.GetAll here would recurse without end.
-                List<ConfTipoEq> lst = base.GetAll(pFiltro, pOrden);
+                List<ConfTipoEq> lst = base.GetAll(pFiltro, pOrden, intTop);
 
                 // On an empty result no synthetic entry is added, so callers testing Count > 0 see
                 // zero.
@@ -415,7 +415,7 @@ namespace Negocio
 
             try
             {
-                List<ConfTipoEq> lst = base.GetAll(pFiltro, pOrden);
+                List<ConfTipoEq> lst = base.GetAll(pFiltro, pOrden, intTop);
 
                 return lst;
             }

@@ -64,13 +64,13 @@ namespace Negocio
         }
 
         /// <summary>
-        /// intTop is ignored; every matching zone is returned.
+        /// intTop is passed on, so a positive value limits the zones returned.
         /// </summary>
         public override List<Zona> GetAll(string filtro = "", string orden = "", int intTop = 0)
         {
             try
             {
-                List<Zona> items = base.GetAll(filtro, orden);
+                List<Zona> items = base.GetAll(filtro, orden, intTop);
 
                 return items;
             }

@@ -44,6 +44,8 @@ namespace Negocio
         public override RevisionPlanificadaTecnico GetByID(string strId)
         {
             RevisionPlanificadaTecnico oRpt = base.GetByID(strId);
+            if (oRpt == null)
+                return null;
             oRpt.Centro = oCentroNE.GetByID(oRpt.IdObjCentro.ToString());
             if (oRpt.Centro != null && oRpt.Centro.IdObjCliente != "" && oRpt.Centro.IdObjCliente != null)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using Data;
 using Negocio;
 using Xunit;
@@ -93,6 +94,25 @@ namespace Tests
             }
             Assert.Equal("GA/" + anio + "/00005/T", gastos.Rows.Find(-1)["Codigo"]);
             Assert.Equal("GA/" + anio + "/00006/T", gastos.Rows.Find(-2)["Codigo"]);
+        }
+
+        [Fact]
+        public void ConPlanificacion_LosCorrectivosDeMantenimientoYDeInstalacionSeListanCadaUnoPorSuTipo()
+        {
+            Assert.Equal("OK", ServerTests.IniciarSesion("tecnico", "1234"));
+            DataSet ds = new DataSet("Datos");
+            DataTable correctivos = Tabla(ds, "AccionCorrectiva", ("codigo", typeof(string)), ("tipoOrdenTrabajo", typeof(int)), ("fechaUltimaModificacion", typeof(DateTime)));
+            correctivos.Rows.Add(1, 1, 1, "AC26-00001", 1, DateTime.Today);
+            correctivos.Rows.Add(2, 2, 2, "AC26-00002", 2, DateTime.Today);
+            // The technician's planning: the maintenance order as 101, the installation as 102.
+            DataTable plan = Tabla(ds, "PlanificacionTrabajoTecnico", ("IdObjTecnico", typeof(int)), ("fechahorainicio", typeof(DateTime)), ("fechahorafin", typeof(DateTime)),
+                ("IdObjTipoDocumentoVinculado", typeof(int)), ("CodigoDocumentoVinculado", typeof(string)));
+            plan.Rows.Add(1, 1, 1, DataProvider.IdObjTecnico, DateTime.Today.AddHours(9), DateTime.Today.AddHours(10), 101, "AC26-00001");
+            plan.Rows.Add(2, 2, 2, DataProvider.IdObjTecnico, DateTime.Today.AddHours(11), DateTime.Today.AddHours(12), 102, "AC26-00002");
+            AbrirAlmacen("trabajos5", ds);
+
+            var lista = new PlanificacionTrabajoTecnicoNE().FiltrarTrabajosPlan(correctivos.AsEnumerable().ToList(), null, 0, DateTime.Today, DateTime.Today);
+            Assert.Equal(new[] { "AC26-00001", "AC26-00002" }, lista.Select(f => f.Field<string>("codigo")));
         }
     }
 }

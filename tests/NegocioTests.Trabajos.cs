@@ -114,5 +114,15 @@ namespace Tests
             var lista = new PlanificacionTrabajoTecnicoNE().FiltrarTrabajosPlan(correctivos.AsEnumerable().ToList(), null, 0, DateTime.Today, DateTime.Today);
             Assert.Equal(new[] { "AC26-00001", "AC26-00002" }, lista.Select(f => f.Field<string>("codigo")));
         }
+
+        [Fact]
+        public void ElTecnicoSinAlmacenNoTieneAlmacen_AunqueOtroTecnicoLoTenga()
+        {
+            // tecnico2 has no IdAlmacen; the store also holds tecnico's row, with warehouse 1.
+            Assert.Equal("OK", ServerTests.IniciarSesion("tecnico2", "abcd"));
+            Assert.False(TecnicoNE.TieneAlmacen());
+            Assert.Equal("OK", ServerTests.IniciarSesion("tecnico", "1234"));
+            Assert.True(TecnicoNE.TieneAlmacen());
+        }
     }
 }

@@ -124,5 +124,23 @@ namespace Tests
             Assert.Equal("OK", ServerTests.IniciarSesion("tecnico", "1234"));
             Assert.True(TecnicoNE.TieneAlmacen());
         }
+
+        [Fact]
+        public void SinSerieDeServicioEnElCentro_ElServicioSeNumeraTrasLosDeLaSeriePorDefecto()
+        {
+            DataSet ds = new DataSet("Datos");
+            Tabla(ds, "Centro", ("idObjCliente", typeof(string)), ("idObjSerie_Servicio", typeof(int)), ("descripcion", typeof(string)))
+                .Rows.Add(10, 10, 10, "", 0, "Hospital");
+            Tabla(ds, "Serie", ("Codigo", typeof(string)), ("tipo", typeof(int)), ("predefinido", typeof(byte)))
+                .Rows.Add(9, 9, 9, "SRV", 7, (byte)1);
+            DataTable servicio = Tabla(ds, "Servicio", ("Codigo", typeof(string)), ("Numero", typeof(int)), ("IdObjSerie", typeof(int)), ("FechaRegistro", typeof(DateTime)));
+            // An earlier service of this year in the default series: the new one takes the next number.
+            servicio.Rows.Add(1, 1, 1, "SRV/" + DateTime.Now.ToString("yy") + "/00004/T", 4, 9, DateTime.Now);
+            AbrirAlmacen("trabajos4", ds);
+
+            DataRow nuevo = servicio.NewRow();
+            Assert.Equal("SRV/" + DateTime.Now.ToString("yy") + "/00005/T", new ServicioNE().GenerarCodigoSiguiente(ref nuevo, 10, DateTime.Now));
+            Assert.Equal(9, nuevo["IdObjSerie"]);
+        }
     }
 }

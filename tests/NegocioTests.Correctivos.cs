@@ -4,13 +4,15 @@ using System.Linq;
 using Negocio;
 using Xunit;
 using static Tests.ServerTests;
+using static Tests.AlmacenLocal;
 
 namespace Tests
 {
     /// <summary>
     /// The rules the corrective pages rest on, through the app's own client against the server stand-in
     /// (with ServerTests' helpers): a work time, material, photo or equipment link removed before it was uploaded is not
-    /// sent, and a closed order (state 3, closed, signed) is what the upload sends as a pre-close.
+    /// sent, and a closed order (state 3, closed, signed) is what the upload sends as a pre-close; and, on a store in a
+    /// temporary folder (as NegocioTests), the code of a new order.
     /// </summary>
     [Collection("Almacen local")]
     public class NegocioTestsCorrectivos
@@ -68,6 +70,29 @@ namespace Tests
         }
 
         [Fact]
+        public void UnKitDeUnPedidoTieneStockAunqueOtroPedidoDelKitLleveOtroComponenteSinStock()
+        {
+            DataSet ds = new DataSet("Datos");
+            Tabla(ds, "Tecnico", ("IdAlmacen", typeof(string))).Rows.Add(1, 1, 1, "1");
+            DataTable stock = Tabla(ds, "StockMovil", ("CodigoArticulo", typeof(string)), ("IdAlmacen", typeof(int)), ("ControlStock", typeof(int)),
+                ("Stock", typeof(double)), ("StockNegativo", typeof(int)), ("EsKit", typeof(int)));
+            stock.Rows.Add(1, 1, 1, "KIT-1", 1, 1, 0d, 0, 1);
+            stock.Rows.Add(2, 2, 2, "COMP-A", 1, 1, 5d, 0, 0);
+            stock.Rows.Add(3, 3, 3, "COMP-B", 1, 1, 0d, 0, 0);
+            DataTable componentes = Tabla(ds, "StockMovilComponenteKit", ("CodigoArticuloKit", typeof(string)), ("CodigoArticulo", typeof(string)),
+                ("IdAlmacen", typeof(int)), ("IdPedidoKit", typeof(int)), ("ControlStock", typeof(int)), ("CantComponenteKit", typeof(double)),
+                ("CantComponenteKitDesglose", typeof(double)), ("Stock", typeof(double)), ("StockNegativo", typeof(int)));
+            // The kit of order 7 takes one COMP-A; that of order 8, one COMP-B.
+            componentes.Rows.Add(1, 1, 1, "KIT-1", "COMP-A", 1, 7, 1, 1d, 1d, 5d, 0);
+            componentes.Rows.Add(2, 2, 2, "KIT-1", "COMP-B", 1, 8, 1, 1d, 1d, 0d, 0);
+            AbrirAlmacen("kits1", ds);
+
+            string sinStock = "";
+            Assert.True(new StockMovilNE().TieneStockComponentes("KIT-1", ref sinStock, 2, 7));
+            Assert.Equal("", sinStock);
+        }
+
+        [Fact]
         public void UnCorrectivoCerradoYFirmadoSeEnviaComoPrecierre()
         {
             Assert.Equal("OK", IniciarSesion("tecnico", "1234"));
@@ -85,6 +110,28 @@ namespace Tests
             // An order still open is not a pre-close.
             correctivo.SetField("IdObjEstadoCorrectivo", 2);
             Assert.Null(Data.DataService.GetPreCierreGeneral());
+        }
+
+        [Fact]
+        public void UnCorrectivoNuevoDeUnCentroSinSerieDeCorrectivosSigueLaNumeracionDeLaSeriePorDefecto()
+        {
+            DataSet ds = new DataSet("Datos");
+            AlmacenLocal.Tabla(ds, "Centro", ("idObjCliente", typeof(string)), ("idObjSerie_Correctivo", typeof(int)), ("descripcion", typeof(string)))
+                .Rows.Add(10, 10, 10, "", 0, "Hospital");
+            AlmacenLocal.Tabla(ds, "Serie", ("Codigo", typeof(string)), ("tipo", typeof(int)), ("predefinido", typeof(byte)))
+                .Rows.Add(3, 3, 3, "COR", 1, (byte)1);
+            DataTable correctivos = AlmacenLocal.Tabla(ds, "AccionCorrectiva", ("Codigo", typeof(string)), ("Numero", typeof(int)), ("IdObjSerie", typeof(int)), ("FechaRegistro", typeof(DateTime)));
+            string anio = DateTime.Today.ToString("yy");
+            // Orders of this year in the default series; the second is then deleted (a pushed deletion).
+            correctivos.Rows.Add(1, 1, 1, "COR/" + anio + "/00004/T", 4, 3, DateTime.Today);
+            correctivos.Rows.Add(2, 2, 2, "COR/" + anio + "/00002/T", 2, 3, DateTime.Today);
+            AlmacenLocal.AbrirAlmacen("correctivos1", ds);
+            correctivos.Rows.Find(2).Delete();
+
+            DataRow nuevo = correctivos.NewRow();
+            Assert.Equal("COR/" + anio + "/00005/T", new AccionCorrectivaNE().GenerarCodigoSiguiente(ref nuevo, 10, DateTime.Today));
+            Assert.Equal(3, nuevo["IdObjSerie"]);
+            Assert.Equal(5, nuevo["Numero"]);
         }
     }
 }

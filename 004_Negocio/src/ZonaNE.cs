@@ -64,13 +64,13 @@ namespace Negocio
         }
 
         /// <summary>
-        /// intTop is ignored; every matching zone is returned.
+        /// intTop is passed on, so a positive value limits the zones returned.
         /// </summary>
         public override List<Zona> GetAll(string filtro = "", string orden = "", int intTop = 0)
         {
             try
             {
-                List<Zona> items = base.GetAll(filtro, orden);
+                List<Zona> items = base.GetAll(filtro, orden, intTop);
 
                 return items;
             }
@@ -212,6 +212,7 @@ namespace Negocio
                                 row["Descripcion"] = Item.Descripcion;
                                 row["IdObjCentro"] = Item.IdObjCentro;
                                 row["idobjZona_Padre"] = 0;
+                                row["codigo"] = pCodigoZona.Trim();
                                 dt.Rows.Add(row);
                                 // AcceptChanges followed by SetModified marks the new row as
                                 // Modified rather than Added, which may decide how the change is

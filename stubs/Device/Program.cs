@@ -156,7 +156,7 @@ namespace Device
             if (Directory.Exists(Path.Combine(junto, "layout"))) return junto;
             for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
             {
-                string r = Path.Combine(d.FullName, "003_aaaaaaaaaaaaaa", "Resources");
+                string r = Path.Combine(d.FullName, "aaaaaaaaaaaaaa", "Resources");
                 if (Directory.Exists(r)) return r;
             }
             return junto;

@@ -1250,7 +1250,7 @@ public sealed class GestorArchivos
                                                     dr.SetField2<decimal>(oColumna.ColumnName, 0);
                                                     break;
                                                 case "single":
-                                                    dr[oColumna.ColumnName] = (Int32)0;
+                                                    dr[oColumna.ColumnName] = 0;
                                                     break;
                                                 case "byte":
                                                     dr.SetField2<Byte>(oColumna.ColumnName, Convert.ToByte(0));
@@ -1354,7 +1354,7 @@ public sealed class GestorArchivos
                                                 dr.SetField2<decimal>(oColumna.ColumnName, 0);
                                                 break;
                                             case "single":
-                                                dr[oColumna.ColumnName] = (Int32)0;
+                                                dr[oColumna.ColumnName] = 0;
                                                 break;
                                             case "byte":
                                                 dr.SetField2<Byte>(oColumna.ColumnName, Convert.ToByte(0));
@@ -1556,7 +1556,7 @@ public sealed class GestorArchivos
                                         dr.SetField2<decimal>(oColumna.ColumnName, 0);
                                         break;
                                     case "single":
-                                        dr[oColumna.ColumnName] = (Int32)0;
+                                        dr[oColumna.ColumnName] = 0;
                                         break;
                                     case "byte":
                                         dr.SetField2<Byte>(oColumna.ColumnName, Convert.ToByte(0));
@@ -1622,7 +1622,7 @@ public sealed class GestorArchivos
                                     dr.SetField2<decimal>(oColumna.ColumnName, 0);
                                     break;
                                 case "single":
-                                    dr[oColumna.ColumnName] = (Int32)0;
+                                    dr[oColumna.ColumnName] = 0;
                                     break;
                                 case "byte":
                                     dr.SetField2<Byte>(oColumna.ColumnName, Convert.ToByte(0));

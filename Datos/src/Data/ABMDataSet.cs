@@ -1149,10 +1149,10 @@ namespace Data {
 			try {
 				switch (pValor.GetType().Name.ToLower()) {
 					case "decimal":
-				return (double)Convert.ToDouble(pValor);
+				return Convert.ToDouble(pValor);
 
 					case "float":
-						return (double)Convert.ToDouble(pValor);
+						return Convert.ToDouble(pValor);
 
 					case "byte":
 						return pValor;

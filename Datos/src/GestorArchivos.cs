@@ -343,8 +343,7 @@ public sealed class GestorArchivos
             _codigo_revision = pCodigoRevision;
             string pCodigoRevisionAux = pCodigoRevision.Replace("/", "").Replace("-", "");
 
-            string idarchivorevision = pIdCentro.ToString() + pIdPeriodicidad.ToString() + pFechaPrevista.Replace("/", "").Replace("-", "") + pIdZona.ToString() + pCodigoRevisionAux;
-            return idarchivorevision;
+            return pIdCentro.ToString() + pIdPeriodicidad.ToString() + pFechaPrevista.Replace("/", "").Replace("-", "") + pIdZona.ToString() + pCodigoRevisionAux;
         }
         catch (Exception)
         {
@@ -1428,15 +1427,12 @@ public sealed class GestorArchivos
 
     public static bool CheckColumnsNull(List<DataColumn> pColumnas, DataRow dr)
     {
-        var result = pColumnas.AsEnumerable().Where(c => dr[c.ColumnName] == System.DBNull.Value || dr[c.ColumnName] == null).Any();
-        return result;
+        return pColumnas.AsEnumerable().Where(c => dr[c.ColumnName] == System.DBNull.Value || dr[c.ColumnName] == null).Any();
     }
 
     public static bool CheckRowNull(DataColumn c, List<DataRow> pRows)
     {
-        var result = pRows.AsEnumerable().Where(dr => dr[c.ColumnName] == System.DBNull.Value || dr[c.ColumnName] == null).Select(r => r).Any();
-
-        return result;
+        return pRows.AsEnumerable().Where(dr => dr[c.ColumnName] == System.DBNull.Value || dr[c.ColumnName] == null).Select(r => r).Any();
     }
 
     public static DataSet ComprobarErrores(DataSet pDataSetOrigen)
@@ -1930,8 +1926,7 @@ public sealed class GestorArchivos
 
                                 if (BSelect)
                                 {
-                                    bool ok1 =  CargarArchivoDat(false,"");
-                                if (ok1) Consola.WriteLine("Se volvio a cargar el repositorio principal en memoria debido a los problemas encontrados");
+                                    if (CargarArchivoDat(false,"")) Consola.WriteLine("Se volvio a cargar el repositorio principal en memoria debido a los problemas encontrados");
                                 }
                                 
                                 return true;
@@ -4800,9 +4795,8 @@ public sealed class GestorArchivos
                     {
                         bCambiosCargado = CargarArchivoCambios(false, "", true);
                     }
-                    catch (Exception EX1)
+                    catch (Exception ex)
                     {
-                        Exception ex = EX1;
                         Consola.WriteLine("Error al abrir cambios general:" + ex.Message);
 
                     }
@@ -5322,8 +5316,7 @@ public sealed class GestorArchivos
                     pStream.Flush();
                     pStream.Close();
                     pStream = null;
-                    MemoryTributary memoryTributary = new MemoryTributary(returnBytes);
-                    return memoryTributary;
+                    return new MemoryTributary(returnBytes);
                 }
                 else { return null; }
             }

@@ -1203,8 +1203,7 @@ namespace Data {
 
 				List<string> oTablas = tablaArray.ToList();
 
-				bool result = oTablas.Contains(tabla);
-				return result;
+				return oTablas.Contains(tabla);
 			} catch (Exception) {
 				return false;
 			}

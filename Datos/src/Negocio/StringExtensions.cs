@@ -30,8 +30,7 @@ namespace Negocio
         {
             try
             {
-                var date = DateTime.ParseExact(fecha, "dd'/'MM'/'yyyy", null);
-                return date;
+                return DateTime.ParseExact(fecha, "dd'/'MM'/'yyyy", null);
             }
             catch (Exception)
             {
@@ -54,8 +53,7 @@ namespace Negocio
         {
             try
             {
-                var date = DateTime.ParseExact(fecha, "dd'/'MM'/'yyyy HH:mm:ss", null);
-                return date;
+                return DateTime.ParseExact(fecha, "dd'/'MM'/'yyyy HH:mm:ss", null);
             }
             catch (Exception)
             {

@@ -70,11 +70,9 @@ namespace Serializacion
                 {
                     pStream = Descomprimir( pStream);
                 }
-                object ret = null;
 
                 pStream.Seek(0, System.IO.SeekOrigin.Begin);
-                ret = DeserializarBinary(pStream);
-                return ret;
+                return DeserializarBinary(pStream);
             }
             catch (Exception objEx)
             {
@@ -103,8 +101,7 @@ namespace Serializacion
                     pStream =await DescomprimirAsync(pStream);
                 }
                 pStream.Seek(0, System.IO.SeekOrigin.Begin);
-                object ret = DeserializarBinary(pStream);
-                return ret;
+                return DeserializarBinary(pStream);
             }
             catch (Exception ex)
             {
@@ -135,8 +132,7 @@ namespace Serializacion
         {
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter objbin = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter(null,
              new System.Runtime.Serialization.StreamingContext(vTipoSerializacion));
-            object ret= objbin.Deserialize(pStream);
-            return ret;
+            return objbin.Deserialize(pStream);
         }
         #endregion
 

@@ -461,7 +461,7 @@ namespace Data
 																		// Keeps the stock rows that have no Producto with
 																		// the same referencia. The match is case-sensitive,
 																		// while the description dictionary ignores case.
-																		var joinEnPridedorProps =
+																		var stockSinProducto =
 																		dtStockMovil.AsEnumerable().GroupJoin(dtProducto.AsEnumerable(),
 																		stockMovil => stockMovil.Field<string>("CodigoArticulo"),
 																		producto => producto.Field<string>("referencia"),
@@ -487,19 +487,19 @@ namespace Data
 																		// them back on and may throw if there is a duplicate
 																		// key.
 																		dtProducto.BeginLoadData();
-																		foreach (var itemPridedorPropsCodArt in joinEnPridedorProps)
+																		foreach (var itemStockSinProducto in stockSinProducto)
 																		{
 
 																			// Here the lookup uses the indexer without a check.
 																			// The other two copies of this block fall back to
 																			// the code instead.
-																			string strDescripcionArticulo = dicDescripcionesArticulos[itemPridedorPropsCodArt.stockMovil.Field<string>("CodigoArticulo")];
+																			string strDescripcionArticulo = dicDescripcionesArticulos[itemStockSinProducto.stockMovil.Field<string>("CodigoArticulo")];
 																			DataRow drNuevoRegistro = dtProducto.NewRow();
 																			// Le asignamos un id local temporal
 																			drNuevoRegistro.SetField<int>("IdObjeto", idRegActual);
 																			drNuevoRegistro.SetField<int>("IdCliente", idRegActual);
 																			drNuevoRegistro.SetField<int>("IdServer", idRegActual);
-																			drNuevoRegistro.SetField<string>("referencia", itemPridedorPropsCodArt.stockMovil.Field<string>("CodigoArticulo"));
+																			drNuevoRegistro.SetField<string>("referencia", itemStockSinProducto.stockMovil.Field<string>("CodigoArticulo"));
 																			drNuevoRegistro.SetField<string>("descripcion", strDescripcionArticulo);
 																			drNuevoRegistro.SetField<string>("alias", strDescripcionArticulo);
 																			drNuevoRegistro.SetField<string>("catalogo", "");
@@ -510,7 +510,7 @@ namespace Data
 																			drNuevoRegistro.AcceptChanges();
 																			contadorAlta++;
 																			idRegActual -= 1;
-																			listaCodigosArticulosAgregados.Add(itemPridedorPropsCodArt.stockMovil.Field<string>("CodigoArticulo"));
+																			listaCodigosArticulosAgregados.Add(itemStockSinProducto.stockMovil.Field<string>("CodigoArticulo"));
 																		}
 																		dtProducto.EndLoadData();
 
@@ -680,7 +680,7 @@ namespace Data
 																// Products are created from the StockMovil just
 																// merged. This second pass covers articles that
 																// appeared in this sync.
-																var joinEnPridedorProps =
+																var stockSinProducto =
 																dtStockMovil.AsEnumerable().GroupJoin(dtProducto.AsEnumerable(),
 																stockMovil => stockMovil.Field<string>("CodigoArticulo"),
 																producto => producto.Field<string>("referencia"),
@@ -694,18 +694,18 @@ namespace Data
 																int contadorAlta = 0;
 																int idRegActual = dtProducto.NewId();
 																dtProducto.BeginLoadData();
-																foreach (var itemPridedorPropsCodArt in joinEnPridedorProps)
+																foreach (var itemStockSinProducto in stockSinProducto)
 																{
 																	string strDescripcionArticulo = "";
 																	// If an article has no description, its code is used
 																	// as the description and alias.
-																	if (dicDescripcionesArticulos.ContainsKey(itemPridedorPropsCodArt.stockMovil.Field<string>("CodigoArticulo")))
+																	if (dicDescripcionesArticulos.ContainsKey(itemStockSinProducto.stockMovil.Field<string>("CodigoArticulo")))
 																	{
-																		strDescripcionArticulo = dicDescripcionesArticulos[itemPridedorPropsCodArt.stockMovil.Field<string>("CodigoArticulo")];
+																		strDescripcionArticulo = dicDescripcionesArticulos[itemStockSinProducto.stockMovil.Field<string>("CodigoArticulo")];
 																	}
 																	else
 																	{
-																		strDescripcionArticulo = itemPridedorPropsCodArt.stockMovil.Field<string>("CodigoArticulo");
+																		strDescripcionArticulo = itemStockSinProducto.stockMovil.Field<string>("CodigoArticulo");
 																	}
 
 																	DataRow drNuevoRegistro = dtProducto.NewRow();
@@ -713,7 +713,7 @@ namespace Data
 																	drNuevoRegistro.SetField<int>("IdObjeto", idRegActual);
 																	drNuevoRegistro.SetField<int>("IdCliente", idRegActual);
 																	drNuevoRegistro.SetField<int>("IdServer", idRegActual);
-																	drNuevoRegistro.SetField<string>("referencia", itemPridedorPropsCodArt.stockMovil.Field<string>("CodigoArticulo"));
+																	drNuevoRegistro.SetField<string>("referencia", itemStockSinProducto.stockMovil.Field<string>("CodigoArticulo"));
 																	drNuevoRegistro.SetField<string>("descripcion", strDescripcionArticulo);
 																	drNuevoRegistro.SetField<string>("alias", strDescripcionArticulo);
 																	drNuevoRegistro.SetField<string>("catalogo", "");
@@ -989,7 +989,7 @@ namespace Data
 																						 .ToDictionary(g => g.Key, g => g.First().Field<string>("DescripcionArticulo"), StringComparer.OrdinalIgnoreCase);
 														var dtCodigosArticulos = dtProducto.AsEnumerable().Select(row => row.Field<string>("referencia"));
 
-														var joinEnPridedorProps =
+														var stockSinProducto =
 														dtStockMovil.AsEnumerable().GroupJoin(dtProducto.AsEnumerable(),
 														stockMovil => stockMovil.Field<string>("CodigoArticulo"),
 														producto => producto.Field<string>("referencia"),
@@ -1004,16 +1004,16 @@ namespace Data
 														int contadorAlta = 0;
 														int idRegActual = dtProducto.NewId();
 														dtProducto.BeginLoadData();
-														foreach (var itemPridedorPropsCodArt in joinEnPridedorProps)
+														foreach (var itemStockSinProducto in stockSinProducto)
 														{
 															string strDescripcionArticulo = "";
-															if (dicDescripcionesArticulos.ContainsKey(itemPridedorPropsCodArt.stockMovil.Field<string>("CodigoArticulo")))
+															if (dicDescripcionesArticulos.ContainsKey(itemStockSinProducto.stockMovil.Field<string>("CodigoArticulo")))
 															{
-																strDescripcionArticulo = dicDescripcionesArticulos[itemPridedorPropsCodArt.stockMovil.Field<string>("CodigoArticulo")];
+																strDescripcionArticulo = dicDescripcionesArticulos[itemStockSinProducto.stockMovil.Field<string>("CodigoArticulo")];
 															}
 															else
 															{
-																strDescripcionArticulo = itemPridedorPropsCodArt.stockMovil.Field<string>("CodigoArticulo");
+																strDescripcionArticulo = itemStockSinProducto.stockMovil.Field<string>("CodigoArticulo");
 															}
 
 															DataRow drNuevoRegistro = dtProducto.NewRow();
@@ -1021,7 +1021,7 @@ namespace Data
 															drNuevoRegistro.SetField<int>("IdObjeto", idRegActual);
 															drNuevoRegistro.SetField<int>("IdCliente", idRegActual);
 															drNuevoRegistro.SetField<int>("IdServer", idRegActual);
-															drNuevoRegistro.SetField<string>("referencia", itemPridedorPropsCodArt.stockMovil.Field<string>("CodigoArticulo"));
+															drNuevoRegistro.SetField<string>("referencia", itemStockSinProducto.stockMovil.Field<string>("CodigoArticulo"));
 															drNuevoRegistro.SetField<string>("descripcion", strDescripcionArticulo);
 															drNuevoRegistro.SetField<string>("alias", strDescripcionArticulo);
 															drNuevoRegistro.SetField<string>("catalogo", "");
@@ -1030,7 +1030,7 @@ namespace Data
 															drNuevoRegistro.AcceptChanges();
 															contadorAlta++;
 															idRegActual -= 1;
-															listaCodigosArticulosAgregados.Add(itemPridedorPropsCodArt.stockMovil.Field<string>("CodigoArticulo"));
+															listaCodigosArticulosAgregados.Add(itemStockSinProducto.stockMovil.Field<string>("CodigoArticulo"));
 														}
 														dtProducto.EndLoadData();
 
@@ -1200,7 +1200,7 @@ namespace Data
 																if (listaCodigosArticulosAgregados == null)
 																	listaCodigosArticulosAgregados = dtProducto.AsEnumerable().Select(row => row.Field<string>("referencia")).ToList();
 
-																var joinEnPridedorProps =
+																var stockSinProducto =
 																dtStockMovil.AsEnumerable().GroupJoin(dtProducto.AsEnumerable(),
 																stockMovil => stockMovil.Field<string>("CodigoArticulo"),
 																producto => producto.Field<string>("referencia"),
@@ -1214,16 +1214,16 @@ namespace Data
 																int contadorAlta = 0;
 																int idRegActual = dtProducto.NewId();
 																dtProducto.BeginLoadData();
-																foreach (var itemPridedorPropsCodArt in joinEnPridedorProps)
+																foreach (var itemStockSinProducto in stockSinProducto)
 																{
 																	string strDescripcionArticulo = "";
-																	if (dicDescripcionesArticulos.ContainsKey(itemPridedorPropsCodArt.stockMovil.Field<string>("CodigoArticulo")))
+																	if (dicDescripcionesArticulos.ContainsKey(itemStockSinProducto.stockMovil.Field<string>("CodigoArticulo")))
 																	{
-																		strDescripcionArticulo = dicDescripcionesArticulos[itemPridedorPropsCodArt.stockMovil.Field<string>("CodigoArticulo")];
+																		strDescripcionArticulo = dicDescripcionesArticulos[itemStockSinProducto.stockMovil.Field<string>("CodigoArticulo")];
 																	}
 																	else
 																	{
-																		strDescripcionArticulo = itemPridedorPropsCodArt.stockMovil.Field<string>("CodigoArticulo");
+																		strDescripcionArticulo = itemStockSinProducto.stockMovil.Field<string>("CodigoArticulo");
 																	}
 
 																	DataRow drNuevoRegistro = dtProducto.NewRow();
@@ -1231,7 +1231,7 @@ namespace Data
 																	drNuevoRegistro.SetField<int>("IdObjeto", idRegActual);
 																	drNuevoRegistro.SetField<int>("IdCliente", idRegActual);
 																	drNuevoRegistro.SetField<int>("IdServer", idRegActual);
-																	drNuevoRegistro.SetField<string>("referencia", itemPridedorPropsCodArt.stockMovil.Field<string>("CodigoArticulo"));
+																	drNuevoRegistro.SetField<string>("referencia", itemStockSinProducto.stockMovil.Field<string>("CodigoArticulo"));
 																	drNuevoRegistro.SetField<string>("descripcion", strDescripcionArticulo);
 																	drNuevoRegistro.SetField<string>("alias", strDescripcionArticulo);
 																	drNuevoRegistro.SetField<string>("catalogo", "");

@@ -143,7 +143,7 @@ namespace Data
 																	// without quotes, so it assumes
 																	// IdObjAccionCorrectiva is numeric.
 																	List<DataRow> dtAccionCorrectivaEquipamientoAEliminar = dtAccionCorrectivaEquipamiento.Select("IdObjAccionCorrectiva=" + IdObjRegistroEliminado.ToString()).ToList();
-																	foreach (DataRow horaEliminar in dtAccionCorrectivaEquipamientoAEliminar)
+																	foreach (DataRow accionCorrectivaEquipamientoEliminar in dtAccionCorrectivaEquipamientoAEliminar)
 																	{
 																		// The images of each equipment line are removed
 																		// before the line itself, so no image is left
@@ -151,7 +151,7 @@ namespace Data
 																		if (ArchivoDat.Ds.Tables.Contains("AccionCorrectivaEquipamientoImagen"))
 																		{
 																			var dtAccionCorrectivaEquipamientoImagen = ArchivoDat.Ds.Tables["AccionCorrectivaEquipamientoImagen"];
-																			List<DataRow> dtAccionCorrectivaEquipamientoImagenAEliminar = dtAccionCorrectivaEquipamientoImagen.Select("IdObjAccionCorrectivaEquipamiento=" + horaEliminar.Field<int>("IdObjeto").ToString()).ToList();
+																			List<DataRow> dtAccionCorrectivaEquipamientoImagenAEliminar = dtAccionCorrectivaEquipamientoImagen.Select("IdObjAccionCorrectivaEquipamiento=" + accionCorrectivaEquipamientoEliminar.Field<int>("IdObjeto").ToString()).ToList();
 																			foreach (DataRow imagenEliminar in dtAccionCorrectivaEquipamientoImagenAEliminar)
 																			{
 																				dtAccionCorrectivaEquipamientoImagen.Rows.Remove(imagenEliminar);
@@ -159,7 +159,7 @@ namespace Data
 																		}
 
 
-																		dtAccionCorrectivaEquipamiento.Rows.Remove(horaEliminar);
+																		dtAccionCorrectivaEquipamiento.Rows.Remove(accionCorrectivaEquipamientoEliminar);
 																	}
 
 																}
@@ -168,9 +168,9 @@ namespace Data
 																	var dtAccionCorrectivaImagen = ArchivoDat.Ds.Tables["AccionCorrectivaImagen"];
 
 																	List<DataRow> dtAccionCorrectivaImagenAEliminar = dtAccionCorrectivaImagen.Select("IdObjAccionCorrectiva=" + IdObjRegistroEliminado.ToString()).ToList();
-																	foreach (DataRow accionCorrectivaEliminar in dtAccionCorrectivaImagenAEliminar)
+																	foreach (DataRow accionCorrectivaImagenEliminar in dtAccionCorrectivaImagenAEliminar)
 																	{
-																		dtAccionCorrectivaImagen.Rows.Remove(accionCorrectivaEliminar);
+																		dtAccionCorrectivaImagen.Rows.Remove(accionCorrectivaImagenEliminar);
 																	}
 																}
 																if (ArchivoDat.Ds.Tables.Contains("AccionCorrectivaMaterial"))

@@ -1462,9 +1462,9 @@ namespace Data
 									if (pDataSet.Tables.Contains("RevisionesPlanificadasTecnico") && ArchivoDat.Ds.Tables.Contains("RevisionesPlanificadasTecnico"))
 									{
 
-										// The name says local, but this is the server's list.
+										// The server's list of planned inspections.
 										// Rows.Contains needs it to have a primary key.
-										var dtRevisionesLocal = pDataSet.Tables["RevisionesPlanificadasTecnico"];
+										var dtRevisionesServidor = pDataSet.Tables["RevisionesPlanificadasTecnico"];
 										List<DataRow> revisionesAEliminarPorCierreServidor = new List<DataRow>();
 										// Revisions that are in the old local table but missing
 										// from the server list are treated as closed on the
@@ -1475,7 +1475,7 @@ namespace Data
 											foreach (DataRow registroLocal in dtRevisionesPlanificadasLocal.Rows)
 											{
 												int idObjetoRevisionLocal = (int)registroLocal["IdObjeto"];
-												if (!dtRevisionesLocal.Rows.Contains(idObjetoRevisionLocal))
+												if (!dtRevisionesServidor.Rows.Contains(idObjetoRevisionLocal))
 												{
 													revisionesAEliminarPorCierreServidor.Add(registroLocal);
 												}

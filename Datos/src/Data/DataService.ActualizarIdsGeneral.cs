@@ -130,13 +130,13 @@ namespace Data
                                         if (rowsSelect.Length > 0)
                                         {
 
-                                            bool bDataRowCommit = false;
+                                            bool bEstabaSinCambios = false;
                                             // If the row was Unchanged, the id edit is left
                                             // pending. If the row already had pending changes,
                                             // they are accepted together with the new id.
-                                            if (rowsSelect[0].RowState == DataRowState.Unchanged) bDataRowCommit = true;
+                                            if (rowsSelect[0].RowState == DataRowState.Unchanged) bEstabaSinCambios = true;
                                             rowsSelect[0]["IdObjOrigenDato"] = idServidor;
-                                            if (!bDataRowCommit) rowsSelect[0].AcceptChanges();
+                                            if (!bEstabaSinCambios) rowsSelect[0].AcceptChanges();
                                             Datos.Consola.WriteLine("SE ACTUALIZO EL IdObjOrigenDato RegistroTiempoTrabajoDetalle " + idCliente.ToString() + " por el " + idServidor.ToString());
                                         }
                                     }
@@ -162,12 +162,12 @@ namespace Data
                                         if (rowsSelect.Length > 0)
                                         {
 
-                                            bool bDataRowCommit = false;
+                                            bool bEstabaSinCambios = false;
                                             // Same handling as the ActividadTecnico case, but for
                                             // origin kind 3.
-                                            if (rowsSelect[0].RowState == DataRowState.Unchanged) bDataRowCommit = true;
+                                            if (rowsSelect[0].RowState == DataRowState.Unchanged) bEstabaSinCambios = true;
                                             rowsSelect[0]["IdObjOrigenDato"] = idServidor;
-                                            if (!bDataRowCommit) rowsSelect[0].AcceptChanges();
+                                            if (!bEstabaSinCambios) rowsSelect[0].AcceptChanges();
                                             Datos.Consola.WriteLine("SE ACTUALIZO EL IdObjOrigenDato RegistroTiempoTrabajoDetalle de gui de registro:" + pGuiSincroRegistro + " e idcliente: " + idCliente.ToString() + " por el Id:" + idServidor.ToString());
                                         }
                                     }
@@ -193,12 +193,12 @@ namespace Data
                                         if (rowsSelect.Length > 0)
                                         {
 
-                                            bool bDataRowCommit = false;
+                                            bool bEstabaSinCambios = false;
                                             // Same handling as the ActividadTecnico case, but for
                                             // origin kind 2.
-                                            if (rowsSelect[0].RowState == DataRowState.Unchanged) bDataRowCommit = true;
+                                            if (rowsSelect[0].RowState == DataRowState.Unchanged) bEstabaSinCambios = true;
                                             rowsSelect[0]["IdObjOrigenDato"] = idServidor;
-                                            if (!bDataRowCommit) rowsSelect[0].AcceptChanges();
+                                            if (!bEstabaSinCambios) rowsSelect[0].AcceptChanges();
                                             Datos.Consola.WriteLine("SE ACTUALIZO EL IdObjOrigenDato RegistroTiempoTrabajoDetalle " + idCliente.ToString() + " por el " + idServidor.ToString());
                                         }
                                     }

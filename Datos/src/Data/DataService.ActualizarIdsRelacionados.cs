@@ -46,15 +46,15 @@ namespace Data {
                                     // nothing to rewrite.
                                     if (idCliente != idServidor) {
                                         if (RegistrosTiempoTrabajoDetalleFiltra.Length > 0) {
-                                            var estadoActual = false;
+                                            var estabaSinCambios = false;
                                             // Records whether the row had no pending edits before
                                             // the id is written. Writing a column moves an
                                             // Unchanged row to Modified, and the flag keeps the
                                             // earlier state for the AcceptChanges decision below.
                                             if (RegistrosTiempoTrabajoDetalleFiltra[0].RowState == DataRowState.Unchanged)
-                                                estadoActual = true;
+                                                estabaSinCambios = true;
                                             RegistrosTiempoTrabajoDetalleFiltra[0]["IdObjOrigenDato"] = idServidor;
-                                            if (estadoActual) RegistrosTiempoTrabajoDetalleFiltra[0].AcceptChanges();
+                                            if (estabaSinCambios) RegistrosTiempoTrabajoDetalleFiltra[0].AcceptChanges();
                                             Datos.Consola.WriteLine("SE ACTUALIZO EL IdObjOrigenDato RegistroTiempoTrabajoDetalle " + idCliente.ToString() + " por el " + idServidor.ToString());
                                         }
                                     }
@@ -72,11 +72,11 @@ namespace Data {
                                     var RegistrosTiempoTrabajoDetalleFiltra = RegistrosTiempoTrabajoDetalle.Select("tipoOrigenDato=3 and IdSincroOrigen='" + EscaparFiltro(pGuiSincroRegistro) + "'");
                                     if (idCliente != idServidor) {
                                         if (RegistrosTiempoTrabajoDetalleFiltra.Length > 0) {
-                                            var estadoActual = false;
+                                            var estabaSinCambios = false;
                                             if (RegistrosTiempoTrabajoDetalleFiltra[0].RowState == DataRowState.Unchanged)
-                                                estadoActual = true;
+                                                estabaSinCambios = true;
                                             RegistrosTiempoTrabajoDetalleFiltra[0]["IdObjOrigenDato"] = idServidor;
-                                            if (estadoActual) RegistrosTiempoTrabajoDetalleFiltra[0].AcceptChanges();
+                                            if (estabaSinCambios) RegistrosTiempoTrabajoDetalleFiltra[0].AcceptChanges();
                                             Datos.Consola.WriteLine("SE ACTUALIZO EL IdObjOrigenDato RegistroTiempoTrabajoDetalle " + idCliente.ToString() + " por el " + idServidor.ToString());
                                         }
                                     }
@@ -94,11 +94,11 @@ namespace Data {
                                     var RegistrosTiempoTrabajoDetalleFiltra = RegistrosTiempoTrabajoDetalle.Select("tipoOrigenDato=2 and IdSincroOrigen='" + EscaparFiltro(pGuiSincroRegistro) + "'");
                                     if (idCliente != idServidor) {
                                         if (RegistrosTiempoTrabajoDetalleFiltra.Length > 0) {
-                                            var estadoActual = false;
+                                            var estabaSinCambios = false;
                                             if (RegistrosTiempoTrabajoDetalleFiltra[0].RowState == DataRowState.Unchanged)
-                                                estadoActual = true;
+                                                estabaSinCambios = true;
                                             RegistrosTiempoTrabajoDetalleFiltra[0]["IdObjOrigenDato"] = idServidor;
-                                            if (estadoActual) RegistrosTiempoTrabajoDetalleFiltra[0].AcceptChanges();
+                                            if (estabaSinCambios) RegistrosTiempoTrabajoDetalleFiltra[0].AcceptChanges();
                                             Datos.Consola.WriteLine("SE ACTUALIZO EL IdObjOrigenDato RegistroTiempoTrabajoDetalle " + idCliente.ToString() + " por el " + idServidor.ToString());
                                         }
                                     }

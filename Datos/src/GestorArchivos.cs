@@ -1723,7 +1723,7 @@ public sealed class GestorArchivos
                     {
                         lock (LOCK)
                         {
-                            bool BSelect = false;
+                            bool bMergeFilaPorFila = false;
                             System.IO.Stream memoryTributary = new MemoryTributary();
                             if (_archivocambios.Ds != null)
                             {
@@ -1766,7 +1766,7 @@ public sealed class GestorArchivos
                                     {
                                         try
                                         {
-                                            BSelect = true;
+                                            bMergeFilaPorFila = true;
                                             Consola.WriteLine("Realizando merge de cambios con metodo 2 fila por fila por problema encontrado: " + EX.Message );
                                             foreach (DataTable table in valueDiff.Tables)
                                             {
@@ -1924,7 +1924,7 @@ public sealed class GestorArchivos
                                 }
                                 Consola.WriteLine("Cambios generales guardados correctamente...");
 
-                                if (BSelect)
+                                if (bMergeFilaPorFila)
                                 {
                                     if (CargarArchivoDat(false,"")) Consola.WriteLine("Se volvio a cargar el repositorio principal en memoria debido a los problemas encontrados");
                                 }

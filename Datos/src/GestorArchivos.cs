@@ -2478,8 +2478,8 @@ public sealed class GestorArchivos
         catch (Exception ex)
         {
             Consola.WriteLine("Error al cargar archivo de cambios general 2: " + ex.ToString());
-            string xx = "";
-            xx = ex.ToString();
+            string strExcepcion = "";
+            strExcepcion = ex.ToString();
             _archivodat.Cargado = false;
             return false;
         }
@@ -2801,8 +2801,8 @@ public sealed class GestorArchivos
         catch (Exception ex)
         {
             Consola.WriteLine("Error al cargar archivo de cambios de la revision: " + ex.ToString());
-            string xx = "";
-            xx = ex.ToString();
+            string strExcepcion = "";
+            strExcepcion = ex.ToString();
             _archivodatrevision.Cargado = false;
             return false;
         }
@@ -3074,8 +3074,8 @@ public sealed class GestorArchivos
         catch (Exception ex)
         {
             Consola.WriteLine("Error al cargar archivo de cambios de la revision: " + ex.ToString());
-            string xx = "";
-            xx = ex.ToString();
+            string strExcepcion = "";
+            strExcepcion = ex.ToString();
             _archivodatrevision.Cargado = false;
             return false;
         }

@@ -2070,12 +2070,12 @@ public sealed class GestorArchivos
             {
                 if (File.Exists(strRutaArchivos + "DataFlag" + _idtecnico + ".dat"))
                 {
-                    FileStream file5 = new FileStream(strRutaArchivos + "DataFlag" + _idtecnico + ".dat", FileMode.Open);
-                    MemoryTributary memoryTributary1 = LeerArchivo(file5);
-                    _archivobandera = (ArchivoBandera)oSerializacion.Deserializar(memoryTributary1, true);
-                    memoryTributary1.Flush();
-                    memoryTributary1.Close();
-                    memoryTributary1 = null;
+                    FileStream file = new FileStream(strRutaArchivos + "DataFlag" + _idtecnico + ".dat", FileMode.Open);
+                    MemoryTributary memoryTributary = LeerArchivo(file);
+                    _archivobandera = (ArchivoBandera)oSerializacion.Deserializar(memoryTributary, true);
+                    memoryTributary.Flush();
+                    memoryTributary.Close();
+                    memoryTributary = null;
                 }
             }
         }
@@ -3539,14 +3539,14 @@ public sealed class GestorArchivos
                                     {
                                         FileStream archivoPrincipalDat;
                                         archivoPrincipalDat = new FileStream(strRutaArchivos + "Data" + _idarchivorevision + ".dat", FileMode.Open, FileAccess.Read);
-                                        MemoryTributary memoryTributary1 = LeerArchivo(archivoPrincipalDat);
+                                        MemoryTributary memoryTributaryDisco = LeerArchivo(archivoPrincipalDat);
 
 
                                         DataSet ds_aux = null;
-                                        ArchivoDatRevision _archivodatrevision1 = (ArchivoDatRevision)oSerializacion.Deserializar(memoryTributary1, true);
-                                        if (_archivodatrevision1.DS_bytes != null)
+                                        ArchivoDatRevision archivoDatRevisionDisco = (ArchivoDatRevision)oSerializacion.Deserializar(memoryTributaryDisco, true);
+                                        if (archivoDatRevisionDisco.DS_bytes != null)
                                         {
-                                            ds_aux = AdoNetHelper.DeserializeDataSet(_archivodatrevision1.DS_bytes);
+                                            ds_aux = AdoNetHelper.DeserializeDataSet(archivoDatRevisionDisco.DS_bytes);
                                             if (ds_aux != null)
                                             {
                                                 if (ds_aux.Tables.Contains("CabeceraRevision"))

@@ -158,21 +158,21 @@ namespace System.Data
 	        {
 				int idNext = 0;
 				if ( table.Rows.Count > 0 ) {   
-					var bAnyObjeto = from dataRow in table.AsEnumerable2() where dataRow.RowState != DataRowState.Deleted && dataRow.RowState != DataRowState.Detached  select dataRow.Field2<int>("IdObjeto");
-					if (bAnyObjeto.Any()){
-						idNext = bAnyObjeto.Min();
+					var idsObjeto = from dataRow in table.AsEnumerable2() where dataRow.RowState != DataRowState.Deleted && dataRow.RowState != DataRowState.Detached  select dataRow.Field2<int>("IdObjeto");
+					if (idsObjeto.Any()){
+						idNext = idsObjeto.Min();
 						// A positive minimum is clamped to zero so the result starts at -1.
 						if (idNext > 0) idNext = 0;
 						idNext--;
 
-						var bAnyAgregado = from  dataRow in table.AsEnumerable2() where dataRow.RowState == DataRowState.Deleted || dataRow.RowState == DataRowState.Detached  select dataRow;
-						if(bAnyAgregado.Any()){
+						var filasEliminadas = from  dataRow in table.AsEnumerable2() where dataRow.RowState == DataRowState.Deleted || dataRow.RowState == DataRowState.Detached  select dataRow;
+						if(filasEliminadas.Any()){
 							// Deleted rows are read through their Original version, so ids of
 							// removed rows are still counted and not handed out again.
-							int idNextAgregado = (from  dataRow in table.AsEnumerable2() where dataRow.RowState == DataRowState.Deleted || dataRow.RowState == DataRowState.Detached  select dataRow.Field2<int>("IdObjeto",DataRowVersion.Original)).Min();
+							int idNextEliminado = (from  dataRow in table.AsEnumerable2() where dataRow.RowState == DataRowState.Deleted || dataRow.RowState == DataRowState.Detached  select dataRow.Field2<int>("IdObjeto",DataRowVersion.Original)).Min();
 							
-							if (!(idNextAgregado > idNext))
-							 	idNext = idNextAgregado - 1;
+							if (!(idNextEliminado > idNext))
+							 	idNext = idNextEliminado - 1;
 						}
 					}
 					else{

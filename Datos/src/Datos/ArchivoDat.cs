@@ -468,11 +468,11 @@ namespace Datos
         /// These overloads do nothing for null input. They assume _ds is set, because a null _ds
         /// throws.
         /// </summary>
-        public void Merge(DataTable pDataSet)
+        public void Merge(DataTable pTabla)
         {
-            if (pDataSet != null)
+            if (pTabla != null)
             {
-                _ds.Merge(pDataSet);
+                _ds.Merge(pTabla);
             }
 
         }
@@ -486,11 +486,11 @@ namespace Datos
 
         }
 
-        public void Merge(DataRow[] pDataSet)
+        public void Merge(DataRow[] pFilas)
         {
-            if (pDataSet != null)
+            if (pFilas != null)
             {
-                _ds.Merge(pDataSet);
+                _ds.Merge(pFilas);
             }
         }
 

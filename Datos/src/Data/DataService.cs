@@ -399,13 +399,13 @@ namespace Data
                                                                                             { 
                                                                                                 DataRow oFilaEnTablaCambiosRevision = oTablaCambiosRevision.Rows.Find(pIdAnterior); 
                                                                                                 //actualizar id iservidor 
-                                                                                                int pIdCliente = (int)oFilaCliente["IdServer"]; 
+                                                                                                int pIdServidor = (int)oFilaCliente["IdServer"]; 
                                                                                                 // The new IDs are written before removal.
                                                                                                 // pEliminarCambioLocal is always true as written, so
                                                                                                 // the row is dropped right after.
-                                                                                                oFilaEnTablaCambiosRevision["IdObjeto"] = pIdCliente; 
-                                                                                                oFilaEnTablaCambiosRevision["IdServer"] = pIdCliente; 
-                                                                                                oFilaEnTablaCambiosRevision["IdCliente"] = pIdCliente;  
+                                                                                                oFilaEnTablaCambiosRevision["IdObjeto"] = pIdServidor; 
+                                                                                                oFilaEnTablaCambiosRevision["IdServer"] = pIdServidor; 
+                                                                                                oFilaEnTablaCambiosRevision["IdCliente"] = pIdServidor;  
                                                                                                 if (pEliminarCambioLocal) 
                                                                                                 { 
                                                                                                     oTablaCambiosRevision.Rows.Remove(oFilaEnTablaCambiosRevision); 

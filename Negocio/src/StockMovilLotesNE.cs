@@ -53,7 +53,7 @@ namespace Negocio
         /// Sum of the lot quantities that documents of type pTipoDocumento (0: any type) hold of
         /// the van stock row's article in this warehouse (LoteNsDocumentoMaterial).
         /// </summary>
-        public float ObtenerSumatorioSnji(int pIdStockMovil, int pTipoDocumento)
+        public float ObtenerSumatorioLoteNsDocumentoMaterial(int pIdStockMovil, int pTipoDocumento)
         {
             DataRow drStockMovil = new StockMovilNE().GetStock(pIdStockMovil);
             if (drStockMovil == null)

@@ -181,7 +181,7 @@ namespace aaaaaaaaaaaaaa
                             {
                                 StockMovilLotes oStockMovilLotes = oStockMovilLotesNE.GetStockMovilLotesPorIdStockMovil((int)oRow["IdObjeto"]);
 
-                                float Snji = oStockMovilLotesNE.ObtenerSumatorioSnji((int)oRow["IdObjeto"], 0);
+                                float Snji = oStockMovilLotesNE.ObtenerSumatorioLoteNsDocumentoMaterial((int)oRow["IdObjeto"], 0);
                                 // A row with no lot record starts from 0, so after the clamp below
                                 // its Stock is always 0, whatever is assigned to it.
                                 float dNuevo = (oStockMovilLotes != null) ? oStockMovilLotes.CantidadStockLote - Snji : 0;

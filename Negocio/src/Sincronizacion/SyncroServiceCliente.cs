@@ -1284,8 +1284,8 @@ namespace Sincronizacion
         {
             try
             {
-                bool a = false;
-                bool b = false;
+                bool EnviaGps = false;
+                bool EnviaActividad = false;
                 DataSet dsCambios = new DataSet();
                 DataSet dsServer = new DataSet();
                 bool NoExistenTablasSincro = true;
@@ -1304,7 +1304,7 @@ namespace Sincronizacion
                     bEnviaPrecierreConFallo = ControlarDatosEnviadosDependencias(ref dsCambios);
 
                     if (bEnviaPrecierreConFallo)
-                        ControlarDatosEnviados(ref dsCambios, ref filas_enviadas, ref capturas_filas_enviadas, ref a, ref b); //VERIFICA DATOS QUE NO SE DEBEN ENVIAR
+                        ControlarDatosEnviados(ref dsCambios, ref filas_enviadas, ref capturas_filas_enviadas, ref EnviaGps, ref EnviaActividad); //VERIFICA DATOS QUE NO SE DEBEN ENVIAR
 
                     dsCambios.EnforceConstraints = false;
                 }
@@ -1324,7 +1324,7 @@ namespace Sincronizacion
                         bEnviaPrecierreConFallo = ControlarDatosEnviadosDependencias(ref dsCambios);
 
                         if (bEnviaPrecierreConFallo)
-                            ControlarDatosEnviados(ref dsCambios, ref filas_enviadas, ref capturas_filas_enviadas, ref a, ref b); //VERIFICA DATOS QUE NO SE DEBEN ENVIAR
+                            ControlarDatosEnviados(ref dsCambios, ref filas_enviadas, ref capturas_filas_enviadas, ref EnviaGps, ref EnviaActividad); //VERIFICA DATOS QUE NO SE DEBEN ENVIAR
 
                         dsCambios.EnforceConstraints = false;
                     }
@@ -1339,7 +1339,7 @@ namespace Sincronizacion
                         if (bEnviaPrecierreConFallo)
                         {
                             GestorArchivos.GuardarArchivoCambiosRevisionPendientes(ref dsCambios, DataProvider.IdObjTecnico, ref strGui);
-                            ControlarDatosEnviados(ref dsCambios, ref filas_enviadas, ref capturas_filas_enviadas, ref a, ref b); //VERIFICA DATOS QUE NO SE DEBEN ENVIAR
+                            ControlarDatosEnviados(ref dsCambios, ref filas_enviadas, ref capturas_filas_enviadas, ref EnviaGps, ref EnviaActividad); //VERIFICA DATOS QUE NO SE DEBEN ENVIAR
                         }
 
                         QuitarTablasNoSincronizables(ref dsCambios);

@@ -229,7 +229,7 @@ namespace Negocio
                         drAccionCorrectiva.SetField("IdObjSerie", oCentro.idObjSerie_Correctivo);
                         DataRow drSerie = dtSerie.Rows.Find(oCentro.idObjSerie_Correctivo);
                         if (drSerie != null)
-                            serie = (string)drSerie.Field<string>("Codigo");
+                            serie = drSerie.Field<string>("Codigo");
                     }
                     else if (dtSerie.Rows.Count > 0)
                     {

@@ -2559,7 +2559,7 @@ namespace Negocio
                         DataRow drEquipoRevisado = GetEquipoRevisado(pIdEquipo, pIdRevision);
                         if (drEquipoRevisado != null)
                         {
-                            int numAnomAct = (int)drEquipoRevisado.Field<int>("Anomalias");
+                            int numAnomAct = drEquipoRevisado.Field<int>("Anomalias");
                             // The count never goes below zero.
                             if (numAnomAct > 0)
                             {

@@ -272,7 +272,7 @@ namespace Negocio
                 DataRow pRegistroCabecera = dtRegistroTiempoTrabajo.NewRow();
 
                 // The same new id goes into IdObjeto, IdCliente and IdServer.
-                int maxid = (int)dtRegistroTiempoTrabajo.NewId();
+                int maxid = dtRegistroTiempoTrabajo.NewId();
                 pRegistroCabecera.SetField<int>("IdObjeto", maxid);
                 pRegistroCabecera.SetField<int>("IdCliente", maxid);
                 pRegistroCabecera.SetField<int>("IdServer", maxid);
@@ -381,7 +381,7 @@ namespace Negocio
                 }
 
 
-                int maxid = (int)dtRegistroTiempoTrabajoDetalle.NewId();
+                int maxid = dtRegistroTiempoTrabajoDetalle.NewId();
                 pRegistroDetalle.SetField<int>("IdObjeto", maxid);
                 pRegistroDetalle.SetField<int>("IdCliente", maxid);
                 pRegistroDetalle.SetField<int>("IdServer", maxid);

@@ -18,7 +18,7 @@ namespace Negocio
         {
             try
             {
-                Revision oRevision = null as Revision;
+                Revision oRevision = null;
 
                 var dtRevEquipamientos = oProgRevisionEqNE.GetDataTable();
 
@@ -116,7 +116,7 @@ namespace Negocio
         {
             try
             {
-                Revision oRevision = null as Revision;
+                Revision oRevision = null;
 
                 var dtRevEquipamientos = oProgRevisionEqNE.GetDataTable();
 
@@ -229,7 +229,7 @@ namespace Negocio
         {
             try
             {
-                Revision oRevision = null as Revision;
+                Revision oRevision = null;
 
                 var dtRevEquipamientos = oProgRevisionEqNE.GetDataTable();
 

@@ -35,7 +35,7 @@ namespace Negocio
                 var f = value.ToFullDateHHMMSString();
                 // The exact pattern matches what ToFullDateHHMMSString writes, so the round trip
                 // succeeds under any culture.
-                return f.ToDateTimeFormat("dd'/'MM'/'yyyy HH':'mm':'ss");
+                return f.ToDateTimeFormat(DATEFORMAT);
 
             }
             catch (Exception ex)

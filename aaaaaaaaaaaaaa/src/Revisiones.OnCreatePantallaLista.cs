@@ -1,4 +1,4 @@
-// A copy of Revisiones.OnCreate (layout pantalla_lista_revisiones): Revisiones.4.cs's
+// A copy of Revisiones.OnCreate (layout pantalla_lista_revisiones): Revisiones.OnCreate.cs's
 // OnCreate (wActivity_RevisionesTec) is the fullest and is the one built. Left out of the build.
 using Android.App;
 using Android.Content;

@@ -36,7 +36,7 @@ namespace aaaaaaaaaaaaaa
             public const int ListadoGeneral = 2131427466;
             /// <summary>The add/edit material dialog of ListadoGeneral.</summary>
             public const int AgregarMaterialRevision = 2131562715;
-            /// <summary>The raw layouts of RevisionEquipos.5: the search type, the searched value, the
+            /// <summary>The raw layouts of RevisionEquipos.Controles: the search type, the searched value, the
             /// equipment type picker of "apply a value", the yes/no question, and the picker's rows.</summary>
             public const int dialogo_tipo_busqueda_equipo = 2131427535;
             public const int dialogo_valor_busqueda_equipo = 2131427531;

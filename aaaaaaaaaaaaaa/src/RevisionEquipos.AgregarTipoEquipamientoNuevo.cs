@@ -1,6 +1,6 @@
 // A copy of RevisionEquipos.AgregarTipoEquipamientoNuevo that has the server copy the equipment type
 // to the centre (TipoEquipamiento.EjecutarProyectoCopiarTipoEquipamientoCentro, a server process that
-// exists nowhere). RevisionEquipos.4.cs holds the version built, beside its handler class
+// exists nowhere). RevisionEquipos.Manejadores.cs holds the version built, beside its handler class
 // (AgregarTipoEquipamientoHandler). Left out of the build (see the csproj).
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // The second copy of RevisionEquipos.OnCreate (the "Revision" layout);
-// RevisionEquipos.7.cs holds the fullest one ("EquiposListado"). Left out of the build (see the csproj).
+// RevisionEquipos.OnCreate.cs holds the fullest one ("EquiposListado"). Left out of the build (see the csproj).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -33,7 +33,7 @@ namespace aaaaaaaaaaaaaa
 		{
 			public MediaFile @file;
 			public byte[] bitmapData;
-			public wb contexto;
+			public Controles contexto;
 
 			internal void MostrarDialogoObservaciones()
 			{
@@ -46,8 +46,8 @@ namespace aaaaaaaaaaaaaa
 						// Rotation stays locked while the dialog is open; an orientation change
 						// would recreate the activity and leave the dialog pointing at a stale
 						// one. Accept and Cancel each release the lock.
-						Global.FijarRotacion(this.contexto.fhg);
-						dialogo.dialogTexto = new TelratorDialog(this.contexto.fhg, 1);
+						Global.FijarRotacion(this.contexto.this_);
+						dialogo.dialogTexto = new TelratorDialog(this.contexto.this_, 1);
 						dialogo.dialogTexto.SetTitle("Observaciones de imagen");
 						dialogo.dialogTexto.SetCancelable(true);
 						dialogo.dialogTexto.SetContentView(Resource.Layout.DialogObservacionesEquipo);
@@ -56,19 +56,19 @@ namespace aaaaaaaaaaaaaa
 						dialogo.oTipoEquipoCaptura = null;
 						// For inheritable systems the capture belongs to the system type itself;
 						// otherwise it belongs to the child equipment type.
-						if (this.contexto.fhg.oTipoEquipamientoSistema.SistemaHeredable == 1)
+						if (this.contexto.this_.oTipoEquipamientoSistema.SistemaHeredable == 1)
 						{
-							dialogo.oTipoEquipoCaptura = this.contexto.fhg.oTipoEquipamientoSistema;
+							dialogo.oTipoEquipoCaptura = this.contexto.this_.oTipoEquipamientoSistema;
 						}
 						else
 						{
-							dialogo.oTipoEquipoCaptura = this.contexto.fhg.oTipoEquipamientoHijo;
+							dialogo.oTipoEquipoCaptura = this.contexto.this_.oTipoEquipamientoHijo;
 						}
 						// Zone id 0 means no zone is selected.
 						dialogo.idZona = 0;
-						if (this.contexto.fhg.oZona != null)
+						if (this.contexto.this_.oZona != null)
 						{
-							dialogo.idZona = this.contexto.fhg.oZona.IdObjeto;
+							dialogo.idZona = this.contexto.this_.oZona.IdObjeto;
 						}
 						((Button)dialogo.dialogTexto.FindViewById(Resource.Id.btnAceptarObsEquipo)).Click += dialogo.AceptarObservaciones;
 						((Button)dialogo.dialogTexto.FindViewById(Resource.Id.btnCancelarObsEquipo)).Click += dialogo.CancelarObservaciones;
@@ -86,7 +86,7 @@ namespace aaaaaaaaaaaaaa
 				{
 					// The progress bar is closed even when the photo was cancelled or the dialog
 					// failed to open.
-					this.contexto.fhg.FinalizarProgressBar();
+					this.contexto.this_.FinalizarProgressBar();
 				}
 			}
 
@@ -117,7 +117,7 @@ namespace aaaaaaaaaaaaaa
 						this.foto.bitmapData = await Global.getBytesMediaFileAsync(this.foto.file);
 					}
 					guardado.oCaptura = null;
-					this.foto.contexto.fhg.CrearProgressBar("Guardando imagen", "Por favor espere...");
+					this.foto.contexto.this_.CrearProgressBar("Guardando imagen", "Por favor espere...");
 					// The save runs off the UI thread; AlTerminarGuardado hops back with
 					// RunOnUiThread because the progress bar and gallery icon may only be touched
 					// from the UI thread.
@@ -132,8 +132,8 @@ namespace aaaaaaaaaaaaaa
 				{
 					// Runs whether or not the save was started, so the revision is always marked
 					// as being worked on and the screen rotation is always unlocked.
-					ControlActividad.RegistrarTrabajandoAutomatico(this.foto.contexto.fhg, this.foto.contexto.codigo_revision);
-					Global.QuitarFijacionRotacion(this.foto.contexto.fhg);
+					ControlActividad.RegistrarTrabajandoAutomatico(this.foto.contexto.this_, this.foto.contexto.codigo_revision);
+					Global.QuitarFijacionRotacion(this.foto.contexto.this_);
 				}
 			}
 
@@ -166,7 +166,7 @@ namespace aaaaaaaaaaaaaa
 					{
 						this.dialogTexto.Dismiss();
 					}
-					Global.QuitarFijacionRotacion(this.foto.contexto.fhg);
+					Global.QuitarFijacionRotacion(this.foto.contexto.this_);
 				}
 			}
 
@@ -190,20 +190,20 @@ namespace aaaaaaaaaaaaaa
 					// The capture is stored only while intSacandoFoto is 0; every successful save
 					// increments it, so further saves on the same screen skip storage until
 					// something else resets it.
-					if (this.dialogo.foto.contexto.fhg.intSacandoFoto == 0)
+					if (this.dialogo.foto.contexto.this_.intSacandoFoto == 0)
 					{
 						int Equipof = 0;
 						if (oEquipamientoSelected != null) {
-							Equipof = this.dialogo.foto.contexto.fhg.oAdapter.GetIdRevisionEquipamiento (oEquipamientoSelected);
+							Equipof = this.dialogo.foto.contexto.this_.oAdapter.GetIdRevisionEquipamiento (oEquipamientoSelected);
 						}
 						// The local photo path is passed along with the bytes; the file is deleted
 						// right after a successful save, so the stored record must not depend on
 						// that file still existing.
-						this.oCaptura = this.dialogo.foto.contexto.fhg.oCapturaNE.GuardarNuevaCapturaEquipo(Equipof,DataProvider.IdObjTecnico, 0,this.dialogo.edValor.Text, this.dialogo.foto.bitmapData, 0, this.dialogo.oTipoEquipoCaptura.IdObjeto, this.dialogo.idZona, this.dialogo.foto.contexto.fhg.oRevisionPlanificada.Codigo, this.dialogo.foto.file.Path);
+						this.oCaptura = this.dialogo.foto.contexto.this_.oCapturaNE.GuardarNuevaCapturaEquipo(Equipof,DataProvider.IdObjTecnico, 0,this.dialogo.edValor.Text, this.dialogo.foto.bitmapData, 0, this.dialogo.oTipoEquipoCaptura.IdObjeto, this.dialogo.idZona, this.dialogo.foto.contexto.this_.oRevisionPlanificada.Codigo, this.dialogo.foto.file.Path);
 					}
 					if (this.oCaptura != null)
 					{
-						this.dialogo.foto.contexto.fhg.intSacandoFoto++;
+						this.dialogo.foto.contexto.this_.intSacandoFoto++;
 						// Local changes are persisted before the temporary photo file is removed,
 						// so a failed delete never loses a capture that has already been saved.
 						Global.GuardarCambiosLocales();
@@ -225,26 +225,26 @@ namespace aaaaaaaaaaaaaa
 
 			internal void AlTerminarGuardado(Task task)
 			{
-				this.dialogo.foto.contexto.fhg.RunOnUiThread(this.ActualizarGaleria);
+				this.dialogo.foto.contexto.this_.RunOnUiThread(this.ActualizarGaleria);
 			}
 
 			internal void ActualizarGaleria()
 			{
-				this.dialogo.foto.contexto.fhg.FinalizarProgressBar();
+				this.dialogo.foto.contexto.this_.FinalizarProgressBar();
 				if (this.oCaptura != null)
 				{
-					var ivAdjuntoPanel = this.dialogo.foto.contexto.fhg.FindViewById<ImageView>(Resource.Id.imageGalleryEquipos);
+					var ivAdjuntoPanel = this.dialogo.foto.contexto.this_.FindViewById<ImageView>(Resource.Id.imageGalleryEquipos);
 					if (ivAdjuntoPanel != null)
 					{
 						// The count covers only system-level captures in this revision, zone and
 						// system type, excluding those linked to a single equipment item or a
 						// revision attribute, so it matches what the gallery icon stands for.
-						int cantidadImagenes = this.dialogo.foto.contexto.fhg.oCapturaNE.GetCount("CodigoRevision='" + this.dialogo.foto.contexto.fhg.oRevisionPlanificada.Codigo + "' AND IdObjZona=" + this.dialogo.idZona + " AND IdObjTipoEquipamiento = " + this.dialogo.foto.contexto.fhg.oTipoEquipamientoSistema.IdObjeto + "  AND (IdObjEquipamiento=0 or IdObjEquipamiento is null) AND (IdObjAtributoRevision=0 or IdObjAtributoRevision is null)");
+						int cantidadImagenes = this.dialogo.foto.contexto.this_.oCapturaNE.GetCount("CodigoRevision='" + this.dialogo.foto.contexto.this_.oRevisionPlanificada.Codigo + "' AND IdObjZona=" + this.dialogo.idZona + " AND IdObjTipoEquipamiento = " + this.dialogo.foto.contexto.this_.oTipoEquipamientoSistema.IdObjeto + "  AND (IdObjEquipamiento=0 or IdObjEquipamiento is null) AND (IdObjAtributoRevision=0 or IdObjAtributoRevision is null)");
 						// When the count is 0 the icon keeps its current tint and badge.
 						if (cantidadImagenes > 0)
 						{
 							ivAdjuntoPanel.SetColorFilter(Color.LightBlue, PorterDuff.Mode.Multiply);
-							Global.CrearBurbujaEnIcono(this.dialogo.foto.contexto.fhg, ivAdjuntoPanel, cantidadImagenes,Resource.Drawable.BubbleImagen,21,10,11);
+							Global.CrearBurbujaEnIcono(this.dialogo.foto.contexto.this_, ivAdjuntoPanel, cantidadImagenes,Resource.Drawable.BubbleImagen,21,10,11);
 						}
 					}
 					RevisionEquipos._imageUri = "";
@@ -259,22 +259,22 @@ namespace aaaaaaaaaaaaaa
 		private sealed class ConfirmacionRevisarTodos
 		{
 			public Dialog dialogConfirmacion;
-			public wb contexto;
+			public Controles contexto;
 
 			internal void Confirmar(object a, EventArgs b)
 			{
 				RevisionMasiva revision = new RevisionMasiva();
 				revision.confirmacion = this;
 				this.dialogConfirmacion.Dismiss();
-				this.contexto.fhg.oListaEquipos = this.contexto.fhg.oAdapter.GetEquipamientos();
+				this.contexto.this_.oListaEquipos = this.contexto.this_.oAdapter.GetEquipamientos();
 				revision.revisar_todos = false;
 				revision.cant_revisados = 0;
 				revision.ya_revisados = false;
-				var dic = this.contexto.fhg.oAdapter.GetDicRevisadoEquipos();
+				var dic = this.contexto.this_.oAdapter.GetDicRevisadoEquipos();
 
 				// Items whose state is 2 count as already reviewed; items missing from the
 				// dictionary count as not reviewed.
-				foreach (Equipamiento equipamiento in this.contexto.fhg.oListaEquipos)
+				foreach (Equipamiento equipamiento in this.contexto.this_.oListaEquipos)
 				{
 					if (dic.ContainsKey(equipamiento.IdObjeto))
 					{
@@ -288,19 +288,19 @@ namespace aaaaaaaaaaaaaa
 
 				// The progress dialog is shown only when there is work to do; its maximum is the
 				// full list size, not the number still pending.
-				if (revision.cant_revisados < this.contexto.fhg.oListaEquipos.Count)
+				if (revision.cant_revisados < this.contexto.this_.oListaEquipos.Count)
 				{
-					this.contexto.fhg._progressDialog = new Android.App.ProgressDialog(this.contexto.fhg)
+					this.contexto.this_._progressDialog = new Android.App.ProgressDialog(this.contexto.this_)
 					{
 						Indeterminate = false
 					};
-					this.contexto.fhg._progressDialog.SetTitle("Revisando equipos");
-					this.contexto.fhg._progressDialog.SetMessage("Revisando equipos, por favor espere...");
-					this.contexto.fhg._progressDialog.Max = this.contexto.fhg.oListaEquipos.Count;
-					this.contexto.fhg._progressDialog.SetCancelable(false);
-					this.contexto.fhg._progressDialog.Progress = 0;
-					this.contexto.fhg._progressDialog.SetProgressStyle(ProgressDialogStyle.Horizontal);
-					this.contexto.fhg._progressDialog.Show();
+					this.contexto.this_._progressDialog.SetTitle("Revisando equipos");
+					this.contexto.this_._progressDialog.SetMessage("Revisando equipos, por favor espere...");
+					this.contexto.this_._progressDialog.Max = this.contexto.this_.oListaEquipos.Count;
+					this.contexto.this_._progressDialog.SetCancelable(false);
+					this.contexto.this_._progressDialog.Progress = 0;
+					this.contexto.this_._progressDialog.SetProgressStyle(ProgressDialogStyle.Horizontal);
+					this.contexto.this_._progressDialog.Show();
 				}
 
 				revision.bMostrarMensajeRevisionParcial = false;
@@ -334,9 +334,9 @@ namespace aaaaaaaaaaaaaa
 			{
 				// The same comparison as in Confirmar, so when nothing is pending, ya_revisados
 				// skips both the bulk review and FinRevisarTodos.
-				if (this.cant_revisados < this.confirmacion.contexto.fhg.oListaEquipos.Count)
+				if (this.cant_revisados < this.confirmacion.contexto.this_.oListaEquipos.Count)
 				{
-					this.revisar_todos = this.confirmacion.contexto.fhg.RevisarTodos(ref this.oListAtributosFaltan, ref this.bMostrarMensajeRevisionParcial);
+					this.revisar_todos = this.confirmacion.contexto.this_.RevisarTodos(ref this.oListAtributosFaltan, ref this.bMostrarMensajeRevisionParcial);
 				}
 				else
 				{
@@ -346,7 +346,7 @@ namespace aaaaaaaaaaaaaa
 
 			internal void AlTerminarRevision(Task task)
 			{
-				this.confirmacion.contexto.fhg.RunOnUiThread(this.MostrarResultado);
+				this.confirmacion.contexto.this_.RunOnUiThread(this.MostrarResultado);
 			}
 
 			internal void MostrarResultado()
@@ -398,7 +398,7 @@ namespace aaaaaaaaaaaaaa
 					}
 					// Runs whether or not RevisarTodos reported success, so the screen is always
 					// brought back to its normal state.
-					this.confirmacion.contexto.fhg.FinRevisarTodos();
+					this.confirmacion.contexto.this_.FinRevisarTodos();
 				}
 				else
 				{

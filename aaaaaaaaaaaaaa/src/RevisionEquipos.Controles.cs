@@ -19,7 +19,7 @@ namespace aaaaaaaaaaaaaa
     //Pantalla para realizar una revisión
     public partial class RevisionEquipos : Activity
     {
-        private sealed partial class wb
+        private sealed partial class Controles
         {
             /// <summary>
             /// Handles the search button. With search mode 2 it goes straight to the barcode
@@ -36,7 +36,7 @@ namespace aaaaaaaaaaaaaa
 
                     // The equipment list is refreshed from the adapter first, because the
                     // typed-value search below matches its hits against this list.
-                    fhg.oListaEquipos = fhg.oAdapter.GetEquipamientos();
+                    this_.oListaEquipos = this_.oAdapter.GetEquipamientos();
 
                     // In search mode 2 the scan is started with no attribute chosen, so
                     // strAtributoBusqueda keeps whatever value it had before.
@@ -51,14 +51,14 @@ namespace aaaaaaaaaaaaaa
                                 // the same intent is retried with PaqueteBarcode.
                                 intent = new Intent("com.google.zxing.client.android.SCAN");
                                 intent.SetPackage(Global.PaqueteBarcode2);
-                                fhg.StartActivityForResult(intent, 0);
+                                this_.StartActivityForResult(intent, 0);
                             }
                             catch (Exception exPrimario)
                             {
                                 try
                                 {
                                     intent.SetPackage(Global.PaqueteBarcode);
-                                    fhg.StartActivityForResult(intent, 0);
+                                    this_.StartActivityForResult(intent, 0);
                                 }
                                 catch (Exception)
                                 {
@@ -76,17 +76,17 @@ namespace aaaaaaaaaaaaaa
                         return;
                     }
 
-                    Dialog dialogTipoBusqueda = new TelratorDialog(fhg, 1);
+                    Dialog dialogTipoBusqueda = new TelratorDialog(this_, 1);
                     dialogTipoBusqueda.SetTitle("Seleccione tipo de busqueda");
                     dialogTipoBusqueda.SetCancelable(false);
                     dialogTipoBusqueda.SetContentView(2131427535);
 
                     // The spinner is filled only when there are attributes. With an empty list the
                     // Accept handler does nothing, because it checks the count again.
-                    List<ConfTipoEq> oListaAtributosBusqueda = fhg.oAdapter.GetAtributosNoRevisablesBusqueda();
+                    List<ConfTipoEq> oListaAtributosBusqueda = this_.oAdapter.GetAtributosNoRevisablesBusqueda();
                     if (oListaAtributosBusqueda.Count > 0)
                     {
-                        fhg.CargarComboDialogConfTipoEq(oListaAtributosBusqueda, dialogTipoBusqueda);
+                        this_.CargarComboDialogConfTipoEq(oListaAtributosBusqueda, dialogTipoBusqueda);
                     }
 
                     ((Button)dialogTipoBusqueda.FindViewById(2131230845)).Click += (a, b) =>
@@ -101,7 +101,7 @@ namespace aaaaaaaaaaaaaa
                             // and length as the one used to fill the spinner.
                             int intPosicionCampo = (int)spCampos.SelectedItemId;
 
-                            List<ConfTipoEq> oListaAtributos = fhg.oAdapter.GetAtributosNoRevisablesBusqueda();
+                            List<ConfTipoEq> oListaAtributos = this_.oAdapter.GetAtributosNoRevisablesBusqueda();
                             if (oListaAtributos.Count > 0)
                             {
                                 ConfTipoEq oConfTipoEq = oListaAtributos[intPosicionCampo];
@@ -128,16 +128,16 @@ namespace aaaaaaaaaaaaaa
                                             // The chosen attribute is stored before the activity
                                             // starts, so the scan result can be searched by that
                                             // attribute when it comes back with request code 0.
-                                            fhg.strAtributoBusqueda = strCampo;
-                                            fhg.StartActivityForResult(intent, 0);
+                                            this_.strAtributoBusqueda = strCampo;
+                                            this_.StartActivityForResult(intent, 0);
                                         }
                                         catch (Exception exPrimario)
                                         {
                                             try
                                             {
                                                 intent.SetPackage(Global.PaqueteBarcode);
-                                                fhg.strAtributoBusqueda = strCampo;
-                                                fhg.StartActivityForResult(intent, 0);
+                                                this_.strAtributoBusqueda = strCampo;
+                                                this_.StartActivityForResult(intent, 0);
                                             }
                                             catch (Exception)
                                             {
@@ -155,7 +155,7 @@ namespace aaaaaaaaaaaaaa
                                 {
                                     dialogTipoBusqueda.Dismiss();
 
-                                    Dialog dialogTexto = new TelratorDialog(fhg, 1);
+                                    Dialog dialogTexto = new TelratorDialog(this_, 1);
                                     dialogTexto.SetTitle("Buscar equipo por " + strDescripcionCampo);
                                     dialogTexto.SetCancelable(true);
                                     dialogTexto.SetContentView(2131427531);
@@ -189,7 +189,7 @@ namespace aaaaaaaaaaaaaa
                                         // dialog stays open.
                                         if (txtValor.Text != "")
                                         {
-                                            int[] intEquiposEncontrados = fhg.oEquipamientoNE.BuscarEquipo(strValor, strCampo, fhg.oTipoEquipamiento.IdObjeto, fhg.oZonaDetalleRevision.IdObjCentro);
+                                            int[] intEquiposEncontrados = this_.oEquipamientoNE.BuscarEquipo(strValor, strCampo, this_.oTipoEquipamiento.IdObjeto, this_.oZonaDetalleRevision.IdObjCentro);
                                             bool bEncontrado = false;
                                             Equipamiento oEquipoEncontrado = null;
 
@@ -198,7 +198,7 @@ namespace aaaaaaaaaaaaaa
                                             // break only leaves the id loop, so when several
                                             // match, the last matching equipment in list order
                                             // wins.
-                                            foreach (Equipamiento oEq in fhg.oListaEquipos)
+                                            foreach (Equipamiento oEq in this_.oListaEquipos)
                                             {
                                                 if (intEquiposEncontrados != null)
                                                 {
@@ -222,13 +222,13 @@ namespace aaaaaaaaaaaaaa
                                                 // opened for revision. In installation or corrective
                                                 // mode the add-equipment screen opens for it
                                                 // instead.
-                                                if (!fhg._bModoEquiposInstalacion && !fhg._bModoEquiposCorrectivo)
+                                                if (!this_._bModoEquiposInstalacion && !this_._bModoEquiposCorrectivo)
                                                 {
-                                                    fhg.oAdapter.EntrarARevisarEquipo(oEquipoEncontrado);
+                                                    this_.oAdapter.EntrarARevisarEquipo(oEquipoEncontrado);
                                                     return;
                                                 }
 
-                                                fhg.AbrirPantallaAgregarEquipo(null, oEquipoEncontrado.IdObjeto, fhg.oTipoEquipamiento);
+                                                this_.AbrirPantallaAgregarEquipo(null, oEquipoEncontrado.IdObjeto, this_.oTipoEquipamiento);
                                                 return;
                                             }
 
@@ -281,27 +281,27 @@ namespace aaaaaaaaaaaaaa
                 {
                     // The static selection is reset to the current child type before any dialog,
                     // so the non-inheritable path in the else branch uses it.
-                    RevisionEquipos.oTipoEquipoSeleccionado = fhg.oTipoEquipamientoHijo;
+                    RevisionEquipos.oTipoEquipoSeleccionado = this_.oTipoEquipamientoHijo;
 
                     imgAplicarValorAtributo.Enabled = false;
                     imgAplicarValorAtributo.Clickable = false;
 
                     // Records work activity for this revision code before any dialog opens.
-                    ControlActividad.RegistrarTrabajandoAutomatico(fhg, codigo_revision);
+                    ControlActividad.RegistrarTrabajandoAutomatico(this_, codigo_revision);
 
-                    if (fhg.oTipoEquipamientoSistema.SistemaHeredable == 1)
+                    if (this_.oTipoEquipamientoSistema.SistemaHeredable == 1)
                     {
-                        Dialog dialogTipoEq = new TelratorDialog(fhg, 1);
+                        Dialog dialogTipoEq = new TelratorDialog(this_, 1);
                         dialogTipoEq.SetTitle("Seleccione tipo de equipamiento");
                         dialogTipoEq.SetCancelable(false);
                         dialogTipoEq.SetContentView(2131427511);
 
                         Spinner spComboValores = (Spinner)dialogTipoEq.FindViewById(2131230910);
-                        ArrayAdapter<string> adapterTiposEquipamiento = new ArrayAdapter<string>(fhg, 2131427379);
+                        ArrayAdapter<string> adapterTiposEquipamiento = new ArrayAdapter<string>(this_, 2131427379);
 
-                        DataTable dtEquipamientos = fhg.oEquipamientoNE.GetDataTable();
+                        DataTable dtEquipamientos = this_.oEquipamientoNE.GetDataTable();
 
-                        List<TipoEquipamiento> oListTiposEquipamientosHijos = fhg.oTipoEquipamientoNE.GetAll("esGeneral=0 AND esVisibleAppAndroid=1 AND IdObjTipoEquipamiento_Padre=" + fhg.oTipoEquipamientoSistema.IdObjeto.ToString(), "orden ASC", 0);
+                        List<TipoEquipamiento> oListTiposEquipamientosHijos = this_.oTipoEquipamientoNE.GetAll("esGeneral=0 AND esVisibleAppAndroid=1 AND IdObjTipoEquipamiento_Padre=" + this_.oTipoEquipamientoSistema.IdObjeto.ToString(), "orden ASC", 0);
                         List<TipoEquipamiento> oListTiposEquipamientosHijosConRevision = new List<TipoEquipamiento>();
 
                         // A child type is offered only if it has a centre revision matching this
@@ -310,7 +310,7 @@ namespace aaaaaaaaaaaaaa
                         // because reading their fields would fail or count removed equipment.
                         foreach (TipoEquipamiento oTipoAux in oListTiposEquipamientosHijos)
                         {
-                            if (fhg.oRevisionNE.GetRevisionCentroPorIds(fhg.oRevisionPlanificada.IdObjCentro, oTipoAux.IdObjeto, fhg.oRevisionPlanificada.FechaPrevista.ToUniversalTime(), fhg.oRevisionPlanificada.IdObjPeriodicidad, fhg.oZonaDetalleRevision.IdObjZona, fhg.oRevisionPlanificada.Codigo) != null)
+                            if (this_.oRevisionNE.GetRevisionCentroPorIds(this_.oRevisionPlanificada.IdObjCentro, oTipoAux.IdObjeto, this_.oRevisionPlanificada.FechaPrevista.ToUniversalTime(), this_.oRevisionPlanificada.IdObjPeriodicidad, this_.oZonaDetalleRevision.IdObjZona, this_.oRevisionPlanificada.Codigo) != null)
                             {
                                 if (dtEquipamientos.AsEnumerable()
                                     .Where(dataRow => dataRow.RowState != DataRowState.Detached && !(dataRow.RowState == DataRowState.Deleted))
@@ -348,7 +348,7 @@ namespace aaaaaaaaaaaaaa
                                     // index fails. The catch reports the error and the dialog
                                     // stays open.
                                     RevisionEquipos.oTipoEquipoSeleccionado = oListTiposEquipamientosHijosConRevision[(int)spComboValores.SelectedItemId];
-                                    fhg.SeleccionarAtributoAplicarValorRevision(RevisionEquipos.oTipoEquipoSeleccionado);
+                                    this_.SeleccionarAtributoAplicarValorRevision(RevisionEquipos.oTipoEquipoSeleccionado);
                                     dialogTipoEq.Dismiss();
                                 }
                                 catch (Exception ex)
@@ -369,7 +369,7 @@ namespace aaaaaaaaaaaaaa
                     }
                     else
                     {
-                        fhg.SeleccionarAtributoAplicarValorRevision(RevisionEquipos.oTipoEquipoSeleccionado);
+                        this_.SeleccionarAtributoAplicarValorRevision(RevisionEquipos.oTipoEquipoSeleccionado);
                     }
                 }
                 catch (Exception ex)
@@ -394,7 +394,7 @@ namespace aaaaaaaaaaaaaa
                 try
                 {
                     // Resets the photo-in-progress state before a new capture starts.
-                    fhg.intSacandoFoto = 0;
+                    this_.intSacandoFoto = 0;
                     new Thread(new ThreadStart(TomarFoto)).Start();
                 }
                 catch (Java.Lang.SecurityException)
@@ -402,7 +402,7 @@ namespace aaaaaaaaaaaaaa
                     Consola.MostrarMensaje("No se puede realizar la operación porque faltan permisos sobre la camara. Verifique desde la sección Ajustes -> Aplicaciones -> Telrator", "Telrator", 0, true, false, false, false);
 
                     //Abro la pantalla de detalles de la app
-                    fhg.StartActivity(new Intent(Android.Provider.Settings.ActionApplicationDetailsSettings, Android.Net.Uri.Parse("package:" + Application.Context.PackageName)));
+                    this_.StartActivity(new Intent(Android.Provider.Settings.ActionApplicationDetailsSettings, Android.Net.Uri.Parse("package:" + Application.Context.PackageName)));
                 }
                 catch (Exception ex)
                 {
@@ -441,7 +441,7 @@ namespace aaaaaaaaaaaaaa
                     Datos.Consola.WriteLine("Error al tomar foto a nivel de sistema:" + ex.Message);
                 }
 
-                fhg.RunOnUiThread(fotoTomada.MostrarDialogoObservaciones);
+                this_.RunOnUiThread(fotoTomada.MostrarDialogoObservaciones);
             }
 
             /// <summary>
@@ -457,9 +457,9 @@ namespace aaaaaaaaaaaaaa
 
                     // Work activity is recorded as soon as the dialog opens, even if the
                     // technician then cancels.
-                    ControlActividad.RegistrarTrabajandoAutomatico(fhg, codigo_revision);
+                    ControlActividad.RegistrarTrabajandoAutomatico(this_, codigo_revision);
 
-                    confirmacion.dialogConfirmacion = new TelratorDialog(fhg, 1);
+                    confirmacion.dialogConfirmacion = new TelratorDialog(this_, 1);
                     confirmacion.dialogConfirmacion.SetTitle("Telrator");
                     confirmacion.dialogConfirmacion.SetCancelable(true);
                     confirmacion.dialogConfirmacion.SetContentView(2131427517);
@@ -481,7 +481,7 @@ namespace aaaaaaaaaaaaaa
             {
                 // Observations are listed through the activity's context menu, which is registered
                 // on this button.
-                fhg.OpenContextMenu(btnListarObservaciones);
+                this_.OpenContextMenu(btnListarObservaciones);
             }
 
             /// <summary>
@@ -490,7 +490,7 @@ namespace aaaaaaaaaaaaaa
             /// </summary>
             internal void CargarAdapter()
             {
-                fhg.adapter = new RevisionListViewAdapter(fhg, fhg, IdTipoEquipamientoSistema, dFecha, oCentro, fhg.oZona, oPeriodicidad, oGrupoEquipamiento, IdTipoEquipamientoHijo, fhg.oRevisionPlanificada.IdObjeto, fhg.oRevisionPlanificada.Codigo, fhg._bModoEquiposInstalacion, fhg._bModoEquiposCorrectivo);
+                this_.adapter = new RevisionListViewAdapter(this_, this_, IdTipoEquipamientoSistema, dFecha, oCentro, this_.oZona, oPeriodicidad, oGrupoEquipamiento, IdTipoEquipamientoHijo, this_.oRevisionPlanificada.IdObjeto, this_.oRevisionPlanificada.Codigo, this_._bModoEquiposInstalacion, this_._bModoEquiposCorrectivo);
 
                 try
                 {
@@ -499,7 +499,7 @@ namespace aaaaaaaaaaaaaa
                     // time.
                     if (!imgLeerEquipoRecogida.HasOnClickListeners)
                     {
-                        List<Equipamiento> oListaEquiposAdapter = fhg.adapter.GetEquipamientos();
+                        List<Equipamiento> oListaEquiposAdapter = this_.adapter.GetEquipamientos();
 
                         if (oListaEquiposAdapter != null)
                         {
@@ -507,7 +507,7 @@ namespace aaaaaaaaaaaaaa
                             // equipment currently listed.
                             int[] intIdsEquipos = oListaEquiposAdapter.AsEnumerable().Select(eq => eq.IdObjeto).ToArray();
 
-                            drRecogidaRevision = fhg.oRecogidaNE.GetRecogidaRevision(fhg.oRevisionPlanificada.Codigo, intIdsEquipos);
+                            drRecogidaRevision = this_.oRecogidaNE.GetRecogidaRevision(this_.oRevisionPlanificada.Codigo, intIdsEquipos);
 
                             // Removing the touch handler before adding it keeps a single
                             // subscription across reloads.
@@ -527,10 +527,10 @@ namespace aaaaaaaaaaaaaa
 
                 // Unsubscribing first avoids calling ActualizarLista twice when the adapter fires
                 // its refresh event.
-                fhg.adapter.RefreshEvent -= fhg.ActualizarLista;
-                fhg.adapter.RefreshEvent += fhg.ActualizarLista;
+                this_.adapter.RefreshEvent -= this_.ActualizarLista;
+                this_.adapter.RefreshEvent += this_.ActualizarLista;
 
-                fhg.RunOnUiThread(MostrarListado);
+                this_.RunOnUiThread(MostrarListado);
             }
 
             internal void LeerEquipoRecogidaClick(object a, EventArgs b)
@@ -540,7 +540,7 @@ namespace aaaaaaaaaaaaaa
                     // With no pickup found, the click does nothing.
                     if (drRecogidaRevision != null)
                     {
-                        ListadoRecogidaEntrega<Entidades.Recogida>.EntrarRecogida(fhg.oRecogidaNE.GetByID(drRecogidaRevision.Field<int>("IdObjeto").ToString()), fhg, true, 1000);
+                        ListadoRecogidaEntrega<Entidades.Recogida>.EntrarRecogida(this_.oRecogidaNE.GetByID(drRecogidaRevision.Field<int>("IdObjeto").ToString()), this_, true, 1000);
                     }
                 }
                 catch (Exception ex)
@@ -559,19 +559,19 @@ namespace aaaaaaaaaaaaaa
             {
                 try
                 {
-                    fhg.lstEquipos = (ListView)fhg.FindViewById(2131231385);
-                    fhg.lstEquipos.ViewTreeObserver.GlobalLayout += Global.OnGlobalLayoutWithPosition;
+                    this_.lstEquipos = (ListView)this_.FindViewById(2131231385);
+                    this_.lstEquipos.ViewTreeObserver.GlobalLayout += Global.OnGlobalLayoutWithPosition;
 
-                    fhg.oAdapter = fhg.adapter;
-                    fhg.oAdapter.Editable = fhg.bEditable;
-                    fhg.oAdapter.ModoEquiposInstalacion = fhg._bModoEquiposInstalacion;
+                    this_.oAdapter = this_.adapter;
+                    this_.oAdapter.Editable = this_.bEditable;
+                    this_.oAdapter.ModoEquiposInstalacion = this_._bModoEquiposInstalacion;
 
                     try
                     {
                         // The pickup button is shown only in normal revision mode, with a workshop
                         // configured and a pickup found. It is never hidden here, so it stays
                         // visible from an earlier load.
-                        if (!fhg._bModoEquiposInstalacion && !fhg._bModoEquiposCorrectivo && RevisionEquipos.oConfig.tieneTaller == 1 && drRecogidaRevision != null)
+                        if (!this_._bModoEquiposInstalacion && !this_._bModoEquiposCorrectivo && RevisionEquipos.oConfig.tieneTaller == 1 && drRecogidaRevision != null)
                         {
                             imgLeerEquipoRecogida.Visibility = ViewStates.Visible;
                         }
@@ -582,26 +582,26 @@ namespace aaaaaaaaaaaaaa
                         CrossFirebaseCrashlytics.Current.RecordException(ex);
                     }
 
-                    if (fhg.oZonaDetalleRevision != null)
+                    if (this_.oZonaDetalleRevision != null)
                     {
-                        fhg.oAdapter.IdDetalleZonaRevision = fhg.oZonaDetalleRevision.IdObjeto;
+                        this_.oAdapter.IdDetalleZonaRevision = this_.oZonaDetalleRevision.IdObjeto;
                     }
 
-                    fhg.oAdapter.CreateFixedHeader(fhg.Window.DecorView);
+                    this_.oAdapter.CreateFixedHeader(this_.Window.DecorView);
 
-                    fhg.lstEquipos.Adapter = fhg.adapter;
-                    fhg.lstEquipos.ItemClick -= fhg.listView_ItemClick;
-                    fhg.lstEquipos.ItemClick += fhg.listView_ItemClick;
+                    this_.lstEquipos.Adapter = this_.adapter;
+                    this_.lstEquipos.ItemClick -= this_.listView_ItemClick;
+                    this_.lstEquipos.ItemClick += this_.listView_ItemClick;
                     // ItemLongClick is removed before it is added, so the ListView keeps a
                     // single long-click handler across calls to this method.
-                    fhg.lstEquipos.ItemLongClick -= fhg.listView_ItemLongClick;
-                    fhg.lstEquipos.ItemLongClick += fhg.listView_ItemLongClick;
+                    this_.lstEquipos.ItemLongClick -= this_.listView_ItemLongClick;
+                    this_.lstEquipos.ItemLongClick += this_.listView_ItemLongClick;
 
-                    fhg.oAdapter.NotifyDataSetChanged();
+                    this_.oAdapter.NotifyDataSetChanged();
 
                     if (intEquipoBuscar != null && intEquipoBuscar.Length != 0)
                     {
-                        List<Equipamiento> oListaEquiposAdapter = fhg.adapter.GetEquipamientos();
+                        List<Equipamiento> oListaEquiposAdapter = this_.adapter.GetEquipamientos();
                         int intPosicion = 0;
                         bool bEncontrado = false;
                         Equipamiento oEquipoEncontrado = null;
@@ -631,35 +631,35 @@ namespace aaaaaaaaaaaaaa
 
                         if (bEncontrado)
                         {
-                            fhg.oAdapter.SetSelectedItem(intPosicion, true, true);
+                            this_.oAdapter.SetSelectedItem(intPosicion, true, true);
 
                             if (oEquipoEncontrado != null)
                             {
-                                fhg.oAdapter.EntrarARevisarEquipo(oEquipoEncontrado);
+                                this_.oAdapter.EntrarARevisarEquipo(oEquipoEncontrado);
                             }
                         }
                     }
 
                     // An id of 0 means nothing is selected, so the observations count is skipped.
-                    int intIdEquipoSeleccionado = fhg.oAdapter.GetSeletectId();
+                    int intIdEquipoSeleccionado = this_.oAdapter.GetSeletectId();
 
-                    if (!fhg._bModoEquiposInstalacion && !fhg._bModoEquiposCorrectivo && intIdEquipoSeleccionado != 0)
+                    if (!this_._bModoEquiposInstalacion && !this_._bModoEquiposCorrectivo && intIdEquipoSeleccionado != 0)
                     {
                         string strFiltroRevisiones = "";
 
                         try
                         {
-                            if (fhg.oTipoEquipamientoSistema != null)
+                            if (this_.oTipoEquipamientoSistema != null)
                             {
-                                if (fhg.oTipoEquipamientoSistema.SistemaHeredable == 1)
+                                if (this_.oTipoEquipamientoSistema.SistemaHeredable == 1)
                                 {
-                                    if (fhg.oRevisionNE != null)
+                                    if (this_.oRevisionNE != null)
                                     {
                                         // For an inheritable system the filter covers every
                                         // revision of the system type in this centre, zone and
                                         // period. For ids 4 and 9 it builds "(IdObjRevision=4 OR
                                         // IdObjRevision=9)".
-                                        int[] intIdsRevisiones = fhg.oRevisionNE.GetRevisionesCentroTipoEquipamientoSistema(fhg.oRevisionPlanificada.IdObjCentro, fhg.oTipoEquipamientoSistema.IdObjeto, fhg.oRevisionPlanificada.FechaPrevista, fhg.oRevisionPlanificada.IdObjPeriodicidad, fhg.oZona.IdObjeto, fhg.oRevisionPlanificada.Codigo);
+                                        int[] intIdsRevisiones = this_.oRevisionNE.GetRevisionesCentroTipoEquipamientoSistema(this_.oRevisionPlanificada.IdObjCentro, this_.oTipoEquipamientoSistema.IdObjeto, this_.oRevisionPlanificada.FechaPrevista, this_.oRevisionPlanificada.IdObjPeriodicidad, this_.oZona.IdObjeto, this_.oRevisionPlanificada.Codigo);
 
                                         if (intIdsRevisiones != null && intIdsRevisiones.Length != 0)
                                         {
@@ -679,10 +679,10 @@ namespace aaaaaaaaaaaaaa
                                         }
                                     }
                                 }
-                                else if (intIdEquipoSeleccionado != 0 && fhg.oEquipamientoNE != null)
+                                else if (intIdEquipoSeleccionado != 0 && this_.oEquipamientoNE != null)
                                 {
-                                    Equipamiento oEquipoSeleccionado = fhg.oEquipamientoNE.GetByID(intIdEquipoSeleccionado.ToString(), false);
-                                    int intIdRevisionEquipo = fhg.oAdapter.GetIdRevisionEquipamiento(oEquipoSeleccionado);
+                                    Equipamiento oEquipoSeleccionado = this_.oEquipamientoNE.GetByID(intIdEquipoSeleccionado.ToString(), false);
+                                    int intIdRevisionEquipo = this_.oAdapter.GetIdRevisionEquipamiento(oEquipoSeleccionado);
                                     // Otherwise only the selected equipment's revision is used,
                                     // for example "IdObjRevision IN (12)".
                                     strFiltroRevisiones = "IdObjRevision IN (" + intIdRevisionEquipo.ToString() + ")";
@@ -696,22 +696,22 @@ namespace aaaaaaaaaaaaaa
                             Datos.Consola.WriteLine("Error en OnResume RevisionEquipos:" + ex.Message);
                         }
 
-                        Equipamiento oEquipo = fhg.oEquipamientoNE.GetByID(intIdEquipoSeleccionado.ToString(), true);
+                        Equipamiento oEquipo = this_.oEquipamientoNE.GetByID(intIdEquipoSeleccionado.ToString(), true);
 
-                        if (fhg.oAdapter.GetIdRevisionEquipamiento(oEquipo) != 0 && strFiltroRevisiones != "")
+                        if (this_.oAdapter.GetIdRevisionEquipamiento(oEquipo) != 0 && strFiltroRevisiones != "")
                         {
                             // Technician observations not tied to any equipment (null or 0) are
                             // counted together with client observations. Both are limited by the
                             // same revision filter.
-                            int intObservacionesTecnico = fhg.oObservacionRevisionTecnicoNE.GetCount("(IdObjEquipamiento is null OR IdObjEquipamiento = 0)  AND " + strFiltroRevisiones);
-                            int intObservacionesCliente = fhg.oObservacionRevisionClienteNE.GetCount(strFiltroRevisiones);
+                            int intObservacionesTecnico = this_.oObservacionRevisionTecnicoNE.GetCount("(IdObjEquipamiento is null OR IdObjEquipamiento = 0)  AND " + strFiltroRevisiones);
+                            int intObservacionesCliente = this_.oObservacionRevisionClienteNE.GetCount(strFiltroRevisiones);
 
                             if (intObservacionesTecnico > 0 || intObservacionesCliente > 0)
                             {
                                 btnListarObservaciones.SetColorFilter(Color.LightBlue, PorterDuff.Mode.Multiply);
                                 // The badge shows the sum of both counts, for example 2 technician
                                 // plus 1 client gives 3.
-                                Global.CrearBurbujaEnIcono(fhg, btnListarObservaciones, intObservacionesTecnico + intObservacionesCliente, 2131165442, 21, 10, 11);
+                                Global.CrearBurbujaEnIcono(this_, btnListarObservaciones, intObservacionesTecnico + intObservacionesCliente, 2131165442, 21, 10, 11);
                             }
                             else
                             {
@@ -730,7 +730,7 @@ namespace aaaaaaaaaaaaaa
                 }
                 finally
                 {
-                    fhg.FinalizarProgressBar();
+                    this_.FinalizarProgressBar();
                 }
             }
         }

@@ -314,7 +314,7 @@ namespace aaaaaaaaaaaaaa
             }
         }
 
-        partial class wb
+        partial class Controles
         {
             public Android.Widget.ImageView imgAgregarEquipos;
             public Android.Widget.ImageView imgBuscarEquipo;
@@ -334,7 +334,7 @@ namespace aaaaaaaaaaaaaa
             /// that owns it.
             /// </summary>
             public int[] intEquipoBuscar;
-            public RevisionEquipos fhg;
+            public RevisionEquipos this_;
 
             public EventHandler clickHandler;
 
@@ -347,7 +347,7 @@ namespace aaaaaaaaaaaaaa
                     // The add-equipment menu opens only when the current technician is allowed to
                     // edit equipment.
                     if (TecnicoNE.SePermiteEdicionEquipos())
-                        fhg.OpenContextMenu(imgAgregarEquipos);
+                        this_.OpenContextMenu(imgAgregarEquipos);
                     else
                         Consola.MostrarMensaje("No se encuentra activado el acceso a esta función para el usuario actual", "Telrator", 0, true);
                 }

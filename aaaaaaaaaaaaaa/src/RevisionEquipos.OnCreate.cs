@@ -806,7 +806,7 @@ namespace aaaaaaaaaaaaaa
                 imgLeerEquipoRecogida.Visibility = ViewStates.Gone;
 
                 DataRow drRecogidaRevision = null;
-                this.oControles = new wb { fhg = this, imgAgregarEquipos = imgAgregarEquipos, imgBuscarEquipo = imgBuscarEquipo, imgAplicarValorAtributo = imgAplicarValorAtributo, codigo_revision = codigo_revision, btnListarObservaciones = btnListarObservaciones, IdTipoEquipamientoSistema = IdTipoEquipamientoSistema, dFecha = dFecha, oCentro = oCentro, oPeriodicidad = oPeriodicidad, oGrupoEquipamiento = oGrupoEquipamiento, IdTipoEquipamientoHijo = IdTipoEquipamientoHijo, imgLeerEquipoRecogida = imgLeerEquipoRecogida, drRecogidaRevision = drRecogidaRevision, intEquipoBuscar = intEquipoBuscar };
+                this.oControles = new Controles { this_ = this, imgAgregarEquipos = imgAgregarEquipos, imgBuscarEquipo = imgBuscarEquipo, imgAplicarValorAtributo = imgAplicarValorAtributo, codigo_revision = codigo_revision, btnListarObservaciones = btnListarObservaciones, IdTipoEquipamientoSistema = IdTipoEquipamientoSistema, dFecha = dFecha, oCentro = oCentro, oPeriodicidad = oPeriodicidad, oGrupoEquipamiento = oGrupoEquipamiento, IdTipoEquipamientoHijo = IdTipoEquipamientoHijo, imgLeerEquipoRecogida = imgLeerEquipoRecogida, drRecogidaRevision = drRecogidaRevision, intEquipoBuscar = intEquipoBuscar };
                 imgAgregarEquipos.Click += this.oControles.imgAgregarEquipos_Click;
                 imgModoMasivo.Click += this.oControles.RevisarTodosClick;
                 btnListarObservaciones.Click += this.oControles.ListarObservacionesClick;

@@ -148,7 +148,7 @@ namespace aaaaaaaaaaaaaa
 		static CancellationToken tokenTask;
 		static Java.IO.File _file, _dir;
 		private string strAtributoBusqueda;
-		private wb oControles;
+		private Controles oControles;
 		private DataProviderRevisionEquipos dataProviderEquipos;
 
 		#endregion

@@ -509,17 +509,17 @@ namespace aaaaaaaaaaaaaa
 		}
 
 		[StructLayout(LayoutKind.Auto)]
-		private partial struct ws
+		private partial struct EstadoOnCreate
 		{
-			public int fkv;
+			public int estado;
 
-			public AsyncVoidMethodBuilder fkw;
+			public AsyncVoidMethodBuilder builder;
 
-			public RevisionEquipos fkx;
+			public RevisionEquipos this_;
 
 			public Bundle bundle;
 
-			private TaskAwaiter<bool> fky;
+			private TaskAwaiter<bool> awaiter;
 		}
 	}
 }

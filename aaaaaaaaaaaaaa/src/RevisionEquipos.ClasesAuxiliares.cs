@@ -192,14 +192,14 @@ namespace aaaaaaaaaaaaaa
 					// something else resets it.
 					if (this.dialogo.foto.contexto.this_.intSacandoFoto == 0)
 					{
-						int Equipof = 0;
+						int intIdRevisionEquipo = 0;
 						if (oEquipamientoSelected != null) {
-							Equipof = this.dialogo.foto.contexto.this_.oAdapter.GetIdRevisionEquipamiento (oEquipamientoSelected);
+							intIdRevisionEquipo = this.dialogo.foto.contexto.this_.oAdapter.GetIdRevisionEquipamiento (oEquipamientoSelected);
 						}
 						// The local photo path is passed along with the bytes; the file is deleted
 						// right after a successful save, so the stored record must not depend on
 						// that file still existing.
-						this.oCaptura = this.dialogo.foto.contexto.this_.oCapturaNE.GuardarNuevaCapturaEquipo(Equipof,DataProvider.IdObjTecnico, 0,this.dialogo.edValor.Text, this.dialogo.foto.bitmapData, 0, this.dialogo.oTipoEquipoCaptura.IdObjeto, this.dialogo.idZona, this.dialogo.foto.contexto.this_.oRevisionPlanificada.Codigo, this.dialogo.foto.file.Path);
+						this.oCaptura = this.dialogo.foto.contexto.this_.oCapturaNE.GuardarNuevaCapturaEquipo(intIdRevisionEquipo,DataProvider.IdObjTecnico, 0,this.dialogo.edValor.Text, this.dialogo.foto.bitmapData, 0, this.dialogo.oTipoEquipoCaptura.IdObjeto, this.dialogo.idZona, this.dialogo.foto.contexto.this_.oRevisionPlanificada.Codigo, this.dialogo.foto.file.Path);
 					}
 					if (this.oCaptura != null)
 					{

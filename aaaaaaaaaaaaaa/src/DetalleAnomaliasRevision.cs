@@ -844,7 +844,7 @@ namespace aaaaaaaaaaaaaa
                     View customAcView = LayoutInflater.Inflate(Resource.Layout.ActionBarDetalleRevision, null);
                     ((TextView)customAcView.FindViewById(Resource.Id.lblActionBarCodRevision)).Text = oRevision.Codigo;
                     ((TextView)customAcView.FindViewById(Resource.Id.lblActionBarCentro)).Text = oRevision.Centro.Descripcion;
-                    View topAcView = (View)customAcView.FindViewById<ImageView>(Resource.Id.btActionBarVolverDetalleRevision);
+                    View topAcView = customAcView.FindViewById<ImageView>(Resource.Id.btActionBarVolverDetalleRevision);
                     topAcView.Touch += Global.TouchIconHighLight;
                     topAcView.Click += delegate { this.Finish(); };
                     var topAcParams = new ActionBar.LayoutParams(

@@ -60,7 +60,7 @@ namespace aaaaaaaaaaaaaa
                     }
                 }
                 pAdapterConfTipoEq.SetDropDownViewResource(Resource.Layout.SpinnerItem2);
-                Spinner oSpinnerConfTipoEq = (Android.Widget.Spinner)dialogConfTipoEq.FindViewById<Spinner>(Resource.Id.spConfTipoEq);
+                Spinner oSpinnerConfTipoEq = dialogConfTipoEq.FindViewById<Spinner>(Resource.Id.spConfTipoEq);
                 oSpinnerConfTipoEq.Adapter = pAdapterConfTipoEq;
                 oSpinnerConfTipoEq.SetSelection(posicionDefecto);
                 oSpinnerConfTipoEq.ItemSelected += (object sender, AdapterView.ItemSelectedEventArgs e) =>
@@ -213,7 +213,7 @@ namespace aaaaaaaaaaaaaa
                         oChkGlobal.CheckedChange -= ChkBusquedaGlobal_CheckedChange;
                         oChkGlobal.CheckedChange += ChkBusquedaGlobal_CheckedChange;
                     }
-                    Spinner oSpinnerTipoEq = (Android.Widget.Spinner)dialogTipoBusqueda.FindViewById<Spinner>(Resource.Id.spTipoEquipamiento);
+                    Spinner oSpinnerTipoEq = dialogTipoBusqueda.FindViewById<Spinner>(Resource.Id.spTipoEquipamiento);
                     ArrayAdapter spinnerArrayAdapterTipoEq = new ArrayAdapter<string>(this, Resource.Layout.support_simple_spinner_dropdown_item);
                     // Only system types that have a parent are candidates, ordered by their orden
                     // column.
@@ -300,7 +300,7 @@ namespace aaaaaaaaaaaaaa
                                     // directly.
                                     if (oTipoEquipamiento.SistemaHeredable == 0)
                                     {
-                                        Spinner oSpinnerTipoEquipamientoHijo = (Android.Widget.Spinner)dialogTipoBusqueda.FindViewById<Spinner>(Resource.Id.spTipoEquipamientoHijo);
+                                        Spinner oSpinnerTipoEquipamientoHijo = dialogTipoBusqueda.FindViewById<Spinner>(Resource.Id.spTipoEquipamientoHijo);
                                         oSpinnerTipoEquipamientoHijo.Visibility = ViewStates.Visible;
                                         dialogTipoBusqueda.FindViewById<TextView>(Resource.Id.lblEquipamientoHijo).Visibility = ViewStates.Visible;
                                         ArrayAdapter spinnerArrayAdapterTipoEquHijo = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem);
@@ -375,7 +375,7 @@ namespace aaaaaaaaaaaaaa
                             List<Entidades.ConfTipoEq> oListConfTipoEqBusqueda = new List<ConfTipoEq>();
                             if (!oChkGlobal.Checked)
                             {
-                                oSpinnerEquipoBuscar = (Android.Widget.Spinner)dialogTipoBusqueda.FindViewById<Spinner>(Resource.Id.spConfTipoEq);
+                                oSpinnerEquipoBuscar = dialogTipoBusqueda.FindViewById<Spinner>(Resource.Id.spConfTipoEq);
                                 strCampo = oSpinnerEquipoBuscar.SelectedItem.ToString();
                                 campoPintado = strCampo;
                                 // The selected position is used as an index into a fresh GetAll
@@ -467,7 +467,7 @@ namespace aaaaaaaaaaaaaa
                                     }
                                     dialogTexto.SetCancelable(true);
                                     dialogTexto.SetContentView(Resource.Layout.DialogoTexto);
-                                    TextView oTxtAux = (TextView)dialogTexto.FindViewById<TextView>(Resource.Id.txtTextoDialogo);
+                                    TextView oTxtAux = dialogTexto.FindViewById<TextView>(Resource.Id.txtTextoDialogo);
                                     if (oConfTipoEq != null)
                                     {
                                         // Data types 1 and 2 get a numeric keyboard and 3 gets a
@@ -494,7 +494,7 @@ namespace aaaaaaaaaaaaaa
                                     dialogTexto.Show();
                                     dialogTexto.FindViewById<Button>(Resource.Id.btnAceptar).Click += (object c, EventArgs o) =>
                                     {
-                                        TextView txtTextoDialogo = (TextView)dialogTexto.FindViewById<TextView>(Resource.Id.txtTextoDialogo);
+                                        TextView txtTextoDialogo = dialogTexto.FindViewById<TextView>(Resource.Id.txtTextoDialogo);
                                         var strValorABuscar = txtTextoDialogo.Text;
                                         // An empty entry does nothing and the text dialog stays
                                         // open.
@@ -543,7 +543,7 @@ namespace aaaaaaaaaaaaaa
             {
                 if (dialogTipoBusqueda != null)
                 {
-                    RelativeLayout relSpTipoEq = (RelativeLayout)dialogTipoBusqueda.FindViewById<RelativeLayout>(Resource.Id.relSpConfTipoEq);
+                    RelativeLayout relSpTipoEq = dialogTipoBusqueda.FindViewById<RelativeLayout>(Resource.Id.relSpConfTipoEq);
                     RelativeLayout relChkGlobal = (RelativeLayout)dialogTipoBusqueda.FindViewById(Resource.Id.relChkGlobal);
                     RelativeLayout relOptTipoBusqueda = (RelativeLayout)dialogTipoBusqueda.FindViewById(Resource.Id.relOptTipoBusqueda);
                     // Checking global search hides the attribute spinner, the checkbox row and the

@@ -227,7 +227,7 @@ namespace aaaaaaaaaaaaaa {
                                             string strNombreAtributo = oGrupo.Equipamiento.GetAttrNameByIdAtributo(oAtributo.IdObjeto);
                                             if (strNombreAtributo != null) {
                                                 if (txtValorCampo1.Text != null && txtValorCampo1.Text != "") {
-                                                    EquipamientoNE.ShowDialogHistoricoAtributoEquipamiento(txtDescCampo1.Text, txtValorCampo1.Text, strNombreAtributo, (int)_actividadActual._oBaseDatosInstituto.GetIdObjInstituto(), "", "", _actividadActual, _actividadActual._oBaseDatos, 2, oGrupo.Equipamiento, oAtributo);
+                                                    EquipamientoNE.ShowDialogHistoricoAtributoEquipamiento(txtDescCampo1.Text, txtValorCampo1.Text, strNombreAtributo, _actividadActual._oBaseDatosInstituto.GetIdObjInstituto(), "", "", _actividadActual, _actividadActual._oBaseDatos, 2, oGrupo.Equipamiento, oAtributo);
                                                 }
                                             }
                                         }
@@ -329,7 +329,7 @@ namespace aaaaaaaaaaaaaa {
                                             string strNombreAtributo = oGrupo.Equipamiento.GetAttrNameByIdAtributo(oAtributo.IdObjeto);
                                             if (strNombreAtributo != null) {
                                                 if (txtValorCampo2.Text != null && txtValorCampo2.Text != "") {
-                                                    EquipamientoNE.ShowDialogHistoricoAtributoEquipamiento(txtDescCampo2.Text, txtValorCampo2.Text, strNombreAtributo, (int)_actividadActual._oBaseDatosInstituto.GetIdObjInstituto(), "", "", _actividadActual, _actividadActual._oBaseDatos, 2, oGrupo.Equipamiento, oAtributo);
+                                                    EquipamientoNE.ShowDialogHistoricoAtributoEquipamiento(txtDescCampo2.Text, txtValorCampo2.Text, strNombreAtributo, _actividadActual._oBaseDatosInstituto.GetIdObjInstituto(), "", "", _actividadActual, _actividadActual._oBaseDatos, 2, oGrupo.Equipamiento, oAtributo);
                                                 }
                                             }
                                         }
@@ -430,7 +430,7 @@ namespace aaaaaaaaaaaaaa {
                                             string strNombreAtributo = oGrupo.Equipamiento.GetAttrNameByIdAtributo(oAtributo.IdObjeto);
                                             if (strNombreAtributo != null) {
                                                 if (txtValorCampo3.Text != null && txtValorCampo3.Text != "") {
-                                                    EquipamientoNE.ShowDialogHistoricoAtributoEquipamiento(txtDescCampo3.Text, txtValorCampo3.Text, strNombreAtributo, (int)_actividadActual._oBaseDatosInstituto.GetIdObjInstituto(), "", "", _actividadActual, _actividadActual._oBaseDatos, 2, oGrupo.Equipamiento, oAtributo);
+                                                    EquipamientoNE.ShowDialogHistoricoAtributoEquipamiento(txtDescCampo3.Text, txtValorCampo3.Text, strNombreAtributo, _actividadActual._oBaseDatosInstituto.GetIdObjInstituto(), "", "", _actividadActual, _actividadActual._oBaseDatos, 2, oGrupo.Equipamiento, oAtributo);
                                                 }
                                             }
                                         }
@@ -867,7 +867,7 @@ namespace aaaaaaaaaaaaaa {
                                 if (itemParent != null) {
                                     AtributoRevision oAtributo = (AtributoRevision)itemParent.Tag;
                                     if (oAtributo.IdObjeto != -1) {
-                                        ResultadoRevision.ShowDialogHistoricoAtributoRevisionResultado(_actividadActual.GetString(Resource.String.revision_anterior_title), (ValorPredefinidoAtrib)(txtValor.Text), _actividadActual._oBaseDatosInstituto.GetIdObjInstituto(), _actividadActual, _actividadActual._oBaseDatos, false, (EquipamientoBase)oGrupo.Equipamiento, oAtributo, (ValorPredefinidoAtrib)oAtributo.Aux);
+                                        ResultadoRevision.ShowDialogHistoricoAtributoRevisionResultado(_actividadActual.GetString(Resource.String.revision_anterior_title), (ValorPredefinidoAtrib)(txtValor.Text), _actividadActual._oBaseDatosInstituto.GetIdObjInstituto(), _actividadActual, _actividadActual._oBaseDatos, false, oGrupo.Equipamiento, oAtributo, (ValorPredefinidoAtrib)oAtributo.Aux);
                                     }
                                 }
                             }

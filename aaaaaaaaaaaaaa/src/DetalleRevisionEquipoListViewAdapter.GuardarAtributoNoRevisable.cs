@@ -368,7 +368,7 @@ namespace aaaaaaaaaaaaaa
             // A layout is inflated and its handlers are attached only when the view is not
             // recycled. A recycled convertView keeps the layout, visibility and click handler it
             // had when first built for its position.
-            if ((object)this.li != null && convertView == null)
+            if (this.li != null && convertView == null)
             {
                 // Fixed layout per position: 0 is the characteristics, 1 the group (conjunto), 2
                 // the workshop, 3 the checklist header.
@@ -404,7 +404,7 @@ namespace aaaaaaaaaaaaaa
                                     _dialog.SetTitle("Equipamiento - Conjunto");
                                     TextView oLblValor = _dialog.FindViewById<TextView>(Resource.Id.lbl_dialogatributo);
                                     Spinner oCmbValor = _dialog.FindViewById<Spinner>(Resource.Id.cmbValor);
-                                    List<GrupoEquipamiento> ListaConjunto = ((GrupoEquipamientoNE)this.oGrupoEquipamientoNE).GetAll("");
+                                    List<GrupoEquipamiento> ListaConjunto = this.oGrupoEquipamientoNE.GetAll("");
 
                                     var listgrupo = DataProvider.ListaGruposEquipamiento;
                                     Spinner s = oCmbValor;
@@ -457,7 +457,7 @@ namespace aaaaaaaaaaaaaa
                                                 // dataset is rebuilt, so the adapter gets the group
                                                 // just saved rather than stale data.
                                                 GestorEquipamientos.InvalidarCacheEquipamiento();
-                                                DataSet ds = GestorEquipamientos.GetEquipamientoDataSetConConfiguracion(DataProvider.ListaTipoEquipamiento, DataProvider.ListaGruposEquipamiento, oAtributoEquipamientoNE, (IList<Negocio.EquipPrimerNivelNE.EquipamientoFiltro>)_LstFiltros, out puntaje);
+                                                DataSet ds = GestorEquipamientos.GetEquipamientoDataSetConConfiguracion(DataProvider.ListaTipoEquipamiento, DataProvider.ListaGruposEquipamiento, oAtributoEquipamientoNE, _LstFiltros, out puntaje);
                                                 (oListView.ExpandableListAdapter as DetalleRevisionEquipoListViewAdapter).DataSource = ds;
 
 
@@ -691,7 +691,7 @@ namespace aaaaaaaaaaaaaa
             ValorPredefinidoAtrib result = null;
             // The cache key is the id with the value appended and no separator. For example, id 12
             // with "3" and id 1 with "23" both give "123".
-            String nombreValor = idAtributoRevision.ToString() + ((string)pValor).ToString();
+            String nombreValor = idAtributoRevision.ToString() + pValor.ToString();
             if (oDicValoresPredefinidos.ContainsKey(nombreValor))
             {
                 result = oDicValoresPredefinidos[nombreValor];
@@ -795,8 +795,8 @@ namespace aaaaaaaaaaaaaa
                 {
                     foreach (var item in pListaValores)
                     {
-                        simpleSpinnerAdapter.Insert(((string)item.Valor).ToString(), actual);
-                        if (valorSeleccionado == ((string)item.Valor).ToString())
+                        simpleSpinnerAdapter.Insert(item.Valor.ToString(), actual);
+                        if (valorSeleccionado == item.Valor.ToString())
                         {
                             posicionActual = actual;
                         }

@@ -1036,7 +1036,7 @@ namespace aaaaaaaaaaaaaa
                 oTextViewCheck.Id = rnd.Next();
                 oTextViewCheck.SetTextColor(Android.Graphics.Color.Black );
                 oTextViewCheck.SetTextSize(Android.Util.ComplexUnitType.Dip, (float)16);
-                oTextViewCheck.LayoutParameters = new LinearLayout.LayoutParams((int)LinearLayout.LayoutParams.WrapContent, (int)LinearLayout.LayoutParams.MatchParent, 1);
+                oTextViewCheck.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.MatchParent, 1);
                 oTextViewCheck.SetPadding(5, 0, 0, 0);
                 oTextViewCheck.Gravity = Android.Views.GravityFlags.CenterVertical | Android.Views.GravityFlags.Left;
                 

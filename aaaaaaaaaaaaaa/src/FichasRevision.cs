@@ -126,7 +126,7 @@ namespace aaaaaaaaaaaaaa
             try
             {
             
-                RevisionPlanificadaTecnico oRevisionPlanificadaTecnico = (RevisionPlanificadaTecnico)oRevisionPlanificadaTecnicoNE.GetByID(IDPrincipal.ToString());
+                RevisionPlanificadaTecnico oRevisionPlanificadaTecnico = oRevisionPlanificadaTecnicoNE.GetByID(IDPrincipal.ToString());
                 // This call dereferences the revision before the null check below, so a missing
                 // revision ends in the catch block rather than skipping the fields.
                 string strtiposEquipo = oRevisionNE.GetTiposEquipamientosRevision(oRevisionPlanificadaTecnico.IdObjCentro, oRevisionPlanificadaTecnico.FechaPrevista, oRevisionPlanificadaTecnico.IdObjPeriodicidad, oRevisionPlanificadaTecnico.Codigo);
@@ -205,7 +205,7 @@ namespace aaaaaaaaaaaaaa
                 TableRow lay3 = (TableRow)oView.FindViewById(Resource.Id.ControlTitulo);
                 oScreen.AjustarTabla(lay3, false, false);
 
-                RevisionPlanificadaTecnico oRevisionPlanificadaTecnico = (RevisionPlanificadaTecnico)oRevisionPlanificadaTecnicoNE.GetByID(IDPrincipal.ToString());
+                RevisionPlanificadaTecnico oRevisionPlanificadaTecnico = oRevisionPlanificadaTecnicoNE.GetByID(IDPrincipal.ToString());
                 oListMateriales = oRevisionPlanificadaTecnicoNE.GetMaterialesRevision(IDIntervencion, oRevisionPlanificadaTecnico.IdRevision);
                 // A null result becomes an empty list so the adapter can size its arrays. The
                 // count is then reset to zero.
@@ -216,7 +216,7 @@ namespace aaaaaaaaaaaaaa
                     oListMateriales = new List<MaterialAsistencia>();
                     intCantidadMateriales = 0;
                 }
-                grdMaterialesRevision = (GridView)oView.FindViewById<GridView>(Resource.Id.gridViewMateriales);
+                grdMaterialesRevision = oView.FindViewById<GridView>(Resource.Id.gridViewMateriales);
                 grdMaterialesRevision.SetNumColumns(1);
          
                 grdMaterialesRevision.Adapter = new GridMaterialesRevisionAdapter(oActivity.BaseContext,oScreen);
@@ -428,7 +428,7 @@ namespace aaaaaaaaaaaaaa
                 InformeAsistenciaNE oInforme = new InformeAsistenciaNE();
 
                 Producto oProducto = null;
-                oProducto = (Producto)oProductoNE.GetByID(pIdProducto.ToString());
+                oProducto = oProductoNE.GetByID(pIdProducto.ToString());
 
                 InformeAsistencia oInformeAsistencia = oInforme.GetInformeRevision(IDIntervencion, IDRevisionReal);
                 AsistenciaRevision oAsistenciaRevision = oInforme.GetAsistenciaRevision(IDIntervencion, IDRevisionReal);
@@ -500,7 +500,7 @@ namespace aaaaaaaaaaaaaa
                 Double dblRetorno = 0;
 
                 MaterialAsistenciaNE oMaterialNE = new MaterialAsistenciaNE();
-                MaterialAsistencia oMaterial = (MaterialAsistencia)oMaterialNE.GetByID(pIdMaterialIncidencia.ToString());
+                MaterialAsistencia oMaterial = oMaterialNE.GetByID(pIdMaterialIncidencia.ToString());
 
                 if (oMaterial != null)
                 {
@@ -590,7 +590,7 @@ namespace aaaaaaaaaaaaaa
                         bPisaItems = false;
 
                     // A new row is always inflated; convertView is never reused.
-                    row = (View)((LayoutInflater)MyContext.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.item_grd_material_asistencia, null);
+                    row = ((LayoutInflater)MyContext.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.item_grd_material_asistencia, null);
 
                     MaterialAsistencia oMaterialIntInternaIncidencia = null;
 

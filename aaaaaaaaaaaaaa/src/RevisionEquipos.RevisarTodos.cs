@@ -934,7 +934,7 @@ namespace aaaaaaaaaaaaaa
             {
                 if (oAtributoValor.TipoValores == (int)Enums.TipoValoresAtributoRevision.Valor)
                 {
-                    AtributoRevision oAtributoRevision = (AtributoRevision)oAtributoValor;
+                    AtributoRevision oAtributoRevision = oAtributoValor;
                     if (!string.IsNullOrEmpty(oAtributoRevision.ValorMinPasa) && !string.IsNullOrEmpty(oAtributoRevision.ValorMaxPasa))
                     {
                         string sValorMinPasa = Entidades.Global.GetSoloNumerosYComas(oAtributoRevision.ValorMinPasa);

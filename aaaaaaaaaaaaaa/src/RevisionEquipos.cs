@@ -278,7 +278,7 @@ namespace aaaaaaaaaaaaaa
                     {
                         // On a duplicate, the type to add is taken from the stored equipment, not
                         // from the screen.
-                        Equipamiento oEquipoDuplicar = (Equipamiento)await oEquipamientoNE.GetByIDAsync(pIdEquipo.ToString());
+                        Equipamiento oEquipoDuplicar = await oEquipamientoNE.GetByIDAsync(pIdEquipo.ToString());
 
                         iIdObjTipoEquipamiento = (int)oEquipoDuplicar.GetValor("IdObjTipoEquipamiento");
 

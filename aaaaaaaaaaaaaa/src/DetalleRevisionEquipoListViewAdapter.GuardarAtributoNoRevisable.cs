@@ -352,13 +352,12 @@ namespace aaaaaaaaaaaaaa
 
         public override View GetGroupView(int groupPosition, bool isExpanded, View convertView, ViewGroup parent)
         {
-            int groupPosition1 = groupPosition;
             if (this.li == null)
                 this.li = (LayoutInflater)this._context.GetSystemService(Context.LayoutInflaterService);
 
             // The key read here is not used further down. The switch below is driven by the raw
             // position 0 to 3.
-            int key = this._lstGroupID[groupPosition1];
+            int key = this._lstGroupID[groupPosition];
 
             if (oZona != null)
             {
@@ -372,7 +371,7 @@ namespace aaaaaaaaaaaaaa
             {
                 // Fixed layout per position: 0 is the characteristics, 1 the group (conjunto), 2
                 // the workshop, 3 the checklist header.
-                switch (groupPosition1)
+                switch (groupPosition)
                 {
                     case 0:
                         convertView = li.Inflate(Resource.Layout.ColapsableItemEquipoDetalle, null);
@@ -543,7 +542,7 @@ namespace aaaaaaaaaaaaaa
                 if (txtAtributo == null)
                 {
                     TextView ChildItemRevision = (TextView)convertView.FindViewById(Resource.Id.ChildItemRevision);
-                    switch (groupPosition1)
+                    switch (groupPosition)
                     {
 
                         case 0:

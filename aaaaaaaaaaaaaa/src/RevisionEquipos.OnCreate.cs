@@ -112,8 +112,7 @@ namespace aaaaaaaaaaaaaa
                 var intEquipoBuscar = this.Intent.GetIntArrayExtra("IdEquipoBuscar");
                 this._bModoEquiposInstalacion = this.Intent.GetBooleanExtra("ModoEquiposInstalacion",false);
                 this._bModoEquiposCorrectivo = this.Intent.GetBooleanExtra("ModoEquiposCorrectivo", false);
-                var vbRestaurada = this.Intent.GetIntExtra("restaurada", 0);
-                this.bRestaurada = vbRestaurada == 1;
+                this.bRestaurada = this.Intent.GetIntExtra("restaurada", 0) == 1;
                 // Installation and corrective modes load their corrective action here. The
                 // add-equipment button below relies on drAccionCorrectiva.
                 if (this._bModoEquiposInstalacion || this._bModoEquiposCorrectivo)

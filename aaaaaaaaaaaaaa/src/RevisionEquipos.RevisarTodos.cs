@@ -463,8 +463,7 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                string _mensaje_error = "";
-                mensaje_error = _mensaje_error;
+                mensaje_error = "";
                 // Without a type chosen in the dialog, the screen's equipment type is used.
                 if (oTipoEquipoSeleccionado == null)
                 {

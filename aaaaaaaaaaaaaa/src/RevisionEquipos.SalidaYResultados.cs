@@ -332,10 +332,9 @@ namespace aaaaaaaaaaaaaa
             int posicion = 0;
 
             base.OnActivityResult(requestCode, resultCode, data);
-            int num = requestCode;
             // Only the edit/add equipment request reloads the detail; every result still clears
             // the caches and restores the scroll position.
-            if (num != (int)ActivityResult.EditAgregarEquipo)
+            if (requestCode != (int)ActivityResult.EditAgregarEquipo)
             {
             }
             else
@@ -343,12 +342,12 @@ namespace aaaaaaaaaaaaaa
                 this.CargarDetalleGlobal();
             }
             // The equipment picked to pick up (SeleccionarEquiposRecogida).
-            if ((num == 2006 || num == 2007) && resultCode == Android.App.Result.Ok && data != null)
+            if ((requestCode == 2006 || requestCode == 2007) && resultCode == Android.App.Result.Ok && data != null)
             {
                 this.GenerarRecogidaEquipos(data.GetIntArrayExtra("IdsSeleccionados"));
             }
             // A code scanned for the equipment search (BuscarEquipoClick).
-            if (num == 0 && resultCode == Android.App.Result.Ok && data != null && data.Action == "com.google.zxing.client.android.SCAN")
+            if (requestCode == 0 && resultCode == Android.App.Result.Ok && data != null && data.Action == "com.google.zxing.client.android.SCAN")
             {
                 this.BuscarEquipoEscaneado(data.GetStringExtra("SCAN_RESULT").Trim());
             }

@@ -246,7 +246,7 @@ namespace aaaaaaaaaaaaaa
                 dialogFirma.SetTitle("Introduzca la firma");
                 dialogFirma.TituloFirma = "Firma del Técnico";
                 dialogFirma.SetCancelable(true);
-                dialogFirma.SetContentView(2131427524);
+                dialogFirma.SetContentView(Resource.Layout.firma_revision);
                 // NoCerrarDialogoAnterior keeps the surrounding signing dialog open while this one
                 // is shown.
                 dialogFirma.NoCerrarDialogoAnterior = true;
@@ -262,7 +262,7 @@ namespace aaaaaaaaaaaaaa
                         {
                             btnFirmarTecnico.Text = "Ver firma";
                             btnQuitarFirmaTecnico.Visibility = ViewStates.Visible;
-                            ImageView ivFirma = (ImageView)dialogTextoFirmar.FindViewById(2131231102);
+                            ImageView ivFirma = (ImageView)dialogTextoFirmar.FindViewById(Resource.Id.imgFirmaTecnicoRevision);
                             Bitmap bmpFirma = BitmapFactory.DecodeByteArray(firma_tecnico, 0, firma_tecnico.Length);
                             ivFirma.SetImageBitmap(bmpFirma);
                             ivFirma.Visibility = ViewStates.Visible;
@@ -294,7 +294,7 @@ namespace aaaaaaaaaaaaaa
                 dialogFirma.SetTitle("Introduzca la firma");
                 dialogFirma.TituloFirma = "Firma del Cliente";
                 dialogFirma.SetCancelable(true);
-                dialogFirma.SetContentView(2131427524);
+                dialogFirma.SetContentView(Resource.Layout.firma_revision);
                 dialogFirma.NoCerrarDialogoAnterior = true;
                 dialogFirma.GuardarFirmaEvent += (sender, ev) =>
                 {
@@ -306,7 +306,7 @@ namespace aaaaaaaaaaaaaa
                         {
                             btnFirmarCliente.Text = "Ver firma";
                             btnQuitarFirmaCliente.Visibility = ViewStates.Visible;
-                            ImageView ivFirma = (ImageView)dialogTextoFirmar.FindViewById(2131231101);
+                            ImageView ivFirma = (ImageView)dialogTextoFirmar.FindViewById(Resource.Id.imgFirmaClienteRevision);
                             Bitmap bmpFirma = BitmapFactory.DecodeByteArray(firma_cliente, 0, firma_cliente.Length);
                             ivFirma.SetImageBitmap(bmpFirma);
                             ivFirma.Visibility = ViewStates.Visible;
@@ -346,7 +346,7 @@ namespace aaaaaaaaaaaaaa
                     oPointsFirmaTecnico = null;
                     btnFirmarTecnico.Text = "Firmar Técnico";
                     btnQuitarFirmaTecnico.Visibility = ViewStates.Gone;
-                    ((ImageView)dialogTextoFirmar.FindViewById(2131231102)).SetImageBitmap(null);
+                    ((ImageView)dialogTextoFirmar.FindViewById(Resource.Id.imgFirmaTecnicoRevision)).SetImageBitmap(null);
                     dialogConfirmacion.Dismiss();
                 };
                 ((Button)dialogConfirmacion.FindViewById(Resource.Id.btn_cancel)).Click += (x, f) =>
@@ -376,7 +376,7 @@ namespace aaaaaaaaaaaaaa
                     oPointsFirmaCliente = null;
                     btnFirmarCliente.Text = "Firmar Cliente";
                     btnQuitarFirmaCliente.Visibility = ViewStates.Gone;
-                    ((ImageView)dialogTextoFirmar.FindViewById(2131231101)).SetImageBitmap(null);
+                    ((ImageView)dialogTextoFirmar.FindViewById(Resource.Id.imgFirmaClienteRevision)).SetImageBitmap(null);
                     dialogConfirmacion.Dismiss();
                 };
                 ((Button)dialogConfirmacion.FindViewById(Resource.Id.btn_cancel)).Click += (x, f) =>

@@ -804,7 +804,7 @@ namespace aaaaaaaaaaaaaa
                 }
                 ImageView imgUnidad = ((View)txtValor.Parent).FindViewById<ImageView>(Resource.Id.dialogoImagenUnidad);
                 // A raw resource id is used for the drop-down layout in place of a named resource.
-                simpleSpinnerAdapter.SetDropDownViewResource(2131427382);
+                simpleSpinnerAdapter.SetDropDownViewResource(Resource.Layout.spinner_desplegable_tipo_equipamiento);
                 spinner.Adapter = simpleSpinnerAdapter;
                 spinner.SetSelection(posicionActual);
                 // As in the group dialog, the initial position is captured so that only a user

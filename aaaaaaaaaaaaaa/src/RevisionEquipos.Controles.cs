@@ -79,7 +79,7 @@ namespace aaaaaaaaaaaaaa
                     Dialog dialogTipoBusqueda = new TelratorDialog(this_, 1);
                     dialogTipoBusqueda.SetTitle("Seleccione tipo de busqueda");
                     dialogTipoBusqueda.SetCancelable(false);
-                    dialogTipoBusqueda.SetContentView(2131427535);
+                    dialogTipoBusqueda.SetContentView(Resource.Layout.dialogo_tipo_busqueda_equipo);
 
                     // The spinner is filled only when there are attributes. With an empty list the
                     // Accept handler does nothing, because it checks the count again.
@@ -89,11 +89,11 @@ namespace aaaaaaaaaaaaaa
                         this_.CargarComboDialogConfTipoEq(oListaAtributosBusqueda, dialogTipoBusqueda);
                     }
 
-                    ((Button)dialogTipoBusqueda.FindViewById(2131230845)).Click += (a, b) =>
+                    ((Button)dialogTipoBusqueda.FindViewById(Resource.Id.btnAceptarBusqueda)).Click += (a, b) =>
                     {
                         try
                         {
-                            Spinner spCampos = (Spinner)dialogTipoBusqueda.FindViewById(2131230910);
+                            Spinner spCampos = (Spinner)dialogTipoBusqueda.FindViewById(Resource.Id.spnCombo);
                             string strCampo = spCampos.SelectedItem.ToString();
                             string strDescripcionCampo = strCampo;
                             // The selected spinner id is used as an index into a freshly fetched
@@ -115,7 +115,7 @@ namespace aaaaaaaaaaaaaa
                                 // The two radio buttons are checked independently, so the scan
                                 // branch and the text branch each run only when their own option
                                 // is checked.
-                                if (((RadioButton)dialogTipoBusqueda.FindViewById(2131231566)).Checked)
+                                if (((RadioButton)dialogTipoBusqueda.FindViewById(Resource.Id.rbBusquedaCodigoBarras)).Checked)
                                 {
                                     dialogTipoBusqueda.Dismiss();
                                     try
@@ -151,16 +151,16 @@ namespace aaaaaaaaaaaaaa
                                     }
                                 }
 
-                                if (((RadioButton)dialogTipoBusqueda.FindViewById(2131231573)).Checked)
+                                if (((RadioButton)dialogTipoBusqueda.FindViewById(Resource.Id.rbBusquedaTexto)).Checked)
                                 {
                                     dialogTipoBusqueda.Dismiss();
 
                                     Dialog dialogTexto = new TelratorDialog(this_, 1);
                                     dialogTexto.SetTitle("Buscar equipo por " + strDescripcionCampo);
                                     dialogTexto.SetCancelable(true);
-                                    dialogTexto.SetContentView(2131427531);
+                                    dialogTexto.SetContentView(Resource.Layout.dialogo_valor_busqueda_equipo);
 
-                                    TextView txtValorBusqueda = (TextView)dialogTexto.FindViewById(2131231356);
+                                    TextView txtValorBusqueda = (TextView)dialogTexto.FindViewById(Resource.Id.txtValorBusqueda);
                                     if (oConfTipoEq != null)
                                     {
                                         // Data types 1 and 2 get a numeric keyboard and 3 gets a
@@ -180,9 +180,9 @@ namespace aaaaaaaaaaaaaa
 
                                     dialogTexto.Show();
 
-                                    ((Button)dialogTexto.FindViewById(2131230845)).Click += (s, ev) =>
+                                    ((Button)dialogTexto.FindViewById(Resource.Id.btnAceptarBusqueda)).Click += (s, ev) =>
                                     {
-                                        TextView txtValor = (TextView)dialogTexto.FindViewById(2131231356);
+                                        TextView txtValor = (TextView)dialogTexto.FindViewById(Resource.Id.txtValorBusqueda);
                                         string strValor = txtValor.Text;
 
                                         // An empty value closes nothing and shows nothing, so the
@@ -239,7 +239,7 @@ namespace aaaaaaaaaaaaaa
                                         }
                                     };
 
-                                    ((Button)dialogTexto.FindViewById(2131230853)).Click += (s, ev) =>
+                                    ((Button)dialogTexto.FindViewById(Resource.Id.btnCancelarBusqueda)).Click += (s, ev) =>
                                     {
                                         dialogTexto.Dismiss();
                                     };
@@ -252,7 +252,7 @@ namespace aaaaaaaaaaaaaa
                         }
                     };
 
-                    ((Button)dialogTipoBusqueda.FindViewById(2131230853)).Click += (a, b) =>
+                    ((Button)dialogTipoBusqueda.FindViewById(Resource.Id.btnCancelarBusqueda)).Click += (a, b) =>
                     {
                         dialogTipoBusqueda.Dismiss();
                     };
@@ -294,10 +294,10 @@ namespace aaaaaaaaaaaaaa
                         Dialog dialogTipoEq = new TelratorDialog(this_, 1);
                         dialogTipoEq.SetTitle("Seleccione tipo de equipamiento");
                         dialogTipoEq.SetCancelable(false);
-                        dialogTipoEq.SetContentView(2131427511);
+                        dialogTipoEq.SetContentView(Resource.Layout.dialogo_tipo_equipamiento_sistema);
 
-                        Spinner spComboValores = (Spinner)dialogTipoEq.FindViewById(2131230910);
-                        ArrayAdapter<string> adapterTiposEquipamiento = new ArrayAdapter<string>(this_, 2131427379);
+                        Spinner spComboValores = (Spinner)dialogTipoEq.FindViewById(Resource.Id.spnCombo);
+                        ArrayAdapter<string> adapterTiposEquipamiento = new ArrayAdapter<string>(this_, Resource.Layout.spinner_item_tipo_equipamiento);
 
                         DataTable dtEquipamientos = this_.oEquipamientoNE.GetDataTable();
 
@@ -332,12 +332,12 @@ namespace aaaaaaaaaaaaaa
                             intPosicion++;
                         }
 
-                        adapterTiposEquipamiento.SetDropDownViewResource(2131427382);
+                        adapterTiposEquipamiento.SetDropDownViewResource(Resource.Layout.spinner_desplegable_tipo_equipamiento);
                         spComboValores.Adapter = adapterTiposEquipamiento;
 
                         dialogTipoEq.Show();
 
-                        Button btnAceptar = (Button)dialogTipoEq.FindViewById(2131230845);
+                        Button btnAceptar = (Button)dialogTipoEq.FindViewById(Resource.Id.btnAceptarBusqueda);
                         if (btnAceptar != null)
                         {
                             btnAceptar.Click += (a, b) =>
@@ -358,7 +358,7 @@ namespace aaaaaaaaaaaaaa
                             };
                         }
 
-                        Button btnCancelar = (Button)dialogTipoEq.FindViewById(2131230853);
+                        Button btnCancelar = (Button)dialogTipoEq.FindViewById(Resource.Id.btnCancelarBusqueda);
                         if (btnCancelar != null)
                         {
                             btnCancelar.Click += (a, b) =>
@@ -462,12 +462,12 @@ namespace aaaaaaaaaaaaaa
                     confirmacion.dialogConfirmacion = new TelratorDialog(this_, 1);
                     confirmacion.dialogConfirmacion.SetTitle("Telrator");
                     confirmacion.dialogConfirmacion.SetCancelable(true);
-                    confirmacion.dialogConfirmacion.SetContentView(2131427517);
+                    confirmacion.dialogConfirmacion.SetContentView(Resource.Layout.dialogo_confirmacion_si_no);
 
-                    ((TextView)confirmacion.dialogConfirmacion.FindViewById(2131231318)).Text = "¿Seguro quiere pasar a revisados todos los equipos?";
+                    ((TextView)confirmacion.dialogConfirmacion.FindViewById(Resource.Id.txtConfirmacionPregunta)).Text = "¿Seguro quiere pasar a revisados todos los equipos?";
 
-                    ((Button)confirmacion.dialogConfirmacion.FindViewById(2131230844)).Click += confirmacion.Confirmar;
-                    ((Button)confirmacion.dialogConfirmacion.FindViewById(2131230852)).Click += confirmacion.Cancelar;
+                    ((Button)confirmacion.dialogConfirmacion.FindViewById(Resource.Id.btnConfirmacionSi)).Click += confirmacion.Confirmar;
+                    ((Button)confirmacion.dialogConfirmacion.FindViewById(Resource.Id.btnConfirmacionNo)).Click += confirmacion.Cancelar;
 
                     confirmacion.dialogConfirmacion.Show();
                 }
@@ -559,7 +559,7 @@ namespace aaaaaaaaaaaaaa
             {
                 try
                 {
-                    this_.lstEquipos = (ListView)this_.FindViewById(2131231385);
+                    this_.lstEquipos = (ListView)this_.FindViewById(Resource.Id.lstEquipos);
                     this_.lstEquipos.ViewTreeObserver.GlobalLayout += Global.OnGlobalLayoutWithPosition;
 
                     this_.oAdapter = this_.adapter;

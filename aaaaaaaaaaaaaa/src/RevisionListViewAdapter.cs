@@ -163,7 +163,7 @@ namespace aaaaaaaaaaaaaa
         {
             _seleccionado = pPosicion;
             if (pMostrar)
-                _activity.FindViewById<ListView>(2131231385)?.SetSelection(pPosicion);
+                _activity.FindViewById<ListView>(Resource.Id.lstEquipos)?.SetSelection(pPosicion);
             NotifyDataSetChanged();
         }
 

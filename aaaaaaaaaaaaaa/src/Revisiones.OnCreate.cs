@@ -125,7 +125,7 @@ namespace aaaaaaaaaaaaaa
 
                 // The combo is refilled with the full replacement-stock list first, so the chosen
                 // centro is in it when the next line selects it.
-                Global.CargarComboListaItems<Centro>("Centro", cmbCentro, centros, "Descripcion", false, true, 2131427379);
+                Global.CargarComboListaItems<Centro>("Centro", cmbCentro, centros, "Descripcion", false, true, Resource.Layout.spinner_item_tipo_equipamiento);
                 UIHelper.SeleccionarItemCombo<Centro>(cmbCentro, item.Field<int>("IdObjeto").ToString(),centros,"IdObjeto",1);
 
 

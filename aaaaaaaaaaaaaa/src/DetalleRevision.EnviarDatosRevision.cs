@@ -25,7 +25,6 @@ using Negocio;
 using Sincronizacion;
 using Data;
 using System.Net.Http;
-using Xamarin_CB = Android.Content.Res.Resources;
 using Java.IO;
 using Object = Java.Lang.Object;
 using SincroServiceCliente = Sincronizacion.SyncroServiceCliente;

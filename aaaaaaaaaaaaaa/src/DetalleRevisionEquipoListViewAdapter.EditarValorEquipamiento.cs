@@ -19,7 +19,6 @@ using BaseNegocio;
 using Entidades;
 using Java.Lang;
 using Negocio;
-using PView = Android.Views.View;
 using Object = Java.Lang.Object;
 using Android.Text;
 using Java.Util;

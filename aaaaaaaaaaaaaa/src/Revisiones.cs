@@ -378,40 +378,40 @@ namespace aaaaaaaaaaaaaa
                 }
                 //Ordenar por RazonSocial
                 var prop = typeof(Cliente).GetProperty("RazonSocial");
-                List<Cliente> tmpC = new List<Cliente>();
+                List<Cliente> oListClientesOrdenados = new List<Cliente>();
                 if (prop != null)
                 {
                     foreach (Cliente c in oListClientes.OrderBy(s => prop.GetValue(s)))
                     {
-                        tmpC.Add(c);
+                        oListClientesOrdenados.Add(c);
                     }
 
                 }
                 // The list is replaced by the sorted copy. Clearing the old list first does not
-                // touch tmpC.
-                oListClientes.Clear(); oListClientes = tmpC;
+                // touch oListClientesOrdenados.
+                oListClientes.Clear(); oListClientes = oListClientesOrdenados;
 
                 var propCentro = typeof(Centro).GetProperty("Descripcion");
-                List<Centro> tmpD = new List<Centro>();
+                List<Centro> oListCentrosOrdenados = new List<Centro>();
                 if (propCentro != null)
                 {
                     foreach (Centro c in oListCentros.OrderBy(s => propCentro.GetValue(s)))
                     {
-                        tmpD.Add(c);
+                        oListCentrosOrdenados.Add(c);
                     }
                 }
-                oListCentros.Clear(); oListCentros = tmpD;
+                oListCentros.Clear(); oListCentros = oListCentrosOrdenados;
 
                 var propArea = typeof(Area).GetProperty("Descripcion");
-                List<Area> tmpA = new List<Area>();
+                List<Area> oListAreasOrdenadas = new List<Area>();
                 if (propArea != null)
                 {
                     foreach (Area a in oListAreas.OrderBy(s => propArea.GetValue(s)))
                     {
-                        tmpA.Add(a);
+                        oListAreasOrdenadas.Add(a);
                     }
                 }
-                oListAreas.Clear(); oListAreas = tmpA;
+                oListAreas.Clear(); oListAreas = oListAreasOrdenadas;
             }
             catch (Exception ex)
             {
@@ -459,27 +459,27 @@ namespace aaaaaaaaaaaaaa
                 }
                 //Ordenar por RazonSocial
                 var prop = typeof(Cliente).GetProperty("RazonSocial");
-                List<Cliente> tmpC = new List<Cliente>();
+                List<Cliente> oListClientesOrdenados = new List<Cliente>();
                 if (prop != null)
                 {
                     foreach (Cliente c in oListClientes.OrderBy(s => prop.GetValue(s)))
                     {
-                        tmpC.Add(c);
+                        oListClientesOrdenados.Add(c);
                     }
 
                 }
-                oListClientes.Clear(); oListClientes = tmpC;
+                oListClientes.Clear(); oListClientes = oListClientesOrdenados;
 
                 var propCentro = typeof(Centro).GetProperty("Descripcion");
-                List<Centro> tmpD = new List<Centro>();
+                List<Centro> oListCentrosOrdenados = new List<Centro>();
                 if (propCentro != null)
                 {
                     foreach (Centro c in oListCentros.OrderBy(s => propCentro.GetValue(s)))
                     {
-                        tmpD.Add(c);
+                        oListCentrosOrdenados.Add(c);
                     }
                 }
-                oListCentros.Clear(); oListCentros = tmpD;
+                oListCentros.Clear(); oListCentros = oListCentrosOrdenados;
             }
             catch (Exception ex)
             {

@@ -749,7 +749,7 @@ namespace aaaaaaaaaaaaaa
 
                     int resRevCambioTotal = 0;
                     int resTotalCambioTotal = 0;
-                    foreach (Entidades.Zona zz in lstZonasCargarSpinner)
+                    foreach (Entidades.Zona oZonaSpinner in lstZonasCargarSpinner)
                     {
                         int totalResZona = 0;
                         int revisadosResZona = 0;
@@ -758,10 +758,10 @@ namespace aaaaaaaaaaaaaa
                         // counts into resTotalCambioTotal. The saved value is therefore the
                         // checked count. Each zone is counted on its own file, opened first; a
                         // zone the device has no file of has nothing revised on it.
-                        if (!oRevisionNE.ExisteRevision(oRevision.IdObjCentro, oRevision.FechaPrevista.ToUniversalTime(), oRevision.IdObjPeriodicidad, zz.IdObjeto, oRevision.Codigo))
+                        if (!oRevisionNE.ExisteRevision(oRevision.IdObjCentro, oRevision.FechaPrevista.ToUniversalTime(), oRevision.IdObjPeriodicidad, oZonaSpinner.IdObjeto, oRevision.Codigo))
                             continue;
-                        Global.CargarDataSetRevision(oRevision, zz);
-                        GetCantEquipos(zz.IdObjeto, 0, ref totalResZona, ref revisadosResZona);
+                        Global.CargarDataSetRevision(oRevision, oZonaSpinner);
+                        GetCantEquipos(oZonaSpinner.IdObjeto, 0, ref totalResZona, ref revisadosResZona);
                         resRevCambioTotal += totalResZona;
                         resTotalCambioTotal += revisadosResZona;
                     }

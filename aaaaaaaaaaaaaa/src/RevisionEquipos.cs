@@ -93,13 +93,13 @@ namespace aaaaaaaaaaaaaa
                     ArrayAdapter adapterEq = new ArrayAdapter<String>(this, Resource.Layout.MyTextView);
                     // Only child types of this system that are not general and are visible on
                     // Android are offered, in their configured order.
-                    List<TipoEquipamiento> Listtip = await oTipoEquipamientoNE.GetAllAsync("esGeneral=0 AND esVisibleAppAndroid=1 AND IdObjTipoEquipamiento_Padre=" + oTipoEquipamientoSistema.IdObjeto.ToString(), "orden ASC");
+                    List<TipoEquipamiento> oListTiposEquipamientoHijos = await oTipoEquipamientoNE.GetAllAsync("esGeneral=0 AND esVisibleAppAndroid=1 AND IdObjTipoEquipamiento_Padre=" + oTipoEquipamientoSistema.IdObjeto.ToString(), "orden ASC");
 
                     List<TipoEquipamiento> oListTiposEquipamientosFinalHijos = new List<TipoEquipamiento>();
 
                     List<TipoEquipamiento> listTiposEquipamientos = new List<TipoEquipamiento>();
 
-                    foreach (TipoEquipamiento oTipoEquipamientoHijoTmp in Listtip)
+                    foreach (TipoEquipamiento oTipoEquipamientoHijoTmp in oListTiposEquipamientoHijos)
                     {
                         // Installation and corrective modes offer every child type. The normal
                         // revision mode offers only types that already have a revision for this

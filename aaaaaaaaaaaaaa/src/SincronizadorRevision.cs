@@ -6,7 +6,7 @@ namespace aaaaaaaaaaaaaa
     /// flags callers pass tune how a phone schedules it; they don't change what is sent here.</summary>
     public static class SincronizadorRevision
     {
-        public static bool Sincronizar(decimal p1, bool p2, bool p3, int p4, bool p5, decimal p6, bool p7)
+        public static bool Sincronizar(decimal p1, bool pSeCierraRevision, bool pSoloCamposModificados, int p4, bool p5, decimal p6, bool p7)
         {
             string mensaje = "", mensajePrivolor = "";
             return Negocio.Global.EnviarDatosRevisiones(ref mensaje, ref mensajePrivolor);

@@ -147,7 +147,7 @@ namespace aaaaaaaaaaaaaa
 										mensaje_confirmacion = VerificarEquiposRevisados();
 										if (mensaje_confirmacion == "")
 										{
-											SincronizarRevision(1, dialogConfirmacion, bForzarDescargaCompleta);
+											SincronizarRevision((int)Global.AccionSincronizacionCierreRevision.SincronizarCompletoYPrecerrar, dialogConfirmacion, bForzarDescargaCompleta);
 										}
 										else
 										{
@@ -160,7 +160,7 @@ namespace aaaaaaaaaaaaaa
 											Button btnDialogAceptar1 = (Button)dialogConfirmacionVerificacion.FindViewById(Resource.Id.btnDialogAceptar);
 											btnDialogAceptar1.Click += delegate
 											{
-												SincronizarRevision(1, dialogConfirmacion, bForzarDescargaCompleta);
+												SincronizarRevision((int)Global.AccionSincronizacionCierreRevision.SincronizarCompletoYPrecerrar, dialogConfirmacion, bForzarDescargaCompleta);
 												dialogConfirmacionVerificacion.Dismiss();
 												return;
 											};
@@ -268,7 +268,7 @@ namespace aaaaaaaaaaaaaa
 									mensaje_confirmacion = VerificarEquiposRevisados();
 									if (mensaje_confirmacion == "")
 									{
-										SincronizarRevision(1, null, bForzarDescargaCompleta);
+										SincronizarRevision((int)Global.AccionSincronizacionCierreRevision.SincronizarCompletoYPrecerrar, null, bForzarDescargaCompleta);
 									}
 									else
 									{
@@ -281,7 +281,7 @@ namespace aaaaaaaaaaaaaa
 										Button btnDialogAceptar1 = (Button)dialogConfirmacionVerificacion.FindViewById(Resource.Id.btnDialogAceptar);
 										btnDialogAceptar1.Click += delegate
 										{
-											SincronizarRevision(1, null, bForzarDescargaCompleta);
+											SincronizarRevision((int)Global.AccionSincronizacionCierreRevision.SincronizarCompletoYPrecerrar, null, bForzarDescargaCompleta);
 											dialogConfirmacionVerificacion.Dismiss();
 											return;
 										};
@@ -393,7 +393,7 @@ namespace aaaaaaaaaaaaaa
 							// the sync.
 							bool bForzarDescargaCompleta = (imgReAbrir.Tag != null);
 
-							SincronizarRevision(2, null,bForzarDescargaCompleta);
+							SincronizarRevision((int)Global.AccionSincronizacionCierreRevision.SincronizarCompletoYReAbrir, null,bForzarDescargaCompleta);
 						}
 						else
 						{

@@ -147,7 +147,7 @@ namespace aaaaaaaaaaaaaa
                     // must accept the message before the sync or pre-close goes ahead.
                     if (mensaje_privoLor == "")
                     {
-                        SincronizarRevision(1, dialogConfirmacion, bForzarDescargaCompleta);
+                        SincronizarRevision((int)Global.AccionSincronizacionCierreRevision.SincronizarCompletoYPrecerrar, dialogConfirmacion, bForzarDescargaCompleta);
                     }
                     else
                     {
@@ -162,7 +162,7 @@ namespace aaaaaaaaaaaaaa
                         Button btnConfirmacionAceptarCancelarAceptar = (Button)dialogConfirmacionVerificacion.FindViewById(Resource.Id.btnConfirmacionAceptarCancelarAceptar);
                         btnConfirmacionAceptarCancelarAceptar.Click += (object sender, EventArgs e) =>
                         {
-                            SincronizarRevision(1, dialogConfirmacion, bForzarDescargaCompleta);
+                            SincronizarRevision((int)Global.AccionSincronizacionCierreRevision.SincronizarCompletoYPrecerrar, dialogConfirmacion, bForzarDescargaCompleta);
                             dialogConfirmacionVerificacion.Dismiss();
                             
                         };
@@ -249,7 +249,7 @@ namespace aaaaaaaaaaaaaa
             {
                 if (!DataProvider.Desconectado)
                 {
-                            SincronizarRevision(1, dialogConfirmacion,false);
+                            SincronizarRevision((int)Global.AccionSincronizacionCierreRevision.SincronizarCompletoYPrecerrar, dialogConfirmacion,false);
                 }
                 else
                 {

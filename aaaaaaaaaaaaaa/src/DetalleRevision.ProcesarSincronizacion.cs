@@ -432,7 +432,7 @@ namespace aaaaaaaaaaaaaa
                     // operacion_al_finalizar 1 means pre-close after syncing, and pre-close is
                     // only attempted on a revision that is neither closed nor pre-closed. Any
                     // other value reopens a pre-closed revision that is not closed.
-                    if (operacion_al_finalizar == 1)
+                    if (operacion_al_finalizar == (int)Global.AccionSincronizacionCierreRevision.SincronizarCompletoYPrecerrar)
                     {
 
                         if (oRevision.PreCerrado == 1)

@@ -759,7 +759,7 @@ namespace aaaaaaaaaaaaaa
 
                 var dFecha = this.oRevisionPlanificada.FechaPrevista.ToUniversalTime();
                 var IdTipoEquipamientoSistema = this.oZonaDetalleRevision.IdObjTipoEquipamientoSistema;
-                var IdTipoEquipamiento = this.oZonaDetalleRevision.IdObjZona;
+                var IdZona = this.oZonaDetalleRevision.IdObjZona;
                 var IdTipoEquipamientoHijo = this.oZonaDetalleRevision.IdObjTipoEquipamientoHijo;
 
                 if (this.oZonaDetalleRevision.IdObjZona != 0)

@@ -470,12 +470,12 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                DateTime now = oRevision.FechaPlanificada;
+                DateTime inicio_planificado = oRevision.FechaPlanificada;
                 DateTime fin_planificado = oRevision.FechaPlanificadaFin;
 
                 object objeto_completo = oRevision;
 
-                bool bEditadaFecha = Global.EditarFechaInicioFechaFin(this, now, fin_planificado, ref objeto_completo);
+                bool bEditadaFecha = Global.EditarFechaInicioFechaFin(this, inicio_planificado, fin_planificado, ref objeto_completo);
             }
             catch (Exception ex)
             {

@@ -373,13 +373,13 @@ namespace aaaaaaaaaaaaaa
                 List = oValorPredefinidoAtribNE.GetAll(strWhere, " IdObjAtributoRevision ASC", 0);
                 if (List.Count > 0)
                 {
-                    Int32 intIdObjValorPredefinidoAnterior = List[0].IdObjAtributoRevision;
+                    Int32 intIdObjAtributoRevisionAnterior = List[0].IdObjAtributoRevision;
                     List<ValorPredefinidoAtrib> oLista = new List<ValorPredefinidoAtrib>();
                     foreach (ValorPredefinidoAtrib iterador in List)
                     {
                         // A group is closed only when the id changes and that id is not stored
                         // yet. The group's first entry with Defecto == 1 becomes its default.
-                        if (iterador.IdObjAtributoRevision != intIdObjValorPredefinidoAnterior && !oDicListValoresPredefinidos.ContainsKey(intIdObjValorPredefinidoAnterior))
+                        if (iterador.IdObjAtributoRevision != intIdObjAtributoRevisionAnterior && !oDicListValoresPredefinidos.ContainsKey(intIdObjAtributoRevisionAnterior))
                         {
                             foreach (ValorPredefinidoAtrib oDefecto in oLista)
                             {
@@ -387,15 +387,15 @@ namespace aaaaaaaaaaaaaa
                                 {
                                     // For attributes with TipoValores 1, the default entry's value
                                     // is blanked before it is stored.
-                                    if (oDicAtributosRevision[intIdObjValorPredefinidoAnterior].TipoValores == 1)
+                                    if (oDicAtributosRevision[intIdObjAtributoRevisionAnterior].TipoValores == 1)
                                     {
                                         oDefecto.Valor = "";
                                     }
-                                    oDicValoresPredefinidosDefecto.Add(intIdObjValorPredefinidoAnterior, oDefecto);
+                                    oDicValoresPredefinidosDefecto.Add(intIdObjAtributoRevisionAnterior, oDefecto);
                                     break;
                                 }
                             }
-                            oDicListValoresPredefinidos.Add(intIdObjValorPredefinidoAnterior, oLista);
+                            oDicListValoresPredefinidos.Add(intIdObjAtributoRevisionAnterior, oLista);
                             oLista = new List<ValorPredefinidoAtrib>();
                         }
                         // The key is the id followed directly by the value. For example, id 12
@@ -407,23 +407,23 @@ namespace aaaaaaaaaaaaaa
                             oDicValoresPredefinidos.Add(strClave, iterador);
                             oLista.Add(iterador);
                         }
-                        intIdObjValorPredefinidoAnterior = iterador.IdObjAtributoRevision;
+                        intIdObjAtributoRevisionAnterior = iterador.IdObjAtributoRevision;
                     }
-                    if (!oDicListValoresPredefinidos.ContainsKey(intIdObjValorPredefinidoAnterior))
+                    if (!oDicListValoresPredefinidos.ContainsKey(intIdObjAtributoRevisionAnterior))
                     {
                         foreach (ValorPredefinidoAtrib oDefecto in oLista)
                         {
                             if (oDefecto.Defecto == 1)
                             {
-                                if (oDicAtributosRevision[intIdObjValorPredefinidoAnterior].TipoValores == 1)
+                                if (oDicAtributosRevision[intIdObjAtributoRevisionAnterior].TipoValores == 1)
                                 {
                                     oDefecto.Valor = "";
                                 }
-                                oDicValoresPredefinidosDefecto.Add(intIdObjValorPredefinidoAnterior, oDefecto);
+                                oDicValoresPredefinidosDefecto.Add(intIdObjAtributoRevisionAnterior, oDefecto);
                                 break;
                             }
                         }
-                        oDicListValoresPredefinidos.Add(intIdObjValorPredefinidoAnterior, oLista);
+                        oDicListValoresPredefinidos.Add(intIdObjAtributoRevisionAnterior, oLista);
                     }
                 }
             }

@@ -181,21 +181,21 @@ namespace aaaaaaaaaaaaaa
                     // A block type set on the centre overrides the client's. For example, client 4
                     // and centre 7 gives 7, and client 4 and centre 0 gives 4. The id found is
                     // then looked up as a lock type, and the screen is locked if that type exists.
-                    var vIntIdCliente = 0;
+                    var vIntIdTipoBloqueo = 0;
                     var vIntIdTipoBloqueoCliente = this.oRevisionPlanificada.Centro.Cliente.IdObjTipoBloqueo;
                     if (vIntIdTipoBloqueoCliente != 0)
                     {
-                        vIntIdCliente = vIntIdTipoBloqueoCliente;
+                        vIntIdTipoBloqueo = vIntIdTipoBloqueoCliente;
                     }
 
-                    var vIntIdCentro = this.oRevisionPlanificada.Centro.IdObjTipoBloqueo;
-                    if (vIntIdCentro != 0)
+                    var vIntIdTipoBloqueoCentro = this.oRevisionPlanificada.Centro.IdObjTipoBloqueo;
+                    if (vIntIdTipoBloqueoCentro != 0)
                     {
-                        vIntIdCliente = vIntIdCentro;
+                        vIntIdTipoBloqueo = vIntIdTipoBloqueoCentro;
                     }
 
                     var oTipoBloqueoNE = new TipoBloqueoNE();
-                    if (vIntIdCliente != 0 && oTipoBloqueoNE.GetByID(vIntIdCliente.ToString()) != null)
+                    if (vIntIdTipoBloqueo != 0 && oTipoBloqueoNE.GetByID(vIntIdTipoBloqueo.ToString()) != null)
                     {
                         //Hay que bloquear la revision me debe de llegar si es cliente o centro bloqueado por algun medio
                         this.bEditable = false;

@@ -91,10 +91,9 @@ namespace aaaaaaaaaaaaaa
                     // tracking.
                     if (!string.IsNullOrEmpty(oRevision.OrdenSAP) && oRevision.OrdenSAP != "0" && !NAVISION_MasterMind_PlanificacionNE.VerificarTrabajando(oRevision.Codigo)) { Consola.MostrarMensaje("La operacion seleccionada no se puede realizar hasta que se registre el inicio del trabajo actual en el seguimiento de actividad", "", 0, true, false, false, false); return; }
 
-                    object l = imgFinalizarRevision.Tag;
 					// Any non-null Tag on the finish button asks the sync to force a full
 					// download; the value of the Tag itself does not matter.
-					bool bForzarDescargaCompleta = (l != null);
+					bool bForzarDescargaCompleta = (imgFinalizarRevision.Tag != null);
 
                     // The revision is reloaded from storage so the closed and pre-closed flags
                     // reflect changes saved by other devices, not the copy held by this screen.

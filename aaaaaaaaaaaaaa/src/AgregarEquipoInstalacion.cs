@@ -30,7 +30,7 @@ namespace aaaaaaaaaaaaaa
         {
             DataRow drEquipo = GetEquipoOrigen();
             // The sync sends a general equipment's change only when its aux says so, in the five
-            // parts FichasCorrectivo.5 writes for a removal: order | operation | technician | date | note.
+            // parts FichasCorrectivo.EliminarEquipo writes for a removal: order | operation | technician | date | note.
             string strAux = Intent.GetIntExtra("IdObjDocumentoVinculado", 0) + "|sincronizar|" + DataProvider.IdObjTecnico + "|" + DateTime.Now.ToDateTimeString() + "|";
             if (drEquipo != null)
             {

@@ -1,5 +1,5 @@
 // The shorter copy of FichasCorrectivo.GuardarFichaGeneral;
-// FichasCorrectivo.14.cs holds the fullest one (with the client risk check). Left out of the build (see the csproj).
+// FichasCorrectivo.GuardarFichaGeneral.cs holds the fullest one (with the client risk check). Left out of the build (see the csproj).
 using Android.App;
 using Android.Content;
 using Android.Graphics;

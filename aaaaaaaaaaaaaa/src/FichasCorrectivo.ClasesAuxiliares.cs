@@ -16,9 +16,9 @@ namespace aaaaaaaaaaaaaa
     {
         private ListView lstImagenes;
 
-        private sealed partial class aev
+        private sealed partial class AgregarTrabajo
         {
-            public FichasCorrectivo ham;
+            public FichasCorrectivo ficha;
             public TextView dtFecha;
             public EditText txt_horas;
             public EditText txt_horas_extra;
@@ -27,18 +27,18 @@ namespace aaaaaaaaaaaaaa
 
             internal void AbrirSelectorFecha(object sender2, EventArgs e2)
             {
-                Dialog dialogFecha = new TelratorDialog(ham.oActivity, 1);
+                Dialog dialogFecha = new TelratorDialog(ficha.oActivity, 1);
                 dialogFecha.SetContentView(2131427522);
                 dialogFecha.SetCancelable(true);
                 dialogFecha.SetTitle("Fecha");
-                ham.AbrirDialogFecha(dialogFecha, dtFecha, ham.dialogAgregarTrabajo);
+                ficha.AbrirDialogFecha(dialogFecha, dtFecha, ficha.dialogAgregarTrabajo);
             }
 
             internal void GuardarTrabajo(object sender, EventArgs e)
             {
                 try
                 {
-                    if (ham.dialogAgregarTrabajo != null)
+                    if (ficha.dialogAgregarTrabajo != null)
                     {
                         // Either field alone is enough here; a field holding only spaces passes
                         // this check but is skipped by the Trim checks below, so "   " with an
@@ -61,7 +61,7 @@ namespace aaaaaaaaaaaaaa
                                 if (dtFecha.Text != "" && dtFecha.Text != "01/01/0001" && dtFecha.Text != "01/01/1900")
                                     fecha = StringExtensions.ToDateTime(dtFecha.Text);
                                 TipoAccionIncidenciaNE oTipoAccionIncidenciaNE = new TipoAccionIncidenciaNE();
-                                if (ham.idTipoAccion != 0)
+                                if (ficha.idTipoAccion != 0)
                                 {
                                     // Normal plus overtime must be positive together, e.g. 0 hours
                                     // and 1.5 overtime is accepted, 0 and 0 is rejected.
@@ -71,31 +71,31 @@ namespace aaaaaaaaaaaaaa
                                         // by the form, so it is copied in before the check that
                                         // requires it.
                                         if (FichasCorrectivo.oTipoHorario != null)
-                                            ham.idTipoHorario = FichasCorrectivo.oTipoHorario.IdObjeto;
+                                            ficha.idTipoHorario = FichasCorrectivo.oTipoHorario.IdObjeto;
                                         // A schedule type is only mandatory when privolor is 1;
                                         // otherwise 0 is passed on as-is.
-                                        if (privolor == 1 && ham.idTipoHorario == 0)
+                                        if (privolor == 1 && ficha.idTipoHorario == 0)
                                         {
                                             valido = false;
                                             Toast.MakeText(FichasCorrectivo.oView.Context, "Seleccione un tipo de horario", ToastLength.Short).Show();
                                         }
                                         if (valido)
                                         {
-                                            oTipoAccionIncidenciaNE.GetByID(ham.idTipoAccion.ToString());
-                                            if (ham.GuardarTiempoAccionCorrectiva(fecha, ham.idTipoAccion, txt_descripcion.Text, horas, horasExtra, ham.IdObjTecnico, 0, ham.idTipoHorario))
+                                            oTipoAccionIncidenciaNE.GetByID(ficha.idTipoAccion.ToString());
+                                            if (ficha.GuardarTiempoAccionCorrectiva(fecha, ficha.idTipoAccion, txt_descripcion.Text, horas, horasExtra, ficha.IdObjTecnico, 0, ficha.idTipoHorario))
                                             {
                                                 // The first-attention date is recalculated after
                                                 // every saved time entry, then the list is reloaded
                                                 // from storage so it shows the stored state rather
                                                 // than the form values.
-                                                ham.oAccionCorrectivaNE.EstablecerFechaPrimeraAtencion(ham.IDPrincipal);
-                                                ham.oAccionesTiemposAdapter.ActualizarListaItems(ham.oAccionCorrectivaNE.GetAccionTiempos(ham.IDPrincipal));
+                                                ficha.oAccionCorrectivaNE.EstablecerFechaPrimeraAtencion(ficha.IDPrincipal);
+                                                ficha.oAccionesTiemposAdapter.ActualizarListaItems(ficha.oAccionCorrectivaNE.GetAccionTiempos(ficha.IDPrincipal));
                                                 Global.GuardarCambiosLocalesGeneralDirecto(false);
-                                                ham.dialogAgregarTrabajo.Dismiss();
+                                                ficha.dialogAgregarTrabajo.Dismiss();
                                                 // Clearing the reference makes a second click after
                                                 // a successful save do nothing, because of the null
                                                 // check at the top.
-                                                ham.dialogAgregarTrabajo = null;
+                                                ficha.dialogAgregarTrabajo = null;
                                             }
                                         }
                                     }
@@ -121,7 +121,7 @@ namespace aaaaaaaaaaaaaa
                     }
                     // Rotation is released on every path that does not throw, including the
                     // validation failures where the dialog stays open.
-                    Global.QuitarFijacionRotacion(ham.oActivity);
+                    Global.QuitarFijacionRotacion(ficha.oActivity);
                 }
                 catch (Exception ex)
                 {
@@ -287,7 +287,7 @@ namespace aaaaaaaaaaaaaa
                 // Capture runs on a separate thread; the previous selection is cleared first so a
                 // stale document is not attached if capture fails.
                 documento_seleccionado = null;
-                new Thread(new ThreadStart(gih)).Start();
+                new Thread(new ThreadStart(HiloCapturarImagen)).Start();
             }
             catch (Exception)
             {
@@ -466,7 +466,7 @@ namespace aaaaaaaaaaaaaa
         #endregion
 
         /// <summary>The camera capture CapturarImagen runs on its thread.</summary>
-        private void gih()
+        private void HiloCapturarImagen()
         {
             GuardarFotoActual();
         }

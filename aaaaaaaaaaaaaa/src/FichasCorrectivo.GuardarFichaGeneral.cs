@@ -475,11 +475,11 @@ namespace aaaaaaaaaaaaaa
                                     /*Guardamos/Actualizamos los tiempos en cabecera*/
                                     RegistroTiempoTrabajoNE oRegistroTiempoTrabajoNE = new RegistroTiempoTrabajoNE();
                                     // Time header document type: 101 for corrective,
-                                    // More.Instalacion for installation.
+                                    // eTipoDocumentoOrdenTrabajo.Instalacion for installation.
                                     var objTipoDoc = 101; //TRABAJO CORRECTIVO
                                     if (tipoOrdenTrabajo == 2)
                                     {
-                                        objTipoDoc = (int) More.Instalacion;
+                                        objTipoDoc = (int) eTipoDocumentoOrdenTrabajo.Instalacion;
                                     }
 
                                     oRegistroTiempoTrabajoNE.GuardarCabeceraRegistroTiempos(
@@ -591,11 +591,11 @@ namespace aaaaaaaaaaaaaa
                                         int objTipo = 0;
                                         if (tipoOrdenTrabajo == 1)
                                         {
-                                            objTipo = (int) More.CorrectivoGeneral;
+                                            objTipo = (int) eTipoDocumentoOrdenTrabajo.CorrectivoGeneral;
                                         }
                                         else
                                         {
-                                            objTipo = (int) More.Instalacion;
+                                            objTipo = (int) eTipoDocumentoOrdenTrabajo.Instalacion;
                                         }
 
                                         // Each material is also registered in the forecast list

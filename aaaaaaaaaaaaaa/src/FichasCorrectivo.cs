@@ -30,9 +30,9 @@ namespace aaaaaaaaaaaaaa
         private List<EstadoCorrectivo> oListEstado;
         private EstadoCorrectivoNE oEstadoCorrectivoNE = new EstadoCorrectivoNE();
 
-        /// <summary>tipoOrdenTrabajo: 1 corrective (maintenance), 2 installation; More: their document types (101, 102).</summary>
+        /// <summary>tipoOrdenTrabajo: 1 corrective (maintenance), 2 installation; eTipoDocumentoOrdenTrabajo: their document types (101, 102).</summary>
         public enum eTipoOrdenTrabajo { Mantenimiento = 1, Instalacion = 2 }
-        public enum More { CorrectivoGeneral = 101, Instalacion = 102 }
+        public enum eTipoDocumentoOrdenTrabajo { CorrectivoGeneral = 101, Instalacion = 102 }
 
         public FichasCorrectivo(View pView, Android.App.Activity pActivity, int pIdLayout, int pIDPrincipal, bool pBloqueado)
         {

@@ -31,7 +31,7 @@ namespace aaaaaaaaaaaaaa
         /// Clears the technician signature and, once both pads are blank, reopens the whole closing
         /// form for editing and marks the record as no longer closed.
         /// </summary>
-        protected void btnGuardarCierre_Click(object sender, EventArgs e)
+        protected void btnLimpiarFirma_Click(object sender, EventArgs e)
         {
             try
             {
@@ -74,7 +74,7 @@ namespace aaaaaaaaaaaaaa
         /// Same as the technician handler but for the client signature; the reopen block is
         /// identical and must stay in step with it.
         /// </summary>
-        protected void btnGuardarCierre1_Click(object sender, EventArgs e)
+        protected void btnLimpiarFirmaCliente_Click(object sender, EventArgs e)
         {
             try
             {

@@ -291,21 +291,21 @@ namespace aaaaaaaaaaaaaa
                                 case 5:
                                     //necesitaCentro = false, necesitaZona = false, mostrarSistema = true
 
-                                    List<TipoEquipamiento> final1 = oTipoEquipamientoNE.GetAll("esGeneral=0 AND esVisibleAppAndroid=1 AND (IdObjTipoEquipamiento_Padre=0 or IdObjTipoEquipamiento_Padre=null)", "orden ASC", 0);
+                                    List<TipoEquipamiento> oListTiposRaizZona = oTipoEquipamientoNE.GetAll("esGeneral=0 AND esVisibleAppAndroid=1 AND (IdObjTipoEquipamiento_Padre=0 or IdObjTipoEquipamiento_Padre=null)", "orden ASC", 0);
 
                                     oListTipoEquipamiento = oTipoEquipamientoNE.GetTiposEquiposCentroZona(oAccionCorrectiva.Field<int>("IdObjCentro"), oAccionCorrectiva.Field<int>("IdObjZona_Centro"), true, false);
                                     // In modes 5 and 6, the site/zone types are replaced by their
                                     // top-level parent types (roots with parent 0 or null), with
                                     // duplicates removed. A parent that is not in the root list
                                     // drops out of the inner join.
-                                    oListTipoEquipamiento = oListTipoEquipamiento.Join(final1, te => te.IdObjTipoEquipamiento_Padre, f => f.IdObjeto, (te, f) => f).Distinct().ToList();
+                                    oListTipoEquipamiento = oListTipoEquipamiento.Join(oListTiposRaizZona, te => te.IdObjTipoEquipamiento_Padre, f => f.IdObjeto, (te, f) => f).Distinct().ToList();
                                     break;
                                 case 6:
                                     //necesitaCentro = false, necesitaZona = false, mostrarSistema = false
-                                    List<TipoEquipamiento> last1 = oTipoEquipamientoNE.GetAll("esGeneral=0 AND esVisibleAppAndroid=1 AND (IdObjTipoEquipamiento_Padre=0 or IdObjTipoEquipamiento_Padre=null)", "orden ASC", 0);
+                                    List<TipoEquipamiento> oListTiposRaizCentro = oTipoEquipamientoNE.GetAll("esGeneral=0 AND esVisibleAppAndroid=1 AND (IdObjTipoEquipamiento_Padre=0 or IdObjTipoEquipamiento_Padre=null)", "orden ASC", 0);
 
                                     oListTipoEquipamiento = oTipoEquipamientoNE.GetTiposEquiposCentroZona(oAccionCorrectiva.Field<int>("IdObjCentro"), 0, true, false);
-                                    oListTipoEquipamiento = oListTipoEquipamiento.Join(last1, te => te.IdObjTipoEquipamiento_Padre, f => f.IdObjeto, (te, f) => f).Distinct().ToList();
+                                    oListTipoEquipamiento = oListTipoEquipamiento.Join(oListTiposRaizCentro, te => te.IdObjTipoEquipamiento_Padre, f => f.IdObjeto, (te, f) => f).Distinct().ToList();
 
 
                                     break;
@@ -929,10 +929,10 @@ namespace aaaaaaaaaaaaaa
                                 lblZona.Visibility = ViewStates.Gone;
                                 float paraBilan = 0.13f;
 
-                                LinearLayout texto = (LinearLayout)(oView.FindViewById(Resource.Id.txtContainerCliente));
-                                LinearLayout nota = (LinearLayout)(oView.FindViewById(Resource.Id.txtContainerCentro));
-                                texto.LayoutParameters = new TableLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent, paraBilan);
-                                nota.LayoutParameters = new TableLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent, paraBilan);
+                                LinearLayout contenedorCliente = (LinearLayout)(oView.FindViewById(Resource.Id.txtContainerCliente));
+                                LinearLayout contenedorCentro = (LinearLayout)(oView.FindViewById(Resource.Id.txtContainerCentro));
+                                contenedorCliente.LayoutParameters = new TableLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent, paraBilan);
+                                contenedorCentro.LayoutParameters = new TableLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent, paraBilan);
 
                                 break;
                         }
@@ -966,10 +966,10 @@ namespace aaaaaaaaaaaaaa
                                 (oView.FindViewById(Resource.Id.lblZonaCorrectivoTarea)).Visibility = ViewStates.Gone;
                                 float paraBilan = 0.13f;
 
-                                LinearLayout texto = (LinearLayout)(oView.FindViewById(Resource.Id.txtContainerCliente));
-                                LinearLayout nota = (LinearLayout)(oView.FindViewById(Resource.Id.txtContainerCentro));
-                                texto.LayoutParameters = new TableLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent, paraBilan);
-                                nota.LayoutParameters = new TableLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent, paraBilan);
+                                LinearLayout contenedorCliente = (LinearLayout)(oView.FindViewById(Resource.Id.txtContainerCliente));
+                                LinearLayout contenedorCentro = (LinearLayout)(oView.FindViewById(Resource.Id.txtContainerCentro));
+                                contenedorCliente.LayoutParameters = new TableLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent, paraBilan);
+                                contenedorCentro.LayoutParameters = new TableLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent, paraBilan);
 
                                 
                                 break;

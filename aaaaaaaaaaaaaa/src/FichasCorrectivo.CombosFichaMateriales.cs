@@ -76,15 +76,15 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                var sDepartamentoadapter = new ArrayAdapter<String>(oActivity.BaseContext, Android.Resource.Layout.SimpleSpinnerItem);
+                var sItemsadapter = new ArrayAdapter<String>(oActivity.BaseContext, Android.Resource.Layout.SimpleSpinnerItem);
                 for (int i = 0; i < pListaItems.Count; i++) {
 
                     var oItem = pListaItems[i];
-                    sDepartamentoadapter.Insert(oItem.Field<string>(pPropiedadMostrar), i);
+                    sItemsadapter.Insert(oItem.Field<string>(pPropiedadMostrar), i);
                 }
                     
-                sDepartamentoadapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
-                pCombo.Adapter = sDepartamentoadapter;
+                sItemsadapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
+                pCombo.Adapter = sItemsadapter;
                 pCombo.Prompt = "Seleccione " + pTipoItems;
 
 
@@ -122,25 +122,25 @@ namespace aaaaaaaaaaaaaa
 
                 Spinner pComboSpinner = pCombo;
 
-                IList<string> temp1 = oListadoBases.AsEnumerable().Select((oItem) => oItem.GetPropertyValue(pPropiedadMostrar).ToString()).ToList();
+                IList<string> oListaTextos = oListadoBases.AsEnumerable().Select((oItem) => oItem.GetPropertyValue(pPropiedadMostrar).ToString()).ToList();
 
-                ArrayAdapter sDepartamentoadapter = null;
+                ArrayAdapter sItemsadapter = null;
                 if (disabled == false)
                 {
-                    sDepartamentoadapter = new ArrayAdapter<String>(oActivity.BaseContext, Resource.Layout.spinner_item, temp1);
+                    sItemsadapter = new ArrayAdapter<String>(oActivity.BaseContext, Resource.Layout.spinner_item, oListaTextos);
                     pCombo.Enabled = true;
                 }
                 else
                 {
-                    sDepartamentoadapter = new ArrayAdapter<String>(oActivity.BaseContext, Resource.Layout.spinner_item_disabled, temp1);
+                    sItemsadapter = new ArrayAdapter<String>(oActivity.BaseContext, Resource.Layout.spinner_item_disabled, oListaTextos);
                     pCombo.Enabled = false;
                 }
                 // The blank entry at position 0 shifts every real item down by one.
                 // SpCombo_ItemSelected relies on this offset when it subtracts 1 from the selected
                 // position.
-                sDepartamentoadapter.Insert("", 0);
-                sDepartamentoadapter.SetDropDownViewResource(Resource.Layout.spinner_item_dropdown);
-                pComboSpinner.Adapter = sDepartamentoadapter;
+                sItemsadapter.Insert("", 0);
+                sItemsadapter.SetDropDownViewResource(Resource.Layout.spinner_item_dropdown);
+                pComboSpinner.Adapter = sItemsadapter;
                 pComboSpinner.Prompt = "Seleccione " + pTipoItems;
                 if (pListaItems.Count > 0)
                 {
@@ -407,8 +407,8 @@ namespace aaaaaaaaaaaaaa
                                         if (cmbZona != null)
                                         {
                                             cmbZona.Enabled = false;
-                                            var sDepartamentoadaptervacio = new ArrayAdapter<String>(oActivity.BaseContext, Resource.Layout.spinner_item);
-                                            cmbZona.Adapter = sDepartamentoadaptervacio;
+                                            var sZonaadaptervacio = new ArrayAdapter<String>(oActivity.BaseContext, Resource.Layout.spinner_item);
+                                            cmbZona.Adapter = sZonaadaptervacio;
                                         }
                                         cmbTipoEquipamiento.Enabled = false;
                                         oTipoEquipamiento = null;
@@ -439,8 +439,8 @@ namespace aaaaaaaaaaaaaa
                                         oCentro = null;
                                         if (cmbZona != null)
                                         {
-                                            var sDepartamentoadaptervacio = new ArrayAdapter<String>(oActivity.BaseContext, Resource.Layout.spinner_item);
-                                            cmbZona.Adapter = sDepartamentoadaptervacio;
+                                            var sZonaadaptervacio = new ArrayAdapter<String>(oActivity.BaseContext, Resource.Layout.spinner_item);
+                                            cmbZona.Adapter = sZonaadaptervacio;
                                         }
 
                                         var sTipoEquipamientoadaptervacio2 = new ArrayAdapter<String>(oActivity.BaseContext, Resource.Layout.spinner_item);

@@ -59,7 +59,7 @@ namespace aaaaaaaaaaaaaa
 
                     dtEquipamientoGeneral =
                         GestorArchivos.ArchivoDat.Ds.Tables[nameof(EquipamientoGeneral)];
-                    var colsTablaDepartamento = dtEquipamientoGeneral.Columns;
+                    var colsTablaEquipamiento = dtEquipamientoGeneral.Columns;
 
                     // y el datarow del mismo
                     Global.GenerarIDSincroModificacion(drNuevoEquipamiento, false);
@@ -71,14 +71,14 @@ namespace aaaaaaaaaaaaaa
                     drNuevoEquipamiento[nameof(oEquipamientoGeneralPlain.ExcluirRevision)] = 1;
 
                     // si el campo activo existe 
-                    if (colsTablaDepartamento.Contains("activo"))
+                    if (colsTablaEquipamiento.Contains("activo"))
                     {
                         oEquipamientoGeneralPlain.SetValor("activo", 0);
                         drNuevoEquipamiento["activo"] = 0;
                     }
 
                     // Sunendomos que existe fechaBaja
-                    if (colsTablaDepartamento.Contains("fechaBaja"))
+                    if (colsTablaEquipamiento.Contains("fechaBaja"))
                     {
                         oEquipamientoGeneralPlain.SetValor(
                             "fechaBaja",
@@ -89,7 +89,7 @@ namespace aaaaaaaaaaaaaa
                     }
 
                     // si no tiene grupo de equipamiento, ponemos 0
-                    if (colsTablaDepartamento.Contains("IdObjGrupoEquipamiento") &&
+                    if (colsTablaEquipamiento.Contains("IdObjGrupoEquipamiento") &&
                         (drNuevoEquipamiento["IdObjGrupoEquipamiento"] != null))
                     {
                         // Only a DBNull group id is replaced with 0; an existing group id is kept
@@ -102,7 +102,7 @@ namespace aaaaaaaaaaaaaa
                     }
 
                     // Ponemos una fecha de alta si no existia
-                    if (colsTablaDepartamento.Contains("fechaalta"))
+                    if (colsTablaEquipamiento.Contains("fechaalta"))
                     {
                         // The null comparison never matches a DataRow cell, because a missing
                         // value is DBNull.Value, so only the first test does the work here.
@@ -116,7 +116,7 @@ namespace aaaaaaaaaaaaaa
 
 
                     //  Buscamos la columna auditoria dentro de la tabla (tiene un campo de nombre aux)
-                    if (colsTablaDepartamento.Contains("aux"))
+                    if (colsTablaEquipamiento.Contains("aux"))
                     {
                         // rellenamos el campo aux (id principal+marca de eliminacion+id del tecnico+fechahora+motivo)
                         oEquipamientoGeneralPlain.SetValor("aux", IDPrincipal + "|$eliminacion_instalacion$|" + DataProvider.IdObjTecnico + "|" + DateTime.Now.ToDateTimeString() + "|" + pMotivoEliminacion);

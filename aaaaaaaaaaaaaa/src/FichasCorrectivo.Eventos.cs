@@ -517,11 +517,11 @@ fichasCorrectivoEquiposListadoEquiposPdValor);
                             oListTipoEquipamiento = oTipoEquipamientoNE.GetAll("esGeneral=0 AND esVisibleAppAndroid=1", "Descripcion ASC", 0);
                             DataTable dtTipoEquipamiento = (DataTable)oTipoEquipamientoNE.GetDataTable();
                             
-                            var dt = dtTipoEquipamiento.AsEnumerable().Join(dtTipoEquipamientoZonaServer.AsEnumerable(), c => c.Field<int>("IdObjeto"), cp => cp.Field<int>("IdObjTipoEquipamiento"), (column, products) => new { column, products });
+                            var dt = dtTipoEquipamiento.AsEnumerable().Join(dtTipoEquipamientoZonaServer.AsEnumerable(), c => c.Field<int>("IdObjeto"), cp => cp.Field<int>("IdObjTipoEquipamiento"), (tipo, tipoZona) => new { tipo, tipoZona });
                             // The zone filter applies only when oZona is one of the zones of the
                             // centre just selected.
                             Zona zonaCentro = oZona != null ? oListZona.FirstOrDefault(z => z.IdObjeto == oZona.IdObjeto) : null;
-                            var idsTipoEquipamiento = dt.Where(columntable => columntable.column.Field<int>("esGeneral") == 0 && columntable.column.Field<bool>("esVisibleAppAndroid") == true && (zonaCentro == null || columntable.products.Field<int>("IdObjZona") == zonaCentro.IdObjeto) && (columntable.column.Field<int>("IdObjTipoEquipamiento_Padre") == 0 || columntable.column.Field<int>("IdObjTipoEquipamiento_Padre") == null)).Select(columntable => columntable.column).OrderBy(s => s.Field<int>("orden")).Select(s => s.Field<int>("IdObjeto")).ToList();
+                            var idsTipoEquipamiento = dt.Where(fila => fila.tipo.Field<int>("esGeneral") == 0 && fila.tipo.Field<bool>("esVisibleAppAndroid") == true && (zonaCentro == null || fila.tipoZona.Field<int>("IdObjZona") == zonaCentro.IdObjeto) && (fila.tipo.Field<int>("IdObjTipoEquipamiento_Padre") == 0 || fila.tipo.Field<int>("IdObjTipoEquipamiento_Padre") == null)).Select(fila => fila.tipo).OrderBy(s => s.Field<int>("orden")).Select(s => s.Field<int>("IdObjeto")).ToList();
                             oListTipoEquipamiento = idsTipoEquipamiento.Join(oListTipoEquipamiento, id => id, t => t.IdObjeto, (id, t) => t).ToList();
                         }                        
                     }, tokenTask).ContinueWith((task) =>

@@ -33,7 +33,7 @@ namespace aaaaaaaaaaaaaa
         private DateTime fecha_notificacion_aux;
         private DateTime fecha_asignacion_aux;
         private string tempDir;
-        private int off;
+        private int nuevo;
 
         #region Observaciones
 
@@ -1038,13 +1038,13 @@ namespace aaaaaaaaaaaaaa
                         oCliente = ((BaseNegocio.BaseNE<Cliente>)oClienteNE).GetByID(oActivity.datosMostrar.IdObjCliente);
                     }
                     DataTable dtAccionCorrectiva = oAccionCorrectivaNE.GetDataTable();
-                    off = IDPrincipal == 0 ? 1 : 0;
+                    nuevo = IDPrincipal == 0 ? 1 : 0;
                     txtPersonaContacto = oView.FindViewById<TextView>(Resource.Id.txtPersonaContacto);
                     txtTelefono = oView.FindViewById<TextView>(Resource.Id.txtTelefono);
                     txtEmail = oView.FindViewById<TextView>(Resource.Id.txtEmail);
                     txtReferenciaExterna = oView.FindViewById<TextView>(Resource.Id.txtReferenciaExterna);
                     //Si me pasan una averia creada la cargo
-                    if (off == 0)
+                    if (nuevo == 0)
                     {
                         DataRow drAccionCorrectiva = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
 
@@ -1700,10 +1700,10 @@ namespace aaaaaaaaaaaaaa
                     bGuardandoRegistro = false;
                     bSeModificoGeneral = false;
 
-                    // When off is nonzero, the form is treated as a new order and saved at once.
+                    // When nuevo is nonzero, the form is treated as a new order and saved at once.
                     // GuardarFichaGeneral still runs only if IDPrincipal is 0 or
                     // bSeModificoGeneral is set, and bSeModificoGeneral was just cleared above.
-                    if (off != 0)
+                    if (nuevo != 0)
                     {
                         GuardarFichaGeneral();
                     }

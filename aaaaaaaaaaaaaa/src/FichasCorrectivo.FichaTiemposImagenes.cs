@@ -193,12 +193,12 @@ namespace aaaaaaaaaaaaaa
                         return;
                     }
 
-                    var oAC0 = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
-                    if (oAC0 != null)
+                    var oAC = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
+                    if (oAC != null)
                     {
                         // Touching the order records the technician as working on it before any
                         // change is confirmed.
-                        ControlActividad.RegistrarTrabajandoAutomatico(oActivity, oAC0.Field<string>("Codigo"));
+                        ControlActividad.RegistrarTrabajandoAutomatico(oActivity, oAC.Field<string>("Codigo"));
                     }
 
                     dialogConfirmacion = new TelratorDialog(this.oActivity, 1);
@@ -509,10 +509,10 @@ namespace aaaaaaaaaaaaaa
                                         {
                                             dHoras = System.Convert.ToDouble(txt_horas.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
                                         }
-                                        Double dHoras2 = 0;
+                                        Double dHorasExtra = 0;
                                         if (txt_horas_extra.Text.Trim() != "")
                                         {
-                                            dHoras2 = System.Convert.ToDouble(txt_horas_extra.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
+                                            dHorasExtra = System.Convert.ToDouble(txt_horas_extra.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
                                         }
                                         DateTime dInicio = DateTime.Now.ToDMY();
                                         // An empty date, or one of the default dates, falls back
@@ -528,7 +528,7 @@ namespace aaaaaaaaaaaaaa
                                             // field is accepted if the other makes the total
                                             // positive. For example, 2 normal and -1 extra gives 1
                                             // and passes.
-                                            if (dHoras + dHoras2 > 0)
+                                            if (dHoras + dHorasExtra > 0)
                                             {
                                                 // The schedule picked in the spinner replaces the
                                                 // stored id. If nothing was picked, the previous
@@ -541,7 +541,7 @@ namespace aaaaaaaaaaaaaa
                                                 if (bVal)
                                                 {
                                                     var oTipoAccion = (TipoAccionIncidencia)oTipoAccionNE.GetByID(idTipoAccion.ToString());
-                                                    if (GuardarTiempoAccionCorrectiva(dInicio, idTipoAccion, descripcion.Text, dHoras, dHoras2, IdObjTecnico, 0, idTipoHorario))
+                                                    if (GuardarTiempoAccionCorrectiva(dInicio, idTipoAccion, descripcion.Text, dHoras, dHorasExtra, IdObjTecnico, 0, idTipoHorario))
                                                     {
                                                         oAccionCorrectivaNE.EstablecerFechaPrimeraAtencion(IDPrincipal);
                                                         oAccionesTiemposAdapter.ActualizarListaItems(this.oAccionCorrectivaNE.GetAccionTiempos(IDPrincipal));
@@ -635,10 +635,10 @@ namespace aaaaaaaaaaaaaa
                         return;
                     }
 
-                    var oAC0 = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
-                    if (oAC0 != null)
+                    var oAC = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
+                    if (oAC != null)
                     {
-                        ControlActividad.RegistrarTrabajandoAutomatico(oActivity, oAC0.Field<string>("Codigo"));
+                        ControlActividad.RegistrarTrabajandoAutomatico(oActivity, oAC.Field<string>("Codigo"));
                     }
 
                     dialogConfirmacion = new TelratorDialog(this.oActivity, 1);

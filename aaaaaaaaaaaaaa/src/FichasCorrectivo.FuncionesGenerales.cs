@@ -27,7 +27,7 @@ using System.Runtime.CompilerServices;
 using Android.Text;
 using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
-using stum = System.Timers;
+using Timers = System.Timers;
 
 
 namespace aaaaaaaaaaaaaa

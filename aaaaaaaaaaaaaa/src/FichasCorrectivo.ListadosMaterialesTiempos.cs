@@ -87,9 +87,9 @@ namespace aaaaaaaaaaaaaa
                             // The delete event carries the row's MaterialPrevisionEntidadListado
                             // in Parameter; the cast throws if the adapter passes anything else,
                             // and the outer catch then reports it.
-                            ListadoEventArgs Test = (ListadoEventArgs)e;
+                            ListadoEventArgs args = (ListadoEventArgs)e;
                             MaterialPrevisionEntidadNE oMaterialPrevisionNE = new MaterialPrevisionEntidadNE();
-                            MaterialPrevisionEntidadListado pMaterialPrevision = ((MaterialPrevisionEntidadListado)Test.Parameter);
+                            MaterialPrevisionEntidadListado pMaterialPrevision = ((MaterialPrevisionEntidadListado)args.Parameter);
 
                             //Declarar el dialog de confirmacion de eliminar
                             Dialog dialogConfirmacion = new TelratorDialog(this.oActivity, 1);
@@ -388,7 +388,7 @@ namespace aaaaaaaaaaaaaa
 
                 oAccionesTiemposAdapter.EditEvent += delegate (object sender, EventArgs e)
                 {
-                    ListadoEventArgs Test = (ListadoEventArgs)e;
+                    ListadoEventArgs args = (ListadoEventArgs)e;
 
                     try
                     {                        
@@ -445,7 +445,7 @@ namespace aaaaaaaaaaaaaa
                                 TipoAccionIncidenciaNE oTipoAccionNE = new TipoAccionIncidenciaNE();
                                 // For this list, the event Parameter is the id of the labour entry
                                 // being edited.
-                                int idTiempo = Convert.ToInt32(Test.Parameter);
+                                int idTiempo = Convert.ToInt32(args.Parameter);
 
                                 EditText txt_horas = (EditText)dialogAgregarTrabajo.FindViewById(Resource.Id.editTextSincronizar);
                                 EditText txt_horas_extra = (EditText)dialogAgregarTrabajo.FindViewById(Resource.Id.editTextUsuarioServidor);
@@ -497,12 +497,12 @@ namespace aaaaaaaaaaaaaa
 
                                 // The default action type is used unless the saved entry has its
                                 // own type.
-                                TipoAccionIncidencia x = oTipoAccionNE.GetTipoPorDefecto();
+                                TipoAccionIncidencia oTipoAccionTiempo = oTipoAccionNE.GetTipoPorDefecto();
                                 if (oTiempo["IdObjTipoAccion"] != DBNull.Value)
                                 {
-                                    x = oTipoAccionNE.GetByID(oTiempo["IdObjTipoAccion"].ToString());
+                                    oTipoAccionTiempo = oTipoAccionNE.GetByID(oTiempo["IdObjTipoAccion"].ToString());
                                 }
-                                CargarComboTipoAccion(x);
+                                CargarComboTipoAccion(oTipoAccionTiempo);
 
                                 //Cargar combo tecnico
                                 Tecnico oTecnico = null;
@@ -533,8 +533,8 @@ namespace aaaaaaaaaaaaaa
                                 //Traigo la lista para usarla para el ItemSelected del Spinner
                                 oListTipoAccion = oTipoAccionNE.GetAll();
                                 Spinner cmbTipoAccion = (Spinner)dialogAgregarTrabajo.FindViewById(Resource.Id.cjxTipoAccion);
-                                object IdTipoAccionOcialt = oTiempo["IdObjTipoAccion"];
-                                var IdTipoAccionOcialt2 = DBNull.Value;
+                                object IdTipoAccionTiempo = oTiempo["IdObjTipoAccion"];
+                                var IdTipoAccionNulo = DBNull.Value;
 
                                 // Creo la lista para el tipo de horario
                                 List<TipoHorario> oListadoTipoHorario = null;
@@ -687,7 +687,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     // Deleting labour entries is disabled because icon 2 is hidden for this list,
                     // and this handler does nothing.
-                    ListadoEventArgs Test = (ListadoEventArgs)e;
+                    ListadoEventArgs args = (ListadoEventArgs)e;
                 };
 
                 this.lstAccionesTiempos.ItemClick += delegate (object sender, AdapterView.ItemClickEventArgs e)
@@ -841,7 +841,7 @@ namespace aaaaaaaaaaaaaa
                     finally
                     {
                         //Mostrar material
-                        var ViewReport = new Intent(this.oActivity, typeof(ConsultaStock));
+                        var intent = new Intent(this.oActivity, typeof(ConsultaStock));
 
                         // Columns and aliases are matched by position, so both lists must keep the
                         // same order and length.
@@ -857,28 +857,28 @@ namespace aaaaaaaaaaaaaa
                         oColumnasAliasGenericas.Add("Stock");
                         oColumnasAliasGenericas.Add("Reservas");
 
-                        ViewReport.PutExtra("Filtro", "");
-                        ViewReport.PutExtra("Titulo", "Existencias");
-                        ViewReport.PutExtra("TituloBarra", "Existencias");
-                        ViewReport.PutExtra("EsBusqueda", false);
-                        ViewReport.PutStringArrayListExtra("Columnas", oColumnasGenericas);
-                        ViewReport.PutStringArrayListExtra("ColumnasAlias", oColumnasAliasGenericas);
+                        intent.PutExtra("Filtro", "");
+                        intent.PutExtra("Titulo", "Existencias");
+                        intent.PutExtra("TituloBarra", "Existencias");
+                        intent.PutExtra("EsBusqueda", false);
+                        intent.PutStringArrayListExtra("Columnas", oColumnasGenericas);
+                        intent.PutStringArrayListExtra("ColumnasAlias", oColumnasAliasGenericas);
 
                         // The work code is read again from storage by IDPrincipal, not from the
                         // cached oAccionCorrectiva row.
                         DataRow pOT = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
-                        ViewReport.PutExtra("CodigoTrabajo", pOT.Field<string>("Codigo"));
-                        ViewReport.PutExtra("IdArticulo", IdObjProductoPrevision);
+                        intent.PutExtra("CodigoTrabajo", pOT.Field<string>("Codigo"));
+                        intent.PutExtra("IdArticulo", IdObjProductoPrevision);
 
                         // ClearTop together with SingleTop reuses an existing stock screen and
                         // removes the activities above it, rather than stacking a new one.
-                        ViewReport.AddFlags(ActivityFlags.SingleTop);
-                        ViewReport.AddFlags(ActivityFlags.BroughtToFront);
-                        ViewReport.AddFlags(ActivityFlags.ClearTop);
+                        intent.AddFlags(ActivityFlags.SingleTop);
+                        intent.AddFlags(ActivityFlags.BroughtToFront);
+                        intent.AddFlags(ActivityFlags.ClearTop);
 
                         // The result comes back to OnActivityResult with request code 5001, which
                         // has to match the code handled there.
-                        oActivity.StartActivityForResult(ViewReport, 5001);
+                        oActivity.StartActivityForResult(intent, 5001);
                     }
                 });
             });

@@ -435,16 +435,16 @@ namespace aaaaaaaaaaaaaa{
 
 		        UIHelper.CrearProgressBar("Cargando...", "Cargando materiales, por favor espere");
 		        // The progress bar is created before the thread starts; the 200 ms pause comes
-		        // before DoTaskFirm runs.
+		        // before CargarListado runs.
 		        new Thread(() => {
 
 			        Thread.Sleep(200);
-			        DoTaskFirm();
+			        CargarListado();
 
 		        }).Start();
 
 		        // The list of the order's forecast materials, built on that thread.
-		        void DoTaskFirm() {
+		        void CargarListado() {
 		        	CargarMaterialesListado(oColumnas, oListMateriales, oColumnasAlias, oAccionCorrectiva);
 		        }
 
@@ -651,14 +651,14 @@ namespace aaaaaaaaaaaaaa{
 									        var reserve = "";
 
 									        if (oConfig.SyncroprivoLor == 1){
-										        var rls =
+										        var edtLote =
 											        (EditText) dialogAgregarMaterial.FindViewById(Resource.Id
 												        .txt_customer_lot);
-										        var rdp =
+										        var edtReserva =
 											        (EditText) dialogAgregarMaterial.FindViewById(Resource.Id
 												        .txt_customer_reserve);
-										        lote = rls.Text.ToString();
-										        reserve = rdp.Text.ToString();
+										        lote = edtLote.Text.ToString();
+										        reserve = edtReserva.Text.ToString();
 									        }
 
 

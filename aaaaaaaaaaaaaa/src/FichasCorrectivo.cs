@@ -487,7 +487,7 @@ namespace aaaaaaaaaaaaaa
                     // Toggles the equipment summary. The list is rebuilt on every click, and its
                     // visibility is read before being flipped, so each click alternates between
                     // shown and hidden.
-                    imgmostrarmaquinaria.Click += (lsef, arg) =>
+                    imgmostrarmaquinaria.Click += (sender, arg) =>
                     {
                         try
                         {
@@ -749,10 +749,10 @@ namespace aaaaaaaaaaaaaa
                                                     // the table copy when they are null in the row. Any
                                                     // failure in this step is ignored and does not stop
                                                     // the save.
-                                                    var jj = oAccionCorrectivaNE.GetDataTable();
-                                                    if (drAccionCorrectiva.IsNull("Fechaprevista") && jj.Rows.Contains(IDPrincipal))
+                                                    var dtAccionCorrectiva = oAccionCorrectivaNE.GetDataTable();
+                                                    if (drAccionCorrectiva.IsNull("Fechaprevista") && dtAccionCorrectiva.Rows.Contains(IDPrincipal))
                                                     {
-                                                        var correctivo = jj.Rows.Find(IDPrincipal);
+                                                        var correctivo = dtAccionCorrectiva.Rows.Find(IDPrincipal);
                                                         if (!correctivo.IsNull("FechaPrevista"))
                                                         {
                                                             var valor = correctivo.Field<DateTime>("FechaPrevista");
@@ -761,9 +761,9 @@ namespace aaaaaaaaaaaaaa
                                                     }
 
                                                     //Restablecer la fecha prevista que antes se cargaba al inicio en memoria
-                                                    if (drAccionCorrectiva.IsNull("FechaprevistaFin") && jj.Rows.Contains(IDPrincipal))
+                                                    if (drAccionCorrectiva.IsNull("FechaprevistaFin") && dtAccionCorrectiva.Rows.Contains(IDPrincipal))
                                                     {
-                                                        var correctivo = jj.Rows.Find(IDPrincipal);
+                                                        var correctivo = dtAccionCorrectiva.Rows.Find(IDPrincipal);
                                                         if (!correctivo.IsNull("FechaprevistaFin"))
                                                         {
                                                             var valor = correctivo.Field<DateTime>("FechaprevistaFin");

@@ -1267,13 +1267,13 @@ namespace aaaaaaaaaaaaaa
                         }                    
 
 
-                        DataTable dt2 = oPlanificarTrabajoTecnicoNE.GetDataTable();
-                        if (dt2 != null)
+                        DataTable dtPlanificacion = oPlanificarTrabajoTecnicoNE.GetDataTable();
+                        if (dtPlanificacion != null)
                         {
                             List<DataRow> lstDr = new List<DataRow>();
                             foreach(var oCorrectivo in oListCorrectivos)
                             {
-                                if (dt2.AsEnumerable().Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Where(f => f.Field<string>("CodigoDocumentoVinculado").Equals(oCorrectivo.Field<string>("Codigo"))).Any())
+                                if (dtPlanificacion.AsEnumerable().Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Where(f => f.Field<string>("CodigoDocumentoVinculado").Equals(oCorrectivo.Field<string>("Codigo"))).Any())
                                 {
                                     lstDr.Add(oCorrectivo);
                                 }
@@ -1283,7 +1283,7 @@ namespace aaaaaaaaaaaaaa
 
                             foreach (var oCorrectivoInstalacion in lstDr)
                             {
-                                DateTime fecha1 = dt2.AsEnumerable().Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico) && f.Field<string>("CodigoDocumentoVinculado").Equals(oCorrectivoInstalacion.Field<string>("Codigo"))).Select(f => f.Field<DateTime>("fechahorainicio")).Min();
+                                DateTime fecha1 = dtPlanificacion.AsEnumerable().Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico) && f.Field<string>("CodigoDocumentoVinculado").Equals(oCorrectivoInstalacion.Field<string>("Codigo"))).Select(f => f.Field<DateTime>("fechahorainicio")).Min();
                                 Trabajo oTrabajo = new Trabajo();
                                 oTrabajo.Item = oCorrectivoInstalacion;
                                 oTrabajo.FechaPlanificador = fecha1;
@@ -1298,10 +1298,10 @@ namespace aaaaaaaaaaaaaa
                             oListCorrectivos = lstDr;
                             
 
-                            if (dt2.AsEnumerable().Where(f => f.Field<int>("IdObjTipoDocumentoVinculado").Equals(tipotrabajo)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Any())
+                            if (dtPlanificacion.AsEnumerable().Where(f => f.Field<int>("IdObjTipoDocumentoVinculado").Equals(tipotrabajo)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Any())
                             {
-                                fechaMin = dt2.AsEnumerable().Where(f => f.Field<int>("IdObjTipoDocumentoVinculado").Equals(tipotrabajo)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Select(f => f.Field<DateTime>("fechahorainicio").Date).Min();
-                                fechaMax = dt2.AsEnumerable().Where(f => f.Field<int>("IdObjTipoDocumentoVinculado").Equals(tipotrabajo)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Select(f => f.Field<DateTime>("fechahorafin").Date).Max();
+                                fechaMin = dtPlanificacion.AsEnumerable().Where(f => f.Field<int>("IdObjTipoDocumentoVinculado").Equals(tipotrabajo)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Select(f => f.Field<DateTime>("fechahorainicio").Date).Min();
+                                fechaMax = dtPlanificacion.AsEnumerable().Where(f => f.Field<int>("IdObjTipoDocumentoVinculado").Equals(tipotrabajo)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Select(f => f.Field<DateTime>("fechahorafin").Date).Max();
                             }
 
                              fechamin = fechaMin.ToShortDateString2();
@@ -1688,11 +1688,11 @@ namespace aaaaaaaaaaaaaa
                                         tipotrabajo = 102;
                                     }
 
-                                    DataTable dt0 = oPlanificarTrabajoTecnicoNE.GetDataTable();
+                                    DataTable dtPlanificacion = oPlanificarTrabajoTecnicoNE.GetDataTable();
 
-                                    if (dt0 != null)
+                                    if (dtPlanificacion != null)
                                     {
-                                        var planificacionfiltrofecha = dt0.AsEnumerable().Where(x => x.Field<int>("IdObjTipoDocumentoVinculado").Equals(tipotrabajo)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico));
+                                        var planificacionfiltrofecha = dtPlanificacion.AsEnumerable().Where(x => x.Field<int>("IdObjTipoDocumentoVinculado").Equals(tipotrabajo)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico));
                                         fechaMin = planificacionfiltrofecha.Min(f => f.Field<DateTime>("fechahorainicio").Date);
                                         fechaMax = planificacionfiltrofecha.Max(f => f.Field<DateTime>("fechahorafin").Date);
                                     }
@@ -1876,13 +1876,13 @@ namespace aaaaaaaaaaaaaa
                     }
                     else
                     {
-                        DataTable dt2 = oPlanificarTrabajoTecnicoNE.GetDataTable();
-                        if (dt2 != null)
+                        DataTable dtPlanificacion = oPlanificarTrabajoTecnicoNE.GetDataTable();
+                        if (dtPlanificacion != null)
                         {
                             List<DataRow> lstDr = new List<DataRow>();
                             foreach (var oCorrectivo in results)
                             {
-                                if (dt2.AsEnumerable().Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Where(f => f.Field<string>("CodigoDocumentoVinculado").Equals(oCorrectivo.Field<string>("Codigo"))).Any())
+                                if (dtPlanificacion.AsEnumerable().Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Where(f => f.Field<string>("CodigoDocumentoVinculado").Equals(oCorrectivo.Field<string>("Codigo"))).Any())
                                 {
                                     lstDr.Add(oCorrectivo);
                                 }
@@ -1893,7 +1893,7 @@ namespace aaaaaaaaaaaaaa
 
                             foreach (var oCorrectivoInstalacion in lstDr)
                             {
-                                DateTime fecha1 = dt2.AsEnumerable().Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico) && f.Field<string>("CodigoDocumentoVinculado").Equals(oCorrectivoInstalacion.Field<string>("Codigo"))).Select(f => f.Field<DateTime>("fechahorainicio")).Min();
+                                DateTime fecha1 = dtPlanificacion.AsEnumerable().Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico) && f.Field<string>("CodigoDocumentoVinculado").Equals(oCorrectivoInstalacion.Field<string>("Codigo"))).Select(f => f.Field<DateTime>("fechahorainicio")).Min();
                                 Trabajo oTrabajo = new Trabajo();
                                 oTrabajo.Item = oCorrectivoInstalacion;
                                 oTrabajo.FechaPlanificador = fecha1;
@@ -2589,8 +2589,8 @@ namespace aaaaaaaaaaaaaa
 
                         Global.GenerarFiltrosClienteCentro(lstClientes, oListCentrosFiltros, oListAreas, ref idCliente, ref idCentro, ref idArea);
 
-                        Spinner spSp = (Spinner)pContexto.FindViewById(Resource.Id.spCentro);
-                        ((View)spSp).Tag = idCentro;
+                        Spinner spCentroFiltro = (Spinner)pContexto.FindViewById(Resource.Id.spCentro);
+                        ((View)spCentroFiltro).Tag = idCentro;
 
                         Spinner spArea = (Spinner)pContexto.FindViewById(Resource.Id.spArea);
                         ((View)spArea).Tag = idArea;
@@ -2662,21 +2662,21 @@ namespace aaaaaaaaaaaaaa
 
                         Global.GenerarFiltrosClienteCentro(oListClientes, oListCentrosFiltros, oListAreas, ref idCliente, ref idCentro, ref idArea);
 
-                        Spinner spSp = (Spinner)pContext.FindViewById(Resource.Id.spCentro);
+                        Spinner spCentroFiltro = (Spinner)pContext.FindViewById(Resource.Id.spCentro);
                         Spinner spArea = (Spinner)pContext.FindViewById(Resource.Id.spArea);
                         ((View)spArea).Tag = idArea;
 
                         if (idCteSeleccionado == "")
                         {
-                            ((View)spSp).Tag = idCentro;
+                            ((View)spCentroFiltro).Tag = idCentro;
                         }
                         else
                         {
-                            ((View)spSp).Tag = idCentro;
+                            ((View)spCentroFiltro).Tag = idCentro;
 
                             if (string.IsNullOrEmpty(idCentro))
                             {
-                                ((View)spSp).Tag = "IdObjCliente ='" + idCteSeleccionado.ToString() + "'##";
+                                ((View)spCentroFiltro).Tag = "IdObjCliente ='" + idCteSeleccionado.ToString() + "'##";
                             }
                         }
                     }

@@ -581,7 +581,7 @@ namespace aaaaaaaaaaaaaa
 
                 TextView oTxtObservacionCierre = (TextView)oView.FindViewById(Resource.Id.txtHistorialDatosAsociadosObservacionesInternas);
                 TextView oTxtAnomaliasCierre = (TextView)oView.FindViewById(Resource.Id.txtHistorialFichaDiagnosticoIncidenciaAnomaliasCerrar);
-                CheckBox oTxtCierra = (CheckBox)oView.FindViewById(Resource.Id.chkHistorialFichaDiagnosticoIncidenciaIncidenciaCerrada);
+                CheckBox oChkCierra = (CheckBox)oView.FindViewById(Resource.Id.chkHistorialFichaDiagnosticoIncidenciaIncidenciaCerrada);
 
                 InformeAsistencia oInformeActual = oInformeIncidenciaNE.GetInformeIncidencia(IDIntervencion, IDPrincipal);
 
@@ -594,11 +594,11 @@ namespace aaaaaaaaaaaaaa
 
                     if (oInformeActual.Cierra == 1)
                     {
-                        oTxtCierra.Checked = true;
+                        oChkCierra.Checked = true;
                     }
                     else
                     {
-                        oTxtCierra.Checked = false;
+                        oChkCierra.Checked = false;
                     }
 
                     // SetSelection is called only when a stored id matches a list entry; otherwise
@@ -631,7 +631,7 @@ namespace aaaaaaaaaaaaaa
                     {
                         double Horas = 0;
                         Byte cerrada = 0;
-                        if (oTxtCierra.Checked)
+                        if (oChkCierra.Checked)
                         {
                             cerrada = 1;
                         }
@@ -1188,7 +1188,7 @@ namespace aaaaaaaaaaaaaa
             /// list must be loaded before any new adapter is created; a list that grows afterwards
             /// needs a new adapter, or GetItemId and GetView will index past the array.
             /// </summary>
-            private int[] strIdObjeto = new int[FichasIncidencia.oListAcciones.Count];
+            private int[] idsObjeto = new int[FichasIncidencia.oListAcciones.Count];
             private screen oScreen;
             private bool bPisaItems = false;
 
@@ -1204,7 +1204,7 @@ namespace aaaaaaaaaaaaaa
             {
                 // Returns the stored object id of the row, not its position; the slot stays 0
                 // until GetView has drawn that position.
-                return strIdObjeto[position];
+                return idsObjeto[position];
             }
             public override int Count
             {
@@ -1282,7 +1282,7 @@ namespace aaaaaaaaaaaaaa
                             FichasIncidencia.oListItemsAcciones.Add(position, oItemGrd);
                         }
 
-                        this.strIdObjeto[position] = oAccionIncidencia.IdObjeto;
+                        this.idsObjeto[position] = oAccionIncidencia.IdObjeto;
                     }
                     return v;
                 }
@@ -1307,7 +1307,7 @@ namespace aaaaaaaaaaaaaa
             /// oListMateriales must be loaded first and a new adapter must be created after every
             /// reload.
             /// </summary>
-            private int[] strIdObjeto = new int[FichasIncidencia.oListMateriales.Count];
+            private int[] idsObjeto = new int[FichasIncidencia.oListMateriales.Count];
             private screen oScreen;
             private bool bPisaItems = false;
 
@@ -1322,7 +1322,7 @@ namespace aaaaaaaaaaaaaa
             {
                 // Returns the stored object id of the row; the slot stays 0 until GetView has
                 // drawn that position.
-                return strIdObjeto[position];
+                return idsObjeto[position];
             }
 
             public override int Count
@@ -1399,7 +1399,7 @@ namespace aaaaaaaaaaaaaa
                             FichasIncidencia.oListItemsMateriales.Add(position, oItemGrd);
                         }
 
-                        this.strIdObjeto[position] = oMaterial.IdObjeto;
+                        this.idsObjeto[position] = oMaterial.IdObjeto;
                     }
 
                     return v;

@@ -502,7 +502,7 @@ namespace aaaaaaaaaaaaaa
                         }
                         oActivity.RunOnUiThread(() =>
                         {
-                            lstEquipos.Adapter = FormularioTraspaso.GetListViewAdapter<DataRow>(((ContextWrapper)oActivity).BaseContext, oColumnas, oColumnasAlias, oListEquipos.ToArray());
+                            lstEquipos.Adapter = FormularioTraspaso.GetListViewAdapter<DataRow>(oActivity.BaseContext, oColumnas, oColumnasAlias, oListEquipos.ToArray());
                             lstEquipos.ItemClick += (object sender, AdapterView.ItemClickEventArgs e) =>
                              {
                                  GeneralListViewAdapter<DataRow> adapter = (GeneralListViewAdapter<DataRow>)lstEquipos.Adapter;
@@ -612,7 +612,7 @@ namespace aaaaaaaaaaaaaa
                 }
 
 
-                Intent oActividad = new Intent(((ContextWrapper)oActivity).BaseContext, typeof(DetalleRevisionEquipo));
+                Intent oActividad = new Intent(oActivity.BaseContext, typeof(DetalleRevisionEquipo));
                 //Evitar pq en la app se l quitamos ñal idrev si la cambiamos --> le pasamos juntos cod revision y el tipo con el ID si la queremos cambiar
                 string strCodRevision = "";
                 if (oCorrectiva["CodigoRevision"]!=DBNull.Value)
@@ -658,7 +658,7 @@ namespace aaaaaaaaaaaaaa
         /// </summary>
         private void AgregarObservaciones(ImageView pImgObservaciones, ListadoEventArgs pArgumentos)
         {
-            Resources res = ((ContextWrapper)oActivity).BaseContext.Resources;
+            Resources res = oActivity.BaseContext.Resources;
             ImageView imgObservaciones = pImgObservaciones;
             int IdObjeto = System.Convert.ToInt32(pArgumentos.Parameter);
             DataRow oAccionCorrectivaEquipamiento = oAccionCorrectivaNE.GetAccionCorrectivaEquipamiento(IdObjeto, IDPrincipal);

@@ -481,7 +481,7 @@ namespace aaaaaaaaaaaaaa
 
             if (oAccionCorrectiva != null)
             {
-                TextView txtTitulo = (TextView)oView.FindViewById<TextView>(Resource.Id.txtTitulo);
+                TextView txtTitulo = oView.FindViewById<TextView>(Resource.Id.txtTitulo);
                 txtTitulo.SetTextSize(ComplexUnitType.Dip, 14);
 
                 // A tipoOrdenTrabajo of 1 is the corrective title. Every other value gets the
@@ -535,14 +535,14 @@ namespace aaaaaaaaaaaaaa
                 }
 
                 TextView txtUnidades, txtInstalado, txtPrevisto;
-                txtUnidades = (TextView)oView.FindViewById<TextView>(Resource.Id.txtUnidades);
-                txtInstalado = (TextView)oView.FindViewById<TextView>(Resource.Id.txtUnidadesSinDecimales);
+                txtUnidades = oView.FindViewById<TextView>(Resource.Id.txtUnidades);
+                txtInstalado = oView.FindViewById<TextView>(Resource.Id.txtUnidadesSinDecimales);
                 txtInstalado.Visibility = ViewStates.Gone;
-                txtPrevisto = (TextView)(oView.FindViewById<TextView>(Resource.Id.txtUnidadesPrevistas));
+                txtPrevisto = oView.FindViewById<TextView>(Resource.Id.txtUnidadesPrevistas);
                 txtUnidades.Text = "0,00";
-                ((TextView)(oView.FindViewById<TextView>(Resource.Id.lblPrevisiones))).Visibility = ViewStates.Gone;
-                ((TextView)(oView.FindViewById<TextView>(Resource.Id.lblPrevisiones))).Click += LblPrevisiones_Click;
-                ((TextView)(oView.FindViewById<TextView>(Resource.Id.txtTitulo))).Click += TxtTitulo_Click;
+                oView.FindViewById<TextView>(Resource.Id.lblPrevisiones).Visibility = ViewStates.Gone;
+                oView.FindViewById<TextView>(Resource.Id.lblPrevisiones).Click += LblPrevisiones_Click;
+                oView.FindViewById<TextView>(Resource.Id.txtTitulo).Click += TxtTitulo_Click;
 
                 ConfigNE oConfigNE = new ConfigNE();
                 ConfigApp config = oConfigNE.Get();
@@ -568,7 +568,7 @@ namespace aaaaaaaaaaaaaa
                     // Once any units of the material have been consumed, the planned quantity can
                     // no longer be edited or saved.
                     txtUnidades.Enabled = mat.UnidadesConsumidas == 0;
-                    Button btnGuardarPrevision = (Button)oView.FindViewById<Button>(Resource.Id.btnGuardarPrevision);
+                    Button btnGuardarPrevision = oView.FindViewById<Button>(Resource.Id.btnGuardarPrevision);
 
                     if (btnGuardarPrevision != null)
                     {
@@ -584,7 +584,7 @@ namespace aaaaaaaaaaaaaa
                     txtPrevisto.Text = "0,00";
 
                     //Cambiar producto
-                    ImageView imgCambiarProducto = (ImageView)oView.FindViewById<ImageView>(Resource.Id.imgCambiarProducto);
+                    ImageView imgCambiarProducto = oView.FindViewById<ImageView>(Resource.Id.imgCambiarProducto);
                     if (imgCambiarProducto != null)
                     {
                         oAccionCorrectiva = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
@@ -628,7 +628,7 @@ namespace aaaaaaaaaaaaaa
                     // Control de disponible en STOCK
                     if (config.SyncroprivoLor == 1 && Negocio.TecnicoNE.TieneAlmacen() && !Negocio.TecnicoNE.TieneAlmacenGeneral())
                     {
-                        ImageView imgBuscarConStockPrevision = (ImageView)oView.FindViewById<ImageView>(Resource.Id.imgBuscarConStockPrevision);
+                        ImageView imgBuscarConStockPrevision = oView.FindViewById<ImageView>(Resource.Id.imgBuscarConStockPrevision);
                         if (imgBuscarConStockPrevision != null)
                         {
                             // Añado efecto CLICK al icono para que el usuario pueda interactuar
@@ -667,15 +667,15 @@ namespace aaaaaaaaaaaaaa
                 // checked.
                 new Thread(() => CargarMateriales()).Start();
 
-                ImageView imgMasCorrectivos = (ImageView)oView.FindViewById<ImageView>(Resource.Id.imgAgregarMaterial);
+                ImageView imgMasCorrectivos = oView.FindViewById<ImageView>(Resource.Id.imgAgregarMaterial);
                 imgMasCorrectivos.Click -= clickAgregarMaterial;
                 imgMasCorrectivos.Click += clickAgregarMaterial;
 
-                ImageView imgMenosCorrectivos = (ImageView)oView.FindViewById<ImageView>(Resource.Id.imgDelMaterial);
+                ImageView imgMenosCorrectivos = oView.FindViewById<ImageView>(Resource.Id.imgDelMaterial);
                 imgMenosCorrectivos.Click -= clickQuitarMaterial;
                 imgMenosCorrectivos.Click += clickQuitarMaterial;
 
-                Button btnGuardarPrevision2 = (Button)oView.FindViewById<Button>(Resource.Id.btnGuardarPrevision);
+                Button btnGuardarPrevision2 = oView.FindViewById<Button>(Resource.Id.btnGuardarPrevision);
 
                 if (btnGuardarPrevision2 != null)
                 {
@@ -736,7 +736,7 @@ namespace aaaaaaaaaaaaaa
             {
                 Negocio.MaterialPrevisionEntidadListadoNE nMaterial = new Negocio.MaterialPrevisionEntidadListadoNE();
 
-                TextView txtUnidades = (TextView)oView.FindViewById<TextView>(Resource.Id.txtUnidades);
+                TextView txtUnidades = oView.FindViewById<TextView>(Resource.Id.txtUnidades);
 
                 if (txtUnidades != null)
                 {
@@ -752,7 +752,7 @@ namespace aaaaaaaaaaaaaa
 
                         if (txtUnidades.Text != "")
                         {
-                            TextView txtUnidadesPrevistas = (TextView)oView.FindViewById<TextView>(Resource.Id.txtUnidadesPrevistas);
+                            TextView txtUnidadesPrevistas = oView.FindViewById<TextView>(Resource.Id.txtUnidadesPrevistas);
                             double unidades = Convert.ToDouble(txtUnidades.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
                             double UnidadesPrevistas = 0;
 
@@ -795,14 +795,14 @@ namespace aaaaaaaaaaaaaa
 
                             ((Spinner)oView.FindViewById(Resource.Id.cmbProductoPrevision)).Enabled = false;
 
-                            ImageView imgBuscarProductoPrevision = (ImageView)oView.FindViewById<ImageView>(Resource.Id.imgCambiarProducto);
+                            ImageView imgBuscarProductoPrevision = oView.FindViewById<ImageView>(Resource.Id.imgCambiarProducto);
 
                             if (imgBuscarProductoPrevision != null)
                             {
                                 imgBuscarProductoPrevision.Visibility = ViewStates.Gone;
                             }
 
-                            ImageView imgBuscarConStockPrevision = (ImageView)oView.FindViewById<ImageView>(Resource.Id.imgBuscarConStockPrevision);
+                            ImageView imgBuscarConStockPrevision = oView.FindViewById<ImageView>(Resource.Id.imgBuscarConStockPrevision);
 
                             if (imgBuscarConStockPrevision != null)
                             {

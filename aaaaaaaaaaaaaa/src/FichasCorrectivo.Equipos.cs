@@ -752,7 +752,7 @@ namespace aaaaaaaaaaaaaa
                     // type id, overriding what the screen has selected.
                     if (pIdEquipo != 0)
                     {
-                        IdTipoEquipamiento = (int)((Datos.Base<Equipamiento>)oEquipamientoNE.GetByID(pIdEquipo.ToString(), true)).GetValor("IdObjTipoEquipamiento");
+                        IdTipoEquipamiento = (int)oEquipamientoNE.GetByID(pIdEquipo.ToString(), true).GetValor("IdObjTipoEquipamiento");
                         oTipoEquipParaGraficar = oTipoEquipamientoNE.GetByID(IdTipoEquipamiento.ToString(), true);
                     }
                     else

@@ -43,7 +43,7 @@ namespace aaaaaaaaaaaaaa
                 ScrollView scroll = (ScrollView)oView.FindViewById(Resource.Id.scrollCorrectivos);
                 LinearLayout linearLayout = (LinearLayout)oView.FindViewById(Resource.Id.linearEquiposListadoView);
 
-                ((ViewGroup)linearLayout).RemoveAllViews();
+                linearLayout.RemoveAllViews();
 
                 // The visibility is captured before any rebuilding so the method acts as a toggle:
                 // a list that was Gone is shown with fresh rows, and any other state hides both
@@ -120,7 +120,7 @@ fichasCorrectivoEquiposListadoEquiposPdValor);
                             txtFamilia.Text = oSistemaFamilia.Descripcion;
                             txtEquiposPendientes.Text = "Total:" + (EquiposTotal + EquiposPendientes) + " Resueltos:" + EquiposTotal + " Pendientes:" + EquiposPendientes;
 
-                            ((ViewGroup)linearLayout).AddView(rendererEquipamientoCorrectivo);
+                            linearLayout.AddView(rendererEquipamientoCorrectivo);
                         }
                     }
                 }
@@ -200,7 +200,7 @@ fichasCorrectivoEquiposListadoEquiposPdValor);
                     }
 
 
-                    ((ViewGroup)linearLayout).AddView(rendererEquipamientoCorrectivo);
+                    linearLayout.AddView(rendererEquipamientoCorrectivo);
                 }
                 
 
@@ -515,7 +515,7 @@ fichasCorrectivoEquiposListadoEquiposPdValor);
                             // follow the orden ordering of idsTipoEquipamiento.
                             dtTipoEquipamientoZonaServer = Sincronizacion.SyncroServiceCliente.GetTipoEquipamientoZonaDataTable(oCentro.IdObjeto);
                             oListTipoEquipamiento = oTipoEquipamientoNE.GetAll("esGeneral=0 AND esVisibleAppAndroid=1", "Descripcion ASC", 0);
-                            DataTable dtTipoEquipamiento = (DataTable)oTipoEquipamientoNE.GetDataTable();
+                            DataTable dtTipoEquipamiento = oTipoEquipamientoNE.GetDataTable();
                             
                             var dt = dtTipoEquipamiento.AsEnumerable().Join(dtTipoEquipamientoZonaServer.AsEnumerable(), c => c.Field<int>("IdObjeto"), cp => cp.Field<int>("IdObjTipoEquipamiento"), (tipo, tipoZona) => new { tipo, tipoZona });
                             // The zone filter applies only when oZona is one of the zones of the
@@ -635,7 +635,7 @@ fichasCorrectivoEquiposListadoEquiposPdValor);
                             switch (IdObjConfiguracionCorrectivo)
                             {
                                 case 1:
-                                    oListTipoEquipamiento = oTipoEquipamientoNE.GetTiposEquiposCentroZona((int)oCentro.IdObjeto, (int)oZona.IdObjeto, true);
+                                    oListTipoEquipamiento = oTipoEquipamientoNE.GetTiposEquiposCentroZona(oCentro.IdObjeto, oZona.IdObjeto, true);
                                     oListTipoEquipamiento = oListTipoEquipamiento.Where(t => t.SistemaHeredable == 1 || t.Sistema == 0).ToList();
                                     break;
                                 case 3:
@@ -645,7 +645,7 @@ fichasCorrectivoEquiposListadoEquiposPdValor);
                                 case 5:
                                     List<TipoEquipamiento> oListEquipamientoSistemaHeredable = new List<TipoEquipamiento>();
                                     oListEquipamientoSistemaHeredable = oTipoEquipamientoNE.GetAll("esGeneral=0 AND esVisibleAppAndroid=1 AND (IdObjTipoEquipamiento_Padre=0 or IdObjTipoEquipamiento_Padre=null)", "orden ASC", 0);
-                                    oListTipoEquipamiento = oTipoEquipamientoNE.GetTiposEquiposCentroZona((int)oCentro.IdObjeto, (int)oZona.IdObjeto, true);
+                                    oListTipoEquipamiento = oTipoEquipamientoNE.GetTiposEquiposCentroZona(oCentro.IdObjeto, oZona.IdObjeto, true);
                                     // Only types whose parent is a top-level visible type survive
                                     // the join. Distinct removes a parent repeated by several
                                     // children, but only if TipoEquipamiento compares equal by

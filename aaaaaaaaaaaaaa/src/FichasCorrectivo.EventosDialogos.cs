@@ -48,7 +48,7 @@ namespace aaaaaaaaaaaaaa
                 Intent intent = new Intent();
                 intent.SetType("image/*");
                 intent.SetAction(Intent.ActionGetContent);
-                ((Activity)oActivity).StartActivityForResult(Intent.CreateChooser(intent, "Seleccione imagen"), 0);
+                oActivity.StartActivityForResult(Intent.CreateChooser(intent, "Seleccione imagen"), 0);
             }
             catch (System.Exception)
             {
@@ -84,7 +84,7 @@ namespace aaaaaaaaaaaaaa
             {
                 Datos.Consola.WriteLine("Error al tomar foto de atributo:" + ex.Message);
             }
-            ((Activity)oActivity).RunOnUiThread(() =>
+            oActivity.RunOnUiThread(() =>
             {
                 try
                 {

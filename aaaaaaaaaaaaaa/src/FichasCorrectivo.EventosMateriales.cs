@@ -52,7 +52,7 @@ namespace aaaaaaaaaaaaaa
         private void CargarEventosMateriales(List<string> oColumnas, List<DataRow> oListMateriales, List<string> oColumnasAlias, ConfigNE oConfigNE, DataRow oAccionCorrectiva)
         {
             this.oMaterialesAdapter = new GeneralListViewAdapter<DataRow>
-                (((ContextWrapper)this.oActivity).BaseContext, this.oActivity, oColumnas, "", "", "Listado de Materiales", oListMateriales, false, oColumnasAlias);
+                (this.oActivity.BaseContext, this.oActivity, oColumnas, "", "", "Listado de Materiales", oListMateriales, false, oColumnasAlias);
 
             this.oActivity.RunOnUiThread(async () =>
             {
@@ -564,7 +564,7 @@ namespace aaaaaaaaaaaaaa
                 this.oActivity.btnTres.Activated = false;
 
                 oMaterialesPrevisionAdapter = new GeneralListViewAdapter<MaterialPrevisionEntidadListado>
-                    (((ContextWrapper)this.oActivity).BaseContext, this.oActivity, oColumnas, "", "", "Listado de Materiales", oListMateriales, false, oColumnasAlias);
+                    (this.oActivity.BaseContext, this.oActivity, oColumnas, "", "", "Listado de Materiales", oListMateriales, false, oColumnasAlias);
 
                 this.oActivity.RunOnUiThread(async () =>
                 {

@@ -365,7 +365,7 @@ namespace aaaaaaaaaaaaaa
             if (drAccionCorrectiva == null)
                 return;
             int idGrupoTecnico = drAccionCorrectiva.Field<int>("IdObjGrupoTecnico");
-            oGrupoTecnico = idGrupoTecnico == 0 ? null : ((BaseNE<GrupoTecnico>)oActivity.oGrupoTecnicoNE).GetByID(idGrupoTecnico);
+            oGrupoTecnico = idGrupoTecnico == 0 ? null : oActivity.oGrupoTecnicoNE.GetByID(idGrupoTecnico);
             TextView btnGrupoTecnico = oView.FindViewById<TextView>(Resource.Id.btnGrupoTecnico);
             if (btnGrupoTecnico != null && oGrupoTecnico != null)
                 btnGrupoTecnico.Text = oGrupoTecnico.Codigo + " - " + oGrupoTecnico.Nombre;
@@ -1016,7 +1016,7 @@ namespace aaaaaaaaaaaaaa
                                     // Para que se actualice el estado del centro
                                     edtFechaNotificacion.ClearFocus();
 
-                                    edtFechaNotificacion.SetBackgroundDrawable(((Android.Content.Context)oActivity).Resources.GetDrawable(Resource.Drawable.textViewCampoNormalCancelable));
+                                    edtFechaNotificacion.SetBackgroundDrawable(oActivity.Resources.GetDrawable(Resource.Drawable.textViewCampoNormalCancelable));
                                 }
                             });
                         }
@@ -1030,12 +1030,12 @@ namespace aaaaaaaaaaaaaa
                     // client.
                     if (oActivity.datosMostrar.TipoDato == 1)
                     {
-                        oCentro = ((BaseNegocio.BaseNE<Centro>)oActivity.oCentroNE).GetByID(oActivity.datosMostrar.IdObjCentro);
-                        oCliente = ((BaseNegocio.BaseNE<Cliente>)oClienteNE).GetByID(oActivity.datosMostrar.IdObjCliente);
+                        oCentro = oActivity.oCentroNE.GetByID(oActivity.datosMostrar.IdObjCentro);
+                        oCliente = oClienteNE.GetByID(oActivity.datosMostrar.IdObjCliente);
                     }
                     else
                     {
-                        oCliente = ((BaseNegocio.BaseNE<Cliente>)oClienteNE).GetByID(oActivity.datosMostrar.IdObjCliente);
+                        oCliente = oClienteNE.GetByID(oActivity.datosMostrar.IdObjCliente);
                     }
                     DataTable dtAccionCorrectiva = oAccionCorrectivaNE.GetDataTable();
                     nuevo = IDPrincipal == 0 ? 1 : 0;
@@ -1056,7 +1056,7 @@ namespace aaaaaaaaaaaaaa
                         {
                             if (drAccionCorrectiva.Field<int>("IdObjCliente") > 0)
                             {
-                                oCliente = ((BaseNegocio.BaseNE<Cliente>)oClienteNE).GetByID(drAccionCorrectiva.Field<int>("IdObjCliente"));
+                                oCliente = oClienteNE.GetByID(drAccionCorrectiva.Field<int>("IdObjCliente"));
                             }
                         }
 
@@ -1105,9 +1105,9 @@ namespace aaaaaaaaaaaaaa
                                         idCliente = idCliente_Auxiliar;
 
                                         drAccionCorrectiva.SetField("IdObjCliente", idCliente);
-                                        ((BaseNE<AccionCorrectiva>)oAccionCorrectivaNE).Save(EntidadBase.EstadoEntidadBase.Modified, drAccionCorrectiva);
+                                        oAccionCorrectivaNE.Save(EntidadBase.EstadoEntidadBase.Modified, drAccionCorrectiva);
 
-                                        oCliente = ((BaseNegocio.BaseNE<Cliente>)oClienteNE).GetByID(idCliente_Auxiliar);
+                                        oCliente = oClienteNE.GetByID(idCliente_Auxiliar);
                                     }
                                 }
                             }
@@ -1115,7 +1115,7 @@ namespace aaaaaaaaaaaaaa
 
                         if (idZona != 0)
                         {
-                            oZona = ((BaseNegocio.BaseNE<Zona>)oActivity.oZonaNE).GetByID(idZona);
+                            oZona = oActivity.oZonaNE.GetByID(idZona);
                         }
 
                         if (idTipoEquipamiento != 0)
@@ -1123,7 +1123,7 @@ namespace aaaaaaaaaaaaaa
 
                         if (idCentro != 0)
                         {
-                            oCentro = ((BaseNegocio.BaseNE<Centro>)oActivity.oCentroNE).GetByID(idCentro);
+                            oCentro = oActivity.oCentroNE.GetByID(idCentro);
 
                             if (oCentro != null)
                             {
@@ -1168,7 +1168,7 @@ namespace aaaaaaaaaaaaaa
                                 idTecnico = drAccionCorrectiva.Field<int>("IdObjTecnico_Responsable");
                             if (idTecnico != 0)
                             {
-                                oTecnico = ((BaseNegocio.BaseNE<Tecnico>)oActivity.oTecnicoNE).GetByID(idTecnico);
+                                oTecnico = oActivity.oTecnicoNE.GetByID(idTecnico);
                                 TextView btnTecnico = oView.FindViewById<TextView>(Resource.Id.btntecnico);
                                 btnTecnico.Text = oTecnico.Codigo + " - " + oTecnico.Nombre;
                             }
@@ -1188,7 +1188,7 @@ namespace aaaaaaaaaaaaaa
                                 txtRevisionPlanificada.Text = "";
                                 // Only the first revision of the centre is shown. The text is also
                                 // copied to Tag so later code can tell whether it changed.
-                                DataTable dtRevisiones = ((BaseNE<RevisionPlanificadaTecnico>)oActivity.oRevisionPlanificadaTecnicoNE).GetRevisiones(null
+                                DataTable dtRevisiones = oActivity.oRevisionPlanificadaTecnicoNE.GetRevisiones(null
                                     , $" WHERE IdObjCentro = {oCentro.IdObjeto}", false, false, false, false);
 
                                 if (dtRevisiones.Rows.Count > 0)
@@ -1211,7 +1211,7 @@ namespace aaaaaaaaaaaaaa
 
                             // Single quotes in the code are doubled so the value stays a single
                             // SQL string literal.
-                            DataTable dtRPT = ((BaseNE<RevisionPlanificadaTecnico>)oActivity.oRevisionPlanificadaTecnicoNE).GetRevisiones(null
+                            DataTable dtRPT = oActivity.oRevisionPlanificadaTecnicoNE.GetRevisiones(null
                                 , " WHERE Codigo = '" + oRevisionPlanificadaTecnico.Codigo?.Replace("'", "''") + "'");
                             if (dtRPT.Rows.Count > 0)
                             {
@@ -1243,7 +1243,7 @@ namespace aaaaaaaaaaaaaa
                         // Searches the other orders of the same client and auxiliary client for
                         // one whose Codigo equals CodigoVinculado. The current order is skipped,
                         // and the first match wins.
-                        DataTable dtAccionCorrectivaVinculada = ((BaseNegocio.BaseNE<Entidades.AccionCorrectiva>)oActivity.oAccionCorrectivaNE).GetCorrectivosPorClienteCentro(oRevisionPlanificadaTecnico.IdCliente, oRevisionPlanificadaTecnico.IdCliente_Aux);
+                        DataTable dtAccionCorrectivaVinculada = oActivity.oAccionCorrectivaNE.GetCorrectivosPorClienteCentro(oRevisionPlanificadaTecnico.IdCliente, oRevisionPlanificadaTecnico.IdCliente_Aux);
                         if (dtAccionCorrectivaVinculada != null)
                         {
                             if (dtAccionCorrectivaVinculada.Rows.Count > 0)
@@ -1260,7 +1260,7 @@ namespace aaaaaaaaaaaaaa
                                             {
                                                 txtAccionCorrectivaVinculada.Text = oRevisionPlanificadaTecnico.CodigoVinculado + "   Fecha Aviso: " + drAccionCorrectivaVinculada.Field<string>("FDate");
                                                 txtAccionCorrectivaVinculada.Tag = txtAccionCorrectivaVinculada.Text;
-                                                oAccionCorrectivaVinculada = ((BaseNegocio.BaseNE<Entidades.AccionCorrectiva>)oActivity.oAccionCorrectivaNE).GetByID(drAccionCorrectivaVinculada.Field<int>("Id"));
+                                                oAccionCorrectivaVinculada = oActivity.oAccionCorrectivaNE.GetByID(drAccionCorrectivaVinculada.Field<int>("Id"));
                                                 break;
                                             }
                                         }
@@ -1274,7 +1274,7 @@ namespace aaaaaaaaaaaaaa
                                     if (drAccionCorrectiva["IdObjAccionCorrectiva_Vinculada"] != DBNull.Value)
                                     {
                                         int idAccionCorrectiava = drAccionCorrectiva.Field<int>("IdObjAccionCorrectiva_Vinculada");
-                                        oAccionCorrectivaVinculada = ((BaseNegocio.BaseNE<Entidades.AccionCorrectiva>)oActivity.oAccionCorrectivaNE).GetByID(idAccionCorrectiava);
+                                        oAccionCorrectivaVinculada = oActivity.oAccionCorrectivaNE.GetByID(idAccionCorrectiava);
                                     }
                                 }
                             }
@@ -1284,7 +1284,7 @@ namespace aaaaaaaaaaaaaa
                         if (tipoOrdenTrabajo
                             == 1)
                         {
-                            oSeveridad = ((BaseNegocio.BaseNE<Severidad>)oActivity.oSeveridadNE).GetByID(idSeveridad);
+                            oSeveridad = oActivity.oSeveridadNE.GetByID(idSeveridad);
 
                             EditText edtFechaCierre = oView.FindViewById<EditText>(Resource.Id.txtFechaCierre);
                             if (edtFechaCierre != null)
@@ -1314,7 +1314,7 @@ namespace aaaaaaaaaaaaaa
                                             edtFechaCierre.Text = edtFechaCierre.Text.Substring(0, 10);
                                         }
 
-                                        edtFechaCierre.SetBackgroundDrawable(((Android.Content.Context)oActivity).Resources.GetDrawable(Resource.Drawable.textViewCampoNormal));
+                                        edtFechaCierre.SetBackgroundDrawable(oActivity.Resources.GetDrawable(Resource.Drawable.textViewCampoNormal));
                                     }
                                 }
                                 else
@@ -1329,7 +1329,7 @@ namespace aaaaaaaaaaaaaa
                                 idTecnico = drAccionCorrectiva.Field<int>("IdObjTecnico_Resuelve");
                                 if (idTecnico != 0)
                                 {                                    
-                                    oTecnico = ((BaseNegocio.BaseNE<Tecnico>)oActivity.oTecnicoNE).GetByID(idTecnico);
+                                    oTecnico = oActivity.oTecnicoNE.GetByID(idTecnico);
                                     TextView btnTecnico = oView.FindViewById<TextView>(Resource.Id.btntecnico);
                                     btnTecnico.Text = oTecnico.Codigo + " - " + oTecnico.Nombre;
                                     oActivity.txtTecnico.Text = btnTecnico.Text;
@@ -1351,7 +1351,7 @@ namespace aaaaaaaaaaaaaa
 
                         if (idGrupoTecnico != 0)
                         {
-                            oGrupoTecnico = ((BaseNegocio.BaseNE<GrupoTecnico>)oActivity.oGrupoTecnicoNE).GetByID(idGrupoTecnico);
+                            oGrupoTecnico = oActivity.oGrupoTecnicoNE.GetByID(idGrupoTecnico);
 
                             TextView btnGrupoTecnico = oView.FindViewById<TextView>(Resource.Id.btnGrupoTecnico);                            
 
@@ -1375,22 +1375,22 @@ namespace aaaaaaaaaaaaaa
                             TextView txtZona = (TextView)oView.FindViewById(Resource.Id.btnzona);
                             txtZona.Text = oZona.Codigo + " - " + oZona.Nombre;
 
-                            DataTable dtCentrosZona = oCentroNE.GetCentrosTecnicoSinBloqueo("", "", "", ((Entidades.Zona)oZona).IdObjeto, "", oActivity.oTecnico.IdObjeto, true, tipoOrdenTrabajo == 2);
+                            DataTable dtCentrosZona = oCentroNE.GetCentrosTecnicoSinBloqueo("", "", "", oZona.IdObjeto, "", oActivity.oTecnico.IdObjeto, true, tipoOrdenTrabajo == 2);
                             // This assumes oCentro is non-null whenever a zone is set. If no
                             // centre is loaded, the filter throws.
                             DataRow[] dataCentros = dtCentrosZona.Select("IdObjCentro = " + oCentro.IdObjeto);
 
                             if (dataCentros.Length == 0)
                             {
-                                if (((Entidades.Zona)oZona).Tecnico != null)
+                                if (oZona.Tecnico != null)
                                 {
                                     // Falls back to looking the centre up through the zone's
                                     // technician code, but only while that technician is active:
                                     // Alta is "S" and the leave date is in the future.
-                                    if (((Entidades.Zona)oZona).Tecnico.FDateBaja > System.DateTime.Now
-                                        && ((Entidades.Zona)oZona).Tecnico.Alta == "S")
+                                    if (oZona.Tecnico.FDateBaja > System.DateTime.Now
+                                        && oZona.Tecnico.Alta == "S")
                                     {
-                                        dataCentros = dtCentrosZona.Select("idAuxTecnico = " + ((Entidades.Zona)oZona).Tecnico.Codigo + " and IdObjCentro = " + oCentro.IdObjeto);
+                                        dataCentros = dtCentrosZona.Select("idAuxTecnico = " + oZona.Tecnico.Codigo + " and IdObjCentro = " + oCentro.IdObjeto);
                                     }
                                 }
                             }
@@ -1606,7 +1606,7 @@ namespace aaaaaaaaaaaaaa
 
                         if (oRevisionPlanificadaTecnico == null)
                         {
-                            oRevisionPlanificadaTecnico = ((BaseNegocio.BaseNE<RevisionPlanificadaTecnico>)oActivity.oRevisionPlanificadaTecnicoNE).GetByID(IDPrincipal);
+                            oRevisionPlanificadaTecnico = oActivity.oRevisionPlanificadaTecnicoNE.GetByID(IDPrincipal);
                             if (oRevisionPlanificadaTecnico == null)
                             {
                                 oRevisionPlanificadaTecnico = new RevisionPlanificadaTecnico();
@@ -1624,7 +1624,7 @@ namespace aaaaaaaaaaaaaa
                                 if (txtRevisionPlanificada != null)
                                 {
                                     txtRevisionPlanificada.Text = "";
-                                    DataTable dtRevisiones = ((BaseNE<RevisionPlanificadaTecnico>)oActivity.oRevisionPlanificadaTecnicoNE).GetRevisiones(null
+                                    DataTable dtRevisiones = oActivity.oRevisionPlanificadaTecnicoNE.GetRevisiones(null
                                         , $" WHERE IdObjCentro = {oCentro.IdObjeto}", false, false, false, false);
 
                                     if (dtRevisiones.Rows.Count > 0)
@@ -1646,7 +1646,7 @@ namespace aaaaaaaaaaaaaa
                         {
                             txtCodigoRevisionPlanificada.Text = oRevisionPlanificadaTecnico.Codigo;
 
-                            DataTable dtRPT = ((BaseNE<RevisionPlanificadaTecnico>)oActivity.oRevisionPlanificadaTecnicoNE).GetRevisiones(null
+                            DataTable dtRPT = oActivity.oRevisionPlanificadaTecnicoNE.GetRevisiones(null
                                 , " WHERE Codigo = '" + oRevisionPlanificadaTecnico.Codigo?.Replace("'", "''") + "'");
                             if (dtRPT.Rows.Count > 0)
                             {
@@ -1680,7 +1680,7 @@ namespace aaaaaaaaaaaaaa
                                 int idGrupoTecnico = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal)?.Field<int>("IdObjGrupoTecnico") ?? 0;
                                 if (idGrupoTecnico != 0)
                                 {
-                                    oGrupoTecnico = ((BaseNegocio.BaseNE<GrupoTecnico>)oActivity.oGrupoTecnicoNE).GetByID(idGrupoTecnico);
+                                    oGrupoTecnico = oActivity.oGrupoTecnicoNE.GetByID(idGrupoTecnico);
 
                                     TextView btnGrupoTecnico = oView.FindViewById<TextView>(Resource.Id.btnGrupoTecnico);                                    
 

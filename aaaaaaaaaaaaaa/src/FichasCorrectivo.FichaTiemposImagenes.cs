@@ -128,7 +128,7 @@ namespace aaaaaaaaaaaaaa
                                 intent.AddFlags(ActivityFlags.ClearTop);
 
                                 if (oAC != null)
-                                    ((Activity)this.oActivity).StartActivityForResult(intent, 5001);
+                                    this.oActivity.StartActivityForResult(intent, 5001);
                             }
                         });
                     }, tokenTask);
@@ -165,7 +165,7 @@ namespace aaaaaaaaaaaaaa
                     intent.AddFlags(ActivityFlags.BroughtToFront);
                     intent.AddFlags(ActivityFlags.ClearTop);
 
-                    ((Activity)this.oActivity).StartActivityForResult(intent, 5001);
+                    this.oActivity.StartActivityForResult(intent, 5001);
                 }
             }
             catch (Exception ex)
@@ -540,7 +540,7 @@ namespace aaaaaaaaaaaaaa
 
                                                 if (bVal)
                                                 {
-                                                    var oTipoAccion = (TipoAccionIncidencia)oTipoAccionNE.GetByID(idTipoAccion.ToString());
+                                                    var oTipoAccion = oTipoAccionNE.GetByID(idTipoAccion.ToString());
                                                     if (GuardarTiempoAccionCorrectiva(dInicio, idTipoAccion, descripcion.Text, dHoras, dHorasExtra, IdObjTecnico, 0, idTipoHorario))
                                                     {
                                                         oAccionCorrectivaNE.EstablecerFechaPrimeraAtencion(IDPrincipal);
@@ -593,7 +593,7 @@ namespace aaaaaaaaaaaaaa
                 if(privolor == 1)
                 {
                     ((TextView)dialogAgregarTrabajo.FindViewById(Resource.Id.txt_tipo_horario)).Visibility = ViewStates.Visible;
-                    ((Spinner)btnTipoHorario).Visibility = ViewStates.Visible;
+                    btnTipoHorario.Visibility = ViewStates.Visible;
                     TipoHorarioNE oTipoHorarioNE = new TipoHorarioNE();
                     List<TipoHorario> oLista = oTipoHorarioNE.GetAll();
                     CargarComboLista<TipoHorario>("Tipo de Horario", btnTipoHorario, oLista, "Descripcion");
@@ -603,7 +603,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     // If loading the technician list fails, the dialog still opens and the
                     // technician picker stays empty.
-                    Tecnico oTecnico = (Tecnico)oTecnicoNE.GetByID(DataProvider.IdObjTecnico.ToString());
+                    Tecnico oTecnico = oTecnicoNE.GetByID(DataProvider.IdObjTecnico.ToString());
                     CargarComboTecnicos(oTecnico);
                 }
                 catch (Exception ex)
@@ -704,7 +704,7 @@ namespace aaaaaaaaaaaaaa
                     // BaseContext is used here instead of the view's context, unlike the time
                     // adapter.
                     oAccionesImagenesAdapter = new GeneralListViewAdapter<DataRow>(this.oActivity.BaseContext, this.oActivity, oColumnas, "", "", "Listado de Imagenes", oListImagenes, false, oColumnasAlias);
-                    ((Activity)this.oActivity).RunOnUiThread(() =>
+                    this.oActivity.RunOnUiThread(() =>
                     {
                         try
                         {
@@ -717,11 +717,11 @@ namespace aaaaaaaaaaaaaa
                             this.oAccionesImagenesAdapter.DeleteEvent += delegate (object sender, EventArgs e) {
                                 ListadoEventArgs a = (ListadoEventArgs)e;
                             };
-                            ((AdapterView)this.lstImagenes).ItemClick += delegate (object sender, AdapterView.ItemClickEventArgs e) {
+                            this.lstImagenes.ItemClick += delegate (object sender, AdapterView.ItemClickEventArgs e) {
                                 if (this.oAccionesImagenesAdapter != null && e.View != null)
                                     this.oAccionesImagenesAdapter.SetSelectedItem(e.Position, true);
                             };
-                            ((AdapterView)this.lstImagenes).ItemLongClick += delegate (object sender, AdapterView.ItemLongClickEventArgs e) {
+                            this.lstImagenes.ItemLongClick += delegate (object sender, AdapterView.ItemLongClickEventArgs e) {
                             };
                             this.lstImagenes.Adapter = this.oAccionesImagenesAdapter;
                             this.oAccionesImagenesAdapter.NotifyDataSetChanged();

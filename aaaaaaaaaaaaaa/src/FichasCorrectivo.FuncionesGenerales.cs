@@ -156,7 +156,7 @@ namespace aaaaaaaaaaaaaa
                         pDialogoTexto.Dismiss();
                     }
 
-                    if (Devolucion == (int)Constantes.IMAGEN_ACCION_CORRECTIVA_CAMARA)
+                    if (Devolucion == Constantes.IMAGEN_ACCION_CORRECTIVA_CAMARA)
                     {
                         // Rotation stays locked while the notes dialog is open, so a rotation
                         // can't recreate the activity and lose the dialog and its handlers. It is
@@ -254,12 +254,12 @@ namespace aaaaaaaaaaaaaa
                     {
                         switch (Devolucion)
                         {
-                            case (int)Constantes.IMAGEN_EQUIPO_CAMARA:
+                            case Constantes.IMAGEN_EQUIPO_CAMARA:
                                 {
                                     guardado = oAccionCorrectivaNE.GuardarNuevaCapturaEquipo(idEquipo, idAccionCorrectiva, "", bitmapData);
                                     break;
                                 }
-                            case (int)Constantes.IMAGEN_ACCION_CORRECTIVA_CAMARA:
+                            case Constantes.IMAGEN_ACCION_CORRECTIVA_CAMARA:
                                 {
                                     guardado = oAccionCorrectivaNE.AgregarImagen(idAccionCorrectiva, observaciones, bitmapData);
                                     break;
@@ -309,7 +309,7 @@ namespace aaaaaaaaaaaaaa
 
                             switch (Devolucion)
                             {
-                                case (int)Constantes.IMAGEN_EQUIPO_CAMARA:
+                                case Constantes.IMAGEN_EQUIPO_CAMARA:
                                     {
                                         var oAuxListView = (ListView)oView.FindViewById(Resource.Id.lstAsistencia);
                                         // After an equipment capture the whole list reloads. After
@@ -318,7 +318,7 @@ namespace aaaaaaaaaaaaaa
                                         if (oAuxListView != null) { ((GeneralListViewAdapter<DataRow>)oAuxListView.Adapter).ActualizarLista(); }
                                         break;
                                     }
-                                case (int)Constantes.IMAGEN_ACCION_CORRECTIVA_CAMARA:
+                                case Constantes.IMAGEN_ACCION_CORRECTIVA_CAMARA:
                                     {
                                         var oAuxListView = (ListView)oView.FindViewById(Resource.Id.lstImagenes);
                                         if (oAuxListView != null) { ((GeneralListViewAdapter<DataRow>)oAuxListView.Adapter).ActualizarListaItems(oAccionCorrectivaNE.GetImagenes(IDPrincipal)); }
@@ -363,7 +363,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     Foto foto = new Foto(oActivity, "", "");
                     int idAccionCorrectiva = IDPrincipal;
-                    await foto.Capturar((int)Constantes.IMAGEN_ACCION_CORRECTIVA_CAMARA, idAccionCorrectiva);
+                    await foto.Capturar(Constantes.IMAGEN_ACCION_CORRECTIVA_CAMARA, idAccionCorrectiva);
                 }
             }
         }

@@ -515,7 +515,7 @@ namespace aaaaaaaaaaaaaa
                 }
             }).ContinueWith((task) =>
             {
-                ((Activity) this.oActivity).RunOnUiThread(() =>
+                this.oActivity.RunOnUiThread(() =>
                 {
                     try
                     {

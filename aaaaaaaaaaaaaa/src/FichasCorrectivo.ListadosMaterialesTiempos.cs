@@ -517,7 +517,7 @@ namespace aaaaaaaaaaaaaa
                                 ConfigApp pParametroConfig = new ConfigNE().Get();
                                 // SyncroprivoLor switches on the schedule-type field. When it is
                                 // not configured the value is 0, and the spinner stays hidden.
-                                byte privolor = (byte)pParametroConfig.SyncroprivoLor;
+                                byte privolor = pParametroConfig.SyncroprivoLor;
 
                                 // Dejamos la interfaz que no estaba metida al if de privolor y que se rellene según lo que haya, que en caso de que privolor no esté configurado, saldrá 0.
                                 Spinner cajatipohorario = (Spinner)dialogAgregarTrabajo.FindViewById(Resource.Id.spinner_tipo_horario);
@@ -826,7 +826,7 @@ namespace aaaaaaaaaaaaaa
             // to the UI thread before any view is touched.
             task.ContinueWith(delegate
             {
-                ((Activity)oActivity).RunOnUiThread(() =>
+                oActivity.RunOnUiThread(() =>
                 {
                     try
                     {

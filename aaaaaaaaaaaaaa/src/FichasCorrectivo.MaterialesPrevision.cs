@@ -94,7 +94,7 @@ namespace aaaaaaaaaaaaaa{
 					    }, tokenTask).ContinueWith(task => {
 
 
-						    ((Activity) oActivity).RunOnUiThread(() => {
+						    oActivity.RunOnUiThread(() => {
 							    try{
 
 								    Global.FinIniciarSincronizar(mensaje_sincronizacion, mensaje_privolor,
@@ -142,7 +142,7 @@ namespace aaaaaaaaaaaaaa{
 								    notificationIntent.AddFlags(ActivityFlags.BroughtToFront);
 								    notificationIntent.AddFlags(ActivityFlags.SingleTop);
 								    notificationIntent.AddFlags(ActivityFlags.ClearTop);
-								    (oActivity as Activity).StartActivityForResult(notificationIntent, 5002);
+								    oActivity.StartActivityForResult(notificationIntent, 5002);
 
 							    }
 						    });
@@ -183,7 +183,7 @@ namespace aaaaaaaaaaaaaa{
 				    notificationIntent.AddFlags(ActivityFlags.BroughtToFront);
 				    notificationIntent.AddFlags(ActivityFlags.SingleTop);
 				    notificationIntent.AddFlags(ActivityFlags.ClearTop);
-				    (oActivity as Activity).StartActivityForResult(notificationIntent, 5002);
+				    oActivity.StartActivityForResult(notificationIntent, 5002);
 
 			    }
 		    }
@@ -618,7 +618,7 @@ namespace aaaaaaaaaaaaaa{
 			        });
 
 			        var txt_lote =
-				        (EditText) dialogAgregarMaterial.FindViewById<EditText>(Resource.Id.txt_customer_lot);
+				        dialogAgregarMaterial.FindViewById<EditText>(Resource.Id.txt_customer_lot);
 			        var txt_reserve =
 				        (EditText) dialogAgregarMaterial.FindViewById(Resource.Id.txt_customer_reserve);
 			        txt_lote.SetFilters(new IInputFilter[]{
@@ -630,7 +630,7 @@ namespace aaaaaaaaaaaaaa{
 
 
 			        var btnGuardar =
-				        (Button) dialogAgregarMaterial.FindViewById<Button>(Resource.Id.dial_act_tec_save);
+				        dialogAgregarMaterial.FindViewById<Button>(Resource.Id.dial_act_tec_save);
 			        // The listener check keeps a second save handler from being attached to the
 			        // same button.
 			        if (!btnGuardar.HasOnClickListeners){
@@ -719,7 +719,7 @@ namespace aaaaaaaaaaaaaa{
 			        }
 
 			        var btnCancelar =
-				        (Button) dialogAgregarMaterial.FindViewById<Button>(Resource.Id.dial_act_tec_cancel);
+				        dialogAgregarMaterial.FindViewById<Button>(Resource.Id.dial_act_tec_cancel);
 			        btnCancelar.Click += (a, b) => {
 				        if (dialogAgregarMaterial != null){
 					        Global.QuitarFijacionRotacion(oActivity);

@@ -176,18 +176,18 @@ namespace aaaaaaaaaaaaaa
 
                 if (item != null)
                 {
-                    Entidades.Centro oCentro = oCentroNE.GetByID(item.Field<int>("IdObjCentro").ToString()) as Entidades.Centro;
+                    Entidades.Centro oCentro = oCentroNE.GetByID(item.Field<int>("IdObjCentro").ToString());
 
                     Entidades.Severidad oSeveridad = null;
                     // An id of 0 means no urgency or zone. The lookup is skipped and the field is
                     // shown blank.
                     if (item.Field<int>("IdObjNivelUrgencia") != 0) {
-                        oSeveridad = oSeveridadNE.GetByID(item.Field<int>("IdObjNivelUrgencia").ToString()) as Entidades.Severidad;
+                        oSeveridad = oSeveridadNE.GetByID(item.Field<int>("IdObjNivelUrgencia").ToString());
                     }
 
                     Entidades.Zona oZonaCentro = null;
                     if (item.Field<int>("IdObjZona_Centro") != 0) {
-                        oZonaCentro = oZonaNE.GetByID(item.Field<int>("IdObjZona_Centro").ToString()) as Entidades.Zona;
+                        oZonaCentro = oZonaNE.GetByID(item.Field<int>("IdObjZona_Centro").ToString());
                     }
 
                     // The inflated layout is chosen by the current order type. A recycled view
@@ -301,7 +301,7 @@ namespace aaaaaaaaaaaaaa
                     dicItemsImg.Remove(holder.imgEntrarCorrectivo);
                     dicItemsImg.Add(holder.imgEntrarCorrectivo, item);
 
-                    ImageView im_aux = holder.imgEntrarCorrectivo as ImageView;
+                    ImageView im_aux = holder.imgEntrarCorrectivo;
                     if (im_aux != null)
                     {
                         im_aux.Tag = item.Field<int>("IdObjeto");

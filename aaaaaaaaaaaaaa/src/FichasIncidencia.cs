@@ -167,7 +167,7 @@ namespace aaaaaaaaaaaaaa
                     {
                         GridAccionesIncidenciaAdapter adapter = (GridAccionesIncidenciaAdapter)grdAccionesIncidencia.Adapter;
                         this.intIDAccionIncidencia = adapter.GetItemId(args.Position);
-                        Comun.PintarFila((long)this.intIDAccionIncidencia, grdAccionesIncidencia, FichasIncidencia.oListAcciones.Count, 2);
+                        Comun.PintarFila(this.intIDAccionIncidencia, grdAccionesIncidencia, FichasIncidencia.oListAcciones.Count, 2);
                     }
                     catch (Exception ex)
                     {
@@ -358,7 +358,7 @@ namespace aaaaaaaaaaaaaa
                     {
                         GridMaterialesIncidenciaAdapter adapter = (GridMaterialesIncidenciaAdapter)grdMaterialesIncidencia.Adapter;
                         this.intIDMaterialIncidencia = adapter.GetItemId(args.Position);
-                        Comun.PintarFila((long)this.intIDMaterialIncidencia, grdMaterialesIncidencia, oListMateriales.Count, 2);
+                        Comun.PintarFila(this.intIDMaterialIncidencia, grdMaterialesIncidencia, oListMateriales.Count, 2);
                     }
                     catch (Exception ex)
                     {

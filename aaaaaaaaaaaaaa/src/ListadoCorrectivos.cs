@@ -488,13 +488,13 @@ namespace aaaaaaaaaaaaaa
                             {
                                 case 0:
                                     ((RadioButton)rgTipoFiltroFecha.FindViewById(Resource.Id.rbToda)).Checked = true;
-                                    ((View)btnFechaDesde).Enabled = false;
-                                    ((View)btnFechaHasta).Enabled = false;
+                                    btnFechaDesde.Enabled = false;
+                                    btnFechaHasta.Enabled = false;
                                     break;
                                 case 1:
                                     ((RadioButton)rgTipoFiltroFecha.FindViewById(Resource.Id.rbPeriodo)).Checked = true;
-                                    ((View)btnFechaDesde).Enabled = true;
-                                    ((View)btnFechaHasta).Enabled = true;
+                                    btnFechaDesde.Enabled = true;
+                                    btnFechaHasta.Enabled = true;
                                     break;
                             }
                             rgTipoFiltroFecha.RefreshDrawableState();
@@ -1631,7 +1631,7 @@ namespace aaaaaaaaaaaaaa
         private void ImgActualizarIcono_LongClick(object sender, Android.Views.View.LongClickEventArgs e)
         {
             ImageView imgActualizarIcono = (ImageView)sender;
-            View v = (View)imgActualizarIcono;
+            View v = imgActualizarIcono;
             v.Tag = 1;
 
             v.PerformClick();
@@ -2590,10 +2590,10 @@ namespace aaaaaaaaaaaaaa
                         Global.GenerarFiltrosClienteCentro(lstClientes, oListCentrosFiltros, oListAreas, ref idCliente, ref idCentro, ref idArea);
 
                         Spinner spCentroFiltro = (Spinner)pContexto.FindViewById(Resource.Id.spCentro);
-                        ((View)spCentroFiltro).Tag = idCentro;
+                        spCentroFiltro.Tag = idCentro;
 
                         Spinner spArea = (Spinner)pContexto.FindViewById(Resource.Id.spArea);
-                        ((View)spArea).Tag = idArea;
+                        spArea.Tag = idArea;
                     }
                     catch (Exception ex)
                     {
@@ -2664,19 +2664,19 @@ namespace aaaaaaaaaaaaaa
 
                         Spinner spCentroFiltro = (Spinner)pContext.FindViewById(Resource.Id.spCentro);
                         Spinner spArea = (Spinner)pContext.FindViewById(Resource.Id.spArea);
-                        ((View)spArea).Tag = idArea;
+                        spArea.Tag = idArea;
 
                         if (idCteSeleccionado == "")
                         {
-                            ((View)spCentroFiltro).Tag = idCentro;
+                            spCentroFiltro.Tag = idCentro;
                         }
                         else
                         {
-                            ((View)spCentroFiltro).Tag = idCentro;
+                            spCentroFiltro.Tag = idCentro;
 
                             if (string.IsNullOrEmpty(idCentro))
                             {
-                                ((View)spCentroFiltro).Tag = "IdObjCliente ='" + idCteSeleccionado.ToString() + "'##";
+                                spCentroFiltro.Tag = "IdObjCliente ='" + idCteSeleccionado.ToString() + "'##";
                             }
                         }
                     }

@@ -1339,9 +1339,7 @@ namespace aaaaaaaaaaaaaa
                                         if (dtTecnicoGrupoTecnico.Rows.Count > 0)
                                         {
                                             DataRow drTecnicoGrupoTecnico = dtTecnicoGrupoTecnico.Rows[0];
-                                            int IdObjGrupoTecnico = drTecnicoGrupoTecnico.Field<int>("IdObjGrupoTecnico");
-
-                                            idGrupoTecnico = IdObjGrupoTecnico;
+                                            idGrupoTecnico = drTecnicoGrupoTecnico.Field<int>("IdObjGrupoTecnico");
                                         }
                                     }
                                 }

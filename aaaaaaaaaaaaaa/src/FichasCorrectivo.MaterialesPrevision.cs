@@ -87,10 +87,8 @@ namespace aaaaaaaaaaaaaa{
 
 					    var taskMensajes = Task.Factory.StartNew(() => {
 
-						    bool resultado = Global.IniciarActualizarLista(true, false, ref mensaje_sincronizacion,
+						    return Global.IniciarActualizarLista(true, false, ref mensaje_sincronizacion,
 							    ref mensaje_privolor, ref dPorcSincro, false, oLista);
-
-						    return resultado;
 					    }, tokenTask).ContinueWith(task => {
 
 

@@ -294,8 +294,7 @@ namespace aaaaaaaaaaaaaa
                             {
                                 try
                                 {
-                                    var oAccionCorrectiva = oAccionCorrectivaNE.GetAll(FichasCorrectivo.tipoOrdenTrabajo, false).AsEnumerable().Where(x => x["FechaPrevista"] != DBNull.Value && x.Field<int>("tipoOrdenTrabajo").Equals(FichasCorrectivo.tipoOrdenTrabajo)).Select(c => c.Field<DateTime>("FechaPrevista")).FirstOrDefault();
-                                    DateTime dFechaDesde = oAccionCorrectiva;
+                                    DateTime dFechaDesde = oAccionCorrectivaNE.GetAll(FichasCorrectivo.tipoOrdenTrabajo, false).AsEnumerable().Where(x => x["FechaPrevista"] != DBNull.Value && x.Field<int>("tipoOrdenTrabajo").Equals(FichasCorrectivo.tipoOrdenTrabajo)).Select(c => c.Field<DateTime>("FechaPrevista")).FirstOrDefault();
                                     DateTime? dFechaHasta = dFechaDesde;
                                     foreach (var oCorrectivo in oListCorrectivos.Where(x => x["FechaPrevista"] != DBNull.Value))
                                     {
@@ -1226,8 +1225,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     if (oConfig.RequierePlanificacionTrabajoTecnico == 0)
                     {
-                        var oAccionCorrectiva = oListCorrectivos.AsEnumerable().Where(x => x["FechaPrevista"] != DBNull.Value).Select(c => c.Field<DateTime>("FechaPrevista")).FirstOrDefault();
-                        DateTime dFechaDesde = oAccionCorrectiva;
+                        DateTime dFechaDesde = oListCorrectivos.AsEnumerable().Where(x => x["FechaPrevista"] != DBNull.Value).Select(c => c.Field<DateTime>("FechaPrevista")).FirstOrDefault();
                         DateTime? dFechaHasta = dFechaDesde;
                         foreach (var oCorrectivo in oListCorrectivos.Where(x => x["FechaPrevista"] != DBNull.Value))
                         {
@@ -1965,8 +1963,7 @@ namespace aaaaaaaaaaaaaa
                     var strIdCentros = string.Join(",", oDicCentros.Values);
                     if (strIdCentros != "")
                     {
-                        var oListaCentros = await oCentroNE.GetAllAsync(" IdObjeto in (" + strIdCentros + ")", "", true);
-                        oListCentros = oListaCentros;
+                        oListCentros = await oCentroNE.GetAllAsync(" IdObjeto in (" + strIdCentros + ")", "", true);
                     }
                 }
 
@@ -1994,8 +1991,7 @@ namespace aaaaaaaaaaaaaa
 
                     if (strIdareas != "")
                     {
-                        var oListaAreas = await oAreaNE.GetAllAsync(" IdObjeto in (" + strIdareas + ")", "",true);
-                        oListAreas = oListaAreas;
+                        oListAreas = await oAreaNE.GetAllAsync(" IdObjeto in (" + strIdareas + ")", "",true);
                     }
                 }
 
@@ -2004,8 +2000,7 @@ namespace aaaaaaaaaaaaaa
                     var strIdClientes = string.Join(",", oDicClientes.Values);
                     if (strIdClientes != "")
                     {
-                        var oListaClientes = await oClienteNE.GetAllAsync(" IdObjeto in (" + strIdClientes + ")","",0);
-                        oListClientes = oListaClientes;
+                        oListClientes = await oClienteNE.GetAllAsync(" IdObjeto in (" + strIdClientes + ")","",0);
                     }
                 }
 

@@ -476,7 +476,7 @@ namespace aaaaaaaaaaaaaa
                                     RegistroTiempoTrabajoNE oRegistroTiempoTrabajoNE = new RegistroTiempoTrabajoNE();
                                     // Time header document type: 101 for corrective,
                                     // eTipoDocumentoOrdenTrabajo.Instalacion for installation.
-                                    var objTipoDoc = 101; //TRABAJO CORRECTIVO
+                                    var objTipoDoc = (int) eTipoDocumentoOrdenTrabajo.CorrectivoGeneral; //TRABAJO CORRECTIVO
                                     if (tipoOrdenTrabajo == 2)
                                     {
                                         objTipoDoc = (int) eTipoDocumentoOrdenTrabajo.Instalacion;

@@ -26,7 +26,7 @@ namespace aaaaaaaaaaaaaa
             }
             foreach (List<DataRow> lista in filas)
                 oLista.AddRange(lista.Select(f => new Trabajo { Item = f }));
-            // By date, as the list is first built (Trabajos.5: each day's jobs ordered by Fecha).
+            // By date, as the list is first built (Trabajos.OnCreate: each day's jobs ordered by Fecha).
             return oLista.OrderBy(t => t.Fecha).ToList();
         }
 

@@ -854,7 +854,7 @@ namespace aaaaaaaaaaaaaa
                 _progressDialog.SetCancelable(pCancelable);
                 // Without this user can hide loader by tapping outside screen
                 _progressDialog.SetCanceledOnTouchOutside(false);
-                _progressDialog.SetIcon(2131165348);
+                _progressDialog.SetIcon(Resource.Drawable.logout);
                 if (pMostrarAvance)
                 {
                     _progressDialog.Max = pMax;
@@ -1032,7 +1032,7 @@ namespace aaaaaaaaaaaaaa
                 intent.PutExtra("BotonUnoImg", Resource.Drawable.Eq32h);
                 intent.PutExtra("BotonDosImg", 17301623);
                 intent.PutExtra("BotonTresImg", 17301545);
-                intent.PutExtra("BotonCuatroImg", 2131165455);
+                intent.PutExtra("BotonCuatroImg", Resource.Drawable.documentos);
                 intent.PutExtra("BotonCincoImg", Resource.Drawable.pdfh);
 
 

@@ -37,7 +37,7 @@ namespace aaaaaaaaaaaaaa
             public const int imgAgregarGasto = 2131371018;
             /// <summary>The add icon of the ListadoGeneral screens.</summary>
             public const int imgAgregarItem = 2131371019;
-            /// <summary>The forecast a consumptions listing belongs to (the numbers yh.GuardarPrevision reads): its
+            /// <summary>The forecast a consumptions listing belongs to (the numbers ConfiguracionListado.GuardarPrevision reads): its
             /// product, planned and remaining units, and its save icon and frame.</summary>
             public const int spProductoPrevision = 2131230903;
             public const int txtCantidadPrevista = 2131231865;

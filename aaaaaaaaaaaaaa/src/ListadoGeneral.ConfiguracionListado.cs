@@ -45,7 +45,7 @@ namespace aaaaaaaaaaaaaa
             public string pIdObjProducto;
         }
 
-        private sealed partial class yg
+        private sealed partial class GuardadoMaterialIndividual
         {
             public AltaMaterialIndividual fsk;
             public EditText txt_cantidad;
@@ -327,7 +327,7 @@ namespace aaaaaaaaaaaaaa
             }
         }
 
-        private sealed partial class yh
+        private sealed partial class ConfiguracionListado
         {
             public int IdTipoListado;
             public int IdSubTipoListado;

@@ -852,11 +852,11 @@ namespace aaaaaaaaaaaaaa
 
         /// <summary>
         /// Saves the material picked in the open dialog, with the dialog's quantity, as used in the
-        /// revision idRevision (yg.GuardarMaterial).
+        /// revision idRevision (GuardadoMaterialIndividual.GuardarMaterial).
         /// </summary>
         private void GuardarNuevoMaterialIndividual(int idRevision)
         {
-            yg oGuardado = new yg
+            GuardadoMaterialIndividual oGuardado = new GuardadoMaterialIndividual
             {
                 fsk = new AltaMaterialIndividual { fsg = this, idRevision = idRevision, pIdObjProducto = IdObjProducto },
                 txt_cantidad = (EditText)dialogAgregarMaterial.FindViewById(Resource.Id.txt_cantidad)

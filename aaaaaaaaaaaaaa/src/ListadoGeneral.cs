@@ -149,7 +149,7 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>The listing its opener asks for (the extras: kind, revision, equipment, columns,
-        /// filter, order, title), built by yh; the listing's entity is the planned revision.</summary>
+        /// filter, order, title), built by ConfiguracionListado; the listing's entity is the planned revision.</summary>
         protected override void OnCreate(Android.OS.Bundle bundle)
         {
             base.OnCreate(bundle);
@@ -167,7 +167,7 @@ namespace aaaaaaaaaaaaaa
             int idZona = Intent.GetIntExtra("IdZona", 0), idSistema = Intent.GetIntExtra("IdObjTipoEquipamientoSistema", 0);
             oZona = idZona == 0 ? null : new Negocio.ZonaNE().GetByID(idZona.ToString());
             oTipoEquipamientoSistema = idSistema == 0 ? null : new Negocio.TipoEquipamientoNE().GetByID(idSistema.ToString());
-            yh oListado = new yh
+            ConfiguracionListado oListado = new ConfiguracionListado
             {
                 listado = this, IdTipoListado = IdTipoListado, IdSubTipoListado = IdSubTipoListado, bSeleccionMultiple = _seleccion_multiple,
                 oColumnas = Intent.GetStringArrayListExtra("Columnas"), oColumnasAlias = Intent.GetStringArrayListExtra("ColumnasAlias"),
@@ -182,8 +182,8 @@ namespace aaaaaaaaaaaaaa
 
         /// <summary>The forecast the consumptions belong to (IdMaterialPrevisionListado, a new one with Nuevo): its
         /// product (chosen for a new one), planned and remaining units; its save icon stores the planned units
-        /// (yh.GuardarPrevision), and its add icon records a consumption of the product.</summary>
-        private void MostrarPrevision(yh oListado)
+        /// (ConfiguracionListado.GuardarPrevision), and its add icon records a consumption of the product.</summary>
+        private void MostrarPrevision(ConfiguracionListado oListado)
         {
             FindViewById(Resource.Id.llPrevision).Visibility = Android.Views.ViewStates.Visible;
             bNuevaPrevision = Intent.GetBooleanExtra("Nuevo", false);

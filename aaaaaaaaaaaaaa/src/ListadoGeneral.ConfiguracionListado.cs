@@ -40,14 +40,14 @@ namespace aaaaaaaaaaaaaa
         /// the dialog opened and the product picked.</summary>
         private sealed class AltaMaterialIndividual
         {
-            public ListadoGeneral<T> fsg;
+            public ListadoGeneral<T> listado;
             public int idRevision;
             public string pIdObjProducto;
         }
 
         private sealed partial class GuardadoMaterialIndividual
         {
-            public AltaMaterialIndividual fsk;
+            public AltaMaterialIndividual oAlta;
             public EditText txt_cantidad;
 
             /// <summary>
@@ -61,7 +61,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     int valor_trazabilidad = 0;
                     int idKit = 0;
-                    if (fsk.fsg.IdObjProducto != "")
+                    if (oAlta.listado.IdObjProducto != "")
                     {
                         if (txt_cantidad.Text != "")
                         {
@@ -72,7 +72,7 @@ namespace aaaaaaaaaaaaaa
                             string componentesSinStock = "";
                             bool esKit = false;
 
-                            if (fsk.fsg.oConfig.SyncroprivoLor == 1 && TecnicoNE.TieneAlmacen())
+                            if (oAlta.listado.oConfig.SyncroprivoLor == 1 && TecnicoNE.TieneAlmacen())
                             {
                                 StockMovilNE oStockMovilNE = new StockMovilNE();
                                 string mensajeKit = "";
@@ -80,34 +80,34 @@ namespace aaaaaaaaaaaaaa
                                 // here and used later by the component stock check and the stock
                                 // movement. Any message from this call stops the save before
                                 // anything is written.
-                                oStockMovilNE.ActualizarComponentesKitPedidoVenta(fsk.fsg.IdObjProducto, fsk.fsg.oRevisionPlanificada.Codigo, 100, ref idKit, ref mensajeKit);
+                                oStockMovilNE.ActualizarComponentesKitPedidoVenta(oAlta.listado.IdObjProducto, oAlta.listado.oRevisionPlanificada.Codigo, 100, ref idKit, ref mensajeKit);
                                 if (!string.IsNullOrEmpty(mensajeKit))
                                 {
                                     Consola.MostrarMensaje(mensajeKit, "", 0, true, false, false, false);
                                     return;
                                 }
 
-                                tieneStock = oStockMovilNE.TieneStock(fsk.fsg.IdObjProducto, cantidad);
-                                if (oStockMovilNE.TieneKit(fsk.fsg.IdObjProducto))
+                                tieneStock = oStockMovilNE.TieneStock(oAlta.listado.IdObjProducto, cantidad);
+                                if (oStockMovilNE.TieneKit(oAlta.listado.IdObjProducto))
                                 {
                                     esKit = true;
-                                    tieneStockComponentes = oStockMovilNE.TieneStockComponentes(fsk.fsg.IdObjProducto, ref componentesSinStock, cantidad, idKit);
+                                    tieneStockComponentes = oStockMovilNE.TieneStockComponentes(oAlta.listado.IdObjProducto, ref componentesSinStock, cantidad, idKit);
                                 }
 
-                                valor_trazabilidad = oStockMovilNE.GetTrazabilidad(fsk.fsg.IdObjProducto);
-                                controlStock = oStockMovilNE.GetControlStock(fsk.fsg.IdObjProducto);
+                                valor_trazabilidad = oStockMovilNE.GetTrazabilidad(oAlta.listado.IdObjProducto);
+                                controlStock = oStockMovilNE.GetControlStock(oAlta.listado.IdObjProducto);
                                 // Traceability 1 or 2 needs at least one selected lot or serial
                                 // number. With none selected the item is treated as out of stock,
                                 // which sends it to the rejection branch and its toast.
                                 if (valor_trazabilidad == 1 || valor_trazabilidad == 2)
                                 {
-                                    if (fsk.fsg.lotes_seleccionados.Length == 0)
+                                    if (oAlta.listado.lotes_seleccionados.Length == 0)
                                         tieneStock = false;
                                 }
                             }
 
-                            EditText edtMarca = (EditText)fsk.fsg.dialogAgregarMaterial.FindViewById(2131231848);
-                            EditText edtModelo = (EditText)fsk.fsg.dialogAgregarMaterial.FindViewById(2131231851);
+                            EditText edtMarca = (EditText)oAlta.listado.dialogAgregarMaterial.FindViewById(2131231848);
+                            EditText edtModelo = (EditText)oAlta.listado.dialogAgregarMaterial.FindViewById(2131231851);
                             edtMarca.SetFilters(new IInputFilter[] { new InputFilterLengthFilter(100), new TextInputFilter() });
                             edtModelo.SetFilters(new IInputFilter[] { new InputFilterLengthFilter(100), new TextInputFilter() });
                             string marca = edtMarca.Text;
@@ -119,10 +119,10 @@ namespace aaaaaaaaaaaaaa
                             // branch, tieneStock and tieneStockComponentes stay true, so a non-kit
                             // always passes.
                             if (((tieneStock && !esKit) || (esKit && tieneStockComponentes) || (!controlStock && !esKit))
-                                && !((valor_trazabilidad == 1 || valor_trazabilidad == 2) && fsk.fsg.lotes_seleccionados.Length == 0))
+                                && !((valor_trazabilidad == 1 || valor_trazabilidad == 2) && oAlta.listado.lotes_seleccionados.Length == 0))
                             {
-                                if (fsk.fsg.oZona != null)
-                                    DataProvider.VerificarDataSourceRevision(fsk.fsg.oRevisionPlanificada, fsk.fsg.oZona.IdObjeto);
+                                if (oAlta.listado.oZona != null)
+                                    DataProvider.VerificarDataSourceRevision(oAlta.listado.oRevisionPlanificada, oAlta.listado.oZona.IdObjeto);
 
                                 MaterialRevisionNE oMaterialRevisionNE = new MaterialRevisionNE();
                                 MaterialRevisionGeneralNE oMaterialRevisionGeneralNE = new MaterialRevisionGeneralNE();
@@ -130,40 +130,40 @@ namespace aaaaaaaaaaaaaa
                                 // general revision. Any other value means it belongs to an
                                 // equipment revision. The same test picks the entity and filter
                                 // types below, so the casts match.
-                                if (fsk.fsg.IdRevisionEquipo == 0)
+                                if (oAlta.listado.IdRevisionEquipo == 0)
                                     oMaterialRevisionGeneralNE.GetDataTable();
                                 else
                                     oMaterialRevisionNE.GetDataTable();
 
                                 MaterialPrevisionEntidadListadoNE oMaterialPrevisionNE = new MaterialPrevisionEntidadListadoNE();
                                 IMaterial oMaterial = null;
-                                if (fsk.fsg.IdRevisionEquipo == 0)
+                                if (oAlta.listado.IdRevisionEquipo == 0)
                                     oMaterial = new MaterialRevisionGeneral();
                                 else
                                     oMaterial = new MaterialRevision();
 
-                                oMaterial.IdObjRevision = fsk.idRevision;
-                                EditText edtObservaciones = (EditText)fsk.fsg.dialogAgregarMaterial.FindViewById(2131231854);
+                                oMaterial.IdObjRevision = oAlta.idRevision;
+                                EditText edtObservaciones = (EditText)oAlta.listado.dialogAgregarMaterial.FindViewById(2131231854);
                                 oMaterial.Observaciones = edtObservaciones.Text;
-                                oMaterial.IdObjProducto = fsk.fsg.IdObjProducto;
-                                oMaterial.IdObjRevision = fsk.idRevision;
+                                oMaterial.IdObjProducto = oAlta.listado.IdObjProducto;
+                                oMaterial.IdObjRevision = oAlta.idRevision;
                                 oMaterial.Cantidad = cantidad;
                                 oMaterial.Marca = marca;
                                 oMaterial.Modelo = modelo;
                                 oMaterial.DescontadoStock = 0;
-                                oMaterial.CodigoRevision = fsk.fsg.oRevisionPlanificada.Codigo;
+                                oMaterial.CodigoRevision = oAlta.listado.oRevisionPlanificada.Codigo;
 
-                                Producto oProducto = oProductoNE.GetByCodigo(fsk.fsg.IdObjProducto.ToString());
+                                Producto oProducto = oProductoNE.GetByCodigo(oAlta.listado.IdObjProducto.ToString());
                                 if (oProducto != null)
                                     oMaterial.Descripcion = oProducto.Descripcion;
 
                                 oMaterial.IdObjTecnico = DataProvider.IdObjTecnico;
-                                if (fsk.fsg.IdEquipo != 0)
-                                    oMaterial.IdObjEquipamiento = fsk.fsg.IdEquipo;
+                                if (oAlta.listado.IdEquipo != 0)
+                                    oMaterial.IdObjEquipamiento = oAlta.listado.IdEquipo;
                                 else
                                     oMaterial.IdObjEquipamiento = 0;
 
-                                if (fsk.fsg.oConfig.SyncroprivoLor == 1)
+                                if (oAlta.listado.oConfig.SyncroprivoLor == 1)
                                 {
                                     int idAlmacen = TecnicoNE.GetIdAlmacen();
                                     if (idAlmacen != 0)
@@ -175,16 +175,16 @@ namespace aaaaaaaaaaaaaa
                                 // revision code only. Equipment materials are also matched by
                                 // equipment id.
                                 if (oMaterial.IdObjEquipamiento == 0)
-                                    idMaterialPrevision = oMaterialPrevisionNE.GetIdMaterialPrevisionEntidadCodigoRevision(fsk.fsg.oRevisionPlanificada.Codigo, fsk.fsg.IdObjProducto);
+                                    idMaterialPrevision = oMaterialPrevisionNE.GetIdMaterialPrevisionEntidadCodigoRevision(oAlta.listado.oRevisionPlanificada.Codigo, oAlta.listado.IdObjProducto);
                                 else
-                                    idMaterialPrevision = oMaterialPrevisionNE.GetIdMaterialPrevisionEntidadCodigoRevisionEquipamiento(fsk.fsg.oRevisionPlanificada.Codigo, oMaterial.IdObjEquipamiento, fsk.fsg.IdObjProducto);
+                                    idMaterialPrevision = oMaterialPrevisionNE.GetIdMaterialPrevisionEntidadCodigoRevisionEquipamiento(oAlta.listado.oRevisionPlanificada.Codigo, oMaterial.IdObjEquipamiento, oAlta.listado.IdObjProducto);
 
-                                if (fsk.fsg.IdRevisionEquipo == 0)
+                                if (oAlta.listado.IdRevisionEquipo == 0)
                                 {
                                     // The filter quotes the product code and revision code, so
                                     // both pass through EscaparValorFiltro. A code like O'Brien
                                     // becomes O''Brien and keeps the literal closed.
-                                    fsk.fsg.oAdapter.Filtros = "IdObjProducto='" + EscaparValorFiltro(fsk.fsg.IdObjProducto) + "' AND CodigoRevision='" + EscaparValorFiltro(fsk.fsg.oRevisionPlanificada.Codigo) + "'";
+                                    oAlta.listado.oAdapter.Filtros = "IdObjProducto='" + EscaparValorFiltro(oAlta.listado.IdObjProducto) + "' AND CodigoRevision='" + EscaparValorFiltro(oAlta.listado.oRevisionPlanificada.Codigo) + "'";
                                     MaterialRevisionGeneral oMaterialGeneral = (MaterialRevisionGeneral)oMaterial;
                                     // This first save is made with DescontadoStock = 0. The
                                     // material is stored before any stock is deducted.
@@ -192,7 +192,7 @@ namespace aaaaaaaaaaaaaa
                                 }
                                 else
                                 {
-                                    fsk.fsg.oAdapter.Filtros = "IdObjProducto='" + EscaparValorFiltro(fsk.fsg.IdObjProducto) + "' AND IdObjRevision = " + fsk.fsg.IdRevisionEquipo.ToString() + " AND  IdObjEquipamiento=" + fsk.fsg.IdEquipo.ToString();
+                                    oAlta.listado.oAdapter.Filtros = "IdObjProducto='" + EscaparValorFiltro(oAlta.listado.IdObjProducto) + "' AND IdObjRevision = " + oAlta.listado.IdRevisionEquipo.ToString() + " AND  IdObjEquipamiento=" + oAlta.listado.IdEquipo.ToString();
                                     MaterialRevision oMaterialRevision = (MaterialRevision)oMaterial;
                                     oMaterialRevisionNE.Guardar(ref oMaterialRevision, false, true);
                                 }
@@ -206,12 +206,12 @@ namespace aaaaaaaaaaaaaa
                                 Data.DataService.SaveDataSourceChangesRevision(ref errorGuardado, 0, false);
                                 Data.DataService.PermitirGuardar = false;
 
-                                fsk.fsg.oEquipamientoNE.EstablecerFechaInicioRealRevision(fsk.idRevision);
-                                fsk.fsg.oAdapter.ActualizarListaItems(null);
+                                oAlta.listado.oEquipamientoNE.EstablecerFechaInicioRealRevision(oAlta.idRevision);
+                                oAlta.listado.oAdapter.ActualizarListaItems(null);
 
                                 // Consumed units of the forecast grow by the entered quantity. The
                                 // local save below runs only when this returns an empty message.
-                                string mensaje_error = oMaterialPrevisionNE.ActualizarUnidadesConsumidas(fsk.fsg.IdObjProducto, fsk.fsg.oRevisionPlanificada.Codigo, cantidad);
+                                string mensaje_error = oMaterialPrevisionNE.ActualizarUnidadesConsumidas(oAlta.listado.IdObjProducto, oAlta.listado.oRevisionPlanificada.Codigo, cantidad);
                                 if (mensaje_error != "")
                                 {
                                     Consola.MostrarMensaje(mensaje_error, "", 0, true, false, false, false);
@@ -223,13 +223,13 @@ namespace aaaaaaaaaaaaaa
                                 }
 
                                 MaterialPrevisionEntidadListadoNE oPrevisionConsumosNE = new MaterialPrevisionEntidadListadoNE();
-                                if (fsk.fsg.oConfig.SyncroprivoLor == 1 && TecnicoNE.TieneAlmacen())
+                                if (oAlta.listado.oConfig.SyncroprivoLor == 1 && TecnicoNE.TieneAlmacen())
                                 {
                                     // A traceable item with no lots is rejected before the
                                     // first save, so this branch only guards against it.
-                                    if ((valor_trazabilidad == 1 || valor_trazabilidad == 2) && fsk.fsg.lotes_seleccionados.Length == 0)
+                                    if ((valor_trazabilidad == 1 || valor_trazabilidad == 2) && oAlta.listado.lotes_seleccionados.Length == 0)
                                     {
-                                        Toast.MakeText(fsk.fsg, "Debe seleccionar uno o mas lotes / números de serie para poder añadir el material", ToastLength.Short).Show();
+                                        Toast.MakeText(oAlta.listado, "Debe seleccionar uno o mas lotes / números de serie para poder añadir el material", ToastLength.Short).Show();
                                     }
                                     else if (oProducto == null)
                                     {
@@ -242,7 +242,7 @@ namespace aaaaaaaaaaaaaa
                                         // the IdObjeto assigned by the first save.
                                         oMaterial.DescontadoStock = 1;
                                         string sincroId = "";
-                                        if (fsk.fsg.IdRevisionEquipo == 0)
+                                        if (oAlta.listado.IdRevisionEquipo == 0)
                                         {
                                             MaterialRevisionGeneral oMaterialGeneralStock = (MaterialRevisionGeneral)oMaterial;
                                             oMaterialRevisionGeneralNE.Guardar(ref oMaterialGeneralStock, false, false);
@@ -263,10 +263,10 @@ namespace aaaaaaaaaaaaaa
                                         // out. For example, 3 units give -3 with 3 as the absolute
                                         // quantity, split across the selected lots and their
                                         // quantities. oProducto was checked for null above.
-                                        new MovimientosStockNE().AgregarMovimiento(oProducto.Referencia, -1d * cantidad, fsk.fsg.IdRevisionEquipo,
-                                            fsk.fsg.oRevisionPlanificada.Codigo, 100, oMaterial.IdObjeto, sincroId, cantidad,
-                                            fsk.fsg.lotes_seleccionados, fsk.fsg.cantidades_seleccionadas, false, false, idMaterialPrevision,
-                                            fsk.fsg.oRevisionPlanificada.IdObjCentro, idKit, false);
+                                        new MovimientosStockNE().AgregarMovimiento(oProducto.Referencia, -1d * cantidad, oAlta.listado.IdRevisionEquipo,
+                                            oAlta.listado.oRevisionPlanificada.Codigo, 100, oMaterial.IdObjeto, sincroId, cantidad,
+                                            oAlta.listado.lotes_seleccionados, oAlta.listado.cantidades_seleccionadas, false, false, idMaterialPrevision,
+                                            oAlta.listado.oRevisionPlanificada.IdObjCentro, idKit, false);
 
                                         // After a kit consumption, pending changes in the kit
                                         // component table are discarded so they are not saved with
@@ -278,11 +278,11 @@ namespace aaaaaaaaaaaaaa
                                     }
                                 }
 
-                                if (fsk.fsg.dialogAgregarMaterial != null)
-                                    fsk.fsg.dialogAgregarMaterial.Dismiss();
+                                if (oAlta.listado.dialogAgregarMaterial != null)
+                                    oAlta.listado.dialogAgregarMaterial.Dismiss();
 
-                                double uds_consumidas = oPrevisionConsumosNE.GetUnidadesConsumidas(fsk.fsg.IdObjProducto, fsk.fsg.oRevisionPlanificada.Codigo);
-                                TextView txtUdsRestantes = (TextView)fsk.fsg.FindViewById(2131231865);
+                                double uds_consumidas = oPrevisionConsumosNE.GetUnidadesConsumidas(oAlta.listado.IdObjProducto, oAlta.listado.oRevisionPlanificada.Codigo);
+                                TextView txtUdsRestantes = (TextView)oAlta.listado.FindViewById(2131231865);
                                 // The remaining-units field stays enabled only while nothing has
                                 // been consumed against the forecast. Exact equality with 0 is
                                 // used.
@@ -292,31 +292,31 @@ namespace aaaaaaaaaaaaaa
                             {
                                 // The lot message comes first and ends the method, so stock
                                 // messages never show for a traceable item with no lots.
-                                if ((valor_trazabilidad == 1 || valor_trazabilidad == 2) && fsk.fsg.lotes_seleccionados.Length == 0)
+                                if ((valor_trazabilidad == 1 || valor_trazabilidad == 2) && oAlta.listado.lotes_seleccionados.Length == 0)
                                 {
-                                    Toast.MakeText(fsk.fsg, "Debe seleccionar uno o mas lotes / números de serie para poder añadir el material", ToastLength.Short).Show();
+                                    Toast.MakeText(oAlta.listado, "Debe seleccionar uno o mas lotes / números de serie para poder añadir el material", ToastLength.Short).Show();
                                     return;
                                 }
 
                                 if (!tieneStockComponentes && esKit)
                                 {
-                                    Toast.MakeText(fsk.fsg, "No hay stock suficiente para uno o mas componentes del kit del material seleccionado: " + fsk.fsg.IdObjProducto + System.Environment.NewLine + "Componentes sin stock: " + componentesSinStock, ToastLength.Short).Show();
+                                    Toast.MakeText(oAlta.listado, "No hay stock suficiente para uno o mas componentes del kit del material seleccionado: " + oAlta.listado.IdObjProducto + System.Environment.NewLine + "Componentes sin stock: " + componentesSinStock, ToastLength.Short).Show();
                                 }
 
                                 if (!tieneStock && !esKit)
                                 {
-                                    Toast.MakeText(fsk.fsg, "No hay stock suficiente para el material seleccionado: " + fsk.pIdObjProducto, ToastLength.Short).Show();
+                                    Toast.MakeText(oAlta.listado, "No hay stock suficiente para el material seleccionado: " + oAlta.pIdObjProducto, ToastLength.Short).Show();
                                 }
                             }
                         }
                         else
                         {
-                            Toast.MakeText(fsk.fsg, "Introduzca la cantidad de material", ToastLength.Short).Show();
+                            Toast.MakeText(oAlta.listado, "Introduzca la cantidad de material", ToastLength.Short).Show();
                         }
                     }
                     else
                     {
-                        Toast.MakeText(fsk.fsg, "Seleccione un material", ToastLength.Short).Show();
+                        Toast.MakeText(oAlta.listado, "Seleccione un material", ToastLength.Short).Show();
                     }
                 }
                 catch (Exception exc)

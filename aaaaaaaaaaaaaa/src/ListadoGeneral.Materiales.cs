@@ -858,7 +858,7 @@ namespace aaaaaaaaaaaaaa
         {
             GuardadoMaterialIndividual oGuardado = new GuardadoMaterialIndividual
             {
-                fsk = new AltaMaterialIndividual { fsg = this, idRevision = idRevision, pIdObjProducto = IdObjProducto },
+                oAlta = new AltaMaterialIndividual { listado = this, idRevision = idRevision, pIdObjProducto = IdObjProducto },
                 txt_cantidad = (EditText)dialogAgregarMaterial.FindViewById(Resource.Id.txt_cantidad)
             };
             oGuardado.GuardarMaterial(this, EventArgs.Empty);

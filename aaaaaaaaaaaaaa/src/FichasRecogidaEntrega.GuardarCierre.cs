@@ -15,10 +15,6 @@ namespace aaaaaaaaaaaaaa
 {
 	public partial class FichasRecogidaEntrega
 	{
-	    FichasRecogidaEntrega ivi
-	    {
-	        get { return this; }
-	    }
 	    TextView etObservTecnico, etObservCliente, dtNombreApellido, dtDniCliente, txtFechaCierre;
 	    FlatUI.FlatButton btnGuardarCierre, btn_limpiar_firma, btn_limpiar_firma_cliente;
 	    Button imgGuardarObservaciones;
@@ -81,7 +77,7 @@ namespace aaaaaaaaaaaaaa
 					if (tipoTrabajo == 1)
 					{   //Recogida
 						//1)Establecer fecha de entrega prevista
-						drRecogidaEntrega.SetField("FechaEntregaPrevista", this.ivi.dFechaPrevistaEntrega);
+						drRecogidaEntrega.SetField("FechaEntregaPrevista", this.dFechaPrevistaEntrega);
 
 						//2)Si es revisión o por renovacion, creo la entrega pendiente
 						string codigorevision = "";
@@ -93,13 +89,13 @@ namespace aaaaaaaaaaaaaa
 						}
 						int idCentro = (int)drRecogidaEntrega["IdObjCentro"];
 						int idTipoEquipamiento = (int)drRecogidaEntrega["IdObjTipoEquipamiento"];
-						TipoEquipamiento tipoEquipamiento = await this.ivi.oTipoEquipamientoNE.GetByIDAsync(idTipoEquipamiento.ToString());
-						Centro oCentro = await this.ivi.oCentroNE.GetByIDAsync(idCentro.ToString());
+						TipoEquipamiento tipoEquipamiento = await this.oTipoEquipamientoNE.GetByIDAsync(idTipoEquipamiento.ToString());
+						Centro oCentro = await this.oCentroNE.GetByIDAsync(idCentro.ToString());
 						ServicioNE ServicioNE = new ServicioNE();
 						// Equipment IDs are passed as strings because the service generators take
 						// string lists.
-						var equipamientos_recogidosIDS = this.ivi.oRecogidaNE.GetEquipamientosCompletos(this.ivi.IDPrincipal).AsEnumerable().Select(eq => eq.Field<int>("IdObjeto").ToString()).ToList();
-						var equipamientos_propiosIDS = this.ivi.oRecogidaNE.GetEquipamientosPropiosCompletos(this.ivi.IDPrincipal).AsEnumerable().Select(eq => eq.Field<int>("IdObjeto").ToString()).ToList();
+						var equipamientos_recogidosIDS = this.oRecogidaNE.GetEquipamientosCompletos(this.IDPrincipal).AsEnumerable().Select(eq => eq.Field<int>("IdObjeto").ToString()).ToList();
+						var equipamientos_propiosIDS = this.oRecogidaNE.GetEquipamientosPropiosCompletos(this.IDPrincipal).AsEnumerable().Select(eq => eq.Field<int>("IdObjeto").ToString()).ToList();
 
 
 						// A review code makes the next pending review; without one, a free service
@@ -118,27 +114,27 @@ namespace aaaaaaaaaaaaaa
 					if (tipoTrabajo == 1)
 					{
 						//4)Se establece la fecha de fin
-						ivi.oRecogidaNE.EstablecerFechaFinReal(drRecogidaEntrega.Field<int>("IdObjeto"));
+						oRecogidaNE.EstablecerFechaFinReal(drRecogidaEntrega.Field<int>("IdObjeto"));
 
 						//5)Se registra las nuevas localizaciones de los equipos
 						//Si es recogida se registran las localizaciones de los equipos propios que han instalado en el cliente
-						this.ivi.RegistrarTrackingEquipos(drRecogidaEntrega.Field<int>("IdObjCentro"),
+						this.RegistrarTrackingEquipos(drRecogidaEntrega.Field<int>("IdObjCentro"),
 						drRecogidaEntrega.Field<int>("IdObjAlmacen"),
 						drRecogidaEntrega.Field<int>("IdObjTipoEquipamiento"),
-						this.ivi.oRecogidaNE.GetEquipamientosCompletos(this.ivi.IDPrincipal),
-						this.ivi.oRecogidaNE.GetEquipamientosPropiosCompletos(this.ivi.IDPrincipal));
+						this.oRecogidaNE.GetEquipamientosCompletos(this.IDPrincipal),
+						this.oRecogidaNE.GetEquipamientosPropiosCompletos(this.IDPrincipal));
 					}
 					else
 					{
 						//4)Se establece la fecha de fin
-						ivi.oEntregaNE.EstablecerFechaFinReal(drRecogidaEntrega.Field<int>("IdObjeto"));
+						oEntregaNE.EstablecerFechaFinReal(drRecogidaEntrega.Field<int>("IdObjeto"));
 
 						//5)Se registra las nuevas localizaciones de los equipos
-						this.ivi.RegistrarTrackingEquipos(drRecogidaEntrega.Field<int>("IdObjCentro"),
+						this.RegistrarTrackingEquipos(drRecogidaEntrega.Field<int>("IdObjCentro"),
 						drRecogidaEntrega.Field<int>("IdObjAlmacen"),
 						drRecogidaEntrega.Field<int>("IdObjTipoEquipamiento"),
-						this.ivi.oEntregaNE.GetEquipamientosCompletos(this.ivi.IDPrincipal),
-						this.ivi.oEntregaNE.GetEquipamientosPropiosCompletos(this.ivi.IDPrincipal));
+						this.oEntregaNE.GetEquipamientosCompletos(this.IDPrincipal),
+						this.oEntregaNE.GetEquipamientosPropiosCompletos(this.IDPrincipal));
 
 					}
 
@@ -160,19 +156,19 @@ namespace aaaaaaaaaaaaaa
 						// intEstadoGuardado as it was.
 						if (valor == 100)
 						{
-							this.ivi.oActivity.intEstadoGuardado = 1;
+							this.oActivity.intEstadoGuardado = 1;
 						}
 					}
 
 					//Actualizamos el estado de recogidares
-					oEstadoRecogidaEntrega = this.ivi.oEstadoRecogidaEntregaNE.GetByID("3");
+					oEstadoRecogidaEntrega = this.oEstadoRecogidaEntregaNE.GetByID("3");
 				}
 				catch (Exception ex)
 				{
 					// A non-empty message is how _a tells failure from success.
 					mensaje_guardar = ex.Message;
 				}
-			}).ContinueWith(t => ivi.oActivity.RunOnUiThread(_a));
+			}).ContinueWith(t => oActivity.RunOnUiThread(_a));
 
 			// Runs after both success and failure.
 			void _a()
@@ -192,7 +188,7 @@ namespace aaaaaaaaaaaaaa
 					try
 					{
 						UIHelper.FinalizarProgressBar();
-						Toast.MakeText(ivi.oActivity, mensaje_guardar, ToastLength.Short).Show();
+						Toast.MakeText(oActivity, mensaje_guardar, ToastLength.Short).Show();
 					}
 					catch (Exception e) { }
 				}
@@ -203,9 +199,9 @@ namespace aaaaaaaaaaaaaa
 						UIHelper.FinalizarProgressBar();
 
 						if (tipoTrabajo == 1)
-							Toast.MakeText(ivi.oActivity, "El cierre de la recogida se ha guardado correctamente", ToastLength.Short).Show();
+							Toast.MakeText(oActivity, "El cierre de la recogida se ha guardado correctamente", ToastLength.Short).Show();
 						else
-							Toast.MakeText(ivi.oActivity, "El cierre de la entrega se ha guardado correctamente", ToastLength.Short).Show();
+							Toast.MakeText(oActivity, "El cierre de la entrega se ha guardado correctamente", ToastLength.Short).Show();
 
 						//Dejamos la firma deshabilitada
 						mSignature.EnabledPad = false;
@@ -220,13 +216,13 @@ namespace aaaaaaaaaaaaaa
 						btn_limpiar_firma_cliente.Enabled = false;
 						btn_limpiar_firma.Enabled = false;
 
-						ControlActividad.RegistrarParadaAutomatico(ivi.oActivity);
+						ControlActividad.RegistrarParadaAutomatico(oActivity);
 					}
 					catch (Exception e) { }
 				}
 
 				// The rotation lock is always released, even after an error.
-				Global.QuitarFijacionRotacion(ivi.oActivity);
+				Global.QuitarFijacionRotacion(oActivity);
 			}
 		}
 

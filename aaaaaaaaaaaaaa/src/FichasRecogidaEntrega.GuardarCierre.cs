@@ -32,7 +32,7 @@ namespace aaaaaaaaaaaaaa
 
 			string mensaje_guardar = "";
 
-			// The job is not awaited; the continuation runs whether it succeeds or fails, and _a
+			// The job is not awaited; the continuation runs whether it succeeds or fails, and FinGuardarCierre
 			// is posted back to the UI thread to touch views.
 			Task.Run(async () =>
 			{
@@ -165,13 +165,13 @@ namespace aaaaaaaaaaaaaa
 				}
 				catch (Exception ex)
 				{
-					// A non-empty message is how _a tells failure from success.
+					// A non-empty message is how FinGuardarCierre tells failure from success.
 					mensaje_guardar = ex.Message;
 				}
-			}).ContinueWith(t => oActivity.RunOnUiThread(_a));
+			}).ContinueWith(t => oActivity.RunOnUiThread(FinGuardarCierre));
 
 			// Runs after both success and failure.
-			void _a()
+			void FinGuardarCierre()
 			{
 				if (imgGuardarObservaciones != null)
 				{

@@ -174,19 +174,19 @@ namespace aaaaaaaaaaaaaa
                             Negocio.StockMovilNE oStockMovilNE = new Negocio.StockMovilNE();
 
                             // Recomputes Stock for every van stock row once the sync is done.
-                            // Example: a lot quantity of 10, Snji of 3 and Sumaji of 4 give 10 - 3
-                            // - 4 = 3. With Sumaji of 9 the result would be -2, so 0 is stored
+                            // Example: a lot quantity of 10, 3 in documents and 4 assigned give
+                            // 10 - 3 - 4 = 3. With 9 assigned the result would be -2, so 0 is stored
                             // instead.
                             foreach (DataRow oRow in oStockMovilNE.GetDataTable().Rows)
                             {
                                 StockMovilLotes oStockMovilLotes = oStockMovilLotesNE.GetStockMovilLotesPorIdStockMovil((int)oRow["IdObjeto"]);
 
-                                float Snji = oStockMovilLotesNE.ObtenerSumatorioLoteNsDocumentoMaterial((int)oRow["IdObjeto"], 0);
+                                float dCantidadEnDocumentos = oStockMovilLotesNE.ObtenerSumatorioLoteNsDocumentoMaterial((int)oRow["IdObjeto"], 0);
                                 // A row with no lot record starts from 0, so after the clamp below
                                 // its Stock is always 0, whatever is assigned to it.
-                                float dNuevo = (oStockMovilLotes != null) ? oStockMovilLotes.CantidadStockLote - Snji : 0;
-                                float Sumaji = oStockMovilNE.ObtenerSumatorioStockMovilAsignado((int)oRow["IdObjeto"]);
-                                float dCalculado = (dNuevo - Sumaji < 0) ? 0 : dNuevo - Sumaji;
+                                float dNuevo = (oStockMovilLotes != null) ? oStockMovilLotes.CantidadStockLote - dCantidadEnDocumentos : 0;
+                                float dCantidadAsignada = oStockMovilNE.ObtenerSumatorioStockMovilAsignado((int)oRow["IdObjeto"]);
+                                float dCalculado = (dNuevo - dCantidadAsignada < 0) ? 0 : dNuevo - dCantidadAsignada;
 
                                 oRow.BeginEdit();
                                 oRow["Stock"] = dCalculado;

@@ -243,12 +243,12 @@ namespace aaaaaaaaaaaaaa
 						aux_c = aux_c + "," + centro.IdObjeto.ToString();
 				}
 
-				foreach(Area foo2 in oListAreas)
+				foreach(Area area in oListAreas)
 				{
 					if(aux_a == "")
-						aux_a = foo2.IdObjeto.ToString();
+						aux_a = area.IdObjeto.ToString();
 					else
-						aux_a = aux_a + "," + foo2.IdObjeto.ToString();
+						aux_a = aux_a + "," + area.IdObjeto.ToString();
 				}
 
 				// An empty list leaves its tag as "". The search button then receives no id clause

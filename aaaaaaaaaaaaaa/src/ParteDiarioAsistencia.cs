@@ -1193,7 +1193,7 @@ namespace aaaaaaaaaaaaaa
                                 {
                                     SetFieldValueEventArgs part = e as SetFieldValueEventArgs;
                                     int id = (int)part.Parameter;
-                                    string ssss = part.Field;
+                                    string strCampo = part.Field;
 
                                 }
                                 catch (Exception ex)
@@ -1719,7 +1719,7 @@ namespace aaaaaaaaaaaaaa
                                 {
                                     SetFieldValueEventArgs part = e as SetFieldValueEventArgs;
                                     int id = (int)part.Parameter;
-                                    string ssss = part.Field;
+                                    string strCampo = part.Field;
 
                                 }
                                 catch (Exception ex)

@@ -516,28 +516,28 @@ namespace aaaaaaaaaaaaaa
                         var hijoScroll = (ScrollView)padre.GetChildAt(h);
                         var hijoScrollView = (ScrollView)hijo.GetChildAt(h);
 
-                        for (int i = 0; i < ((ScrollView)hijoScroll).ChildCount; ++i)
+                        for (int i = 0; i < hijoScroll.ChildCount; ++i)
                         {
                             var hijo2 = (LinearLayout)hijoScroll.GetChildAt(i);
                             var hijo2View = (LinearLayout)hijoScrollView.GetChildAt(i);
 
-                            for (int j = 0; j < ((LinearLayout)hijo2).ChildCount; ++j)
+                            for (int j = 0; j < hijo2.ChildCount; ++j)
                             {
                                 var hijo3 = (LinearLayout)hijo2.GetChildAt(j);
                                 var hijo3View = (LinearLayout)hijo2View.GetChildAt(j);
 
-                                for (int k = 0; k < ((LinearLayout)hijo3).ChildCount; ++k)
+                                for (int k = 0; k < hijo3.ChildCount; ++k)
                                 {
                                     //PARA EL EDIT TEXT CODIGO
-                                    if (((View)hijo3.GetChildAt(k)).GetType().ToString() == "Android.Widget.EditText")
+                                    if (hijo3.GetChildAt(k).GetType().ToString() == "Android.Widget.EditText")
                                     {
                                         EditText editText = ((EditText)hijo3.GetChildAt(k));
 
-                                        ((EditText)(TextView)hijo3View.GetChildAt(k)).SetText(editText.Text, TextView.BufferType.Normal);
+                                        ((EditText)hijo3View.GetChildAt(k)).SetText(editText.Text, TextView.BufferType.Normal);
 
                                     }
                                     //PARA LOS SPINNERS
-                                    if (((View)hijo3.GetChildAt(k)).GetType().ToString() == "Android.Widget.Spinner")
+                                    if (hijo3.GetChildAt(k).GetType().ToString() == "Android.Widget.Spinner")
                                     {
                                         Spinner editText = ((Spinner)hijo3.GetChildAt(k));
                                         Spinner editTextView = (Spinner)hijo3View.GetChildAt(k);
@@ -556,24 +556,24 @@ namespace aaaaaaaaaaaaaa
 
                                     }
 
-                                    if (((View)hijo3.GetChildAt(k)).GetType().ToString() == "Android.Widget.LinearLayout")
+                                    if (hijo3.GetChildAt(k).GetType().ToString() == "Android.Widget.LinearLayout")
                                     {
 
                                         var linearLayout = ((LinearLayout)hijo3.GetChildAt(k));
                                         var linearLayoutView = (LinearLayout)hijo3View.GetChildAt(k);
 
-                                        for (int l = 0; l < ((LinearLayout)linearLayout).ChildCount; ++l)
+                                        for (int l = 0; l < linearLayout.ChildCount; ++l)
                                         {
                                             //PARA EL EDIT TEXT CODIGO
-                                            if (((View)linearLayout.GetChildAt(l)).GetType().ToString() == "Android.Widget.EditText")
+                                            if (linearLayout.GetChildAt(l).GetType().ToString() == "Android.Widget.EditText")
                                             {
                                                 EditText editText = ((EditText)linearLayout.GetChildAt(l));
 
-                                                ((EditText)(TextView)linearLayoutView.GetChildAt(l)).SetText(editText.Text, TextView.BufferType.Normal);
+                                                ((EditText)linearLayoutView.GetChildAt(l)).SetText(editText.Text, TextView.BufferType.Normal);
 
                                             }
                                             //PARA LOS SPINNERS
-                                            if (((View)linearLayout.GetChildAt(l)).GetType().ToString() == "Android.Widget.Spinner")
+                                            if (linearLayout.GetChildAt(l).GetType().ToString() == "Android.Widget.Spinner")
                                             {
                                                 Spinner editText = ((Spinner)linearLayout.GetChildAt(l));
                                                 Spinner editTextView = (Spinner)linearLayoutView.GetChildAt(l);

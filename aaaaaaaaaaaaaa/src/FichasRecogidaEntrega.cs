@@ -925,11 +925,11 @@ namespace aaaaaaaaaaaaaa
                         {
                             // Each item is inserted at its running index, so it ends up at the end
                             // of the list and the spinner order matches pListaValores.
-                            listAdapter.Insert(((string)item.Alias).ToString(), itemp);
+                            listAdapter.Insert(item.Alias.ToString(), itemp);
                         }
                         else
                         {
-                            listAdapter.Insert(((string)item.NombreAtributo).ToString(), itemp);
+                            listAdapter.Insert(item.NombreAtributo.ToString(), itemp);
                         }
 
                         if (item.DefectoBusqueda == 1)

@@ -696,7 +696,7 @@ namespace aaaaaaaaaaaaaa
             }
             catch (Exception ex)
             {
-                Consola.MostrarError(ex.Message, ((string)ex.TargetSite.Name).ToString(), psOrigen: "ButtonEliminarMaterialRevisionConfirmacion_Click");
+                Consola.MostrarError(ex.Message, ex.TargetSite.Name.ToString(), psOrigen: "ButtonEliminarMaterialRevisionConfirmacion_Click");
             }
         }
 

@@ -1080,7 +1080,7 @@ namespace aaaaaaaaaaaaaa
                                 {
                                     SetFieldValueEventArgs ev = (SetFieldValueEventArgs)e;
                                     int intIndex = (int)ev.Parameter;
-                                    string sField = (string)ev.Field;
+                                    string sField = ev.Field;
                                 }
                                 catch (Exception ex)
                                 {
@@ -1290,7 +1290,7 @@ namespace aaaaaaaaaaaaaa
                                 {
                                     SetFieldValueEventArgs ev = (SetFieldValueEventArgs)e;
                                     int intIndex = (int)ev.Parameter;
-                                    string sField = (string)ev.Field;
+                                    string sField = ev.Field;
                                 }
                                 catch (Exception ex)
                                 {
@@ -1813,7 +1813,7 @@ namespace aaaaaaaaaaaaaa
                             {
                                 SetFieldValueEventArgs ev = (SetFieldValueEventArgs)e;
                                 int intIndex = (int)ev.Parameter;
-                                string sField = (string)ev.Field;
+                                string sField = ev.Field;
                             }
                             catch (Exception ex)
                             {
@@ -1962,7 +1962,7 @@ namespace aaaaaaaaaaaaaa
                 if (this.intIdGrupoTecnicoTrabajo != 0)
                 {
                         int[] idsTecnicosGrupo = new TecnicoGrupoTecnicoNE().GetDataTable().AsEnumerable().Where(t => t.Field<int>("IdObjGrupoTecnico").Equals(this.intIdGrupoTecnicoTrabajo))
-                            .Select(t => (int)t.Field<int>("IdObjTecnico")).ToArray();
+                            .Select(t => t.Field<int>("IdObjTecnico")).ToArray();
                     oListTecnico = oListTecnico.AsEnumerable().Where(te => idsTecnicosGrupo.Contains(te.IdObjeto)).ToList();
                 }
             }

@@ -453,7 +453,7 @@ namespace aaaaaaaaaaaaaa
                 configureActionBar(strTitulo);
 
                 strTitulo = "Cuadro de tiempos imputados y productividad";
-                TextView txtnombredoc = (TextView)this.FindViewById<TextView>(Resource.Id.txtTituloExpediente);
+                TextView txtnombredoc = this.FindViewById<TextView>(Resource.Id.txtTituloExpediente);
                 if (txtnombredoc != null)
                 {
                     txtnombredoc.Text = strTitulo;
@@ -526,8 +526,8 @@ namespace aaaaaaaaaaaaaa
                                 {
                                     try
                                     {
-                                        var vw = (View)sender as View;
-                                        int iCodigo = Convert.ToInt32(((ListadoEventArgs)(object)e).Parameter);
+                                        var vw = (View)sender;
+                                        int iCodigo = Convert.ToInt32(((ListadoEventArgs)e).Parameter);
                                         this.RegisterForContextMenu(vw);
                                         this.OpenContextMenu(vw);
 

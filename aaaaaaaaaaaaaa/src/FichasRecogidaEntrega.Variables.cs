@@ -1178,11 +1178,11 @@ namespace aaaaaaaaaaaaaa
 
                         if (tipoTrabajo == (int)HTrabajoRecogenEntregan.Recogida)
                         {
-                            completado = oRecogidaNE.GetCompletado((int)IDPrincipal, (int)oEquipo.Field<int>("IdObjeto"));
+                            completado = oRecogidaNE.GetCompletado(IDPrincipal, oEquipo.Field<int>("IdObjeto"));
                         }
                         else
                         {
-                            completado = oEntregaNE.GetCompletado((int)IDPrincipal, (int)oEquipo.Field<int>("IdObjeto"));
+                            completado = oEntregaNE.GetCompletado(IDPrincipal, oEquipo.Field<int>("IdObjeto"));
                         }
 
                         // Only devices marked completed (1) on this job are tracked. Any other
@@ -1224,11 +1224,11 @@ namespace aaaaaaaaaaaaaa
 
                     if (tipoTrabajo == (int)HTrabajoRecogenEntregan.Recogida)
                     {
-                        completado = oRecogidaNE.GetCompletadoPropio((int)IDPrincipal, (int)oEquipo.Field<int>("IdObjeto"));
+                        completado = oRecogidaNE.GetCompletadoPropio(IDPrincipal, oEquipo.Field<int>("IdObjeto"));
                     }
                     else
                     {
-                        completado = oEntregaNE.GetCompletadoPropio((int)IDPrincipal, (int)oEquipo.Field<int>("IdObjeto"));
+                        completado = oEntregaNE.GetCompletadoPropio(IDPrincipal, oEquipo.Field<int>("IdObjeto"));
                     }
                     if (completado == 1)
                     {

@@ -498,7 +498,7 @@ namespace aaaaaaaaaaaaaa
                                 oAdapter.FontSizeCabecera = 12;
                                 oAdapter.FontSize = 10;
                                 oAdapter.MaxLines = 4;
-                                oAdapter.FondoCabecera = (int)Resource.Drawable.borde_en_form;
+                                oAdapter.FondoCabecera = Resource.Drawable.borde_en_form;
                                 View view = this.Window.DecorView;
                                 oAdapter.CreateFixedHeader(oColumnas.Count, view, Resource.Id.LlayoutFilter);
                                 this.lstGeneral.Adapter = adapter;

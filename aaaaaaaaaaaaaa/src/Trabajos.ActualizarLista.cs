@@ -763,7 +763,7 @@ namespace aaaaaaaaaaaaaa
 
                         // The dialog is 90% of the screen width (45/50). For example, a 1080 px
                         // screen gives 972 px.
-                        int available = (int)m_oHeaderTrabajosListView.DialogoPrivolor.Window.WindowManager.DefaultDisplay.Width * 45 / 50;
+                        int available = m_oHeaderTrabajosListView.DialogoPrivolor.Window.WindowManager.DefaultDisplay.Width * 45 / 50;
                         m_oHeaderTrabajosListView.DialogoPrivolor.Window.SetLayout(available, ViewGroup.LayoutParams.WrapContent);
                         TextView pregunta = m_oHeaderTrabajosListView.DialogoPrivolor.Window.FindViewById<TextView>(Resource.Id.titulo_dialogo_privolor);
                         string txt = "";

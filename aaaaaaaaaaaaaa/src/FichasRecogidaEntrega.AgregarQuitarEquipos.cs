@@ -103,7 +103,7 @@ namespace aaaaaaaaaaaaaa
 								};
 							}
 
-							((TextView)txtLectura).Text = "";
+							txtLectura.Text = "";
 
 							//para no cargar dos veces el evento del atag no sea nulo no se carga pq sino se duplica el evento
 							if(txtLectura.Tag == null)
@@ -174,7 +174,7 @@ namespace aaaaaaaaaaaaaa
 														if(oActivity.AgregarEquipoLector(lines[0], pListaAtributosPorDefecto))
 														{
 															barcode = "";
-															((TextView)txtLectura).Text = "";
+															txtLectura.Text = "";
 
 															Toast.MakeText(this.oActivity, "Se agrego el equipo", ToastLength.Short).Show();
 															// Dismissing and showing the dialog again keeps it
@@ -188,14 +188,14 @@ namespace aaaaaaaaaaaaaa
 												{
 													Toast.MakeText(this.oActivity, "Introduzca o lea con el dispositivo el valor de la etiqueta del equipo", ToastLength.Long).Show();
 													barcode = "";
-													((TextView)txtLectura).Text = "";
+													txtLectura.Text = "";
 												}
 											}
 											else
 											{
 												Toast.MakeText(this.oActivity, "No se ha definido un campo de busqueda por defecto para el sistema", ToastLength.Long).Show();
 												barcode = "";
-												((TextView)txtLectura).Text = "";
+												txtLectura.Text = "";
 											}
 
 											e.Handled = true;

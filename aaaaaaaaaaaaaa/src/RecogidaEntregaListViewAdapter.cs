@@ -535,9 +535,7 @@ namespace aaaaaaaaaaaaaa
 				// catch below; GetView then skips binding.
 				if (this._listRecogidaEntrega.Count > 0)
 				{
-					DataRow dr = this._listRecogidaEntrega[position];
-
-					return dr;
+					return this._listRecogidaEntrega[position];
 				}
 				else
 				{

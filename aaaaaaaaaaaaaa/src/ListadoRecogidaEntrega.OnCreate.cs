@@ -491,7 +491,7 @@ namespace aaaaaaaaaaaaaa
 												RunOnUiThread(new Action(delegate ()
 												{
 													Consola.MostrarMensaje("No existen datos para los filtros seleccionados. Por favor seleccione otros filtros." +
-														"Para que la aplicación procese her peticiones solicitudes debe de cerrar esta ventana.", "Atención!!!", 3000, true);
+														"Para que la aplicación procese her peticiones solicitudes debe de cerrar esta ventana.", "Atención!!!", ConsoleMensajeDuration.Medium, true);
 												}));
 											}
 											else
@@ -543,7 +543,7 @@ namespace aaaaaaaaaaaaaa
 													RunOnUiThread(new Action(delegate ()
 													{
 														Consola.MostrarMensaje("No existen datos para los filtros seleccionados. Por favor seleccione otros filtros." +
-														"Para que la aplicación procese her peticiones solicitudes debe de cerrar esta ventana.", "Atención!!!", 3000, true);
+														"Para que la aplicación procese her peticiones solicitudes debe de cerrar esta ventana.", "Atención!!!", ConsoleMensajeDuration.Medium, true);
 													}));
 												}
 												else
@@ -601,7 +601,7 @@ namespace aaaaaaaaaaaaaa
 												RunOnUiThread(new Action(delegate ()
 												{
 													Consola.MostrarMensaje("No existen datos para los filtros seleccionados. Por favor seleccione otros filtros." +
-														"Para que la aplicación procese her peticiones solicitudes debe de cerrar esta ventana.", "Atención!!!", 3000, true);
+														"Para que la aplicación procese her peticiones solicitudes debe de cerrar esta ventana.", "Atención!!!", ConsoleMensajeDuration.Medium, true);
 												}));
 											}
 											else
@@ -653,7 +653,7 @@ namespace aaaaaaaaaaaaaa
 													RunOnUiThread(new Action(delegate ()
 													{
 														Consola.MostrarMensaje("No existen datos para los filtros seleccionados. Por favor seleccione otros filtros." +
-														"Para que la aplicación procese her peticiones solicitudes debe de cerrar esta ventana.", "Atención!!!", 3000, true);
+														"Para que la aplicación procese her peticiones solicitudes debe de cerrar esta ventana.", "Atención!!!", ConsoleMensajeDuration.Medium, true);
 													}));
 												}
 												else

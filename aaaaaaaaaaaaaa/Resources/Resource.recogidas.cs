@@ -7,7 +7,7 @@ namespace aaaaaaaaaaaaaa
         public partial class Id
         {
             public const int imgAñadirIcono = 2131364992;
-            /// <summary>The planned date's pickers of SeleccionFechaPrevista (FindViewById(2131230963) and (2131230964)).</summary>
+            /// <summary>The planned date's pickers of SeleccionFechaPrevista.</summary>
             public const int datepickerFechaPrevista = 2131230963;
             public const int timepickerFechaPrevista = 2131230964;
         }

@@ -29,8 +29,8 @@ namespace aaaaaaaaaaaaaa
 
             internal void Aceptar(object a, EventArgs b)
             {
-                DatePicker edValorFecha = (DatePicker)dialog.FindViewById(2131230963);
-                edValorHora = (TimePicker)dialog.FindViewById(2131230964);
+                DatePicker edValorFecha = (DatePicker)dialog.FindViewById(Resource.Id.datepickerFechaPrevista);
+                edValorHora = (TimePicker)dialog.FindViewById(Resource.Id.timepickerFechaPrevista);
                 // Dates before the year 2000 are rejected with a message, and the dialog stays
                 // open so the user can pick again.
                 if (edValorFecha.DateTime.Year >= 2000)
@@ -75,8 +75,8 @@ namespace aaaaaaaaaaaaaa
 
             internal void Aceptar(object a, EventArgs b)
             {
-                DatePicker edValorFecha = (DatePicker)dialog.FindViewById(2131230963);
-                edValorHora = (TimePicker)dialog.FindViewById(2131230964);
+                DatePicker edValorFecha = (DatePicker)dialog.FindViewById(Resource.Id.datepickerFechaPrevista);
+                edValorHora = (TimePicker)dialog.FindViewById(Resource.Id.timepickerFechaPrevista);
                 if (edValorFecha.DateTime.Year >= 2000)
                 {
                     string fecha = Entidades.DateTimeExtensions.ToShortDateString2(edValorFecha.DateTime);
@@ -114,8 +114,8 @@ namespace aaaaaaaaaaaaaa
 
             internal void Aceptar(object a, EventArgs b)
             {
-                DatePicker edValorFecha = (DatePicker)dialog.FindViewById(2131230963);
-                edValorHora = (TimePicker)dialog.FindViewById(2131230964);
+                DatePicker edValorFecha = (DatePicker)dialog.FindViewById(Resource.Id.datepickerFechaPrevista);
+                edValorHora = (TimePicker)dialog.FindViewById(Resource.Id.timepickerFechaPrevista);
                 if (edValorFecha.DateTime.Year >= 2000)
                 {
                     string fecha = Entidades.DateTimeExtensions.ToShortDateString2(edValorFecha.DateTime);
@@ -252,7 +252,7 @@ namespace aaaaaaaaaaaaaa
                         if (FichasRecogidaEntrega.oCentro != null)
                         {
                             FichasRecogidaEntrega.oListTipoEquipamiento = await oFicha.oTipoEquipamientoNE.GetTiposEquiposCentroZonaAsync(FichasRecogidaEntrega.oCentro.IdObjeto, 0, false);
-                            Spinner oSpinner = (Spinner)FichasRecogidaEntrega.oView.FindViewById(2131231886);
+                            Spinner oSpinner = (Spinner)FichasRecogidaEntrega.oView.FindViewById(Resource.Id.cmbTipoEquipamiento);
                             oFicha.CargarComboLista<TipoEquipamiento>("Tipo de Equipamiento", oSpinner, FichasRecogidaEntrega.oListTipoEquipamiento, "Descripcion", false);
                         }
 
@@ -601,7 +601,7 @@ namespace aaaaaaaaaaaaaa
                 FichasRecogidaEntrega oFicha = oLista.oFicha;
                 try
                 {
-                    oFicha.lstEquipos = (ListView)FichasRecogidaEntrega.oView.FindViewById(2131231386);
+                    oFicha.lstEquipos = (ListView)FichasRecogidaEntrega.oView.FindViewById(Resource.Id.lstListado);
                     oFicha.lstEquipos.ViewTreeObserver.GlobalLayout += new EventHandler(Global.OnGlobalLayoutWithPosition);
                     oFicha.oEquiposAdapter.Editable = oFicha.bEditable;
                     // Item recycling is off, because each row's check state comes from
@@ -623,7 +623,7 @@ namespace aaaaaaaaaaaaaa
                     {
                         // A failure to build the fixed header is ignored, so the list is still
                         // shown without it.
-                        oFicha.oEquiposAdapter.CreateFixedHeader(oColumnas.Count, FichasRecogidaEntrega.oView, 2131231463);
+                        oFicha.oEquiposAdapter.CreateFixedHeader(oColumnas.Count, FichasRecogidaEntrega.oView, Resource.Id.llCabeceraListado);
                     }
                     catch (Exception)
                     {

@@ -282,7 +282,7 @@ namespace aaaaaaaaaaaaaa
                                     oAlta.listado.dialogAgregarMaterial.Dismiss();
 
                                 double uds_consumidas = oPrevisionConsumosNE.GetUnidadesConsumidas(oAlta.listado.IdObjProducto, oAlta.listado.oRevisionPlanificada.Codigo);
-                                TextView txtUdsRestantes = (TextView)oAlta.listado.FindViewById(2131231865);
+                                TextView txtUdsRestantes = (TextView)oAlta.listado.FindViewById(Resource.Id.txtCantidadPrevista);
                                 // The remaining-units field stays enabled only while nothing has
                                 // been consumed against the forecast. Exact equality with 0 is
                                 // used.
@@ -389,7 +389,7 @@ namespace aaaaaaaaaaaaaa
                             activity.PutExtra("Orden", "IdObjeto Desc");
                             activity.PutExtra("Titulo", "Previsiones y consumos de Materiales");
                             activity.PutExtra("SeleccionMultiple", false);
-                            activity.PutExtra("Layout", 2131427466);
+                            activity.PutExtra("Layout", Resource.Layout.ListadoGeneral);
                             activity.PutExtra("IdMaterialPrevisionListado", oMaterialPrevisionEntidadListado.IdObjeto);
                             activity.PutExtra("Nuevo", true);
 
@@ -451,7 +451,7 @@ namespace aaaaaaaaaaaaaa
 
                     MaterialPrevisionEntidadListadoNE oMaterialPrevisionNE = new MaterialPrevisionEntidadListadoNE();
 
-                    TextView txt_cantidad_prevista = (TextView)listado.FindViewById(2131231865);
+                    TextView txt_cantidad_prevista = (TextView)listado.FindViewById(Resource.Id.txtCantidadPrevista);
                     if (txt_cantidad_prevista != null)
                     {
                         if (listado.IdObjProductoPrevision != "")
@@ -497,10 +497,10 @@ namespace aaaaaaaaaaaaaa
 
                                 if (mensaje_error == "")
                                 {
-                                    ((TextView)listado.FindViewById(2131231904)).Text = String.Format("{0:0.00}", uds_restantes);
+                                    ((TextView)listado.FindViewById(Resource.Id.txtUnidadesRestantes)).Text = String.Format("{0:0.00}", uds_restantes);
                                     txt_cantidad_prevista.Text = String.Format("{0:0.00}", uds_totales);
 
-                                    ((Spinner)listado.FindViewById(2131230903)).Enabled = false;
+                                    ((Spinner)listado.FindViewById(Resource.Id.spProductoPrevision)).Enabled = false;
                                     ImageView imgListBuscarActivo = (ImageView)listado.FindViewById(2131231083);
                                     if (imgListBuscarActivo != null)
                                         imgListBuscarActivo.Visibility = ViewStates.Gone;
@@ -557,13 +557,13 @@ namespace aaaaaaaaaaaaaa
             {
                 try
                 {
-                    listado.lstGeneral = (ListView)listado.FindViewById(2131231386);
+                    listado.lstGeneral = (ListView)listado.FindViewById(Resource.Id.lstListado);
                     listado.lstGeneral.ViewTreeObserver.GlobalLayout += Global.OnGlobalLayoutWithPosition;
                     listado.oAdapter = listado.adapter;
                     View decorView = listado.Window.DecorView;
                     listado.oAdapter.SeleccionMultiple = bSeleccionMultiple;
                     listado.oAdapter.TextoCheck = "Com.";
-                    listado.oAdapter.CreateFixedHeader(oColumnas.Count, decorView, 2131231463);
+                    listado.oAdapter.CreateFixedHeader(oColumnas.Count, decorView, Resource.Id.llCabeceraListado);
                     listado.lstGeneral.Adapter = listado.adapter;
                     listado.lstGeneral.ItemClick += listado.listView_ItemClick;
                     listado.oAdapter.NotifyDataSetChanged();
@@ -690,7 +690,7 @@ namespace aaaaaaaaaaaaaa
                             activity.PutExtra("Titulo", "Previsiones y consumos de Materiales");
                         }
                         activity.PutExtra("SeleccionMultiple", false);
-                        activity.PutExtra("Layout", 2131427466);
+                        activity.PutExtra("Layout", Resource.Layout.ListadoGeneral);
                         activity.PutExtra("IdMaterialPrevisionListado", oMaterialPrevisionEntidadListado.IdObjeto);
                         activity.PutExtra("Nuevo", false);
 

@@ -80,10 +80,10 @@ namespace aaaaaaaaaaaaaa
                     Dialog dialogConfirmacionDejarEquipoSustitucion = new TelratorDialog(this, 1);
                     dialogConfirmacionDejarEquipoSustitucion.SetTitle("Telrator");
                     dialogConfirmacionDejarEquipoSustitucion.SetCancelable(true);
-                    dialogConfirmacionDejarEquipoSustitucion.SetContentView(2131427517);
-                    ((TextView)dialogConfirmacionDejarEquipoSustitucion.FindViewById(2131231318)).Text = "¿Desea dejar un equipo de sustitución?";
+                    dialogConfirmacionDejarEquipoSustitucion.SetContentView(Resource.Layout.dialogo_confirmacion_si_no);
+                    ((TextView)dialogConfirmacionDejarEquipoSustitucion.FindViewById(Resource.Id.txtConfirmacionPregunta)).Text = "¿Desea dejar un equipo de sustitución?";
 
-                    ((Button)dialogConfirmacionDejarEquipoSustitucion.FindViewById(2131230844)).Click += (object c, EventArgs d) =>
+                    ((Button)dialogConfirmacionDejarEquipoSustitucion.FindViewById(Resource.Id.btnConfirmacionSi)).Click += (object c, EventArgs d) =>
                     {
                         try
                         {
@@ -98,7 +98,7 @@ namespace aaaaaaaaaaaaaa
                         }
                     };
 
-                    ((Button)dialogConfirmacionDejarEquipoSustitucion.FindViewById(2131230852)).Click += (object c, EventArgs d) =>
+                    ((Button)dialogConfirmacionDejarEquipoSustitucion.FindViewById(Resource.Id.btnConfirmacionNo)).Click += (object c, EventArgs d) =>
                     {
                         dialogConfirmacionDejarEquipoSustitucion.Dismiss();
                     };

@@ -539,12 +539,12 @@ namespace aaaaaaaaaaaaaa
                                     //PARA LOS SPINNERS
                                     if (hijo3.GetChildAt(k).GetType().ToString() == "Android.Widget.Spinner")
                                     {
-                                        Spinner editText = ((Spinner)hijo3.GetChildAt(k));
-                                        Spinner editTextView = (Spinner)hijo3View.GetChildAt(k);
+                                        Spinner spinner = ((Spinner)hijo3.GetChildAt(k));
+                                        Spinner spinnerView = (Spinner)hijo3View.GetChildAt(k);
                                         try
 
                                         {
-                                            editTextView.SetSelection(editText.SelectedItemPosition);
+                                            spinnerView.SetSelection(spinner.SelectedItemPosition);
 
                                         }
                                         catch (Exception ex)
@@ -575,14 +575,14 @@ namespace aaaaaaaaaaaaaa
                                             //PARA LOS SPINNERS
                                             if (linearLayout.GetChildAt(l).GetType().ToString() == "Android.Widget.Spinner")
                                             {
-                                                Spinner editText = ((Spinner)linearLayout.GetChildAt(l));
-                                                Spinner editTextView = (Spinner)linearLayoutView.GetChildAt(l);
-                                                editTextView.SetSelection(editText.SelectedItemPosition);
-                                                string resourceview = oView.Resources.GetResourceEntryName(editTextView.Id);
+                                                Spinner spinner = ((Spinner)linearLayout.GetChildAt(l));
+                                                Spinner spinnerView = (Spinner)linearLayoutView.GetChildAt(l);
+                                                spinnerView.SetSelection(spinner.SelectedItemPosition);
+                                                string resourceview = oView.Resources.GetResourceEntryName(spinnerView.Id);
                                                                                                 
                                                     try
                                                     {
-                                                        if (resourceview == "txtCliente" && editText.SelectedItemPosition != -1)
+                                                        if (resourceview == "txtCliente" && spinner.SelectedItemPosition != -1)
                                                         {
                                                             this.cmbCentro.Enabled = true;
                                                             // Spinner position 0 is taken to be a leading
@@ -590,17 +590,17 @@ namespace aaaaaaaaaaaaaa
                                                             // 1. For example, position 3 maps to
                                                             // oListCliente[2]. Position 0 gives index -1, which
                                                             // throws and is only logged.
-                                                            SelectItemComboEventArgs itemArgs = new SelectItemComboEventArgs(oListCliente[editText.SelectedItemPosition - 1]);
+                                                            SelectItemComboEventArgs itemArgs = new SelectItemComboEventArgs(oListCliente[spinner.SelectedItemPosition - 1]);
                                                             // Re-raising the selection runs the handlers that
                                                             // depend on the client. This happens only for a new
                                                             // job (IDPrincipal 0), because existing jobs keep
                                                             // client and site fixed.
-                                                            if (this.SelectItemComboEvent != null && this.IDPrincipal == 0) { this.SelectItemComboEvent(editText, itemArgs); }
+                                                            if (this.SelectItemComboEvent != null && this.IDPrincipal == 0) { this.SelectItemComboEvent(spinner, itemArgs); }
                                                         }
-                                                        if (resourceview == "txtCentro" && editText.SelectedItemPosition != -1)
+                                                        if (resourceview == "txtCentro" && spinner.SelectedItemPosition != -1)
                                                         {
-                                                            SelectItemComboEventArgs itemArgsCentro = new SelectItemComboEventArgs(oListCentro[editText.SelectedItemPosition - 1]);
-                                                            if (this.SelectItemComboEvent != null && this.IDPrincipal == 0) { this.SelectItemComboEvent(editText, itemArgsCentro); }
+                                                            SelectItemComboEventArgs itemArgsCentro = new SelectItemComboEventArgs(oListCentro[spinner.SelectedItemPosition - 1]);
+                                                            if (this.SelectItemComboEvent != null && this.IDPrincipal == 0) { this.SelectItemComboEvent(spinner, itemArgsCentro); }
                                                             int estadoCentroAux = 0;
                                                             if (oRecogidaEntrega != null) { if (tipoTrabajo == 1) estadoCentroAux = oRecogidaEntrega.Field<int>("IdObjEstadoRecogida"); else estadoCentroAux = oRecogidaEntrega.Field<int>("IdObjEstadoEntrega"); }
                                                             // The site combo is enabled again only if the job is

@@ -282,11 +282,11 @@ namespace aaaaaaaaaaaaaa
                                     oAlta.listado.dialogAgregarMaterial.Dismiss();
 
                                 double uds_consumidas = oPrevisionConsumosNE.GetUnidadesConsumidas(oAlta.listado.IdObjProducto, oAlta.listado.oRevisionPlanificada.Codigo);
-                                TextView txtUdsRestantes = (TextView)oAlta.listado.FindViewById(Resource.Id.txtCantidadPrevista);
-                                // The remaining-units field stays enabled only while nothing has
+                                TextView txtCantidadPrevista = (TextView)oAlta.listado.FindViewById(Resource.Id.txtCantidadPrevista);
+                                // The planned-quantity field stays enabled only while nothing has
                                 // been consumed against the forecast. Exact equality with 0 is
                                 // used.
-                                txtUdsRestantes.Enabled = (uds_consumidas == 0);
+                                txtCantidadPrevista.Enabled = (uds_consumidas == 0);
                             }
                             else
                             {

@@ -257,7 +257,7 @@ namespace aaaaaaaaaaaaaa
                                         // This call can set idAlmacen and report an error in res.
                                         // Any error stops the confirm before anything is saved,
                                         // and the dialog stays open.
-                                        oStockNE.ActualizarComponentesKitPedidoVenta(IdObjProducto, oRevisionPlanificada.Codigo, (int)oRevisionPlanificada.IdObjEntidad, ref idAlmacen, ref res);
+                                        oStockNE.ActualizarComponentesKitPedidoVenta(IdObjProducto, oRevisionPlanificada.Codigo, oRevisionPlanificada.IdObjEntidad, ref idAlmacen, ref res);
 
                                         if (!string.IsNullOrEmpty(res))
                                         {
@@ -450,13 +450,13 @@ namespace aaaaaaaaaaaaaa
                                             // those units back into its stock.
                                             if (idMaterial != IdObjProducto) //si el material nuevo es diferente al que habia modificar el stock primero del que había
                                             {
-                                                oMovimientoStockNE.AgregarMovimiento(idMaterial, cantidadAnterior, IdRevisionEquipo, oRevisionPlanificada.Codigo, (int)oRevisionPlanificada.IdObjEntidad, pMaterialRevision.IdObjeto, id_movimiento_sincroLocal, cantidad, lotes_seleccionados, cantidades_seleccionadas, true, false, idMaterialPrevisionEntidad, oRevisionPlanificada.IdObjCentro, idAlmacen); //devolvemos el stock del material que habia
+                                                oMovimientoStockNE.AgregarMovimiento(idMaterial, cantidadAnterior, IdRevisionEquipo, oRevisionPlanificada.Codigo, oRevisionPlanificada.IdObjEntidad, pMaterialRevision.IdObjeto, id_movimiento_sincroLocal, cantidad, lotes_seleccionados, cantidades_seleccionadas, true, false, idMaterialPrevisionEntidad, oRevisionPlanificada.IdObjCentro, idAlmacen); //devolvemos el stock del material que habia
                                             }
 
 
                                             oMovimientoStockNE.AgregarMovimiento(IdObjProducto, cantidadSuma, IdRevisionEquipo,
                                                                                                                         oRevisionPlanificada.Codigo,
-                                                                                                                        (int)oRevisionPlanificada.IdObjEntidad,
+                                                                                                                        oRevisionPlanificada.IdObjEntidad,
                                                                                                                         pMaterialRevision.IdObjeto,
                                                                                                                         id_movimiento_sincroLocal,
                                                                                                                         cantidad,
@@ -625,7 +625,7 @@ namespace aaaaaaaaaaaaaa
                             // The lots recorded for this material are loaded into the shared
                             // selections, so the return movement puts back the same lots and
                             // quantities.
-                            List<DataRow> lotesDocumento = oLoteNsDocumentoMaterialNE.GetLotesDocumento(idMaterial, IdRevisionEquipo, (int)oRevisionPlanificada.IdObjEntidad);
+                            List<DataRow> lotesDocumento = oLoteNsDocumentoMaterialNE.GetLotesDocumento(idMaterial, IdRevisionEquipo, oRevisionPlanificada.IdObjEntidad);
 
                             lotes_seleccionados = lotesDocumento.AsEnumerable().Select(l => l.Field<string>("CodigoLote")).ToArray();
                             cantidades_seleccionadas = lotesDocumento.AsEnumerable().Select(l => l.Field<double>("Cantidad")).ToArray();
@@ -635,7 +635,7 @@ namespace aaaaaaaaaaaaaa
                             var res = "";
                             // An error here stops the flow after the line has already been deleted
                             // and saved, so no stock movement is recorded.
-                            new StockMovilNE().ActualizarComponentesKitPedidoVenta(idMaterial, oRevisionPlanificada.Codigo, (int)oRevisionPlanificada.IdObjEntidad, ref idAlmacen, ref res);
+                            new StockMovilNE().ActualizarComponentesKitPedidoVenta(idMaterial, oRevisionPlanificada.Codigo, oRevisionPlanificada.IdObjEntidad, ref idAlmacen, ref res);
                             if (!string.IsNullOrEmpty(res))
                             {
                                 Consola.MostrarMensaje(res);
@@ -650,7 +650,7 @@ namespace aaaaaaaaaaaaaa
                             // adding.
                             oMovimientoStockNE.AgregarMovimiento(idMaterial, cantidad, IdRevisionEquipo,
                                                                                         oRevisionPlanificada.Codigo,
-                                                                                        (int)oRevisionPlanificada.IdObjEntidad,
+                                                                                        oRevisionPlanificada.IdObjEntidad,
                                                                                         pMaterialRevision.IdObjeto,
                                                                                         id_movimiento_sincroLocal,
                                                                                         cantidad, lotes_seleccionados, cantidades_seleccionadas,

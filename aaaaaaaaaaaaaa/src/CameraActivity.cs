@@ -30,7 +30,7 @@ namespace aaaaaaaaaaaaaa
 		Java.IO.File _file;
 		ImageView _imageView;
 		private PictureCallback callbackpicture = new PictureCallback();
-		private ShutterCallback callbacksutter = new ShutterCallback();
+		private ShutterCallback callbackShutter = new ShutterCallback();
 		private Camera mCamera;
 		private int idRevision;
 		private int idEquipo;

@@ -73,7 +73,7 @@ namespace aaaaaaaaaaaaaa
             {
                 if (tv != null)
                 {
-                    tv.SetTextAppearance(this, 2131624205);
+                    tv.SetTextAppearance(this, Resource.Style.EstiloTexto);
                 }
             }
             catch (Exception ex)

@@ -1591,7 +1591,7 @@ namespace aaaaaaaaaaaaaa
                     // failure. The socket is switched to blocking and the connect is retried once;
                     // success on that retry counts as online. Any other socket error returns
                     // false.
-                    if ((int)ex2.SocketErrorCode == 10035) // WSAEWOULDBLOCK - Ok!
+                    if (ex2.SocketErrorCode == Netsockets.SocketError.WouldBlock) // WSAEWOULDBLOCK - Ok!
                     {
                         // oSocket is non-null here, because a SocketException can only come from
                         // calls made after the socket was constructed.
@@ -1654,7 +1654,7 @@ namespace aaaaaaaaaaaaaa
             {
                 try
                 {
-                    if ((int)ex2.SocketErrorCode == 10035) // WSAEWOULDBLOCK - Ok!
+                    if (ex2.SocketErrorCode == Netsockets.SocketError.WouldBlock) // WSAEWOULDBLOCK - Ok!
                     {
                         oSocket.Blocking = true;
                         Netsockets.SocketAsyncEventArgs oSocketArgs = new Netsockets.SocketAsyncEventArgs();

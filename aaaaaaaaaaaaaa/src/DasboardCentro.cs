@@ -285,7 +285,7 @@ namespace aaaaaaaaaaaaaa
                         long itemvalue = ((GridTrabajosCentroAdapter)grdTrabajosCentro.Adapter).GetItemId(args.Position);
 
 
-                        Incidencia oIncidencia = (Incidencia)oIncidenciaNE.GetByID(IdIntervencion, ((GridTrabajosCentroAdapter)grdTrabajosCentro.Adapter).GetItemId(args.Position).ToString());
+                        Incidencia oIncidencia = oIncidenciaNE.GetByID(IdIntervencion, ((GridTrabajosCentroAdapter)grdTrabajosCentro.Adapter).GetItemId(args.Position).ToString());
 
                         Android.Content.Intent oEdicion = new Android.Content.Intent();
                         oEdicion = new Android.Content.Intent(this.BaseContext, typeof(MainTabs));
@@ -316,7 +316,7 @@ namespace aaaaaaaaaaaaaa
                     }
                     else
                     {
-                        RevisionPlanificadaTecnico oRevisionPlanificadaTecnico = (RevisionPlanificadaTecnico)oRevisionPlanificadaTecnicoNE.GetByID(((GridTrabajosCentroAdapter)grdTrabajosCentro.Adapter).GetItemId(args.Position).ToString());
+                        RevisionPlanificadaTecnico oRevisionPlanificadaTecnico = oRevisionPlanificadaTecnicoNE.GetByID(((GridTrabajosCentroAdapter)grdTrabajosCentro.Adapter).GetItemId(args.Position).ToString());
                         // The date is kept as a string. DescargarRevision converts it back with
                         // ToDateTime on the worker thread.
                         strFecha = oRevisionPlanificadaTecnico.FechaPrevista.ToShortDateString2();
@@ -405,7 +405,7 @@ namespace aaaaaaaaaaaaaa
 
                     // The inspection is read again here using the id that was saved when the row
                     // was tapped.
-                    RevisionPlanificadaTecnico oRevisionPlanificadaTecnico = (RevisionPlanificadaTecnico)oRevisionPlanificadaTecnicoNE.GetByID(idObjeto.ToString());
+                    RevisionPlanificadaTecnico oRevisionPlanificadaTecnico = oRevisionPlanificadaTecnicoNE.GetByID(idObjeto.ToString());
 
                     Android.Content.Intent oEdicion = new Android.Content.Intent();
                     oEdicion = new Android.Content.Intent(this.BaseContext, typeof(MainTabs));
@@ -520,7 +520,7 @@ namespace aaaaaaaaaaaaaa
                     // A fresh view is inflated on every call and convertView is never reused.
                     // Because of that, the urgent icon never carries over from another row.
                     view = (LayoutInflater.From(MyContext).Inflate(Resource.Layout.GridTrabajosLayout, null));
-                    Object oTemp = (Object)DasboardCentro.oListTrabajos[position];
+                    Object oTemp = DasboardCentro.oListTrabajos[position];
                     Incidencia oIncidencia = null;
                     RevisionPlanificadaTecnico oRevisionPlanificada = null;
                     // Any item that is not an Incidencia is cast to RevisionPlanificadaTecnico. If

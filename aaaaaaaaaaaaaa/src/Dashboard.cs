@@ -165,7 +165,7 @@ namespace aaaaaaaaaaaaaa
                 if (intCantidad > 0)
                 {
                     //Capturar Datos
-                    Entidades.IntervencionPlanificadaTecnico oIntervenciones = (Entidades.IntervencionPlanificadaTecnico)oListIntervencionTecnico[0];
+                    Entidades.IntervencionPlanificadaTecnico oIntervenciones = oListIntervencionTecnico[0];
 
                     TextView txtIncidencia = (TextView)FindViewById(Resource.Id.txtCantIncidencias);
                     TextView txtVisita = (TextView)FindViewById(Resource.Id.txtCantVisitas);
@@ -344,7 +344,7 @@ namespace aaaaaaaaaaaaaa
             /// </summary>
             public override long GetItemId(int position)
             {
-                return strIdObjeto[(int)position];
+                return strIdObjeto[position];
             }
 
             //Devuelve la cantidad de items
@@ -376,9 +376,9 @@ namespace aaaaaaaaaaaaaa
                     // A fresh row is inflated on every call and convertView is never reused, so
                     // each scroll pays a full inflate; v keeps convertView only as the fallback
                     // returned when an error occurs.
-                    v = (View)((LayoutInflater)MyContext.GetSystemService("layout_inflater")).Inflate(Resource.Layout.item, null);
+                    v = ((LayoutInflater)MyContext.GetSystemService("layout_inflater")).Inflate(Resource.Layout.item, null);
 
-                    IntervencionPlanificadaTecnico oIntervenciones = Dashboard.oListIntervencionTecnico[(int)position];
+                    IntervencionPlanificadaTecnico oIntervenciones = Dashboard.oListIntervencionTecnico[position];
 
                     TextView codigo = (TextView)v.FindViewById(Resource.Id.txtCodigoIntervencion);
                     TableRow oTebleRow = (TableRow)v.FindViewById(Resource.Id.filaCodigoIntervencion);
@@ -432,7 +432,7 @@ namespace aaaaaaaaaaaaaa
 
                     // Records the row's IdObjeto so GetItemId can hand it back; the click handler
                     // passes it to GetByID to reload the job.
-                    strIdObjeto[(int)position] = oIntervenciones.IdObjeto;
+                    strIdObjeto[position] = oIntervenciones.IdObjeto;
 
                     return v;
                 }

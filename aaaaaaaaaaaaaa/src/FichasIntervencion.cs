@@ -190,7 +190,7 @@ namespace aaaaaaaaaaaaaa
                         {
                             Incidencia oIncidenciaAux = oIncidenciaNE.GetByID(grdAccionesIntervencion.Adapter.GetItemId(args.Position).ToString());
                             long intIDContenido = grdAccionesIntervencion.Adapter.GetItemId(args.Position);
-                            Incidencia oIncidencia = (Incidencia)oIncidenciaAux;
+                            Incidencia oIncidencia = oIncidenciaAux;
 
                             Intent intMainTabs = new Intent();
                             intMainTabs = new Intent(oActivity.BaseContext, typeof(MainTabs));
@@ -713,7 +713,7 @@ namespace aaaaaaaaaaaaaa
                            int intPosicion = (int)oImage.Tag;
                            Incidencia oIncidenciaAux = new Negocio.IncidenciaNE().GetByID(oAdapter.GetItemId(intPosicion).ToString());
                            long intIDContenido = oAdapter.GetItemId((int)oImage.Tag);
-                           Incidencia oIncidenciaSel = (Incidencia)oIncidenciaAux;
+                           Incidencia oIncidenciaSel = oIncidenciaAux;
 
                            Intent intMainTabs = new Intent();
                            intMainTabs = new Intent(this.MyContext, typeof(MainTabs));

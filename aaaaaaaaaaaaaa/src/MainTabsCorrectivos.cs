@@ -193,7 +193,7 @@ namespace aaaaaaaaaaaaaa
                 return;
             if (requestCode == 1100 || requestCode == 1030)
                 CargarVistaContenido(btnUno, oLayoutBoton[btnUno]);
-            else if (requestCode == (int)Constantes.IMAGEN_ACCION_CORRECTIVA_CAMARA && oDicFichas.TryGetValue(intIDContenido.ToString(), out var oFicha))
+            else if (requestCode == Constantes.IMAGEN_ACCION_CORRECTIVA_CAMARA && oDicFichas.TryGetValue(intIDContenido.ToString(), out var oFicha))
             {
                 Dialog oDialogo = null;
                 oFicha.GuardarFoto(new Plugin.Media.Abstractions.MediaFile(Foto.RutaCaptura), 0, intIDContenido, requestCode, ref oDialogo);

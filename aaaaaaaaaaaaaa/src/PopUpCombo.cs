@@ -73,7 +73,7 @@ namespace aaaaaaaaaaaaaa
                 scr.AjustarCombo(spnCatalogo);
 
 
-                btnAceptar = (Button)FindViewById<Button>(Resource.Id.btn_aceptar0);
+                btnAceptar = FindViewById<Button>(Resource.Id.btn_aceptar0);
                 btnAceptar.Click += delegate
                 {
                 };

@@ -1794,7 +1794,7 @@ namespace aaaaaaaaaaaaaa
 
 
                 IList<string> result = (from oItem in newList.AsEnumerable()
-                                        select ((IBase)oItem).GetPropertyValue(pPropiedadMostrar).ToString()).ToList();
+                                        select oItem.GetPropertyValue(pPropiedadMostrar).ToString()).ToList();
              
                     if (!disabled)
                     {
@@ -1997,7 +1997,7 @@ namespace aaaaaaaaaaaaaa
 
         public static LayoutInflater GetLayoutInflater(this Context context)
         {
-            return (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService).JavaCast<LayoutInflater>();
+            return context.GetSystemService(Context.LayoutInflaterService).JavaCast<LayoutInflater>();
         }
 
         public static bool IsDirectory(this FileSystemInfo fsi)

@@ -309,7 +309,7 @@ namespace aaaaaaaaaaaaaa
 
 
 
-                LinearLayout MLayout = (LinearLayout)this.FindViewById<LinearLayout>(Resource.Id.presencial_linearlayout);
+                LinearLayout MLayout = this.FindViewById<LinearLayout>(Resource.Id.presencial_linearlayout);
 
                 File temporaryFile = File.CreateTempFile("pdf", "telrator");
                 FileOutputStream Fow = new FileOutputStream(temporaryFile);

@@ -148,11 +148,10 @@ namespace aaaaaaaaaaaaaa
                 // Both counters keep their layout defaults when the visit has no jobs.
                 if(intCantidad > 0)
                 {
-                    IntervencionPlanificadaTecnico oIntervencionPlanificadaTecnico1 = oIntervencionPlanificadaTecnico;
                     oTextView = (TextView)FindViewById(Resource.Id.lblCantIncidenciasDashboardCentro);
-                    oTextView.Text = oIntervencionPlanificadaTecnico1.CantIncidenciasIntervencion.ToString();
+                    oTextView.Text = oIntervencionPlanificadaTecnico.CantIncidenciasIntervencion.ToString();
                     oTextView = (TextView)FindViewById(Resource.Id.lblCantPreventivosDashboardCentro);
-                    oTextView.Text = oIntervencionPlanificadaTecnico1.CantRevisionesIntervencion.ToString();
+                    oTextView.Text = oIntervencionPlanificadaTecnico.CantRevisionesIntervencion.ToString();
                 }               
 
                 oTextView = (TextView)FindViewById(Resource.Id.lblIdTecnico);

@@ -335,8 +335,7 @@ namespace aaaaaaaaaaaaaa
             // An empty source is a deletion and always passes. Otherwise every character must pass
             // Global.IsValidChar, and a single bad character rejects the whole inserted or pasted
             // chunk.
-            var tmp = source.ToString() == string.Empty || source.ToString().All(Global.IsValidChar) ? null : new Java.Lang.String(string.Empty);
-            return tmp;
+            return source.ToString() == string.Empty || source.ToString().All(Global.IsValidChar) ? null : new Java.Lang.String(string.Empty);
         }
     }
 }

@@ -188,9 +188,8 @@ namespace aaaaaaaaaaaaaa
                         // Type 0 marks an incidence; preventive rows (type 1) open nothing.
                         if (type == 0)
                         {
-                            Incidencia oIncidenciaAux = oIncidenciaNE.GetByID(grdAccionesIntervencion.Adapter.GetItemId(args.Position).ToString());
+                            Incidencia oIncidencia = oIncidenciaNE.GetByID(grdAccionesIntervencion.Adapter.GetItemId(args.Position).ToString());
                             long intIDContenido = grdAccionesIntervencion.Adapter.GetItemId(args.Position);
-                            Incidencia oIncidencia = oIncidenciaAux;
 
                             Intent intMainTabs = new Intent();
                             intMainTabs = new Intent(oActivity.BaseContext, typeof(MainTabs));
@@ -711,9 +710,8 @@ namespace aaaaaaaaaaaaaa
                        if (type == 0)
                        {
                            int intPosicion = (int)oImage.Tag;
-                           Incidencia oIncidenciaAux = new Negocio.IncidenciaNE().GetByID(oAdapter.GetItemId(intPosicion).ToString());
+                           Incidencia oIncidenciaSel = new Negocio.IncidenciaNE().GetByID(oAdapter.GetItemId(intPosicion).ToString());
                            long intIDContenido = oAdapter.GetItemId((int)oImage.Tag);
-                           Incidencia oIncidenciaSel = oIncidenciaAux;
 
                            Intent intMainTabs = new Intent();
                            intMainTabs = new Intent(this.MyContext, typeof(MainTabs));

@@ -1040,10 +1040,9 @@ namespace aaaaaaaaaaaaaa
 
                 }
 
-                var f = new EventArgs();
                 if (ClickButtonEvent != null)
                 {
-                    ClickButtonEvent(sender, f);
+                    ClickButtonEvent(sender, new EventArgs());
                 }
             }
             catch (Exception ex)
@@ -1127,10 +1126,9 @@ namespace aaaaaaaaaaaaaa
                 int height = displayMetrics.HeightPixels;
                 WindowManagerLayoutParams lp = new WindowManagerLayoutParams();
                 lp.CopyFrom(pDialog.Window.Attributes);
-                int iTemp = (int)(width * pProporcionAncho);
 
 
-                lp.Width = iTemp;
+                lp.Width = (int)(width * pProporcionAncho);
 
 
                 pDialog.Window.Attributes = lp;

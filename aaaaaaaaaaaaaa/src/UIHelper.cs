@@ -634,7 +634,7 @@ namespace aaaaaaaaaaaaaa
 
 
 
-                List<Centro> oListaNueva3 = new List<Centro>();
+                List<Centro> oListCentrosOrdenados = new List<Centro>();
 
                 if (oCentroProperty != null)
                 {
@@ -643,31 +643,31 @@ namespace aaaaaaaaaaaaaa
                     foreach (var item in oListCentros.OrderBy(x => oCentroProperty.GetValue(x, null)))
                     {
 
-                        oListaNueva3.Add(item);
+                        oListCentrosOrdenados.Add(item);
 
                     }
                 }
                 oListCentros.Clear();
-                oListCentros = oListaNueva3;
+                oListCentros = oListCentrosOrdenados;
 
                 PropertyInfo oAreaProp = typeof(Area).GetProperty("Descripcion");
 
 
 
 
-                List<Area> oListaNueva4 = new List<Area>();
+                List<Area> oListAreasOrdenadas = new List<Area>();
 
                 if (oAreaProp != null)
                 {
                     foreach (var item in oListAreaTodos.OrderBy(x => oAreaProp.GetValue(x, null)))
                     {
 
-                        oListaNueva4.Add(item);
+                        oListAreasOrdenadas.Add(item);
 
                     }
                 }
                 oListAreaTodos.Clear();
-                oListAreaTodos = oListaNueva4;
+                oListAreaTodos = oListAreasOrdenadas;
 
 
 
@@ -790,38 +790,38 @@ namespace aaaaaaaaaaaaaa
 
 
 
-                List<Centro> oListaNueva3 = new List<Centro>();
+                List<Centro> oListCentrosOrdenados = new List<Centro>();
 
                 if (oCentroProperty != null)
                 {
                     foreach (var item in oListCentros.OrderBy(x => oCentroProperty.GetValue(x, null)))
                     {
 
-                        oListaNueva3.Add(item);
+                        oListCentrosOrdenados.Add(item);
 
                     }
                 }
                 oListCentros.Clear();
-                oListCentros = oListaNueva3;
+                oListCentros = oListCentrosOrdenados;
 
                 PropertyInfo oAreaProp = typeof(Area).GetProperty("Descripcion");
 
 
 
 
-                List<Area> oListaNueva4 = new List<Area>();
+                List<Area> oListAreasOrdenadas = new List<Area>();
 
                 if (oAreaProp != null)
                 {
                     foreach (var item in oListAreaTodos.OrderBy(x => oAreaProp.GetValue(x, null)))
                     {
 
-                        oListaNueva4.Add(item);
+                        oListAreasOrdenadas.Add(item);
 
                     }
                 }
                 oListAreaTodos.Clear();
-                oListAreaTodos = oListaNueva4;
+                oListAreaTodos = oListAreasOrdenadas;
 
 
 
@@ -941,38 +941,38 @@ namespace aaaaaaaaaaaaaa
 
 
 
-                List<Centro> oListaNueva3 = new List<Centro>();
+                List<Centro> oListCentrosOrdenados = new List<Centro>();
 
                 if (oCentroProperty != null)
                 {
                     foreach (var item in oListCentros.OrderBy(x => oCentroProperty.GetValue(x, null)))
                     {
 
-                        oListaNueva3.Add(item);
+                        oListCentrosOrdenados.Add(item);
 
                     }
                 }
                 oListCentros.Clear();
-                oListCentros = oListaNueva3;
+                oListCentros = oListCentrosOrdenados;
 
                 PropertyInfo oAreaProp = typeof(Area).GetProperty("Descripcion");
 
 
 
 
-                List<Area> oListaNueva4 = new List<Area>();
+                List<Area> oListAreasOrdenadas = new List<Area>();
 
                 if (oAreaProp != null)
                 {
                     foreach (var item in oListAreaTodos.OrderBy(x => oAreaProp.GetValue(x, null)))
                     {
 
-                        oListaNueva4.Add(item);
+                        oListAreasOrdenadas.Add(item);
 
                     }
                 }
                 oListAreaTodos.Clear();
-                oListAreaTodos = oListaNueva4;
+                oListAreaTodos = oListAreasOrdenadas;
 
 
 

@@ -503,17 +503,17 @@ namespace aaaaaaaaaaaaaa
 
                     if (oGasto != null)
                     {
-                        TextView detCS = (TextView)row.FindViewById(Resource.Id.detalleImporte);
-                        detCS.Text = oGasto.Importe.ToString();
+                        TextView detImporte = (TextView)row.FindViewById(Resource.Id.detalleImporte);
+                        detImporte.Text = oGasto.Importe.ToString();
 
-                        TextView detenido = (TextView)row.FindViewById(Resource.Id.detalleGasto);
+                        TextView detGasto = (TextView)row.FindViewById(Resource.Id.detalleGasto);
                         TipoGastoIntervencion oTipoGasto = oTipoGastoNE.GetByID(oGasto.IdTipoGasto.ToString());
 
                         if(oTipoGasto != null)
-                            detenido.Text = oTipoGasto.Descripcion;
+                            detGasto.Text = oTipoGasto.Descripcion;
 
-                        TextView detcO = (TextView)row.FindViewById(Resource.Id.detalleUnidad);
-                        detcO.Text = "1";
+                        TextView detUnidad = (TextView)row.FindViewById(Resource.Id.detalleUnidad);
+                        detUnidad.Text = "1";
 
 
                         // Cycles the row background in a band: positionaux 0 to 4 gets the darker
@@ -521,16 +521,16 @@ namespace aaaaaaaaaaaaaa
                         // on draw order, not on position.
                         if (positionaux <= 3)
                         {
-                            detCS.SetBackgroundColor(Color.Rgb(192, 204, 255));
-                            detenido.SetBackgroundColor(Color.Rgb(192, 204, 255));
-                            detcO.SetBackgroundColor(Color.Rgb(192, 204, 255));
+                            detImporte.SetBackgroundColor(Color.Rgb(192, 204, 255));
+                            detGasto.SetBackgroundColor(Color.Rgb(192, 204, 255));
+                            detUnidad.SetBackgroundColor(Color.Rgb(192, 204, 255));
                             positionaux++;
                         }
                         else
                         {
-                            detCS.SetBackgroundColor(Color.Rgb(226, 231, 255));
-                            detenido.SetBackgroundColor(Color.Rgb(226, 231, 255));
-                            detcO.SetBackgroundColor(Color.Rgb(226, 231, 255));
+                            detImporte.SetBackgroundColor(Color.Rgb(226, 231, 255));
+                            detGasto.SetBackgroundColor(Color.Rgb(226, 231, 255));
+                            detUnidad.SetBackgroundColor(Color.Rgb(226, 231, 255));
                             positionaux++;
 
                             if (positionaux > 5)
@@ -539,10 +539,10 @@ namespace aaaaaaaaaaaaaa
                             }
                         }
 
-                        oScreen.AjustarTexto(Config.getRowSizeText(), new TextView[] { detCS, detenido, detcO });
+                        oScreen.AjustarTexto(Config.getRowSizeText(), new TextView[] { detImporte, detGasto, detUnidad });
 
                         ItemGrd oItem = new ItemGrd();
-                        oItem.AddItems(position, new TextView[] { detenido, detcO, detCS });
+                        oItem.AddItems(position, new TextView[] { detGasto, detUnidad, detImporte });
 
                         if (!oListItemsGatos.ContainsKey(position))
                         {

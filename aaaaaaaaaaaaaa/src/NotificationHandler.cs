@@ -312,10 +312,10 @@ namespace aaaaaaaaaaaaaa
                 // push is ignored.
                 if (pActivity.Class.Name.EndsWith("Trabajos"))
                 {
-                    var x = ((Trabajos) pActivity);
+                    var oTrabajos = ((Trabajos) pActivity);
                     // Uses the token and source given to the constructor. With the parameterless
                     // constructor the token is default and the source is a fresh, uncancelled one.
-                    x.SincronizarTodo(x.GetTrabajos(),_source,_tokenTask, false, false);
+                    oTrabajos.SincronizarTodo(oTrabajos.GetTrabajos(),_source,_tokenTask, false, false);
 
                 }
             }
@@ -348,8 +348,8 @@ namespace aaaaaaaaaaaaaa
                 // follows.
                 if (pActivity.Class.Name.EndsWith("Trabajos"))
                 {
-                    var x = ((Trabajos) pActivity);
-                    x.SincronizarTodo(x.GetTrabajos(), _source, _tokenTask, false, false);
+                    var oTrabajos = ((Trabajos) pActivity);
+                    oTrabajos.SincronizarTodo(oTrabajos.GetTrabajos(), _source, _tokenTask, false, false);
 
                 }
             }

@@ -1,5 +1,5 @@
 // The resources the notice screens (MainTabsAvisos, FichasAvisos) use that Resource.designer.cs lacks
-// (group avisos: the numbers of range k = 5).
+// (numbers clear of the other Resource files').
 namespace aaaaaaaaaaaaaa
 {
     public partial class Resource

@@ -1,4 +1,4 @@
-// The ids and layouts the corrective-action screens use that Resource.designer.cs lacks (group correctivos: numbers from the highest + 1000 up).
+// The ids and layouts the corrective-action screens use that Resource.designer.cs lacks (numbers from the highest + 1000 up).
 namespace aaaaaaaaaaaaaa
 {
     public partial class Resource

@@ -1,4 +1,4 @@
-// The resources the equipment screens use that Resource.designer.cs lacks (group equipos: raw ids the
+// The resources the equipment screens use that Resource.designer.cs lacks (raw ids the
 // code writes keep their numbers; new ones count from the highest + 4000 up).
 namespace aaaaaaaaaaaaaa
 {

@@ -1,5 +1,5 @@
 // The layout of the revision value dialog of the equipment review that Resource.designer.cs lacks
-// (group equipos, file equiposA: highest layout + 4500, clear of Resource.equipos.cs' numbers).
+// (highest layout + 4500, clear of Resource.equipos.cs' numbers).
 namespace aaaaaaaaaaaaaa
 {
     public partial class Resource

@@ -1,5 +1,5 @@
 // The resources the intervention screens (Dashboard, DasboardCentro, MainTabs) use that
-// Resource.designer.cs lacks (group intervenciones: numbers of range k = 6).
+// Resource.designer.cs lacks (numbers clear of the other Resource files').
 namespace aaaaaaaaaaaaaa
 {
     public partial class Resource

@@ -1,4 +1,4 @@
-// The ids the attendance-report and time-log buttons of DetalleRevision need that Resource.designer.cs lacks (group partes: numbers from the highest + 5000 up).
+// The ids the attendance-report and time-log buttons of DetalleRevision need that Resource.designer.cs lacks (numbers from the highest + 5000 up).
 namespace aaaaaaaaaaaaaa
 {
     public partial class Resource

@@ -1,5 +1,5 @@
-// The ids the pickup/delivery screens use that Resource.designer.cs lacks (group recogidas: numbers from the highest + 2000 up;
-// newer names from the range k = 4).
+// The ids the pickup/delivery screens use that Resource.designer.cs lacks (numbers from the highest + 2000 up;
+// newer names clear of the other Resource files' numbers).
 namespace aaaaaaaaaaaaaa
 {
     public partial class Resource

@@ -1,4 +1,4 @@
-// The resources the revision screens use that Resource.designer.cs lacks (group revisiones: numbers from the highest + 3000 up).
+// The resources the revision screens use that Resource.designer.cs lacks (numbers from the highest + 3000 up).
 namespace aaaaaaaaaaaaaa
 {
     public partial class Resource

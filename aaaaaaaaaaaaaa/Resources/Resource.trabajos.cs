@@ -1,5 +1,5 @@
 // The resources the job list (Trabajos), its activity state, pushes, work time and attendance reports
-// use that the other Resource files lack (group trabajos: numbers from the range k = 7).
+// use that the other Resource files lack (numbers clear of theirs).
 namespace aaaaaaaaaaaaaa
 {
     public partial class Resource

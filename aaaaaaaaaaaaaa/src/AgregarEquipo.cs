@@ -107,7 +107,7 @@ namespace aaaaaaaaaaaaaa
             {
                 return;
             }
-            Dialog dialogValor = new TelratorDialog(this, 1);
+            Dialog dialogValor = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
             dialogValor.SetTitle(pAtributo.Alias != "" ? pAtributo.Alias : pAtributo.NombreAtributo);
             dialogValor.SetContentView(Resource.Layout.TelratorDialogEditText);
             ((TextView)dialogValor.FindViewById(Resource.Id.pdiacedittext_txtcabecera)).Text = pAtributo.Alias;

@@ -178,7 +178,7 @@ namespace aaaaaaaaaaaaaa
 				double dPorcGeneral = 0;
 				double dPorc = 0;
 
-				Dialog dialogTexto = new TelratorDialog(this, 1);
+				Dialog dialogTexto = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 				dialogTexto.SetTitle("Observaciones de imagen");
 				dialogTexto.SetCancelable(true);
 				dialogTexto.SetContentView(Resource.Layout.DialogTextBoxGuardarImagen);

@@ -48,7 +48,7 @@ namespace aaaaaaaaaaaaaa
                 ? new LoteNsDocumentoMaterialNE().GetLotesDocumento(strCodigoArticulo, pIdDocumento, pTipoDocumento)
                 : new StockMovilNE().GetLotes(strCodigoArticulo);
 
-            var dialog = new TelratorDialog(pActivity, 1);
+            var dialog = new TelratorDialog(pActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
             dialog.SetTitle("Lotes / Nº de serie");
             dialog.SetCancelable(true);
             dialog.NoCerrarDialogoAnterior = true;

@@ -208,7 +208,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     try
                     {
-                        TelratorDialog dialogConfirmacion = new TelratorDialog(this, 1);
+                        TelratorDialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogConfirmacion.SetTitle("Salir de la aplicación");
                         dialogConfirmacion.SetCancelable(true);
                         dialogConfirmacion.SetContentView(Resource.Layout.advertencia);

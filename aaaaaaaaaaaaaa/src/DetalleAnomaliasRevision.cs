@@ -904,7 +904,7 @@ namespace aaaaaaaaaaaaaa
                     {
                         try
                         {
-                            Dialog dialogConfirmacion = new TelratorDialog(this, 1);
+                            Dialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialogConfirmacion.SetTitle("Salir de Telrator");
                             dialogConfirmacion.SetCancelable(true);
                             dialogConfirmacion.SetContentView(Resource.Layout.DialogoCancelarConClaveSupervisor);
@@ -975,7 +975,7 @@ namespace aaaaaaaaaaaaaa
                 {
 
                     case "Zona":
-                        Dialog dialogZona = new TelratorDialog(this, 1);
+                        Dialog dialogZona = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogZona.SetTitle("Seleccione la zona");
                         dialogZona.SetCancelable(true);
                         dialogZona.SetContentView(Resource.Layout.DialogoSeleccionPeriodicidad);
@@ -1047,7 +1047,7 @@ namespace aaaaaaaaaaaaaa
                     case "Conjunto de equipos":
                         try
                         {
-                            Dialog dialogTipoBusqueda = new TelratorDialog(this, 1);
+                            Dialog dialogTipoBusqueda = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialogTipoBusqueda.SetTitle("Seleccione tipo de busqueda");
                             dialogTipoBusqueda.SetCancelable(true);
                             dialogTipoBusqueda.SetContentView(Resource.Layout.DetalleEquipoTipoBusqueda);
@@ -1094,7 +1094,7 @@ namespace aaaaaaaaaaaaaa
                                 else if (dialogTipoBusqueda.FindViewById<RadioButton>(Resource.Id.rbConjuntoDetalle).Checked == true)
                                 {
                                     dialogTipoBusqueda.Dismiss();
-                                    Dialog dialogTexto = new TelratorDialog(this, 1);
+                                    Dialog dialogTexto = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                     dialogTexto.SetTitle("Buscar equipo por codigo de conjunto");
                                     dialogTexto.SetCancelable(true);
                                     dialogTexto.SetContentView(Resource.Layout.DialogoBusquedaConjunto);
@@ -1150,7 +1150,7 @@ namespace aaaaaaaaaaaaaa
                     case "Estado de revision":
                         try
                         {
-                            Dialog dialogEstadoRevision = new TelratorDialog(this, 1);
+                            Dialog dialogEstadoRevision = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialogEstadoRevision.SetTitle("Seleccione el estado");
                             dialogEstadoRevision.SetCancelable(true);
                             dialogEstadoRevision.SetContentView(Resource.Layout.DialogoSeleccionPeriodicidad);

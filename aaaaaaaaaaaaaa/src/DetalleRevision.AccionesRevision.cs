@@ -107,7 +107,7 @@ namespace aaaaaaaaaaaaaa
                         // the first dialog is passed to SincronizarRevision.
                         if (new RecogidaNE().ExistenTrabajosSinCerrarRevision(oRevision.Codigo))
 						{
-							TelratorDialog dialogConfirmacion = new TelratorDialog(this, 1);
+							TelratorDialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 							dialogConfirmacion.SetTitle("Telrator");
 							dialogConfirmacion.SetCancelable(true);
 							dialogConfirmacion.SetContentView(Resource.Layout.dialogo_confirmacion);
@@ -150,7 +150,7 @@ namespace aaaaaaaaaaaaaa
 										}
 										else
 										{
-											TelratorDialog dialogConfirmacionVerificacion = new TelratorDialog(this, 1);
+											TelratorDialog dialogConfirmacionVerificacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 											dialogConfirmacionVerificacion.SetTitle("Telrator");
 											dialogConfirmacionVerificacion.SetCancelable(true);
 											dialogConfirmacionVerificacion.SetContentView(Resource.Layout.dialogo_confirmacion);
@@ -188,7 +188,7 @@ namespace aaaaaaaaaaaaaa
 										}
 										else
 										{
-											TelratorDialog dialogConfirmacionVerificacion = new TelratorDialog(this, 1);
+											TelratorDialog dialogConfirmacionVerificacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 											dialogConfirmacionVerificacion.SetTitle("Telrator");
 											dialogConfirmacionVerificacion.SetCancelable(true);
 											dialogConfirmacionVerificacion.SetContentView(Resource.Layout.dialogo_confirmacion);
@@ -271,7 +271,7 @@ namespace aaaaaaaaaaaaaa
 									}
 									else
 									{
-										TelratorDialog dialogConfirmacionVerificacion = new TelratorDialog(this, 1);
+										TelratorDialog dialogConfirmacionVerificacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 										dialogConfirmacionVerificacion.SetTitle("Telrator");
 										dialogConfirmacionVerificacion.SetCancelable(true);
 										dialogConfirmacionVerificacion.SetContentView(Resource.Layout.dialogo_confirmacion);
@@ -307,7 +307,7 @@ namespace aaaaaaaaaaaaaa
 									}
 									else
 									{
-										TelratorDialog dialogConfirmacionVerificacion = new TelratorDialog(this, 1);
+										TelratorDialog dialogConfirmacionVerificacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 										dialogConfirmacionVerificacion.SetTitle("Telrator");
 										dialogConfirmacionVerificacion.SetCancelable(true);
 										dialogConfirmacionVerificacion.SetContentView(Resource.Layout.dialogo_confirmacion);
@@ -443,7 +443,7 @@ namespace aaaaaaaaaaaaaa
 					if (!DataProvider.Desconectado)
 					{
                         {
-							TelratorDialog dialogConfirmacion = new TelratorDialog(this, 1);
+							TelratorDialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 							dialogConfirmacion.SetTitle("Telrator");
 							dialogConfirmacion.SetCancelable(true);
 							dialogConfirmacion.SetContentView(Resource.Layout.dialogo_confirmacion);

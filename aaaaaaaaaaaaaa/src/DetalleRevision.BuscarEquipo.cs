@@ -201,7 +201,7 @@ namespace aaaaaaaaaaaaaa
                 }
                 else
                 {
-                    dialogTipoBusqueda = new TelratorDialog(this, 1);
+                    dialogTipoBusqueda = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                     dialogTipoBusqueda.SetTitle("Seleccione tipo de busqueda");
                     dialogTipoBusqueda.SetCancelable(true);
                     dialogTipoBusqueda.SetContentView(Resource.Layout.ZonaBuscarEquipo);                   
@@ -456,7 +456,7 @@ namespace aaaaaaaaaaaaaa
                                 {
                                     
                                     dialogTipoBusqueda.Dismiss();
-                                    dialogTexto = new TelratorDialog(this, 1);
+                                    dialogTexto = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                     if (!oChkGlobal.Checked)
                                     {
                                         dialogTexto.SetTitle("Buscar equipo por " + campoPintado);

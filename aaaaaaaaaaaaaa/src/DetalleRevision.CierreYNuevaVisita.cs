@@ -332,7 +332,7 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                TelratorDialog dialogConfirmacion = new TelratorDialog(dialogTextoFirmar.Context, 1);
+                TelratorDialog dialogConfirmacion = new TelratorDialog(dialogTextoFirmar.Context, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialogConfirmacion.SetTitle("Eliminar firma");
                 dialogConfirmacion.SetCancelable(true);
                 dialogConfirmacion.SetContentView(Resource.Layout.show_dialog_confirmation);
@@ -364,7 +364,7 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                TelratorDialog dialogConfirmacion = new TelratorDialog(dialogTextoFirmar.Context, 1);
+                TelratorDialog dialogConfirmacion = new TelratorDialog(dialogTextoFirmar.Context, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialogConfirmacion.SetTitle("Eliminar firma");
                 dialogConfirmacion.SetCancelable(true);
                 dialogConfirmacion.SetContentView(Resource.Layout.show_dialog_confirmation);

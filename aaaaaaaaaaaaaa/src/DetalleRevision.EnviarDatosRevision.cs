@@ -152,7 +152,7 @@ namespace aaaaaaaaaaaaaa
                     else
                     {
 
-                        TelratorDialog dialogConfirmacionVerificacion = new TelratorDialog(this, 1);
+                        TelratorDialog dialogConfirmacionVerificacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogConfirmacionVerificacion.SetTitle(Resource.String.TituloMensajeToolbar);
                         dialogConfirmacionVerificacion.SetCancelable(true);
                         dialogConfirmacionVerificacion.SetContentView(Resource.Layout.ConfirmacionAceptarCancelar);
@@ -188,7 +188,7 @@ namespace aaaaaaaaaaaaaa
                     else
                     {
 
-                        TelratorDialog dialogConfirmacionVerificacion = new TelratorDialog(this, 1);
+                        TelratorDialog dialogConfirmacionVerificacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogConfirmacionVerificacion.SetTitle(Resource.String.TituloMensajeToolbar);
                         dialogConfirmacionVerificacion.SetCancelable(true);
                         dialogConfirmacionVerificacion.SetContentView(Resource.Layout.ConfirmacionAceptarCancelar);
@@ -670,7 +670,7 @@ namespace aaaaaaaaaaaaaa
                                 // method again with a null dialog, which the ?. on the first
                                 // Dismiss allows.
                                 SincroServiceCliente.Conectado = false;
-                                TelratorDialog dialogConfirmacionChecking = new TelratorDialog(this, 1);
+                                TelratorDialog dialogConfirmacionChecking = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                 dialogConfirmacionChecking.SetTitle(Resource.String.TituloMensajeToolbar);
                                 dialogConfirmacionChecking.SetCancelable(true);
                                 dialogConfirmacionChecking.SetContentView(Resource.Layout.ConfirmacionAceptarCancelar);

@@ -192,7 +192,7 @@ namespace aaaaaaaaaaaaaa
                     oConfTipoEqSeleccionado = oAtributoNoRevisable;
 
                     var oLista = oConfValoresNE.GetAll("IdObjConfTipoEq = " + oConfTipoEqSeleccionado.IdObjeto);
-                    dialog = new TelratorDialog(_activity, 1);
+                    dialog = new TelratorDialog(_activity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                     if (oConfTipoEqSeleccionado.Alias != "")
                         dialog.SetTitle(oConfTipoEqSeleccionado.Alias);
                     else
@@ -436,7 +436,7 @@ namespace aaaaaaaaaaaaaa
                         {
                             Dialog dialog2;
 
-                            dialog2 = new TelratorDialog(_activity, 1);
+                            dialog2 = new TelratorDialog(_activity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialog2.SetTitle("Introduzca nuevo valor");
 
 

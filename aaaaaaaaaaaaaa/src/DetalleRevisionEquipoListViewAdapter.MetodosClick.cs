@@ -86,7 +86,7 @@ namespace aaaaaaaaaaaaaa
                 // always opens it, even with an empty note.
                 if ((valor != "" && !bEditable) || (bEditable))
                 {
-                    Android.App.Dialog dialogTexto = new TelratorDialog(_activity, 1);
+                    Android.App.Dialog dialogTexto = new TelratorDialog(_activity, (int)TelratorDialog.TipoDialogo.Cualquiera);
 
                     dialogTexto.SetTitle("Agregar observación al resultado del atributo revisado");
                     dialogTexto.SetCancelable(true);
@@ -171,7 +171,7 @@ namespace aaaaaaaaaaaaaa
                 dtResultadoRevision = oResultadoRevisionNE.GetDataTable();
                 DataRow oFilaResultadoAux = dtResultadoRevision.Rows.Find(i);
 
-                Android.App.Dialog dialogTexto = new TelratorDialog(_activity, 1);
+                Android.App.Dialog dialogTexto = new TelratorDialog(_activity, (int)TelratorDialog.TipoDialogo.Cualquiera);
 
                 dialogTexto.SetTitle("Copiar observaciónes de revision anterior");
                 dialogTexto.SetCancelable(true);
@@ -291,7 +291,7 @@ namespace aaaaaaaaaaaaaa
                     // only after a successful save or an error thrown by the save.
                     Global.FijarRotacion(_activity);
 
-                    Android.App.Dialog dialogTexto = new TelratorDialog(_activity, 1);
+                    Android.App.Dialog dialogTexto = new TelratorDialog(_activity, (int)TelratorDialog.TipoDialogo.Cualquiera);
 
                     dialogTexto.SetTitle("Observaciones de imagen");
                     dialogTexto.SetCancelable(true);
@@ -516,7 +516,7 @@ namespace aaaaaaaaaaaaaa
                                         return;
                                     }
                                     int estadoRecogida = drRecogida.Field<Int32>("IdObjEstadoRecogida");
-                                    Android.App.Dialog dialogConfirmacion = new TelratorDialog(_activity, 1);
+                                    Android.App.Dialog dialogConfirmacion = new TelratorDialog(_activity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                     dialogConfirmacion.SetTitle("Telrator");
                                     dialogConfirmacion.SetCancelable(true);
                                     dialogConfirmacion.SetContentView(Resource.Layout.DialogInformacion);
@@ -547,7 +547,7 @@ namespace aaaaaaaaaaaaaa
                                             bool equiposRecogidos = oRecogidaNE.EquiposTodosRecogidos(drRecogida.Field<Int32>("IdObjeto"));
                                             if (equiposRecogidos == true)
                                                 {
-                                                    Android.App.Dialog dialogConfirCerrarReco = new TelratorDialog(_activity, 1);
+                                                    Android.App.Dialog dialogConfirCerrarReco = new TelratorDialog(_activity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                                     dialogConfirCerrarReco.SetTitle("Telrator");
                                                     dialogConfirCerrarReco.SetCancelable(true);
                                                     dialogConfirCerrarReco.SetContentView(Resource.Layout.DialogInformacion);

@@ -77,7 +77,7 @@ namespace aaaaaaaaaaaaaa
                 idResultadoRevision = (int)pAtributo.Aux;
                 TextView txtValor = pValor ?? oDicTextViewValorEndidoRapidoRevision[pAtributo.IdObjeto][pPosicion];
                 List<ValorPredefinidoAtrib> oLista = getValoresAtributoRevision(pAtributo.IdObjeto);
-                Dialog dialog = new TelratorDialog(_activity, 1);
+                Dialog dialog = new TelratorDialog(_activity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialog.SetTitle(pAtributo.Descripcion);
                 dialog.SetContentView(Resource.Layout.dialogValorAtributo);
                 Spinner spValores = dialog.FindViewById<Spinner>(Resource.Id.dialogValorAtributo_spinnerValoresAtributo);

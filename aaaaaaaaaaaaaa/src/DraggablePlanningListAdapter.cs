@@ -682,7 +682,7 @@ namespace aaaaaaaaaaaaaa
                                     {
                                         if (Global.PreguntarSeguimiento())
                                         {
-                                            Android.App.Dialog dialogConfirmacion = new TelratorDialog(_activity, 1);
+                                            Android.App.Dialog dialogConfirmacion = new TelratorDialog(_activity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                             dialogConfirmacion.SetTitle("Seguimiento de Actividad");
                                             dialogConfirmacion.SetCancelable(true);
                                             dialogConfirmacion.SetContentView(Resource.Layout.dialog_opciones_corto);

@@ -663,7 +663,7 @@ namespace aaaaaaaaaaaaaa
             int IdObjeto = System.Convert.ToInt32(pArgumentos.Parameter);
             DataRow oAccionCorrectivaEquipamiento = oAccionCorrectivaNE.GetAccionCorrectivaEquipamiento(IdObjeto, IDPrincipal);
 
-            Android.App.Dialog dialogTexto = new TelratorDialog(oActivity, 1);
+            Android.App.Dialog dialogTexto = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
             dialogTexto.SetTitle("observaciónes del equipo");
             dialogTexto.SetCancelable(true);
             dialogTexto.SetContentView(Resource.Layout.editexcanceltheme);

@@ -27,7 +27,7 @@ namespace aaaaaaaaaaaaaa
 
             internal void AbrirSelectorFecha(object sender2, EventArgs e2)
             {
-                Dialog dialogFecha = new TelratorDialog(ficha.oActivity, 1);
+                Dialog dialogFecha = new TelratorDialog(ficha.oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialogFecha.SetContentView(2131427522);
                 dialogFecha.SetCancelable(true);
                 dialogFecha.SetTitle("Fecha");
@@ -231,7 +231,7 @@ namespace aaaaaaaaaaaaaa
                 // Rotation is fixed so the dialog and the pending activity result survive while
                 // the picker or camera is open.
                 Global.FijarRotacion(oActivity);
-                TelratorDialog dialogAgregarImagen = new TelratorDialog(oActivity, 1);
+                TelratorDialog dialogAgregarImagen = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialogAgregarImagen.SetTitle("Agregar imagen");
                 dialogAgregarImagen.SetContentView(2131427370);
                 if (dialogAgregarImagen != null)

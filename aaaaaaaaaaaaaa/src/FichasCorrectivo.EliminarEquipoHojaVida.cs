@@ -183,7 +183,7 @@ namespace aaaaaaaaaaaaaa
 
                         historia_con_fecha = true;
 
-                        dialogFiltros = new TelratorDialog(oActivity, 1);
+                        dialogFiltros = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogFiltros.SetTitle("Historial de equipo");
                         dialogFiltros.SetCancelable(true);
                         dialogFiltros.SetContentView(Resource.Layout.CuadroFiltroGeneracionDocumento);

@@ -477,7 +477,7 @@ namespace aaaaaaaaaaaaaa
                         ControlActividad.RegistrarTrabajandoAutomatico(this.oActivity, oAccion.Field<string>("Codigo"));
                     }
 
-                    dialogConfirmacion = new TelratorDialog(oActivity, 1);
+                    dialogConfirmacion = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                     dialogConfirmacion.SetTitle("Quitar equipamiento");
                     dialogConfirmacion.SetCancelable(true);
                     dialogConfirmacion.SetContentView(Resource.Layout.FichaConfirmacionQuitar);
@@ -655,7 +655,7 @@ namespace aaaaaaaaaaaaaa
                 // the base type is a system whose effective type inherits.
                 if (oTipoEquipamientoix.SistemaHeredable == 1 && pIdEquipo == 0 && oTipoEquipamiento.Sistema == 1) //HERENCIA //esto pasa solo si el tipo heredable es una FAMILIA DE SISTEMAS
                 {
-                    Android.App.Dialog dialogTipoEq = new TelratorDialog(oActivity, 1);
+                    Android.App.Dialog dialogTipoEq = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                     dialogTipoEq.SetTitle("Seleccione tipo de equipamiento");
                     dialogTipoEq.SetCancelable(true);
                     dialogTipoEq.SetCanceledOnTouchOutside(false);

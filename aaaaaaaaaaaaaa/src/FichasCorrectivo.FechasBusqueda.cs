@@ -206,7 +206,7 @@ namespace aaaaaaaaaaaaaa
 
                 var txtFechaPrevista = (TextView)sender;
 
-                var dialog = new TelratorDialog(oView.Context, 1);
+                var dialog = new TelratorDialog(oView.Context, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialog.SetTitle("Fecha Prevista");
                 dialog.SetCancelable(true);
                 dialog.SetContentView(Resource.Layout.date_time_dialog);
@@ -318,7 +318,7 @@ namespace aaaaaaaaaaaaaa
 
                 var txtFechaNotificacion = (TextView)sender;
 
-                var dialog = new TelratorDialog(oView.Context, 1);
+                var dialog = new TelratorDialog(oView.Context, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialog.SetTitle("Fecha Notificación");
                 dialog.SetCancelable(true);
                 dialog.SetContentView(Resource.Layout.date_time_dialog);
@@ -422,7 +422,7 @@ namespace aaaaaaaaaaaaaa
 
                 var txtFechaPrevistaFin = (TextView)sender;
 
-                var dialog = new TelratorDialog(oView.Context, 1);
+                var dialog = new TelratorDialog(oView.Context, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialog.SetTitle("Fecha Prevista Fin");
                 dialog.SetCancelable(true);
                 dialog.SetContentView(Resource.Layout.date_time_dialog);
@@ -501,7 +501,7 @@ namespace aaaaaaaaaaaaaa
             {
                 var txtFechaPrevistaPrimeraAtencion = (EditText)sender;
 
-                var dialog = new TelratorDialog(oView.Context, 1);
+                var dialog = new TelratorDialog(oView.Context, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialog.SetTitle("Fecha Primera Atención");
                 dialog.SetCancelable(true);
                 dialog.SetContentView(Resource.Layout.date_time_dialog);

@@ -46,7 +46,7 @@ namespace aaaaaaaaaaaaaa
             try
             {
                 #region Dialogo confirmacion
-                TelratorDialog dialogConfirmacion = new TelratorDialog(oActivity, 1);
+                TelratorDialog dialogConfirmacion = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialogConfirmacion.SetTitle("Guardar observaciones");
                 dialogConfirmacion.SetCancelable(true);
                 dialogConfirmacion.SetContentView(Resource.Layout.dialogMensajePantallaCompleta);
@@ -670,7 +670,7 @@ namespace aaaaaaaaaaaaaa
                         sMensaje += " ¿Seguro quiere continuar?";
 
                         #region Dialogo confirmacion
-                        dialogConfirmacion = new TelratorDialog(oActivity, 1);
+                        dialogConfirmacion = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogConfirmacion.SetTitle("Telrator");
                         dialogConfirmacion.SetCancelable(true);
                         dialogConfirmacion.SetContentView(Resource.Layout.dialogMensajePantallaCompletaConfirmacion);
@@ -741,7 +741,7 @@ namespace aaaaaaaaaaaaaa
                     }
 
                     #region Dialogo confirmacion
-                    dialogConfirmacion = new TelratorDialog(oActivity, 1);
+                    dialogConfirmacion = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                     dialogConfirmacion.SetTitle("Re abrir " + sTipoTrabajo);
                     dialogConfirmacion.SetCancelable(true);
                     dialogConfirmacion.SetContentView(Resource.Layout.dialogMensajePantallaCompletaConfirmacion);

@@ -201,7 +201,7 @@ namespace aaaaaaaaaaaaaa
                         ControlActividad.RegistrarTrabajandoAutomatico(oActivity, oAC.Field<string>("Codigo"));
                     }
 
-                    dialogConfirmacion = new TelratorDialog(this.oActivity, 1);
+                    dialogConfirmacion = new TelratorDialog(this.oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                     dialogConfirmacion.SetTitle("Quitar material");
                     dialogConfirmacion.SetCancelable(true);
                     dialogConfirmacion.SetContentView(Resource.Layout.dialog_confirmacion);
@@ -438,7 +438,7 @@ namespace aaaaaaaaaaaaaa
                 Byte privolor = oConfig.SyncroprivoLor;
                 TipoAccionIncidencia oDefecto = null;
                 Global.FijarRotacion(this.oActivity);
-                dialogAgregarTrabajo = new TelratorDialog(oActivity, 1);
+                dialogAgregarTrabajo = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 try
                 {
                     Android.Views.Window window = dialogAgregarTrabajo.Window;
@@ -482,7 +482,7 @@ namespace aaaaaaaaaaaaaa
                         dtFecha.Text = DateTime.Now.ToShortDateString2();
                         dtFecha.Click += (sender2, e2) =>
                         {
-                            Android.App.Dialog dialogFecha = new TelratorDialog(this.oActivity, 1);
+                            Android.App.Dialog dialogFecha = new TelratorDialog(this.oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialogFecha.SetContentView(Resource.Layout.insertar_fecha);
                             dialogFecha.SetCancelable(true);
                             dialogFecha.SetTitle("Fecha");
@@ -641,7 +641,7 @@ namespace aaaaaaaaaaaaaa
                         ControlActividad.RegistrarTrabajandoAutomatico(oActivity, oAC.Field<string>("Codigo"));
                     }
 
-                    dialogConfirmacion = new TelratorDialog(this.oActivity, 1);
+                    dialogConfirmacion = new TelratorDialog(this.oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                     dialogConfirmacion.SetTitle("Eliminar accion");
                     dialogConfirmacion.SetCancelable(true);
                     dialogConfirmacion.SetContentView(Resource.Layout.dialog_confirmacion);

@@ -163,7 +163,7 @@ namespace aaaaaaaaaaaaaa
                         // unlocked on cancel, or in HiloGuardarFoto after a successful save.
                         Global.FijarRotacion(this.oActivity);
 
-                        var dialog = new TelratorDialog(oActivity, 1);
+                        var dialog = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialog.SetTitle("Observaciones de imagen");
                         dialog.SetCancelable(true);
                         dialog.SetContentView(Resource.Layout.ObservacionesPdf);
@@ -388,7 +388,7 @@ namespace aaaaaaaaaaaaaa
                         ControlActividad.RegistrarTrabajandoAutomatico(oActivity, oAccionCorrectiva.Field<string>("Codigo"));
                     }
 
-                    dialogConfirmacion = new TelratorDialog(oActivity, 1);
+                    dialogConfirmacion = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                     dialogConfirmacion.SetTitle("Quitar imagen");
                     dialogConfirmacion.SetCancelable(true);
                     dialogConfirmacion.SetContentView(Resource.Layout.EliminarSincronizacion);

@@ -713,7 +713,7 @@ namespace aaaaaaaaaaaaaa
                             (!bBloquearRiesgo))
                         {
                           /*  Chequeamos con aviso*/
-                            Dialog dialogConfirmacionRiesgo = new TelratorDialog(oActivity, 1);
+                            Dialog dialogConfirmacionRiesgo = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialogConfirmacionRiesgo.SetTitle("Telrator");
                             dialogConfirmacionRiesgo.SetCancelable(true);
                             dialogConfirmacionRiesgo.SetContentView(Resource.Layout.activity_dialog_riesgos);

@@ -92,7 +92,7 @@ namespace aaaaaaaaaaaaaa
                             MaterialPrevisionEntidadListado pMaterialPrevision = ((MaterialPrevisionEntidadListado)args.Parameter);
 
                             //Declarar el dialog de confirmacion de eliminar
-                            Dialog dialogConfirmacion = new TelratorDialog(this.oActivity, 1);
+                            Dialog dialogConfirmacion = new TelratorDialog(this.oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialogConfirmacion.SetTitle("Eliminar prevision");
                             dialogConfirmacion.SetCancelable(true);
                             dialogConfirmacion.SetContentView(Resource.Layout.ManejoPermisosConfirmacionEliminarDialog);
@@ -254,7 +254,7 @@ namespace aaaaaaaaaaaaaa
                     if (this.bEditable)
                     {                        
                         //Declarar el dialog de confirmacion de eliminar
-                        Dialog dialogConfirmacion = new TelratorDialog(this.oActivity, 1);
+                        Dialog dialogConfirmacion = new TelratorDialog(this.oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogConfirmacion.SetTitle("Eliminar material");
                         dialogConfirmacion.SetCancelable(true);
                         dialogConfirmacion.SetContentView(Resource.Layout.ManejoPermisosConfirmacionEliminarDialog);
@@ -431,7 +431,7 @@ namespace aaaaaaaaaaaaaa
                         // releases the lock.
                         Global.FijarRotacion(oActivity);
                         
-                        dialogAgregarTrabajo = new TelratorDialog(oActivity, 1);
+                        dialogAgregarTrabajo = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogAgregarTrabajo.SetTitle("Editar accion");
                         dialogAgregarTrabajo.SetContentView(Resource.Layout.FichaCorrectivoAgregarAccionDialog);
 
@@ -467,7 +467,7 @@ namespace aaaaaaaaaaaaaa
                                 dtFecha.Click += delegate (object sender2, System.EventArgs e2)
                                 {
                                     //Muestra el selector de fecha
-                                    Android.App.Dialog DialogFecha = new TelratorDialog(oActivity, 1);
+                                    Android.App.Dialog DialogFecha = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                     DialogFecha.SetContentView(Resource.Layout.FieldDate);
                                     DialogFecha.SetTitle("Fecha");
                                     AbrirDialogFecha(DialogFecha, dtFecha, dialogAgregarTrabajo);

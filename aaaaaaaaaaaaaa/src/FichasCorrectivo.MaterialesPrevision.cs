@@ -550,7 +550,7 @@ namespace aaaaaaaaaaaaaa{
 		        }
 		        
 
-		        dialogAgregarMaterial = new TelratorDialog(oActivity, 1);
+		        dialogAgregarMaterial = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
 
 		        try{
 			        Window window = dialogAgregarMaterial.Window;

@@ -27,7 +27,7 @@ namespace aaaaaaaaaaaaaa
                 return;
             }
 
-            Dialog dialogConfirmacion = new TelratorDialog(oActivity, 1);
+            Dialog dialogConfirmacion = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
             dialogConfirmacion.SetTitle("Eliminar");
             dialogConfirmacion.SetCancelable(true);
             dialogConfirmacion.SetContentView(Resource.Layout.FichaConfirmacionQuitar);
@@ -35,7 +35,7 @@ namespace aaaaaaaaaaaaaa
             dialogConfirmacion.FindViewById<Button>(Resource.Id.bt_dialogFDPibe_cancelar).Click += (a, b) => dialogConfirmacion.Dismiss();
             dialogConfirmacion.FindViewById<Button>(Resource.Id.bt_dialogFDPibe_aceptar).Click += (a, b) =>
             {
-                Dialog dialogMotivoBajaEquipamiento = new TelratorDialog(oActivity, 1);
+                Dialog dialogMotivoBajaEquipamiento = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialogMotivoBajaEquipamiento.SetTitle("Motivo de la baja");
                 dialogMotivoBajaEquipamiento.SetCancelable(false);
                 dialogMotivoBajaEquipamiento.SetContentView(Resource.Layout.DialogoTexto);

@@ -45,7 +45,7 @@ namespace aaaaaaaaaaaaaa
                             TecnicoNE oTecnicoNE = new TecnicoNE();
                             if (TecnicoNE.SePermiteEdicionEquipos())
                             {
-                                dialogConfirmacion = new TelratorDialog(oActivity, 1);
+                                dialogConfirmacion = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                 dialogConfirmacion.SetTitle("Eliminar");
                                 dialogConfirmacion.SetCancelable(true);
                                 dialogConfirmacion.SetContentView(Resource.Layout.FichaConfirmacion);

@@ -181,7 +181,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     try
                     {
-                        this.dialogAgregarAccion = new TelratorDialog(this.oView.Context, 1);
+                        this.dialogAgregarAccion = new TelratorDialog(this.oView.Context, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         this.dialogAgregarAccion.SetTitle("Agregar acción");
                         this.dialogAgregarAccion.SetContentView(Resource.Layout.dialog_accion_incidencia);
 
@@ -265,7 +265,7 @@ namespace aaaaaaaaaaaaaa
                         if (FichasIncidencia.intCantidadAcciones > 0
                             & this.intIDAccionIncidencia != 0)
                         {
-                            Android.App.Dialog dialogConfirmacion = new TelratorDialog(this.oView.Context, 1);
+                            Android.App.Dialog dialogConfirmacion = new TelratorDialog(this.oView.Context, (int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialogConfirmacion.SetTitle("Eliminar accion");
                             dialogConfirmacion.SetCancelable(true);
                             dialogConfirmacion.SetContentView(Resource.Layout.dialog_confirmacion);
@@ -372,7 +372,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     try
                     {
-                        this.dialogAgregarMaterial = new TelratorDialog(this.oView.Context, 1);
+                        this.dialogAgregarMaterial = new TelratorDialog(this.oView.Context, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         this.dialogAgregarMaterial.SetTitle("Agregar Material");
                         this.dialogAgregarMaterial.SetContentView(Resource.Layout.dialog_material_incidencia);
 
@@ -435,7 +435,7 @@ namespace aaaaaaaaaaaaaa
                         if (FichasIncidencia.intCantidadMateriales > 0
                             & this.intIDMaterialIncidencia != 0)
                         {
-                            Android.App.Dialog dialogConfirmacion = new TelratorDialog(this.oView.Context, 1);
+                            Android.App.Dialog dialogConfirmacion = new TelratorDialog(this.oView.Context, (int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialogConfirmacion.SetTitle("Eliminar material");
                             dialogConfirmacion.SetCancelable(true);
                             dialogConfirmacion.SetContentView(Resource.Layout.dialog_confirmacion);

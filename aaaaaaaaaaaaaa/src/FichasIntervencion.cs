@@ -294,7 +294,7 @@ namespace aaaaaaaaaaaaaa
                         btnAgregarGasto.SetImageResource(Resource.Id.btnAgregarGasto);
                         btnAgregarGasto.RefreshDrawableState();
 
-                        dialogAgregarGasto = new TelratorDialog(oView.Context,1);
+                        dialogAgregarGasto = new TelratorDialog(oView.Context,(int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogAgregarGasto.SetTitle("Agregar gasto");
                         dialogAgregarGasto.SetContentView(Resource.Layout.NuevoGasto);
 
@@ -357,7 +357,7 @@ namespace aaaaaaaaaaaaaa
                         // Deletion needs both a non-empty list and a selected row.
                         if (intCantidadGastos > 0 && intIDGasto != 0)
                         {
-                            TelratorDialog dialogConfirmacion = new TelratorDialog(oView.Context, 1);
+                            TelratorDialog dialogConfirmacion = new TelratorDialog(oView.Context, (int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialogConfirmacion.SetTitle("Eliminar gasto");
                             dialogConfirmacion.SetCancelable(true);
                             dialogConfirmacion.SetContentView(Resource.Layout.DialogConfirmacion);

@@ -59,7 +59,7 @@ namespace aaaaaaaaaaaaaa
 					try
 					{
 						string barcode = "";
-						TelratorDialog dialogLectura = new TelratorDialog(oActivity, 12);
+						TelratorDialog dialogLectura = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Lectura);
 						dialogLectura.SetTitle("Telrator");
 						// Not cancelable, so the only way out is the cancel button.
 						dialogLectura.SetCancelable(false);
@@ -298,7 +298,7 @@ namespace aaaaaaaaaaaaaa
 
 				if(idAlmacenActual == 0)
 				{
-					Dialog dialogAlmacen = new TelratorDialog(oActivity, 1);
+					Dialog dialogAlmacen = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
 					dialogAlmacen.SetTitle("Seleccione el almacen del técnico");
 					dialogAlmacen.SetCancelable(true);
 					dialogAlmacen.SetContentView(Resource.Layout.seleccionaralmacenentrega);
@@ -565,7 +565,7 @@ namespace aaaaaaaaaaaaaa
 
 						if(idAlmacenActual == 0)
 						{
-							Dialog dialogAlmacen = new TelratorDialog(oActivity, 1);
+							Dialog dialogAlmacen = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
 							dialogAlmacen.SetTitle("Seleccione el almacen del técnico");
 							dialogAlmacen.SetCancelable(true);
 							dialogAlmacen.SetContentView(Resource.Layout.seleccionaralmacenentrega);
@@ -646,7 +646,7 @@ namespace aaaaaaaaaaaaaa
 		public void QuitarEquipo()
 		{
 			// Dialog para preguntar si quiere eliminar el equipamiento
-			Dialog dialogConfirmacion = new TelratorDialog(oActivity, 1);
+			Dialog dialogConfirmacion = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
 			dialogConfirmacion.SetTitle("Quitar equipamiento");
 			dialogConfirmacion.SetCancelable(true);
 			dialogConfirmacion.SetContentView(Resource.Layout.dialogsimple);
@@ -763,7 +763,7 @@ namespace aaaaaaaaaaaaaa
 
 						if(idAlmacenActual == 0)
 						{
-							Dialog dialogAlmacen = new TelratorDialog(oActivity, 1);
+							Dialog dialogAlmacen = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
 							dialogAlmacen.SetTitle("Seleccione el almacen del técnico");
 							dialogAlmacen.SetCancelable(true);
 							dialogAlmacen.SetContentView(Resource.Layout.seleccionaralmacenentrega);
@@ -843,7 +843,7 @@ namespace aaaaaaaaaaaaaa
 		public void QuitarEquipoPropio()
 		{
 			// Dialog para preguntar si quiere eliminar el equipamiento
-			Dialog dialogConfirmacion = new TelratorDialog(oActivity, 1);
+			Dialog dialogConfirmacion = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
 			dialogConfirmacion.SetTitle("Quitar equipamiento propio");
 			dialogConfirmacion.SetCancelable(true);
 			dialogConfirmacion.SetContentView(Resource.Layout.dialogsimple);

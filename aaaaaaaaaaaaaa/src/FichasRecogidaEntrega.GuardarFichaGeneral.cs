@@ -425,7 +425,7 @@ namespace aaaaaaaaaaaaaa
                         {
                             // This dialog lets the user accept the reported risk. Cancel only
                             // closes it and nothing is saved.
-                            TelratorDialog dialogConfirmacionRiesgo = new TelratorDialog(oActivity, 1);
+                            TelratorDialog dialogConfirmacionRiesgo = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialogConfirmacionRiesgo.SetTitle("Telrator");
                             dialogConfirmacionRiesgo.SetCancelable(true);
                             dialogConfirmacionRiesgo.SetContentView(Resource.Layout.confirmar_riesgo);
@@ -627,7 +627,7 @@ namespace aaaaaaaaaaaaaa
         /// <summary>Asks to confirm saving the notes of the closing page (ButtonGuardarObservaciones_Click).</summary>
         private void ImgGuardarObservaciones_Click(object sender, EventArgs e)
         {
-            dialogConfirmacion = new TelratorDialog(oActivity, 1);
+            dialogConfirmacion = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
             dialogConfirmacion.SetTitle("Guardar observaciones");
             dialogConfirmacion.SetCancelable(true);
             dialogConfirmacion.SetContentView(Resource.Layout.dialogsimple);

@@ -748,7 +748,7 @@ namespace aaaaaaaaaaaaaa
         /// <summary>Opens the planned date and time dialog (SeleccionFechaPrevista) for the tapped field.</summary>
         public void clickFechaPrevista(object sender, EventArgs e)
         {
-            var oSeleccion = new SeleccionFechaPrevista { oFicha = this, txtFechaPrevista = (TextView)sender, dialog = new TelratorDialog(oView.Context, 1) };
+            var oSeleccion = new SeleccionFechaPrevista { oFicha = this, txtFechaPrevista = (TextView)sender, dialog = new TelratorDialog(oView.Context, (int)TelratorDialog.TipoDialogo.Cualquiera) };
             oSeleccion.dialog.SetTitle("Fecha Prevista");
             oSeleccion.dialog.SetCancelable(true);
             oSeleccion.dialog.SetContentView(Resource.Layout.lecturafechaprevista);

@@ -80,7 +80,7 @@ namespace aaaaaaaaaaaaaa
 
                 // The dialog and all its handlers are built even when editing is blocked. Show is
                 // decided only at the end, and a blocked record gets a toast instead.
-                var oDialogFecha = new TelratorDialog(oView.Context, 1);
+                var oDialogFecha = new TelratorDialog(oView.Context, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 oDialogFecha.SetTitle("Fecha Prevista Fin");
                 oDialogFecha.SetCancelable(true);
                 oDialogFecha.SetContentView(Resource.Layout.lecturafecha);
@@ -189,7 +189,7 @@ namespace aaaaaaaaaaaaaa
             {
                 EditText txtFechaPrevistaPrimeraAtencion = (EditText)sender;
 
-                var oDialogFecha = new TelratorDialog(oView.Context, 1);
+                var oDialogFecha = new TelratorDialog(oView.Context, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 oDialogFecha.SetTitle("Fecha Primera Atención");
                 oDialogFecha.SetCancelable(true);
                 oDialogFecha.SetContentView(Resource.Layout.lecturafecha);
@@ -290,7 +290,7 @@ namespace aaaaaaaaaaaaaa
                         txtFechaPrevistaEntrega = (EditText)btn.Tag;
                     }
 
-                    var oDialogFecha = new TelratorDialog(oView.Context, 1);
+                    var oDialogFecha = new TelratorDialog(oView.Context, (int)TelratorDialog.TipoDialogo.Cualquiera);
                     oDialogFecha.SetTitle("Fecha Entrega Prevista");
                     oDialogFecha.SetCancelable(true);
                     oDialogFecha.SetContentView(Resource.Layout.lecturafechaoperario);
@@ -981,7 +981,7 @@ namespace aaaaaaaaaaaaaa
 
                 if (estadoTaller == 4)
                 {
-                    var dialogTipoBusqueda = new TelratorDialog(oActivity, 1);
+                    var dialogTipoBusqueda = new TelratorDialog(oActivity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                     dialogTipoBusqueda.SetTitle("Seleccione el campo de busqueda");
                     dialogTipoBusqueda.SetCancelable(true);
                     dialogTipoBusqueda.SetContentView(Resource.Layout.selecbusquedacb);

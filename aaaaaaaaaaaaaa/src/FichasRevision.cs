@@ -244,7 +244,7 @@ namespace aaaaaaaaaaaaaa
                     {
                         // A new dialog is built on every click. The Aceptar handler below is
                         // attached to this instance only.
-                        dialogAgregarMaterial = new TelratorDialog(oView.Context,1);
+                        dialogAgregarMaterial = new TelratorDialog(oView.Context,(int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogAgregarMaterial.SetTitle("Agregar Material");
                         dialogAgregarMaterial.SetContentView(Resource.Layout.Asistencia_DialogMaterial);
                         if (dialogAgregarMaterial != null)
@@ -311,7 +311,7 @@ namespace aaaaaaaaaaaaaa
                         // Deleting requires at least one material and a selected row.
                         if (intCantidadMateriales > 0 && intIDMaterialRevision != 0)
                         {
-                            Dialog dialogConfirmacion = new TelratorDialog(oView.Context,1);
+                            Dialog dialogConfirmacion = new TelratorDialog(oView.Context,(int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialogConfirmacion.SetTitle("Eliminar material");
                             dialogConfirmacion.SetCancelable(true);
                             dialogConfirmacion.SetContentView(Resource.Layout.Asistencia_DialogEliminarMaterial);
@@ -743,7 +743,7 @@ namespace aaaaaaaaaaaaaa
                 btnOtro = (Button)FindViewById(Resource.Id.PopUpComboAgregar_buttonAgregar);
                 btnOtro.Click += (object sender, EventArgs e) =>
                 {
-                    TelratorDialog oDialog = new TelratorDialog(this, 1);
+                    TelratorDialog oDialog = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                     oDialog.SetTitle("Ingrese nuevo valor");
                     oDialog.SetCancelable(true);
                     oDialog.SetContentView(Resource.Layout.popup_nuevo);

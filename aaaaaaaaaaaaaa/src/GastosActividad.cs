@@ -46,7 +46,7 @@ namespace aaaaaaaaaaaaaa
         void AgregarGasto(object sender, EventArgs e)
         {
             List<TipoGastoActividad> oTipos = new TipoGastoActividadNE().GetAll("", "descripcion ASC");
-            Dialog dialogAgregarGasto = new TelratorDialog(this, 1);
+            Dialog dialogAgregarGasto = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
             dialogAgregarGasto.SetTitle("Agregar gasto");
             dialogAgregarGasto.SetContentView(Resource.Layout.NuevoGasto);
             Spinner spDlgGastos = (Spinner)dialogAgregarGasto.FindViewById(Resource.Id.spDlgGastos);

@@ -439,7 +439,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     try
                     {
-                        dialogFiltros = new TelratorDialog(this, 1);
+                        dialogFiltros = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 
                         if (FichasCorrectivo.tipoOrdenTrabajo == 1)
                         {
@@ -1411,7 +1411,7 @@ namespace aaaaaaaaaaaaaa
                                             if (Global.PreguntarSeguimiento())
                                             {
                                                 Dialog dialogConfirmacion;
-                                                dialogConfirmacion = new TelratorDialog(this, 1);
+                                                dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                                 dialogConfirmacion.SetTitle("Seguimiento de Actividad");
                                                 dialogConfirmacion.SetCancelable(true);
                                                 dialogConfirmacion.SetContentView(Resource.Layout.ComunModalMsgConfirmacionYesNo);
@@ -1479,7 +1479,7 @@ namespace aaaaaaaaaaaaaa
                                 if (Global.PreguntarSeguimiento())
                                 {
                                     Dialog dialogConfirmacion;
-                                    dialogConfirmacion = new TelratorDialog(this, 1);
+                                    dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                     dialogConfirmacion.SetTitle("Seguimiento de Actividad");
                                     dialogConfirmacion.SetCancelable(true);
                                     dialogConfirmacion.SetContentView(Resource.Layout.ComunModalMsgConfirmacionYesNo);
@@ -2737,7 +2737,7 @@ namespace aaaaaaaaaaaaaa
                         try
                         {
                             Dialog dialogConfirmacion;
-                            dialogConfirmacion = new TelratorDialog(this, 1);
+                            dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialogConfirmacion.SetTitle("Salir de Telrator");
                             dialogConfirmacion.SetCancelable(true);
                             dialogConfirmacion.SetContentView(Resource.Layout.ComunModalMsgConfirmacionYesNo);

@@ -77,7 +77,7 @@ namespace aaaaaaaaaaaaaa
 
                     // A second dialog asks whether to leave a replacement unit. Answering yes
                     // opens the pickup screen for that pickup.
-                    Dialog dialogConfirmacionDejarEquipoSustitucion = new TelratorDialog(this, 1);
+                    Dialog dialogConfirmacionDejarEquipoSustitucion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                     dialogConfirmacionDejarEquipoSustitucion.SetTitle("Telrator");
                     dialogConfirmacionDejarEquipoSustitucion.SetCancelable(true);
                     dialogConfirmacionDejarEquipoSustitucion.SetContentView(Resource.Layout.dialogo_confirmacion_si_no);

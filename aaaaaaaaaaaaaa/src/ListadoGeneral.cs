@@ -17,7 +17,7 @@ namespace aaaaaaaaaaaaaa
         private Dialog DialogoTexto(string pTitulo, string pTexto, EventHandler pAceptar, EventHandler pCancelar)
         {
             Global.FijarRotacion(this);
-            Dialog dialogo = new TelratorDialog(this, 1);
+            Dialog dialogo = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
             dialogo.SetTitle(pTitulo);
             dialogo.SetCancelable(false);
             dialogo.SetContentView(Resource.Layout.DialogoTexto);
@@ -30,7 +30,7 @@ namespace aaaaaaaaaaaaaa
         /// <summary>A question (pMensaje) whose yes and no buttons run the given handlers.</summary>
         private Dialog DialogoConfirmacion(string pMensaje, EventHandler pAceptar, EventHandler pCancelar)
         {
-            Dialog dialogo = new TelratorDialog(this, 1);
+            Dialog dialogo = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
             dialogo.SetTitle("Telrator");
             dialogo.SetCancelable(true);
             dialogo.SetContentView(Resource.Layout.dialog_encuesta);
@@ -824,7 +824,7 @@ namespace aaaaaaaaaaaaaa
                                     // create a new job. The correction has already been stored
                                     // through Guardar, but it is only saved to the revision file
                                     // once the user accepts.
-                                    Dialog dialogConfirmacion = new TelratorDialog(oListado, 1);
+                                    Dialog dialogConfirmacion = new TelratorDialog(oListado, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                     dialogConfirmacion.SetTitle("Telrator");
                                     dialogConfirmacion.SetCancelable(true);
                                     dialogConfirmacion.SetContentView(Resource.Layout.dialog_encuesta);

@@ -129,7 +129,7 @@ namespace aaaaaaaaaaaaaa
 					try
 					{
 
-						dialogFiltros = new TelratorDialog(this, 1);
+						dialogFiltros = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 						if (FichasRecogidaEntrega.tipoTrabajo == 1)
 						{
 							dialogFiltros.SetTitle("Filtrar recogidas");
@@ -1042,7 +1042,7 @@ namespace aaaaaaaaaaaaaa
 											// DataProvider before the job is opened.
 											if (Global.PreguntarSeguimiento())
 											{
-												Android.App.Dialog dialogConfirmacion = new TelratorDialog(this, 1);
+												Android.App.Dialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 
 												dialogConfirmacion.SetTitle("Seguimiento de Actividad");
 												dialogConfirmacion.SetCancelable(true);
@@ -1134,7 +1134,7 @@ namespace aaaaaaaaaaaaaa
 							{
 								if (Global.PreguntarSeguimiento())
 								{
-									Android.App.Dialog dialogConfirmacion = new TelratorDialog(this, 1);
+									Android.App.Dialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 
 									dialogConfirmacion.SetTitle("Seguimiento de Actividad");
 									dialogConfirmacion.SetCancelable(true);
@@ -1202,7 +1202,7 @@ namespace aaaaaaaaaaaaaa
 							{
 								if (Global.PreguntarSeguimiento())
 								{
-									Android.App.Dialog dialogConfirmacion = new TelratorDialog(this, 1);
+									Android.App.Dialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 
 									dialogConfirmacion.SetTitle("Seguimiento de Actividad");
 									dialogConfirmacion.SetCancelable(true);

@@ -465,7 +465,7 @@ namespace aaaaaaaaaaaaaa
                                     #region "Cuadro de mensaje antes de eliminar parte"
 
                                     //Primero generamos un dialogo para pedir confirmación de peticion                             
-                                    Dialog dialogConfirmacion = new TelratorDialog(this, 1);
+                                    Dialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                     dialogConfirmacion.SetTitle("Eliminar parte de diario");
                                     dialogConfirmacion.SetCancelable(true);
                                     dialogConfirmacion.SetContentView(Resource.Layout.dialogmensaje_siono);
@@ -714,7 +714,7 @@ namespace aaaaaaaaaaaaaa
 
                     try
                     {
-                        Dialog dialogConfirmacion = new TelratorDialog(this, 1);
+                        Dialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogConfirmacion.SetTitle("Salir de Telrator");
                         dialogConfirmacion.SetCancelable(true);
                         dialogConfirmacion.SetContentView(Resource.Layout.dialo_salirapp);
@@ -828,11 +828,11 @@ namespace aaaaaaaaaaaaaa
                 IdParteActual = pId;
                 if (pDialog != null)
                 {
-                    dialogParte = new TelratorDialog(pDialog.Context, 1);
+                    dialogParte = new TelratorDialog(pDialog.Context, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 }
                 else
                 {
-                    dialogParte = new TelratorDialog(pContexto, 1);
+                    dialogParte = new TelratorDialog(pContexto, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 }   
                 
                 dialogParte.SetCancelable(false);
@@ -1047,7 +1047,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     try
                     {
-                        TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, 1);
+                        TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogConfirmacion.SetTitle("Quitar la firma del cliente");
                         dialogConfirmacion.SetCancelable(true);
                         dialogConfirmacion.SetContentView(Resource.Layout.dialogmensaje_siono);
@@ -1239,7 +1239,7 @@ namespace aaaaaaaaaaaaaa
                                     #region "Cuadro de mensaje antes de eliminar parte"
 
                                     //Primero generamos un dialogo para pedir confirmación de peticion                             
-                                    TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, 7);
+                                    TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, (int)TelratorDialog.TipoDialogo.EliminarParteTecnico);
                                     dialogConfirmacion.SetTitle("Eliminar parte de técnico");
                                     dialogConfirmacion.SetCancelable(true);
                                     dialogConfirmacion.SetContentView(Resource.Layout.dialogmensaje_siono);
@@ -1401,7 +1401,7 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                TelratorDialog diaHorario = new TelratorDialog(pContext, 6);
+                TelratorDialog diaHorario = new TelratorDialog(pContext, (int)TelratorDialog.TipoDialogo.EditarParteHorario);
                 if (pId != 0)
                 {
                     diaHorario.SetTitle("Editar horario");
@@ -1600,7 +1600,7 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                TelratorDialog diaParteAsistenciaTecnico = new TelratorDialog(pContexto, 5);
+                TelratorDialog diaParteAsistenciaTecnico = new TelratorDialog(pContexto, (int)TelratorDialog.TipoDialogo.EditarParteTecnico);
                 if (pId != 0)
                 {
                     diaParteAsistenciaTecnico.SetTitle("Editar horarios trabajador");
@@ -1762,7 +1762,7 @@ namespace aaaaaaaaaaaaaa
                                     #region "Cuadro de mensaje antes de eliminar parte"
 
                                     //Primero generamos un dialogo para pedir confirmación de peticion                             
-                                    TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, 8);
+                                    TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, (int)TelratorDialog.TipoDialogo.EliminarParteHorario);
                                     dialogConfirmacion.SetTitle("Eliminar horario");
                                     dialogConfirmacion.SetCancelable(true);
                                     dialogConfirmacion.SetContentView(Resource.Layout.dialogmensaje_siono);
@@ -2069,7 +2069,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     try
                     {
-                        TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, 1);
+                        TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogConfirmacion.SetTitle("Quitar la firma del técnico");
                         dialogConfirmacion.SetCancelable(true);
                         dialogConfirmacion.SetContentView(Resource.Layout.dialogmensaje_siono);

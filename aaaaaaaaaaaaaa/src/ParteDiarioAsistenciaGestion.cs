@@ -454,7 +454,7 @@ namespace aaaaaaaaaaaaaa
                 case Resource.Id.item_salir:
                     try
                     {
-                        dialogConfirmacion = new TelratorDialog(this, 1);
+                        dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogConfirmacion.SetTitle("Salir de Telrator");
                         dialogConfirmacion.SetCancelable(true);
                         dialogConfirmacion.SetContentView(Resource.Layout.dialog_confirmacion_salir);
@@ -620,7 +620,7 @@ namespace aaaaaaaaaaaaaa
 
                     if (!bTieneRegistros)
                     {
-                        Dialog dialogFecha = new TelratorDialog(this, 1);
+                        Dialog dialogFecha = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogFecha.SetContentView(Resource.Layout.fecha_dialog);
                         dialogFecha.SetTitle("Fecha de Parte de Asistencia");
                         this.AbrirDialogFecha(dialogFecha, textViewFecha);
@@ -932,7 +932,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     try
                     {
-                        TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, 1);
+                        TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogConfirmacion.SetTitle("Eliminar la firma del cliente");
                         dialogConfirmacion.SetCancelable(true);
                         dialogConfirmacion.SetContentView(Resource.Layout.dialog_confirmacion);
@@ -1123,7 +1123,7 @@ namespace aaaaaaaaaaaaaa
 
                                     int intId = Convert.ToInt32(args.Parameter);
 
-                                    TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, 7);
+                                    TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, (int)TelratorDialog.TipoDialogo.EliminarParteTecnico);
                                     dialogConfirmacion.SetTitle("Eliminar parte de técnico");
                                     dialogConfirmacion.SetCancelable(true);
                                     dialogConfirmacion.SetContentView(Resource.Layout.dialog_confirmacion);
@@ -1326,7 +1326,7 @@ namespace aaaaaaaaaaaaaa
 
                                     int intId = Convert.ToInt32(args.Parameter);
 
-                                    TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, 7);
+                                    TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, (int)TelratorDialog.TipoDialogo.EliminarParteTecnico);
                                     dialogConfirmacion.SetTitle("Eliminar material");
                                     dialogConfirmacion.SetCancelable(true);
                                     dialogConfirmacion.SetContentView(Resource.Layout.dialog_confirmacion);
@@ -1489,7 +1489,7 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                TelratorDialog diaHorario = new TelratorDialog(pContext, 6);
+                TelratorDialog diaHorario = new TelratorDialog(pContext, (int)TelratorDialog.TipoDialogo.EditarParteHorario);
                 if (IdParteActual != 0)
                 {
                     drParteActual = oParteDiarioAsistenciaNE.GetParteDiario(IdParteActual);
@@ -1694,7 +1694,7 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-            TelratorDialog diaParteAsistenciaTecnico = new TelratorDialog(pContexto, 5);
+            TelratorDialog diaParteAsistenciaTecnico = new TelratorDialog(pContexto, (int)TelratorDialog.TipoDialogo.EditarParteTecnico);
 
             if (pId != 0)
             {
@@ -1848,7 +1848,7 @@ namespace aaaaaaaaaaaaaa
 
                                 int intId = Convert.ToInt32(args.Parameter);
 
-                                TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, 8);
+                                TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, (int)TelratorDialog.TipoDialogo.EliminarParteHorario);
                                 dialogConfirmacion.SetTitle("Eliminar horario");
                                 dialogConfirmacion.SetCancelable(true);
                                 dialogConfirmacion.SetContentView(Resource.Layout.dialog_confirmacion);
@@ -2164,7 +2164,7 @@ namespace aaaaaaaaaaaaaa
             {
                 try
                 {
-                    TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, 1);
+                    TelratorDialog dialogConfirmacion = new TelratorDialog(pContexto, (int)TelratorDialog.TipoDialogo.Cualquiera);
                     dialogConfirmacion.SetTitle("Eliminar la firma del técnico");
                     dialogConfirmacion.SetCancelable(true);
                     dialogConfirmacion.SetContentView(Resource.Layout.dialog_confirmacion);
@@ -2280,7 +2280,7 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-            TelratorDialog diaParteAsistenciaMaterial = new TelratorDialog(pContexto, 9);
+            TelratorDialog diaParteAsistenciaMaterial = new TelratorDialog(pContexto, (int)TelratorDialog.TipoDialogo.EditarParteMaterial);
 
             if (pId != 0)
             {

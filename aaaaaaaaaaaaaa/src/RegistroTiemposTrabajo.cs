@@ -599,7 +599,7 @@ namespace aaaaaaaaaaaaaa
 
                 if ((idRegistroDetalle != 0))
                 {
-                    Android.App.Dialog dialogConfirmacion = new TelratorDialog(this, 1);
+                    Android.App.Dialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 
                     dialogConfirmacion.SetTitle("Eliminar detalle");
                     dialogConfirmacion.SetCancelable(true);
@@ -789,7 +789,7 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                dgAgregarTiempo = new TelratorDialog(this, 13);
+                dgAgregarTiempo = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.RegistroTiempoTrabajo);
 
                 dgAgregarTiempo.SetTitle("Registro de tiempo detalle");
                 dgAgregarTiempo.SetCancelable(true);
@@ -1656,7 +1656,7 @@ namespace aaaaaaaaaaaaaa
                 case Resource.Id.menuSalir:
                     try
                     {
-                        TelratorDialog dialogConfirmacion = new TelratorDialog(this, 1);
+                        TelratorDialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 
                         dialogConfirmacion.SetTitle("Salir de Telrator");
                         dialogConfirmacion.SetCancelable(true);

@@ -47,7 +47,7 @@ namespace aaaaaaaaaaaaaa
 						// would recreate the activity and leave the dialog pointing at a stale
 						// one. Accept and Cancel each release the lock.
 						Global.FijarRotacion(this.contexto.this_);
-						dialogo.dialogTexto = new TelratorDialog(this.contexto.this_, 1);
+						dialogo.dialogTexto = new TelratorDialog(this.contexto.this_, (int)TelratorDialog.TipoDialogo.Cualquiera);
 						dialogo.dialogTexto.SetTitle("Observaciones de imagen");
 						dialogo.dialogTexto.SetCancelable(true);
 						dialogo.dialogTexto.SetContentView(Resource.Layout.DialogObservacionesEquipo);

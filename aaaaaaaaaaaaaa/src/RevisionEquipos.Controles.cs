@@ -76,7 +76,7 @@ namespace aaaaaaaaaaaaaa
                         return;
                     }
 
-                    Dialog dialogTipoBusqueda = new TelratorDialog(this_, 1);
+                    Dialog dialogTipoBusqueda = new TelratorDialog(this_, (int)TelratorDialog.TipoDialogo.Cualquiera);
                     dialogTipoBusqueda.SetTitle("Seleccione tipo de busqueda");
                     dialogTipoBusqueda.SetCancelable(false);
                     dialogTipoBusqueda.SetContentView(Resource.Layout.dialogo_tipo_busqueda_equipo);
@@ -155,7 +155,7 @@ namespace aaaaaaaaaaaaaa
                                 {
                                     dialogTipoBusqueda.Dismiss();
 
-                                    Dialog dialogTexto = new TelratorDialog(this_, 1);
+                                    Dialog dialogTexto = new TelratorDialog(this_, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                     dialogTexto.SetTitle("Buscar equipo por " + strDescripcionCampo);
                                     dialogTexto.SetCancelable(true);
                                     dialogTexto.SetContentView(Resource.Layout.dialogo_valor_busqueda_equipo);
@@ -291,7 +291,7 @@ namespace aaaaaaaaaaaaaa
 
                     if (this_.oTipoEquipamientoSistema.SistemaHeredable == 1)
                     {
-                        Dialog dialogTipoEq = new TelratorDialog(this_, 1);
+                        Dialog dialogTipoEq = new TelratorDialog(this_, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogTipoEq.SetTitle("Seleccione tipo de equipamiento");
                         dialogTipoEq.SetCancelable(false);
                         dialogTipoEq.SetContentView(Resource.Layout.dialogo_tipo_equipamiento_sistema);
@@ -459,7 +459,7 @@ namespace aaaaaaaaaaaaaa
                     // technician then cancels.
                     ControlActividad.RegistrarTrabajandoAutomatico(this_, codigo_revision);
 
-                    confirmacion.dialogConfirmacion = new TelratorDialog(this_, 1);
+                    confirmacion.dialogConfirmacion = new TelratorDialog(this_, (int)TelratorDialog.TipoDialogo.Cualquiera);
                     confirmacion.dialogConfirmacion.SetTitle("Telrator");
                     confirmacion.dialogConfirmacion.SetCancelable(true);
                     confirmacion.dialogConfirmacion.SetContentView(Resource.Layout.dialogo_confirmacion_si_no);

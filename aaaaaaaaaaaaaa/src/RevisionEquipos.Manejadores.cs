@@ -51,7 +51,7 @@ namespace aaaaaaaaaaaaaa
                         dFechaHastaActual = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month));
 
                         historia_con_fecha = true;
-                        dialogFiltros = new TelratorDialog(this, 1);
+                        dialogFiltros = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogFiltros.SetTitle("Historial de equipo");
                         dialogFiltros.SetCancelable(true);
                         dialogFiltros.SetContentView(Resource.Layout.historial_equipo);
@@ -543,7 +543,7 @@ namespace aaaaaaaaaaaaaa
                         }
                         else
                         {
-                            Android.App.Dialog dialogConfirmacion = new TelratorDialog(this_, 1);
+                            Android.App.Dialog dialogConfirmacion = new TelratorDialog(this_, (int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialogConfirmacion.SetTitle("Telrator");
                             dialogConfirmacion.SetCancelable(true);
                             dialogConfirmacion.SetContentView(Resource.Layout.confirmar_velocidad);
@@ -753,7 +753,7 @@ namespace aaaaaaaaaaaaaa
                                     break;
                                 case 2:
                                     {
-                                        Android.App.Dialog dialogConfirmacion = new TelratorDialog(this_, 1);
+                                        Android.App.Dialog dialogConfirmacion = new TelratorDialog(this_, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                         dialogConfirmacion.SetTitle("Telrator");
                                         dialogConfirmacion.SetCancelable(true);
                                         dialogConfirmacion.SetContentView(Resource.Layout.confirmar_velocidad);

@@ -442,7 +442,7 @@ namespace aaaaaaaaaaaaaa
                                 RevisionEquipos.dFechaHastaActual = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month));
                                 this.historia_con_fecha = true;
 
-                                this.dialogFiltros = new TelratorDialog(this, 1);
+                                this.dialogFiltros = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                 this.dialogFiltros.SetTitle("Historial de equipo");
                                 this.dialogFiltros.SetCancelable(true);
                                 this.dialogFiltros.SetContentView(Resource.Layout.HistoricoEquipoConFecha);

@@ -877,7 +877,7 @@ namespace aaaaaaaaaaaaaa
                     case Resource.Id.exit:
                         try
                         {
-                            var dialogConfirmacion = new TelratorDialog(this, 1);
+                            var dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialogConfirmacion.SetTitle("Salir de Telrator");
                             dialogConfirmacion.SetCancelable(true);
                             dialogConfirmacion.SetContentView(Resource.Layout.dialog_cerrar_revision);

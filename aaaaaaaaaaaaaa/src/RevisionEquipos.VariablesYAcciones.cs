@@ -440,7 +440,7 @@ namespace aaaaaaaaaaaaaa
 				if (oAcc != null)
 					ControlActividad.RegistrarTrabajandoAutomatico(this, oAcc.Field<string>("Codigo"));
 
-				TelratorDialog dialogConfirmacion = new TelratorDialog(this, 1);
+				TelratorDialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 				dialogConfirmacion.SetTitle(GetString(Resource.String.string_quitar_equipamiento));
 				dialogConfirmacion.SetCancelable(true);
 				dialogConfirmacion.SetContentView(Resource.Layout.dialog_confirmar_quitar_equipamiento_accioncorrectiva);

@@ -460,7 +460,7 @@ namespace aaaaaaaaaaaaaa
                     {
                         // Leaving the app needs confirmation. The dialog is cancelable, so Back
                         // dismisses it the same way as No.
-                        TelratorDialog dialogConfirmacion = new TelratorDialog(this, 1);
+                        TelratorDialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogConfirmacion.SetTitle("Salir de Telrator");
                         dialogConfirmacion.SetCancelable(true);
                         dialogConfirmacion.SetContentView(Resource.Layout.alert_dialog);

@@ -406,7 +406,7 @@ namespace aaaaaaaaaaaaaa
             // stores seguimiento_automatico = 1 and cancel stores 0. Both then open the job.
             if (Global.PreguntarSeguimiento())
             {
-                Dialog dialogConfirmacion = new TelratorDialog(this, 1);
+                Dialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialogConfirmacion.SetTitle("Seguimiento de Actividad");
                 // When the dialog is closed with back or by touching outside, neither button
                 // handler runs. Nothing is saved, the job is not opened, and the question is asked
@@ -499,7 +499,7 @@ namespace aaaaaaaaaaaaaa
         {
             if (Global.PreguntarSeguimiento())
             {
-                Dialog dialogConfirmacion = new TelratorDialog(this, 1);
+                Dialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialogConfirmacion.SetTitle("Seguimiento de Actividad");
                 dialogConfirmacion.SetCancelable(true);
                 dialogConfirmacion.SetContentView(Resource.Layout.DialogFechas3);
@@ -575,7 +575,7 @@ namespace aaaaaaaaaaaaaa
         {
             if (Global.PreguntarSeguimiento())
             {
-                Dialog dialogConfirmacion = new TelratorDialog(this, 1);
+                Dialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialogConfirmacion.SetTitle("Seguimiento de Actividad");
                 dialogConfirmacion.SetCancelable(true);
                 dialogConfirmacion.SetContentView(Resource.Layout.DialogFechas3);
@@ -664,7 +664,7 @@ namespace aaaaaaaaaaaaaa
         {
             if (Global.PreguntarSeguimiento())
             {
-                Dialog dialogConfirmacion = new TelratorDialog(this, 1);
+                Dialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialogConfirmacion.SetTitle("Seguimiento de Actividad");
                 dialogConfirmacion.SetCancelable(true);
                 dialogConfirmacion.SetContentView(Resource.Layout.DialogFechas3);

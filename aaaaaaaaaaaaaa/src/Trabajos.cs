@@ -47,7 +47,7 @@ namespace aaaaaaaaaaaaaa
                 List<TipoEquipamiento> oListSistemas = new List<TipoEquipamiento>();
                 TipoEquipamiento oSistemaTipoEquipamientoSeleccionado = null;
 
-                Dialog dialogReservarEquipos = new TelratorDialog(pActividad, 1)
+                Dialog dialogReservarEquipos = new TelratorDialog(pActividad, (int)TelratorDialog.TipoDialogo.Cualquiera)
                 {
                 };
 
@@ -544,7 +544,7 @@ namespace aaaaaaaaaaaaaa
                         {
                             try
                             {
-                                var dialogConfirmacion = new TelratorDialog(this, 1)
+                                var dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera)
                                {
 
                                };

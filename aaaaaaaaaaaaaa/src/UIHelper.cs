@@ -1877,7 +1877,7 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                Android.App.Dialog dialog = new TelratorDialog(_activity, 1);
+                Android.App.Dialog dialog = new TelratorDialog(_activity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialog.SetContentView(Resource.Layout.date_picker_dialog_fragment_compat);
                 dialog.SetTitle(titulo);
                 var tvItemSelFecha = pFecha;

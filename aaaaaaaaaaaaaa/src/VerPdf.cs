@@ -156,7 +156,7 @@ namespace aaaaaaaaaaaaaa
                 case Resource.Id.idDefaultHome:
                     try
                     {
-                        Android.App.Dialog dialogConfirmacion = new TelratorDialog(this, 1);
+                        Android.App.Dialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogConfirmacion.SetTitle("Salir de Telrator");
                         dialogConfirmacion.SetCancelable(true);
                         dialogConfirmacion.SetContentView(Resource.Layout.dialogconfirmacion_mensajeaceptar);

@@ -343,8 +343,7 @@ public sealed class GestorArchivos
             _codigo_revision = pCodigoRevision;
             string pCodigoRevisionAux = pCodigoRevision.Replace("/", "").Replace("-", "");
 
-            string idarchivorevision = pIdCentro.ToString() + pIdPeriodicidad.ToString() + pFechaPrevista.Replace("/", "").Replace("-", "") + pIdZona.ToString() + pCodigoRevisionAux;
-            return idarchivorevision;
+            return pIdCentro.ToString() + pIdPeriodicidad.ToString() + pFechaPrevista.Replace("/", "").Replace("-", "") + pIdZona.ToString() + pCodigoRevisionAux;
         }
         catch (Exception)
         {
@@ -1250,7 +1249,7 @@ public sealed class GestorArchivos
                                                     dr.SetField2<decimal>(oColumna.ColumnName, 0);
                                                     break;
                                                 case "single":
-                                                    dr[oColumna.ColumnName] = (Int32)0;
+                                                    dr[oColumna.ColumnName] = 0;
                                                     break;
                                                 case "byte":
                                                     dr.SetField2<Byte>(oColumna.ColumnName, Convert.ToByte(0));
@@ -1354,7 +1353,7 @@ public sealed class GestorArchivos
                                                 dr.SetField2<decimal>(oColumna.ColumnName, 0);
                                                 break;
                                             case "single":
-                                                dr[oColumna.ColumnName] = (Int32)0;
+                                                dr[oColumna.ColumnName] = 0;
                                                 break;
                                             case "byte":
                                                 dr.SetField2<Byte>(oColumna.ColumnName, Convert.ToByte(0));
@@ -1428,15 +1427,12 @@ public sealed class GestorArchivos
 
     public static bool CheckColumnsNull(List<DataColumn> pColumnas, DataRow dr)
     {
-        var result = pColumnas.AsEnumerable().Where(c => dr[c.ColumnName] == System.DBNull.Value || dr[c.ColumnName] == null).Any();
-        return result;
+        return pColumnas.AsEnumerable().Where(c => dr[c.ColumnName] == System.DBNull.Value || dr[c.ColumnName] == null).Any();
     }
 
     public static bool CheckRowNull(DataColumn c, List<DataRow> pRows)
     {
-        var result = pRows.AsEnumerable().Where(dr => dr[c.ColumnName] == System.DBNull.Value || dr[c.ColumnName] == null).Select(r => r).Any();
-
-        return result;
+        return pRows.AsEnumerable().Where(dr => dr[c.ColumnName] == System.DBNull.Value || dr[c.ColumnName] == null).Select(r => r).Any();
     }
 
     public static DataSet ComprobarErrores(DataSet pDataSetOrigen)
@@ -1556,7 +1552,7 @@ public sealed class GestorArchivos
                                         dr.SetField2<decimal>(oColumna.ColumnName, 0);
                                         break;
                                     case "single":
-                                        dr[oColumna.ColumnName] = (Int32)0;
+                                        dr[oColumna.ColumnName] = 0;
                                         break;
                                     case "byte":
                                         dr.SetField2<Byte>(oColumna.ColumnName, Convert.ToByte(0));
@@ -1622,7 +1618,7 @@ public sealed class GestorArchivos
                                     dr.SetField2<decimal>(oColumna.ColumnName, 0);
                                     break;
                                 case "single":
-                                    dr[oColumna.ColumnName] = (Int32)0;
+                                    dr[oColumna.ColumnName] = 0;
                                     break;
                                 case "byte":
                                     dr.SetField2<Byte>(oColumna.ColumnName, Convert.ToByte(0));
@@ -1727,7 +1723,7 @@ public sealed class GestorArchivos
                     {
                         lock (LOCK)
                         {
-                            bool BSelect = false;
+                            bool bMergeFilaPorFila = false;
                             System.IO.Stream memoryTributary = new MemoryTributary();
                             if (_archivocambios.Ds != null)
                             {
@@ -1770,7 +1766,7 @@ public sealed class GestorArchivos
                                     {
                                         try
                                         {
-                                            BSelect = true;
+                                            bMergeFilaPorFila = true;
                                             Consola.WriteLine("Realizando merge de cambios con metodo 2 fila por fila por problema encontrado: " + EX.Message );
                                             foreach (DataTable table in valueDiff.Tables)
                                             {
@@ -1928,10 +1924,9 @@ public sealed class GestorArchivos
                                 }
                                 Consola.WriteLine("Cambios generales guardados correctamente...");
 
-                                if (BSelect)
+                                if (bMergeFilaPorFila)
                                 {
-                                    bool ok1 =  CargarArchivoDat(false,"");
-                                if (ok1) Consola.WriteLine("Se volvio a cargar el repositorio principal en memoria debido a los problemas encontrados");
+                                    if (CargarArchivoDat(false,"")) Consola.WriteLine("Se volvio a cargar el repositorio principal en memoria debido a los problemas encontrados");
                                 }
                                 
                                 return true;
@@ -2075,12 +2070,12 @@ public sealed class GestorArchivos
             {
                 if (File.Exists(strRutaArchivos + "DataFlag" + _idtecnico + ".dat"))
                 {
-                    FileStream file5 = new FileStream(strRutaArchivos + "DataFlag" + _idtecnico + ".dat", FileMode.Open);
-                    MemoryTributary memoryTributary1 = LeerArchivo(file5);
-                    _archivobandera = (ArchivoBandera)oSerializacion.Deserializar(memoryTributary1, true);
-                    memoryTributary1.Flush();
-                    memoryTributary1.Close();
-                    memoryTributary1 = null;
+                    FileStream file = new FileStream(strRutaArchivos + "DataFlag" + _idtecnico + ".dat", FileMode.Open);
+                    MemoryTributary memoryTributary = LeerArchivo(file);
+                    _archivobandera = (ArchivoBandera)oSerializacion.Deserializar(memoryTributary, true);
+                    memoryTributary.Flush();
+                    memoryTributary.Close();
+                    memoryTributary = null;
                 }
             }
         }
@@ -2483,8 +2478,8 @@ public sealed class GestorArchivos
         catch (Exception ex)
         {
             Consola.WriteLine("Error al cargar archivo de cambios general 2: " + ex.ToString());
-            string xx = "";
-            xx = ex.ToString();
+            string strExcepcion = "";
+            strExcepcion = ex.ToString();
             _archivodat.Cargado = false;
             return false;
         }
@@ -2806,8 +2801,8 @@ public sealed class GestorArchivos
         catch (Exception ex)
         {
             Consola.WriteLine("Error al cargar archivo de cambios de la revision: " + ex.ToString());
-            string xx = "";
-            xx = ex.ToString();
+            string strExcepcion = "";
+            strExcepcion = ex.ToString();
             _archivodatrevision.Cargado = false;
             return false;
         }
@@ -3079,8 +3074,8 @@ public sealed class GestorArchivos
         catch (Exception ex)
         {
             Consola.WriteLine("Error al cargar archivo de cambios de la revision: " + ex.ToString());
-            string xx = "";
-            xx = ex.ToString();
+            string strExcepcion = "";
+            strExcepcion = ex.ToString();
             _archivodatrevision.Cargado = false;
             return false;
         }
@@ -3544,14 +3539,14 @@ public sealed class GestorArchivos
                                     {
                                         FileStream archivoPrincipalDat;
                                         archivoPrincipalDat = new FileStream(strRutaArchivos + "Data" + _idarchivorevision + ".dat", FileMode.Open, FileAccess.Read);
-                                        MemoryTributary memoryTributary1 = LeerArchivo(archivoPrincipalDat);
+                                        MemoryTributary memoryTributaryDisco = LeerArchivo(archivoPrincipalDat);
 
 
                                         DataSet ds_aux = null;
-                                        ArchivoDatRevision _archivodatrevision1 = (ArchivoDatRevision)oSerializacion.Deserializar(memoryTributary1, true);
-                                        if (_archivodatrevision1.DS_bytes != null)
+                                        ArchivoDatRevision archivoDatRevisionDisco = (ArchivoDatRevision)oSerializacion.Deserializar(memoryTributaryDisco, true);
+                                        if (archivoDatRevisionDisco.DS_bytes != null)
                                         {
-                                            ds_aux = AdoNetHelper.DeserializeDataSet(_archivodatrevision1.DS_bytes);
+                                            ds_aux = AdoNetHelper.DeserializeDataSet(archivoDatRevisionDisco.DS_bytes);
                                             if (ds_aux != null)
                                             {
                                                 if (ds_aux.Tables.Contains("CabeceraRevision"))
@@ -4800,9 +4795,8 @@ public sealed class GestorArchivos
                     {
                         bCambiosCargado = CargarArchivoCambios(false, "", true);
                     }
-                    catch (Exception EX1)
+                    catch (Exception ex)
                     {
-                        Exception ex = EX1;
                         Consola.WriteLine("Error al abrir cambios general:" + ex.Message);
 
                     }
@@ -5322,8 +5316,7 @@ public sealed class GestorArchivos
                     pStream.Flush();
                     pStream.Close();
                     pStream = null;
-                    MemoryTributary memoryTributary = new MemoryTributary(returnBytes);
-                    return memoryTributary;
+                    return new MemoryTributary(returnBytes);
                 }
                 else { return null; }
             }

@@ -1,5 +1,5 @@
-// The ids the pickup/delivery screens use that Resource.designer.cs lacks (group recogidas: numbers from the highest + 2000 up;
-// newer names from the range k = 4).
+// The ids the pickup/delivery screens use that Resource.designer.cs lacks (numbers from the highest + 2000 up;
+// newer names clear of the other Resource files' numbers).
 namespace aaaaaaaaaaaaaa
 {
     public partial class Resource
@@ -7,7 +7,7 @@ namespace aaaaaaaaaaaaaa
         public partial class Id
         {
             public const int imgAñadirIcono = 2131364992;
-            /// <summary>The planned date's pickers of SeleccionFechaPrevista (FindViewById(2131230963) and (2131230964)).</summary>
+            /// <summary>The planned date's pickers of SeleccionFechaPrevista.</summary>
             public const int datepickerFechaPrevista = 2131230963;
             public const int timepickerFechaPrevista = 2131230964;
         }

@@ -30,7 +30,7 @@ namespace aaaaaaaaaaaaaa
 		Java.IO.File _file;
 		ImageView _imageView;
 		private PictureCallback callbackpicture = new PictureCallback();
-		private ShutterCallback callbacksutter = new ShutterCallback();
+		private ShutterCallback callbackShutter = new ShutterCallback();
 		private Camera mCamera;
 		private int idRevision;
 		private int idEquipo;
@@ -178,7 +178,7 @@ namespace aaaaaaaaaaaaaa
 				double dPorcGeneral = 0;
 				double dPorc = 0;
 
-				Dialog dialogTexto = new TelratorDialog(this, 1);
+				Dialog dialogTexto = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 				dialogTexto.SetTitle("Observaciones de imagen");
 				dialogTexto.SetCancelable(true);
 				dialogTexto.SetContentView(Resource.Layout.DialogTextBoxGuardarImagen);

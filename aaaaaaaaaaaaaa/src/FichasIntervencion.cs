@@ -188,9 +188,8 @@ namespace aaaaaaaaaaaaaa
                         // Type 0 marks an incidence; preventive rows (type 1) open nothing.
                         if (type == 0)
                         {
-                            Incidencia oIncidenciaAux = oIncidenciaNE.GetByID(grdAccionesIntervencion.Adapter.GetItemId(args.Position).ToString());
+                            Incidencia oIncidencia = oIncidenciaNE.GetByID(grdAccionesIntervencion.Adapter.GetItemId(args.Position).ToString());
                             long intIDContenido = grdAccionesIntervencion.Adapter.GetItemId(args.Position);
-                            Incidencia oIncidencia = (Incidencia)oIncidenciaAux;
 
                             Intent intMainTabs = new Intent();
                             intMainTabs = new Intent(oActivity.BaseContext, typeof(MainTabs));
@@ -295,7 +294,7 @@ namespace aaaaaaaaaaaaaa
                         btnAgregarGasto.SetImageResource(Resource.Id.btnAgregarGasto);
                         btnAgregarGasto.RefreshDrawableState();
 
-                        dialogAgregarGasto = new TelratorDialog(oView.Context,1);
+                        dialogAgregarGasto = new TelratorDialog(oView.Context,(int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogAgregarGasto.SetTitle("Agregar gasto");
                         dialogAgregarGasto.SetContentView(Resource.Layout.NuevoGasto);
 
@@ -358,7 +357,7 @@ namespace aaaaaaaaaaaaaa
                         // Deletion needs both a non-empty list and a selected row.
                         if (intCantidadGastos > 0 && intIDGasto != 0)
                         {
-                            TelratorDialog dialogConfirmacion = new TelratorDialog(oView.Context, 1);
+                            TelratorDialog dialogConfirmacion = new TelratorDialog(oView.Context, (int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialogConfirmacion.SetTitle("Eliminar gasto");
                             dialogConfirmacion.SetCancelable(true);
                             dialogConfirmacion.SetContentView(Resource.Layout.DialogConfirmacion);
@@ -504,17 +503,17 @@ namespace aaaaaaaaaaaaaa
 
                     if (oGasto != null)
                     {
-                        TextView detCS = (TextView)row.FindViewById(Resource.Id.detalleImporte);
-                        detCS.Text = oGasto.Importe.ToString();
+                        TextView detImporte = (TextView)row.FindViewById(Resource.Id.detalleImporte);
+                        detImporte.Text = oGasto.Importe.ToString();
 
-                        TextView detenido = (TextView)row.FindViewById(Resource.Id.detalleGasto);
+                        TextView detGasto = (TextView)row.FindViewById(Resource.Id.detalleGasto);
                         TipoGastoIntervencion oTipoGasto = oTipoGastoNE.GetByID(oGasto.IdTipoGasto.ToString());
 
                         if(oTipoGasto != null)
-                            detenido.Text = oTipoGasto.Descripcion;
+                            detGasto.Text = oTipoGasto.Descripcion;
 
-                        TextView detcO = (TextView)row.FindViewById(Resource.Id.detalleUnidad);
-                        detcO.Text = "1";
+                        TextView detUnidad = (TextView)row.FindViewById(Resource.Id.detalleUnidad);
+                        detUnidad.Text = "1";
 
 
                         // Cycles the row background in a band: positionaux 0 to 4 gets the darker
@@ -522,16 +521,16 @@ namespace aaaaaaaaaaaaaa
                         // on draw order, not on position.
                         if (positionaux <= 3)
                         {
-                            detCS.SetBackgroundColor(Color.Rgb(192, 204, 255));
-                            detenido.SetBackgroundColor(Color.Rgb(192, 204, 255));
-                            detcO.SetBackgroundColor(Color.Rgb(192, 204, 255));
+                            detImporte.SetBackgroundColor(Color.Rgb(192, 204, 255));
+                            detGasto.SetBackgroundColor(Color.Rgb(192, 204, 255));
+                            detUnidad.SetBackgroundColor(Color.Rgb(192, 204, 255));
                             positionaux++;
                         }
                         else
                         {
-                            detCS.SetBackgroundColor(Color.Rgb(226, 231, 255));
-                            detenido.SetBackgroundColor(Color.Rgb(226, 231, 255));
-                            detcO.SetBackgroundColor(Color.Rgb(226, 231, 255));
+                            detImporte.SetBackgroundColor(Color.Rgb(226, 231, 255));
+                            detGasto.SetBackgroundColor(Color.Rgb(226, 231, 255));
+                            detUnidad.SetBackgroundColor(Color.Rgb(226, 231, 255));
                             positionaux++;
 
                             if (positionaux > 5)
@@ -540,10 +539,10 @@ namespace aaaaaaaaaaaaaa
                             }
                         }
 
-                        oScreen.AjustarTexto(Config.getRowSizeText(), new TextView[] { detCS, detenido, detcO });
+                        oScreen.AjustarTexto(Config.getRowSizeText(), new TextView[] { detImporte, detGasto, detUnidad });
 
                         ItemGrd oItem = new ItemGrd();
-                        oItem.AddItems(position, new TextView[] { detenido, detcO, detCS });
+                        oItem.AddItems(position, new TextView[] { detGasto, detUnidad, detImporte });
 
                         if (!oListItemsGatos.ContainsKey(position))
                         {
@@ -711,9 +710,8 @@ namespace aaaaaaaaaaaaaa
                        if (type == 0)
                        {
                            int intPosicion = (int)oImage.Tag;
-                           Incidencia oIncidenciaAux = new Negocio.IncidenciaNE().GetByID(oAdapter.GetItemId(intPosicion).ToString());
+                           Incidencia oIncidenciaSel = new Negocio.IncidenciaNE().GetByID(oAdapter.GetItemId(intPosicion).ToString());
                            long intIDContenido = oAdapter.GetItemId((int)oImage.Tag);
-                           Incidencia oIncidenciaSel = (Incidencia)oIncidenciaAux;
 
                            Intent intMainTabs = new Intent();
                            intMainTabs = new Intent(this.MyContext, typeof(MainTabs));

@@ -294,8 +294,7 @@ namespace aaaaaaaaaaaaaa
                             {
                                 try
                                 {
-                                    var oAccionCorrectiva = oAccionCorrectivaNE.GetAll(FichasCorrectivo.tipoOrdenTrabajo, false).AsEnumerable().Where(x => x["FechaPrevista"] != DBNull.Value && x.Field<int>("tipoOrdenTrabajo").Equals(FichasCorrectivo.tipoOrdenTrabajo)).Select(c => c.Field<DateTime>("FechaPrevista")).FirstOrDefault();
-                                    DateTime dFechaDesde = oAccionCorrectiva;
+                                    DateTime dFechaDesde = oAccionCorrectivaNE.GetAll(FichasCorrectivo.tipoOrdenTrabajo, false).AsEnumerable().Where(x => x["FechaPrevista"] != DBNull.Value && x.Field<int>("tipoOrdenTrabajo").Equals(FichasCorrectivo.tipoOrdenTrabajo)).Select(c => c.Field<DateTime>("FechaPrevista")).FirstOrDefault();
                                     DateTime? dFechaHasta = dFechaDesde;
                                     foreach (var oCorrectivo in oListCorrectivos.Where(x => x["FechaPrevista"] != DBNull.Value))
                                     {
@@ -440,7 +439,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     try
                     {
-                        dialogFiltros = new TelratorDialog(this, 1);
+                        dialogFiltros = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 
                         if (FichasCorrectivo.tipoOrdenTrabajo == 1)
                         {
@@ -488,13 +487,13 @@ namespace aaaaaaaaaaaaaa
                             {
                                 case 0:
                                     ((RadioButton)rgTipoFiltroFecha.FindViewById(Resource.Id.rbToda)).Checked = true;
-                                    ((View)btnFechaDesde).Enabled = false;
-                                    ((View)btnFechaHasta).Enabled = false;
+                                    btnFechaDesde.Enabled = false;
+                                    btnFechaHasta.Enabled = false;
                                     break;
                                 case 1:
                                     ((RadioButton)rgTipoFiltroFecha.FindViewById(Resource.Id.rbPeriodo)).Checked = true;
-                                    ((View)btnFechaDesde).Enabled = true;
-                                    ((View)btnFechaHasta).Enabled = true;
+                                    btnFechaDesde.Enabled = true;
+                                    btnFechaHasta.Enabled = true;
                                     break;
                             }
                             rgTipoFiltroFecha.RefreshDrawableState();
@@ -1226,8 +1225,7 @@ namespace aaaaaaaaaaaaaa
                 {
                     if (oConfig.RequierePlanificacionTrabajoTecnico == 0)
                     {
-                        var oAccionCorrectiva = oListCorrectivos.AsEnumerable().Where(x => x["FechaPrevista"] != DBNull.Value).Select(c => c.Field<DateTime>("FechaPrevista")).FirstOrDefault();
-                        DateTime dFechaDesde = oAccionCorrectiva;
+                        DateTime dFechaDesde = oListCorrectivos.AsEnumerable().Where(x => x["FechaPrevista"] != DBNull.Value).Select(c => c.Field<DateTime>("FechaPrevista")).FirstOrDefault();
                         DateTime? dFechaHasta = dFechaDesde;
                         foreach (var oCorrectivo in oListCorrectivos.Where(x => x["FechaPrevista"] != DBNull.Value))
                         {
@@ -1267,13 +1265,13 @@ namespace aaaaaaaaaaaaaa
                         }                    
 
 
-                        DataTable dt2 = oPlanificarTrabajoTecnicoNE.GetDataTable();
-                        if (dt2 != null)
+                        DataTable dtPlanificacion = oPlanificarTrabajoTecnicoNE.GetDataTable();
+                        if (dtPlanificacion != null)
                         {
                             List<DataRow> lstDr = new List<DataRow>();
                             foreach(var oCorrectivo in oListCorrectivos)
                             {
-                                if (dt2.AsEnumerable().Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Where(f => f.Field<string>("CodigoDocumentoVinculado").Equals(oCorrectivo.Field<string>("Codigo"))).Any())
+                                if (dtPlanificacion.AsEnumerable().Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Where(f => f.Field<string>("CodigoDocumentoVinculado").Equals(oCorrectivo.Field<string>("Codigo"))).Any())
                                 {
                                     lstDr.Add(oCorrectivo);
                                 }
@@ -1283,7 +1281,7 @@ namespace aaaaaaaaaaaaaa
 
                             foreach (var oCorrectivoInstalacion in lstDr)
                             {
-                                DateTime fecha1 = dt2.AsEnumerable().Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico) && f.Field<string>("CodigoDocumentoVinculado").Equals(oCorrectivoInstalacion.Field<string>("Codigo"))).Select(f => f.Field<DateTime>("fechahorainicio")).Min();
+                                DateTime fecha1 = dtPlanificacion.AsEnumerable().Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico) && f.Field<string>("CodigoDocumentoVinculado").Equals(oCorrectivoInstalacion.Field<string>("Codigo"))).Select(f => f.Field<DateTime>("fechahorainicio")).Min();
                                 Trabajo oTrabajo = new Trabajo();
                                 oTrabajo.Item = oCorrectivoInstalacion;
                                 oTrabajo.FechaPlanificador = fecha1;
@@ -1298,10 +1296,10 @@ namespace aaaaaaaaaaaaaa
                             oListCorrectivos = lstDr;
                             
 
-                            if (dt2.AsEnumerable().Where(f => f.Field<int>("IdObjTipoDocumentoVinculado").Equals(tipotrabajo)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Any())
+                            if (dtPlanificacion.AsEnumerable().Where(f => f.Field<int>("IdObjTipoDocumentoVinculado").Equals(tipotrabajo)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Any())
                             {
-                                fechaMin = dt2.AsEnumerable().Where(f => f.Field<int>("IdObjTipoDocumentoVinculado").Equals(tipotrabajo)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Select(f => f.Field<DateTime>("fechahorainicio").Date).Min();
-                                fechaMax = dt2.AsEnumerable().Where(f => f.Field<int>("IdObjTipoDocumentoVinculado").Equals(tipotrabajo)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Select(f => f.Field<DateTime>("fechahorafin").Date).Max();
+                                fechaMin = dtPlanificacion.AsEnumerable().Where(f => f.Field<int>("IdObjTipoDocumentoVinculado").Equals(tipotrabajo)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Select(f => f.Field<DateTime>("fechahorainicio").Date).Min();
+                                fechaMax = dtPlanificacion.AsEnumerable().Where(f => f.Field<int>("IdObjTipoDocumentoVinculado").Equals(tipotrabajo)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Select(f => f.Field<DateTime>("fechahorafin").Date).Max();
                             }
 
                              fechamin = fechaMin.ToShortDateString2();
@@ -1413,7 +1411,7 @@ namespace aaaaaaaaaaaaaa
                                             if (Global.PreguntarSeguimiento())
                                             {
                                                 Dialog dialogConfirmacion;
-                                                dialogConfirmacion = new TelratorDialog(this, 1);
+                                                dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                                 dialogConfirmacion.SetTitle("Seguimiento de Actividad");
                                                 dialogConfirmacion.SetCancelable(true);
                                                 dialogConfirmacion.SetContentView(Resource.Layout.ComunModalMsgConfirmacionYesNo);
@@ -1481,7 +1479,7 @@ namespace aaaaaaaaaaaaaa
                                 if (Global.PreguntarSeguimiento())
                                 {
                                     Dialog dialogConfirmacion;
-                                    dialogConfirmacion = new TelratorDialog(this, 1);
+                                    dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                                     dialogConfirmacion.SetTitle("Seguimiento de Actividad");
                                     dialogConfirmacion.SetCancelable(true);
                                     dialogConfirmacion.SetContentView(Resource.Layout.ComunModalMsgConfirmacionYesNo);
@@ -1631,7 +1629,7 @@ namespace aaaaaaaaaaaaaa
         private void ImgActualizarIcono_LongClick(object sender, Android.Views.View.LongClickEventArgs e)
         {
             ImageView imgActualizarIcono = (ImageView)sender;
-            View v = (View)imgActualizarIcono;
+            View v = imgActualizarIcono;
             v.Tag = 1;
 
             v.PerformClick();
@@ -1688,11 +1686,11 @@ namespace aaaaaaaaaaaaaa
                                         tipotrabajo = 102;
                                     }
 
-                                    DataTable dt0 = oPlanificarTrabajoTecnicoNE.GetDataTable();
+                                    DataTable dtPlanificacion = oPlanificarTrabajoTecnicoNE.GetDataTable();
 
-                                    if (dt0 != null)
+                                    if (dtPlanificacion != null)
                                     {
-                                        var planificacionfiltrofecha = dt0.AsEnumerable().Where(x => x.Field<int>("IdObjTipoDocumentoVinculado").Equals(tipotrabajo)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico));
+                                        var planificacionfiltrofecha = dtPlanificacion.AsEnumerable().Where(x => x.Field<int>("IdObjTipoDocumentoVinculado").Equals(tipotrabajo)).Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico));
                                         fechaMin = planificacionfiltrofecha.Min(f => f.Field<DateTime>("fechahorainicio").Date);
                                         fechaMax = planificacionfiltrofecha.Max(f => f.Field<DateTime>("fechahorafin").Date);
                                     }
@@ -1876,13 +1874,13 @@ namespace aaaaaaaaaaaaaa
                     }
                     else
                     {
-                        DataTable dt2 = oPlanificarTrabajoTecnicoNE.GetDataTable();
-                        if (dt2 != null)
+                        DataTable dtPlanificacion = oPlanificarTrabajoTecnicoNE.GetDataTable();
+                        if (dtPlanificacion != null)
                         {
                             List<DataRow> lstDr = new List<DataRow>();
                             foreach (var oCorrectivo in results)
                             {
-                                if (dt2.AsEnumerable().Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Where(f => f.Field<string>("CodigoDocumentoVinculado").Equals(oCorrectivo.Field<string>("Codigo"))).Any())
+                                if (dtPlanificacion.AsEnumerable().Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico)).Where(f => f.Field<string>("CodigoDocumentoVinculado").Equals(oCorrectivo.Field<string>("Codigo"))).Any())
                                 {
                                     lstDr.Add(oCorrectivo);
                                 }
@@ -1893,7 +1891,7 @@ namespace aaaaaaaaaaaaaa
 
                             foreach (var oCorrectivoInstalacion in lstDr)
                             {
-                                DateTime fecha1 = dt2.AsEnumerable().Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico) && f.Field<string>("CodigoDocumentoVinculado").Equals(oCorrectivoInstalacion.Field<string>("Codigo"))).Select(f => f.Field<DateTime>("fechahorainicio")).Min();
+                                DateTime fecha1 = dtPlanificacion.AsEnumerable().Where(f => f.Field<int>("IdObjTecnico").Equals(DataProvider.IdObjTecnico) && f.Field<string>("CodigoDocumentoVinculado").Equals(oCorrectivoInstalacion.Field<string>("Codigo"))).Select(f => f.Field<DateTime>("fechahorainicio")).Min();
                                 Trabajo oTrabajo = new Trabajo();
                                 oTrabajo.Item = oCorrectivoInstalacion;
                                 oTrabajo.FechaPlanificador = fecha1;
@@ -1965,8 +1963,7 @@ namespace aaaaaaaaaaaaaa
                     var strIdCentros = string.Join(",", oDicCentros.Values);
                     if (strIdCentros != "")
                     {
-                        var oListaCentros = await oCentroNE.GetAllAsync(" IdObjeto in (" + strIdCentros + ")", "", true);
-                        oListCentros = oListaCentros;
+                        oListCentros = await oCentroNE.GetAllAsync(" IdObjeto in (" + strIdCentros + ")", "", true);
                     }
                 }
 
@@ -1994,8 +1991,7 @@ namespace aaaaaaaaaaaaaa
 
                     if (strIdareas != "")
                     {
-                        var oListaAreas = await oAreaNE.GetAllAsync(" IdObjeto in (" + strIdareas + ")", "",true);
-                        oListAreas = oListaAreas;
+                        oListAreas = await oAreaNE.GetAllAsync(" IdObjeto in (" + strIdareas + ")", "",true);
                     }
                 }
 
@@ -2004,8 +2000,7 @@ namespace aaaaaaaaaaaaaa
                     var strIdClientes = string.Join(",", oDicClientes.Values);
                     if (strIdClientes != "")
                     {
-                        var oListaClientes = await oClienteNE.GetAllAsync(" IdObjeto in (" + strIdClientes + ")","",0);
-                        oListClientes = oListaClientes;
+                        oListClientes = await oClienteNE.GetAllAsync(" IdObjeto in (" + strIdClientes + ")","",0);
                     }
                 }
 
@@ -2589,11 +2584,11 @@ namespace aaaaaaaaaaaaaa
 
                         Global.GenerarFiltrosClienteCentro(lstClientes, oListCentrosFiltros, oListAreas, ref idCliente, ref idCentro, ref idArea);
 
-                        Spinner spSp = (Spinner)pContexto.FindViewById(Resource.Id.spCentro);
-                        ((View)spSp).Tag = idCentro;
+                        Spinner spCentroFiltro = (Spinner)pContexto.FindViewById(Resource.Id.spCentro);
+                        spCentroFiltro.Tag = idCentro;
 
                         Spinner spArea = (Spinner)pContexto.FindViewById(Resource.Id.spArea);
-                        ((View)spArea).Tag = idArea;
+                        spArea.Tag = idArea;
                     }
                     catch (Exception ex)
                     {
@@ -2662,21 +2657,21 @@ namespace aaaaaaaaaaaaaa
 
                         Global.GenerarFiltrosClienteCentro(oListClientes, oListCentrosFiltros, oListAreas, ref idCliente, ref idCentro, ref idArea);
 
-                        Spinner spSp = (Spinner)pContext.FindViewById(Resource.Id.spCentro);
+                        Spinner spCentroFiltro = (Spinner)pContext.FindViewById(Resource.Id.spCentro);
                         Spinner spArea = (Spinner)pContext.FindViewById(Resource.Id.spArea);
-                        ((View)spArea).Tag = idArea;
+                        spArea.Tag = idArea;
 
                         if (idCteSeleccionado == "")
                         {
-                            ((View)spSp).Tag = idCentro;
+                            spCentroFiltro.Tag = idCentro;
                         }
                         else
                         {
-                            ((View)spSp).Tag = idCentro;
+                            spCentroFiltro.Tag = idCentro;
 
                             if (string.IsNullOrEmpty(idCentro))
                             {
-                                ((View)spSp).Tag = "IdObjCliente ='" + idCteSeleccionado.ToString() + "'##";
+                                spCentroFiltro.Tag = "IdObjCliente ='" + idCteSeleccionado.ToString() + "'##";
                             }
                         }
                     }
@@ -2742,7 +2737,7 @@ namespace aaaaaaaaaaaaaa
                         try
                         {
                             Dialog dialogConfirmacion;
-                            dialogConfirmacion = new TelratorDialog(this, 1);
+                            dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                             dialogConfirmacion.SetTitle("Salir de Telrator");
                             dialogConfirmacion.SetCancelable(true);
                             dialogConfirmacion.SetContentView(Resource.Layout.ComunModalMsgConfirmacionYesNo);

@@ -453,7 +453,7 @@ namespace aaaaaaaaaaaaaa
                 configureActionBar(strTitulo);
 
                 strTitulo = "Cuadro de tiempos imputados y productividad";
-                TextView txtnombredoc = (TextView)this.FindViewById<TextView>(Resource.Id.txtTituloExpediente);
+                TextView txtnombredoc = this.FindViewById<TextView>(Resource.Id.txtTituloExpediente);
                 if (txtnombredoc != null)
                 {
                     txtnombredoc.Text = strTitulo;
@@ -498,7 +498,7 @@ namespace aaaaaaaaaaaaaa
                                 oAdapter.FontSizeCabecera = 12;
                                 oAdapter.FontSize = 10;
                                 oAdapter.MaxLines = 4;
-                                oAdapter.FondoCabecera = (int)Resource.Drawable.borde_en_form;
+                                oAdapter.FondoCabecera = Resource.Drawable.borde_en_form;
                                 View view = this.Window.DecorView;
                                 oAdapter.CreateFixedHeader(oColumnas.Count, view, Resource.Id.LlayoutFilter);
                                 this.lstGeneral.Adapter = adapter;
@@ -526,8 +526,8 @@ namespace aaaaaaaaaaaaaa
                                 {
                                     try
                                     {
-                                        var vw = (View)sender as View;
-                                        int iCodigo = Convert.ToInt32(((ListadoEventArgs)(object)e).Parameter);
+                                        var vw = (View)sender;
+                                        int iCodigo = Convert.ToInt32(((ListadoEventArgs)e).Parameter);
                                         this.RegisterForContextMenu(vw);
                                         this.OpenContextMenu(vw);
 
@@ -599,7 +599,7 @@ namespace aaaaaaaaaaaaaa
 
                 if ((idRegistroDetalle != 0))
                 {
-                    Android.App.Dialog dialogConfirmacion = new TelratorDialog(this, 1);
+                    Android.App.Dialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 
                     dialogConfirmacion.SetTitle("Eliminar detalle");
                     dialogConfirmacion.SetCancelable(true);
@@ -789,7 +789,7 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                dgAgregarTiempo = new TelratorDialog(this, 13);
+                dgAgregarTiempo = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.RegistroTiempoTrabajo);
 
                 dgAgregarTiempo.SetTitle("Registro de tiempo detalle");
                 dgAgregarTiempo.SetCancelable(true);
@@ -1656,7 +1656,7 @@ namespace aaaaaaaaaaaaaa
                 case Resource.Id.menuSalir:
                     try
                     {
-                        TelratorDialog dialogConfirmacion = new TelratorDialog(this, 1);
+                        TelratorDialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
 
                         dialogConfirmacion.SetTitle("Salir de Telrator");
                         dialogConfirmacion.SetCancelable(true);

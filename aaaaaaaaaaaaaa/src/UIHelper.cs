@@ -634,7 +634,7 @@ namespace aaaaaaaaaaaaaa
 
 
 
-                List<Centro> oListaNueva3 = new List<Centro>();
+                List<Centro> oListCentrosOrdenados = new List<Centro>();
 
                 if (oCentroProperty != null)
                 {
@@ -643,31 +643,31 @@ namespace aaaaaaaaaaaaaa
                     foreach (var item in oListCentros.OrderBy(x => oCentroProperty.GetValue(x, null)))
                     {
 
-                        oListaNueva3.Add(item);
+                        oListCentrosOrdenados.Add(item);
 
                     }
                 }
                 oListCentros.Clear();
-                oListCentros = oListaNueva3;
+                oListCentros = oListCentrosOrdenados;
 
                 PropertyInfo oAreaProp = typeof(Area).GetProperty("Descripcion");
 
 
 
 
-                List<Area> oListaNueva4 = new List<Area>();
+                List<Area> oListAreasOrdenadas = new List<Area>();
 
                 if (oAreaProp != null)
                 {
                     foreach (var item in oListAreaTodos.OrderBy(x => oAreaProp.GetValue(x, null)))
                     {
 
-                        oListaNueva4.Add(item);
+                        oListAreasOrdenadas.Add(item);
 
                     }
                 }
                 oListAreaTodos.Clear();
-                oListAreaTodos = oListaNueva4;
+                oListAreaTodos = oListAreasOrdenadas;
 
 
 
@@ -790,38 +790,38 @@ namespace aaaaaaaaaaaaaa
 
 
 
-                List<Centro> oListaNueva3 = new List<Centro>();
+                List<Centro> oListCentrosOrdenados = new List<Centro>();
 
                 if (oCentroProperty != null)
                 {
                     foreach (var item in oListCentros.OrderBy(x => oCentroProperty.GetValue(x, null)))
                     {
 
-                        oListaNueva3.Add(item);
+                        oListCentrosOrdenados.Add(item);
 
                     }
                 }
                 oListCentros.Clear();
-                oListCentros = oListaNueva3;
+                oListCentros = oListCentrosOrdenados;
 
                 PropertyInfo oAreaProp = typeof(Area).GetProperty("Descripcion");
 
 
 
 
-                List<Area> oListaNueva4 = new List<Area>();
+                List<Area> oListAreasOrdenadas = new List<Area>();
 
                 if (oAreaProp != null)
                 {
                     foreach (var item in oListAreaTodos.OrderBy(x => oAreaProp.GetValue(x, null)))
                     {
 
-                        oListaNueva4.Add(item);
+                        oListAreasOrdenadas.Add(item);
 
                     }
                 }
                 oListAreaTodos.Clear();
-                oListAreaTodos = oListaNueva4;
+                oListAreaTodos = oListAreasOrdenadas;
 
 
 
@@ -941,38 +941,38 @@ namespace aaaaaaaaaaaaaa
 
 
 
-                List<Centro> oListaNueva3 = new List<Centro>();
+                List<Centro> oListCentrosOrdenados = new List<Centro>();
 
                 if (oCentroProperty != null)
                 {
                     foreach (var item in oListCentros.OrderBy(x => oCentroProperty.GetValue(x, null)))
                     {
 
-                        oListaNueva3.Add(item);
+                        oListCentrosOrdenados.Add(item);
 
                     }
                 }
                 oListCentros.Clear();
-                oListCentros = oListaNueva3;
+                oListCentros = oListCentrosOrdenados;
 
                 PropertyInfo oAreaProp = typeof(Area).GetProperty("Descripcion");
 
 
 
 
-                List<Area> oListaNueva4 = new List<Area>();
+                List<Area> oListAreasOrdenadas = new List<Area>();
 
                 if (oAreaProp != null)
                 {
                     foreach (var item in oListAreaTodos.OrderBy(x => oAreaProp.GetValue(x, null)))
                     {
 
-                        oListaNueva4.Add(item);
+                        oListAreasOrdenadas.Add(item);
 
                     }
                 }
                 oListAreaTodos.Clear();
-                oListAreaTodos = oListaNueva4;
+                oListAreaTodos = oListAreasOrdenadas;
 
 
 
@@ -1040,10 +1040,9 @@ namespace aaaaaaaaaaaaaa
 
                 }
 
-                var f = new EventArgs();
                 if (ClickButtonEvent != null)
                 {
-                    ClickButtonEvent(sender, f);
+                    ClickButtonEvent(sender, new EventArgs());
                 }
             }
             catch (Exception ex)
@@ -1127,10 +1126,9 @@ namespace aaaaaaaaaaaaaa
                 int height = displayMetrics.HeightPixels;
                 WindowManagerLayoutParams lp = new WindowManagerLayoutParams();
                 lp.CopyFrom(pDialog.Window.Attributes);
-                int iTemp = (int)(width * pProporcionAncho);
 
 
-                lp.Width = iTemp;
+                lp.Width = (int)(width * pProporcionAncho);
 
 
                 pDialog.Window.Attributes = lp;
@@ -1591,7 +1589,7 @@ namespace aaaaaaaaaaaaaa
                     // failure. The socket is switched to blocking and the connect is retried once;
                     // success on that retry counts as online. Any other socket error returns
                     // false.
-                    if ((int)ex2.SocketErrorCode == 10035) // WSAEWOULDBLOCK - Ok!
+                    if (ex2.SocketErrorCode == Netsockets.SocketError.WouldBlock) // WSAEWOULDBLOCK - Ok!
                     {
                         // oSocket is non-null here, because a SocketException can only come from
                         // calls made after the socket was constructed.
@@ -1654,7 +1652,7 @@ namespace aaaaaaaaaaaaaa
             {
                 try
                 {
-                    if ((int)ex2.SocketErrorCode == 10035) // WSAEWOULDBLOCK - Ok!
+                    if (ex2.SocketErrorCode == Netsockets.SocketError.WouldBlock) // WSAEWOULDBLOCK - Ok!
                     {
                         oSocket.Blocking = true;
                         Netsockets.SocketAsyncEventArgs oSocketArgs = new Netsockets.SocketAsyncEventArgs();
@@ -1794,7 +1792,7 @@ namespace aaaaaaaaaaaaaa
 
 
                 IList<string> result = (from oItem in newList.AsEnumerable()
-                                        select ((IBase)oItem).GetPropertyValue(pPropiedadMostrar).ToString()).ToList();
+                                        select oItem.GetPropertyValue(pPropiedadMostrar).ToString()).ToList();
              
                     if (!disabled)
                     {
@@ -1879,7 +1877,7 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                Android.App.Dialog dialog = new TelratorDialog(_activity, 1);
+                Android.App.Dialog dialog = new TelratorDialog(_activity, (int)TelratorDialog.TipoDialogo.Cualquiera);
                 dialog.SetContentView(Resource.Layout.date_picker_dialog_fragment_compat);
                 dialog.SetTitle(titulo);
                 var tvItemSelFecha = pFecha;
@@ -1997,7 +1995,7 @@ namespace aaaaaaaaaaaaaa
 
         public static LayoutInflater GetLayoutInflater(this Context context)
         {
-            return (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService).JavaCast<LayoutInflater>();
+            return context.GetSystemService(Context.LayoutInflaterService).JavaCast<LayoutInflater>();
         }
 
         public static bool IsDirectory(this FileSystemInfo fsi)

@@ -156,7 +156,7 @@ namespace aaaaaaaaaaaaaa
                 case Resource.Id.idDefaultHome:
                     try
                     {
-                        Android.App.Dialog dialogConfirmacion = new TelratorDialog(this, 1);
+                        Android.App.Dialog dialogConfirmacion = new TelratorDialog(this, (int)TelratorDialog.TipoDialogo.Cualquiera);
                         dialogConfirmacion.SetTitle("Salir de Telrator");
                         dialogConfirmacion.SetCancelable(true);
                         dialogConfirmacion.SetContentView(Resource.Layout.dialogconfirmacion_mensajeaceptar);
@@ -309,7 +309,7 @@ namespace aaaaaaaaaaaaaa
 
 
 
-                LinearLayout MLayout = (LinearLayout)this.FindViewById<LinearLayout>(Resource.Id.presencial_linearlayout);
+                LinearLayout MLayout = this.FindViewById<LinearLayout>(Resource.Id.presencial_linearlayout);
 
                 File temporaryFile = File.CreateTempFile("pdf", "telrator");
                 FileOutputStream Fow = new FileOutputStream(temporaryFile);

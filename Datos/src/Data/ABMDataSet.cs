@@ -1149,10 +1149,10 @@ namespace Data {
 			try {
 				switch (pValor.GetType().Name.ToLower()) {
 					case "decimal":
-				return (double)Convert.ToDouble(pValor);
+				return Convert.ToDouble(pValor);
 
 					case "float":
-						return (double)Convert.ToDouble(pValor);
+						return Convert.ToDouble(pValor);
 
 					case "byte":
 						return pValor;
@@ -1203,8 +1203,7 @@ namespace Data {
 
 				List<string> oTablas = tablaArray.ToList();
 
-				bool result = oTablas.Contains(tabla);
-				return result;
+				return oTablas.Contains(tabla);
 			} catch (Exception) {
 				return false;
 			}

@@ -29,6 +29,8 @@ namespace Tests
             };
             inicio.Environment["TECNICOS_DATA_DIR"] = Path.Combine(carpeta, "telefono");
             inicio.Environment["TECNICOS_SERVER_DIR"] = Path.Combine(carpeta, "servidor");
+            // The server is up for the device, whatever a test in this process has switched off.
+            inicio.Environment.Remove("TECNICOS_SERVER_UNREACHABLE");
             using Process dispositivo = Process.Start(inicio);
             var salida = dispositivo.StandardOutput.ReadToEndAsync();
             foreach (string comando in comandos)

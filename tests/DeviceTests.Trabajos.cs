@@ -88,5 +88,19 @@ namespace Tests
             Assert.Contains("list                     ListView, 4 rows", Tras(pantalla, "wait 4"));
             Assert.DoesNotContain("Aviso AV26-00001", Tras(pantalla, "wait 4"));
         }
+
+        [Fact]
+        public void UnOperarioInactivoQueCierraLaSesionAlCambiarLaContrasenaVuelveAlLogin()
+        {
+            string carpeta = NuevaCarpeta();
+            string datos = System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "ServidorDatos.xml"));
+            datos = System.Text.RegularExpressions.Regex.Replace(datos, "(<idtrab>T01</idtrab>.*?)<activo>1</activo>", "$1<activo>0</activo>");
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(carpeta, "servidor"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(carpeta, "servidor", "ServidorDatos.xml"), datos);
+
+            string pantalla = UsarEn(carpeta, Con(Entrar, "tap btnModificarPassword", "wait 1", "tap Si"));
+            Assert.Contains("Desea cerrar la sesión actual", Paso(pantalla, "wait 1"));
+            Assert.StartsWith("> tap Si\n== Login", Tras(pantalla, "tap Si"));
+        }
     }
 }

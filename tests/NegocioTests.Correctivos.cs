@@ -133,5 +133,15 @@ namespace Tests
             Assert.Equal(3, nuevo["IdObjSerie"]);
             Assert.Equal(5, nuevo["Numero"]);
         }
+
+        [Fact]
+        public void UnDocumentoExternoLeidoDelAlmacenLlevaSuId()
+        {
+            DataSet ds = new DataSet("Datos");
+            AlmacenLocal.Tabla(ds, "DocumentosprivoLor", ("CodigoDocumentoprivoLor", typeof(string)), ("IdEntidadprivoLor", typeof(int)),
+                ("TipoEntidadTelrator", typeof(int)), ("IdEntidadTelrator", typeof(string))).Rows.Add(7, 7, 7, "PED-7", 3, 1, "AC26-00001");
+            AlmacenLocal.AbrirAlmacen("correctivos3", ds);
+            Assert.Equal(7, new DocumentosprivoLorNE().GetAll().Single().IdObjeto);
+        }
     }
 }

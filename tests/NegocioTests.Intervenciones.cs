@@ -46,5 +46,14 @@ namespace Tests
             Sincronizar();
             Assert.Contains("<obinternas>Muelle roto</obinternas>", Servidor());
         }
+
+        [Fact]
+        public void ExisteLaIntervencionCuyoArchivoEstaEnElDispositivo_NoOtra()
+        {
+            Assert.Equal("OK", IniciarSesion("tecnico2", "abcd"));
+            System.IO.File.WriteAllText(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "Data701-01-1900.dat", "");
+            Assert.True(new IntervencionNE().ExisteIntervencion(7));
+            Assert.False(new IntervencionNE().ExisteIntervencion(11));
+        }
     }
 }

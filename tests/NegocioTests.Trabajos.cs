@@ -54,6 +54,25 @@ namespace Tests
         }
 
         [Fact]
+        public void AlSubirUnaActividad_SuTiempoConCambiosSinSubirLosConserva_YElQueNoLosTeniaQuedaSinCambios()
+        {
+            DataSet ds = new DataSet("Datos");
+            DataTable tiempos = Tabla(ds, "RegistroTiempoTrabajoDetalle", ("tipoOrigenDato", typeof(int)), ("IdSincroOrigen", typeof(string)),
+                ("IdObjOrigenDato", typeof(int)), ("duracion", typeof(double)));
+            tiempos.Rows.Add(1, 1, 1, 1, "actividad-1", -1, 30d);
+            tiempos.Rows.Add(2, 2, 2, 1, "actividad-2", -2, 30d);
+            AbrirAlmacen("trabajos4", ds);
+            tiempos.Rows.Find(1)["duracion"] = 45d;
+
+            DataService.ActualizarIdsRelacionadosGeneral(-1, 10, "actividad-1", "ActividadTecnico");
+            DataService.ActualizarIdsRelacionadosGeneral(-2, 20, "actividad-2", "ActividadTecnico");
+            Assert.Equal(DataRowState.Modified, tiempos.Rows.Find(1).RowState);
+            Assert.Equal(10, tiempos.Rows.Find(1)["IdObjOrigenDato"]);
+            Assert.Equal(DataRowState.Unchanged, tiempos.Rows.Find(2).RowState);
+            Assert.Equal(20, tiempos.Rows.Find(2)["IdObjOrigenDato"]);
+        }
+
+        [Fact]
         public void SinServidorUnaContrasenaQueNoEsLaSuyaNoEntraConLosDatosLocales()
         {
             Assert.Equal("OK", ServerTests.IniciarSesion("tecnico", "1234"));

@@ -81,13 +81,16 @@ public class DocumentosprivoLor:  Base<DocumentosprivoLor>, IGetMappedProp, IDis
 
 	/// <summary>
 	/// Underscores are removed and letter case is ignored, so input such as
-	/// "codigo_documento_privolor" or "Codigo_Documento_PrivoLor" matches. IdObjeto has no mapping.
+	/// "codigo_documento_privolor" or "Codigo_Documento_PrivoLor" matches.
 	/// </summary>
 	string IGetMappedProp.GetMappedProp(string pFieldName)
 	{
 		string strFinded = "";
 		switch (pFieldName.Trim().Replace("_","").ToLowerInvariant())
 		{
+			case "idobjeto":
+				strFinded = "IdObjeto";
+				break;
 			case "codigodocumentoprivolor":
 				strFinded = "CodigoDocumentoprivoLor";
 				break;

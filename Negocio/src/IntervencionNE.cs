@@ -27,7 +27,7 @@ namespace Negocio
         {
             try
             {
-                string dfecha = "11" + "01-01-1900";
+                string dfecha = pId.ToString() + "01-01-1900";
                 return GestorArchivos.ExisteArchivoRevisionByID(dfecha);
             }
             catch (Exception err)

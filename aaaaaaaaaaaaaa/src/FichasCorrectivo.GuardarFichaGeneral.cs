@@ -289,9 +289,9 @@ namespace aaaaaaaaaaaaaa
                                     sdirectorio = "instalacion";
 
                                 // The client risk check runs only for new orders, only when both
-                                // config flags are 1, and only once per risk acceptance. Once
-                                // checked, bRiesgoAsumido is set so the same call can go on to
-                                // save.
+                                // config flags are 1, and only once per risk acceptance. A check
+                                // that returns no message sets bRiesgoAsumido, so the same call
+                                // goes on to save; a warning waits for the user to accept it.
                                 if (IDPrincipal == 0) //Si es nuevo verificamos riesgos
                                 {
                                     var iConfig = oConfigNE.Get();
@@ -307,7 +307,7 @@ namespace aaaaaaaaaaaaaa
                                                 Global.VerificarRiesgosCliente(oCentro, sdirectorio, oActivity,
                                                     out bBloquearRiesgo,
                                                     out mensaje);
-                                            bRiesgoAsumido = true;
+                                            bRiesgoAsumido = mensaje == "";
                                             sMensajeRiesgo = mensaje;
                                         }
                                     }

@@ -173,16 +173,18 @@ namespace aaaaaaaaaaaaaa
                 .Show());
         }
 
-        /// <summary>A question with a yes button (pTextoSi) and a no button.</summary>
-        public static void MostrarMensajeBox(string pTitulo, Activity pActivity, string pMensaje, bool pCancelable, string pTextoSi, Action pSi, Action pNo)
+        /// <summary>A question with a yes button (pTextoSi) and a no button; the task ends once one of them is tapped.</summary>
+        public static Task MostrarMensajeBox(string pTitulo, Activity pActivity, string pMensaje, bool pCancelable, string pTextoSi, Action pSi, Action pNo)
         {
+            TaskCompletionSource<bool> respuesta = new TaskCompletionSource<bool>();
             pActivity.RunOnUiThread(() => new AlertDialog.Builder(pActivity)
                 .SetTitle(pTitulo)
                 .SetMessage(pMensaje)
                 .SetCancelable(pCancelable)
-                .SetPositiveButton(pTextoSi, delegate { pSi?.Invoke(); })
-                .SetNegativeButton("No", delegate { pNo?.Invoke(); })
+                .SetPositiveButton(pTextoSi, delegate { pSi?.Invoke(); respuesta.TrySetResult(true); })
+                .SetNegativeButton("No", delegate { pNo?.Invoke(); respuesta.TrySetResult(false); })
                 .Show());
+            return respuesta.Task;
         }
 
         /// <summary>Letters, digits, spaces and the usual punctuation of a text field.</summary>

@@ -339,7 +339,7 @@ namespace aaaaaaaaaaaaaa
 
                     intentTipoEq.PutExtra("IdRevision", oRevisionPlanificada.IdObjeto);
                     intentTipoEq.PutExtra("IdZonaDetalle", oZonaDetalleRevision.IdObjeto.ToString());
-                    intentTipoEq.PutExtra("IdRevisionEquipo", oRevisionTmp.IdObjeto);
+                    intentTipoEq.PutExtra("IdRevisionEquipo", oRevisionTmp?.IdObjeto ?? 0);
                     intentTipoEq.PutExtra("IdTipoEquipo", iIdObjTipoEquipamiento);
                     intentTipoEq.PutExtra("IdEquipo", pIdEquipo);
 
@@ -399,7 +399,7 @@ namespace aaaaaaaaaaaaaa
 
         /// <summary>
         /// Opens the add or duplicate screen for pTipoEquipamiento with request code 1030.
-        /// oRevision may be null; its id is read only in the normal revision mode.
+        /// oRevision may be null; the normal revision mode then passes 0 as its id.
         /// </summary>
         public void AbrirPantallaAgregarEquipo(Revision oRevision, int pIdEquipo, TipoEquipamiento pTipoEquipamiento)
         {
@@ -415,7 +415,7 @@ namespace aaaaaaaaaaaaaa
                     intentTipoEq = new Intent(this.BaseContext, typeof(AgregarEquipo));
                     intentTipoEq.PutExtra("IdRevision", oRevisionPlanificada.IdObjeto);
                     intentTipoEq.PutExtra("IdZonaDetalle", oZonaDetalleRevision.IdObjeto.ToString());
-                    intentTipoEq.PutExtra("IdRevisionEquipo", oRevision.IdObjeto);
+                    intentTipoEq.PutExtra("IdRevisionEquipo", oRevision?.IdObjeto ?? 0);
                     if (pIdEquipo != 0)
                     {
                         intentTipoEq.PutExtra("Duplicar", 1);

@@ -365,8 +365,6 @@ namespace aaaaaaaaaaaaaa
 
                     UIHelper.CrearProgressBar("Telrator", "Sincronizando registro de tiempos. Por favor espere...", 0, false, false, "Ocultar", false);
 
-                    IniciarTarea();
-
                     List<string> oLista = new List<string>();
                     oLista.Add("TablaSincronizar");
                     oLista.Add("RegistroEliminado");
@@ -374,6 +372,7 @@ namespace aaaaaaaaaaaaaa
                     oLista.Add("RegistroTiempoTrabajoDetalle");
 
                     await Global.EsperarTareaSincronizacion();
+                    IniciarTarea();
 
                     // When online, the time view opens once the time tables are synced, with
                     // DatosActualizados = true, as the stock view does after its sync.

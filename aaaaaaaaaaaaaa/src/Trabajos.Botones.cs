@@ -724,13 +724,13 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                // cerrar_sesion becomes true only inside the confirm callback. If it is still
-                // false when checked below, the password change dialog opens and the method
-                // returns.
+                // cerrar_sesion becomes true only inside the confirm callback, which is awaited.
+                // If it is false when checked below, the password change dialog opens and the
+                // method returns.
                 bool cerrar_sesion = false;
                 if (await Global.VerificarSiOperarioInactivo(this))
                 {
-                    Global.MostrarMensajeBox(null, this, "Desea cerrar la sesión actual", false, "Si", () =>
+                    await Global.MostrarMensajeBox(null, this, "Desea cerrar la sesión actual", false, "Si", () =>
                     {
                         Global.Login = "";
                         Global.Password = "";

@@ -131,12 +131,12 @@ namespace Data
                                         {
 
                                             bool bEstabaSinCambios = false;
-                                            // If the row was Unchanged, the id edit is left
-                                            // pending. If the row already had pending changes,
-                                            // they are accepted together with the new id.
+                                            // If the row was Unchanged, the id edit is accepted
+                                            // so the row stays Unchanged. If the row already had
+                                            // pending changes, they stay pending with the new id.
                                             if (rowsSelect[0].RowState == DataRowState.Unchanged) bEstabaSinCambios = true;
                                             rowsSelect[0]["IdObjOrigenDato"] = idServidor;
-                                            if (!bEstabaSinCambios) rowsSelect[0].AcceptChanges();
+                                            if (bEstabaSinCambios) rowsSelect[0].AcceptChanges();
                                             Datos.Consola.WriteLine("SE ACTUALIZO EL IdObjOrigenDato RegistroTiempoTrabajoDetalle " + idCliente.ToString() + " por el " + idServidor.ToString());
                                         }
                                     }
@@ -167,7 +167,7 @@ namespace Data
                                             // origin kind 3.
                                             if (rowsSelect[0].RowState == DataRowState.Unchanged) bEstabaSinCambios = true;
                                             rowsSelect[0]["IdObjOrigenDato"] = idServidor;
-                                            if (!bEstabaSinCambios) rowsSelect[0].AcceptChanges();
+                                            if (bEstabaSinCambios) rowsSelect[0].AcceptChanges();
                                             Datos.Consola.WriteLine("SE ACTUALIZO EL IdObjOrigenDato RegistroTiempoTrabajoDetalle de gui de registro:" + pGuiSincroRegistro + " e idcliente: " + idCliente.ToString() + " por el Id:" + idServidor.ToString());
                                         }
                                     }
@@ -198,7 +198,7 @@ namespace Data
                                             // origin kind 2.
                                             if (rowsSelect[0].RowState == DataRowState.Unchanged) bEstabaSinCambios = true;
                                             rowsSelect[0]["IdObjOrigenDato"] = idServidor;
-                                            if (!bEstabaSinCambios) rowsSelect[0].AcceptChanges();
+                                            if (bEstabaSinCambios) rowsSelect[0].AcceptChanges();
                                             Datos.Consola.WriteLine("SE ACTUALIZO EL IdObjOrigenDato RegistroTiempoTrabajoDetalle " + idCliente.ToString() + " por el " + idServidor.ToString());
                                         }
                                     }

@@ -253,16 +253,6 @@ namespace Tests
             Assert.Contains("Extintor descargado en planta baja", correctivo);
         }
 
-        /// <summary>A run folder whose server store starts as the stand-in's, changed by cambio.</summary>
-        static string CarpetaConServidor(Func<string, string> cambio)
-        {
-            string carpeta = NuevaCarpeta();
-            string datos = System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "ServidorDatos.xml"));
-            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(carpeta, "servidor"));
-            System.IO.File.WriteAllText(System.IO.Path.Combine(carpeta, "servidor", "ServidorDatos.xml"), cambio(datos));
-            return carpeta;
-        }
-
         /// <summary>The technician's configuration with the stock of the back office on (syncroprivolor 1).</summary>
         static string CarpetaConStock()
         {

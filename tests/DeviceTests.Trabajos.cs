@@ -92,11 +92,7 @@ namespace Tests
         [Fact]
         public void UnOperarioInactivoQueCierraLaSesionAlCambiarLaContrasenaVuelveAlLogin()
         {
-            string carpeta = NuevaCarpeta();
-            string datos = System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "ServidorDatos.xml"));
-            datos = System.Text.RegularExpressions.Regex.Replace(datos, "(<idtrab>T01</idtrab>.*?)<activo>1</activo>", "$1<activo>0</activo>");
-            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(carpeta, "servidor"));
-            System.IO.File.WriteAllText(System.IO.Path.Combine(carpeta, "servidor", "ServidorDatos.xml"), datos);
+            string carpeta = CarpetaConServidor(datos => System.Text.RegularExpressions.Regex.Replace(datos, "(<idtrab>T01</idtrab>.*?)<activo>1</activo>", "$1<activo>0</activo>"));
 
             string pantalla = UsarEn(carpeta, Con(Entrar, "tap btnModificarPassword", "wait 1", "tap Si"));
             Assert.Contains("Desea cerrar la sesión actual", Paso(pantalla, "wait 1"));

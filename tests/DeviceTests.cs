@@ -40,6 +40,16 @@ namespace Tests
             return salida.Result;
         }
 
+        /// <summary>A run folder whose server store starts as the stand-in's, changed by cambio.</summary>
+        internal static string CarpetaConServidor(Func<string, string> cambio)
+        {
+            string carpeta = NuevaCarpeta();
+            string datos = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServidorDatos.xml"));
+            Directory.CreateDirectory(Path.Combine(carpeta, "servidor"));
+            File.WriteAllText(Path.Combine(carpeta, "servidor", "ServidorDatos.xml"), cambio(datos));
+            return carpeta;
+        }
+
         /// <summary>The server stand-in's store after a run in this folder.</summary>
         internal static string Servidor(string carpeta) => File.ReadAllText(Path.Combine(carpeta, "servidor", "ServidorDatos.xml")).Replace("\r", "");
 

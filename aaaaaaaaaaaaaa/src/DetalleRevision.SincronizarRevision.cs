@@ -137,12 +137,14 @@ namespace aaaaaaaaaaaaaa
             oVarConfSis.LastModified = DateTime.Now;
         }
 
-        /// <summary>Runs the full sync of the revision (ProcesarSincronizacion) in the background, ending with pOperacion.</summary>
+        /// <summary>Runs the full sync of the revision (ProcesarSincronizacion) in the background, ending with pOperacion.
+        /// The sync ends with the pre-close itself, so guardando is set for SincronizarRevision to skip its own.</summary>
         void ContinuarSincronizandoDeFormaParalela(TelratorDialog pDialogo, bool pForzar, bool pFlag, int pOperacion)
         {
             pDialog = pDialogo;
             pForzarDescargaCompleta = pForzar;
             operacion_al_finalizar = pOperacion;
+            guardando = pOperacion == (int)Global.AccionSincronizacionCierreRevision.SincronizarCompletoYPrecerrar;
             ProcesarSincronizacion(DateTime.Now.ToString());
         }
 

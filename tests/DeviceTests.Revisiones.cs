@@ -76,6 +76,17 @@ namespace Tests
         }
 
         [Fact]
+        public void UnConsumoDeLaPrevisionSeElimina_YLaPrevisionVuelveASinConsumos()
+        {
+            string salida = Usar(Con(AbrirRevision, "tap btnMaterialesGeneral", "wait 1", "tap imgAgregarItem", "pick spProductoPrevision 1", "type txtCantidadPrevista 3",
+                "tap imgGuardarPrevision", "tap buttonAgregarMaterialRevision", "type txt_cantidad 1", "tap button_confirmar", "back", "wait 1",
+                "tap lstListado 1 btnEditarFila", "tap lstListado 0 btnEliminarFila", "tap buttonConfirmarEliminacion", "back", "wait 1"));
+
+            Assert.DoesNotContain("Error en", Tras(salida, "tap buttonConfirmarEliminacion"));
+            Assert.Contains("[1] ART-002 | Pasador de seguridad | 3 | 0", Tras(salida, "back"));
+        }
+
+        [Fact]
         public void SeAgregaUnGastoALaRevision_ElServidorLoRecibeYTrabajosLoLista()
         {
             string carpeta = NuevaCarpeta();

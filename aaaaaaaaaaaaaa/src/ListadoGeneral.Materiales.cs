@@ -549,7 +549,7 @@ namespace aaaaaaaaaaaaaa
         {
             try
             {
-                ImageView imgView = (ImageView)sender;
+                View imgView = (View)sender;
                 IMaterial pMaterialRevision = (IMaterial)imgView.Tag;
                 Negocio.MaterialRevisionNE oMaterialRevisionNE = new Negocio.MaterialRevisionNE();
                 Negocio.MaterialRevisionGeneralNE oMaterialRevisionGeneralNE = new Negocio.MaterialRevisionGeneralNE();

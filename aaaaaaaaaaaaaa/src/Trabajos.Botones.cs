@@ -304,29 +304,45 @@ namespace aaaaaaaaaaaaaa
                     {
                         bool no_hay_datos = false;
 
-                        // The progress bar opened here is closed only by the UI-thread callback
-                        // after the list is reloaded.
+                        // The progress bar opened here is closed by the UI-thread callback after
+                        // the list is reloaded, or after the query fails.
                         CrearProgressBar("Filtro", "Actualizando listado de trabajos, por favor espere", 0, false, true);
                         // The service call runs off the UI thread. Every view change goes through
                         // RunOnUiThread because Android views may only be touched from the thread
                         // that created them.
                         Thread thread = new Thread(delegate ()
                         {
-                            // The filter fields are read when the thread runs, not when the button
-                            // is pressed, so they hold whatever the radio handlers last stored.
-                            this.oListTrabajos = this.servicio.ObtenerListaTrabajosTecnicoPrioridadesFiltros(
-                            Global.Usuario,
-                            -1,
-                            filtroEstado,
-                            10,
-                            10,
-                            Global.DatosEmpresa.UsarPrioridadesUrgencias,
-                            "",
-                            Trabajos.filtroEstado,
-                            Trabajos.filtroTipoFecha,
-                            dFechaDesdeActual,
-                            dFechaHastaActual
-                            );
+                            try
+                            {
+                                // The filter fields are read when the thread runs, not when the
+                                // button is pressed, so they hold whatever the radio handlers last
+                                // stored.
+                                this.oListTrabajos = this.servicio.ObtenerListaTrabajosTecnicoPrioridadesFiltros(
+                                Global.Usuario,
+                                -1,
+                                filtroEstado,
+                                10,
+                                10,
+                                Global.DatosEmpresa.UsarPrioridadesUrgencias,
+                                "",
+                                Trabajos.filtroEstado,
+                                Trabajos.filtroTipoFecha,
+                                dFechaDesdeActual,
+                                dFechaHastaActual
+                                );
+                            }
+                            catch (Exception ex)
+                            {
+                                // A failed query leaves the filter dialog open and the list as it
+                                // was, and shows the error.
+                                RunOnUiThread(delegate
+                                {
+                                    Global.QuitarFijacionRotacion(this);
+                                    FinalizarProgressBar();
+                                    Consola.MostrarError(ex.Message, "Filtro");
+                                });
+                                return;
+                            }
 
                             RunOnUiThread(delegate
                             {
@@ -342,8 +358,8 @@ namespace aaaaaaaaaaaaaa
                                 }
 
                                 this.ActualizarCantidadItemsFiltro();
-                                // Rotation is released only after the reload finishes, on both the
-                                // accept and the cancel path.
+                                // Rotation is released only after the reload finishes (or fails), on
+                                // both the accept and the cancel path.
                                 Global.QuitarFijacionRotacion(this);
                                 FinalizarProgressBar();
                             });

@@ -93,6 +93,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ElConsumoDeUnArticuloDeDosListadosConElMismoCodigoDeTrabajoSeCuentaUnaVez()
+        {
+            DataSet ds = new DataSet("Datos");
+            DataTable t = Tabla(ds, "MaterialPrevisionEntidadListado", ("IdObjProducto", typeof(string)), ("articulo", typeof(string)), ("unidadesprevistas", typeof(double)),
+                ("unidadesconsumidas", typeof(double)), ("identidad", typeof(int)), ("tipoentidad", typeof(int)), ("codigotrabajo", typeof(string)), ("id_sincro", typeof(string)));
+            // Two orders with the code AC-1, each with a listing of ART-001.
+            t.Rows.Add(1, 1, 1, "ART-001", "Manometro", 2d, 0d, 7, 1, "AC-1", "");
+            t.Rows.Add(2, 2, 2, "ART-001", "Manometro", 2d, 0d, 8, 1, "AC-1", "");
+            AbrirAlmacen("previsiones1", ds);
+            MaterialPrevisionEntidadListadoNE ne = new MaterialPrevisionEntidadListadoNE();
+
+            Assert.Equal("", ne.ActualizarUnidadesConsumidas("ART-001", "AC-1", 2));
+            Assert.All(ne.GetAll("CodigoTrabajo='AC-1'"), l => Assert.Equal(2d, l.UnidadesConsumidas));
+        }
+
+        [Fact]
         public void UnCorrectivoCerradoYFirmadoSeEnviaComoPrecierre()
         {
             Assert.Equal("OK", IniciarSesion("tecnico", "1234"));

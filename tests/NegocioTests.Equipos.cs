@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Datos;
@@ -89,6 +90,63 @@ namespace Tests
             Assert.Equal(new[] { "PRES", "EST" }, ne.GetAllEquipoRevision(2, 1, "Orden ASC", true).Select(x => x.Codigo));
             Assert.Equal(new[] { "PRES" }, ne.GetAllEquipoRevision(2, -1001, "Orden ASC", true).Select(x => x.Codigo));
             Assert.Empty(ne.GetAllEquipoRevision(2, 7, "Orden ASC", true));
+            Assert.Empty(ne.GetAllEquipoRevisionDataRow(2, 7, "Orden ASC", true));
+        }
+
+        [Fact]
+        public void AlRevisarUnEquipoSeMarcaSuResultado_NoElDeOtroConLaMismaClaveEnLaCache()
+        {
+            DataSet ds = new DataSet("Revision");
+            DataTable t = Tabla(ds, "ResultadoRevision", ("idObjRevision", typeof(int)), ("idObjAtributoRevision", typeof(int)), ("idObjEquipamiento", typeof(int)),
+                ("tipoaveria", typeof(string)), ("IdObjTecnico", typeof(int)), ("FechaRevision", typeof(DateTime)));
+            // Attribute 1 of equipment 23 and attribute 12 of equipment 3 in revision 5: both join to "1235".
+            t.Rows.Add(1, 1, 1, 5, 1, 23);
+            t.Rows.Add(2, 2, 2, 5, 12, 3);
+            Tabla(ds, "Revision");
+            AbrirRevision(ds);
+            Data.DataService.oDicValoresRevisionEquipo.Clear();
+            GestorArchivos.CargarDiccionarios(ds);
+            DataTable a = Tabla(new DataSet(), "AtributoRevision", ("TipoValores", typeof(int)), ("Codigo", typeof(string)));
+            a.Rows.Add(12, 12, 12, 0, "EST");
+            int revisados = 0;
+
+            Assert.True(new EquipamientoNE().RevisarEquipoPorId(3, 5, ref revisados, null, a.Rows.Cast<DataRow>().ToList(), false, new Dictionary<int, ValorPredefinidoAtrib>()));
+            Assert.Equal("REVISAR", t.Rows[1]["tipoaveria"]);
+            Assert.Equal(DBNull.Value, t.Rows[0]["tipoaveria"]);
+        }
+
+        [Fact]
+        public void UnaAccionSeEjecutaCuandoSeCumpleSuCondicionConMayorOIgual_MenorOIgual_OMenor()
+        {
+            DataSet ds = new DataSet("Revision");
+            Tabla(ds, "AtributoRevision", ("IdObjTipoEquipamiento", typeof(int)), ("codigo", typeof(string)), ("TipoValores", typeof(int))).Rows.Add(1, 1, 1, 3, "PRES", 0);
+            AbrirRevision(ds);
+            GestorArchivos.ArchivoDat.Ds = new DataSet("Datos");
+            Tabla(GestorArchivos.ArchivoDat.Ds, "ValorPredefinidoAtrib", ("IdObjAtributoRevision", typeof(int)), ("Valor", typeof(string))).Rows.Add(4, 4, 4, 1, "SI");
+            AccionValorPredefinidoAtribNE ne = new AccionValorPredefinidoAtribNE(null);
+            string Ejecutar(string condicion, string presion)
+            {
+                var accion = new Dictionary<string, string> { ["PRES"] = presion };
+                var valor = new Dictionary<string, string>();
+                ne.EjecutarAccion(new AccionValorPredefinidoAtrib { IdObjValorPredefinidoAtrib = 4, ExpresionCondicion = condicion, ExpresionAccion = "[R]EST=OK" }, ref accion, ref valor, 3);
+                return accion.GetValueOrDefault("EST");
+            }
+
+            Assert.Equal("OK", Ejecutar("[R]PRES>=5", "5"));
+            Assert.Equal("OK", Ejecutar("[R]PRES<=5", "5"));
+            Assert.Null(Ejecutar("[R]PRES<5", "6"));
+        }
+
+        [Fact]
+        public void SinLosDetallesDeZonaLaZonaNoSeDaPorProgramada()
+        {
+            AbrirRevision(new DataSet("Revision"));
+            GestorArchivos.ArchivoDat.Ds = new DataSet("Datos");
+            Tabla(GestorArchivos.ArchivoDat.Ds, "ProgramacionCentro", ("IdObjRevision", typeof(int)), ("IdObjCentro", typeof(int)), ("CodigoRevision", typeof(string)),
+                ("IdObjSeguimientoInternoEquipo", typeof(int)), ("IdObjZona", typeof(int)), ("fechaPrevista", typeof(DateTime)), ("IdObjTipoEquipamiento", typeof(int)))
+                .Rows.Add(1, 1, 1, 20, 1, "REV-0001", 0, 2, new DateTime(2026, 12, 16), 3);
+
+            Assert.ThrowsAny<Exception>(() => new RevisionNE().EstaProgramadoServerZona(new DateTime(2026, 12, 16), 1, 1, 2, "REV-0001"));
         }
 
         [Fact]

@@ -152,7 +152,8 @@ namespace Tests
                 .Rows.Add(10, 10, 10, "", 0, "Hospital");
             Tabla(ds, "Serie", ("Codigo", typeof(string)), ("tipo", typeof(int)), ("predefinido", typeof(byte)))
                 .Rows.Add(9, 9, 9, "SRV", 7, (byte)1);
-            DataTable servicio = Tabla(ds, "Servicio", ("Codigo", typeof(string)), ("Numero", typeof(int)), ("IdObjSerie", typeof(int)), ("FechaRegistro", typeof(DateTime)));
+            DataTable servicio = Tabla(ds, "Servicio", ("Codigo", typeof(string)), ("Numero", typeof(int)), ("IdObjSerie", typeof(int)), ("FechaRegistro", typeof(DateTime)),
+                ("fechacierre", typeof(DateTime)), ("Descripcion", typeof(string)), ("IdObjCentro", typeof(int)));
             // An earlier service of this year in the default series: the new one takes the next number.
             servicio.Rows.Add(1, 1, 1, "SRV/" + DateTime.Now.ToString("yy") + "/00004/T", 4, 9, DateTime.Now);
             AbrirAlmacen("trabajos4", ds);
@@ -160,6 +161,11 @@ namespace Tests
             DataRow nuevo = servicio.NewRow();
             Assert.Equal("SRV/" + DateTime.Now.ToString("yy") + "/00005/T", new ServicioNE().GenerarCodigoSiguiente(ref nuevo, 10, DateTime.Now));
             Assert.Equal(9, nuevo["IdObjSerie"]);
+
+            // A free service with its workshop delivery but no pickup: the service is made, no pickup is touched.
+            DataRow recogida = null;
+            DataRow libre = new ServicioNE().GenerarServicioLibre(new CentroNE().GetByID("10"), null, "", "", new[] { "501" }.ToList(), 0, true, false, ref recogida);
+            Assert.Equal(-1, libre["IdObjeto"]);
         }
     }
 }

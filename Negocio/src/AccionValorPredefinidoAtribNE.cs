@@ -37,11 +37,12 @@ namespace Negocio
         enum eTipoValores { ListaValores, Fecha };
         enum eTipoCampoAccion { NoRevisable, Revisable };
         /// <summary>
-        /// Order matters. Expressions are split on the first character of each entry, so "&lt;&gt;"
-        /// splits on '&lt;' and leaves '&gt;' at the start of the right-hand side, where it is
-        /// stripped later.
+        /// Order matters. A condition without "&lt;&gt;" is split on each whole entry, so "&gt;=" and
+        /// "&lt;=" are tried before "=", "&gt;" and "&lt;". Actions, and conditions with "&lt;&gt;",
+        /// are split on the first character of each entry, so "&lt;&gt;" splits on '&lt;' and leaves
+        /// '&gt;' at the start of the right-hand side, where it is stripped later.
         /// </summary>
-        private string[] _operadores = new string[] { "<>", "=", ">", "<", "+", "-", "*", "/" };
+        private string[] _operadores = new string[] { "<>", ">=", "<=", "=", ">", "<", "+", "-", "*", "/" };
 
         /// <summary>
         /// The callback may be null. In that case ABRIR_REG_AVERIAS actions are accepted but do
@@ -113,7 +114,7 @@ namespace Negocio
                         }
                         else
                         {
-                            arlComparaciones = strExpresion.Split(strOperadorAux.ToCharArray()[0]); ;
+                            arlComparaciones = strExpresion.Split(new string[] { strOperadorAux }, StringSplitOptions.None);
                             if (arlComparaciones != null && arlComparaciones.Length == 2)
                             {
                                 strValorPredifinido = arlComparaciones[0].Trim();

@@ -133,10 +133,14 @@ namespace Negocio
 
                                 // The cache key joins the attribute, equipment and revision ids as
                                 // text with no separator between them. For example, 12, 345 and 6
-                                // give "123456". Lines 197 and 258 build their keys the same way,
-                                // so the lookup and the re-insert line up.
+                                // give "123456", as do 1, 2345 and 6. The re-inserts below build
+                                // their keys the same way, so the lookup and the re-insert line up.
+                                // A cached row of other ids under the same key is passed over, and
+                                // the result is looked up in the table as when nothing is cached.
                                 strFiltro = intIdObjAtributoRevision.ToString() + pIdEquipo.ToString() + pIdRevision.ToString();
-                                if (Data.DataService.oDicValoresRevisionEquipo.ContainsKey(strFiltro))
+                                if (Data.DataService.oDicValoresRevisionEquipo.TryGetValue(strFiltro, out DataRow drCache)
+                                    && (drCache.RowState == DataRowState.Deleted || drCache.RowState == DataRowState.Detached
+                                        || (drCache.Field<int>("IdObjAtributoRevision") == intIdObjAtributoRevision && drCache.Field<int>("IdObjEquipamiento") == pIdEquipo && drCache.Field<int>("IdObjRevision") == pIdRevision)))
                                 {
                                     drDataRowResultadoRevisionEquipo = Data.DataService.oDicValoresRevisionEquipo[strFiltro];
                                     #region Item encontrado

@@ -354,10 +354,10 @@ namespace Negocio
                 List<MaterialPrevisionEntidadListado> lstMaterialPrevisionEntidad = base.GetAll("IdObjProducto='"+EscaparValor(pIdObjProducto)+"' AND CodigoTrabajo='"+EscaparValor(pCodigoTrabajo)+"'");
                 bool bolRes = false;
                 MaterialPrevisionEntidadListado oListado = null;
-                // The quantity is added to every matching row, since duplicate action codes can
-                // give two rows. The loop stops at the first failed save, so rows saved before
-                // that keep the increment.
-                foreach(MaterialPrevisionEntidadListado oPrevision in lstMaterialPrevisionEntidad)
+                // Duplicate action codes can give two rows. The quantity is added to the first
+                // one only, since GetAll shows each row with the consumed units of all rows of the
+                // same job code and product.
+                foreach(MaterialPrevisionEntidadListado oPrevision in lstMaterialPrevisionEntidad.Take(1))
                 {
                     oListado = oPrevision;
                     oListado.UnidadesConsumidas = (oListado.UnidadesConsumidas + pCantidad);

@@ -531,8 +531,8 @@ namespace Negocio
         /// <summary>
         /// Works on a detail table supplied by the caller. That table must not already have a
         /// FechaPrevista column, or Columns.Add throws. Unchanged rows are filtered by centre,
-        /// date, code and follow-up. Rows that are modified or deleted are filtered by centre and
-        /// date only, then appended. Each resulting device is recalculated.
+        /// date, code and follow-up. Rows that are modified are filtered by centre and date only,
+        /// then appended; deleted rows are left out. Each resulting device is recalculated.
         /// </summary>
         public void CargarEquipoxCentroZonaRevision2(int pIdCentro, int pIdZona, DateTime FechaPrevistaXUnsaved, ref DataTable dtProgramaciones, 
             DataTable dtZonaDetalles, string pCodigoRevision = "")
@@ -545,8 +545,15 @@ namespace Negocio
                 column.DataType = typeof(string);
                 dtZonaDetalles.Columns.Add(column);
 
+                // The new column's value is no edit: an unchanged row stays unchanged.
                 foreach (DataRow fila in dtZonaDetalles.Rows)
-                    fila["FechaPrevista"] = Format.General(Convert.ToDateTime(fila.Field<DateTime>("fechaPrevista")));
+                    if (fila.RowState != DataRowState.Deleted)
+                    {
+                        bool bSinCambios = fila.RowState == DataRowState.Unchanged;
+                        fila["FechaPrevista"] = Format.General(Convert.ToDateTime(fila.Field<DateTime>("fechaPrevista")));
+                        if (bSinCambios)
+                            fila.AcceptChanges();
+                    }
 
                 pFechaPrevista = FechaPrevistaXUnsaved;
 
@@ -556,11 +563,10 @@ namespace Negocio
                                     && dt.RowState != DataRowState.Modified
                                     && dt.RowState != DataRowState.Detached
                                     select dt);
-                // Modified and deleted rows are pending edits, and they are added to the work
-                // list. Reading fields of a Deleted row throws, which sends control to the catch.
+                // Modified rows are pending edits, and they are added to the work list. Deleted
+                // rows are left out: their fields can't be read and they get no schedule.
                 var qry_dt_zona_dst = (from dt in dtZonaDetalles.AsEnumerable()
-                                       where dt.RowState == DataRowState.Deleted
-                                       || dt.RowState == DataRowState.Modified
+                                       where dt.RowState == DataRowState.Modified
                                        select dt);
 
                 List<DataRow> queryVerificacionPreventivo = null;

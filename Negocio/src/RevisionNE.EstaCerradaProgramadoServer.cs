@@ -582,7 +582,7 @@ namespace Negocio
             }
             catch (Exception)
             {
-                return true;
+                throw;
             }
         }
     }

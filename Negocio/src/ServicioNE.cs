@@ -650,7 +650,7 @@ namespace Negocio
                         dtServicio.Rows.Add(drServicio);
                     }
 
-                    if (generar_entrega_taller)
+                    if (generar_entrega_taller && pRecogida != null)
                     {
                         pListaEquiposLocal = pListaEquipos;
                         //Fechas recogida

@@ -222,5 +222,14 @@ namespace Tests
             Assert.Contains("RE26-00001", lista);
             Assert.Contains("txtCodigo                TextView \"RE26-00001\"", Paso(pantalla, "tap btnDialogConfirmacionNO"));
         }
+
+        [Fact]
+        public void LaRecogidaDeUnCentroQueElTecnicoNoTieneAbreConSusDatos()
+        {
+            // CEN-002 belongs to a group the technician is not in: the device has no copy of it.
+            string carpeta = CarpetaConServidor(datos => datos.Replace("<idObjGrupoTecnico>1</idObjGrupoTecnico><codigo>CEN-002</codigo>", "<idObjGrupoTecnico>3</idObjGrupoTecnico><codigo>CEN-002</codigo>"));
+            string ficha = Tras(UsarEn(carpeta, Con(Entrar, "tap list 3 entrar", "tap btnCancelarFechas")), "tap btnCancelarFechas");
+            Assert.Matches(@"txtFechaPrevista +TextView ""\d\d/\d\d/\d{4} 11:00""", ficha);
+        }
     }
 }

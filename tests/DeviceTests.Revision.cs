@@ -40,5 +40,14 @@ namespace Tests
             string pantalla = Usar(Con(AbrirRevision, "tap btnAnomalias", "pick lsListaDetalleRevision 1"));
             Assert.Contains("Extintor - Presion del manometro: 5 bar | Equipos: 1  En correctivo: 0", Tras(pantalla, "pick lsListaDetalleRevision 1"));
         }
+
+        [Fact]
+        public void SinValorPorDefectoNiDelPlanElAtributoSeMuestraVacio()
+        {
+            // No predefined value of EST - Estado general is its default.
+            string carpeta = CarpetaConServidor(datos => datos.Replace("<valor>Correcto</valor><defecto>1</defecto>", "<valor>Correcto</valor><defecto>0</defecto>"));
+            string pantalla = UsarEn(carpeta, Con(Zona, "hold lstEquipos 0", "pick lstDetalleRevisionEquipo 3"));
+            Assert.Contains("[3.1] EST - Estado general | 0", Tras(pantalla, "pick lstDetalleRevisionEquipo 3"));
+        }
     }
 }

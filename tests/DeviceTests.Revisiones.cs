@@ -191,5 +191,14 @@ namespace Tests
             Assert.Contains("edValorFecha             DatePicker " + fecha, Tras(salida, "tap btnEditarFecha"));
             Assert.Contains("<observacion>Llave en conserjeria</observacion>", Servidor(carpeta));
         }
+
+        [Fact]
+        public void UnaRevisionCompletadaEnLaIntegracionNoDejaAgregarZonas()
+        {
+            string carpeta = CarpetaConServidor(datos => System.Text.RegularExpressions.Regex.Replace(datos,
+                @"(name=""periodicidades"" type=""xs:string"" minOccurs=""0"" />)(\s*</xs:sequence>)", @"$1<xs:element name=""completadomastermind"" type=""xs:unsignedByte"" minOccurs=""0"" />$2")
+                .Replace("<periodicidades>Trimestral</periodicidades>", "<periodicidades>Trimestral</periodicidades><completadomastermind>1</completadomastermind>"));
+            Assert.Contains("imgAgregarZona           ImageView (disabled)", Tras(UsarEn(carpeta, AbrirRevision), "tap btnGuardarCambios"));
+        }
     }
 }

@@ -209,6 +209,12 @@ namespace aaaaaaaaaaaaaa
 
                 }
 
+                // A job already marked complete in the integration system is read-only.
+                if (oRevision.CompletadoMasterMind == 1)
+                {
+                    bEditable = false;
+                }
+
                 string mensaje;
 
                 // The centre lock is checked after the customer lock, so when both are set the
@@ -350,14 +356,6 @@ namespace aaaaaaaaaaaaaa
 
                 imgFinalizarRevision = (ImageView)FindViewById(Resource.Id.imgFinalizarRevision);
                 btnFinalizarPrecerrada = FindViewById(Resource.Id.btnFinalizarPrecerrada);
-
-                // A job already marked complete in the integration system is read-only. This runs
-                // after the buttons above have read bEditable, so only the controls set from here
-                // on reflect it.
-                if (oRevision.CompletadoMasterMind == 1)
-                {
-                    bEditable = false;
-                }
 
                 imgFinalizarRevision.Enabled = bEditable;
 

@@ -545,9 +545,9 @@ namespace aaaaaaaaaaaaaa {
                                     }
                                     else // Si no existe valor por defecto
                                     {
-                                        // This branch relies on oValActual, which is null when the
-                                        // list has no entry with Defecto 1.
-                                        if (oValActual.Conforme == 1) {
+                                        // With no predefined value marked as default either, the
+                                        // empty value is taken as conforming.
+                                        if (oValActual == null || oValActual.Conforme == 1) {
                                             bConforme = true;
                                         }
                                         else {

@@ -199,14 +199,14 @@ namespace aaaaaaaaaaaaaa
                 }
                 //fin set datos del combo de almacen
                 //para que no deje grabar u enblue si el centro esta inactivo
-                if (FichasRecogidaEntrega.oCentro.Activo == 0)
+                if (FichasRecogidaEntrega.oCentro != null && FichasRecogidaEntrega.oCentro.Activo == 0)
                 {
                     FichasRecogidaEntrega.bBloqueado = true;
                     Consola.MostrarMensaje("El centro actual esta desabilitado. Se debe activar para poder realizar las modificaciones", "", 0, true);
                 }
                 // The client is taken from the site, not from the job row, so the client and site
                 // combos always agree.
-                if ((FichasRecogidaEntrega.oCentro.IdObjCliente != null) && (FichasRecogidaEntrega.oCentro.IdObjCliente != ""))
+                if (FichasRecogidaEntrega.oCentro != null && (FichasRecogidaEntrega.oCentro.IdObjCliente != null) && (FichasRecogidaEntrega.oCentro.IdObjCliente != ""))
                 {                  
                    
                         FichasRecogidaEntrega.oCliente = oClienteNE.GetByID(FichasRecogidaEntrega.oCentro.IdObjCliente);

@@ -574,6 +574,23 @@ namespace aaaaaaaaaaaaaa
                 string id_movimiento_sincroLocal = "";
                 int idAlmacen = 0;
 
+                if ((oConfig.SyncroprivoLor == (int)TipoprivoLor.Isif19 || oConfig.SyncroprivoLor == (int)TipoprivoLor.Movilshop) && TecnicoNE.TieneAlmacen() == true)
+                {
+                    #region ActualizarComponentesKitPedidoVenta
+
+                    var res = "";
+                    // An error here stops the delete before anything is changed, and the dialog
+                    // stays open.
+                    new StockMovilNE().ActualizarComponentesKitPedidoVenta(idMaterial, oRevisionPlanificada.Codigo, oRevisionPlanificada.IdObjEntidad, ref idAlmacen, ref res);
+                    if (!string.IsNullOrEmpty(res))
+                    {
+                        Consola.MostrarMensaje(res);
+                        return;
+                    }
+
+                    #endregion
+                }
+
                 if (IdRevisionEquipo == 0)
                 {
                     MaterialRevisionGeneral oMaterialRevision = (MaterialRevisionGeneral)pMaterialRevision;
@@ -629,20 +646,6 @@ namespace aaaaaaaaaaaaaa
 
                             lotes_seleccionados = lotesDocumento.AsEnumerable().Select(l => l.Field<string>("CodigoLote")).ToArray();
                             cantidades_seleccionadas = lotesDocumento.AsEnumerable().Select(l => l.Field<double>("Cantidad")).ToArray();
-
-                            #region ActualizarComponentesKitPedidoVenta
-
-                            var res = "";
-                            // An error here stops the flow after the line has already been deleted
-                            // and saved, so no stock movement is recorded.
-                            new StockMovilNE().ActualizarComponentesKitPedidoVenta(idMaterial, oRevisionPlanificada.Codigo, oRevisionPlanificada.IdObjEntidad, ref idAlmacen, ref res);
-                            if (!string.IsNullOrEmpty(res))
-                            {
-                                Consola.MostrarMensaje(res);
-                                return;
-                            }
-
-                            #endregion
 
                             MovimientosStockNE oMovimientoStockNE = new MovimientosStockNE();
                             // The return uses the positive quantity, because the units come back

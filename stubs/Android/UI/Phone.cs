@@ -205,14 +205,13 @@ namespace Android.StandIn
         public static string NombreLayout(int id) { CargarRecursos(); return nombres.TryGetValue((id, 'l'), out var n) ? n : null; }
         public static string NombreMenu(int id) { CargarRecursos(); return nombres.TryGetValue((id, 'm'), out var n) ? n : null; }
 
-        /// <summary>A resource XML file (layout/menu/...) of the app by its name, the exact one first, else ignoring case; or null.</summary>
+        /// <summary>A resource XML file (layout/menu/...) of the app, or null.</summary>
         public static XDocument Xml(string carpeta, string nombre)
         {
             if (nombre == null || ResourcesDir == null) return null;
             string dir = System.IO.Path.Combine(ResourcesDir, carpeta);
             if (!System.IO.Directory.Exists(dir)) return null;
-            string[] fs = System.IO.Directory.GetFiles(dir, "*.xml");
-            string f = fs.FirstOrDefault(x => System.IO.Path.GetFileNameWithoutExtension(x) == nombre) ?? fs.FirstOrDefault(x =>
+            string f = System.IO.Directory.GetFiles(dir, "*.xml").FirstOrDefault(x =>
                 string.Equals(System.IO.Path.GetFileNameWithoutExtension(x), nombre, StringComparison.OrdinalIgnoreCase));
             return f == null ? null : XDocument.Load(f);
         }

@@ -66,6 +66,16 @@ namespace Tests
         }
 
         [Fact]
+        public void UnCorrectivoSinCorrectivoVinculadoListaSusEquipos()
+        {
+            // The server sends AC26-00001 with no linked order (the field is left out, as its schema allows).
+            string carpeta = CarpetaConServidor(datos => datos.Replace("<IdObjAccionCorrectiva_Vinculada>0</IdObjAccionCorrectiva_Vinculada><IdObjSerie>1</IdObjSerie><Numero>1</Numero>",
+                "<IdObjSerie>1</IdObjSerie><Numero>1</Numero>"));
+            string pantalla = UsarEn(carpeta, Con(AbrirCorrectivo, "tap btnUno", "wait 1"));
+            Assert.Contains("[0] Solucionado | Vinculado | EXT-0001 | Extintor polvo ABC 6 kg", Tras(pantalla, "wait 1"));
+        }
+
+        [Fact]
         public void ElTecnicoDaDeBajaUnEquipoConSuMotivo_ElServidorLoTiene()
         {
             string carpeta = NuevaCarpeta();
@@ -299,6 +309,19 @@ namespace Tests
             Assert.Contains("[0] EXT-0032 | Extintor polvo ABC 6 kg de sustitucion", Tras(pantalla, "tap btnAceptarReservarEquipo"));
             Assert.Contains("Esta seguro que quiere reservar los equipos seleccionados", Tras(pantalla, "tap Confirmar"));
             Assert.Contains("== Trabajos", Tras(pantalla, "tap Si"));
+        }
+
+        [Fact]
+        public void ElPrimerCorrectivoDelTelefonoNoTomaElIdNiLosEquiposDeOtroDelServidor()
+        {
+            // The server's AC26-00001 (id 1, with EXT-0001 linked) is another technician's: the phone holds no order.
+            string carpeta = CarpetaConServidor(datos => datos.Replace("<descripcion>Extintor descargado en planta baja</descripcion><IdObjCliente>0</IdObjCliente><IdObjUrgencia>1</IdObjUrgencia><IdObjTipoFallo>0</IdObjTipoFallo><IdObjTecnico>1<",
+                "<descripcion>Extintor descargado en planta baja</descripcion><IdObjCliente>0</IdObjCliente><IdObjUrgencia>1</IdObjUrgencia><IdObjTipoFallo>0</IdObjTipoFallo><IdObjTecnico>2<"));
+            string pantalla = UsarEn(carpeta, Con(Entrar, "tap btnMenuAccionesCorrectivas", "tap ImgAdd", "pick txtCentro 1", "pick txtZona 3", "pick cmbTipoEquipamiento 1",
+                "pick txtNivelUrgencia 1", "pick txtCorrectivo 1", "type txtDescripcionProblema Pulsador de alarma roto", "tap btnConfiguracionCorrectivos", "wait 3", "tap btnUno"));
+            Assert.Contains("toast: Los datos se han guardado correctamente", Tras(pantalla, "tap btnConfiguracionCorrectivos"));
+            Assert.Contains("lstListado               ListView, 0 rows", Tras(pantalla, "tap btnUno"));
+            Assert.Equal("1", Campo(Assert.Single(Filas(carpeta, "AccionCorrectivaEquipamiento")), "IdObjAccionCorrectiva"));
         }
 
         [Fact]

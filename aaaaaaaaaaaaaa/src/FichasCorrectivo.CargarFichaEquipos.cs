@@ -192,10 +192,9 @@ namespace aaaaaaaaaaaaaa
                         {
                             //cargamos la revision
                             RevisionPlanificadaTecnico oRevisionPlanificada = oRevisionPlanificadaTecnicoNE.GetByCodigo(oAccionCorrectiva.Field<string>("CodigoRevision"),true);
-                            // An inspection found here is only used if the candidate list is
-                            // non-empty. If it isn't listed yet, it is appended and the combo is
-                            // rebuilt so it can be selected.
-                            if (oRevisionPlanificada != null && oListRevisiones.Count>0)
+                            // An inspection found here is used. If it isn't listed yet, it is
+                            // appended and the combo is rebuilt so it can be selected.
+                            if (oRevisionPlanificada != null)
                             {
                                 oRevisionPlanificadaTecnico = oRevisionPlanificada;
                                 if (!oListRevisiones.Where(d => d.IdObjeto == oRevisionPlanificada.IdObjeto).Any())
@@ -207,9 +206,9 @@ namespace aaaaaaaaaaaaaa
                             }
                             else
                             {
-                                // The inspection was not found, or the list was empty. A
-                                // placeholder entry is built from the order's own code and centre
-                                // so the spinner can still show it.
+                                // The inspection was not found. A placeholder entry is built
+                                // from the order's own code and centre so the spinner can still
+                                // show it.
                                 try
                                 {
                                     //Si la revisión está cerrada no aparece en la lista y la cargamos manualmente
@@ -253,7 +252,7 @@ namespace aaaaaaaaaaaaaa
                     }
                     
                     //Cargamos la accion correctiva vinculada
-                    if (oAccionCorrectiva.Field<int>("IdObjAccionCorrectiva_Vinculada") != 0)
+                    if ((oAccionCorrectiva.Field<int?>("IdObjAccionCorrectiva_Vinculada") ?? 0) != 0)
                     {
                         AccionCorrectiva oAccionCorrectivaVincualda = oAccionCorrectivaNE.GetByID(oAccionCorrectiva.Field<int>("IdObjAccionCorrectiva_Vinculada").ToString());
                         SeleccionarItemCombo<AccionCorrectiva>(oEdAccionesCorrectivas, oAccionCorrectivaVincualda.IdObjeto.ToString(), oListAccionesCorrectivas, "IdObjeto");
@@ -449,8 +448,8 @@ namespace aaaaaaaaaaaaaa
                               .ToArray();
                     }
 
-                    // The type is reloaded from the header here, so the item-click handler uses
-                    // the header's type, not oTipoEquipamientoActual.
+                    // The type is reloaded from the header here; the item-click handler uses
+                    // oTipoEquipamientoActual instead when it is set, as the list above does.
                     oTipoEquipamiento = oTipoEquipamientoNE.GetByID(oAccionCorrectiva.Field<int>("IdObjTipoEquipamiento").ToString(),true);
                     oDicAnomaliasEquipo.Clear();
 
@@ -514,7 +513,7 @@ namespace aaaaaaaaaaaaaa
                                      // type of the clicked row. A child that has its own
                                      // sub-equipment only shows an alert. A child missing from the
                                      // dictionary does nothing.
-                                     if (oTipoEquipamiento.SistemaHeredable == 1)
+                                     if ((oTipoEquipamientoActual ?? oTipoEquipamiento).SistemaHeredable == 1)
                                      {
                                          oDicTiposEquiposHijos.TryGetValue(adapter[e.Position].Field<int>("idTipoEquipamiento"), out teHijo);
                                          if (teHijo != null && teHijo.SistemaHeredable == 0)
@@ -532,7 +531,7 @@ namespace aaaaaaaaaaaaaa
                                      }
                                      else
                                      {
-                                         LanzarModificarEquipamiento(oTipoEquipamiento, adapter[e.Position].Field<int>("idObjeto"), IDPrincipal, bEditable);
+                                         LanzarModificarEquipamiento(oTipoEquipamientoActual ?? oTipoEquipamiento, adapter[e.Position].Field<int>("idObjeto"), IDPrincipal, bEditable);
                                      }
                                  }
                              };

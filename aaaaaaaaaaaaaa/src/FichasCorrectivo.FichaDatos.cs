@@ -485,7 +485,7 @@ namespace aaaaaaaaaaaaaa
 
                     if (oAccionCorrectivaVinculada != null)
                     {
-                        if (drAccionCorrectiva.Field<int>("IdObjAccionCorrectiva_Vinculada") != oAccionCorrectivaVinculada.IdObjeto)
+                        if (drAccionCorrectiva.Field<int?>("IdObjAccionCorrectiva_Vinculada") != oAccionCorrectivaVinculada.IdObjeto)
                         {
                             drAccionCorrectiva.SetField("IdObjAccionCorrectiva_Vinculada", oAccionCorrectivaVinculada.IdObjeto);
                             bGuardar = true;
@@ -1610,7 +1610,7 @@ namespace aaaaaaaaaaaaaa
                                 oRevisionPlanificadaTecnico = new RevisionPlanificadaTecnico();
                             }
 
-                            if (oRevisionPlanificadaTecnico.AccionCorrectiva == null)
+                            if (oRevisionPlanificadaTecnico.AccionCorrectiva == null && IDPrincipal != 0)
                             {
                                 oRevisionPlanificadaTecnico.AccionCorrectiva = oAccionCorrectivaNE.GetByID(IDPrincipal);
                             }

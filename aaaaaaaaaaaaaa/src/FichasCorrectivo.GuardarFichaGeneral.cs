@@ -176,8 +176,8 @@ namespace aaaaaaaaaaaaaa
                             // A new local order gets a negative temporary id, one below the
                             // smallest id in the table, capped so it is always at most -1. For
                             // example, ids {-3, 5} give -4, and ids {5, 8} give -1. With an empty
-                            // table the value stays 1.
-                            var currentMin = 1;
+                            // table the value stays -1.
+                            var currentMin = -1;
                             if (dtAccionCorrectiva.Rows.Count > 0)
                             {
                                 dtAccionCorrectiva.DefaultView.Sort = "IdObjeto ASC";
@@ -851,12 +851,16 @@ namespace aaaaaaaaaaaaaa
                     {
                         this.oActivity.RunOnUiThread(() =>
                         {
-                            // The form is reloaded and the success toast is shown even when
-                            // mensaje_guardar holds an error.
+                            // The form is reloaded; an error in mensaje_guardar is shown
+                            // instead of the success toast.
                             UIHelper.FinalizarProgressBar();
 
                             CargarFichaDatosCorrectivo(null);
-                            if (tipoOrdenTrabajo == 1)
+                            if (mensaje_guardar != "")
+                            {
+                                Toast.MakeText(oActivity, mensaje_guardar, ToastLength.Short).Show();
+                            }
+                            else if (tipoOrdenTrabajo == 1)
                             {
                                 Toast.MakeText(oActivity, "El correctivo se re abrio correctamente", ToastLength.Short).Show();
                             }

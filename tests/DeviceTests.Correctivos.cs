@@ -76,6 +76,18 @@ namespace Tests
         }
 
         [Fact]
+        public void SiLosDatosDelCorrectivoNoCarganSeMuestranConSuError_YVuelvenACargarseAlVolverASuPestana()
+        {
+            // The server sends AC26-00001 with no urgency (the field is left out, as its schema allows).
+            string carpeta = CarpetaConServidor(datos => datos.Replace("<IdObjUrgencia>1</IdObjUrgencia>", ""));
+            string pantalla = UsarEn(carpeta, Con(AbrirCorrectivo, "tap Ok", "tap btnTres", "tap btnDos"));
+            Assert.Contains("txtDescripcionProblema", Paso(pantalla, "tap Ok"));
+            string datos = Paso(pantalla, "tap btnDos");
+            Assert.Contains("toast: Telrator: Cargando datos, por favor espere", datos);
+            Assert.DoesNotContain("pgrCargando", datos);
+        }
+
+        [Fact]
         public void ElTecnicoDaDeBajaUnEquipoConSuMotivo_ElServidorLoTiene()
         {
             string carpeta = NuevaCarpeta();
@@ -212,8 +224,9 @@ namespace Tests
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, Con(AbrirCorrectivo, "tap btnSeis", "type etObservTecnico_Cierre Cambiado el manometro",
                 "type dtDniCliente_Cierre 12345678Z", "type dtNombreApellido_Cierre Ana Lopez",
-                "sign pnFirmaTecnico", "sign", "tap imgAcoptarFirma", "back", "sign pnFirmaCliente", "sign", "tap imgAcoptarFirma", "back",
+                "sign pnFirmaTecnico", "sign", "tap imgAcoptarFirma", "sign pnFirmaCliente", "sign", "tap imgAcoptarFirma",
                 "tap btnGuardarCierreCorrectivo", "wait 3"));
+            Assert.DoesNotContain("-- dialog \"Introduzca la firma\"", Paso(pantalla, "tap imgAcoptarFirma"));
             Assert.Contains("toast: El cierre del correctivo se ha guardado correctamente", Tras(pantalla, "tap btnGuardarCierreCorrectivo"));
             string fila = Fila(Servidor(carpeta), "AccionCorrectiva", "<codigo>AC26-00001</codigo>");
             Assert.Contains("<IdObjEstadoCorrectivo>3</IdObjEstadoCorrectivo>", fila);
@@ -230,7 +243,7 @@ namespace Tests
         public void SinLaFirmaDelTecnicoNoSeCierra_YUnCorrectivoCerradoQuedaSoloLectura()
         {
             string pantalla = Usar(Con(AbrirCorrectivo, "tap btnSeis", "tap btnGuardarCierreCorrectivo",
-                "sign pnFirmaTecnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierreCorrectivo", "wait 3", "tap btnCuatro", "tap btnSeis", "tap btnDos",
+                "sign pnFirmaTecnico", "sign", "tap imgAcoptarFirma", "tap btnGuardarCierreCorrectivo", "wait 3", "tap btnCuatro", "tap btnSeis", "tap btnDos",
                 "tap btnUno", "hold lstListado 0"));
             Assert.Contains("toast: La firma del técnico no puede estar vacia", pantalla.Substring(pantalla.IndexOf("> tap btnGuardarCierreCorrectivo", StringComparison.Ordinal)));
             string cerrado = Tras(pantalla, "tap btnSeis");

@@ -66,7 +66,7 @@ namespace Tests
         }
 
         [Fact]
-        public void EnUnParteNuevoSeQuitaUnMaterial_ElOtroSigueEnLaLista()
+        public void EnUnParteNuevoSeQuitaUnMaterial_ElOtroSigueEnLaLista_YConUnHorarioLaFechaNoSeCambia()
         {
             string pantalla = Usar(Con(AbrirRevision, "tap btnPartesAsistencia",
                 "tap imageViewAdd", "type txt_observaciones_dialogparteasistencia Revision anual",
@@ -74,11 +74,16 @@ namespace Tests
                 "type txt_cantidad_partematerial_dialogparteasistencia 2", "tap btn_dialogconfirmacion_aceptar",
                 "tap btn_addmaterial_dialogparteasistencia", "type txt_concepto_partematerial_dialogparteasistencia Racor",
                 "type txt_cantidad_partematerial_dialogparteasistencia 4", "tap btn_dialogconfirmacion_aceptar",
-                "tap listaParteDiarioMateriales 0 btnEliminarFila", "tap btn_dialogconfirmacion_aceptar"));
+                "tap listaParteDiarioMateriales 0 btnEliminarFila", "tap btn_dialogconfirmacion_aceptar",
+                "tap btn_addtecnico_dialogparteasistencia", "pick cmbTecnico_dialogparteasistenciatecnico 1",
+                "tap btn_addtecnico_dialogparteasistencia", "tap tv_hora_inicio_diahorario_dialog", "type timepicker 08:00", "tap btnAceptaFecha",
+                "tap tv_hora_fin_diahorario_dialog", "type timepicker 12:00", "tap btnAceptaFecha", "tap btn_dialogconfirmacion_aceptar",
+                "tap btn_dialogconfirmacion_aceptar", "tap tvFechaParte"));
 
-            string lista = Tras(pantalla, "tap btn_dialogconfirmacion_aceptar");
-            Assert.Contains("listaParteDiarioMateriales ListView, 1 rows", lista);
-            Assert.Contains("[0] Manguera 25 mm | 2", lista);
+            string parte = Paso(pantalla, "tap tvFechaParte");
+            Assert.Contains("listaParteDiarioMateriales ListView, 1 rows", parte);
+            Assert.Contains("[0] Manguera 25 mm | 2", parte);
+            Assert.Contains("toast: La fecha no se puede editar porque este parte ya tiene registrados horarios", parte);
         }
     }
 }

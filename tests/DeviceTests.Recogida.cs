@@ -140,15 +140,16 @@ namespace Tests
             string carpeta = NuevaCarpeta();
             // Both signed, the close tab is left and shown again: the signatures stay and the close takes them.
             string pantalla = UsarEn(carpeta, Con(AbrirRecogida,
-                "tap btnCuatro", "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "back",
-                "sign Firma de Cliente", "sign", "tap imgAcoptarFirma", "back",
+                "tap btnCuatro", "sign Firma de Técnico", "sign", "tap imgAcoptarFirma",
+                "sign Firma de Cliente", "sign", "tap imgAcoptarFirma",
                 "type txtObservacionTecnico Sin incidencias", "tap imgGuardarObservaciones", "tap btnaceptar",
                 "tap output_equipamientos", "tap btnUno", "tap btnCuatro",
                 "type etDniCliente 12345678Z", "type etNombreApellido Ana Lopez", "type etObservTecnico Retirado el extintor",
                 "tap btnGuardarCierre", "wait 3",
                 "tap btnCerrarMainTab", "back", "tap list 4 entrar", "tap btnCancelarFechas",
-                "tap btnCuatro", "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierre", "wait 3"));
+                "tap btnCuatro", "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "tap btnGuardarCierre", "wait 3"));
 
+            Assert.DoesNotContain("-- dialog \"Introduzca la firma\"", Paso(pantalla, "tap imgAcoptarFirma"));
             Assert.Contains("toast: Las observaciones de la recogida se ha guardado correctamente", pantalla);
             Assert.Contains("txtTexto2                TextView \"Total:0 Recogidos:0 Entregados:0\"", Tras(pantalla, "tap output_equipamientos"));
             Assert.Contains("toast: El cierre de la recogida se ha guardado correctamente", pantalla);
@@ -173,10 +174,10 @@ namespace Tests
             string carpeta = NuevaCarpeta();
             string pantalla = UsarEn(carpeta, Con(AbrirRecogida,
                 "tap btnCuatro", "type etDniCliente 12345678Z", "tap btnGuardarCierre", "wait 1",
-                "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "back",
-                "sign Firma de Cliente", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierre", "wait 3",
+                "sign Firma de Técnico", "sign", "tap imgAcoptarFirma",
+                "sign Firma de Cliente", "sign", "tap imgAcoptarFirma", "tap btnGuardarCierre", "wait 3",
                 "tap btnUno", "tap btnReAbrir", "tap btnAceptarConfirmacion", "wait 3",
-                "tap btnCuatro", "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "back", "tap btnGuardarCierre", "wait 3"));
+                "tap btnCuatro", "sign Firma de Técnico", "sign", "tap imgAcoptarFirma", "tap btnGuardarCierre", "wait 3"));
 
             Assert.Contains("toast: La firma del técnico no puede estar vacia", pantalla);
             Assert.DoesNotContain("se ha guardado correctamente", Paso(pantalla, "wait 1"));

@@ -74,13 +74,13 @@ namespace aaaaaaaaaaaaaa
         #region ImagenAcciones
 
         /// <summary>
-        /// Opens the technician signature dialog only while no points are held in memory. The
-        /// stored signature is loaded from the order first. A locked form (bBloqueado) never shows
+        /// Opens the technician signature dialog only while no points are held in memory, once
+        /// per touch (on its down event). The stored signature is loaded from the order first. A locked form (bBloqueado) never shows
         /// the dialog.
         /// </summary>
         private void MSignature_Touch(object sender, View.TouchEventArgs e)
         {          
-            if (oPointsTecnico == null)
+            if (oPointsTecnico == null && e.Event.Action == MotionEventActions.Down)
             {
                 DataRow drAccionCorrectiva = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
                 if (drAccionCorrectiva["firma"] != DBNull.Value)
@@ -144,7 +144,7 @@ namespace aaaaaaaaaaaaaa
         /// </summary>
         private void MSignatureCliente_Touch(object sender, View.TouchEventArgs e)
         {
-            if (oPointsCliente == null)
+            if (oPointsCliente == null && e.Event.Action == MotionEventActions.Down)
             {
                 DataRow drAccionCorrectiva = oAccionCorrectivaNE.GetAccionCorrectiva(IDPrincipal);
                 if (drAccionCorrectiva["firmacliente"] != DBNull.Value)
@@ -912,8 +912,8 @@ namespace aaaaaaaaaaaaaa
 		/// <summary>
 		/// Resets every cached selection and signature, then reloads the order into the form. The
 		/// bEstoyCargandoDatos flag makes a second call while loading do nothing. The view is
-		/// hidden behind the progress bar until the end, so a half-filled form is never shown. If
-		/// an exception is thrown, the flag is not cleared and the view stays invisible.
+		/// hidden behind the progress bar until the end. If an exception is thrown, the error is
+		/// shown and the flag and view are reset as at the end, so the form can be loaded again.
 		/// </summary>
 		public async void CargarFichaDatosCorrectivo(View oldView = null)
         {
@@ -1731,6 +1731,9 @@ namespace aaaaaaaaaaaaaa
             }
             catch (Exception ex)
             {
+                oActivity.bEstoyCargandoDatos = false;
+                oView.FindViewById<ProgressBar>(Resource.Id.pgrCargando).Visibility = ViewStates.Gone;
+                oView.Visibility = ViewStates.Visible;
                 Consola.MostrarError(ex.Message, System.Reflection.MethodInfo.GetCurrentMethod().Name, "");
             }
         }

@@ -587,12 +587,13 @@ namespace aaaaaaaaaaaaaa
         }
 
         /// <summary>
-        /// Opens the technician signature dialog. The dialog only opens while no points have been
-        /// captured in this session, so after a save further touches do nothing.
+        /// Opens the technician signature dialog, once per touch (on its down event). The dialog
+        /// only opens while no points have been captured in this session, so after a save further
+        /// touches do nothing.
         /// </summary>
         private void MSignature_Touch(object sender, View.TouchEventArgs e)
         {
-            if (oPointsTecnico == null)
+            if (oPointsTecnico == null && e.Event.Action == MotionEventActions.Down)
             {
                 DataRow oRecogidaEntrega = null;
 
@@ -671,7 +672,7 @@ namespace aaaaaaaaaaaaaa
         /// </summary>
         private void MSignatureCliente_Touch(object sender, View.TouchEventArgs e)
         {
-            if (oPointsCliente == null)
+            if (oPointsCliente == null && e.Event.Action == MotionEventActions.Down)
             {
 
                 DataRow oRecogidaEntrega = null;

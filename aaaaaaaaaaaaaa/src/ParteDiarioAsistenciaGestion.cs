@@ -604,7 +604,8 @@ namespace aaaaaaaaaaaaaa
                 /// Encuentro TextView donde se escribira la Fecha...
                 bool bTieneRegistros = false;
                 // Once any period exists for the sheet, its date is locked. The check is repeated
-                // on every tap because periods may be added after the screen opens.
+                // on every tap, with IdParteActual, because a new sheet may be saved and periods
+                // added after the screen opens.
                 if (pId != 0)
                 {
                     bTieneRegistros = oParteDiarioAsistenciaNE.TieneHorariosParte(pId);
@@ -613,9 +614,9 @@ namespace aaaaaaaaaaaaaa
                 TextView textViewFecha = (TextView)dialogParte.FindViewById(Resource.Id.tvFechaParte);
                 textViewFecha.Click += (sender2, e2) =>
                 {
-                    if (pId != 0)
+                    if (IdParteActual != 0)
                     {
-                        bTieneRegistros = oParteDiarioAsistenciaNE.TieneHorariosParte(pId);
+                        bTieneRegistros = oParteDiarioAsistenciaNE.TieneHorariosParte(IdParteActual);
                     }
 
                     if (!bTieneRegistros)

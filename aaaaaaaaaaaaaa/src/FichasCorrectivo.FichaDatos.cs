@@ -75,8 +75,8 @@ namespace aaaaaaaaaaaaaa
 
         /// <summary>
         /// Opens the technician signature dialog only while no points are held in memory, once
-        /// per touch (on its down event). The stored signature is loaded from the order first. A locked form (bBloqueado) never shows
-        /// the dialog.
+        /// per touch (on its down event). The stored signature is loaded from the order first. A
+        /// locked form (bBloqueado) never shows the dialog.
         /// </summary>
         private void MSignature_Touch(object sender, View.TouchEventArgs e)
         {          
